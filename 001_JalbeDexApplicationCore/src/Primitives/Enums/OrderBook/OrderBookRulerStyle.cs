@@ -1,0 +1,9 @@
+namespace JalbeDex.ApplicationCore.Primitives.Enums.OrderBook;
+
+public enum OrderBookRulerStyle
+{
+    /// <summary>
+    /// RulerAbovePrice is 0, the default.
+    /// </summary>
+    RulerAbovePrice, RulerAboveTicks
+}

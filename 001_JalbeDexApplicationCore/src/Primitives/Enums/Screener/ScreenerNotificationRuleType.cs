@@ -1,0 +1,22 @@
+namespace JalbeDex.ApplicationCore.Primitives.Enums.Screener
+{
+    /// <summary>
+    /// Rule kinds a screener alert can fire on; most share names with the watchlist columns and
+    /// filter tags.
+    /// </summary>
+    public enum ScreenerNotificationRuleType
+    {
+        Natr,
+        BtcCorr,
+        RelativeVolume,
+        ChangePercent1h,
+        ChangePercent4h,
+        ChangePercent24h,
+        Volatility,
+        VolatilityExpand,
+        ImpulsePercent,
+        DensityNearby,
+        VolumeExpand,
+        NewDensity
+    }
+}

@@ -1,0 +1,58 @@
+namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
+{
+    /// <summary>
+    /// Undefined, the zero value, is the default when the order kind is unknown.
+    /// </summary>
+    public enum CommonOrderType
+    {
+        Undefined,
+        Limit,
+        Market,
+        /// <summary>
+        /// A union of order kinds across exchanges; blank lines split the basic, liquidation,
+        /// trailing and exchange-specific kinds.
+        /// </summary>
+        LimitMaker,
+        StopMarket,
+        StopLimit,
+        StopLossMarket,
+        StopLossLimit,
+        TakeProfitMarket,
+        TakeProfitLimit,
+
+        Liquidation,
+
+        TrailingStopMarket,
+
+        FillOrKill,
+        PostOnly,
+        OptimalLimitOrder,
+        ImmediateOrCancel,
+        MarketMakerProtection,
+        MarketMakerProtectionPostOnly,
+        TrailingStopLimit,
+        TrailingProfitMarket,
+        TrailingProfitLimit,
+
+        Stop,
+        PartialStopLossMarket,
+        PartialStopLossLimit,
+        PartialTakeProfitMarket,
+        PartialTakeProfitLimit,
+        TpSlOrderMarket,
+        TpSlOrderLimit,
+        OcoOrderMarket,
+        OcoOrderLimit,
+        MmRateCloseMarket,
+        BidirectionalTpslOrderMarket,
+        BidirectionalTpslOrderLimit,
+        MmRateCloseLimit,
+        LimitRepay,
+        MarketRepay,
+        LimitBorrow,
+        MarketBorrow,
+        LimitBorrowRepay,
+        TrailingTpSl,
+        TpSlOrder
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
+
+public interface ISpreadsheetControl : IDisposable
+{
+    void Initialize();
+    void Reset();
+}

@@ -1,0 +1,22 @@
+using JalbeDex.ApplicationCore.Localization.Notifications;
+using JalbeDex.ApplicationCore.Primitives.Enums.OrderBook;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
+
+namespace JalbeDex.ApplicationCore.Primitives.Models.Configuration.OrderBook.Generic;
+
+/// <summary>
+/// Display wrapper pairing a PnL bar style with its localized name.
+/// </summary>
+public class OrderBookPnlBarStyleConfigurationModel : DynamicLocalizedNotifyPropertyChangedBase
+{
+    public readonly OrderBookPnlBarStyle Type;
+    public OrderBookPnlBarStyleConfigurationModel(OrderBookPnlBarStyle type)
+    {
+        Type = type;
+    }
+
+    /// <summary>
+    /// Throws if the style is absent from the mapper table.
+    /// </summary>
+    public string Name => L[TranslationKeyMapper.OrderBookPnlBarStyleNames[Type]];
+}

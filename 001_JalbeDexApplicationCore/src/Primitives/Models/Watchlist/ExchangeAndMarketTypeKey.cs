@@ -1,0 +1,12 @@
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+
+namespace JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
+
+/// <summary>
+/// Value key pairing an exchange with a market type; equality and hashing use both values.
+/// </summary>
+public record struct ExchangeAndMarketTypeKey(CommonExchangeType ExchangeType, MarketType MarketType)
+{
+    public CommonExchangeType ExchangeType { get; set; } = ExchangeType;
+    public MarketType MarketType { get; set; } = MarketType;
+}

@@ -1,0 +1,7 @@
+namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
+
+public enum OrderType
+{
+    LIMIT,
+    MARKET
+}

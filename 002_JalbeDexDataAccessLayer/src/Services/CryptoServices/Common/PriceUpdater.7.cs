@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+
+namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+
+public partial class PriceUpdater : IDisposable
+{
+    /// <summary>
+    /// Swaps one set of watched pairs for another. When one side is empty it hands off to the
+    /// single-direction path; otherwise removals and additions happen together under kwu so the
+    /// batch table kwq is never seen half-changed.
+    /// </summary>
+    private async Task ReplaceUpdatingAsync(IList<CurrencyPair> pairsToAdd, IList<CurrencyPair> pairsToRemove)
+    {
+        if (pairsToAdd.Count == 0)
+        {
+            // A null pairsToAdd is not handled here, since its Count is read first; only
+            // pairsToRemove may be null.
+            if (pairsToRemove == null)
+            {
+                return;
+            }
+            StopUpdatingAsync(pairsToRemove);
+        }
+        else if (pairsToRemove == null || pairsToRemove.Count == 0)
+        {
+            if (pairsToAdd.Count == 0)
+            {
+                return;
+            }
+            BeginUpdatingAsync(pairsToAdd);
+        }
+        else
+        {
+            // Held until every start and stop below has finished, so a second replace waits for
+            // this one to settle.
+            await kwu.WaitAsync();
+            try
+            {
+                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> addedByMarket = pairsToAdd.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(겟));
+                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> removedByMarket = pairsToRemove.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(겜));
+                List<Task> tasks = new List<Task>();
+                using Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>>.Enumerator enumerator = removedByMarket.GetEnumerator();
+                while (enumerator.MoveNext())
+                {
+                    KeyValuePair<ExchangeMarketKey, HashSet<CurrencyPair>> keyValuePair = enumerator.Current;
+                    keyValuePair.Deconstruct(out ExchangeMarketKey key, out HashSet<CurrencyPair> value);
+                    ExchangeMarketKey exchangeMarketKey = key;
+                    HashSet<CurrencyPair> hashSet = value;
+                    List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list = kwq[exchangeMarketKey];
+                    using List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)>.Enumerator enumerator2 = list.GetEnumerator();
+                    while (enumerator2.MoveNext())
+                    {
+                        (HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) tuple = enumerator2.Current;
+                        var (currencyPairs, value2) = tuple;
+                        // Batches are changed in place, so a pair leaves every batch of its market
+                        // that holds it.
+                        currencyPairs.ExceptWith(hashSet);
+                        // A batch that still has pairs is stopped only after a 5 second delay,
+                        // giving its new feed a chance to come up before the old one drops.
+                        tasks.Add(currencyPairs.Count == 0 ? value2.StopAsync() : Task.Run((Func<Task>)async delegate
+                            {
+                                await Task.Delay(5000);
+                                await value2.StopAsync();
+                            }));
+                    }
+                    // Only emptied batches leave the table; partly emptied ones stay listed even
+                    // though their feed is being stopped.
+                    list.RemoveAll((entry) => entry.Item1.Count == 0);
+                }
+                using Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>>.Enumerator addedEnumerator = addedByMarket.GetEnumerator();
+                while (addedEnumerator.MoveNext())
+                {
+                    KeyValuePair<ExchangeMarketKey, HashSet<CurrencyPair>> keyValuePair = addedEnumerator.Current;
+                    keyValuePair.Deconstruct(out ExchangeMarketKey key, out HashSet<CurrencyPair> value);
+                    ExchangeMarketKey key2 = key;
+                    HashSet<CurrencyPair> hashSet2 = value;
+                    foreach ((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) item in kwq[key2])
+                    {
+                        HashSet<CurrencyPair> item2 = item.Item1;
+                        // Pairs already covered by a remaining batch are skipped, so each pair is
+                        // opened once per market.
+                        hashSet2.ExceptWith(item2);
+                    }
+                    겛(key2, hashSet2);
+                    // New feeds are cut to the per-market batch size in kwy; for example 25 pairs
+                    // with a size of 10 give batches of 10, 10 and 5.
+                    foreach (CurrencyPair[] item3 in hashSet2.Chunk(kwy[key2]))
+                    {
+                        HashSet<CurrencyPair> hashSet3 = new HashSet<CurrencyPair>(item3);
+                        SubscriptionLifecycle<HashSet<CurrencyPair>> item4 = kww[key2]();
+                        HashSet<CurrencyPair> item5 = hashSet3;
+                        tasks.Add(item4.StartAsync(item5, fullySync: true));
+                        kwq[key2].Add((item5, item4));
+                    }
+                }
+                await Task.WhenAll(tasks);
+            }
+            finally
+            {
+                kwu.Release();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Being async void, callers get control back before the feeds stop, and the rethrown error
+    /// cannot be awaited.
+    /// </summary>
+    public async void Dispose()
+    {
+        try
+        {
+            // Cancelled first so that work tied to kwx stops before the feeds are shut down.
+            kwx.Cancel();
+            IEnumerable<Task> first = kws.Values.Select((SubscriptionLifecycle<CurrencyPair> subscription) => subscription.StopAsync());
+            IEnumerable<Task> second = kwq.Values.SelectMany((List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list) => list).Select(((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) entry) => entry.Item2.StopAsync());
+            await Task.WhenAll(first.Concat(second)).ConfigureAwait(continueOnCapturedContext: false);
+            GC.SuppressFinalize(this);
+        }
+        catch (Exception value)
+        {
+            Console.WriteLine(value);
+            throw;
+        }
+    }
+}

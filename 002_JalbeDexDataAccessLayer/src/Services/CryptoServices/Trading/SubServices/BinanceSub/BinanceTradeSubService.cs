@@ -1,0 +1,561 @@
+using Binance.Net.Clients;
+using Binance.Net.Enums;
+using Binance.Net.Interfaces;
+using Binance.Net.Interfaces.Clients;
+using Binance.Net.Objects.Models.Futures;
+using Binance.Net.Objects.Models.Spot;
+using CryptoExchange.Net.Authentication;
+using CryptoExchange.Net.Objects;
+using CryptoExchange.Net.Objects.Sockets;
+using Microsoft.Extensions.Logging;
+using JalbeDex.ApplicationCore.Primitives.Enums.Exchanges;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
+using JalbeDex.ApplicationCore.Primitives.Models.Api;
+using JalbeDex.ApplicationCore.Primitives.Models.Balance;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
+using JalbeDex.ApplicationCore.Primitives.Models.Order;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BinanceSub.BinanceRestMethodsEx;
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BinanceSub.BinanceSocketMethodsEx;
+
+namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BinanceSub;
+
+public sealed partial class BinanceTradeSubService : TradeSubServiceBase
+{
+    protected override CommonExchangeType ExchangeType => CommonExchangeType.Binance;
+    private readonly ExchangeEnvironment specialEnvironment;
+    protected override ExchangeEnvironment SpecialEnvironment => specialEnvironment;
+
+    private IBinanceRestClient restClient = null;
+    private IBinanceSocketClient socketClient = null;
+    public BinanceTradeSubService(
+        BinanceSubscriptionManager binanceSubscriptionManager,
+        TradingInformationContainer tradingInformationContainer,
+        ECC ecc,
+        ExchangeInfoService exchangeInfoService,
+        SpotPositionsService spotPositionsService,
+        PriceUpdater priceUpdater,
+        ExchangeWarmUpService exchangeWarmUpService,
+        ConnectionsConfigurationService connectionsConfigurationService,
+        TradeSubServiceOperationsHelper tradeSubServiceOperationsHelper,
+        IHandlingNotificationManager notificationManager,
+        ILogger<BinanceTradeSubService> logger)
+        : base(binanceSubscriptionManager, tradingInformationContainer, ecc, exchangeInfoService, spotPositionsService,
+               priceUpdater, exchangeWarmUpService, connectionsConfigurationService,
+               tradeSubServiceOperationsHelper, notificationManager, logger)
+    {
+    }
+
+    private async Task<Dictionary<CurrencyPair, EnhancedObservableCollection<Position>>> MapPositionsAsync(
+        IEnumerable<BinancePositionDetailsUsdt> positions,
+        IReadOnlyCollection<CurrencyPair> currencyPairs)
+    {
+        // Entries with an entry price of zero are dropped, so a symbol with no open position gets
+        // no Position entry from this data.
+        return positions
+            .Where(position => position.EntryPrice != 0)
+            .ToArray()
+            .GroupByMapBuild(currencyPairs, position => position.Symbol, group => group.Key, group => new(group.Select(item => new Position
+            {
+                AverageOpenPrice = item.EntryPrice,
+                PositionUnit = TradingUnitType.BaseAsset,
+                PositionQuantity = item.Quantity,
+                PositionLiquidationPrice = item.LiquidationPrice,
+                PositionLeverage = item.Leverage
+            })));
+    }
+
+    private async Task UpdateOpenOrdersAsync()
+    {
+        try
+        {
+            // Futures, conditional and spot open orders are fetched one after another. If any
+            // fetch or grouping throws, the catch block logs the error and OpenOrders keeps its
+            // previous contents, because it is only cleared at line 138.
+            var futuresOrdersResult = await restClient.
+                UsdFuturesApi.Trading
+                .GetOpenOrdersAsync();
+
+            // Orders are grouped by CurrencyPair built from the raw symbol and this exchange. Spot
+            // and futures orders for the same symbol therefore end up under one key.
+            var ordersBySymbol = futuresOrdersResult.Data
+                .GroupBy(x => new CurrencyPair(x.Symbol, ExchangeType))
+                .ToDictionary(x => x.Key, y => new EnhancedObservableCollection<Order>(y.Select(Transform)));
+
+            var conditionalOrdersResult = await restClient.UsdFuturesApi.Trading
+                .GetOpenConditionalOrdersAsync();
+            var conditionalOrders = conditionalOrdersResult.Data
+                .GroupBy(x => new CurrencyPair(x.Symbol, ExchangeType))
+                .ToDictionary(x => x.Key, y =>
+                new EnhancedObservableCollection<Order>(
+                y.Select(Converter)));
+
+            var spotOrdersResult = await restClient.SpotApi.Trading
+                .GetOpenOrdersAsync();
+            var spotOrders = spotOrdersResult.Data
+                .GroupBy(x => new CurrencyPair(x.Symbol, ExchangeType))
+                .ToDictionary(x => x.Key, y =>
+                new EnhancedObservableCollection<Order>(
+                    y.Select(Converter)));
+
+            foreach (var spotOrder in spotOrders)
+            {
+                // When a key already exists, a new collection is built from the concatenation
+                // rather than adding to the existing one. Plain futures orders come first, then
+                // spot orders.
+                if (ordersBySymbol.TryGetValue(spotOrder.Key, out var existing))
+                {
+                    ordersBySymbol[spotOrder.Key] = new(existing.Concat(spotOrder.Value));
+                }
+                else
+                {
+                    ordersBySymbol[spotOrder.Key] = spotOrder.Value;
+                }
+            }
+
+            // Conditional orders are merged last, so within a symbol they follow the plain futures
+            // and spot orders.
+            foreach (var conditionalOrder in conditionalOrders)
+            {
+                if (ordersBySymbol.TryGetValue(conditionalOrder.Key, out var existing))
+                {
+                    ordersBySymbol[conditionalOrder.Key] = new(existing.Concat(conditionalOrder.Value));
+                }
+                else
+                {
+                    ordersBySymbol[conditionalOrder.Key] = conditionalOrder.Value;
+                }
+            }
+
+            // The map is cleared and refilled only after every source has been merged, so readers
+            // never see a partly built set from this pass.
+            OpenOrders.Clear();
+            foreach (var orders in ordersBySymbol)
+            {
+                OpenOrders[orders.Key] = orders.Value;
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error while updating orders");
+        }
+    }
+
+    private async Task UpdateAccountsAsync()
+    {
+        // Both account requests run concurrently. Spot assets are applied before futures assets
+        // because of the merge rules in the two update methods.
+        var spotAccountTask = restClient.SpotApi.Account.GetAccountInfoAsync();
+        var futuresAccountTask = restClient.UsdFuturesApi.Account.GetAccountInfoV3Async();
+        await Task.WhenAll(spotAccountTask, futuresAccountTask);
+        await UpdateSpotAssetsAsync(spotAccountTask.Result.Data);
+        await UpdateFuturesAssetsAsync(futuresAccountTask.Result.Data);
+    }
+
+    /// <summary>
+    /// Futures wallet balances overwrite any existing entry for the same asset key. Assets with a
+    /// zero wallet balance are skipped and leave their old value in place.
+    /// </summary>
+    private async Task UpdateFuturesAssetsAsync(BinanceFuturesAccountInfoV3 accountInfo)
+    {
+        await balanceLocker.WaitAsync();
+
+        try
+        {
+            var ECC = Eccs[ApiType.Public];
+
+            // ToDictionary throws if two entries share an asset name. The error is caught and
+            // logged, and no asset from this call is written.
+            var assets = accountInfo.Assets
+                .Where(x => x.WalletBalance != 0)
+                .ToDictionary(x => new AssetKey(x.Asset),
+                x => new Asset(ECC.ToCommonTradingSymbol(x.Asset), x.WalletBalance));
+
+            foreach (var asset in assets)
+            {
+                Assets[asset.Key] = asset.Value;
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error while updating assets (account info)");
+        }
+        finally
+        {
+            balanceLocker.Release();
+        }
+    }
+
+    /// <summary>
+    /// Spot balances are free plus locked. They are only added for keys that are not already
+    /// present, so a futures balance written earlier for the same key is never replaced here.
+    /// </summary>
+    private async Task UpdateSpotAssetsAsync(BinanceAccountInfo accountInfo)
+    {
+        // balanceLocker serialises the spot and futures asset updates, which run from concurrent
+        // tasks during initialisation.
+        await balanceLocker.WaitAsync();
+
+        try
+        {
+            var ECC = Eccs[ApiType.Public];
+
+            // A balance is kept when either its free or its locked part is non-zero.
+            var assets = accountInfo.Balances
+                .Where(x => !x.Locked.Equals(0) || !x.Free.Equals(0))
+                .ToDictionary(x => new AssetKey(x.Asset),
+                x => new Asset(ECC.ToCommonTradingSymbol(x.Asset), x.Free + x.Locked));
+
+            foreach (var asset in assets)
+            {
+                if (!Assets.ContainsKey(asset.Key)) Assets[asset.Key] = asset.Value;
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error while updating assets (account info)");
+        }
+        finally
+        {
+            balanceLocker.Release();
+        }
+    }
+
+    private async Task UpdatePositionsAsync()
+    {
+        var positionsResult = await restClient.UsdFuturesApi.Account.GetPositionInformationAsync();
+        // Guarantees an entry for the service's own asset, with a zero balance, before positions
+        // are published.
+        if (!Assets.TryGetValue(ECC.AssetKey, out _)) Assets[ECC.AssetKey] = new(ECC.Asset, 0);
+
+        // Only Binance pairs from the cache are passed as the key set for grouping positions.
+        Positions = await MapPositionsAsync(positionsResult.Data, AllCurrencyPairsCache.Keys.Where(x =>
+               x.ExchangeType == CommonExchangeType.Binance).ToArray());
+         // Funding positions are refreshed without awaiting, so this method can return before that
+         // update finishes, and its exceptions are not observed here.
+         _ = UpdateFundingPositionAsync(AllCurrencyPairsCache.Keys
+               .Where(x => x.ExchangeType == CommonExchangeType.Binance && x is CurrencyPair).OfType<CurrencyPair>().ToList());
+    }
+
+    private async Task UpdateSpotAccountAsync()
+    {
+        var accountResult = await restClient.SpotApi.Account.GetAccountInfoAsync();
+        await UpdateSpotAssetsAsync(accountResult.Data);
+    }
+
+    protected override async Task InitializeService(CancellationToken ct)
+    {
+        try
+        {
+            await base.InitializeService(ct);
+            restClient = new BinanceRestClient();
+            restClient.SetApiCredentials(new ApiCredentials(PrivateKeys.BNB));
+
+            socketClient = new BinanceSocketClient();
+            socketClient.SetApiCredentials(new ApiCredentials(PrivateKeys.BNB));
+
+            // Only assets whose detail entry has neither a minimum withdraw amount nor a withdraw
+            // fee are kept as spot candidates.
+            var assetDetailsResult = await restClient.SpotApi.CommonSpotClient.GetAssetDetailsAsync();
+            var spotAssets = new Dictionary<AssetKey, Asset>();
+
+            if (assetDetailsResult.Success)
+            {
+                spotAssets = assetDetailsResult.Data
+                    .Where(x => x.Value.MinWithdrawAmount == null && x.Value.WithdrawFee == null)
+                    .ToDictionary(x => new AssetKey(x.Key), x =>
+                        new Asset(Converter(x.Key), 0));
+            }
+
+            var futuresAssetsResult = await restClient.UsdFuturesApi.CommonFuturesClient.GetAssetsAsync();
+
+            Dictionary<AssetKey, Asset> tradableAssets = new();
+            // An asset counts as tradable only if it passes the same withdraw filter on the
+            // futures side and also appears among the spot candidates. The spot Asset object is
+            // the one reused.
+            foreach (var futuresAsset in futuresAssetsResult.Data)
+            {
+                if (futuresAsset.MinWithdrawAmount == null &&
+                    futuresAsset.WithdrawFee == null &&
+                    spotAssets.TryGetValue(new AssetKey(futuresAsset.Asset), out var asset))
+                {
+                    tradableAssets.Add(new AssetKey(futuresAsset.Asset), asset);
+                }
+            }
+
+            var defaultAssets = new Dictionary<AssetKey, Asset>()
+            { { new AssetKey(ECC.Asset), new(ECC.Asset, 0) } };
+
+            // Assets is rebuilt from the tradable assets plus a zero-balance entry for the
+            // service's own asset, before any balances are loaded.
+            Assets = new(tradableAssets.Concat(defaultAssets).ToDictionary());
+
+            // The account, positions and order refreshes run concurrently and all write into the
+            // shared Assets, Positions and order state.
+            await Task.WhenAll(
+                [
+                    UpdateAccountsAsync(), UpdatePositionsAsync(), UpdateSpotAccountAsync(), RefreshSpotOpenOrdersAsync(), RefreshFuturesOpenOrdersAsync()
+                ]
+            );
+
+            // The listen key for the account stream is obtained only after the initial snapshot
+            // has loaded.
+            oldListenKey = await AccountUpdateProcessing();
+
+            // The transmission loop runs in the background with the initialisation token. Its
+            // exceptions are not caught by this try block.
+            _ = Task.Run(async () => await Transmission(ct));
+ 
+            Logger.LogInformation("{exchange} {service} initialized", ExchangeType, nameof(BinanceTradeSubService));
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error while initializing {service}", nameof(BinanceTradeSubService));
+        }
+    }
+
+    private async Task CancelOrderAsync(Order order)
+    {
+        // Orders without an id, with an id that is not a long, or without a symbol are skipped
+        // silently.
+        if (order.OrderId == null ||
+            !long.TryParse(order.OrderId, out long longOrderId) ||
+            order.Symbol == null)
+            return;
+
+        switch (order.TradingOrderType!.CommonType)
+        {
+            // Stop orders are cancelled on the exchange and then go through CancelStopOrder,
+            // unlike the other order types.
+            case CommonOrderType.Stop:
+                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
+                await CancelStopOrder(order);
+                break;
+            case CommonOrderType.Reduce:
+            case CommonOrderType.Market:
+            case CommonOrderType.Limit:
+                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
+                break;
+            case CommonOrderType.TrailingStop:
+                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Only orders that pass the Network.Futures filter are cancelled.
+    /// </summary>
+    public override async Task CancelOrders(CurrencyPair currencyPair, List<Order> orders)
+        => await JoinAll(orders.AsReadOnly(), FilterCast(Network.Futures, CancelOrderAsync));
+
+    public override async Task CancelOrders(CurrencyPair currencyPair)
+        => await JoinAll(
+            OpenOrders[currencyPair],
+            FilterCast(Network.Futures, CancelOrderAsync));
+
+    /// <summary>
+    /// Algo, futures and spot orders are cancelled concurrently. A failure in one call surfaces
+    /// after all three calls complete.
+    /// </summary>
+    public override async Task CancelAllOrders()
+        => await Task.WhenAll(
+                restClient.UsdFuturesApi.Trading.CancelAllAlgoOrderAsync(),
+                restClient.UsdFuturesApi.Trading.CancelAllOrdersAsync(),
+                restClient.SpotApi.Trading.CancelAllOrdersAsync());
+
+    public override async Task ClosePosition(CurrencyPair currencyPair)
+    {
+        // Nothing is sent when no position is recorded for the pair.
+        if (!Positions.ContainsKey(currencyPair))
+        {
+            return;
+        }
+
+        _ = await restClient.UsdFuturesApi.Trading.ClosePositionAsync(currencyPair.ToString(), null);
+    }
+
+    public override async Task ReversePosition(CurrencyPair currencyPair)
+    {
+        if (!Positions.TryGetValue(currencyPair, out var positions))
+            return;
+
+        var lastPosition = positions.LastOrDefault();
+        if (lastPosition == null) return;
+
+        var quantity = lastPosition.PositionQuantity;
+        var averageOpenPrice = lastPosition.AverageOpenPrice;
+        var positionSideTask = restClient.UsdFuturesApi.CommonFuturesClient.GetPositionSideAsync(currencyPair.ToString());
+        var bracketsTask = restClient.UsdFuturesApi.Trading.GetBracketsAsync(currencyPair.ToString());
+        await Task.WhenAll(positionSideTask, bracketsTask);
+        var positionSideResult = positionSideTask.Result;
+        var bracketsResult = bracketsTask.Result;
+        // If the side lookup fails, the position is treated as long, so the order side becomes
+        // Sell.
+        var positionSide = positionSideResult.Success ? CommonMethodsEx.Converter(positionSideResult.Data) : CommonPositionSide.Long;
+        var symbolBracket = bracketsResult.Success ? bracketsResult.Data.First() : null;
+        // The leverage is the highest initial leverage across the symbol's brackets, or -1 when
+        // brackets could not be loaded. With -1, the leverage change below is skipped.
+        var leverage = symbolBracket == null ? -1 : symbolBracket.Brackets.Max(x => x.InitialLeverage);
+        var orderSide = positionSide == CommonPositionSide.Long ? OrderSide.Sell : OrderSide.Buy;
+
+        // This first market order has the same quantity as the last position and the side opposite
+        // to it.
+        await PlaceMarketOrderAsync(
+            currencyPair,
+            quantity,
+            orderSide);
+
+        // A second market order on the same side, marked reduce-only, is sent only when a leverage
+        // above 1 was found and the change of initial leverage failed.
+        if (leverage > 1 &&
+            !(await restClient.UsdFuturesApi.Trading.ChangeInitialLeverageAsync(currencyPair.ToString(), leverage)).Success)
+        {
+            await PlaceMarketOrderAsync(
+                currencyPair,
+                quantity,
+                orderSide,
+                true);
+        }
+
+        Position? newPosition = Positions[currencyPair].LastOrDefault();
+        if (newPosition == null)
+            return;
+
+        // Protection orders are rebuilt using the average open price of the position before the
+        // reversal.
+        await RestoreProtectionOrdersAsync(currencyPair, newPosition, averageOpenPrice, false);
+    }
+
+    public override async Task ChangeLeverage(CurrencyPair currencyPair, int leverage)
+    {
+        // Out-of-range leverage is only logged as a warning, and no request is sent.
+        if (leverage < MIN_LEVERAGE || leverage > MAX_LEVERAGE)
+        {
+            Logger.LogWarning("Leverage {leverage} is out of range for {currencyPair}", leverage, currencyPair);
+            return;
+        }
+
+        _ = await restClient.UsdFuturesApi.Trading.ChangeInitialLeverageAsync(currencyPair.ToString(), leverage);
+    }
+
+    public override async Task PlaceStopLossTakeProfit(CurrencyPair currencyPair, decimal targetPrice, decimal bestBidPrice, decimal bestAskPrice, bool shouldReopen)
+    {
+        if (!Positions.TryGetValue(currencyPair, out var positions))
+            return;
+
+        var lastPosition = positions.LastOrDefault();
+        // A stop-loss or take-profit is placed only for a Binance pair that has a non-zero last
+        // position and whose symbol data resolves to a pair.
+        if (lastPosition == null ||
+               currencyPair.ExchangeType != CommonExchangeType.Binance ||
+               !currencyPair.SymbolData.TryGetCurrencyPair(false, out CurrencyPair _) ||
+               lastPosition.PositionQuantity == 0)
+        {
+            return;
+        }
+
+        await PlaceStopLossTakeProfitOrdersAsync(
+            currencyPair,
+            lastPosition,
+            targetPrice,
+            shouldReopen);
+    }
+
+    public override async Task PlaceOrder(
+        CurrencyPair currencyPair,
+        TradingUnitType unitType,
+        TradingOperationType operationType,
+        decimal orderQuantity,
+        decimal orderPrice,
+        decimal marketPrice,
+        bool? reduceOnly = null,
+        bool forceMarketOrder = false)
+    {
+        var side = operationType == TradingOperationType.Sell ? OrderSide.Sell : OrderSide.Buy;
+        // Example: a NotionalValue of 10 with a MinPrice of 0.1 gives a contractSize of 100. A
+        // quote amount of 500 then becomes 5, and with a MinOrderQuantity of 0.001 that becomes a
+        // quantity of 5000. Any other unit type gives 0.
+        var contractSize = currencyPair.NotionalValue / currencyPair.MinPrice;
+        var quantity = (unitType == TradingUnitType.QuoteAsset ? orderQuantity / contractSize :
+                    unitType == TradingUnitType.BaseAsset ? orderQuantity : 0) /
+                   currencyPair.MinOrderQuantity;
+
+        // A limit price within 0.01% of the market price is sent as a market order. For example,
+        // 100.005 against 100 is 0.005%. A marketPrice of zero throws DivideByZeroException unless
+        // forceMarketOrder is set.
+        if (forceMarketOrder || Math.Abs(orderPrice - marketPrice) / marketPrice * 100 < 0.01m)
+            await PlaceMarketOrderAsync(currencyPair, quantity, side, reduceOnly);
+        else
+            await PlaceLimitOrderAsync(currencyPair, quantity, orderPrice, side, reduceOnly);
+    }
+
+    private async Task PlaceMarketOrderAsync(
+        CurrencyPair currencyPair,
+        decimal quantity,
+        OrderSide side,
+        bool? reduceOnly = null)
+    {
+        // Market orders are sent with GoodTillCanceled as the time in force. Limit orders below
+        // pass no time in force.
+        _ = await restClient.UsdFuturesApi.Trading
+            .PlaceOrderAsync(currencyPair.ToString(), side, FuturesOrderType.Market, quantity,
+            timeInForce: TimeInForce.GoodTillCanceled,
+            reduceOnly: reduceOnly);
+    }
+
+    private async Task PlaceLimitOrderAsync(
+        CurrencyPair currencyPair,
+        decimal quantity,
+        decimal price,
+        OrderSide side,
+        bool? reduceOnly = null)
+    {
+        _ = await restClient.UsdFuturesApi.Trading.PlaceOrderAsync(
+            currencyPair.ToString(), side, FuturesOrderType.Limit, quantity, price: price, reduceOnly: reduceOnly);
+    }
+
+    public override async Task PlaceStopOrder(
+        CurrencyPair currencyPair,
+        TradingUnitType unitType,
+        TradingOperationType operationType,
+        decimal orderQuantity,
+        decimal stopPrice,
+        decimal marketPrice,
+        bool isLimit,
+        decimal percentRange)
+    {
+        await PlaceRangedStopOrderAsync(
+            currencyPair,
+            unitType,
+            operationType,
+            orderQuantity,
+            stopPrice,
+            marketPrice,
+            percentRange);
+    }
+
+    public override async Task PlaceTrailingStopOrder(
+        CurrencyPair currencyPair,
+        decimal callbackRatePercent,
+        decimal bestBidPrice,
+        decimal bestAskPrice,
+        decimal? activationPrice = null)
+    {
+        await base.PlaceTrailingStopOrder(currencyPair, callbackRatePercent, bestBidPrice, bestAskPrice, activationPrice);
+    }
+}

@@ -1,0 +1,539 @@
+using System.ComponentModel;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using ModelContextProtocol.Server;
+using JalbeDex.ApplicationCore.Primitives;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Interfaces;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Drawings;
+using JalbeDex.DataAccessLayer.Services.AutoLevels;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
+using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Dto;
+using JalbeDex.ApplicationCore.Primitives.Models.OpenInterest;
+
+// ReSharper disable once CheckNamespace
+namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools;
+
+/// <summary>
+/// Read-only MCP tools over exchange market data: open interest, auto-levels,
+/// live quote snapshots and instrument metadata.
+/// </summary>
+public sealed partial class JalbeDexMcpToolHandlers
+{
+    /// <summary>
+    /// Snake-case names and the omission of null properties define the wire shape every tool
+    /// returns. Changing these options renames or adds keys for all callers.
+    /// </summary>
+    private static readonly JsonSerializerOptions Json = new()
+    {
+        PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
+        WriteIndented        = false,
+        DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+    };
+
+    private static string EncodeError(string message) =>
+        JsonSerializer.Serialize(new McpErrorPayload { Error = message }, Json);
+
+    private static bool TryParseExchange(string? s, out CommonExchangeType exchange)
+    {
+        exchange = default;
+        if (string.IsNullOrWhiteSpace(s)) return false;
+        // Spaces are stripped before parsing, so a value written with spaces can match a
+        // single-word enum member. Case is ignored.
+        var normalized = s.Replace(" ", "", StringComparison.OrdinalIgnoreCase);
+        // IsDefined rejects numeric strings that Enum.TryParse would accept, such as "99". Only
+        // named members pass.
+        return Enum.TryParse(normalized, ignoreCase: true, out exchange)
+            && Enum.IsDefined(exchange);
+    }
+
+    private static bool TryParseMarket(string? s, out MarketType market)
+    {
+        market = default;
+        if (string.IsNullOrWhiteSpace(s)) return false;
+        // This also rejects numeric strings that are not a defined MarketType value.
+        return Enum.TryParse(s, ignoreCase: true, out market) && Enum.IsDefined(market);
+    }
+
+    /// <summary>
+    /// A price counts as a snapshot when no live price subscription exists for the pair, or when
+    /// the pair's market price is still zero. A zero price means no tick has arrived yet, even if a
+    /// subscription exists.
+    /// </summary>
+    private bool IsSnapshotPrice(CurrencyPair pair) =>
+        !ajv.HasActivePriceSubscription(pair) || pair.MarketPrice == 0m;
+
+    /// <summary>
+    /// A pair counts as live only when its screener metrics are updating and at least one of candle
+    /// price, 24h volume or 24h trades is positive. An updating feed that reports only zeros still
+    /// counts as not live.
+    /// </summary>
+    private static bool HasLiveService(CurrencyPair pair)
+    {
+        var m = pair.ScreenerMetrics;
+        if (m is null || !m.IsUpdating) return false;
+        return m.LatestCandlePrice > 0m || m.Volume24h > 0m || m.Trades24h > 0m;
+    }
+
+    private QuoteSnapshotDto ProjectSnapshot(CurrencyPair pair)
+    {
+        var funding = pair.MarketType == MarketType.Futures
+            ? ajt.GetFunding(pair)
+            : null;
+
+        var dto = new QuoteSnapshotDto
+        {
+            SnapshotKind  = SnapshotKind.Snapshot,
+            DisplaySymbol = pair.DisplaySymbol,
+            Symbol        = pair.Symbol,
+            BaseAsset     = pair.BaseAsset.ToUpperInvariant(),
+            QuoteAsset    = pair.QuoteAsset.ToUpperInvariant(),
+            Exchange      = pair.ExchangeType.ToString(),
+            MarketType    = pair.MarketType.ToString(),
+
+            MarketPrice   = ScreenerMetricsUtils.GetMarketPrice(pair),
+            Volume24H     = ScreenerMetricsUtils.GetVolume24h(pair),
+            Change24H     = ScreenerMetricsUtils.GetChangePercent24h(pair),
+
+            FuturesMarkPrice  = pair.FuturesMarkPrice,
+            FuturesIndexPrice = pair.FuturesIndexPrice,
+        };
+
+        dto.ScreenerUpdating        = pair.ScreenerMetrics?.IsUpdating ?? false;
+        dto.Change1HPercent         = ScreenerMetricsUtils.GetChangePercent1h(pair);
+        dto.Change4HPercent         = ScreenerMetricsUtils.GetChangePercent4h(pair);
+        dto.NatrPercent             = ScreenerMetricsUtils.GetNatr(pair);
+        dto.BtcCorrelation          = ScreenerMetricsUtils.GetBtcCorrelation(pair);
+        dto.RelativeVolumePercent   = ScreenerMetricsUtils.GetRelativeVolume(pair);
+        dto.LatestCandleVolume      = ScreenerMetricsUtils.GetLatestCandleVolume(pair);
+        dto.AverageVolume           = ScreenerMetricsUtils.GetAverageVolume(pair);
+        dto.VolatilityPercent        = ScreenerMetricsUtils.GetVolatility(pair);
+        dto.VolatilityExpandPercent  = ScreenerMetricsUtils.GetVolatilityExpand(pair);
+        dto.ImpulsePercent           = ScreenerMetricsUtils.GetImpulsePercent(pair);
+        dto.Trades5m                 = ScreenerMetricsUtils.GetTrades5m(pair);
+        dto.Trades1h                 = ScreenerMetricsUtils.GetTrades1h(pair);
+        dto.Trades4h                 = ScreenerMetricsUtils.GetTrades4h(pair);
+        dto.Trades24h                = ScreenerMetricsUtils.GetTrades24h(pair);
+        dto.VolumeExpand             = ScreenerMetricsUtils.GetVolumeExpand(pair);
+
+        // The exchange rate is a fraction, so it is scaled to percent. For example, 0.0001 becomes
+        // 0.01. Non-futures pairs never fetch funding, so all four funding fields stay null and
+        // are left out of the JSON.
+        dto.FundingRatePercent  = funding is not null ? funding.Rate * 100m : (decimal?)null;
+        dto.FundingNextTimeUtc  = funding?.NextFundingTimeUtc;
+        dto.FundingMarkPrice    = funding?.MarkPrice;
+        dto.FundingIndexPrice   = funding?.IndexPrice;
+
+        return dto;
+    }
+
+    private async Task<List<QuoteSnapshotDto>> TakeLiveSnapshotsAsync(
+        IReadOnlyList<CurrencyPair> pairs, TimeSpan maxWait, CancellationToken ct)
+    {
+        // Capacity matches the input count, which is the upper bound on returned snapshots.
+        var workset = new List<QuoteSnapshotDto>(capacity: pairs.Count);
+        if (pairs.Count == 0) return workset;
+
+        // Each pair is kept together with its input position before pairs without a live service
+        // are dropped. Results come back from Task.WhenAll in the order of the pairs that were
+        // kept.
+        var indexed = pairs
+            .Select((p, i) => new { Pair = p, Index = i })
+            .Where(x => HasLiveService(x.Pair))
+            .ToList();
+        if (indexed.Count == 0) return workset;
+
+        // Each live pair gets its own wait, and all waits run at the same time. The whole call
+        // therefore lasts about maxWait at most, not maxWait multiplied by the number of pairs.
+        var tasks = indexed.Select(x => TakeOneLiveSnapshotAsync(
+            x.Pair, new ExchangeAndMarketTypeKey(x.Pair.ExchangeType, x.Pair.MarketType), maxWait, ct));
+
+        var quotes = await Task.WhenAll(tasks);
+        for (int i = 0; i < quotes.Length; i++)
+        {
+            // Pairs that timed out or got no payload return null and are left out. The result can
+            // hold fewer entries than the input, or none at all.
+            if (quotes[i] is not null) workset.Add(quotes[i]!);
+        }
+        return workset;
+    }
+
+    private async Task<QuoteSnapshotDto?> TakeOneLiveSnapshotAsync(
+        CurrencyPair pair, ExchangeAndMarketTypeKey key, TimeSpan maxWait, CancellationToken ct)
+    {
+        var bag = pair.UpdateData;
+        // The linked source ends the wait when either the caller cancels or maxWait passes. Either
+        // case raises OperationCanceledException, which is returned as null instead of failing the
+        // whole batch.
+        using var cts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+        cts.CancelAfter(maxWait);
+
+        try
+        {
+            // Waits for the next price update on the pair's own exchange and market. The snapshot
+            // is then built from the pair's current state, not from the payload value.
+            var payload = await bag.WaitForNextAsync<decimal>(
+                ServiceAction.Price, key.Exchange, key.MarketType, cts.Token);
+            if (payload is null) return null;
+            // The screener and funding fields are read after the price arrives, so they reflect
+            // the state at that moment.
+            return ProjectSnapshot(pair);
+        }
+        catch (OperationCanceledException) { return null; }
+    }
+
+    // ── Tools ─────────────────────────────────────────────────────────────
+
+    /// <summary>
+    /// Open interest history + latest sample for a futures perpetual,
+    /// resampled into timeframe buckets. Read-only.
+    /// </summary>
+    [McpServerTool(Name = "get_open_interest")]
+    [Description("Open interest history + latest sample for a futures perpetual. "
+               + "Supported exchanges: Binance, Bybit, OKX, Bitget, BingX (futures only). "
+               + "Intervals: 1m, 5m, 15m, 30m, 1h, 2h, 4h, 6h, 12h, 1d. "
+               + "History is exchange-bounded (Binance returns ~30d for 5m+). "
+               + "Use to ask 'is OI rising while price drops on BTCUSDT 1h?' or "
+               + "'show last 100 OI bars for SOLUSDT 15m'.")]
+    public async Task<string> GetOpenInterest(
+        [Description("Exchange (futures only): Binance, Bybit, OKX, Bitget, BingX")]
+            string exchange,
+        [Description("Symbol, e.g. BTCUSDT")] string symbol,
+        [Description("Interval: 1m, 5m, 15m, 30m, 1h, 2h, 4h, 6h, 12h, 1d")]
+            string interval,
+        [Description("Max history bars to return (default 100, max 1000). Latest bars first if sort_desc=true.")]
+            int limit = 100,
+        [Description("Return latest bars first (default true). Set false for ascending chronological order.")]
+            bool sortDesc = true,
+        CancellationToken cancellationToken = default)
+    {
+        if (!TryParseExchange(exchange, out var parsedExchange))
+            return EncodeError($"Invalid exchange '{exchange}'.");
+        if (_openInterestService is null)
+            return EncodeError("Open interest service is not available.");
+
+        // A null symbol becomes an empty string, and the open interest service decides how to
+        // handle it.
+        var jalbeDexSymbol = symbol?.Trim() ?? string.Empty;
+
+        try
+        {
+            var response = await _openInterestService.GetOpenInterest(
+                exchange:     parsedExchange,
+                marketType:   MarketType.Futures,
+                tradingPair:  jalbeDexSymbol,
+                interval:     interval,
+                limit:        limit,
+                sortDirection: sortDesc ? SortDirection.Desc : SortDirection.Asc,
+                ct:           cancellationToken);
+
+            // A missing latest sample or an empty history is reported as a no-data error, not as
+            // an empty array.
+            if (response?.LatestSample is null || response.HistoryTimeframe.Count == 0)
+                return EncodeError(NoOiDataError);
+
+            // Keeps only buckets of the requested interval, takes the newest
+            // ChartOpenInterestService.MaxLimit of them, then reverses them so the array runs
+            // oldest to newest. For example, 1500 matching buckets become the latest MaxLimit in
+            // ascending time order.
+            var historyBucket = response.HistoryTimeframe
+                .Where(p => p.Timeframe == interval)
+                .OrderByDescending(p => p.BucketTimestampUtc)
+                .Take(ChartOpenInterestService.MaxLimit)
+                .Reverse()
+                .ToList();
+
+            return JsonSerializer.Serialize(new
+            {
+                exchange      = parsedExchange.ToString(),
+                symbol        = jalbeDexSymbol,
+                market_type   = MarketType.Futures.ToString(),
+                interval,
+                latest_sample = ToWireFormat(response.LatestSample),
+                history       = historyBucket.Select(ToWireFormat).ToArray(),
+            }, Json);
+        }
+        catch (Exception ex)
+        {
+            // Any failure from the service becomes a JSON error payload, so the tool never throws
+            // to the MCP caller.
+            return EncodeError(ex.Message);
+        }
+    }
+
+    /// <summary>
+    /// Project a native <see cref="OpenInterestPoint"/> to the MCP wire format: keeps
+    /// <c>open_interest</c>, <c>open_interest_value</c> and <c>circulating_supply</c> verbatim
+    /// and marks both timestamps as UTC.
+    /// </summary>
+    private static OpenInterestPointDto ToWireFormat(OpenInterestPoint p)
+    {
+        return new OpenInterestPointDto
+        {
+            BucketTimeUtc         = DateTime.SpecifyKind(p.BucketTimestampUtc, DateTimeKind.Utc),
+            SampleTimeUtc         = DateTime.SpecifyKind(p.TimestampUtc, DateTimeKind.Utc),
+            OpenInterest          = p.OpenInterest,
+            OpenInterestValue     = p.OpenInterestValue,
+            CirculatingSupply     = p.CirculatingSupply
+        };
+    }
+
+    /// <summary>
+    /// Auto-levels snapshot for a pair — same data the chart's <c>AutoLevelsIndicator</c> renders.
+    /// Default behaviour: return the cache (errors if a chart for this pair isn't open). When the
+    /// cache is empty AND an <c>interval</c> is provided, fall back to a headless compute over
+    /// fresh klines from the exchange.
+    /// </summary>
+    [McpServerTool(Name = "get_auto_levels")]
+    [Description("Auto-levels for a pair: same automatic horizontal support/resistance lines as the chart's "
+               + "AutoLevels indicator. Default behaviour: prefer cache (AutoLevelsService — populated by chart sources "
+               + "WHILE a chart for this pair is open). If cache is empty and `interval` is provided, falls back to a headless compute over fresh klines "
+               + "(Wilder ATR + swing pivots, identical algorithm as the chart). Returns `source`=cache | computed_from_klines "
+               + "so the caller can tell which path was used. Side filter: buy = support, sell = resistance, both = all.")]
+    public async Task<string> GetAutoLevels(
+        [Description("Exchange")]                  string exchange,
+        [Description("spot or futures")]            string market,
+        [Description("Symbol")]                    string symbol,
+        [Description("Side filter: buy (support), sell (resistance), both (default)")] string side = "both",
+        [Description("Cache-only: keep only triggered levels (default false). Ignored when source=computed_from_klines.")] bool onlyTriggered = false,
+        [Description("Optional: min price level filter")] decimal? minPrice = null,
+        [Description("Optional: max price level filter")] decimal? maxPrice = null,
+        [Description("Max levels returned (default 200, max 1000)")] int maxLevels = 200,
+        [Description("Optional kline interval (e.g. 15m, 1h, 4h) used when cache is empty to compute levels on the fly. Set to enable the headless fallback.")]   string? interval = null,
+        [Description("Number of klines used for the headless compute (default 1000, clamped 200–1000). Bigger window = older levels considered.")] int klinesLimit = 1000,
+        [Description("Headless compute: minimum pivot touches required (default 2, min 1). Higher = stricter / fewer levels.")] int minTouches = 2,
+        [Description("Force headless compute even when cache has rows (default false).")] bool forceCompute = false,
+        CancellationToken cancellationToken = default)
+    {
+        if (!TryParseExchange(exchange, out var pExchange))           return EncodeError($"Exchange '{exchange}' invalid.");
+        if (!TryParseMarket(market,    out var pMarket))             return EncodeError($"Market '{market}' invalid.");
+        if (string.IsNullOrWhiteSpace(symbol))                            return EncodeError("Symbol required.");
+
+        // Clamps to 1..1000, so 0 or a negative value returns one level and 5000 returns 1000.
+        var klimit = Math.Clamp(maxLevels, 1, 1000);
+
+        // The placeholder base and quote assets only make a lookup key. Lookups go through
+        // exchange, market and DisplaySymbol, derived from the trimmed symbol.
+        var pair = new CurrencyPair(
+            baseAsset:    "MCP",
+            quoteAsset:   "MCP",
+            isLinked:     false,
+            exchangeType: pExchange,
+            marketType:   pMarket,
+            symbol:       symbol.Trim());
+
+        // ── Cache path ────────────────────────────────────────────────────
+        // Try the live chart-populated cache first unless the caller forced a
+        // headless compute. A non-empty cache is filtered, serialized and
+        // returned, skipping the rest of the tool body.
+        if (!forceCompute && _autoLevelsService is not null)
+        {
+            const string Snap_Support = "buy";
+            const string Snap_Resist  = "sell";
+            const string Snap_Both    = "both";
+            // Side matching ignores case, and any unknown value, including null, is treated as
+            // "both". For example, "SELL" becomes "sell" and "long" becomes "both".
+            var normalizedSide = string.Equals(side, Snap_Both, StringComparison.OrdinalIgnoreCase) ? Snap_Both
+                              : string.Equals(side, Snap_Resist, StringComparison.OrdinalIgnoreCase) ? Snap_Resist
+                              : string.Equals(side, Snap_Support, StringComparison.OrdinalIgnoreCase) ? Snap_Support
+                              : Snap_Both;
+
+            _autoLevelsService.TryGetCached(
+                exchange:   pExchange,
+                marketType: pMarket,
+                symbol:     pair.DisplaySymbol,
+                side:       normalizedSide,
+                out var cachedLevels);
+
+            // A null or empty cache result is not an error here. Execution falls through to the
+            // headless compute, which needs `interval`.
+            if (cachedLevels is not null && cachedLevels.Count > 0)
+            {
+                return JsonSerializer.Serialize(
+                    BuildCachedLevelsSnapshot(pair, pExchange, pMarket, cachedLevels, normalizedSide,
+                        onlyTriggered, minPrice, maxPrice, klimit), Json);
+            }
+        }
+
+        // ── Headless compute path ─────────────────────────────────────────
+        if (ajt is null || ajv is null || _chartCandles is null)
+            return EncodeError("Auto-levels headless path is not available in the host (missing dependencies).");
+
+        // Without an interval there is nothing to fetch klines for, so an empty or bypassed cache
+        // ends here with an error.
+        if (string.IsNullOrWhiteSpace(interval))
+            return EncodeError("auto-levels cache is empty for this pair/side; pass `interval` (e.g. 15m, 1h, 4h) to enable the headless fallback.");
+
+        var computedLevels = await _analysisService.ComputeAutoLevelsAsync(
+            currencyPair: pair,
+            interval:     interval.Trim(),
+            klinesLimit:  klinesLimit,
+            minTouches:   minTouches,
+            ct:           cancellationToken);
+
+        // Zero computed levels is reported as an error. The cache path, by contrast, returns an
+        // empty snapshot when filters remove everything.
+        if (computedLevels.Count == 0)
+            return EncodeError($"auto-levels headless compute produced 0 levels for {pair.DisplaySymbol} on {pExchange}/{pMarket}/{interval} (klines_limit={klinesLimit}, min_touches={minTouches}).");
+
+        return JsonSerializer.Serialize(
+            BuildComputedLevelsSnapshot(pair, pExchange, pMarket, computedLevels, side,
+                minPrice, maxPrice, klimit, interval, computedLevels.Count), Json);
+    }
+
+    private static AutoLevelsSnapshotDto BuildCachedLevelsSnapshot(
+        CurrencyPair pair, CommonExchangeType exchange, MarketType market,
+        IReadOnlyList<GenericLevel> levels, string side, bool onlyTriggered,
+        decimal? minPrice, decimal? maxPrice, int maxLevels)
+    {
+        IEnumerable<GenericLevel> filtered = levels;
+        // Filters compare the level's side name to "buy" or "sell" while ignoring case. Any other
+        // side value applies no side filter.
+        if (side == "buy")
+            filtered = filtered.Where(l => string.Equals(l.Side.ToString(), "buy", StringComparison.OrdinalIgnoreCase));
+        else if (side == "sell")
+            filtered = filtered.Where(l => string.Equals(l.Side.ToString(), "sell", StringComparison.OrdinalIgnoreCase));
+
+        if (onlyTriggered)
+            filtered = filtered.Where(l => l.IsTriggered);
+
+        // Both price bounds are inclusive. If min is greater than max, the result is empty rather
+        // than an error.
+        if (minPrice.HasValue)
+        {
+            var min = minPrice.GetValueOrDefault();
+            filtered = filtered.Where(l => l.PriceLevel >= min);
+        }
+
+        if (maxPrice.HasValue)
+        {
+            var max = maxPrice.GetValueOrDefault();
+            filtered = filtered.Where(l => l.PriceLevel <= max);
+        }
+
+        // Levels are sorted by ascending price before the cap. Trimming therefore drops the
+        // highest prices first.
+        var cachedView = filtered
+            .OrderBy(l => l.PriceLevel)
+            .Take(maxLevels)
+            .Select(l => new AutoLevelDto
+            {
+                Price     = l.PriceLevel,
+                Side      = l.Side.ToString().ToLowerInvariant(),
+                AzThreshold = l.AzThreshold,
+                DzThreshold = l.DzThreshold,
+                Route       = l.Route.ToString(),
+                Color       = l.Color
+            })
+            .ToList();
+
+        return new AutoLevelsSnapshotDto
+        {
+            Exchange        = exchange.ToString(),
+            MarketType      = market.ToString(),
+            Symbol          = pair.DisplaySymbol,
+            Empty           = cachedView.Count == 0,
+            Source          = AutoLevelsSnapshotDto.SourceCache,
+            Side            = side,
+            ReturnedCount   = cachedView.Count,
+            Levels          = cachedView,
+        };
+    }
+
+    private static AutoLevelsSnapshotDto BuildComputedLevelsSnapshot(
+        CurrencyPair pair, CommonExchangeType exchange, MarketType market,
+        IReadOnlyList<AutoLevelDescriptor> levels, string side,
+        decimal? minPrice, decimal? maxPrice, int maxLevels, string interval, int klinesCount)
+    {
+        IEnumerable<AutoLevelDescriptor> filtered = levels;
+        if (side == "buy")
+            filtered = filtered.Where(l => string.Equals(l.Side.ToString(), "buy", StringComparison.OrdinalIgnoreCase));
+        else if (side == "sell")
+            filtered = filtered.Where(l => string.Equals(l.Side.ToString(), "sell", StringComparison.OrdinalIgnoreCase));
+
+        if (minPrice.HasValue)
+        {
+            var min = minPrice.GetValueOrDefault();
+            filtered = filtered.Where(l => l.PriceLevel >= min);
+        }
+
+        if (maxPrice.HasValue)
+        {
+            var max = maxPrice.GetValueOrDefault();
+            filtered = filtered.Where(l => l.PriceLevel <= max);
+        }
+
+        var computedView = filtered
+            .OrderBy(l => l.PriceLevel)
+            .Take(maxLevels)
+            .Select(l => new AutoLevelDto
+            {
+                Price     = l.PriceLevel,
+                Side      = l.Side.ToString().ToLowerInvariant(),
+                AzThreshold = l.AzThreshold,
+                DzThreshold = l.DzThreshold,
+                Route       = l.Route.ToString(),
+                Color       = l.Color,
+            })
+            .ToList();
+
+        return new AutoLevelsSnapshotDto
+        {
+            Exchange        = exchange.ToString(),
+            MarketType      = market.ToString(),
+            Symbol          = pair.DisplaySymbol,
+            Empty           = computedView.Count == 0,
+            Source          = AutoLevelsSnapshotDto.SourceComputed,
+            Interval        = interval,
+            KlinesCount     = klinesCount,
+            Side            = side,
+            ReturnedCount   = computedView.Count,
+            Levels          = computedView,
+        };
+    }
+
+    private static InstrumentSearchResultDto ProjectInstrument(CurrencyPair p)
+    {
+        var fee = p.Fee;
+        return new InstrumentSearchResultDto
+        {
+            DisplaySymbol          = p.DisplaySymbol,
+            Symbol                 = p.Symbol,
+            BaseAsset              = p.BaseAsset.ToUpperInvariant(),
+            QuoteAsset             = p.QuoteAsset.ToUpperInvariant(),
+            Exchange               = p.ExchangeType.ToString(),
+            MarketType             = p.MarketType.ToString(),
+            Status                 = p.Status.ToString(),
+            IsTrading              = p.IsTrading,
+
+            TickSize               = p.TickSize,
+            PricePrecision         = p.PricePrecision,
+            Leverage               = p.Leverage,
+            MinNotional            = p.MinNotional,
+            MinLot                 = p.MinLotFilter,
+            MaxLot                 = p.MaxLotFilter,
+            MarketMinLot           = p.MarketMinLotFilter,
+            MarketMaxLot           = p.MarketMaxLotFilter,
+
+            LotQuantityPrecision   = p.LotQuantityPrecision,
+            LotQuantityStep        = p.LotQuantityStep,
+            ContractMultiplier     = p.ContractMultiplier,
+
+            FeeAsset               = fee?.FeeAsset,
+            TakerFee               = fee?.TakerFee,
+            MakerFee               = fee?.MakerFee,
+        };
+    }
+
+    private static bool IsAnyMarket(string? market)
+    {
+        // A blank market, or the "both"/"all" keywords, means no market filter.
+        if (string.IsNullOrWhiteSpace(market)) return true;
+        var trimmed = market.Trim();
+        return trimmed.Equals(MarketSideBoth, StringComparison.OrdinalIgnoreCase)
+            || trimmed.Equals(MarketSideAll, StringComparison.OrdinalIgnoreCase);
+    }
+}

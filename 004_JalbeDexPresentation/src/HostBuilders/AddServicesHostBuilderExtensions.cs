@@ -1,0 +1,429 @@
+using JalbeDex.ApplicationCore.Helpers;
+using JalbeDex.ApplicationCore.Primitives.Interfaces;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.OrderBook;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using JalbeDex.ApplicationCore.Services;
+using JalbeDex.ApplicationCore.Services.CryptoServices.Intelligence;
+using JalbeDex.ApplicationCore.Services.CryptoServices.Trading;
+using JalbeDex.ApplicationCore.Services.CryptoServices.Trading.SpotPositions;
+using JalbeDex.ApplicationCore.Services.CryptoServices.Trading.Trailings;
+using JalbeDex.ApplicationCore.Services.CryptoServices.Trading.Trailings.Strategies;
+using JalbeDex.ApplicationCore.Services.Notifications;
+using JalbeDex.ApplicationCore.Services.Paywall;
+using JalbeDex.ApplicationCore.Services.Updater;
+using JalbeDex.ApplicationCore.Services.Wallet;
+using JalbeDex.ApplicationCore.Services.Wallet.BalanceHistory;
+using JalbeDex.ApplicationCore.Services.Wallet.BalanceHistory.Helpers;
+using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.DataAccessLayer.Contexts;
+using JalbeDex.DataAccessLayer.Helpers;
+using JalbeDex.DataAccessLayer.Managers;
+using JalbeDex.DataAccessLayer.Processors;
+using JalbeDex.DataAccessLayer.Services.AIServices;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Exchange;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangePinged;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics.Analyzers;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics.Analyzers.DepthEnvelope;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics.CertainTick;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Apis.Interfaces;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.Trailing;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.TigerX;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Trailings.Controllers;
+using JalbeDex.DataAccessLayer.Services.IntegrationServices;
+using JalbeDex.DataAccessLayer.Services.PaywallServices;
+using JalbeDex.DataAccessLayer.Services.PaywallServices.Background;
+using JalbeDex.DataAccessLayer.Services.PaywallServices.Payment;
+using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
+using JalbeDex.DataAccessLayer.Services.UpdaterServices;
+using JalbeDex.DataAccessLayer.Services.WalletServices.AggregatorServices;
+using JalbeDex.DataAccessLayer.Services.WalletServices.CommonServices;
+using JalbeDex.Presentation.Interfaces.State.Managers;
+using JalbeDex.Presentation.SystemSpecific;
+using JalbeDex.Presentation.ViewModels.Windows;
+using JalbeDex.Presentation.ViewModels.Windows.Messages;
+using JalbeDex.Presentation.ViewModels.Windows.OrderBook;
+using JalbeDex.Presentation.ViewModels.Windows.Settings.Service;
+using JalbeDex.Presentation.ViewModels.Windows.Settings.Service.Tabs;
+using JalbeDex.Presentation.ViewModels.Windows.Trading;
+using JalbeDex.Presentation.ViewModels.Windows.Trading.Spot;
+using JalbeDex.Presentation.WindowManagement.WindowProviders.Factories;
+using JalbeDex.Presentation.WindowManagement.WindowProviders.Factories.Mini;
+using JalbeDex.Presentation.WindowManagement.WindowProviders.Factories.Trading;
+using JalbeDex.Presentation.WindowManagement.WindowProviders.Factories.Trading.Spot;
+using JalbeDex.Presentation.WindowManagement.WindowProviders.FactorySelectors.Extensions;
+using JalbeDex.Presentation.WindowManagement.WindowProviders.Helpers;
+using System.Net.Http;
+using Binance.Net.Clients;
+using Binance.Net.Objects.Options;
+using BingX.Net.Clients;
+using BingX.Net.Objects.Options;
+using Bitget.Net.Clients;
+using Bitget.Net.Objects.Options;
+using BitMart.Net.Clients;
+using BitMart.Net.Objects.Options;
+using BloFin.Net.Clients;
+using BloFin.Net.Objects.Options;
+using Bybit.Net.Clients;
+using Bybit.Net.Objects.Options;
+using Coinbase.Net.Clients;
+using Coinbase.Net.Objects.Options;
+using CryptoCom.Net.Clients;
+using CryptoCom.Net.Objects.Options;
+using CryptoExchange.Net.Interfaces;
+using CryptoExchange.Net.Interfaces.Clients;
+using CryptoExchange.Net.Objects;
+using CryptoExchange.Net.Objects.Options;
+using GateIo.Net.Clients;
+using GateIo.Net.Objects.Options;
+using Grpc.Net.Client;
+using HTX.Net.Clients;
+using HTX.Net.Objects.Options;
+using HyperLiquid.Net.Clients;
+using HyperLiquid.Net.Objects.Options;
+using Kraken.Net.Clients;
+using Kraken.Net.Objects.Options;
+using Kucoin.Net.Clients;
+using Kucoin.Net.Objects.Options;
+using Mexc.Net.Clients;
+using Mexc.Net.Objects.Options;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using OKX.Net.Clients;
+using OKX.Net.Objects.Options;
+using Polly;
+using Polly.Timeout;
+using Upbit.Net.Clients;
+using Upbit.Net.Objects.Options;
+using TradingCollection = JalbeDex.ApplicationCore.Utilities.TradingCollection;
+
+namespace JalbeDex.Presentation.HostBuilders;
+
+/// <summary>
+/// Registers the terminal's services, market-data clients, exchange client options and windows on
+/// the host. It only records registrations, and nothing is built until the container resolves it.
+/// </summary>
+public static class AddServicesHostBuilderExtensions
+{
+    /// <summary>
+    /// Returns the same host, so the call can be chained with the other host-builder extensions.
+    /// </summary>
+    public static IHostBuilder AddServices(this IHostBuilder host)
+    {
+        host.ConfigureServices((_, services) =>
+        {
+            // The memory cache and the HTTP client factory go first because later registrations,
+            // such as the generic cache service, are resolved from this container.
+            services.AddMemoryCache();
+            services.AddHttpClient();
+
+            // This is one shared instance, so every websocket client reports its reconnects to the
+            // same detector.
+            services.AddSingleton<WebsocketReconnectStormDetector>();
+
+            // A factory lambda builds this directly with its parameterless constructor, instead of
+            // letting the container pick a constructor.
+            services.AddSingleton<HandlingNotificationManager>(_ => new HandlingNotificationManager());
+            // One shared socket handler serves the gRPC channel, so its connection pool is reused
+            // and not rebuilt per call. Extra HTTP/2 connections let streams go past one
+            // connection's concurrent-stream limit, and idle pooled connections are dropped after
+            // 5 minutes.
+            services.AddSingleton(_ => new SocketsHttpHandler
+            {
+                EnableMultipleHttp2Connections = true,
+                PooledConnectionIdleTimeout = TimeSpan.FromMinutes(5)
+            });
+            // This is an open generic registration, so every closed IMemoryCache<T> resolves to
+            // its own singleton MemoryCacheService<T>.
+            services.AddSingleton(typeof(IMemoryCache<>), typeof(MemoryCacheService<>));
+
+            services.AddSingleton<ExchangeOrderHelper>();
+            services.AddSingleton<OperationConfirmationService>();
+            services.AddSingleton<IntelligenceHubService>();
+            services.AddSingleton<ExchangeTradeTicksServiceFactory>();
+            services.AddSingleton<IMarketDataProvider, OrderBookMarketDataProvider>();
+            services.AddSingleton<PositionsPnlCalculationService>();
+
+            services.AddSingleton<DomainManager>();
+
+            // The channel address is read from DomainManager once, at first resolution. Because
+            // the channel is a singleton, a later domain change does not move it.
+            services.AddSingleton(sp =>
+            {
+                var domainManager = sp.GetRequiredService<DomainManager>();
+                var handler = sp.GetRequiredService<SocketsHttpHandler>();
+                return GrpcChannel.ForAddress(
+                    domainManager.GetCurrentDomain(true),
+                    new GrpcChannelOptions { HttpHandler = handler });
+            });
+
+            // The feed client shares the single channel and its handler, and does not open a
+            // connection of its own.
+            services.AddSingleton(sp =>
+            {
+                var channel = sp.GetRequiredService<GrpcChannel>();
+                return new Lorvinor.Aggtrades.AggTradeFeed.AggTradeFeedClient(channel);
+            });
+
+            // The shared trading state starts with empty order, position and asset collections, an
+            // empty per-pair order map and a cumulative asset. Every consumer of the container
+            // sees this same instance.
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.TradingInformationContainer>(_ => new DataAccessLayer.Services.CryptoServices.Trading.TradingInformationContainer(new TradingCollection<Order>(),
+                new TradingCollection<Position>(),
+                new AssetCollection(),
+                new System.Collections.Concurrent.ConcurrentDictionary<CurrencyPair, EnhancedObservableCollection<Order>>(),
+                new CumulativeAsset()));
+
+            // Keyed and transient, so each resolve with this key opens a new websocket object on
+            // the private endpoint. The key is the positions API type name.
+            services.AddKeyedTransient<TigerXWebsocketApi>(nameof(TigerXPositionsApi), (provider, _) =>
+                new TigerXWebsocketApi(new Uri("wss://x-api.tiger.trade/wss/private"),
+                    provider.GetRequiredService<ILogger<TigerXWebsocketApi>>()));
+            // Same type under a second key, pointing at the algo-order endpoint. The key decides
+            // which URI the caller gets.
+            services.AddKeyedTransient<TigerXWebsocketApi>(nameof(TigerXAlgoOrdersApi), (provider, _) =>
+                new TigerXWebsocketApi(new Uri("wss://x-api.tiger.trade/wss/private-algo"),
+                    provider.GetRequiredService<ILogger<TigerXWebsocketApi>>()));
+
+            services.AddSingleton<SpotPositionsService>();
+
+            services.AddSingleton<TradeSubServiceOperationsHelper>();
+            services.AddSoundManager();
+
+            services.AddSingleton<AccountsService>();
+            services.AddSingleton<WalletAssetsService>();
+            services.AddSingleton<WalletHistoryService>();
+
+            // The registered delegate closes over the root provider. Each order book built through
+            // it gets the current singletons plus the pair and refresh service supplied at call
+            // time.
+            services.AddSingleton<CreateExchangeOrderBookService>(serviceCollection =>
+                new CreateExchangeOrderBookService(
+                    (currencyPair, control) => CreateExchangeOrderBookService(serviceCollection, currencyPair, control)));
+
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.RealizedTradeRecordsService>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.ExternalSellDetectionService>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.ExternalSellCorrelationTracker>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.LiquidationDetectionService>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.ExternalOrderService>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.TradeCapTrackerService>();
+            services.AddSingleton<TradeHistoryExportService>();
+
+            services.AddSingleton<TradeService>();
+
+            services.AddSingleton<BalanceHistoryService>();
+            services.AddSingleton<BalanceHistoryServiceStateManager>();
+            services.AddSingleton<BalancePlotProcessor>();
+            services.AddSingleton<BalanceHistoryStorage>();
+
+            services.AddEdgeTtsService();
+            services.AddDiscordRpc();
+
+            services.AddSingleton<DataAccessLayer.DatabaseMigrations.IMigrationManager, DataAccessLayer.DatabaseMigrations.MigrationManager>();
+
+            services.AddSingleton<WindowProviderManager>();
+            services.AddSingleton<ActiveHedgingService>();
+
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.PositionNotionalTrackingService>();
+            services.AddSingleton<PandLProcessor>();
+            services.AddSingleton<WalletTransferClassificationService>();
+            services.AddSingleton<UDPRemoteControlService>();
+
+            services.AddSingleton<BalancesStorageService>();
+            services.AddSingleton<TelegramServiceStateManager>();
+            services.AddSingleton<BinanceBurnBnbService>();
+
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.ZoomSynchronizationAssistant>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.PriceInformationInterpolationProcessor>();
+            services.AddSingleton<DataAccessLayer.Services.AIServices.PayloadCompressor, DataAccessLayer.Services.AIServices.PayloadCompressor>();
+
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.SubServices.Trailing.TrailingService>();
+
+            services.AddSingleton<TrailingStrategyContext>();
+
+            services.AddSingleton<OrderBookUpdateQueueProcessor>();
+            services.AddSingleton<AggTradeUpdateQueueProcessor>();
+            services.AddSingleton<TradingDataUpdateQueueProcessor>();
+
+            // Analytics analyzers
+            services.AddSingleton<BreakoutScoreRangingTrendAnalyzer>();
+            services.AddSingleton<MaImpulseRangingTrendAnalyzer>();
+            services.AddSingleton<DepthFootprintRangingTrendAnalyzer>();
+            services.AddSingleton<VolatilityGuardAnalyzer>();
+
+            // Analytics
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.AnalyticsCommonEnqueueProcessor>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.AnalyticsService>();
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.SpotAnalyticsService>();
+
+            services.AddSingleton<TigerXApiProvider>();
+
+            services.AddSingleton<LastTradeSizePrefilledHelper>();
+
+            // Registers every window view model before the exchange clients are set up.
+            services.ConfigureAllWindows();
+
+            // Each exchange call first applies the shared defaults in SetOptions and then this
+            // lambda, so values set here override those defaults. For example, the reconnect
+            // interval becomes 2 s instead of 5 s.
+            RestClientExchangeSetEncapsulation.SetOptions<BinanceRestClient, BinanceSocketClient, BinanceOptions>(services, options =>
+            {
+                // Socket clients are transient, so every consumer gets its own socket client and
+                // its own connections.
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Binance.Net.BinanceEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<BybitRestClient, BybitSocketClient, BybitOptions>(services, options =>
+            {
+                // The Spot referral value is applied to the whole Bybit REST client, whatever
+                // market a request targets.
+                options.Rest.Referer = ExchangeReferralHelper.Get(ApplicationCore.Primitives.Enums.Trade.CommonExchangeType.Bybit,
+                    ApplicationCore.Primitives.Enums.Trade.MarketType.Spot);
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Bybit.Net.BybitEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<OKXRestClient, OKXSocketClient, OKXOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = OKX.Net.OKXEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<KucoinRestClient, KucoinSocketClient, KucoinOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Kucoin.Net.KucoinEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<GateIoRestClient, GateIoSocketClient, GateIoOptions>(services, options =>
+            {
+                // Gate takes its referral as a broker id, using the Spot value.
+                options.Rest.BrokerId = ExchangeReferralHelper.Get(ApplicationCore.Primitives.Enums.Trade.CommonExchangeType.Gate,
+                    ApplicationCore.Primitives.Enums.Trade.MarketType.Spot);
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = GateIo.Net.GateIoEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<BitgetRestClient, BitgetSocketClient, BitgetOptions>(services, options =>
+            {
+                // Bitget takes its referral as a channel code, using the Spot value.
+                options.Rest.ChannelCode = ExchangeReferralHelper.Get(ApplicationCore.Primitives.Enums.Trade.CommonExchangeType.Bitget,
+                    ApplicationCore.Primitives.Enums.Trade.MarketType.Spot);
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Bitget.Net.BitgetEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<MexcRestClient, MexcSocketClient, MexcOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Mexc.Net.MexcEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<HTXRestClient, HTXSocketClient, HTXOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = HTX.Net.HTXEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<HyperLiquidRestClient, HyperLiquidSocketClient, HyperLiquidOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = HyperLiquid.Net.HyperLiquidEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<UpbitRestClient, UpbitSocketClient, UpbitOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Upbit.Net.UpbitEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<BingXRestClient, BingXSocketClient, BingXOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = BingX.Net.BingXEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<BitMartRestClient, BitMartSocketClient, BitMartOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = BitMart.Net.BitMartEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<BloFinRestClient, BloFinSocketClient, BloFinOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = BloFin.Net.BloFinEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<CryptoComRestClient, CryptoComSocketClient, CryptoComOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = CryptoCom.Net.CryptoComEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<CoinbaseRestClient, CoinbaseSocketClient, CoinbaseOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Coinbase.Net.CoinbaseEnvironment.Live;
+            });
+            RestClientExchangeSetEncapsulation.SetOptions<KrakenRestClient, KrakenSocketClient, KrakenOptions>(services, options =>
+            {
+                options.SocketClientLifeTime = ServiceLifetime.Transient;
+                options.Socket.ReconnectPolicy = ReconnectPolicy.ExponentialBackoff;
+                options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
+                options.Environment = Kraken.Net.KrakenEnvironment.Live;
+            });
+
+            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.CertainTick.CertainTickProcessAgainRunnerService>();
+
+            // The parameter named services is the service provider. IPaywall is resolved on each
+            // call, and every coordinator uses the caller's gate.
+            services.AddSingleton<CreatePaywallAccessCoordinator>(services =>
+                (paywallAware, gate) => new PaywallAccessCoordinator(
+                    services.GetRequiredService<IPaywall>(),
+                    paywallAware,
+                    gate));
+        });
+
+        return host;
+    }
+
+    /// <summary>
+    /// Builds one order book per call. Its dependencies are resolved from the provider on each
+    /// call, so any that are transient come fresh each time.
+    /// </summary>
+    private static ExchangeOrderBookService CreateExchangeOrderBookService(IServiceProvider services, CurrencyPair currencyPair, IOrderBookRefreshService refreshService)
+        => new ExchangeOrderBookService(
+            currencyPair,
+            refreshService,
+            services.GetRequiredService<TradeService>(),
+            services.GetRequiredService<DataAccessLayer.Services.CryptoServices.Trading.Analytics.AnalyticsService>(),
+            services.GetRequiredService<ExchangeOrderBookServiceInitializationHelper>(),
+            services.GetRequiredService<OrderBookFactory>(),
+            services.GetRequiredService<ExchangeTradeTicksServiceFactory>(),
+            services.GetRequiredService<IFundingService>());
+}

@@ -1,0 +1,13 @@
+using System.Threading;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Paywall;
+using JalbeDex.ApplicationCore.Services.Paywall;
+
+namespace JalbeDex.ApplicationCore.Helpers;
+
+/// <summary>
+/// Builds a coordinator for one paywall-aware object. The caller provides the semaphore that the
+/// coordinator uses as its gate.
+/// </summary>
+public delegate IPaywallAccessCoordinator CreatePaywallAccessCoordinator(
+    IPaywallAware paywallAware,
+    SemaphoreSlim gate);

@@ -1,0 +1,63 @@
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+using JalbeDex.ApplicationCore.Primitives.Enums.Application;
+
+namespace JalbeDex.Presentation.Resources.Converters;
+
+/// <summary>
+/// Converts a <see cref="PairSearchFilterTag"/> value to the corresponding WPF style
+/// used for <see cref="System.Windows.Controls.Button"/> filter tags.
+/// </summary>
+public class PairSearchFilterTagToStyleConverter : IValueConverter
+{
+    /// <summary>
+    /// Both market types share one style and every exchange tag shares another; any other tag falls
+    /// to the no-filter style.
+    /// </summary>
+    public object Convert(object value, Type targetType, object? parameter, CultureInfo culture)
+    {
+        // A value of any other type leaves the target property unchanged rather than clearing its
+        // style.
+        if (value is not PairSearchFilterTag pairSearchFilterTag)
+            return Binding.DoNothing;
+
+        // Each style key must exist in application resources: FindResource throws when a key is
+        // missing, and a resource that is not a Style throws InvalidOperationException. A new
+        // exchange tag needs adding to the exchange list, or it gets the no-filter style.
+        return pairSearchFilterTag switch
+        {
+            PairSearchFilterTag.MarketTypeSpot or PairSearchFilterTag.MarketTypeFutures =>
+                Application.Current.FindResource("MiscFilterTagMarketTypeButton") as Style ?? throw new InvalidOperationException(),
+
+            PairSearchFilterTag.ExchangeBinance or
+                PairSearchFilterTag.ExchangeBybit or
+                PairSearchFilterTag.ExchangeOkx or
+                PairSearchFilterTag.ExchangeKucoin or
+                PairSearchFilterTag.ExchangeGate or
+                PairSearchFilterTag.ExchangeBitGet or
+                PairSearchFilterTag.ExchangeMexc or
+                PairSearchFilterTag.ExchangeHtx or
+                PairSearchFilterTag.ExchangeHyperLiquid or
+                PairSearchFilterTag.ExchangeUpbit or
+                PairSearchFilterTag.ExchangeBingX or
+                PairSearchFilterTag.ExchangeAster or
+                PairSearchFilterTag.ExchangeLighter or
+                PairSearchFilterTag.ExchangeBitmart or
+                PairSearchFilterTag.ExchangeCryptoCom or
+                PairSearchFilterTag.ExchangeCoinbase or
+                PairSearchFilterTag.ExchangeKraken or
+                PairSearchFilterTag.ExchangeBlofin or
+                PairSearchFilterTag.ExchangePhemex =>
+                Application.Current.FindResource("MiscFilterTagExchangeTypeButton") as Style ?? throw new InvalidOperationException(),
+
+            _ => Application.Current.FindResource("MiscNoFilterTagButton") as Style ?? throw new InvalidOperationException()
+        };
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        throw new NotImplementedException();
+    }
+}

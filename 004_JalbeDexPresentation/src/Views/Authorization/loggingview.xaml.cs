@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+
+namespace JalbeDex.Presentation.Views.Authorization;
+
+public partial class LoggingView
+{
+    /// <summary>
+    /// Loading screen; all behaviour lives in the markup.
+    /// </summary>
+    public LoggingView()
+    {
+        InitializeComponent();
+    }
+}
