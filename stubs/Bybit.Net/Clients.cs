@@ -1,7 +1,6 @@
 // Stand-in for Bybit.Net (not served here): the Bybit REST and socket clients. Each V5 API group answers from the stand-in exchange
 // "Bybit" (markets "Spot", "Linear", ... by category) and maps its records onto the Bybit models; socket subscriptions are called
 // back by the stand-in exchange. The unified account is the spot and linear accounts together.
-using System.Collections.Concurrent;
 using Bybit.Net.Clients.V5;
 using Bybit.Net.Enums;
 using Bybit.Net.Interfaces.Clients;
@@ -333,7 +332,7 @@ namespace Bybit.Net.Clients.V5
                 stopType = orderFilter == OrderFilter.TpSlOrder ? StopOrderType.TpslOrder : StopOrderType.Stop;
             }
 
-            var result = BybitMap.Placing(symbol, stopType, last, () => market.PlaceOrder(symbol, BybitMap.Side(side), standInType, quantity, price,
+            var result = BybitMap.Placing(market, symbol, stopType, last, () => market.PlaceOrder(symbol, BybitMap.Side(side), standInType, quantity, price,
                 triggerPrice, BybitMap.TimeInForce(timeInForce), reduceOnly ?? false, clientOrderId: clientOrderId));
             return StandInCall.From(market, "v5/order/create", result, BybitMap.OrderId);
         }
@@ -371,7 +370,7 @@ namespace Bybit.Net.Clients.V5
                 .Where(o => clientOrderId == null || o.ClientOrderId == clientOrderId)
                 .Where(o => baseAsset == null || Same(market.Instrument(o.Symbol)?.BaseAsset, baseAsset))
                 .Where(o => settleAsset == null || Same(market.Instrument(o.Symbol)?.QuoteAsset, settleAsset))
-                .Select(o => BybitMap.Order<BybitOrder>(o))
+                .Select(o => BybitMap.Order<BybitOrder>(market, o))
                 .ToList();
             return StandInCall.Ok(market, "v5/order/realtime", BybitMap.Page(category, orders, limit, cursor));
         }
@@ -447,7 +446,7 @@ namespace Bybit.Net.Clients.V5
                 var standInType = stop
                     ? limit ? StandInOrderType.StopLimit : StandInOrderType.StopMarket
                     : limit ? StandInOrderType.TakeProfitLimit : StandInOrderType.TakeProfitMarket;
-                return BybitMap.Placing(position.Symbol, kind, market.LastPrice(symbol), () => market.PlaceOrder(position.Symbol, closing, standInType,
+                return BybitMap.Placing(market, position.Symbol, kind, market.LastPrice(symbol), () => market.PlaceOrder(position.Symbol, closing, standInType,
                     quantity ?? size, limit ? limitPrice : null, trigger, reduceOnly: true, closePosition: quantity == null));
             }
 
@@ -542,8 +541,8 @@ namespace Bybit.Net.Clients.V5
 
         public Task<CallResult<UpdateSubscription>> SubscribeToOrderUpdatesAsync(Action<DataEvent<BybitOrderUpdate[]>> handler, CancellationToken ct = default)
             => StandInCall.Subscribed(BybitMap.Both(
-                _spot.OnOrder(o => handler(Event(Update(Category.Spot, o), o.Symbol, o.UpdateTime))),
-                _linear.OnOrder(o => handler(Event(Update(Category.Linear, o), o.Symbol, o.UpdateTime)))));
+                _spot.OnOrder(o => handler(Event(Update(_spot, Category.Spot, o), o.Symbol, o.UpdateTime))),
+                _linear.OnOrder(o => handler(Event(Update(_linear, Category.Linear, o), o.Symbol, o.UpdateTime)))));
 
         public Task<CallResult<UpdateSubscription>> SubscribeToPositionUpdatesAsync(Action<DataEvent<BybitPositionUpdate[]>> handler, CancellationToken ct = default)
             => StandInCall.Subscribed(_linear.OnPosition(p => handler(Event(BybitMap.Position<BybitPositionUpdate>(Category.Linear, p), p.Symbol, p.UpdateTime))));
@@ -559,9 +558,9 @@ namespace Bybit.Net.Clients.V5
             return StandInCall.Subscribed(BybitMap.Both(_spot.OnBalance(OnBalance), _linear.OnBalance(OnBalance)));
         }
 
-        private static BybitOrderUpdate Update(Category category, StandInOrder order)
+        private static BybitOrderUpdate Update(StandInMarket market, Category category, StandInOrder order)
         {
-            var update = BybitMap.Order<BybitOrderUpdate>(order);
+            var update = BybitMap.Order<BybitOrderUpdate>(market, order);
             update.Category = category;
             update.ExecutedFee = order.LastFill?.Fee;
             update.FeeAsset = order.LastFill?.FeeAsset;
@@ -574,7 +573,7 @@ namespace Bybit.Net.Clients.V5
     /// <summary>Maps stand-in exchange records onto the Bybit models.</summary>
     internal static class BybitMap
     {
-        private static readonly ConcurrentDictionary<(string Exchange, long Id), (StopOrderType? Kind, decimal? LastPrice)> Placed = new();
+        private sealed record OrderTag(StopOrderType? Kind, decimal? LastPrice);
 
         public static string MarketName(Category category) => category.ToString();
 
@@ -615,36 +614,16 @@ namespace Bybit.Net.Clients.V5
             return new BybitResponse<T> { Category = category, List = page, NextPageCursor = next < items.Count ? next.ToString() : string.Empty };
         }
 
-        [ThreadStatic]
-        private static (string Symbol, StopOrderType? Kind, decimal? LastPrice)? _placing;
-
-        /// <summary>
-        /// Places an order through <paramref name="place"/> and remembers its stop order type and the last price when it was placed
-        /// (the order's own updates, published while it is placed, already carry them).
-        /// </summary>
-        public static CallResult<StandInOrder> Placing(string symbol, StopOrderType? kind, decimal? lastPrice, Func<CallResult<StandInOrder>> place)
-        {
-            _placing = (symbol, kind, lastPrice);
-            try
-            {
-                var result = place();
-                if (result.Data != null)
-                    Placed[("Bybit", result.Data.Id)] = (kind, lastPrice);
-                return result;
-            }
-            finally
-            {
-                _placing = null;
-            }
-        }
+        /// <summary>Places an order, remembering its stop order type and the last price when it was placed.</summary>
+        public static CallResult<StandInOrder> Placing(StandInMarket market, string symbol, StopOrderType? kind, decimal? lastPrice,
+            Func<CallResult<StandInOrder>> place)
+            => StandInOrderTags.Placing(market, symbol, new OrderTag(kind, lastPrice), place);
 
         public static BybitOrderId OrderId(StandInOrder order) => new() { OrderId = order.Id.ToString(), ClientOrderId = order.ClientOrderId };
 
-        public static T Order<T>(StandInOrder order) where T : BybitOrder, new()
+        public static T Order<T>(StandInMarket market, StandInOrder order) where T : BybitOrder, new()
         {
-            var placed = Placed.TryGetValue(("Bybit", order.Id), out var known) ? known
-                : _placing is { } p && string.Equals(p.Symbol, order.Symbol, StringComparison.OrdinalIgnoreCase) ? (p.Kind, p.LastPrice)
-                : default;
+            var placed = StandInOrderTags.Get<OrderTag>(market, order) ?? new OrderTag(null, null);
             var conditional = order.StopPrice != null;
             return new T
             {
