@@ -1,7 +1,7 @@
 // Stand-in for OKX.Net (not served here): the OKX REST and socket clients. The unified API answers from the stand-in exchange
 // "OKX" (markets "Spot", "Swap", "Futures", "Margin" by instrument type; a symbol ending in -SWAP is a swap, one ending in a date a
 // future, any other spot) and maps its records onto the OKX models; socket subscriptions are called back by the stand-in exchange.
-// Derivative quantities are contracts of the instrument's contract size. Conditional (algo) orders are stand-in trigger orders.
+// Derivative quantities are contracts (as in the stand-in exchange). Conditional (algo) orders are stand-in trigger orders.
 using OKX.Net.Clients.UnifiedApi;
 using OKX.Net.Enums;
 using OKX.Net.Interfaces.Clients;
@@ -136,9 +136,8 @@ namespace OKX.Net.Clients.UnifiedApi
             int? limit = null, CancellationToken ct = default)
         {
             var market = OKXMap.MarketOf(_exchange, symbol);
-            var size = OKXMap.ContractSize(market, symbol);
             var list = market.Klines(symbol, TimeSpan.FromSeconds((int)interval), startTime, endTime, limit)
-                .Select(k => OKXMap.Kline(k, size))
+                .Select(k => OKXMap.Kline(k))
                 .ToArray();
             return StandInCall.Ok(market, "api/v5/market/candles", list);
         }
@@ -148,13 +147,12 @@ namespace OKX.Net.Clients.UnifiedApi
             DateTime? fromTime = null, int? limit = null, CancellationToken ct = default)
         {
             var market = OKXMap.MarketOf(_exchange, symbol);
-            var size = OKXMap.ContractSize(market, symbol);
             var trades = market.Trades(symbol, null, paginationType == TradeHistoryPaginationType.Timestamp ? fromTime : null)
                 .Where(t => paginationType != TradeHistoryPaginationType.TradeId || fromTradeId == null || t.Id >= fromTradeId)
                 .ToList();
             if (limit is > 0)
                 trades = trades.TakeLast(limit.Value).ToList();
-            return StandInCall.Ok(market, "api/v5/market/history-trades", trades.Select(t => OKXMap.Trade(t, size)).ToArray());
+            return StandInCall.Ok(market, "api/v5/market/history-trades", trades.Select(t => OKXMap.Trade(t)).ToArray());
         }
 
         /// <summary>The stand-in exchange keeps no funding; the list is empty (an unknown symbol fails).</summary>
@@ -179,7 +177,7 @@ namespace OKX.Net.Clients.UnifiedApi
                 {
                     InstrumentType = instrumentType,
                     Symbol = i.Symbol,
-                    OpenInterest = market.Positions(i.Symbol).Sum(p => Math.Abs(p.Quantity)) / OKXMap.ContractSize(market, i.Symbol),
+                    OpenInterest = market.Positions(i.Symbol).Sum(p => Math.Abs(p.Quantity)),
                     Time = now
                 })
                 .ToArray();
@@ -270,7 +268,7 @@ namespace OKX.Net.Clients.UnifiedApi
                 _ => StandInTimeInForce.GoodTillCanceled
             };
             var result = StandInOrderTags.Placing(market, symbol, new OKXMap.OrderTag(type, null), () => market.PlaceOrder(symbol, OKXMap.Side(side),
-                standInType, quantity * OKXMap.ContractSize(market, symbol), price, null, timeInForce, reduceOnly ?? false,
+                standInType, quantity, price, null, timeInForce, reduceOnly ?? false,
                 positionSide: positionSide is PositionSide.Long or PositionSide.Short ? positionSide.ToString() : null, clientOrderId: clientOrderId));
             return StandInCall.From(market, "api/v5/trade/order", result, o => new OKXOrderPlaceResponse { OrderId = o.Id, ClientOrderId = o.ClientOrderId });
         }
@@ -308,7 +306,7 @@ namespace OKX.Net.Clients.UnifiedApi
             var tag = new OKXMap.OrderTag(limit ? OrderType.Limit : OrderType.Market,
                 new OKXMap.AlgoTag(takeProfit, trigger.Value, limit ? orderPrice : -1, positionSide));
             var result = StandInOrderTags.Placing(market, symbol, tag, () => market.PlaceOrder(symbol, OKXMap.Side(side), standInType,
-                (quantity ?? 0) * OKXMap.ContractSize(market, symbol), limit ? orderPrice : null, trigger, reduceOnly: reduceOnly ?? false,
+                (quantity ?? 0), limit ? orderPrice : null, trigger, reduceOnly: reduceOnly ?? false,
                 closePosition: quantity == null, clientOrderId: clientOrderId));
             return StandInCall.From(market, "api/v5/trade/order-algo", result, o => new OKXAlgoOrderResponse { AlgoId = o.Id.ToString(), ClientAlgoId = o.ClientOrderId });
         }
@@ -384,7 +382,7 @@ namespace OKX.Net.Clients.UnifiedApi
                 OrderId = x.Fill.OrderId,
                 OrderSide = x.Fill.Side == StandInSide.Buy ? OrderSide.Buy : OrderSide.Sell,
                 FillPrice = x.Fill.Price,
-                QuantityFilled = x.Fill.Quantity / OKXMap.ContractSize(x.Market, x.Fill.Symbol),
+                QuantityFilled = x.Fill.Quantity,
                 Fee = -x.Fill.Fee,
                 FeeAsset = x.Fill.FeeAsset,
                 FillTime = x.Fill.Time
@@ -447,17 +445,15 @@ namespace OKX.Net.Clients.UnifiedApi
         public Task<CallResult<UpdateSubscription>> SubscribeToTradeUpdatesAsync(string symbol, Action<DataEvent<OKXTrade>> onData, CancellationToken ct = default)
         {
             var market = OKXMap.MarketOf(_exchange, symbol);
-            var size = OKXMap.ContractSize(market, symbol);
-            return StandInCall.Subscribed(market.OnTrade(symbol, t => onData(new DataEvent<OKXTrade>(OKXMap.Trade(t, size), t.Symbol, SocketUpdateType.Update, t.Time))));
+            return StandInCall.Subscribed(market.OnTrade(symbol, t => onData(new DataEvent<OKXTrade>(OKXMap.Trade(t), t.Symbol, SocketUpdateType.Update, t.Time))));
         }
 
         public Task<CallResult<UpdateSubscription>> SubscribeToKlineUpdatesAsync(string symbol, KlineInterval interval, Action<DataEvent<OKXKline>> onMessage,
             CancellationToken ct = default)
         {
             var market = OKXMap.MarketOf(_exchange, symbol);
-            var size = OKXMap.ContractSize(market, symbol);
             return StandInCall.Subscribed(market.OnKline(symbol, TimeSpan.FromSeconds((int)interval),
-                k => onMessage(new DataEvent<OKXKline>(OKXMap.Kline(k, size), symbol, SocketUpdateType.Update, DateTime.UtcNow))));
+                k => onMessage(new DataEvent<OKXKline>(OKXMap.Kline(k), symbol, SocketUpdateType.Update, DateTime.UtcNow))));
         }
 
         /// <summary>Instrument changes: the stand-in exchange has no such stream, so the subscription stands but is never called.</summary>
@@ -573,8 +569,6 @@ namespace OKX.Net.Clients.UnifiedApi
         public static StandInMarket[] AccountMarkets(StandInExchange exchange)
             => [exchange.Market("Spot"), exchange.Market("Swap"), exchange.Market("Futures")];
 
-        public static decimal ContractSize(StandInMarket market, string symbol)
-            => market.IsDerivatives && market.Instrument(symbol) is { ContractSize: > 0 } i ? i.ContractSize : 1m;
 
         public static bool Same(string? a, string? b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
@@ -607,7 +601,6 @@ namespace OKX.Net.Clients.UnifiedApi
 
         public static OKXTicker Ticker(StandInMarket market, StandInTicker t)
         {
-            var size = ContractSize(market, t.Symbol);
             return new OKXTicker
             {
                 InstrumentType = InstrumentTypeOf(market),
@@ -618,37 +611,36 @@ namespace OKX.Net.Clients.UnifiedApi
                 LowPrice = t.LowPrice,
                 BestBidPrice = t.BestBid?.Price,
                 BestAskPrice = t.BestAsk?.Price,
-                Volume = t.Volume / size,
+                Volume = t.Volume,
                 QuoteVolume = t.QuoteVolume,
                 Time = t.Time
             };
         }
 
-        public static OKXKline Kline(StandInKline k, decimal contractSize) => new()
+        public static OKXKline Kline(StandInKline k) => new()
         {
             Time = k.OpenTime,
             OpenPrice = k.OpenPrice,
             HighPrice = k.HighPrice,
             LowPrice = k.LowPrice,
             ClosePrice = k.ClosePrice,
-            Volume = k.Volume / contractSize,
+            Volume = k.Volume,
             VolumeCurrencyQuote = k.QuoteVolume,
             Confirm = k.Final
         };
 
-        public static OKXTrade Trade(StandInTrade t, decimal contractSize) => new()
+        public static OKXTrade Trade(StandInTrade t) => new()
         {
             Symbol = t.Symbol,
             TradeId = t.Id,
             Price = t.Price,
-            Quantity = t.Quantity / contractSize,
+            Quantity = t.Quantity,
             Side = t.TakerSide == StandInSide.Buy ? OrderSide.Buy : OrderSide.Sell,
             Time = t.Time
         };
 
         public static T Order<T>(StandInMarket market, StandInOrder o) where T : OKXOrder, new()
         {
-            var size = ContractSize(market, o.Symbol);
             var tag = StandInOrderTags.Get<OrderTag>(market, o);
             return new T
             {
@@ -667,8 +659,8 @@ namespace OKX.Net.Clients.UnifiedApi
                     _ => OrderStatus.Canceled
                 },
                 Price = o.Price,
-                Quantity = o.Quantity / size,
-                QuantityFilled = o.QuantityFilled / size,
+                Quantity = o.Quantity,
+                QuantityFilled = o.QuantityFilled,
                 AveragePrice = o.QuantityFilled > 0 ? o.AveragePrice : null,
                 ReduceOnly = o.ReduceOnly,
                 CreateTime = o.CreateTime,
@@ -697,7 +689,7 @@ namespace OKX.Net.Clients.UnifiedApi
                 },
                 OrderSide = o.Side == StandInSide.Buy ? OrderSide.Buy : OrderSide.Sell,
                 PositionSide = algo?.PositionSide,
-                Quantity = o.Quantity / ContractSize(market, o.Symbol),
+                Quantity = o.Quantity,
                 ReduceOnly = o.ReduceOnly,
                 TakeProfitTriggerPrice = takeProfit ? o.StopPrice : null,
                 TakeProfitOrderPrice = takeProfit ? algo?.OrderPrice ?? o.Price : null,
@@ -718,7 +710,7 @@ namespace OKX.Net.Clients.UnifiedApi
                 _ => PositionSide.Net
             },
             MarginMode = MarginMode.Cross,
-            PositionsQuantity = p.Quantity / ContractSize(market, p.Symbol),
+            PositionsQuantity = p.Quantity,
             AveragePrice = p.EntryPrice,
             MarkPrice = p.MarkPrice,
             UnrealizedPnl = p.UnrealizedPnl,
