@@ -227,11 +227,13 @@ namespace Mexc.Net.Clients
             UpdateTime = p.UpdateTime
         };
 
-        /// <summary>The TP/SL order as its legs stand now.</summary>
-        public static MexcTpSlOrder TpSlOrder(StandInMarket market, TpSl tpSl)
+        /// <summary>The TP/SL order as its legs stand now (with <paramref name="current"/>, a leg that may still be being placed).</summary>
+        public static MexcTpSlOrder TpSlOrder(StandInMarket market, TpSl tpSl, StandInOrder? current = null)
         {
             var legs = new[] { tpSl.TakeProfitOrderId, tpSl.StopLossOrderId }.OfType<long>()
                 .Select(id => market.Order(tpSl.Symbol, id)).OfType<StandInOrder>().ToList();
+            if (current != null && legs.All(l => l.Id != current.Id))
+                legs.Add(current);
             var statuses = legs.Select(TriggerStatus).ToList();
             var status = statuses.Contains(TpSlStatus.Executed) ? TpSlStatus.Executed
                 : statuses.Contains(TpSlStatus.Untriggered) ? TpSlStatus.Untriggered
@@ -247,7 +249,7 @@ namespace Mexc.Net.Clients
                 StopLossPrice = tpSl.StopLossPrice,
                 Quantity = tpSl.Quantity,
                 Status = status,
-                IsFinished = legs.All(l => !l.IsOpen)
+                IsFinished = legs.Count > 0 && legs.All(l => !l.IsOpen)
             };
         }
 
@@ -895,7 +897,24 @@ namespace Mexc.Net.Clients.FuturesApi
                 else
                     tpSl.StopLossOrderId = result.Data.Id;
             }
+            CancelSiblingOnFill(tpSl);
             return null;
+        }
+
+        /// <summary>Once one leg fills, the other is cancelled (the position it guarded is closed).</summary>
+        private void CancelSiblingOnFill(MexcMap.TpSl tpSl)
+        {
+            if (tpSl.TakeProfitOrderId is not { } tp || tpSl.StopLossOrderId is not { } sl)
+                return;
+            UpdateSubscription? watch = null;
+            watch = _market.OnOrder(o =>
+            {
+                if (o.Id != tp && o.Id != sl || o.IsOpen)
+                    return;
+                watch?.CloseAsync();
+                if (o.Status == StandInOrderStatus.Filled)
+                    _market.CancelOrder(tpSl.Symbol, o.Id == tp ? sl : tp);
+            });
         }
 
         private void CancelLegs(MexcMap.TpSl tpSl)
@@ -966,7 +985,7 @@ namespace Mexc.Net.Clients.FuturesApi
                 if (tag?.Kind == "tpsl")
                 {
                     if (tag.TpSlId is { } id && MexcMap.FindTpSl(id) is { } tpSl)
-                        onTpSlUpdate?.Invoke(new DataEvent<MexcTpSlOrder>(MexcMap.TpSlOrder(_market, tpSl), o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                        onTpSlUpdate?.Invoke(new DataEvent<MexcTpSlOrder>(MexcMap.TpSlOrder(_market, tpSl, o), o.Symbol, SocketUpdateType.Update, o.UpdateTime));
                     return;
                 }
                 if (tag != null && (MexcMap.IsPendingTrigger(o) || !o.Triggered && o.Status == StandInOrderStatus.Canceled))
