@@ -29,9 +29,8 @@ public partial class App : Application
                     .ConfigureServices((_, services) =>
                     {
                         services.AddSingleton<ManifestYamlParser>();
-                        services.AddSingleton<UpdaterService>();
                         services.AddSingleton<DomainManager>();
-                        services.AddSingleton<GeoLocationService>();
+                        services.AddHttpClient<GeoLocationService>();
                         
                         // Transient, so each HTTP client pipeline gets its own handler instance
                         // while sharing the singleton DomainManager.

@@ -76,7 +76,7 @@ public class GeoLocationService
                 return root.TryGetProperty(Constants.ProviderIpapiCurrentCode, out var element)? element.GetString()?.ToUpper() : null;
 
             return url.Contains(Constants.ProviderIpinfo) 
-                ? (root.TryGetProperty(Constants.ProviderIpinfoCurrentCode, out var element) ? element.GetString()?.ToUpper() : null) 
+                ? (root.TryGetProperty(Constants.ProviderIpinfoCurrentCode, out var infoElement) ? infoElement.GetString()?.ToUpper() : null) 
                 : null;
         }
         catch

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -302,7 +303,7 @@ public class UpdaterService
             process.Kill();
         }
 
-        Process.Start(targetAppExePath, Constant.UpdaterExeName);
+        Process.Start(targetAppExePath, Constant.AppLaunchedByUpdaterArgument);
     }
 
     private void RunUpdaterDownloader ()
