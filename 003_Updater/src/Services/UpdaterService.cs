@@ -371,7 +371,7 @@ public class UpdaterService
             return true;
         }
 
-        if (file.StartsWith("plugins\\Patch_", StringComparison.OrdinalIgnoreCase))
+        if (relativePath.StartsWith("plugins/Patch_", StringComparison.OrdinalIgnoreCase))
         {
             if (file.EndsWith(".csv", StringComparison.OrdinalIgnoreCase) ||
                 file.EndsWith(".json", StringComparison.OrdinalIgnoreCase) ||

@@ -1,0 +1,27 @@
+// Stand-in for the product's own server: builds the web program and maps its routes.
+namespace JalbeDex.ServerStandIn;
+
+public static class StandInServer
+{
+    /// <summary>
+    /// Listens where --urls says (loopback only by default). The test-only routes (granting a licence)
+    /// are mapped only when a test's own code asks for them; no argument or setting turns them on.
+    /// </summary>
+    public static WebApplication Build(string[] args, bool withTestRoutes = false)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        if (string.IsNullOrEmpty(builder.Configuration["urls"]))
+            builder.WebHost.UseUrls("http://127.0.0.1:5080");
+
+        builder.Services.AddSingleton<AccountStore>();
+        builder.Services.AddSingleton<TokenIssuer>();
+
+        var app = builder.Build();
+        app.MapUpdateRoutes();
+        app.MapGeoRoutes();
+        app.MapAuthenticationRoutes();
+        if (withTestRoutes)
+            app.MapTestRoutes();
+        return app;
+    }
+}
