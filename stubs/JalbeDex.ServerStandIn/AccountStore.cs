@@ -21,6 +21,17 @@ public sealed class Account
     /// Null: no licence. Only the test-only route sets it.
     /// </summary>
     public string? Licence { get; set; }
+    public string Bio { get; set; } = string.Empty;
+    public string? ProfilePicture { get; set; }
+    public long? ProfilePictureId { get; set; }
+    /// <summary>
+    /// The synced settings (001's ServerConfigurationDTO as sent); null until the client sends some.
+    /// </summary>
+    public System.Text.Json.Nodes.JsonObject? Configuration { get; set; }
+    /// <summary>
+    /// AES key and IV per device (001's AesEncryptionModel as sent).
+    /// </summary>
+    public Dictionary<Guid, System.Text.Json.Nodes.JsonObject> DeviceKeys { get; } = new();
     public readonly object Lock = new();
 }
 

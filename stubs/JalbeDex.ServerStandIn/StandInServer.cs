@@ -20,6 +20,8 @@ public static class StandInServer
         app.MapUpdateRoutes();
         app.MapGeoRoutes();
         app.MapAuthenticationRoutes();
+        app.MapProfileRoutes();
+        app.MapSettingsRoutes();
         if (withTestRoutes)
             app.MapTestRoutes();
         return app;
