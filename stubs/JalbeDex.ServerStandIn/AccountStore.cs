@@ -32,6 +32,15 @@ public sealed class Account
     /// AES key and IV per device (001's AesEncryptionModel as sent).
     /// </summary>
     public Dictionary<Guid, System.Text.Json.Nodes.JsonObject> DeviceKeys { get; } = new();
+    /// <summary>
+    /// Cerberus levels as 001's CerberusCreatedLevel, in the order they were added.
+    /// </summary>
+    public List<System.Text.Json.Nodes.JsonObject> CerberusLevels { get; } = new();
+    /// <summary>
+    /// The registration token of the last ConnectAccounts call and when it came; null until then.
+    /// </summary>
+    public string? CerberusRegistrationToken { get; set; }
+    public DateTime CerberusConnectedAt { get; set; }
     public readonly object Lock = new();
 }
 

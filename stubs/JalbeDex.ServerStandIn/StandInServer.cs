@@ -22,6 +22,7 @@ public static class StandInServer
         app.MapAuthenticationRoutes();
         app.MapProfileRoutes();
         app.MapSettingsRoutes();
+        app.MapCerberusRoutes();
         if (withTestRoutes)
             app.MapTestRoutes();
         return app;
