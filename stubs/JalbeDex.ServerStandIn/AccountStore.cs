@@ -54,6 +54,13 @@ public sealed class AccountStore
         _logger = logger;
     }
 
+    /// <summary>
+    /// The last code "mailed" to each address, for the test-only mailbox route.
+    /// </summary>
+    private readonly ConcurrentDictionary<string, string> _lastMailedCode = new(StringComparer.OrdinalIgnoreCase);
+
+    public string? LastMailedCode(string email) => _lastMailedCode.TryGetValue(email, out var code) ? code : null;
+
     public Account? Find(string? email) =>
         email is not null && _byEmail.TryGetValue(email, out var account) ? account : null;
 
@@ -92,6 +99,7 @@ public sealed class AccountStore
     {
         var code = RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6");
         _logger.LogInformation("Mail to {Email}: {Purpose} code {Code}", email, purpose, code);
+        _lastMailedCode[email] = code;
         return code;
     }
 }

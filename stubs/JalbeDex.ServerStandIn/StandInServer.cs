@@ -15,6 +15,7 @@ public static class StandInServer
 
         builder.Services.AddSingleton<AccountStore>();
         builder.Services.AddSingleton<TokenIssuer>();
+        builder.Services.AddSingleton<HeatmapStore>();
 
         var app = builder.Build();
         app.MapUpdateRoutes();
@@ -23,6 +24,7 @@ public static class StandInServer
         app.MapProfileRoutes();
         app.MapSettingsRoutes();
         app.MapCerberusRoutes();
+        app.MapHeatmapRoutes();
         if (withTestRoutes)
             app.MapTestRoutes();
         return app;
