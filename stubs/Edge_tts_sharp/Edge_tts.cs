@@ -1,0 +1,10 @@
+// Stand-in for Edge_tts_sharp's voice list (package not served): the list comes from an online
+// service that can't be reached here, so no voice is offered.
+using Edge_tts_sharp.Model;
+
+namespace Edge_tts_sharp;
+
+public static class Edge_tts
+{
+    public static List<eVoice> GetVoice() => new();
+}
