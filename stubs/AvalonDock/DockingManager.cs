@@ -56,7 +56,10 @@ public class DockingManager : Control
     {
         AddVisualChild(_host);
         AddLogicalChild(_host);
-        Layout = new LayoutRoot();
+        // A new manager starts with one empty document pane in a pane group.
+        var layout = new LayoutRoot();
+        layout.RootPanel.Children.Add(new LayoutDocumentPaneGroup { Children = { new LayoutDocumentPane() } });
+        Layout = layout;
     }
 
     public LayoutRoot Layout
