@@ -48,6 +48,7 @@ namespace CryptoExchange.Net.StandIn
         {
             lock (_lock)
                 _instruments[instrument.Symbol] = instrument;
+            Publish(Topic.Instrument, instrument.Symbol, () => instrument);
         }
 
         public IReadOnlyList<StandInInstrument> Instruments
@@ -239,6 +240,7 @@ namespace CryptoExchange.Net.StandIn
                 foreach (var position in _positions.Values.Where(p => Same(p.Symbol, symbol)))
                     position.Leverage = leverage;
             }
+            Publish(Topic.Leverage, symbol, () => new StandInLeverage(symbol, leverage));
             return new CallResult<int>(leverage);
         }
 
@@ -247,7 +249,7 @@ namespace CryptoExchange.Net.StandIn
         public CallResult<StandInOrder> PlaceOrder(string symbol, StandInSide side, StandInOrderType type, decimal? quantity, decimal? price = null,
             decimal? stopPrice = null, StandInTimeInForce timeInForce = StandInTimeInForce.GoodTillCanceled, bool reduceOnly = false,
             bool closePosition = false, string? positionSide = null, string? clientOrderId = null, decimal? activationPrice = null,
-            decimal? callbackRate = null)
+            decimal? callbackRate = null, string? kind = null, bool algo = false)
         {
             StandInOrder order;
             lock (_lock)
@@ -272,6 +274,8 @@ namespace CryptoExchange.Net.StandIn
                 {
                     Id = _exchange.NextId(),
                     ClientOrderId = clientOrderId,
+                    Kind = kind,
+                    Algo = algo,
                     Symbol = instrument.Symbol,
                     Side = side,
                     Type = type,
@@ -316,11 +320,11 @@ namespace CryptoExchange.Net.StandIn
         }
 
         /// <summary>Cancels every open order of a symbol (every symbol when null); returns the cancelled orders.</summary>
-        public IReadOnlyList<StandInOrder> CancelAllOrders(string? symbol)
+        public IReadOnlyList<StandInOrder> CancelAllOrders(string? symbol, bool? algo = null)
         {
             List<StandInOrder> open;
             lock (_lock)
-                open = _orders.Where(o => o.IsOpen && (symbol == null || Same(o.Symbol, symbol))).ToList();
+                open = _orders.Where(o => o.IsOpen && (symbol == null || Same(o.Symbol, symbol)) && (algo == null || o.Algo == algo)).ToList();
             return open.Select(o => CancelOrder(o.Symbol, o.Id)).Where(r => r.Success).Select(r => r.Data).ToList();
         }
 
@@ -329,9 +333,11 @@ namespace CryptoExchange.Net.StandIn
             lock (_lock) return Find(symbol, orderId, clientOrderId)?.Copy();
         }
 
-        public IReadOnlyList<StandInOrder> OpenOrders(string? symbol = null)
+        /// <summary>Open orders of a symbol (every symbol when null); only algo or only plain orders when <paramref name="algo"/> is set.</summary>
+        public IReadOnlyList<StandInOrder> OpenOrders(string? symbol = null, bool? algo = null)
         {
-            lock (_lock) return _orders.Where(o => o.IsOpen && (symbol == null || Same(o.Symbol, symbol))).Select(o => o.Copy()).ToList();
+            lock (_lock)
+                return _orders.Where(o => o.IsOpen && (symbol == null || Same(o.Symbol, symbol)) && (algo == null || o.Algo == algo)).Select(o => o.Copy()).ToList();
         }
 
         /// <summary>All orders of a symbol (every symbol when null), open and closed, oldest first.</summary>
@@ -374,6 +380,12 @@ namespace CryptoExchange.Net.StandIn
                 if (kline != null)
                     onUpdate(kline);
             });
+
+        /// <summary>Each leverage change of the account.</summary>
+        public UpdateSubscription OnLeverage(Action<StandInLeverage> onUpdate) => Subscribe(Topic.Leverage, null, onUpdate);
+
+        /// <summary>Each instrument added or changed (every symbol when null).</summary>
+        public UpdateSubscription OnInstrument(string? symbol, Action<StandInInstrument> onUpdate) => Subscribe(Topic.Instrument, symbol, onUpdate);
 
         /// <summary>Each change of an order of the account (placed, filled, cancelled).</summary>
         public UpdateSubscription OnOrder(Action<StandInOrder> onUpdate) => Subscribe(Topic.Order, null, onUpdate);
@@ -674,7 +686,9 @@ namespace CryptoExchange.Net.StandIn
             Kline,
             Order,
             Position,
-            Balance
+            Balance,
+            Instrument,
+            Leverage
         }
 
         private sealed record Handler(Topic Topic, string? Symbol, Action<object> Callback, UpdateSubscription Subscription);

@@ -107,6 +107,10 @@ namespace CryptoExchange.Net.StandIn
         public StandInSide Side { get; init; }
         public StandInOrderType Type { get; init; }
         public StandInTimeInForce TimeInForce { get; init; }
+        /// <summary>The library's own name of the order type (e.g. "StopLossLimit"), so a stand-in can answer with the type it was given.</summary>
+        public string? Kind { get; init; }
+        /// <summary>Kept apart from plain orders until triggered (algo / plan / conditional / trigger orders).</summary>
+        public bool Algo { get; init; }
         public decimal Quantity { get; set; }
         public decimal? Price { get; init; }
         public decimal? StopPrice { get; init; }
@@ -151,6 +155,8 @@ namespace CryptoExchange.Net.StandIn
 
         public StandInPosition Copy() => (StandInPosition)MemberwiseClone();
     }
+
+    public sealed record StandInLeverage(string Symbol, int Leverage);
 
     public sealed record StandInBalance(string Asset, decimal Total, decimal Available, DateTime UpdateTime);
 }

@@ -39,6 +39,24 @@ namespace CryptoExchange.Net.Objects.Sockets
 
         public int Id { get; }
 
+        /// <summary>One subscription for several registrations (one stream carrying several topics): closing it closes them all, and
+        /// their connection events are its own.</summary>
+        public static UpdateSubscription Combine(params UpdateSubscription[] parts)
+        {
+            var combined = new UpdateSubscription(() =>
+            {
+                foreach (var part in parts)
+                    part.CloseAsync();
+            });
+            foreach (var part in parts)
+            {
+                part.ConnectionLost += () => combined.ConnectionLost?.Invoke();
+                part.ConnectionRestored += downtime => combined.ConnectionRestored?.Invoke(downtime);
+                part.cancellationRequested += downtime => combined.cancellationRequested?.Invoke(downtime);
+            }
+            return combined;
+        }
+
         /// <summary>The connection dropped; updates stop until it is restored.</summary>
         public event Action? ConnectionLost;
 
