@@ -1,3 +1,9 @@
+using Binance.Net.Interfaces.Clients;
+using Binance.Net.Objects.Models.Futures;
+using Binance.Net.Objects.Models.Futures.Socket;
+using Binance.Net.Objects.Models.Spot;
+using CryptoExchange.Net.Objects;
+using CryptoExchange.Net.Objects.Sockets;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Base;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;

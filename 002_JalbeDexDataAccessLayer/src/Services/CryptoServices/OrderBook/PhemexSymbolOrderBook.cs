@@ -71,7 +71,7 @@ public sealed class PhemexSymbolOrderBook : ISymbolOrderBook
     // --- Events ----------------------------------------------------------
 
     public event Action<OrderBookStatus, OrderBookStatus>? OnStatusChange;
-    public event Action<(ISymbolOrderBookEntry[] bids, ISymbolOrderBookEntry[] asks)>? OnOrderBookUpdate;
+    public event Action<(ISymbolOrderBookEntry[] Bids, ISymbolOrderBookEntry[] Asks)>? OnOrderBookUpdate;
     public event Action<(ISymbolOrderBookEntry, ISymbolOrderBookEntry)>? OnBestOffersChanged;
 
     // --- Internals -------------------------------------------------------
