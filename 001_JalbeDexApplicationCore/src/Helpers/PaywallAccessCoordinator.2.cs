@@ -1,5 +1,4 @@
 using System.Threading;
-using JalbeDex.ApplicationCore.Models.Enums;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Paywall;
 
 namespace JalbeDex.ApplicationCore.Helpers

@@ -36,7 +36,7 @@ public static class OrderBookPresetsUtilities
     /// </summary>
     /// <param name="value">Raw percent from user input.</param>
     /// <returns>Valid percent value.</returns>
-    public static decimal ValidateUnlimitedPercent(decimal value) => value < 0.01m ? 0.01m : Math.Round(value, 2);
+    public static decimal ValidateUnlimitedPercent(this decimal value) => value < 0.01m ? 0.01m : Math.Round(value, 2);
 
     /// <summary>
     /// Clamps a limited-input threshold percent to <c>0..99.99</c> and rounds to two decimals.

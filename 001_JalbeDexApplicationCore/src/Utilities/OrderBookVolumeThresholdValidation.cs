@@ -8,24 +8,8 @@ namespace JalbeDex.ApplicationCore.Utilities
     /// </summary>
     public static class OrderBookVolumeThresholdValidation
     {
-        /// <summary>
-        /// Balance depth ratio fields hold a ratio and not a capped percent, so they only get a
-        /// zero floor and two decimals. For example, 1.237 becomes 1.24 and -0.5 becomes 0.
-        /// </summary>
         public static decimal NormalizePercentValue(OrderBookVolumeThresholdField field, decimal value)
         {
-            var isBalance = field is OrderBookVolumeThresholdField.BalanceDepthRatioLight or OrderBookVolumeThresholdField.BalanceDepthRatioMedium or OrderBookVolumeThresholdField.BalanceDepthRatioStrong;
-            if (isBalance)
-            {
-                if (value < decimal.Zero)
-                {
-                    return decimal.Zero;
-                }
-
-                return decimal.Round(value, 2);
-            }
-
-            // All other fields use the shared percent rule.
             return OrderBookPresetsUtilities.ValidateUnlimitedPercent(value);
         }
 

@@ -27,7 +27,7 @@ public class AppearanceGenericConfiguration : NotifyPropertyChangedBase, IAppear
 
     #region IAppearanceConfigurationSavable Implementation
 
-    public SavableConfigurationType ConfigurationAreaType => SavableConfigurationType.GenericAppearanceOptions;
+    public SavableConfigurationType ConfigurationAreaType => SavableConfigurationType.Appearance;
     public event EventHandler<SavableConfigurationType>? ConfigurationAreaChanged;
     public void InitConfigurationAreaChanged()
     {

@@ -1,5 +1,4 @@
 using JalbeDex.ApplicationCore.Constants.Chart;
-using JalbeDex.ApplicationCore.Primitives.Constants.Configuration.Space;
 using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
@@ -8,7 +7,6 @@ using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Chart;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
-using JalbeDex.ApplicationCore.Utilities.Mappings.Dto;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;

@@ -134,7 +134,7 @@ public class FontFamilyConfiguration : NotifyPropertyChangedBase, IFontFamilyCon
     /// </summary>
     private FontFamilyConfigurationModel ResolveFont(FontFamilyDTO f)
     {
-        if (f.FontType == FontFamilyType.None)
+        if (f.FontType == FontType.Default)
         {
             return FontFamilyConfigurationModelDefaults.Instance;
         }

@@ -7,6 +7,8 @@ using JalbeDex.ApplicationCore.Utilities.Mappings;
 
 namespace JalbeDex.ApplicationCore.Configurations.Language;
 
+using Language = JalbeDex.ApplicationCore.Localization.Enums.Language;
+
 public class LanguageConfiguration : ILanguageConfigurationSavable
 {
     public SavableConfigurationType ConfigurationAreaType { get; } = SavableConfigurationType.Language;

@@ -201,7 +201,7 @@ namespace JalbeDex.ApplicationCore.Configurations.OverlayClocks
             get => Field_FundingVoiceMinRatePercent;
             // The value is routed through ValidatePositivePercent with 5 as its second argument.
             // Per the summary above, a percent of 5 means a funding rate of 0.05%.
-            set => SetProperty(ref Field_FundingVoiceMinRatePercent, ScreenerMetricsUtils.ValidatePositivePercent(value, 5m));
+            set => SetProperty(ref Field_FundingVoiceMinRatePercent, ScreenerMetricsUtils.ValidatePositivePercent(value, 5));
         }
 
         /// <summary>

@@ -1,12 +1,11 @@
-using JalbeDex.ApplicationCore.Configurations.Abstractions;
 using JalbeDex.ApplicationCore.Primitives;
 using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
+using JalbeDex.ApplicationCore.Primitives.Enums.Screener;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Save;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
-using JalbeDex.ApplicationCore.Utilities.Validators;
 
 namespace JalbeDex.ApplicationCore.Configurations.Screener;
 
@@ -476,55 +475,55 @@ public class ScreenerMarketConfiguration : NotifyPropertyChangedBase, IScreenerM
             if (dto.Notifications.Rules != null)
             {
                 // NATR
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.NatrThreshold, out var natrRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.Natr, out var natrRule))
                 {
                     NatrThresholdEnabled = natrRule.Enabled ?? NatrThresholdEnabled;
                     if (natrRule.Threshold.HasValue) NatrThreshold = natrRule.Threshold.Value;
                 }
 
                 // Correlation
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.BtcCorrelationThreshold, out var corrRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.BtcCorr, out var corrRule))
                 {
                     BtcCorrelationThresholdEnabled = corrRule.Enabled ?? BtcCorrelationThresholdEnabled;
                     if (corrRule.Threshold.HasValue) BtcCorrelationThreshold = corrRule.Threshold.Value;
                 }
 
                 // Volume
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.RelativeVolumeThreshold, out var volRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.RelativeVolume, out var volRule))
                 {
                     RelativeVolumeThresholdEnabled = volRule.Enabled ?? RelativeVolumeThresholdEnabled;
                     if (volRule.Threshold.HasValue) RelativeVolumeThreshold = volRule.Threshold.Value;
                 }
 
                 // MinChangePercent1h
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.MinChangePercent1h, out var change1hRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.ChangePercent1h, out var change1hRule))
                 {
                     MinChangePercent1hEnabled = change1hRule.Enabled ?? MinChangePercent1hEnabled;
                     if (change1hRule.Threshold.HasValue) MinChangePercent1h = change1hRule.Threshold.Value;
                 }
 
                 // MinChangePercent4h
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.MinChangePercent4h, out var changeRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.ChangePercent4h, out var changeRule))
                 {
                     MinChangePercent4hEnabled = changeRule.Enabled ?? MinChangePercent4hEnabled;
                     if (changeRule.Threshold.HasValue) MinChangePercent4h = changeRule.Threshold.Value;
                 }
 
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.MinChangePercent24h, out var change24hRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.ChangePercent24h, out var change24hRule))
                 {
                     MinChangePercent24hEnabled = change24hRule.Enabled ?? MinChangePercent24hEnabled;
                     if (change24hRule.Threshold.HasValue) MinChangePercent24h = change24hRule.Threshold.Value;
                 }
 
                 // VolatilityPercent
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.VolatilityPercent, out var volatilityRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.Volatility, out var volatilityRule))
                 {
                     VolatilityThresholdEnabled = volatilityRule.Enabled ?? VolatilityThresholdEnabled;
                     if (volatilityRule.Threshold.HasValue) VolatilityThreshold = volatilityRule.Threshold.Value;
                 }
 
                 // VolatilityExpandPercent
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.VolatilityExpandPercent, out var volatilityExpandRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.VolatilityExpand, out var volatilityExpandRule))
                 {
                     VolatilityExpandThresholdEnabled = volatilityExpandRule.Enabled ?? VolatilityExpandThresholdEnabled;
                     if (volatilityExpandRule.Threshold.HasValue) VolatilityExpandThreshold = volatilityExpandRule.Threshold.Value;
@@ -538,14 +537,14 @@ public class ScreenerMarketConfiguration : NotifyPropertyChangedBase, IScreenerM
                 }
 
                 // DensityNearbyPercent
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.DensityNearbyPercent, out var densityNearbyRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.DensityNearby, out var densityNearbyRule))
                 {
                     DensityNearbyThresholdEnabled = densityNearbyRule.Enabled ?? DensityNearbyThresholdEnabled;
                     if (densityNearbyRule.Threshold.HasValue) DensityNearbyThreshold = densityNearbyRule.Threshold.Value;
                 }
 
                 // VolumeExpandPercent
-                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.VolumeExpandPercent, out var volumeExpandRule))
+                if (dto.Notifications.Rules.TryGetValue((int)NotificationRuleType.VolumeExpand, out var volumeExpandRule))
                 {
                     VolumeExpandThresholdEnabled = volumeExpandRule.Enabled ?? VolumeExpandThresholdEnabled;
                     if (volumeExpandRule.Threshold.HasValue) VolumeExpandThreshold = volumeExpandRule.Threshold.Value;
@@ -593,17 +592,17 @@ public class ScreenerMarketConfiguration : NotifyPropertyChangedBase, IScreenerM
         // Keys are the int values of NotificationRuleType. They must match the keys Load looks up.
         var rules = new Dictionary<int, RuleConfigDTO>();
 
-        rules[(int)NotificationRuleType.NatrThreshold] = new() { Enabled = NatrThresholdEnabled, Threshold = NatrThreshold };
-        rules[(int)NotificationRuleType.BtcCorrelationThreshold] = new() { Enabled = BtcCorrelationThresholdEnabled, Threshold = BtcCorrelationThreshold };
-        rules[(int)NotificationRuleType.RelativeVolumeThreshold] = new() { Enabled = RelativeVolumeThresholdEnabled, Threshold = RelativeVolumeThreshold };
-        rules[(int)NotificationRuleType.MinChangePercent1h] = new() { Enabled = MinChangePercent1hEnabled, Threshold = MinChangePercent1h };
-        rules[(int)NotificationRuleType.MinChangePercent4h] = new() { Enabled = MinChangePercent4hEnabled, Threshold = MinChangePercent4h };
-        rules[(int)NotificationRuleType.MinChangePercent24h] = new() { Enabled = MinChangePercent24hEnabled, Threshold = MinChangePercent24h };
-        rules[(int)NotificationRuleType.VolatilityPercent] = new() { Enabled = VolatilityThresholdEnabled, Threshold = VolatilityThreshold };
-        rules[(int)NotificationRuleType.VolatilityExpandPercent] = new() { Enabled = VolatilityExpandThresholdEnabled, Threshold = VolatilityExpandThreshold };
+        rules[(int)NotificationRuleType.Natr] = new() { Enabled = NatrThresholdEnabled, Threshold = NatrThreshold };
+        rules[(int)NotificationRuleType.BtcCorr] = new() { Enabled = BtcCorrelationThresholdEnabled, Threshold = BtcCorrelationThreshold };
+        rules[(int)NotificationRuleType.RelativeVolume] = new() { Enabled = RelativeVolumeThresholdEnabled, Threshold = RelativeVolumeThreshold };
+        rules[(int)NotificationRuleType.ChangePercent1h] = new() { Enabled = MinChangePercent1hEnabled, Threshold = MinChangePercent1h };
+        rules[(int)NotificationRuleType.ChangePercent4h] = new() { Enabled = MinChangePercent4hEnabled, Threshold = MinChangePercent4h };
+        rules[(int)NotificationRuleType.ChangePercent24h] = new() { Enabled = MinChangePercent24hEnabled, Threshold = MinChangePercent24h };
+        rules[(int)NotificationRuleType.Volatility] = new() { Enabled = VolatilityThresholdEnabled, Threshold = VolatilityThreshold };
+        rules[(int)NotificationRuleType.VolatilityExpand] = new() { Enabled = VolatilityExpandThresholdEnabled, Threshold = VolatilityExpandThreshold };
         rules[(int)NotificationRuleType.ImpulsePercent] = new() { Enabled = ImpulsePercentThresholdEnabled, Threshold = ImpulsePercentThreshold };
-        rules[(int)NotificationRuleType.DensityNearbyPercent] = new() { Enabled = DensityNearbyThresholdEnabled, Threshold = DensityNearbyThreshold };
-        rules[(int)NotificationRuleType.VolumeExpandPercent] = new() { Enabled = VolumeExpandThresholdEnabled, Threshold = VolumeExpandThreshold };
+        rules[(int)NotificationRuleType.DensityNearby] = new() { Enabled = DensityNearbyThresholdEnabled, Threshold = DensityNearbyThreshold };
+        rules[(int)NotificationRuleType.VolumeExpand] = new() { Enabled = VolumeExpandThresholdEnabled, Threshold = VolumeExpandThreshold };
         // Stored without a Threshold, matching Load, which reads only Enabled for this rule.
         rules[(int)NotificationRuleType.NewDensity] = new() { Enabled = NewDensityEnabled };
 

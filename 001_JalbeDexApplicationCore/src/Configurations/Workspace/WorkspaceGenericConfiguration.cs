@@ -169,8 +169,8 @@ namespace JalbeDex.ApplicationCore.Configurations.Workspace
             var result = new HashSet<ExchangeAndMarketTypeKey>();
             foreach (var commonExchangeType in Enum.GetValues<CommonExchangeType>())
             {
-                result.Add(new ExchangeAndMarketTypeKey(CommonExchangeType: commonExchangeType, MarketType: MarketType.Spot));
-                result.Add(new ExchangeAndMarketTypeKey(CommonExchangeType: commonExchangeType, MarketType: MarketType.Futures));
+                result.Add(new ExchangeAndMarketTypeKey(ExchangeType: commonExchangeType, MarketType: MarketType.Spot));
+                result.Add(new ExchangeAndMarketTypeKey(ExchangeType: commonExchangeType, MarketType: MarketType.Futures));
             }
 
             return result;
@@ -295,8 +295,8 @@ namespace JalbeDex.ApplicationCore.Configurations.Workspace
                     var migratedSet = new HashSet<ExchangeAndMarketTypeKey>();
                     foreach (var commonExchangeType in exchangeList)
                     {
-                        migratedSet.Add(new ExchangeAndMarketTypeKey(CommonExchangeType: commonExchangeType, MarketType: MarketType.Spot));
-                        migratedSet.Add(new ExchangeAndMarketTypeKey(CommonExchangeType: commonExchangeType, MarketType: MarketType.Futures));
+                        migratedSet.Add(new ExchangeAndMarketTypeKey(ExchangeType: commonExchangeType, MarketType: MarketType.Spot));
+                        migratedSet.Add(new ExchangeAndMarketTypeKey(ExchangeType: commonExchangeType, MarketType: MarketType.Futures));
                     }
                     AllowedAggregatedExchangeMarketTypes = migratedSet;
                 }

@@ -73,7 +73,7 @@ namespace JalbeDex.ApplicationCore.Localization.Notifications
 				}
 
 				// Notify if the property is changed
-				instance.OnPropertyChanged(p.Name);
+				instance.NotifyPropertyChanged(p.Name);
 			}
 		}
 	}

@@ -1,8 +1,6 @@
 using JalbeDex.ApplicationCore.Localization.Enums;
-using JalbeDex.ApplicationCore.Localization.Factories.Providers;
 using JalbeDex.ApplicationCore.Localization.Notifications;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.ApplicationCore.Utilities.Events;
 
 namespace JalbeDex.ApplicationCore.Localization.Services;
 

@@ -22,14 +22,19 @@ namespace JalbeDex.ApplicationCore.Localization.Services
 		public static L Instance { get; } = new();
 
 		/// <summary>
+		/// Label of a slug (see <see cref="Slugs.T"/>). A slug carries its own label, the same in every language.
+		/// </summary>
+		public static string S(string slug) => slug;
+
+		/// <summary>
 		/// Current language
 		/// </summary>
 		public Language CurrentLanguage
 		{
 			// Reads and writes go through the base class helpers, so setting the language raises
 			// the change notification for CurrentLanguage itself.
-			get => GetProperty(ref bdv);
-			set => SetProperty(ref bdv, value);
+			get => GetProperty(ref language);
+			set => SetProperty(ref language, value);
 		}
 
 		/// <summary>
@@ -41,26 +46,26 @@ namespace JalbeDex.ApplicationCore.Localization.Services
 			// delegate in between, so concurrent subscribers are never lost.
 			add
 			{
-				var subscription = bdw;
+				var subscription = changedCallback;
 				Action snapshot;
 				do
 				{
 					snapshot = subscription;
 					var updated = (Action)Delegate.Combine(snapshot, value);
-					subscription = System.Threading.Interlocked.CompareExchange(ref bdw, updated, snapshot);
+					subscription = System.Threading.Interlocked.CompareExchange(ref changedCallback, updated, snapshot);
 				} while (!ReferenceEquals(subscription, snapshot));
 			}
 			// Same compare-and-swap loop as add; removing a handler that was never added leaves
 			// the list unchanged.
 			remove
 			{
-				var subscription = bdw;
+				var subscription = changedCallback;
 				Action snapshot;
 				do
 				{
 					snapshot = subscription;
 					var updated = (Action)Delegate.Remove(snapshot, value);
-					subscription = System.Threading.Interlocked.CompareExchange(ref bdw, updated, snapshot);
+					subscription = System.Threading.Interlocked.CompareExchange(ref changedCallback, updated, snapshot);
 				} while (!ReferenceEquals(subscription, snapshot));
 			}
 		}
@@ -125,7 +130,7 @@ namespace JalbeDex.ApplicationCore.Localization.Services
 			}
 
 			// Notify elements and mark localization as updated
-			bdw?.Invoke();
+			changedCallback?.Invoke();
 		}
 
 		/// <summary>

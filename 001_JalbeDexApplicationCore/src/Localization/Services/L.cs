@@ -178,5 +178,5 @@ public partial class L : NotifyPropertyChangedBase
     /// them, none of the properties above depend on them.
     /// </summary>
     private Language language;
-    private Action changedCallback;
+    private Action? changedCallback;
 }

@@ -1,4 +1,3 @@
-using JalbeDex.ApplicationCore.Extensions.Collections.Generic;
 using JalbeDex.ApplicationCore.Localization.Enums;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration;

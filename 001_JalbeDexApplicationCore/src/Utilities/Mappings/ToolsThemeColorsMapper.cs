@@ -247,7 +247,7 @@ public static class ToolsThemeColorsMapper
     /// Fills model.HexDictionary with the palette for model.Type. Only the colour dictionary is
     /// written; the rest of the model is left unchanged.
     /// </summary>
-    public static void ApplyTheme(ToolsThemeConfigurationModel model)
+    public static void ApplyTheme(this ToolsThemeConfigurationModel model)
     {
         // Any ThemeType value not listed, including an undefined numeric value cast to the enum,
         // falls back to DarkTheme instead of throwing. A new enum member therefore silently

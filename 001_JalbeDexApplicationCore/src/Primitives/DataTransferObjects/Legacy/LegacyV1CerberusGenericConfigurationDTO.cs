@@ -1,4 +1,3 @@
-using JalbeDex.ApplicationCore.Primitives.DataTransferObjects.Derived;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 using System.Text.Json.Serialization;

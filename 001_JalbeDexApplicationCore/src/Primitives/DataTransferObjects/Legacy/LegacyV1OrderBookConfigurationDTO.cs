@@ -1,6 +1,5 @@
 using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
-using JalbeDex.ApplicationCore.Utilities.Parsers;
 using System.Text.Json.Serialization;
 
 namespace JalbeDex.ApplicationCore.Primitives.DataTransferObjects.Legacy;

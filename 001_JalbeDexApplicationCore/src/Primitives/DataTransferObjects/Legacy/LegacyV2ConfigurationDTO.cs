@@ -1,5 +1,3 @@
-using JalbeDex.ApplicationCore.Primitives.DataTransferObjects.Configuration;
-using JalbeDex.ApplicationCore.Primitives.DataTransferObjects.Derived;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using System.Text.Json.Serialization;
 

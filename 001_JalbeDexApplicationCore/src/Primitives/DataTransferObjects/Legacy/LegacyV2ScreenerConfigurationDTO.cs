@@ -1,4 +1,5 @@
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
+using JalbeDex.ApplicationCore.Primitives.Enums.Screener;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
@@ -138,15 +139,15 @@ namespace JalbeDex.ApplicationCore.Primitives.DataTransferObjects.Legacy
                         Rules = new Dictionary<int, RuleConfigDTO>
                         {
                             [(int)NotificationRuleType.Natr] = new() { Enabled = notify?.NatrThresholdEnabled ?? false, Threshold = notify?.NatrThreshold },
-                            [(int)NotificationRuleType.CorrelationWithBtc] = new() { Enabled = notify?.BtcCorrelationThresholdEnabled ?? false, Threshold = notify?.BtcCorrelationThreshold },
+                            [(int)NotificationRuleType.BtcCorr] = new() { Enabled = notify?.BtcCorrelationThresholdEnabled ?? false, Threshold = notify?.BtcCorrelationThreshold },
                             [(int)NotificationRuleType.RelativeVolume] = new() { Enabled = notify?.RelativeVolumeThresholdEnabled ?? false, Threshold = notify?.RelativeVolumeThreshold },
-                            [(int)NotificationRuleType.Change1h] = new() { Enabled = notify?.MinChangePercent1hEnabled ?? false, Threshold = notify?.MinChangePercent1h },
-                            [(int)NotificationRuleType.Change4h] = new() { Enabled = notify?.MinChangePercent4hEnabled ?? false, Threshold = notify?.MinChangePercent4h },
-                            [(int)NotificationRuleType.Change24h] = new() { Enabled = notify?.MinChangePercent24hEnabled ?? false, Threshold = notify?.MinChangePercent24h },
+                            [(int)NotificationRuleType.ChangePercent1h] = new() { Enabled = notify?.MinChangePercent1hEnabled ?? false, Threshold = notify?.MinChangePercent1h },
+                            [(int)NotificationRuleType.ChangePercent4h] = new() { Enabled = notify?.MinChangePercent4hEnabled ?? false, Threshold = notify?.MinChangePercent4h },
+                            [(int)NotificationRuleType.ChangePercent24h] = new() { Enabled = notify?.MinChangePercent24hEnabled ?? false, Threshold = notify?.MinChangePercent24h },
                             [(int)NotificationRuleType.Volatility] = new() { Enabled = notify?.VolatilityThresholdEnabled ?? false, Threshold = notify?.VolatilityThreshold },
-                            [(int)NotificationRuleType.VolatilityExpansion] = new() { Enabled = notify?.VolatilityExpandThresholdEnabled ?? false, Threshold = notify?.VolatilityExpandThreshold },
+                            [(int)NotificationRuleType.VolatilityExpand] = new() { Enabled = notify?.VolatilityExpandThresholdEnabled ?? false, Threshold = notify?.VolatilityExpandThreshold },
                             [(int)NotificationRuleType.ImpulsePercent] = new() { Enabled = notify?.ImpulsePercentThresholdEnabled ?? false, Threshold = notify?.ImpulsePercentThreshold },
-                            [(int)NotificationRuleType.DensityNearBy] = new() { Enabled = notify?.DensityNearbyThresholdEnabled ?? false, Threshold = notify?.DensityNearbyThreshold },
+                            [(int)NotificationRuleType.DensityNearby] = new() { Enabled = notify?.DensityNearbyThresholdEnabled ?? false, Threshold = notify?.DensityNearbyThreshold },
                             [(int)NotificationRuleType.NewPair] = new() { Enabled = false, Threshold = null },
                         },
                     };

@@ -242,5 +242,23 @@ public enum ThemeColorType
     OrderBookSlTpPnlBadgeProfitBackground,
     OrderBookSlTpPnlBadgeProfitText,
     OrderBookSlTpPnlBadgeLossBackground,
-    OrderBookSlTpPnlBadgeLossText
+    OrderBookSlTpPnlBadgeLossText,
+    /// <summary>Application theme tokens, defined by every application palette.</summary>
+    PageBackground,
+    ForegroundPrimary,
+    ForegroundPlaceholder,
+    ForegroundSeparator,
+    ForegroundStateSuccess,
+    ForegroundStateWarning,
+    ForegroundStateError,
+    ForegroundStateInfo,
+    ForegroundStateNeutral,
+    Primary,
+    SurfaceBase,
+    SurfaceRaised,
+    SurfaceCard,
+    SurfaceOverlay,
+    Secondary,
+    Tertiary,
+    TextOption
 }

@@ -4,7 +4,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Screener
     /// Rule kinds a screener alert can fire on; most share names with the watchlist columns and
     /// filter tags.
     /// </summary>
-    public enum ScreenerNotificationRuleType
+    public enum NotificationRuleType
     {
         Natr,
         BtcCorr,
@@ -17,6 +17,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Screener
         ImpulsePercent,
         DensityNearby,
         VolumeExpand,
-        NewDensity
+        NewDensity,
+        NewPair
     }
 }

@@ -3,7 +3,6 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Sounds;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Screener;
-using JalbeDex.ApplicationCore.Primitives.Models.Watchlist.Sessions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

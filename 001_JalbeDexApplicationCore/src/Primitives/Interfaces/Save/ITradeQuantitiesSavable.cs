@@ -7,8 +7,8 @@ public interface ITradeQuantitiesSavable : IConfigurationSavableBase
     /// <summary>
     /// The lot and USD quantities load together as one tuple, so both must come from the same save.
     /// </summary>
-    void Load((LotQuantitiesDTO, UsdQuantitiesDTO) dto);
+    void Load((LotQuantitiesDTO? lot, UsdQuantitiesDTO? fiat) dto);
 
-    (LotQuantitiesDTO, UsdQuantitiesDTO) Save();
+    (LotQuantitiesDTO? lot, UsdQuantitiesDTO? fiat) Save();
     void Reset();
 }

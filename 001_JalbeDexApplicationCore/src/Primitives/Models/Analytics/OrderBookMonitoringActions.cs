@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using CryptoExchange.Net.Interfaces;
 using JalbeDex.ApplicationCore.Primitives.Enums.Analytics;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
-using JalbeDex.ApplicationCore.Primitives.Models.Exchanger.Gateway;
-using JalbeDex.ApplicationCore.Primitives.Models.Exchanger.Manager;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
 

@@ -2,9 +2,7 @@ using System;
 using System.Threading.Tasks;
 using JalbeDex.ApplicationCore.Primitives.Enums.Analytics;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
-using JalbeDex.ApplicationCore.Primitives.Enums.TradingStrategy;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
-using JalbeDex.ApplicationCore.Primitives.Models.Exchanger.Manager;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
 

@@ -4,11 +4,9 @@ using System.Text.Json.Serialization;
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
-using JalbeDex.ApplicationCore.Exchanges.Models;
 using JalbeDex.ApplicationCore.Localization.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Records;
-using JalbeDex.ApplicationCore.Services.Configuration;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 

@@ -55,7 +55,7 @@ public class LinkedModel
 
 	public LinkedModel(LinkType linkType)
 	{
-		_state = linkType == LinkType.NoLink
+		_state = linkType == LinkType.None
 			? "No Link"
 			: "Add Link";
 		// Must run after the first assignment, which it overrides: NoLink gives "No Link",

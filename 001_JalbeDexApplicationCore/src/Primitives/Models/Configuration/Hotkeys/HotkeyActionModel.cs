@@ -1,7 +1,6 @@
 using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Localization.Enums;
 using JalbeDex.ApplicationCore.Localization.Notifications;
-using JalbeDex.ApplicationCore.Localization.Services.Abstractions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Utilities;
 using System.Windows.Input;
@@ -26,7 +25,7 @@ public class HotkeyActionModel(
 
     public HotkeyAction HotkeyAction => hotkeyAction;
 
-    public HotkeyTriggerType TriggerType { get; init; } = HotkeyTriggerType.Standard;
+    public HotkeyTriggerType TriggerType { get; init; } = HotkeyTriggerType.Single;
 
     public bool IsDoubleTap => TriggerType == HotkeyTriggerType.DoubleTap;
     public bool IsHold => TriggerType == HotkeyTriggerType.Hold;

@@ -1,5 +1,4 @@
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
-using JalbeDex.ApplicationCore.Localization.Interfaces;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 using System.Collections.Generic;

@@ -1,0 +1,14 @@
+using JalbeDex.ApplicationCore.Localization.Enums;
+using System.Collections.Generic;
+
+namespace JalbeDex.ApplicationCore.Localization.Resources.English
+{
+	/// <summary>
+	/// English notification texts. The repository holds no separate notification wording; every key's text is in
+	/// EnglishOtherResource, so this table is empty.
+	/// </summary>
+	public static class EnglishNotificationResource
+	{
+		public static Dictionary<TranslationKey, string> GetLocalizationTable() => new();
+	}
+}
