@@ -76,8 +76,8 @@ public class DrawingDataConfiguration : IDrawingDataSavable
             // Only these four kinds are kept. Any other type in saved data is silently discarded
             // on load.
             loadedDrawings = loadedDrawings
-                .Where(l => l.Type is GenericLevelType.Common
-                    or GenericLevelType.TrailingStop
+                .Where(l => l.Type is GenericLevelType.Level
+                    or GenericLevelType.Signal
                     or GenericLevelType.Ray
                     or GenericLevelType.SignalTrend)
                 .ToList();
@@ -102,7 +102,7 @@ public class DrawingDataConfiguration : IDrawingDataSavable
                 ExchangeType = pair.ExchangeType,
                 MarketType = pair.MarketType,
                 Levels = currentFigures
-                    .Where(l => l.Type is GenericLevelType.Common or GenericLevelType.TrailingStop
+                    .Where(l => l.Type is GenericLevelType.Level or GenericLevelType.Signal
                         or GenericLevelType.Ray or GenericLevelType.SignalTrend)
                     .Where(l => !l.IsTriggered || l.Type is GenericLevelType.Ray)
                     .Select(l =>
@@ -138,7 +138,7 @@ public class DrawingDataConfiguration : IDrawingDataSavable
                 ExchangeType = pair.ExchangeType,
                 MarketType = pair.MarketType,
                 Levels = drawings
-                    .Where(l => l.Type is GenericLevelType.Common or GenericLevelType.TrailingStop
+                    .Where(l => l.Type is GenericLevelType.Level or GenericLevelType.Signal
                         or GenericLevelType.Ray or GenericLevelType.SignalTrend)
                     .Where(l => !l.IsTriggered || l.Type is GenericLevelType.Ray)
                     .Select(l =>

@@ -130,28 +130,28 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                         return CommonAccountType.Unified;
                     // The dictionary indexer throws KeyNotFoundException when a market type has no
                     // entry. This applies to every map lookup in this method.
-                    return BinanceAccountMap[marketType];
+                    return BinanceAccountTypeMap[marketType];
 
                 case CommonExchangeType.Bybit:
-                    return BybitAccountMap[marketType];
+                    return BybitMarketAccountTypeMap[marketType];
 
                 case CommonExchangeType.OKX:
-                    return OKXAccountMap[marketType];
+                    return MarketAccountTypeMap[marketType];
 
                 case CommonExchangeType.Kucoin:
-                    return KucoinAccountMap[marketType];
+                    return MarketAccountTypeMap[marketType];
 
                 case CommonExchangeType.Gate:
-                    return GateAccountMap[marketType];
+                    return GateAccountTypeMap[marketType];
 
                 case CommonExchangeType.Bitget:
                     return BitgetTradeMapper.ToCommonAccountType(marketType);
 
                 case CommonExchangeType.Mexc:
-                    return marketType == MarketType.Spot ? CommonAccountType.Cash : CommonAccountType.Derivative;
+                    return marketType == MarketType.Spot ? CommonAccountType.Spot : CommonAccountType.Futures;
                 
                 case CommonExchangeType.HyperLiquid:
-                    return marketType == MarketType.Spot ? CommonAccountType.Cash : CommonAccountType.Derivative;
+                    return marketType == MarketType.Spot ? CommonAccountType.Spot : CommonAccountType.Futures;
                 case CommonExchangeType.Blofin:
                     return CommonAccountType.Unified;
 
@@ -162,23 +162,23 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
             }
         }
 
-        public static RealPositionSide MapCommon(CommonPositionSide positionSide)
+        public static RealPositionSide MapCommon(this CommonPositionSide positionSide)
         {
             // The indexer throws for a side missing from the map. No default is applied.
-            return CommonPositionSideMap[positionSide];
+            return RealPositionSideMap[positionSide];
         }
 
-        public static RealPositionSide MapCommonInverse(TradingOperationType tradingOperationType)
+        public static RealPositionSide MapCommonInverse(this TradingOperationType tradingOperationType)
         {
-            return TradingOperationTypeMap[tradingOperationType];
+            return OperationPositionSideMap[tradingOperationType];
         }
         public static CommonSymbolStatus ToCommon(HTX.Net.Enums.SymbolStatus symbolStatus)
         {
-            return SymbolStatusMap[symbolStatus];
+            return HtxSymbolStatusMap[symbolStatus];
         }
         public static CommonSymbolStatus ToCommon(HTX.Net.Enums.ContractStatus symbolStatus)
         {
-            return ContractStatusMap[symbolStatus];
+            return HtxContractStatusMap[symbolStatus];
         }
 
         public static CommonSymbolStatus ToCommon(Upbit.Net.Enums.SymbolStatus symbolStatus)
@@ -189,7 +189,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
         public static CommonSymbolStatus ToCommon(BingX.Net.Enums.SymbolStatus status)
         {
             // Unknown BingX statuses fall back to NotTrading, so new exchange values never throw.
-            return BingxSymbolStatusMap.GetValueOrDefault(status, CommonSymbolStatus.NotTrading);
+            return BingXSymbolStatusMap.GetValueOrDefault(status, CommonSymbolStatus.NotTrading);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
         /// </summary>
         public static CommonSymbolStatus ToCommon(int symbolStatus)
         {
-            return MEXCSymbolStatusMap[symbolStatus];
+            return NumericSymbolStatusMap[symbolStatus];
         }
 
         public static CommonSymbolStatus ToCommon(Aster.Net.Enums.SymbolStatus symbolStatus)
@@ -368,7 +368,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
 
         public static CommonSymbolStatus ToCommon(BitMart.Net.Enums.ContractStatus contractStatus)
         {
-            return BitmartContractStatus.GetValueOrDefault(contractStatus, CommonSymbolStatus.NotTrading);
+            return BitMartContractStatusMap.GetValueOrDefault(contractStatus, CommonSymbolStatus.NotTrading);
         }
 
         #endregion
@@ -384,35 +384,35 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
 
         public static CommonSymbolStatus ToCommon(BloFin.Net.Enums.SymbolStatus symbolStatus)
         {
-            return BlofinStatusMap.GetValueOrDefault(symbolStatus, CommonSymbolStatus.NotTrading);
+            return BloFinSymbolStatusMap.GetValueOrDefault(symbolStatus, CommonSymbolStatus.NotTrading);
         }
 
         public static CommonOrderStatus ToCommon(BloFin.Net.Enums.OrderStatus orderStatus)
         {
             // Unknown BloFin statuses are treated as Inactive.
-            return BlofinOrderStatusMap.GetValueOrDefault(orderStatus, CommonOrderStatus.Inactive);
+            return BloFinOrderStatusMap.GetValueOrDefault(orderStatus, CommonOrderStatus.Inactive);
         }
 
         public static CommonOrderStatus ToCommon(BloFin.Net.Enums.TpSlOrderStatus orderStatus)
         {
-            return BlofinTpSlOrderStatusMap.GetValueOrDefault(orderStatus, CommonOrderStatus.Inactive);
+            return BloFinTpSlOrderStatusMap.GetValueOrDefault(orderStatus, CommonOrderStatus.Inactive);
         }
 
         public static CommonOrderType ToCommon(BloFin.Net.Enums.OrderType orderType)
         {
-            return BlofinOrderTypeMap.GetValueOrDefault(orderType, CommonOrderType.Undefined);
+            return BloFinOrderTypeMap.GetValueOrDefault(orderType, CommonOrderType.Undefined);
         }
 
         public static CommonPositionSide ToCommon(BloFin.Net.Enums.PositionSide positionSide)
         {
             // Unknown position sides fall back to Both.
-            return BlofinPositionSideMap.GetValueOrDefault(positionSide, CommonPositionSide.Both);
+            return BloFinPositionSideMap.GetValueOrDefault(positionSide, CommonPositionSide.Both);
         }
 
         public static CommonMarginType ToCommon(BloFin.Net.Enums.MarginMode marginMode)
         {
             // Unknown margin modes are treated as Isolated.
-            return BlofinMarginModeMap.GetValueOrDefault(marginMode, CommonMarginType.Isolated);
+            return BloFinMarginModeMap.GetValueOrDefault(marginMode, CommonMarginType.Isolated);
         }
 
         #endregion

@@ -299,8 +299,8 @@ public static partial class TradeMapper
                 : CommonOrderType.Limit,
             QuantityFilled = (order.Quantity - order.QuantityRemaining) * currencyPair.ContractMultiplier,
             Side = order.Quantity > 0
-                ? TradingOperationType.Long
-                : TradingOperationType.Short,
+                ? TradingOperationType.Buy
+                : TradingOperationType.Sell,
             ReduceOnly = order.IsReduceOnly,
             State = LocalOrderState.Default
         };
@@ -320,8 +320,8 @@ public static partial class TradeMapper
             Type = ToCommonOrderType(order),
             QuantityFilled = 0,
             Side = order.Order.Quantity > 0
-                ? TradingOperationType.Long
-                : TradingOperationType.Short,
+                ? TradingOperationType.Buy
+                : TradingOperationType.Sell,
             ReduceOnly = order.Order.ReduceOnly,
             State = LocalOrderState.Default
         };

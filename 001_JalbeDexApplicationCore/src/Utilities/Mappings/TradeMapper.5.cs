@@ -16,7 +16,7 @@ public static partial class TradeMapper {
     public static Order ToCommon(CurrencyPair currencyPair, GateIoTriggerOrderUpdate order)
         => new() {
             CurrencyPair = currencyPair,
-            OrderStatus = order.FiredOrderId == 0 ? CommonOrderStatus.Canceled : CommonOrderStatus.Filled,
+            OrderStatus = order.FiredOrderId == 0 ? CommonOrderStatus.Cancelled : CommonOrderStatus.Filled,
             Id = order.Id,
             Price = order.IsStopOrder ? order.StopPrice ?? order.TriggerPrice : order.Price ?? order.TriggerPrice,
             Quantity = order.Quantity,
@@ -38,9 +38,9 @@ public static partial class TradeMapper {
             order.Order.Quantity < 0 ? TradingOperationType.Sell :
             type switch {
                 CommonOrderType.Conditional or
-                CommonOrderType.TakeProfit or
-                CommonOrderType.StopLoss or
-                CommonOrderType.TrailingStop =>
+                CommonOrderType.TakeProfitMarket or CommonOrderType.TakeProfitLimit or
+                CommonOrderType.StopLossMarket or CommonOrderType.StopLossLimit or
+                CommonOrderType.TrailingStopMarket =>
                     order.Order.CloseSide switch {
                         CloseSide.CloseLong => TradingOperationType.Sell,
                         CloseSide.CloseShort => TradingOperationType.Buy,
@@ -78,7 +78,7 @@ public static partial class TradeMapper {
         side: ToCommon(position.PositionSide),
         realizedPnl: 0m,
         breakevenPrice: null,
-        markPrice: position.MarkPrice ?? 0m
+        marketPrice: position.MarkPrice ?? 0m
     );
 
     /// <summary>
@@ -97,7 +97,7 @@ public static partial class TradeMapper {
         side: ToCommon(position.PositionSide),
         realizedPnl: position.RealizedPnl,
         breakevenPrice: position.BreakEvenPrice,
-        markPrice: 0m
+        marketPrice: 0m
     );
 
     public static Order ToCommon(CurrencyPair currencyPair, AsterOrder order)
@@ -247,7 +247,7 @@ public static partial class TradeMapper {
             side: side,
             realizedPnl: 0m,
             breakevenPrice: null,
-            markPrice: position.MarkPrice,
+            marketPrice: position.MarkPrice,
             0m);
     }
     public static Order ToCommon(CurrencyPair currencyPair, BloFinOrder order)

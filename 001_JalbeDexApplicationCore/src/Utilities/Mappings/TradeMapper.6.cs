@@ -6,6 +6,71 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings;
 
 public static partial class TradeMapper
 {
+    // The lookup tables, filled by the static constructor below.
+    private static readonly IReadOnlyDictionary<Binance.Net.Enums.SymbolStatus, CommonSymbolStatus> BinanceSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<Binance.Net.Enums.OrderStatus, CommonOrderStatus> BinanceOrderStatusMap;
+    private static readonly IReadOnlyDictionary<Binance.Net.Enums.AlgoOrderStatus, CommonOrderStatus> BinanceAlgoOrderStatusMap;
+    private static readonly IReadOnlyDictionary<Bybit.Net.Enums.OrderStatus, CommonOrderStatus> BybitOrderStatusMap;
+    private static readonly IReadOnlyDictionary<Binance.Net.Enums.SpotOrderType, CommonOrderType> BinanceSpotOrderTypeMap;
+    private static readonly IReadOnlyDictionary<Binance.Net.Enums.FuturesOrderType, CommonOrderType> BinanceFuturesOrderTypeMap;
+    private static readonly IReadOnlyDictionary<Binance.Net.Enums.PositionSide, CommonPositionSide> BinancePositionSideMap;
+    private static readonly IReadOnlyDictionary<Bybit.Net.Enums.SymbolStatus, CommonSymbolStatus> BybitSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<Bybit.Net.Enums.PositionSide, CommonPositionSide> BybitPositionSideMap;
+    private static readonly IReadOnlyDictionary<Binance.Net.Enums.FuturesMarginType, CommonMarginType> BinanceMarginTypeMap;
+    private static readonly IReadOnlyDictionary<Bybit.Net.Enums.TradeMode, CommonMarginType> BybitTradeModeMap;
+    private static readonly IReadOnlyDictionary<Bybit.Net.Enums.AccountType, CommonAccountType> BybitAccountTypeMap;
+    private static readonly IReadOnlyDictionary<Bybit.Net.Enums.Category, MarketType> BybitCategoryMap;
+    private static readonly IReadOnlyDictionary<(Bybit.Net.Enums.OrderType?, Bybit.Net.Enums.StopOrderType?), CommonOrderType> BybitOrderTypeMap;
+    private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> MarketAccountTypeMap;
+    private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> BinanceAccountTypeMap;
+    private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> BybitMarketAccountTypeMap;
+    private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> AsterAccountTypeMap;
+    private static readonly IReadOnlyDictionary<CommonPositionSide, RealPositionSide> RealPositionSideMap;
+    private static readonly IReadOnlyDictionary<TradingOperationType, RealPositionSide> OperationPositionSideMap;
+    private static readonly IReadOnlyDictionary<OKX.Net.Enums.InstrumentState, CommonSymbolStatus> OkxInstrumentStateMap;
+    private static readonly IReadOnlyDictionary<OKX.Net.Enums.OrderType, CommonOrderType> OkxOrderTypeMap;
+    private static readonly IReadOnlyDictionary<OKX.Net.Enums.OrderStatus, CommonOrderStatus> OkxOrderStatusMap;
+    private static readonly IReadOnlyDictionary<OKX.Net.Enums.MarginMode, CommonMarginType> OkxMarginModeMap;
+    private static readonly IReadOnlyDictionary<OKX.Net.Enums.PositionSide, CommonPositionSide> OkxPositionSideMap;
+    private static readonly IReadOnlyDictionary<OKX.Net.Enums.InstrumentType, MarketType> OkxInstrumentTypeMap;
+    private static readonly IReadOnlyDictionary<OKX.Net.Enums.AlgoOrderState, CommonOrderStatus> OkxAlgoOrderStateMap;
+    private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.OrderStatus, CommonOrderStatus> KucoinOrderStatusMap;
+    private static readonly IReadOnlyDictionary<(Kucoin.Net.Enums.OrderType, Kucoin.Net.Enums.OrderSide?, Kucoin.Net.Enums.StopCondition?, bool?), CommonOrderType> KucoinOrderTypeMap;
+    private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.FuturesMarginMode, CommonMarginType> KucoinMarginModeMap;
+    private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.PositionSide, CommonPositionSide> KucoinPositionSideMap;
+    private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.ExtendedOrderStatus, CommonOrderStatus> KucoinExtendedOrderStatusMap;
+    private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.StopOrderEvent, CommonOrderStatus> KucoinStopOrderEventMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.SymbolStatus, CommonSymbolStatus> GateSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.OrderStatus, CommonOrderStatus> GateOrderStatusMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.OrderType, CommonOrderType> GateOrderTypeMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.TriggerOrderStatus, CommonOrderStatus> GateTriggerOrderStatusMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.NewOrderType, CommonOrderType> GateNewOrderTypeMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.FuturesTriggerOrderStatus, CommonOrderStatus> GateFuturesTriggerOrderStatusMap;
+    private static readonly IReadOnlyDictionary<(GateIo.Net.Enums.TriggerOrderType?, bool), CommonOrderType> GateTriggerOrderTypeMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.PositionMode, CommonPositionSide> GatePositionModeMap;
+    private static readonly IReadOnlyDictionary<GateIo.Net.Enums.OrderFinishType, CommonOrderStatus> GateOrderFinishTypeMap;
+    private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> GateAccountTypeMap;
+    private static readonly IReadOnlyDictionary<HTX.Net.Enums.SymbolStatus, CommonSymbolStatus> HtxSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<HTX.Net.Enums.ContractStatus, CommonSymbolStatus> HtxContractStatusMap;
+    private static readonly IReadOnlyDictionary<Upbit.Net.Enums.SymbolStatus, CommonSymbolStatus> UpbitSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<BingX.Net.Enums.SymbolStatus, CommonSymbolStatus> BingXSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<int, CommonSymbolStatus> NumericSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<Aster.Net.Enums.SymbolStatus, CommonSymbolStatus> AsterSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<Aster.Net.Enums.OrderStatus, CommonOrderStatus> AsterOrderStatusMap;
+    private static readonly IReadOnlyDictionary<Aster.Net.Enums.OrderType, CommonOrderType> AsterOrderTypeMap;
+    private static readonly IReadOnlyDictionary<Aster.Net.Enums.PositionSide, CommonPositionSide> AsterPositionSideMap;
+    private static readonly IReadOnlyDictionary<Aster.Net.Enums.MarginType, CommonMarginType> AsterMarginTypeMap;
+    private static readonly IReadOnlyDictionary<HyperLiquid.Net.Enums.OrderStatus, CommonOrderStatus> HyperLiquidOrderStatusMap;
+    private static readonly IReadOnlyDictionary<BitMart.Net.Enums.SymbolStatus, CommonSymbolStatus> BitMartSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<BitMart.Net.Enums.ContractStatus, CommonSymbolStatus> BitMartContractStatusMap;
+    private static readonly IReadOnlyDictionary<Kraken.Net.Enums.SymbolStatus, CommonSymbolStatus> KrakenSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<BloFin.Net.Enums.SymbolStatus, CommonSymbolStatus> BloFinSymbolStatusMap;
+    private static readonly IReadOnlyDictionary<BloFin.Net.Enums.OrderStatus, CommonOrderStatus> BloFinOrderStatusMap;
+    private static readonly IReadOnlyDictionary<BloFin.Net.Enums.TpSlOrderStatus, CommonOrderStatus> BloFinTpSlOrderStatusMap;
+    private static readonly IReadOnlyDictionary<BloFin.Net.Enums.OrderType, CommonOrderType> BloFinOrderTypeMap;
+    private static readonly IReadOnlyDictionary<BloFin.Net.Enums.PositionSide, CommonPositionSide> BloFinPositionSideMap;
+    private static readonly IReadOnlyDictionary<BloFin.Net.Enums.MarginMode, CommonMarginType> BloFinMarginModeMap;
+
     /// <summary>
     /// Runs once, before the first access to any TradeMapper member, and fills every lookup table.
     /// None of these tables has a fallback entry except the explicit Undefined keys, so an exchange

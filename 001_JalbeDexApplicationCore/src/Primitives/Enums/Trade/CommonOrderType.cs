@@ -53,6 +53,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
         MarketBorrow,
         LimitBorrowRepay,
         TrailingTpSl,
-        TpSlOrder
+        TpSlOrder,
+        Conditional
     }
 }

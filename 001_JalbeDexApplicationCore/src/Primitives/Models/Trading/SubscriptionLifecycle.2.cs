@@ -97,4 +97,37 @@ public partial class SubscriptionLifecycle<T>
             _cts = null;
         }
     }
+
+    /// <summary>
+    /// Runs on a connection drop: stops and starts again with the parameter of the first start.
+    /// Drops raised by StopAsync itself, or while a resubscribe is running, are ignored; a failure
+    /// goes to the reconnect-failure callback.
+    /// </summary>
+    private async Task ResubscribeAsync(T parameter)
+    {
+        lock (_syncLock)
+        {
+            if (_running || !_isActive)
+                return;
+
+            _running = true;
+        }
+
+        try
+        {
+            await StopAsync();
+            await StartAsync(parameter, true);
+        }
+        catch (Exception ex)
+        {
+            _failedToSubscribeAfterReconnect?.Invoke(ex);
+        }
+        finally
+        {
+            lock (_syncLock)
+            {
+                _running = false;
+            }
+        }
+    }
 }

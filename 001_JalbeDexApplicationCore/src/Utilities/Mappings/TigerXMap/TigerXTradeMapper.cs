@@ -23,8 +23,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 ToCommon(position.PositionSide),
                 0,
                 position.AvgPrice,
-                marginAsset: null,
-                environment: ExchangeEnvironment.TigerX);
+                exchangeEnvironment: ExchangeEnvironment.TigerX);
         }
 
         public static List<Order> ToCommonOrders(CurrencyPair currencyPair, OpenAlgoOrderItem src)
@@ -57,7 +56,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 Id = src.AlgoOrderId,
                 OrderStatus = status,
                 Side = side,
-                Type = isOcoLike ? CommonOrderType.OcoTakeProfitMarket : CommonOrderType.OcoTakeProfitLimit,
+                Type = isOcoLike ? CommonOrderType.TakeProfitMarket : CommonOrderType.TakeProfitLimit,
                 Price = src.TpTriggerPrice ?? 0m,
                 Quantity = qty,
                 QuantityFilled = filled,
@@ -71,7 +70,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 Id = src.AlgoOrderId,
                 OrderStatus = status,
                 Side = side,
-                Type = isOcoLike ? CommonOrderType.OcoStopLossMarket : CommonOrderType.OcoStopLossLimit,
+                Type = isOcoLike ? CommonOrderType.StopLossMarket : CommonOrderType.StopLossLimit,
                 Price = src.SlTriggerPrice ?? 0m,
                 Quantity = qty,
                 QuantityFilled = filled,
@@ -106,7 +105,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 Id = src.AlgoOrderId,
                 OrderStatus = status,
                 Side = side,
-                Type = isOcoLike ? CommonOrderType.OcoTakeProfitMarket : CommonOrderType.OcoTakeProfitLimit,
+                Type = isOcoLike ? CommonOrderType.TakeProfitMarket : CommonOrderType.TakeProfitLimit,
                 Price = src.TpTriggerPrice ?? 0m,
                 Quantity = qty,
                 QuantityFilled = filled,
@@ -120,7 +119,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 Id = src.AlgoOrderId,
                 OrderStatus = status,
                 Side = side,
-                Type = isOcoLike ? CommonOrderType.OcoStopLossMarket : CommonOrderType.OcoStopLossLimit,
+                Type = isOcoLike ? CommonOrderType.StopLossMarket : CommonOrderType.StopLossLimit,
                 Price = src.SlTriggerPrice ?? 0m,
                 Quantity = qty,
                 QuantityFilled = filled,

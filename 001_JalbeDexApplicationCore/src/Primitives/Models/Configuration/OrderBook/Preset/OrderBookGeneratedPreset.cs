@@ -33,6 +33,11 @@ public class OrderBookGeneratedPreset : NotifyPropertyChangedBase
     /// A null assignment stays null, since the comparison is false and yields 1? No: null &gt; 0 is
     /// false, so null is stored as 1.
     /// </summary>
-    public decimal? LastPrice { get => field; set => SetProperty(ref field, value > 0 ? value : 1); }
+    public decimal? LastPrice { get => field; set => SetProperty(ref field, value > 0 ? value : 1, () => LastPriceWasSetInGenerated = true); }
+
+    /// <summary>
+    /// Set once the generated preset has received a last price.
+    /// </summary>
+    public bool LastPriceWasSetInGenerated { get => field; set => SetProperty(ref field, value); }
     public bool IsInitialized { get; set; }
 }

@@ -259,7 +259,7 @@ public class OrderBookPresetConfigurationModel : NotifyPropertyChangedBase, IOrd
                 OrderBookPresetField.LargeVolumeLimit or
                 OrderBookPresetField.ExtraLargeVolumeLimit or
                 OrderBookPresetField.ClusterFillLimit or
-                OrderBookPresetField.ClusterVisibleLimit or
+                OrderBookPresetField.ClusterNotableLimit or
                 OrderBookPresetField.VisibleTickVolume or
                 OrderBookPresetField.FilteredTickVolume:
                 InitializeValuesInRelevantProperties();

@@ -166,13 +166,13 @@ public class OrderBookTradeQuantities : ITradeQuantitiesSavable, IDisposable
 
     /// <summary>
     /// Local fiat edits are pushed to the shared state, which then notifies the other presets. Only
-    /// LocalQuantity and QuantityValue changes count, and changes made during a sync are ignored.
+    /// LocalQuantity and Quantity changes count, and changes made during a sync are ignored.
     /// </summary>
     private void OnFiatLocalQuantityChanged(object? sender, PropertyChangedEventArgs e)
     {
         if (_sharedState == null || _isSyncingFiatOverrides)
             return;
-        if (e.PropertyName != nameof(QuantityModel.LocalQuantity) && e.PropertyName != nameof(QuantityModel.QuantityValue))
+        if (e.PropertyName != nameof(QuantityModel.LocalQuantity) && e.PropertyName != nameof(QuantityModel.Quantity))
             return;
         if (sender is not QuantityModel model)
             return;
