@@ -4,7 +4,7 @@ using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.DataAccessLayer.Services.ClusterServices;
 
-namespace MarketLayer.ClusterFiles;
+namespace JalbeDex.DataAccessLayer.MarketLayer.ClusterFiles;
 
 internal static class MinuteRowFileReader
 {

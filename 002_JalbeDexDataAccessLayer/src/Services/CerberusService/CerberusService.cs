@@ -116,7 +116,7 @@ public class CerberusService : ICerberusService
         }
     }
 
-    public async Task<(List<CerberusCreatedLevel>?, string Msg)> GetLevels()
+    public async Task<(List<CerberusCreatedLevel>? createdLevels, string? ErrorMessage)> GetLevels()
     {
         try
         {
@@ -170,7 +170,7 @@ public class CerberusService : ICerberusService
         }
     }
 
-    public async Task<(CerberusStatus?,string msg)> GetStatus()
+    public async Task<(CerberusStatus? statuses, string? ErrorMessage)> GetStatus()
     {
         try
         {

@@ -4,6 +4,7 @@ using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Cluster;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Records;
+using JalbeDex.DataAccessLayer.MarketLayer.ClusterFiles;
 
 namespace JalbeDex.DataAccessLayer.Services.ClusterServices;
 
@@ -161,13 +162,13 @@ public sealed class MinuteAggregator : IMinuteAggregator
     public IEnumerable<MinuteRow> ReadRangeHistoryInversed(long fromTsMs, long toTsMs, SimpleCancel cancel)
     {
         if (_disposed) return Array.Empty<MinuteRow>();
-        return ClusterFileReader.ReadRangeHistoryInversed(_histSymbol, fromTsMs, toTsMs, cancel);
+        return MinuteRowFileReader.ReadRange(_histSymbol, fromTsMs, toTsMs, cancel);
     }
 
     public IEnumerable<MinuteRow> ReadCurrent(SimpleCancel cancel)
     {
         if (_disposed) return Array.Empty<MinuteRow>();
-        return ClusterFileReader.ReadAll(_curSymbol, cancel);
+        return MinuteRowFileReader.ReadAll(_curSymbol, cancel);
     }
 
     public IEnumerable<MinuteRow> GetCurrentOnFly(SimpleCancel cancel)

@@ -27,10 +27,10 @@ public sealed class AggTradeClient
     /// </summary>
     private static readonly List<CommonExchangeType> _supported =
     [
-        CommonExchangeType.BINANCE, CommonExchangeType.BYBIT, CommonExchangeType.OKX,
-        CommonExchangeType.MEXC, CommonExchangeType.HTX, CommonExchangeType.CRYPTOCOM,
-        CommonExchangeType.GATEIO, CommonExchangeType.ASTER,
-        CommonExchangeType.COINBASE, CommonExchangeType.UPBIT
+        CommonExchangeType.Binance, CommonExchangeType.Bybit, CommonExchangeType.OKX,
+        CommonExchangeType.Mexc, CommonExchangeType.HTX, CommonExchangeType.CryptoCom,
+        CommonExchangeType.Gate, CommonExchangeType.Aster,
+        CommonExchangeType.Coinbase, CommonExchangeType.Upbit
     ];
 
     #endregion

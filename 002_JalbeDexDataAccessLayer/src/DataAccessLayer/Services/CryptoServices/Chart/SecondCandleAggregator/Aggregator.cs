@@ -1,7 +1,7 @@
-using ApplicationCore.Primitives.Interfaces.Chart;
-using ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 
-namespace DataAccessLayer.Services.CryptoServices.Chart.SecondCandleAggregator;
+namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SecondCandleAggregator;
 /// <summary>
 /// Builds fixed-length candles from individual trades and pushes the current candle on a timer, so
 /// the chart keeps moving between trades. Emitter callbacks always run outside the lock.
@@ -178,8 +178,8 @@ public sealed class Aggregator : ISecondCandleAggregator, IDisposable
             high: builder.High,
             low: builder.Low,
             close: builder.Close,
-            openTime: builder.Start,
-            interval: builder.Span,
+            start: builder.Start,
+            span: builder.Span,
             volume: builder.Volume);
         return true;
     }

@@ -1,7 +1,7 @@
 using System;
-using ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 
-namespace DataAccessLayer.Services.CryptoServices.Chart.SecondCandleAggregator;
+namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SecondCandleAggregator;
 
 /// <summary>
 /// Accumulates OHLC and volume for one slot; not thread-safe, callers hold their own lock.

@@ -1,16 +1,16 @@
 using Upbit.Net.Interfaces.Clients;
-using DataAccessLayer.Services.CryptoServices.ExchangeGateway;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeGateway;
 using Microsoft.Extensions.Logging;
 using Upbit.Net.Enums;
-using DataAccessLayer.Services.CryptoServices.Chart.Base;
-using ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Sockets;
-using ApplicationCore.Primitives.Interfaces.Chart;
-using ApplicationCore.Primitives.Records;
-using ApplicationCore.Utilities;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Chart;
+using JalbeDex.ApplicationCore.Primitives.Records;
+using JalbeDex.ApplicationCore.Utilities;
 
-namespace DataAccessLayer.Services.CryptoServices.Chart.SubServices;
+namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices;
 
 /// <summary>
 /// Upbit chart source: spot-only candle history and live candle updates, with chart interval names

@@ -66,7 +66,7 @@ public class BinanceFuturesHeatmapService : IHeatmapService
                 var res = JsonSerializer.Deserialize<DensityList>(responseBody);
                 // A body of JSON "null" deserializes to null and is reported as the
                 // unexpected-error message.
-                return res ?? UnexpectedError;
+                return res != null ? res : UnexpectedError;
             }
 
             if (response.StatusCode == HttpStatusCode.Unauthorized)
