@@ -1,6 +1,5 @@
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.V8._4;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -138,7 +137,7 @@ public sealed class ExchangeChartServiceFactory : IExchangeChartServiceFactory {
 /// Shared sub service state for each unique segment+symbol+interval combination.
 /// Dispatches updates to all registered callbacks.
 /// </summary>
-internal sealed class SharedSubServiceState : IAsyncDisposable {
+internal sealed class SharedSubServiceState : IAsyncDisposable, IExchangeChartApiCore {
     private readonly IExchangeChartSubService subService;
     private readonly SemaphoreSlim gate = new(1, 1);
     private readonly Dictionary<ExchangeChartService, Action<VolumedOHLC>> subscribers = [];
@@ -179,7 +178,7 @@ internal sealed class SharedSubServiceState : IAsyncDisposable {
         return referenceCount == 0;
     }
 
-    public async Task SubscribeAsync(Action<VolumedOHLC> callback, ExchangeChartService subscriber) {
+    public async Task StartProcessingOHLCVUpdatesAsync(Action<VolumedOHLC> callback, ExchangeChartService subscriber) {
         var shouldBeginUpdating = false;
 
         await gate.WaitAsync();
@@ -206,7 +205,7 @@ internal sealed class SharedSubServiceState : IAsyncDisposable {
         }
     }
 
-    public Task<List<VolumedOHLC>> GetVolumedOhlcAsync(
+    public Task<List<VolumedOHLC>> GetVolumedOHLCAsync(
         DateTimeOffset timestamp,
         int? limit = null,
         CancellationToken cancellationToken = default) {
@@ -228,9 +227,7 @@ internal sealed class SharedSubServiceState : IAsyncDisposable {
         return subService.IsHistoricalKlinesSupported();
     }
 
-    public bool UseAggTrades() {
-        return subService.UseAggTrades();
-    }
+    public bool UseAggTrades => subService.UseAggTrades();
 
     private void HandleUpdated(VolumedOHLC ohlc) {
         // Bars that arrive after disposal has started are dropped.
@@ -247,7 +244,7 @@ internal sealed class SharedSubServiceState : IAsyncDisposable {
         }
     }
 
-    public async Task UnsubscribeAsync(ExchangeChartService subscriber) {
+    public async Task RefreshOHLCVAsync(ExchangeChartService subscriber) {
         await gate.WaitAsync();
         try {
             subscribers.Remove(subscriber);
@@ -269,7 +266,7 @@ internal sealed class SharedSubServiceState : IAsyncDisposable {
             SetCallbacks([.. subscribers.Values]);
         } finally {
             gate.Release();
-            // The gate is disposed here, so any call to SubscribeAsync or UnsubscribeAsync after
+            // The gate is disposed here, so any call to StartProcessingOHLCVUpdatesAsync or RefreshOHLCVAsync after
             // disposal fails on the disposed semaphore.
             gate.Dispose();
         }

@@ -14,6 +14,8 @@ using AccountAssetDto = JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter
 using TradingActiveOrderDto = JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter.LighterActiveOrder;
 using TradingPositionDto = JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter.LighterAccountPosition;
 
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Params;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter;
 
 /// <summary>

@@ -49,6 +49,8 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter;
 using BingX.Net.SymbolOrderBooks;
 
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Params;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
 
 public class OrderBookFactory

@@ -9,6 +9,8 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common.Transport;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Params;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
 
 /// <summary>
@@ -268,10 +270,10 @@ public sealed class PhemexMarketDataClient : IDisposable
         // "book" is tried before "orderbook". A missing book keeps the timestamp and sequence but
         // returns empty sides.
         if (!result.TryGetProperty("book", out var book) && !result.TryGetProperty("orderbook", out book))
-            return new PhemexOrderBookSnapshot(symbol, ts, sequence, true, [], []);
+            return new PhemexOrderBookSnapshot(symbol, sequence, ts, true, [], []);
         var bids = ParseOrderBookSide(book, "bids", priceScale, qtyScale, isPerpetualV2);
         var asks = ParseOrderBookSide(book, "asks", priceScale, qtyScale, isPerpetualV2);
-        return new PhemexOrderBookSnapshot(symbol, ts, sequence, true, bids, asks);
+        return new PhemexOrderBookSnapshot(symbol, sequence, ts, true, bids, asks);
     }
 
     /// <summary>Subscribe to a single-symbol order book updates stream.</summary>
@@ -311,7 +313,7 @@ public sealed class PhemexMarketDataClient : IDisposable
                 // Only a "type" of "snapshot" marks a full book. Anything else, including a
                 // missing type, is reported as an incremental update.
                 bool isSnapshot = string.Equals(ReadString(root, "type"), "snapshot", StringComparison.OrdinalIgnoreCase);
-                onUpdate(new PhemexOrderBookSnapshot(symbol, ts, sequence, isSnapshot, bids, asks));
+                onUpdate(new PhemexOrderBookSnapshot(symbol, sequence, ts, isSnapshot, bids, asks));
             },
         });
 
@@ -709,15 +711,3 @@ public sealed class PhemexMarketDataClient : IDisposable
         }
     }
 }
-
-/// <summary>One price/qty level on either side of an order book.</summary>
-public sealed record PhemexOrderBookLevel(decimal Price, decimal Quantity);
-
-/// <summary>One-shot or live order-book snapshot.</summary>
-public sealed record PhemexOrderBookSnapshot(
-    string Symbol,
-    long Timestamp,
-    long Sequence,
-    bool IsSnapshot,
-    IReadOnlyList<PhemexOrderBookLevel> Bids,
-    IReadOnlyList<PhemexOrderBookLevel> Asks);

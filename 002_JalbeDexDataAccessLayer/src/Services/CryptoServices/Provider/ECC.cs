@@ -26,6 +26,8 @@ using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Proxy;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using Upbit.Net.Clients;
 
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Params;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
 /// <summary>
