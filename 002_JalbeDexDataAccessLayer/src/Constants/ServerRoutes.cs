@@ -6,12 +6,12 @@ namespace JalbeDex.DataAccessLayer;
 /// <summary>Cerberus routes (client segment "lcs/") and their texts.</summary>
 public static class StaticStrings
 {
-    public const string CerberusAddCerberusLevel = "Cerberus/AddLevel";
-    public const string CerberusRemoveCerberusLevel = "Cerberus/RemoveLevel";
-    public const string CerberusRemoveAllCerberus = "Cerberus/RemoveAll";
-    public const string CerberusAllLevels = "Cerberus/Levels";
+    public const string CerberusAddCerberusLevel = "Cerberus/AddCerberusLevel";
+    public const string CerberusRemoveCerberusLevel = "Cerberus/RemoveCerberusLevel";
+    public const string CerberusRemoveAllCerberus = "Cerberus/RemoveAllCerberus";
+    public const string CerberusAllLevels = "Cerberus/AllLevels";
     public const string CerberusConnectAccounts = "Cerberus/ConnectAccounts";
-    public const string CerberusGetStatus = "Cerberus/Status";
+    public const string CerberusGetStatus = "Cerberus/GetStatus";
     public const string CerberusApplicationJson = "application/json";
     public const string CerberusInternalServerError = "Cerberus server error";
 }
@@ -53,7 +53,7 @@ public static class RuntimeURLs
 {
     public const string RemoteServerContentType = "application/json";
     public const string RemoteServerClientConfigurationGetAddress = "Configuration/Get";
-    public const string RemoteServerClientConfigurationPostAddress = "Configuration/Save";
+    public const string RemoteServerClientConfigurationPostAddress = "Configuration/Post";
     public const string RemoteServerClientLoadConfigurationPostAddress = "Configuration/Load";
     public const string RemoteServerForceSaveConfigurationPostAddress = "Configuration/ForceSave";
 }
