@@ -1,7 +1,5 @@
 using Microsoft.Extensions.Logging;
-using JalbeDex.ApplicationCore.Models.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Initialization;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Metrics;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.DataAccessLayer.HttpUtilities;
 using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
@@ -19,6 +17,7 @@ public class InternetAvailabilityService : InitializableService, IDisposable
     private readonly IHandlingNotificationManager _handlingNotificationManager;
     private readonly ILogger<InternetAvailabilityService> _logger;
     private readonly CancellationTokenSource _cts;
+    private static readonly TimeSpan MonitorInterval = TimeSpan.FromSeconds(5);
 
     public event Action<bool>? InternetStatusChanged;
 
@@ -49,6 +48,35 @@ public class InternetAvailabilityService : InitializableService, IDisposable
         {
             _domainManager.SwitchDomain();
         }
+
+        _ = MonitorAsync(_cts.Token);
+    }
+
+    /// <summary>
+    /// Probes every few seconds until disposed; a change of the result updates LastStatus and raises
+    /// InternetStatusChanged once.
+    /// </summary>
+    private async Task MonitorAsync(CancellationToken ct)
+    {
+        while (!ct.IsCancellationRequested)
+        {
+            var available = await IsInternetAvailableAsync(ct);
+            if (available != LastStatus)
+            {
+                LastStatus = available;
+                _logger.LogWarning("Internet connection available: {Available}", available);
+                InternetStatusChanged?.Invoke(available);
+            }
+
+            try
+            {
+                await Task.Delay(MonitorInterval, ct);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+        }
     }
 
     private async Task<bool> IsInternetAvailableAsync(CancellationToken ct)
@@ -58,8 +86,8 @@ public class InternetAvailabilityService : InitializableService, IDisposable
             using var ping = new Ping();
             // Each probe gives up after 2000 ms, so a call reports no connectivity within about
             // two seconds even when the host never answers. The passed token is not forwarded to
-            // the ping.
-            var reply = await ping.SendPingAsync("connectivity-check.example", 2000);
+            // the ping. The probed host is the product server's, from its one setting.
+            var reply = await ping.SendPingAsync(ProductServerSetting.RestAddress.Host, 2000);
             return reply.Status == IPStatus.Success;
         }
         catch (PingException)
