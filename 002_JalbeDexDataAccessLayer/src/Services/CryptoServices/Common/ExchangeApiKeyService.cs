@@ -61,7 +61,7 @@ public class ExchangeApiKeyService
     /// <summary>
     /// Smoke-test an exchange API key by issuing a cheap signed read-only
     /// request against the target venue, through the shared
-    /// <see cref="Retry.CallWithRetryAsync"/> helper.
+    /// <see cref="Retry.Until"/> helper.
     ///
     /// Permanent authentication failures stop the retries immediately. An
     /// unexpected exception is logged and surfaced as <c>false</c> + a
@@ -120,13 +120,13 @@ public class ExchangeApiKeyService
         // The retry key is built from the exchange and environment only, not the API key, so every
         // key checked for the same venue and environment shares it.
         var retryKey = $"blofin:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Blofin(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.AccountApi.GetApiKeyInfoAsync(ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Blofin(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.AccountApi.GetApiKeyInfoAsync(ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 // Permanent failure path: do not retry but log so operators can diagnose why validation failed.
                 if (ex is not null)
@@ -134,9 +134,9 @@ public class ExchangeApiKeyService
                 else
                     _logger.LogInformation("Permanent blofin validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         // The referral code is applied only on success and only when Data is present and the code
         // is non-empty. A failed or empty response leaves the broker id unchanged.
@@ -178,13 +178,13 @@ public class ExchangeApiKeyService
             return (false, Detail("HyperLiquid private key must be 0x-prefixed 64 hex chars"));
 
         var retryKey = $"hyperliquid:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.HyperLiquid(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.FuturesApi.Trading.CancelOrderAsync(HyperliquidReservedCancelSymbol, HyperliquidReservedCancelOrderId, ct: ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.HyperLiquid(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.FuturesApi.Trading.CancelOrderAsync(HyperliquidReservedCancelSymbol, HyperliquidReservedCancelOrderId, ct: ct),
+            label: retryKey,
             maxAttempts: HyperLiquidSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 // An exception means the failure came from a thrown error, so it is logged at
                 // Error level. A plain venue message is logged at Information level, since a
@@ -194,9 +194,9 @@ public class ExchangeApiKeyService
                 else
                     _logger.LogInformation("Permanent hyperliquid validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success || IsHyperLiquidSpuriousError(r.Error),
-            error: r => r.Error?.ToString(),
-            fatal: r => IsHyperLiquidPermanentError(r.Error) || Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success || IsHyperLiquidSpuriousError(r.Error),
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => IsHyperLiquidPermanentError(r.Error) || Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         // The spurious "order not found" reply still reaches result.Error, so it is mapped to
         // (true, null) here. Otherwise a signature the venue accepted would be reported as a
@@ -294,27 +294,27 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckTigerXApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"tigerx:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _exchangeClientFactory.CreateTigerXApiToValidate(apiKeyConfigurationModel),
-            call: (c, ct) => c.GetPortfolioAssetsAsync(new PortfolioAssetsRequest
+        var result = await Retry.Until(
+            acquire: () => _exchangeClientFactory.CreateTigerXApiToValidate(apiKeyConfigurationModel),
+            op: (c, ct) => c.GetPortfolioAssetsAsync(new PortfolioAssetsRequest
             {
                 ExchangeType = apiKeyConfigurationModel.ExchangeType,
                 PageNum = 1,
                 PageSize = 1
             }, ct),
-            accountKey: retryKey,
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent tigerx validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent tigerx validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Message,
-            fatal: r => Retry.IsPermanentAuthError(r.Message)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Message,
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Message)).ConfigureAwait(false);
 
         // TigerX results carry a message string instead of an Error, so failures are converted
         // with a fixed summary message and success returns no error.
@@ -326,13 +326,13 @@ public class ExchangeApiKeyService
         // Spot account summary: cheapest signed call producing a validity signal
         // against Binance.
         var retryKey = $"binance:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Binance(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.SpotApi.Account.GetAccountInfoAsync(ct: ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Binance(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.SpotApi.Account.GetAccountInfoAsync(ct: ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 // Permanent failure path: do not retry but log so operators can diagnose why validation failed.
                 if (ex is not null)
@@ -340,9 +340,9 @@ public class ExchangeApiKeyService
                 else
                     _logger.LogInformation("Permanent binance validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         // The helper's final outcome is passed through unchanged. On failure, Error holds the last
         // venue response seen before the retries stopped.
@@ -352,22 +352,22 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckBybitApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"bybit:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Bybit(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.V5Api.Account.GetApiKeyInfoAsync(ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Bybit(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.V5Api.Account.GetApiKeyInfoAsync(ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent bybit validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent bybit validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         return (result.Success, result.Error);
     }
@@ -375,22 +375,22 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckOkxApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"okx:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.OKX(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.UnifiedApi.Account.GetAccountConfigurationAsync(ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.OKX(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.UnifiedApi.Account.GetAccountConfigurationAsync(ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent okx validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent okx validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         return (result.Success, result.Error);
     }
@@ -398,22 +398,22 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckKucoinApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"kucoin:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Kucoin(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.SpotApi.Account.GetApiKeyInfoAsync(ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Kucoin(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.SpotApi.Account.GetApiKeyInfoAsync(ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent kucoin validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent kucoin validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         return (result.Success, result.Error);
     }
@@ -421,22 +421,22 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckGateApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"gate:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Gate(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.SpotApi.Account.GetAccountInfoAsync(ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Gate(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.SpotApi.Account.GetAccountInfoAsync(ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent gate validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent gate validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         return (result.Success, result.Error);
     }
@@ -444,22 +444,22 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckBitgetApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"bitget:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Bitget(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.SpotApiV2.Account.GetAccountInfoAsync(ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Bitget(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.SpotApiV2.Account.GetAccountInfoAsync(ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent bitget validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent bitget validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         return (result.Success, result.Error);
     }
@@ -467,22 +467,22 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckMexcApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"mexc:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Mexc(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.SpotApi.Account.GetAccountInfoAsync(ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Mexc(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.SpotApi.Account.GetAccountInfoAsync(ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent mexc validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent mexc validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         return (result.Success, result.Error);
     }
@@ -490,22 +490,22 @@ public class ExchangeApiKeyService
     private async Task<(bool IsValid, Error? Error)> CheckAsterApiKeyValidity(ApiKeyConfigurationModel apiKeyConfigurationModel)
     {
         var retryKey = $"asterdex:validate-api-key:{apiKeyConfigurationModel.Environment.DisplayName}";
-        var result = await Retry.CallWithRetryAsync(
-            clientFactory: () => _eccService.Aster(apiKeyConfigurationModel).Rest,
-            call: (c, ct) => c.FuturesApi.Account.GetAccountInfoAsync(ct: ct),
-            accountKey: retryKey,
+        var result = await Retry.Until(
+            acquire: () => _eccService.Aster(apiKeyConfigurationModel).Rest,
+            op: (c, ct) => c.FuturesApi.Account.GetAccountInfoAsync(ct: ct),
+            label: retryKey,
             maxAttempts: UserFacingSmokeTestMaxAttempts,
-            attemptTimeout: SmokeTestAttemptTimeout,
-            onPermanentError: (msg, ex) =>
+            perAttemptTimeout: SmokeTestAttemptTimeout,
+            onFailure: (msg, ex) =>
             {
                 if (ex is not null)
                     _logger.LogError(ex, "Permanent asterdex validation failure: {Detail}", msg);
                 else
                     _logger.LogInformation("Permanent asterdex validation failure: {Detail}", msg);
             },
-            isSuccess: r => r.Success,
-            error: r => r.Error?.ToString(),
-            fatal: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
+            until: r => r.Success,
+            describe: r => r.Error?.ToString(),
+            permanentFailure: r => Retry.IsPermanentAuthError(r.Error)).ConfigureAwait(false);
 
         return (result.Success, result.Error);
     }

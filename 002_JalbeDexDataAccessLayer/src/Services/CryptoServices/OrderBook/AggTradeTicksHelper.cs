@@ -57,11 +57,11 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook
                 startTime,
                 endTime,
                 0,
-                pageSize: 20000,
+                batchSize: 20000,
                 false,
                 null,
                 currencyPair.MarketType == MarketType.Futures,
-                cancellationToken: cancellationToken).GetAsyncEnumerator();
+                ct: cancellationToken).GetAsyncEnumerator();
 
             TradeBatch batch;
             while (await stream.MoveNextAsync())

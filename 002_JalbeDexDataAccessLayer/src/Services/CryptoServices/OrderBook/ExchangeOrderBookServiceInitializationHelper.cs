@@ -57,9 +57,9 @@ public class ExchangeOrderBookServiceInitializationHelper
         _orderBookFactory = orderBookFactory;
         _exchangeInfoService = exchangeInfoService;
         _ecc = ecc;
-        _bybitRest = ecc.Bybit().Rest;
-        _kucoinRest = ecc.Kucoin().Rest;
-        _gateIoRest = ecc.Gate().Rest;
+        _bybitRest = ecc.Bybit(ExchangeClientVariant.ApiKey).Rest;
+        _kucoinRest = ecc.Kucoin(ExchangeClientVariant.ApiKey).Rest;
+        _gateIoRest = ecc.Gate(ExchangeClientVariant.ApiKey).Rest;
         _handlingNotificationManager = handlingNotificationManager;
         _logger = logger;
         _connectionsConfigurationService.ActiveApiKeyChanged += OnActiveApiKeyChanged;
@@ -77,19 +77,19 @@ public class ExchangeOrderBookServiceInitializationHelper
         switch (exchangeType)
         {
             case CommonExchangeType.Kucoin:
-                var (kucoinRest, _) = _ecc.Kucoin(environment: apiKeyConfigurationModel.Environment);
+                var (kucoinRest, _) = _ecc.Kucoin(ExchangeClientVariant.ApiKey, environment: apiKeyConfigurationModel.Environment);
                 _kucoinRest = kucoinRest;
                 break;
             case CommonExchangeType.Bybit:
-                var (bybitRest, _) = _ecc.Bybit(environment: apiKeyConfigurationModel.Environment);
+                var (bybitRest, _) = _ecc.Bybit(ExchangeClientVariant.ApiKey, environment: apiKeyConfigurationModel.Environment);
                 _bybitRest = bybitRest;
                 break;
             case CommonExchangeType.GateIo:
-                var (gateRest, _) = _ecc.Gate(environment: apiKeyConfigurationModel.Environment);
+                var (gateRest, _) = _ecc.Gate(ExchangeClientVariant.ApiKey, environment: apiKeyConfigurationModel.Environment);
                 _gateIoRest = gateRest;
                 break;
             case CommonExchangeType.Mexc:
-                var (mexcRest, _) = _ecc.Mexc(environment: apiKeyConfigurationModel.Environment);
+                var (mexcRest, _) = _ecc.Mexc(ExchangeClientVariant.ApiKey, environment: apiKeyConfigurationModel.Environment);
                 _mexcRest = mexcRest;
                 break;
         }

@@ -168,14 +168,14 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
 
         await foreach (var batch in aggTradeClient.SubscribeAsync(
             p.CurrencyPair.ExchangeType,
-            p.CurrencyPair.DisplaySymbol,
-            startMs: from.ToUnixTimeMilliseconds(),
-            endMs: to.ToUnixTimeMilliseconds(),
-            fromId: 0,
-            limit: GetAggTradesBatchSize(p),
-            withMd5: false,
-            symbolMap: null,
-            useFutures: p.CurrencyPair.MarketType == ApplicationCore.Primitives.Enums.Trade.MarketType.Futures))
+            [p.CurrencyPair.DisplaySymbol],
+            fromTsMs: from.ToUnixTimeMilliseconds(),
+            toTsMs: to.ToUnixTimeMilliseconds(),
+            fromAggId: 0,
+            batchSize: GetAggTradesBatchSize(p),
+            includeLive: false,
+            onEndOfHistory: null,
+            isFutures: p.CurrencyPair.MarketType == ApplicationCore.Primitives.Enums.Trade.MarketType.Futures))
         {
             var n = batch.AggId.Count;
 
