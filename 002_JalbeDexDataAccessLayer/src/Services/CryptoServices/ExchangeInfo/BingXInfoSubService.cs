@@ -1,3 +1,12 @@
+using JalbeDex.ApplicationCore.Exceptions;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Base;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;

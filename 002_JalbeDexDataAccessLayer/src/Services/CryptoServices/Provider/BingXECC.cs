@@ -10,6 +10,8 @@ using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Proxy;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Base;
 using System.Net.Http;
 
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider
 {
     /// <summary>

@@ -28,6 +28,8 @@ using Upbit.Net.Clients;
 
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Params;
 
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
 /// <summary>

@@ -12,6 +12,8 @@ using GateIo.Net;
 using GateIo.Net.Clients;
 using GateIo.Net.Objects.Options;
 
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
 /// <summary>

@@ -9,6 +9,8 @@ using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Proxy;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Base;
 using Kucoin.Net.Clients;
 
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
 /// <summary>

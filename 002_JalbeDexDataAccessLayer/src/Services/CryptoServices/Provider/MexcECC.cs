@@ -11,6 +11,8 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Base;
 using System;
 using System.Net.Http;
 
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
 /// <summary>

@@ -8,6 +8,8 @@ using Upbit.Net;
 using Upbit.Net.Clients;
 using Upbit.Net.Objects.Options;
 
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider
 {
     public sealed class UpbitECC(ILoggerFactory loggerFactory) : ExchangeClientContainerBase<UpbitRestClient, UpbitSocketClient, CryptoExchange.Net.Authentication.ApiCredentials>(CommonExchangeType.Upbit, loggerFactory)

@@ -1,3 +1,6 @@
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Responses;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices;
 
 public class CoinbaseTradeTicksSubService(ICoinbaseRestClient restClient, ICoinbaseSocketClient socketClient, ILogger<ExchangeTradeTicksService> logger) : ExchangeTradeTicksSubService(restClient, socketClient)

@@ -1,3 +1,6 @@
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Responses;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices;
 
 public class CryptoComTradeTicksSubService(ICryptoComRestClient restClient, ICryptoComSocketClient socketClient, ILogger<ExchangeTradeTicksService> logger) : ExchangeTradeTicksSubService(restClient, socketClient)

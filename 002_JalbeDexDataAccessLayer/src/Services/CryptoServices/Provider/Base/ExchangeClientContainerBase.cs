@@ -6,6 +6,8 @@ using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Proxy;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using System.Collections.Concurrent;
 
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Base
 {
     public abstract class ExchangeClientContainerBase<TRest, TSocket, TCredentials>(CommonExchangeType exchangeType, ILoggerFactory loggerFactory)
