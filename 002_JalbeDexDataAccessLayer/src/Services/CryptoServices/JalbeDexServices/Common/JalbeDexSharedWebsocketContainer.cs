@@ -147,6 +147,30 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Comm
         }
 
         // ---------- Public API ----------
+        /// <summary>
+        /// Sends a subscribe message, starting the socket first if needed; a subscriber is counted only when
+        /// <paramref name="countAsSubscriber"/> is set (a re-send after a reconnect is not a new subscriber).
+        /// </summary>
+        public Task StartAsync<T>(T msg, CancellationToken ct = default, bool countAsSubscriber = false)
+            => PerformReconnect(msg, countAsSubscriber, ct);
+
+        /// <summary>
+        /// Sends an unsubscribe message and counts one subscriber less. With the socket not started there is
+        /// nothing to unsubscribe from, so nothing is sent.
+        /// </summary>
+        public async Task StopAsync<T>(T msg, CancellationToken ct = default)
+        {
+            await _reconnectGate.WaitAsync(ct);
+            try
+            {
+                _subscribersCount = Math.Max(0, _subscribersCount - 1);
+                _logger.LogDebug("[{Id}] Subscribers-- -> {Count}", _instanceId, _subscribersCount);
+                if (_websocketClient.IsStarted)
+                    await Send(msg, ct);
+            }
+            finally { _reconnectGate.Release(); }
+        }
+
         public void Dispose()
         {
             _logger.LogInformation("[{Id}] Disposing (started={Started}, subs={Subs}, msgs={Msgs}, lastMsg={Last})",

@@ -38,7 +38,7 @@ public class BybitTradeTicksSubService : ExchangeTradeTicksSubService
     public BybitTradeTicksSubService(
         IBybitRestClient restClient,
         IBybitSocketClient socketClient,
-        AggTradeService.AggTradeClient aggTradeClient,
+        JalbeDexServices.AggTradeService.AggTradeClient aggTradeClient,
         ILogger<ExchangeTradeTicksService> logger)
         : base(restClient, socketClient)
     {

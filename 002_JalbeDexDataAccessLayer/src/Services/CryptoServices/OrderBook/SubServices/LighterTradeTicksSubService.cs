@@ -17,7 +17,7 @@ public sealed class LighterTradeTicksSubService : ExchangeTradeTicksSubService
 
     public LighterTradeTicksSubService(
         LighterMarketDataClient client,
-        AggTradeService.AggTradeClient aggTradeClient,
+        JalbeDexServices.AggTradeService.AggTradeClient aggTradeClient,
         ILogger<ExchangeTradeTicksService> logger)
         : base(null!, null!)
     {
