@@ -79,7 +79,7 @@ public partial class WorkspaceWindow : BaseWindow
         // CloseAll routes through the main window, whose close saves settings and shuts down the
         // app, closing this window too.
         if (closeWindow.Decision.HasValue &&
-            closeWindow.Decision.Value == ApplicationCore.Primitives.Enums.Application.CloseWindowDecision.CloseAll)
+            closeWindow.Decision.Value == ApplicationCore.Primitives.Enums.Application.CloseWindowDecision.CloseApp)
         {
             _applicationStateService.MainWindow?.ExternalCloseWindow();
             return;

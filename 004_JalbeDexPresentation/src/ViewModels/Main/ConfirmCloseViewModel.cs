@@ -55,7 +55,7 @@ public class ConfirmCloseViewModel : ViewModelBase
         CanCloseWindow = canCloseWindow;
         CloseWindowCommand  = new RelayCommand(_ =>
         {
-            Decision = CloseWindowDecision.CloseWindowOnly;
+            Decision = CloseWindowDecision.CloseWindow;
             // Both close choices report a dialog result of true, so the caller tells them apart
             // only by the Decision in the tuple, not by the result.
             RequestClose?.Invoke(this, (Decision, true));
@@ -63,7 +63,7 @@ public class ConfirmCloseViewModel : ViewModelBase
 
         CloseAppCommand     = new RelayCommand(_ =>
         {
-            Decision = CloseWindowDecision.CloseApplication;
+            Decision = CloseWindowDecision.CloseApp;
             RequestClose?.Invoke(this, (Decision, true));
         });
 
