@@ -11,7 +11,7 @@ public partial class LoginInputFrame
     /// IsPassword switches the XAML between the TextBox and the PasswordBox, and decides which
     /// watermark is shown.
     /// </summary>
-    public static readonly DependencyProperty IsPasswordProperty = DependencyProperty.Register(f.ua.걻(), typeof(bool), typeof(LoginInputFrame), new PropertyMetadata(null));
+    public static readonly DependencyProperty IsPasswordProperty = DependencyProperty.Register(f.ua.걻(), typeof(bool), typeof(LoginInputFrame), new PropertyMetadata(false));
     public bool IsPassword
     {
         get => (bool)GetValue(IsPasswordProperty);

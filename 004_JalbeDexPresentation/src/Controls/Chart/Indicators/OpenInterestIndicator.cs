@@ -1,4 +1,5 @@
 using System;
+using f;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
