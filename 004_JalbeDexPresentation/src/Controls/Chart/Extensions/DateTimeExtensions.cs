@@ -2,7 +2,7 @@ namespace JalbeDex.Presentation.Controls.Chart.Extensions;
 
 public static class DateTimeExtensions
 {
-    public static string GetDateText(DateTime minValue, DateTime maxValue)
+    public static string GetDateText(this DateTime minValue, DateTime maxValue)
     {
         // The delta is min minus max, so it is negative when min is earlier. Days and hours keep
         // that sign, and only minutes (and hours in the longer form) are made absolute.
