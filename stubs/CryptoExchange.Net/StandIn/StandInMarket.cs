@@ -406,6 +406,16 @@ namespace CryptoExchange.Net.StandIn
                 await subscription.ReconnectAsync();
         }
 
+        /// <summary>The exchange closes every subscription of this market (each raises ConnectionClosed and gets no more updates).</summary>
+        public async Task CloseAllAsync()
+        {
+            List<Handler> handlers;
+            lock (_lock)
+                handlers = _handlers.ToList();
+            foreach (var subscription in handlers.Select(h => h.Subscription).Distinct())
+                await subscription.CloseAsync();
+        }
+
         private UpdateSubscription Subscribe<T>(Topic topic, string? symbol, Action<T> onUpdate)
         {
             Handler? handler = null;

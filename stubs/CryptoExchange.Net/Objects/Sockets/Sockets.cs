@@ -51,6 +51,7 @@ namespace CryptoExchange.Net.Objects.Sockets
             foreach (var part in parts)
             {
                 part.ConnectionLost += () => combined.ConnectionLost?.Invoke();
+                part.ConnectionClosed += () => combined.CloseAsync();
                 part.ConnectionRestored += downtime => combined.ConnectionRestored?.Invoke(downtime);
                 part.cancellationRequested += downtime => combined.cancellationRequested?.Invoke(downtime);
             }
