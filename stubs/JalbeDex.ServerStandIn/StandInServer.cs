@@ -1,4 +1,6 @@
 // Stand-in for the product's own server: builds the web program and maps its routes.
+using JalbeDex.ServerStandIn.Exchanges;
+
 namespace JalbeDex.ServerStandIn;
 
 public static class StandInServer
@@ -16,6 +18,7 @@ public static class StandInServer
         builder.Services.AddSingleton<AccountStore>();
         builder.Services.AddSingleton<TokenIssuer>();
         builder.Services.AddSingleton<HeatmapStore>();
+        builder.Services.AddExchangeStandIns();
 
         var app = builder.Build();
         app.MapUpdateRoutes();
@@ -25,8 +28,12 @@ public static class StandInServer
         app.MapSettingsRoutes();
         app.MapCerberusRoutes();
         app.MapHeatmapRoutes();
+        app.MapExchangeRoutes();
         if (withTestRoutes)
+        {
             app.MapTestRoutes();
+            app.MapExchangeTestRoutes();
+        }
         return app;
     }
 }

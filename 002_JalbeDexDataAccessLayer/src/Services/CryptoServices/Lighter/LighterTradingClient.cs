@@ -23,8 +23,9 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter;
 /// </summary>
 public sealed class LighterTradingClient : IDisposable
 {
-    private const string RestBaseUrl = "https://mainnet.zklighter.elliot.ai";
-    private const string WsBaseUrl = "wss://mainnet.zklighter.elliot.ai/stream";
+    // The addresses default to Lighter mainnet; JALBEDEX_LIGHTER_REST_URL / JALBEDEX_LIGHTER_WS_URL point a run elsewhere (e.g. the stand-in).
+    private static readonly string RestBaseUrl = Environment.GetEnvironmentVariable("JALBEDEX_LIGHTER_REST_URL") ?? "https://mainnet.zklighter.elliot.ai";
+    private static readonly string WsBaseUrl = Environment.GetEnvironmentVariable("JALBEDEX_LIGHTER_WS_URL") ?? "wss://mainnet.zklighter.elliot.ai/stream";
 
     private readonly LighterTransactionSigner _signer;
     private readonly ILogger _logger;

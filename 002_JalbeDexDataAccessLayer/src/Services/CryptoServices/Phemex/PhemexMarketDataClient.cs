@@ -20,8 +20,9 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
 /// </summary>
 public sealed class PhemexMarketDataClient : IDisposable
 {
-    private const string RestBaseUrl = "https://api.phemex.com";
-    private const string WebSocketUrl = "wss://ws.phemex.com";
+    // The addresses default to Phemex; JALBEDEX_PHEMEX_REST_URL / JALBEDEX_PHEMEX_WS_URL point a run elsewhere (e.g. the stand-in).
+    private static readonly string RestBaseUrl = Environment.GetEnvironmentVariable("JALBEDEX_PHEMEX_REST_URL") ?? "https://api.phemex.com";
+    private static readonly string WebSocketUrl = Environment.GetEnvironmentVariable("JALBEDEX_PHEMEX_WS_URL") ?? "wss://ws.phemex.com";
     private static readonly Uri ShardBase = new(RestBaseUrl);
 
     private readonly ECC _eccService;

@@ -1,7 +1,6 @@
 using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;
-using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Network;
 using JalbeDex.ApplicationCore.Primitives.Responses.TigerX;
 using JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 using JalbeDex.ApplicationCore.Utilities;

@@ -27,31 +27,31 @@ public static class TigerXServerConfig
     /// </summary>
     public static Dictionary<TigerXServer, TigerXEndpoints> Endpoints { get; } = new()
     {
-        [TigerXServer.Mainnet] = new TigerXEndpoints
+        [TigerXServer.Frankfurt1] = new TigerXEndpoints
         {
             Http = TigerXApiBaseAddress.Mainnet,
             WsPrivate = TigerXWsUrls.Mainnet.Private,
             WsPrivateAlgo = TigerXWsUrls.Mainnet.AlgoPrivate
         },
-        [TigerXServer.Demo] = new TigerXEndpoints
+        [TigerXServer.Frankfurt2] = new TigerXEndpoints
         {
             Http = TigerXApiBaseAddress.Demo,
             WsPrivate = TigerXWsUrls.Demo.Private,
             WsPrivateAlgo = TigerXWsUrls.Demo.AlgoPrivate
         },
-        [TigerXServer.Alpha] = new TigerXEndpoints
+        [TigerXServer.Frankfurt3] = new TigerXEndpoints
         {
             Http = TigerXApiBaseAddress.Alpha,
             WsPrivate = TigerXWsUrls.Alpha.Private,
             WsPrivateAlgo = TigerXWsUrls.Alpha.AlgoPrivate
         },
-        [TigerXServer.AlphaBeta] = new TigerXEndpoints
+        [TigerXServer.Tokyo1] = new TigerXEndpoints
         {
             Http = TigerXApiBaseAddress.AlphaBeta,
             WsPrivate = TigerXWsUrls.AlphaBeta.Private,
             WsPrivateAlgo = TigerXWsUrls.AlphaBeta.AlgoPrivate
         },
-        [TigerXServer.Gamma] = new TigerXEndpoints
+        [TigerXServer.Tokyo2] = new TigerXEndpoints
         {
             Http = TigerXApiBaseAddress.Gamma,
             WsPrivate = TigerXWsUrls.Gamma.Private,
