@@ -1,7 +1,9 @@
 // Stand-in for the product's own server, which can't be had here: the update server 003's UpdaterService
 // calls, the geo-location lookup 003's GeoLocationService calls, and the sign-in, profile, settings sync,
 // key and level-protection routes of 002's ServerAuthenticationService, ProfileService,
-// AppConfigurationManager, RemoteEncryptionService and CerberusService, and the heatmap density feeds.
+// AppConfigurationManager, RemoteEncryptionService and CerberusService, and the heatmap density feeds;
+// and the exchanges the project reaches with its own clients (Exchanges/: Phemex's and Lighter's market
+// data and Lighter's account routes, TigerX's private websockets).
 // Start: dotnet run --project stubs/JalbeDex.ServerStandIn -- --urls http://127.0.0.1:5080
 using JalbeDex.ServerStandIn;
 

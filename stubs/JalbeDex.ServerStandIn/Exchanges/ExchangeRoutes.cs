@@ -9,6 +9,7 @@ public static class ExchangeRoutes
     {
         services.AddSingleton<ExchangeMarketStore>();
         services.AddSingleton<LighterTransactions>();
+        services.AddSingleton<LighterAccounts>();
         services.AddSingleton<TigerXAccounts>();
     }
 
@@ -22,7 +23,8 @@ public static class ExchangeRoutes
 
     /// <summary>
     /// test/exchanges/{exchange}/markets, /book, /trades, /candles: the instruments, book levels (size 0
-    /// removes one), trades and candles of the market the exchange's routes answer from; and
+    /// removes one), trades and candles of the market the exchange's routes answer from;
+    /// test/exchanges/lighter/accounts: a Lighter account's balances, positions and open orders; and
     /// test/exchanges/tigerx/keys: an api key and secret the TigerX stand-in accepts.
     /// </summary>
     public static void MapExchangeTestRoutes(this WebApplication app)
@@ -41,6 +43,11 @@ public static class ExchangeRoutes
             store.FeedTrades(exchange, feed) ? Results.Ok() : Results.NotFound());
         app.MapPost(prefix + "candles", (string exchange, StandInCandlesFeed feed, ExchangeMarketStore store) =>
             store.FeedCandles(exchange, feed) ? Results.Ok() : Results.NotFound());
+        app.MapPost("test/exchanges/lighter/accounts", (LighterAccountFeed account, LighterAccounts accounts) =>
+        {
+            accounts.Feed(account);
+            return Results.Ok();
+        });
         app.MapPost("test/exchanges/tigerx/keys", (TigerXAccounts.KeyBody body, TigerXAccounts accounts) =>
         {
             if (string.IsNullOrEmpty(body.Key) || string.IsNullOrEmpty(body.Secret))

@@ -1,9 +1,11 @@
 // Stand-in for Lighter's API, in the paths, query parameters and JSON fields 002's Lighter clients
 // (market data, LighterTradingClient) send and read: REST orderBookDetails, candlesticks, recentTrades,
-// nextNonce and sendTx, and the /stream websocket's order_book/{id} and trade/{id} channels. Market data
-// answers from the market a test feeds (ExchangeMarketStore, exchange "lighter", markets by MarketId);
-// sent transactions are kept in order (the signed tx_info is opaque here), and the next nonce is the
-// count of those kept.
+// nextNonce, sendTx, account and accountActiveOrders, and the /stream websocket's order_book/{id},
+// trade/{id} and account_all/{account} channels. Market data answers from the market a test feeds
+// (ExchangeMarketStore, exchange "lighter", markets by MarketId), accounts from the accounts a test feeds
+// (LighterAccounts); sent transactions are kept in order (the signed tx_info is opaque here, so it
+// changes no account), and the next nonce is the count of those kept. The account routes want the
+// auth token the client signs, which can't be checked here: any non-empty token passes.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Security.Cryptography;
@@ -27,6 +29,60 @@ public sealed class LighterTransactions
     }
 
     public IReadOnlyList<Sent> All => _sent.ToArray();
+}
+
+/// <summary>An account's state as a test feeds it; the routes answer it in Lighter's field names.</summary>
+public sealed class LighterAccountFeed
+{
+    public long AccountIndex { get; init; }
+    public long Collateral { get; init; }
+    public long TotalMargin { get; init; }
+    public List<Asset> Assets { get; init; } = [];
+    public List<Position> Positions { get; init; } = [];
+    public List<Order> Orders { get; init; } = [];
+
+    public sealed record Asset(int AssetIndex, string Symbol, decimal Balance, decimal LockedBalance, decimal MarginRequired);
+
+    public sealed record Position(int MarketId, string Symbol, decimal AvgEntryPrice, decimal Quantity, decimal Sign, decimal InitialMarginFraction,
+                                 decimal AllocatedMargin, int LiquidationPrice, bool AutoDeleverage);
+
+    public sealed record Order(int MarketId, long OrderIndex, long ClientOrderIndex, decimal InitialBaseAmount, decimal RemainingBaseAmount, decimal Price,
+                               bool IsAsk, int Type, int TimeInForce, bool ReduceOnly, decimal TriggerPrice, long Expiry);
+}
+
+public sealed class LighterAccounts
+{
+    private readonly ConcurrentDictionary<long, LighterAccountFeed> _accounts = new();
+    private readonly List<Action<long>> _watchers = [];
+
+    public LighterAccountFeed? Find(long accountIndex) => _accounts.TryGetValue(accountIndex, out var account) ? account : null;
+
+    /// <summary>Replaces the account's state and tells the account_all subscribers.</summary>
+    public void Feed(LighterAccountFeed account)
+    {
+        _accounts[account.AccountIndex] = account;
+        Action<long>[] watchers;
+        lock (_watchers)
+            watchers = _watchers.ToArray();
+        foreach (var watcher in watchers)
+            watcher(account.AccountIndex);
+    }
+
+    public IDisposable Watch(Action<long> onChange)
+    {
+        lock (_watchers)
+            _watchers.Add(onChange);
+        return new Unwatch(() =>
+        {
+            lock (_watchers)
+                _watchers.Remove(onChange);
+        });
+    }
+
+    private sealed class Unwatch(Action dispose) : IDisposable
+    {
+        public void Dispose() => dispose();
+    }
 }
 
 public static class LighterRoutes
@@ -89,8 +145,71 @@ public static class LighterRoutes
             return Results.Json(new JsonObject { ["code"] = 200, ["message"] = "", ["hash"] = sent.Hash });
         });
 
-        app.Map("stream", (HttpContext context, ExchangeMarketStore store) => StandInSocket.Accept(context, socket => Session(socket, store)));
+        app.MapGet("api/v1/account", (string by, long value, string? auth, LighterAccounts accounts) =>
+        {
+            if (string.IsNullOrEmpty(auth))
+                return Unauthorized();
+            if (by != "index" || accounts.Find(value) is not { } account)
+                return NotFound("account not found");
+            return Results.Json(new JsonObject { ["code"] = 200, ["total"] = 1, ["accounts"] = new JsonArray(Account(account)) });
+        });
+
+        app.MapGet("api/v1/accountActiveOrders", (long account_index, int? market_id, string? auth, LighterAccounts accounts) =>
+        {
+            if (string.IsNullOrEmpty(auth))
+                return Unauthorized();
+            if (accounts.Find(account_index) is not { } account)
+                return NotFound("account not found");
+            var orders = account.Orders.Where(o => market_id is null || o.MarketId == market_id).Select(o => (JsonNode)new JsonObject
+            {
+                ["market_index"] = o.MarketId,
+                ["order_index"] = o.OrderIndex,
+                ["order_number"] = o.ClientOrderIndex,
+                ["initial_base_amount"] = Text(o.InitialBaseAmount),
+                ["remaining_base_amount"] = Text(o.RemainingBaseAmount),
+                ["price"] = Text(o.Price),
+                ["is_ask"] = o.IsAsk,
+                ["type"] = o.Type,
+                ["time_in_force"] = o.TimeInForce,
+                ["reduce_only"] = o.ReduceOnly,
+                ["trigger_price"] = Text(o.TriggerPrice),
+                ["order_expiry"] = o.Expiry
+            }).ToArray();
+            return Results.Json(new JsonObject { ["code"] = 200, ["orders"] = new JsonArray(orders) });
+        });
+
+        app.Map("stream", (HttpContext context, ExchangeMarketStore store, LighterAccounts accounts) =>
+            StandInSocket.Accept(context, socket => Session(socket, store, accounts)));
     }
+
+    private static JsonNode Account(LighterAccountFeed a) => new JsonObject
+    {
+        ["index"] = a.AccountIndex,
+        ["collateral"] = a.Collateral,
+        ["total_margin"] = a.TotalMargin,
+        ["assets"] = new JsonArray(a.Assets.Select(x => (JsonNode)new JsonObject
+        {
+            ["asset_index"] = x.AssetIndex,
+            ["symbol"] = x.Symbol,
+            ["balance"] = Text(x.Balance),
+            ["locked_balance"] = Text(x.LockedBalance),
+            ["margin_required"] = Text(x.MarginRequired)
+        }).ToArray()),
+        ["positions"] = new JsonArray(a.Positions.Select(p => (JsonNode)new JsonObject
+        {
+            ["market_id"] = p.MarketId,
+            ["symbol"] = p.Symbol,
+            ["avg_entry_price"] = Text(p.AvgEntryPrice),
+            ["position"] = Text(p.Quantity),
+            ["sign"] = p.Sign,
+            ["initial_margin_fraction"] = Text(p.InitialMarginFraction),
+            ["allocated_margin"] = Text(p.AllocatedMargin),
+            ["liquidation_price"] = p.LiquidationPrice,
+            ["auto_deleverage"] = p.AutoDeleverage
+        }).ToArray())
+    };
+
+    private static string Text(decimal value) => value.ToString(CultureInfo.InvariantCulture);
 
     /// <summary>Last price, base volume and price change (percent) over the last day of the trades fed.</summary>
     private static JsonNode Details(ExchangeMarketStore store, StandInMarket m)
@@ -154,9 +273,18 @@ public static class LighterRoutes
     /// "subscribed/…" carrying the book or the recent trades, then every change fed comes as "update/…";
     /// "unsubscribe" drops the channel.
     /// </summary>
-    private static async Task Session(StandInSocket socket, ExchangeMarketStore store)
+    private static async Task Session(StandInSocket socket, ExchangeMarketStore store, LighterAccounts accounts)
     {
         var subscriptions = new List<Subscription>();
+        var accountChannels = new HashSet<long>();
+        using var accountWatch = accounts.Watch(index =>
+        {
+            bool subscribed;
+            lock (accountChannels)
+                subscribed = accountChannels.Contains(index);
+            if (subscribed && accounts.Find(index) is { } account)
+                socket.Post(AccountFrame(account, "update"));
+        });
         using var watch = store.Watch(change =>
         {
             if (!string.Equals(change.Exchange, Exchange, StringComparison.OrdinalIgnoreCase))
@@ -188,6 +316,21 @@ public static class LighterRoutes
             var channel = request?["channel"]?.GetValue<string>() ?? string.Empty;
             var slash = channel.IndexOf('/');
             var kind = slash > 0 ? channel[..slash] : channel;
+            if (kind == "account_all" && long.TryParse(channel[(slash + 1)..], NumberStyles.Integer, CultureInfo.InvariantCulture, out var accountIndex))
+            {
+                lock (accountChannels)
+                {
+                    if (type == "unsubscribe")
+                    {
+                        accountChannels.Remove(accountIndex);
+                        return;
+                    }
+                    accountChannels.Add(accountIndex);
+                }
+                if (accounts.Find(accountIndex) is { } account)
+                    await socket.SendAsync(AccountFrame(account, "subscribed"));
+                return;
+            }
             if (kind is not ("order_book" or "trade") || !int.TryParse(channel[(slash + 1)..], NumberStyles.Integer, CultureInfo.InvariantCulture, out var marketId) ||
                 store.FindById(Exchange, marketId) is not { } market)
             {
@@ -227,6 +370,18 @@ public static class LighterRoutes
         ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
         ["type"] = phase + "/" + s.Kind
     };
+
+    /// <summary>account_all frames name their channel with a slash, as LighterTradingClient compares it.</summary>
+    private static JsonNode AccountFrame(LighterAccountFeed account, string phase)
+    {
+        var frame = (JsonObject)Account(account);
+        frame["channel"] = "account_all/" + account.AccountIndex.ToString(CultureInfo.InvariantCulture);
+        frame["type"] = phase + "/account_all";
+        return frame;
+    }
+
+    private static IResult Unauthorized() =>
+        Results.Json(new JsonObject { ["code"] = 20001, ["message"] = "auth required" }, statusCode: StatusCodes.Status401Unauthorized);
 
     private static IResult NotFound(string message) =>
         Results.Json(new JsonObject { ["code"] = 21100, ["message"] = message }, statusCode: StatusCodes.Status404NotFound);
