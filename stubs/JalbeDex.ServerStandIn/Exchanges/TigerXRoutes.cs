@@ -1,7 +1,8 @@
 // Stand-in for TigerX's private websockets, as 002's TigerXWebsocketApi uses them: /wss/private and
 // /wss/private-algo take {"action":"login","args":{"apiKey","timestamp","sign"}} (sign: HMAC-SHA256 of the
-// timestamp under the key's secret, lowercase hex; the timestamp within 30 s of now), answer it in 001's
-// TigerXWebSocketResult envelope, and answer the keep-alive "ping" with "pong". Keys are those a test adds
+// timestamp under the key's secret, lowercase hex; the timestamp within 30 s of now), answer it as
+// TigerXSubscriptionManager reads a command reply ({"code":"login","data":0 on success, else an error
+// code}, no channel), and answer the keep-alive "ping" with "pong". Keys are those a test adds
 // (TigerXAccounts); there are none otherwise. TigerX's REST calls aren't served: every path and field name
 // TigerXApi sends comes from the hidden string table Constants.vk, which holds no text here.
 using System.Collections.Concurrent;
@@ -61,24 +62,20 @@ public static class TigerXRoutes
             var timestamp = args?["timestamp"]?.GetValue<string>() ?? string.Empty;
             var sign = args?["sign"]?.GetValue<string>() ?? string.Empty;
             var error = Verify(accounts.Secret(key), timestamp, sign);
-            await socket.SendAsync(new JsonObject
-            {
-                ["channel"] = "login",
-                ["instId"] = string.Empty,
-                ["data"] = new JsonObject { ["code"] = error is null ? 0 : 401, ["message"] = error ?? "success" }
-            });
+            await socket.SendAsync(new JsonObject { ["code"] = "login", ["data"] = error ?? 0 });
         });
     }
 
-    private static string? Verify(string? secret, string timestamp, string sign)
+    /// <summary>Null when the login holds; else 401 for an unknown key or wrong sign, 408 for a stale timestamp.</summary>
+    private static int? Verify(string? secret, string timestamp, string sign)
     {
         if (secret is null)
-            return "unknown api key";
+            return StatusCodes.Status401Unauthorized;
         if (!long.TryParse(timestamp, NumberStyles.Integer, CultureInfo.InvariantCulture, out var seconds) ||
             (DateTimeOffset.UtcNow - DateTimeOffset.FromUnixTimeSeconds(seconds)).Duration() > TimestampWindow)
-            return "timestamp expired";
+            return StatusCodes.Status408RequestTimeout;
         using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(secret));
         var expected = Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes(timestamp))).ToLowerInvariant();
-        return expected == sign ? null : "invalid sign";
+        return expected == sign ? null : StatusCodes.Status401Unauthorized;
     }
 }

@@ -40,7 +40,7 @@ public sealed class TigerXWebsocketApiTests : IAsyncLifetime
         var login = JsonDocument.Parse(await answer.Task.WaitAsync(TimeSpan.FromSeconds(10))).RootElement;
         await api.StopAsync();
 
-        Assert.Equal("login", login.GetProperty("channel").GetString());
-        Assert.Equal(0, login.GetProperty("data").GetProperty("code").GetInt32());
+        Assert.Equal("login", login.GetProperty("code").GetString());
+        Assert.Equal(0, login.GetProperty("data").GetInt32());
     }
 }
