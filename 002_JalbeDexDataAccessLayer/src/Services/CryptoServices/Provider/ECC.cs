@@ -26,6 +26,10 @@ using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Proxy;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using Upbit.Net.Clients;
 
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Params;
+
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
 /// <summary>
