@@ -1,3 +1,5 @@
+using System.IO;
+using System.Net.Http;
 using System.Runtime.ExceptionServices;
 using System.Text;
 
