@@ -1,0 +1,95 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Cerberus;
+using JalbeDex.DataAccessLayer.Services.CerberusService;
+using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
+using JalbeDex.ServerStandIn;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+namespace JalbeDex.Tests.DataAccessLayer;
+
+/// <summary>The product server stand-in on a free loopback port, with its test hooks (mailbox).</summary>
+public sealed class ProductServerFixture : IAsyncLifetime
+{
+    private WebApplication? _server;
+    public Uri Address { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        _server = StandInServer.Build(["--urls", "http://127.0.0.1:0"], withTestRoutes: true);
+        await _server.StartAsync();
+        Address = new Uri(_server.Urls.First() + "/");
+    }
+
+    public async Task DisposeAsync() => await _server!.DisposeAsync();
+
+    /// <summary>A client for one of the server's path segments, as 004's typed clients are built.</summary>
+    public HttpClient Client(string segment) => new() { BaseAddress = new Uri(Address, segment) };
+}
+
+public class ProductServerTests(ProductServerFixture server) : IClassFixture<ProductServerFixture>
+{
+    private ServerAuthenticationService Authentication() =>
+        new(new ServerHttpClient(server.Client("as/"), new RecordingLogger<ServerHttpClient>()), new RecordingLogger<ServerAuthenticationService>());
+
+    private async Task<string> MailedCode(string email)
+    {
+        var mail = await server.Client("").GetFromJsonAsync<Dictionary<string, string>>($"test/mail?email={Uri.EscapeDataString(email)}");
+        return mail!["code"];
+    }
+
+    private async Task<string> RegisteredToken(string email)
+    {
+        var authentication = Authentication();
+        var registered = await authentication.Register(email, "trader", "secret-1");
+        Assert.Equal(HttpStatusCode.OK, registered.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await authentication.VerifyUser(email, await MailedCode(email))).StatusCode);
+        var login = await authentication.Login(email, "secret-1");
+        Assert.Equal(HttpStatusCode.OK, login.StatusCode);
+        Assert.False(string.IsNullOrEmpty(login.Authorization));
+        return login.Authorization!;
+    }
+
+    [Fact]
+    public async Task Sign_up_verification_and_sign_in_reach_the_server()
+    {
+        var token = await RegisteredToken("signin@example.test");
+
+        Assert.NotEmpty(token);
+        var wrongPassword = await Authentication().Login("signin@example.test", "other");
+        Assert.NotEqual(HttpStatusCode.OK, wrongPassword.StatusCode);
+        Assert.Null(wrongPassword.Authorization);
+    }
+
+    [Fact]
+    public async Task Cerberus_levels_are_kept_per_account_on_the_server()
+    {
+        var token = await RegisteredToken("cerberus@example.test");
+        var client = server.Client("lcs/");
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var cerberus = new CerberusService(client, new RecordingLogger<CerberusStatus>());
+
+        var created = await cerberus.StartCerberus(new CerberusLevel
+        {
+            Pair = "BTCUSDT",
+            ExchangeType = CommonExchangeType.Binance,
+            MarketType = MarketType.Futures,
+            PriceLevel = 65000m,
+            PriceVolume = 12m,
+            TriggerParams = new TriggerParams { TriggerByDistance = true, TriggerDistance = 0.5m }
+        });
+        var (levels, error) = await cerberus.GetLevels();
+
+        Assert.NotNull(created);
+        Assert.Equal(string.Empty, error);
+        Assert.Equal(65000m, Assert.Single(levels!).PriceLevel);
+
+        var anonymous = new CerberusService(server.Client("lcs/"), new RecordingLogger<CerberusStatus>());
+        var (none, refused) = await anonymous.GetLevels();
+        Assert.Null(none);
+        Assert.Equal("Unexpected status code: 401", refused);
+    }
+}
