@@ -2,7 +2,7 @@ namespace JalbeDex.DataAccessLayer;
 
 // Log and message texts of the market-data services.
 
-public static class Strings
+public static partial class Strings
 {
     public const string InfoSubService_CryptoCom_InitializeService = "Initializing {ExchangeType} exchange info";
     public const string InfoSubService_Coinbase_InitializeService = "Initializing {ExchangeType} exchange info";

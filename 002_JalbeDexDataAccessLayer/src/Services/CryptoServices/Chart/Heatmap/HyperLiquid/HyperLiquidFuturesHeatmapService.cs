@@ -18,6 +18,6 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Heatmap.HyperLi
 
         // INITIALIZER
         public override MarketType ServiceMarket => MarketType.Futures;
-        public override CommonExchangeType ServiceExchange => CommonExchangeType.HYPERLIQUID;
+        public override CommonExchangeType ServiceExchange => CommonExchangeType.HyperLiquid;
     }
 }

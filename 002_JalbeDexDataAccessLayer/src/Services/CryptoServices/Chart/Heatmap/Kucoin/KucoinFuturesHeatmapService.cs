@@ -18,6 +18,6 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Heatmap.Kucoin
 
         // INITIALIZER
         public override MarketType ServiceMarket => MarketType.Futures;
-        public override CommonExchangeType ServiceExchange => CommonExchangeType.KUCOIN;
+        public override CommonExchangeType ServiceExchange => CommonExchangeType.Kucoin;
     }
 }

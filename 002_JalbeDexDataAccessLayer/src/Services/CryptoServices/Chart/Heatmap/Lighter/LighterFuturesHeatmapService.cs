@@ -18,6 +18,6 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Heatmap.Lighter
 
         // INITIALIZER
         public override MarketType ServiceMarket => MarketType.Futures;
-        public override CommonExchangeType ServiceExchange => CommonExchangeType.LIGHTER;
+        public override CommonExchangeType ServiceExchange => CommonExchangeType.Lighter;
     }
 }

@@ -18,6 +18,6 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Heatmap.Mexc
 
         // INITIALIZER
         public override MarketType ServiceMarket => MarketType.Spot;
-        public override CommonExchangeType ServiceExchange => CommonExchangeType.MEXC;
+        public override CommonExchangeType ServiceExchange => CommonExchangeType.Mexc;
     }
 }
