@@ -91,6 +91,46 @@ using Kucoin.Net.Clients;
 using Kucoin.Net.Objects.Options;
 using Mexc.Net.Clients;
 using Mexc.Net.Objects.Options;
+using JalbeDex.ApplicationCore.Configurations;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.LocalIntegrationServer;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Protection;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.UserManager;
+using JalbeDex.ApplicationCore.Primitives.Models.SessionState;
+using JalbeDex.DataAccessLayer.Factories;
+using JalbeDex.DataAccessLayer.Services.ConfigurationServices;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Funding;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Indicators;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Watchlist;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions.SubServices;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.AsterSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BinanceSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BitgetSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BlofinSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BybitSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.HyperLiquidSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.KuCoinSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.LighterSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.MexcSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.OkxSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
+using JalbeDex.DataAccessLayer.SystemServices;
+using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Hosting;
+using JalbeDex.Presentation.SystemServices;
+using JalbeDex.Presentation.SystemSpecific.StateServices;
+using JalbeDex.Presentation.Windows.Helpers;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -102,7 +142,6 @@ using Polly;
 using Polly.Timeout;
 using Upbit.Net.Clients;
 using Upbit.Net.Objects.Options;
-using TradingCollection = JalbeDex.ApplicationCore.Utilities.TradingCollection;
 
 namespace JalbeDex.Presentation.HostBuilders;
 
@@ -126,11 +165,14 @@ public static class AddServicesHostBuilderExtensions
 
             // This is one shared instance, so every websocket client reports its reconnects to the
             // same detector.
-            services.AddSingleton<WebsocketReconnectStormDetector>();
 
-            // A factory lambda builds this directly with its parameterless constructor, instead of
-            // letting the container pick a constructor.
-            services.AddSingleton<HandlingNotificationManager>(_ => new HandlingNotificationManager());
+            // Sound and speech are taken lazily: both depend on the configuration, which is built
+            // after the notification manager.
+            services.AddSingleton(s => new HandlingNotificationManager(
+                new Lazy<ISoundManager>(s.GetRequiredService<ISoundManager>),
+                s.GetRequiredService<AppConfiguration>(),
+                new Lazy<OverlayClockSpeechService>(s.GetRequiredService<OverlayClockSpeechService>)));
+            services.AddSingleton<IHandlingNotificationManager>(s => s.GetRequiredService<HandlingNotificationManager>());
             // One shared socket handler serves the gRPC channel, so its connection pool is reused
             // and not rebuilt per call. Extra HTTP/2 connections let streams go past one
             // connection's concurrent-stream limit, and idle pooled connections are dropped after
@@ -140,16 +182,8 @@ public static class AddServicesHostBuilderExtensions
                 EnableMultipleHttp2Connections = true,
                 PooledConnectionIdleTimeout = TimeSpan.FromMinutes(5)
             });
-            // This is an open generic registration, so every closed IMemoryCache<T> resolves to
-            // its own singleton MemoryCacheService<T>.
-            services.AddSingleton(typeof(IMemoryCache<>), typeof(MemoryCacheService<>));
 
-            services.AddSingleton<ExchangeOrderHelper>();
-            services.AddSingleton<OperationConfirmationService>();
-            services.AddSingleton<IntelligenceHubService>();
             services.AddSingleton<ExchangeTradeTicksServiceFactory>();
-            services.AddSingleton<IMarketDataProvider, OrderBookMarketDataProvider>();
-            services.AddSingleton<PositionsPnlCalculationService>();
 
             services.AddSingleton<DomainManager>();
 
@@ -182,24 +216,97 @@ public static class AddServicesHostBuilderExtensions
                 new CumulativeAsset()));
 
             // Keyed and transient, so each resolve with this key opens a new websocket object on
-            // the private endpoint. The key is the positions API type name.
-            services.AddKeyedTransient<TigerXWebsocketApi>(nameof(TigerXPositionsApi), (provider, _) =>
+            // the private endpoint. The keys are the ones TigerXSubscriptionManager asks for.
+            services.AddKeyedTransient<TigerXWebsocketApi>("ordinary", (provider, _) =>
                 new TigerXWebsocketApi(new Uri("wss://x-api.tiger.trade/wss/private"),
                     provider.GetRequiredService<ILogger<TigerXWebsocketApi>>()));
             // Same type under a second key, pointing at the algo-order endpoint. The key decides
             // which URI the caller gets.
-            services.AddKeyedTransient<TigerXWebsocketApi>(nameof(TigerXAlgoOrdersApi), (provider, _) =>
+            services.AddKeyedTransient<TigerXWebsocketApi>("algo", (provider, _) =>
                 new TigerXWebsocketApi(new Uri("wss://x-api.tiger.trade/wss/private-algo"),
                     provider.GetRequiredService<ILogger<TigerXWebsocketApi>>()));
+
+            // Per-exchange trade and spot-position sub-services that TradeService and
+            // SpotPositionsService are built from.
+            services.AddSingleton<BinanceTradeSubService>();
+            services.AddSingleton<BybitTradeSubService>();
+            services.AddSingleton<OkxTradeSubService>();
+            services.AddSingleton<KucoinTradeSubService>();
+            services.AddSingleton<GateTradeSubService>();
+            services.AddSingleton<BitgetTradeSubService>();
+            services.AddSingleton<MexcTradeSubService>();
+            services.AddSingleton<AsterTradeSubService>();
+            services.AddSingleton<HyperLiquidTradeSubService>();
+            services.AddSingleton<LighterTradeSubService>();
+            services.AddSingleton<BlofinTradeSubService>();
+            services.AddSingleton<TigerXTradeSubService>();
+            services.AddSingleton<BinanceSpotPositionsSubService>();
+            services.AddSingleton<BybitSpotPositionsSubService>();
+            services.AddSingleton<OkxSpotPositionsSubService>();
+            services.AddSingleton<KucoinSpotPositionsSubService>();
+            services.AddSingleton<GateSpotPositionsSubService>();
+            services.AddSingleton<BitgetSpotPositionsSubService>();
+            services.AddSingleton<MexcSpotPositionsSubService>();
+            services.AddSingleton<AsterSpotPositionsSubService>();
+            services.AddSingleton<HyperLiquidSpotPositionsSubService>();
+            services.AddSingleton<LighterSpotPositionsSubService>();
+            services.AddSingleton<BlofinSpotPositionsSubService>();
+
+            // Services the views, the initialization and the trading services resolve.
+            services.AddSingleton<IWindowManager>(s => s.GetRequiredService<WindowManager>());
+            services.AddSingleton<WindowManager>();
+            services.AddSingleton<InitializationManager>();
+            services.AddSingleton<IPaywall, Paywall>();
+            services.AddSingleton<IProtectionService, ProtectionService>();
+            services.AddSingleton<IServerAuthenticationService, ServerAuthenticationService>();
+            services.AddSingleton<IUserProfileManager, UserProfileManager>();
+            services.AddSingleton<DeviceControlService>();
+            services.AddSingleton<InternetAvailabilityService>();
+            services.AddSingleton<ExchangeTimeOffsetValidator>();
+            services.AddSingleton<ExchangeInfoService>();
+            services.AddSingleton<ExchangeAvailabilityService>();
+            services.AddSingleton<ExchangeConnectivityService>();
+            services.AddSingleton<ConnectionsConfigurationService>();
+            services.AddSingleton<PriceUpdater>();
+            services.AddSingleton<ECC>();
+            services.AddSingleton<PhemexMarketDataClient>();
+            services.AddSingleton<AggTradeClient>();
+            services.AddSingleton<OrderBookFactory>();
+            services.AddSingleton<ExchangeOrderBookServiceInitializationHelper>();
+            services.AddSingleton<OrderBookGeneratedPresetService>();
+            services.AddSingleton<OrderHistoryService>();
+            services.AddSingleton<PositionHistoryService>();
+            services.AddSingleton<IFundingService, FundingService>();
+            services.AddSingleton<IOpenInterestService, OpenInterestService>();
+            services.AddSingleton<IHeatmapServiceFactory, HeatmapServiceFactory>();
+            services.AddSingleton<IExchangeChartServiceFactory, ExchangeChartServiceFactory>();
+            services.AddSingleton<LinkingService>();
+            services.AddSingleton<WatchlistManager>();
+            services.AddSingleton<WatchlistFiltersService>();
+            services.AddSingleton<ScreenerService>();
+            services.AddSingleton<ScreenerServiceAdapter>();
+            services.AddSingleton<ScreenerServiceChartAdapter>();
+            services.AddSingleton<ScreenerServiceAlertAdapter>();
+            services.AddSingleton<AutoLevelsCalculator>();
+            services.AddSingleton<AutoLevelsService>();
+            services.AddSingleton<BinanceBTCUSDTCorrelationService>();
+            services.AddSingleton<DrawingDataService>();
+            services.AddSingleton<McpLocalServerHost>();
+            services.AddSingleton<IIntegrationWorkspaceOpener, IntegrationWorkspaceOpener>();
+            services.AddSingleton<ApplicationStateSaveModel>();
+            services.AddSingleton<ApplicationStateService>();
+            services.AddSingleton<WindowInteractionService>();
+            services.AddSingleton<LevelTriggeredTabService>();
+            services.AddSingleton<OverlayClocksManager>();
+            services.AddSingleton<OverlayClockEventService>();
+            services.AddSingleton<TradingSessionEventService>();
+            services.AddSingleton<CursorNotificationManager>();
+            services.AddSingleton<InstrumentUnderPointService>();
 
             services.AddSingleton<SpotPositionsService>();
 
             services.AddSingleton<TradeSubServiceOperationsHelper>();
             services.AddSoundManager();
-
-            services.AddSingleton<AccountsService>();
-            services.AddSingleton<WalletAssetsService>();
-            services.AddSingleton<WalletHistoryService>();
 
             // The registered delegate closes over the root provider. Each order book built through
             // it gets the current singletons plus the pair and refresh service supplied at call
@@ -208,67 +315,13 @@ public static class AddServicesHostBuilderExtensions
                 new CreateExchangeOrderBookService(
                     (currencyPair, control) => CreateExchangeOrderBookService(serviceCollection, currencyPair, control)));
 
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.RealizedTradeRecordsService>();
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.ExternalSellDetectionService>();
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.ExternalSellCorrelationTracker>();
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.LiquidationDetectionService>();
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.ExternalOrderService>();
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.TradeCapTrackerService>();
-            services.AddSingleton<TradeHistoryExportService>();
-
             services.AddSingleton<TradeService>();
-
-            services.AddSingleton<BalanceHistoryService>();
-            services.AddSingleton<BalanceHistoryServiceStateManager>();
-            services.AddSingleton<BalancePlotProcessor>();
-            services.AddSingleton<BalanceHistoryStorage>();
 
             services.AddEdgeTtsService();
             services.AddDiscordRpc();
 
-            services.AddSingleton<DataAccessLayer.DatabaseMigrations.IMigrationManager, DataAccessLayer.DatabaseMigrations.MigrationManager>();
-
-            services.AddSingleton<WindowProviderManager>();
-            services.AddSingleton<ActiveHedgingService>();
-
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.PositionNotionalTrackingService>();
-            services.AddSingleton<PandLProcessor>();
-            services.AddSingleton<WalletTransferClassificationService>();
-            services.AddSingleton<UDPRemoteControlService>();
-
-            services.AddSingleton<BalancesStorageService>();
-            services.AddSingleton<TelegramServiceStateManager>();
-            services.AddSingleton<BinanceBurnBnbService>();
-
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.ZoomSynchronizationAssistant>();
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.PriceInformationInterpolationProcessor>();
-            services.AddSingleton<DataAccessLayer.Services.AIServices.PayloadCompressor, DataAccessLayer.Services.AIServices.PayloadCompressor>();
-
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.SubServices.Trailing.TrailingService>();
-
-            services.AddSingleton<TrailingStrategyContext>();
-
-            services.AddSingleton<OrderBookUpdateQueueProcessor>();
-            services.AddSingleton<AggTradeUpdateQueueProcessor>();
-            services.AddSingleton<TradingDataUpdateQueueProcessor>();
-
-            // Analytics analyzers
-            services.AddSingleton<BreakoutScoreRangingTrendAnalyzer>();
-            services.AddSingleton<MaImpulseRangingTrendAnalyzer>();
-            services.AddSingleton<DepthFootprintRangingTrendAnalyzer>();
-            services.AddSingleton<VolatilityGuardAnalyzer>();
-
             // Analytics
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.AnalyticsCommonEnqueueProcessor>();
             services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.AnalyticsService>();
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.SpotAnalyticsService>();
-
-            services.AddSingleton<TigerXApiProvider>();
-
-            services.AddSingleton<LastTradeSizePrefilledHelper>();
-
-            // Registers every window view model before the exchange clients are set up.
-            services.ConfigureAllWindows();
 
             // Each exchange call first applies the shared defaults in SetOptions and then this
             // lambda, so values set here override those defaults. For example, the reconnect
@@ -397,8 +450,6 @@ public static class AddServicesHostBuilderExtensions
                 options.Socket.ReconnectInterval = TimeSpan.FromSeconds(2);
                 options.Environment = Kraken.Net.KrakenEnvironment.Live;
             });
-
-            services.AddSingleton<DataAccessLayer.Services.CryptoServices.Trading.Analytics.CertainTick.CertainTickProcessAgainRunnerService>();
 
             // The parameter named services is the service provider. IPaywall is resolved on each
             // call, and every coordinator uses the caller's gate.
