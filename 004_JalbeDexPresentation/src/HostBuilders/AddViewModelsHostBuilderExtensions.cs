@@ -68,14 +68,7 @@ public static class AddViewModelsHostBuilderExtensions
             // Authentication and settings screens are transient. Navigating back to one yields a
             // new instance, with its fields and validation state reset.
             services.AddTransient<AuthenticationViewModel>();
-            services.AddTransient<LoginViewModel>();
             services.AddTransient<LoggingViewModel>();
-            services.AddTransient<RegistrationViewModel>();
-            services.AddTransient<VerifyUserViewModel>();
-            services.AddTransient<RegistrationViewModel>();
-            services.AddTransient<SendRestoreCodeViewModel>();
-            services.AddTransient<VerifyRestoreCodeViewModel>();
-            services.AddTransient<ChangePasswordViewModel>();
             services.AddTransient<ApplicationConfigurationViewModel>();
             services.AddTransient<SoundsConfigurationViewModel>();
             // One MainViewModel lives for the whole process. Everything that resolves it shares
@@ -155,17 +148,17 @@ public static class AddViewModelsHostBuilderExtensions
     private static LoginViewModel CreateLoginViewModel(IServiceProvider services)
     {
         return new LoginViewModel(
-            loginViewModelValidator: services.GetRequiredService<IValidator<LoginViewModel>>(),
+            validator: services.GetRequiredService<IValidator<LoginViewModel>>(),
             globalNavigator: services.GetRequiredService<IGlobalNavigator>(),
-            registrationRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<RegistrationViewModel>>(),
+            registerRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<RegistrationViewModel>>(),
             authenticator: services.GetRequiredService<IAuthenticator>(),
-            changePasswordEmailViewRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<SendRestoreCodeViewModel>>(),
-            changePasswordVerificationCodeViewRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<VerifyUserViewModel>>(),
-            preloadViewRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<InitializationViewModel>>(),
-            mainRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<LoggingViewModel>>(),
-            loginViewModelLogger: services.GetRequiredService<ILogger<LoginViewModel>>(),
-            loginCommandLogger: services.GetRequiredService<ILogger<LoginCommand>>(),
-            renavigateCommandLogger: services.GetRequiredService<ILogger<RenavigateCommand>>()
+            changePasswordRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<SendRestoreCodeViewModel>>(),
+            verifyRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<VerifyUserViewModel>>(),
+            preloadRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<InitializationViewModel>>(),
+            tryLoginRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<LoggingViewModel>>(),
+            logger: services.GetRequiredService<ILogger<LoginViewModel>>(),
+            LoginCommandLogger: services.GetRequiredService<ILogger<LoginCommand>>(),
+            RenavigateCommandLogger: services.GetRequiredService<ILogger<RenavigateCommand>>()
             );
     }
 
@@ -178,8 +171,8 @@ public static class AddViewModelsHostBuilderExtensions
         return new RegistrationViewModel(
             validator: services.GetRequiredService<IValidator<RegistrationViewModel>>(),
             authenticator: services.GetRequiredService<IAuthenticator>(),
-            renavigator: services.GetRequiredService<ViewModelDelegateRenavigator<VerifyUserViewModel>>(),
-            registrationViewModelLogger: services.GetRequiredService<ILogger<RegistrationViewModel>>(),
+            registrationRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<VerifyUserViewModel>>(),
+            logger: services.GetRequiredService<ILogger<RegistrationViewModel>>(),
             registerCommandLogger: services.GetRequiredService<ILogger<RegisterCommand>>()
         );
     }
@@ -192,10 +185,10 @@ public static class AddViewModelsHostBuilderExtensions
         return new VerifyUserViewModel(
             validator: services.GetRequiredService<IValidator<VerifyUserViewModel>>(),
             authenticator: services.GetRequiredService<IAuthenticator>(),
-            loginRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<LoginViewModel>>(),
-            verifyUserViewModelLogger: services.GetRequiredService<ILogger<VerifyUserViewModel>>(),
-            verifyUserCommandLogger: services.GetRequiredService<ILogger<VerifyUserCommand>>(),
-            resendRegistrationEmailCommandLogger: services.GetRequiredService<ILogger<ResendRegistrationEmailCommand>>()
+            verificationRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<LoginViewModel>>(),
+            logger: services.GetRequiredService<ILogger<VerifyUserViewModel>>(),
+            verifyCommandLogger: services.GetRequiredService<ILogger<VerifyUserCommand>>(),
+            resendRegistrationCommandLogger: services.GetRequiredService<ILogger<ResendRegistrationEmailCommand>>()
         );
     }
 
@@ -208,9 +201,9 @@ public static class AddViewModelsHostBuilderExtensions
         return new SendRestoreCodeViewModel(
             validator: services.GetRequiredService<IValidator<SendRestoreCodeViewModel>>(),
             authenticator: services.GetRequiredService<IAuthenticator>(),
-            renavigator: services.GetRequiredService<ViewModelDelegateRenavigator<VerifyRestoreCodeViewModel>>(),
-            changePasswordEmailViewModelLogger: services.GetRequiredService<ILogger<SendRestoreCodeViewModel>>(),
-            sendRestoreCodeCommandLogger: services.GetRequiredService<ILogger<SendRestoreCodeCommand>>());
+            changePasswordVerificationCodeRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<VerifyRestoreCodeViewModel>>(),
+            logger: services.GetRequiredService<ILogger<SendRestoreCodeViewModel>>(),
+            commandLogger: services.GetRequiredService<ILogger<SendRestoreCodeCommand>>());
     }
 
     private static VerifyRestoreCodeViewModel CreateChangePasswordVerificationCodeViewModel(IServiceProvider services)
@@ -218,10 +211,10 @@ public static class AddViewModelsHostBuilderExtensions
         return new VerifyRestoreCodeViewModel(
             validator: services.GetRequiredService<IValidator<VerifyRestoreCodeViewModel>>(),
             authenticator: services.GetRequiredService<IAuthenticator>(),
-            renavigator: services.GetRequiredService<ViewModelDelegateRenavigator<ChangePasswordViewModel>>(),
-            changePasswordVerificationCodeViewModelLogger: services.GetRequiredService<ILogger<VerifyRestoreCodeViewModel>>(),
-            resendRestoreCodeCommandLogger: services.GetRequiredService<ILogger<ResendRestoreCodeCommand>>(),
-            verifyRestoreCodeCommandLogger: services.GetRequiredService<ILogger<VerifyRestoreCodeCommand>>()
+            changePasswordRenavigator: services.GetRequiredService<ViewModelDelegateRenavigator<ChangePasswordViewModel>>(),
+            logger: services.GetRequiredService<ILogger<VerifyRestoreCodeViewModel>>(),
+            sendCodeLogger: services.GetRequiredService<ILogger<ResendRestoreCodeCommand>>(),
+            commandLogger: services.GetRequiredService<ILogger<VerifyRestoreCodeCommand>>()
            );
     }
 
@@ -234,8 +227,8 @@ public static class AddViewModelsHostBuilderExtensions
             validator: services.GetRequiredService<IValidator<ChangePasswordViewModel>>(),
             authenticator: services.GetRequiredService<IAuthenticator>(),
             renavigator: services.GetRequiredService<ViewModelDelegateRenavigator<LoginViewModel>>(),
-            changePasswordViewModelLogger: services.GetRequiredService<ILogger<ChangePasswordViewModel>>(),
-            changePasswordCommandLogger: services.GetRequiredService<ILogger<ChangePasswordCommand>>()
+            logger: services.GetRequiredService<ILogger<ChangePasswordViewModel>>(),
+            commandLogger: services.GetRequiredService<ILogger<ChangePasswordCommand>>()
             );
     }
 
@@ -246,8 +239,8 @@ public static class AddViewModelsHostBuilderExtensions
     private static InitializationViewModel CreatePreloadViewModel(IServiceProvider services)
     {
         return new InitializationViewModel(
-            initialazationManager: services.GetRequiredService<InitializationManager>(),
-            dialogWindowManager: services.GetRequiredService<WindowManager>()
+            initializationManager: services.GetRequiredService<InitializationManager>(),
+            windowManager: services.GetRequiredService<WindowManager>()
         );
     }
 

@@ -36,7 +36,7 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
             _authenticator = authenticator;
             LoginRenavigator = loginRenavigator;
             _preloadRenavigator = preloadRenavigator;
-            this.logger = logger;
+            _logger = logger;
 
             // Subscribed here and removed in Dispose, so the navigator does not keep this view
             // model alive after it is disposed.
@@ -56,7 +56,7 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
                 loginRenavigator.Renavigate();
             }
 
-            this.logger.LogInformation("Initialized AuthenticationViewModel");
+            _logger.LogInformation("Initialized AuthenticationViewModel");
         }
 
         private async Task TryLoginFromRememberedRefreshToken()
@@ -98,7 +98,7 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
         {
             _globalNavigator.StateChanged -= GlobalNavigatorStateChanged;
             base.Dispose();
-            logger.LogInformation("AuthenticationViewModel has been disposed.");
+            _logger.LogInformation("AuthenticationViewModel has been disposed.");
         }
     }
 }

@@ -52,8 +52,8 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
         public ChangePasswordViewModel(FluentValidation.IValidator<ChangePasswordViewModel> validator, IAuthenticator authenticator, IRenavigator renavigator, ILogger<ChangePasswordViewModel> logger, ILogger<ChangePasswordCommand> commandLogger) : base(logger)
         {
             ErrorStore = new MessageStore();
-            this.logger = logger;
-            this.logger.LogInformation("Initialized ChangePasswordViewModel");
+            _logger = logger;
+            _logger.LogInformation("Initialized ChangePasswordViewModel");
             _validator = validator;
             // The command receives this view model and reads its fields and validator when
             // executed.
@@ -65,7 +65,7 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
             // The store is created here, so it is disposed here before the base class.
             ErrorStore.Dispose();
             base.Dispose();
-            logger.LogInformation("ChangePasswordViewModel has been disposed.");
+            _logger.LogInformation("ChangePasswordViewModel has been disposed.");
         }
     }
 }

@@ -77,8 +77,8 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
             LoginCommand = new LoginCommand(this, authenticator, LoginCommandLogger, verifyRenavigator, preloadRenavigator, tryLoginRenavigator, new ViewModelDelegateRenavigator<LoginViewModel>(globalNavigator, () => this));
             ViewRegisterCommand = new RenavigateCommand(registerRenavigator, RenavigateCommandLogger);
             ChangePasswordCommand = new RenavigateCommand(changePasswordRenavigator, RenavigateCommandLogger);
-            this.logger = logger;
-            this.logger.LogInformation("Initialized LoginViewModel");
+            _logger = logger;
+            _logger.LogInformation("Initialized LoginViewModel");
             // Assigned to the backing field, so no validation runs and no change is raised for the
             // prefilled value.
             _email = Properties.Settings.Default.LastLoggedEmail;
@@ -95,14 +95,14 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
             // Errors are cleared by hand because the field resets above skip validation.
             ValidationErrors.Clear();
             ErrorStore.ClearStore();
-            logger.LogInformation("Location: LoginViewModel - Fields were cleared.");
+            _logger.LogInformation("Location: LoginViewModel - Fields were cleared.");
         }
 
         public override void Dispose()
         {
             ErrorStore.Dispose();
             base.Dispose();
-            logger.LogInformation("LoginViewModel has been disposed.");
+            _logger.LogInformation("LoginViewModel has been disposed.");
         }
     }
 }

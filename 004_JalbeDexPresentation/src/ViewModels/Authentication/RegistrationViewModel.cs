@@ -86,8 +86,8 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
             ErrorStore = new MessageStore();
             _validator = validator;
             RegisterCommand = new RegisterCommand(this, authenticator, registrationRenavigator, registerCommandLogger);
-            this.logger = logger;
-            this.logger.LogInformation("Initialized RegistrationViewModel");
+            _logger = logger;
+            _logger.LogInformation("Initialized RegistrationViewModel");
         }
 
         /// <summary>
@@ -105,14 +105,14 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
             // stale errors.
             ValidationErrors.Clear();
             ErrorStore.ClearStore();
-            logger.LogInformation("Location: RegistrationViewModel - Fields were cleared.");
+            _logger.LogInformation("Location: RegistrationViewModel - Fields were cleared.");
         }
 
         public override void Dispose()
         {
             ErrorStore.Dispose();
             base.Dispose();
-            logger.LogInformation("RegistrationViewModel has been disposed.");
+            _logger.LogInformation("RegistrationViewModel has been disposed.");
         }
     }
 }

@@ -36,8 +36,8 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
         {
             ErrorStore = new MessageStore();
             _validator = validator;
-            this.logger = logger;
-            this.logger.LogInformation("Initialized SendRestoreCodeViewModel");
+            _logger = logger;
+            _logger.LogInformation("Initialized SendRestoreCodeViewModel");
             // After the code is sent, the command moves on through the given renavigator to code
             // entry.
             SendRestoreCodeCommand = new SendRestoreCodeCommand(this, authenticator, changePasswordVerificationCodeRenavigator, commandLogger);
@@ -47,7 +47,7 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
         {
             ErrorStore.Dispose();
             base.Dispose();
-            logger.LogInformation("SendRestoreCodeViewModel has been disposed");
+            _logger.LogInformation("SendRestoreCodeViewModel has been disposed");
         }
     }
 }

@@ -44,15 +44,15 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
             VerifyUserCommand = new VerifyUserCommand(this, authenticator, verificationRenavigator, verifyCommandLogger);
             ResendRegistrationEmailCommand = new ResendRegistrationEmailCommand(this, authenticator, resendRegistrationCommandLogger);
             _validator = validator;
-            this.logger = logger;
-            this.logger.LogInformation("Initialized VerifyUserViewModel");
+            _logger = logger;
+            _logger.LogInformation("Initialized VerifyUserViewModel");
         }
 
         public override void Dispose()
         {
             ErrorStore.Dispose();
             base.Dispose();
-            logger.LogInformation("VerifyUserViewModel has been disposed.");
+            _logger.LogInformation("VerifyUserViewModel has been disposed.");
         }
     }
 }
