@@ -285,7 +285,8 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<WatchlistFiltersService>();
             services.AddSingleton<ScreenerService>();
             services.AddSingleton<ScreenerServiceAdapter>();
-            services.AddSingleton<ScreenerServiceChartAdapter>();
+            // One per chart: it follows the pair of the chart it feeds.
+            services.AddTransient<ScreenerServiceChartAdapter>();
             services.AddSingleton<ScreenerServiceAlertAdapter>();
             services.AddSingleton<AutoLevelsCalculator>();
             services.AddSingleton<AutoLevelsService>();
