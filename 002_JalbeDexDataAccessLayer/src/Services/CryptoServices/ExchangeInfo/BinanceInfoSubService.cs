@@ -1,3 +1,18 @@
+using Binance.Net.Interfaces.Clients;
+using Binance.Net.Objects.Models.Futures;
+using Binance.Net.Objects.Models.Futures.Socket;
+using Binance.Net.Objects.Models.Spot;
+using CryptoExchange.Net.Objects;
+using CryptoExchange.Net.Objects.Sockets;
+using JalbeDex.ApplicationCore.Exceptions;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Base;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
