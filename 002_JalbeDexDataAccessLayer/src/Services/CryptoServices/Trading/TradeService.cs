@@ -20,6 +20,7 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.Bitge
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BlofinSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BybitSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.HtxSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.HyperLiquidSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.KuCoinSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.LighterSub;
@@ -64,6 +65,7 @@ public sealed class TradeService : InitializableService, ITradeService, IDisposa
         HyperLiquidTradeSubService hyperLiquidTradeSubService,
         LighterTradeSubService lighterTradeSubService,
         BlofinTradeSubService blofinTradeSubService,
+        HTXTradeSubService htxTradeSubService,
         ConnectionsConfigurationService connectionsConfigurationService, 
         PriceUpdater priceUpdater, 
         TradeSubServiceOperationsHelper tradeSubServiceOperationsHelper,
@@ -86,18 +88,19 @@ public sealed class TradeService : InitializableService, ITradeService, IDisposa
         // KeyNotFoundException when it is looked up.
         _subServices = new Dictionary<(CommonExchangeType, bool IsTigerX), TradeSubServiceBase>
         {
-            [(CommonExchangeType.BinanceFutures, false)] = binanceTradeSubService,
-            [(CommonExchangeType.BybitFutures, false)] = bybitTradeSubService,
-            [(CommonExchangeType.OkxFutures, false)] = okxTradeSubService,
-            [(CommonExchangeType.KucoinFutures, false)] = kucoinTradeSubService,
-            [(CommonExchangeType.GateIoFutures, false)] = gateTradeSubService,
-            [(CommonExchangeType.BitgetFutures, false)] = bitgetTradeSubService,
-            [(CommonExchangeType.BinanceFutures, true)] = tigerXTradeSubService,
-            [(CommonExchangeType.MexcSpot, false)] = mexcTradeSubService,
-            [(CommonExchangeType.AsterFutures, false)] = asterTradeSubService,
-            [(CommonExchangeType.HyperLiquidFutures, false)] = hyperLiquidTradeSubService,
-            [(CommonExchangeType.LighterFutures, false)] = lighterTradeSubService,
-            [(CommonExchangeType.BlofinFutures, false)] = blofinTradeSubService
+            [(CommonExchangeType.Binance, false)] = binanceTradeSubService,
+            [(CommonExchangeType.Bybit, false)] = bybitTradeSubService,
+            [(CommonExchangeType.OKX, false)] = okxTradeSubService,
+            [(CommonExchangeType.Kucoin, false)] = kucoinTradeSubService,
+            [(CommonExchangeType.Gate, false)] = gateTradeSubService,
+            [(CommonExchangeType.Bitget, false)] = bitgetTradeSubService,
+            [(CommonExchangeType.Binance, true)] = tigerXTradeSubService,
+            [(CommonExchangeType.Mexc, false)] = mexcTradeSubService,
+            [(CommonExchangeType.Aster, false)] = asterTradeSubService,
+            [(CommonExchangeType.HyperLiquid, false)] = hyperLiquidTradeSubService,
+            [(CommonExchangeType.Lighter, false)] = lighterTradeSubService,
+            [(CommonExchangeType.Blofin, false)] = blofinTradeSubService,
+            [(CommonExchangeType.HTX, false)] = htxTradeSubService
         };
     }
 
@@ -159,7 +162,7 @@ public sealed class TradeService : InitializableService, ITradeService, IDisposa
             {
                 // The matching orders are copied into a list under the read lock, so the cancel
                 // request works on a snapshot rather than the live collection.
-                await _operationsHelper.TryExecuteTradingOperation(currencyPair, () => Orders.LinqWithReadLock(currencyPair, orders => orders.Where(o => o.Type is CommonOrderType.TrailingStop or CommonOrderType.SimulatedTrailingStop).ToList()),
+                await _operationsHelper.TryExecuteTradingOperation(currencyPair, () => Orders.LinqWithReadLock(currencyPair, orders => orders.Where(o => o.Type is CommonOrderType.TrailingStopMarket or CommonOrderType.TrailingStopLimit).ToList()),
                     intent =>
                     {
                         // With no trailing or simulated trailing orders there is nothing to send,
@@ -300,7 +303,7 @@ public sealed class TradeService : InitializableService, ITradeService, IDisposa
 
         // The helper is given Buy and a zero quantity. The stop-loss/take-profit call itself takes
         // no quantity or side, so those are settled inside the sub-service.
-        await _operationsHelper.TryExecuteTradingOperation(currencyPair, TradingUnitType.Amount, TradingOperationType.Buy, decimal.Zero, targetPrice, CommonOrderType.StopLossTakeProfit,
+        await _operationsHelper.TryExecuteTradingOperation(currencyPair, TradingUnitType.Lot, TradingOperationType.Buy, decimal.Zero, targetPrice, CommonOrderType.TpSlOrder,
             async () => await _subServices[(currencyPair.ExchangeType, apiKey.Environment.Equals(ExchangeEnvironment.TigerX))].PlaceStopLossTakeProfit(currencyPair, targetPrice, bestBidPrice, bestAskPrice, shouldReopen));
     }
 
@@ -336,7 +339,7 @@ public sealed class TradeService : InitializableService, ITradeService, IDisposa
 
         // Only the stop-loss price is passed to the helper. The take-profit price goes straight to
         // the sub-service.
-        await _operationsHelper.TryExecuteTradingOperation(currencyPair, TradingUnitType.Amount, TradingOperationType.Buy, decimal.Zero, stopLossPrice, CommonOrderType.StopLossTakeProfit,
+        await _operationsHelper.TryExecuteTradingOperation(currencyPair, TradingUnitType.Lot, TradingOperationType.Buy, decimal.Zero, stopLossPrice, CommonOrderType.TpSlOrder,
             async () => await _subServices[(currencyPair.ExchangeType, apiKey.Environment.Equals(ExchangeEnvironment.TigerX))].PlaceStopLossAndTakeProfit(currencyPair, stopLossPrice, takeProfitPrice, bestBidPrice, bestAskPrice));
     }
     
@@ -474,7 +477,7 @@ public sealed class TradeService : InitializableService, ITradeService, IDisposa
     private decimal? GetBreakEvenStopPrice(Position position)
     {
         var generic = _appConfiguration.OrderBookGenericConfiguration;
-        if (generic.BreakEvenStopStyle == BreakEvenStopStyle.EntryPrice)
+        if (generic.BreakEvenStopStyle == BreakEvenStopStyle.EntryWithOffset)
         {
             // Without a positive entry price no stop can be derived, and the caller reports that
             // no break-even price was found.

@@ -450,14 +450,14 @@ public sealed class TradeSubServiceOperationsHelper
         {
             CurrencyPair = currencyPair,
             Id = data.OrderId.ToString(),
-            OrderStatus = CommonOrderStatus.Open,
+            OrderStatus = CommonOrderStatus.Active,
             Type = orderType,
             Side = side,
             Price = price,
             Quantity = quantity,
             QuantityFilled = data.FilledQuantity ?? 0,
             ReduceOnly = reduceOnly,
-            State = LocalOrderState.Idle
+            State = LocalOrderState.Default
         });
 
         // An existing order found by id is updated to the requested type, side and reduce-only
@@ -562,8 +562,8 @@ public sealed class TradeSubServiceOperationsHelper
         var tpAutomationEnabled = configModel.UseAutoTp;
         var slAllowedForSide = slAutomationEnabled;
 
-        var opposingTakeProfitOrder = _orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfitMarketLimit);
-        var opposingStopLossOrder = _orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopMarketLimit);
+        var opposingTakeProfitOrder = _orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfitMarket);
+        var opposingStopLossOrder = _orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopLossMarket);
 
         if (configModel.UseAutoDollarSl)
         {
@@ -784,7 +784,7 @@ public sealed class TradeSubServiceOperationsHelper
 
             TradeService.PlaceOrder(
                 currencyPair,
-                TradingUnitType.ByAmount,
+                TradingUnitType.Lot,
                 dcaOrderSide,
                 orderQty,
                 price,
@@ -953,16 +953,16 @@ public sealed class TradeSubServiceOperationsHelper
                         CommonExchangeType.Bybit or
                         CommonExchangeType.OKX or
                         CommonExchangeType.Kucoin or
-                        CommonExchangeType.GateIo or
+                        CommonExchangeType.Gate or
                         CommonExchangeType.CryptoCom or
                         CommonExchangeType.Binance or
                         CommonExchangeType.Bitget
                 } or
                 {
-                    ExchangeType: CommonExchangeType.TigerX or CommonExchangeType.Coinbase,
+                    ExchangeType: CommonExchangeType.Binance or CommonExchangeType.Coinbase,
                     MarketType: MarketType.Spot
                 } ||
-                (currencyPair is {ExchangeType: CommonExchangeType.TigerX} &&
+                (currencyPair is {ExchangeType: CommonExchangeType.Binance} &&
                  ExchangeEnvironment.TigerX.Equals(exchangeEnvironment)))
             {
                 // Add realized PnL to the total profit
@@ -1008,7 +1008,7 @@ public sealed class TradeSubServiceOperationsHelper
         }
 
         // Evaluated before locking; Closed and Liquidated both count as completed.
-        var isOrderCompleted = localOrder.OrderStatus is CommonOrderStatus.Closed or CommonOrderStatus.Liquidated;
+        var isOrderCompleted = localOrder.OrderStatus is CommonOrderStatus.Closed or CommonOrderStatus.Liquidation;
 
         // locking is required to avoid one position overwrites the second position execution
         _operationLocks[currencyPair.ExchangeType].Wait();
@@ -1030,12 +1030,12 @@ public sealed class TradeSubServiceOperationsHelper
                             CommonExchangeType.Bybit or
                             CommonExchangeType.OKX or
                             CommonExchangeType.Kucoin or
-                            CommonExchangeType.GateIo or
+                            CommonExchangeType.Gate or
                             CommonExchangeType.Bitget
                     } ||
-                    currencyPair is {ExchangeType: CommonExchangeType.TigerX, MarketType: MarketType.Spot}
+                    currencyPair is {ExchangeType: CommonExchangeType.Binance, MarketType: MarketType.Spot}
                         or {ExchangeType: CommonExchangeType.Coinbase, MarketType: MarketType.Spot} ||
-                    (currencyPair is {ExchangeType: CommonExchangeType.TigerX} &&
+                    (currencyPair is {ExchangeType: CommonExchangeType.Binance} &&
                      ExchangeEnvironment.TigerX.Equals(exchangeEnvironment)))
                 {
                     UpdateAssetTotalFeeAfterFilledOrder(localOrder, exchangeEnvironment);
@@ -1091,8 +1091,8 @@ public sealed class TradeSubServiceOperationsHelper
             {
                 // Only conditional TP/SL orders are removed silently on this error; other order
                 // types still show the error.
-                if (localOrder?.Type is CommonOrderType.TakeProfitMarketLimit or
-                    CommonOrderType.StopMarketLimit or CommonOrderType.StopLimit or CommonOrderType.TakeProfitLimit)
+                if (localOrder?.Type is CommonOrderType.TakeProfitMarket or
+                    CommonOrderType.StopLossMarket or CommonOrderType.StopLimit or CommonOrderType.TakeProfitLimit)
                 {
                     TryRemoveOrder(localOrder, currencyPair);
                     return;
@@ -1114,8 +1114,8 @@ public sealed class TradeSubServiceOperationsHelper
             // remove the stale TP/SL order locally.
             if (IsOrderAlreadyGoneError(response.Error))
             {
-                if (localOrder?.Type is CommonOrderType.TakeProfitMarketLimit or
-                    CommonOrderType.StopMarketLimit or CommonOrderType.StopLimit or CommonOrderType.TakeProfitLimit)
+                if (localOrder?.Type is CommonOrderType.TakeProfitMarket or
+                    CommonOrderType.StopLossMarket or CommonOrderType.StopLimit or CommonOrderType.TakeProfitLimit)
                 {
                     TryRemoveOrder(localOrder, currencyPair);
                     return;
@@ -1177,7 +1177,7 @@ public sealed class TradeSubServiceOperationsHelper
 
             foreach (var localOrder in localOrders)
             {
-                localOrder.State = LocalOrderState.Idle;
+                localOrder.State = LocalOrderState.Default;
             }
 
             return;
@@ -1279,12 +1279,12 @@ public sealed class TradeSubServiceOperationsHelper
         {
             absFee = Math.Abs(fee * stableCoinCp.MarketPrice);
         }
-        else if (stableCoinCp is not null && stableCoinCp.BaseAsset.NotEquals(feeAsset) && filledOrderCurrencyPair.BaseAsset.NotEquals(feeAsset))
+        else if (stableCoinCp is not null && Str.NotEquals(stableCoinCp.BaseAsset, feeAsset) && Str.NotEquals(filledOrderCurrencyPair.BaseAsset, feeAsset))
         {
             // Unrecognized fee asset — skip rather than produce a wrong USDT value.
             absFee = 0;
         }
-        else if (stableCoinCp is null && filledOrderCurrencyPair.BaseAsset.NotEquals(feeAsset))
+        else if (stableCoinCp is null && Str.NotEquals(filledOrderCurrencyPair.BaseAsset, feeAsset))
         {
             absFee = 0;
         }
@@ -1320,12 +1320,12 @@ public sealed class TradeSubServiceOperationsHelper
                 // The operation is started before marking state, so its synchronous part runs
                 // before the UI refresh.
                 var operationTask = operation(mapOrdersToCancel);
-                SetOrderState(currencyPair, mapOrdersToCancel, LocalOrderState.Venturing);
+                SetOrderState(currencyPair, mapOrdersToCancel, LocalOrderState.Pending);
                 await operationTask;
             }
             finally
             {
-                SetOrderState(currencyPair, mapOrdersToCancel, LocalOrderState.Idle);
+                SetOrderState(currencyPair, mapOrdersToCancel, LocalOrderState.Default);
             }
         });
     }
@@ -1350,13 +1350,13 @@ public sealed class TradeSubServiceOperationsHelper
             {
                 CurrencyPair = currencyPair,
                 Id = "Pending",
-                OrderStatus = CommonOrderStatus.Pending,
+                OrderStatus = CommonOrderStatus.Created,
                 Side = operationType,
                 Type = type,
                 Price = orderPrice,
-                Quantity = unitType == TradingUnitType.ByAmount ? orderQuantity : orderQuantity / orderPrice,
+                Quantity = unitType == TradingUnitType.Lot ? orderQuantity : orderQuantity / orderPrice,
                 ReduceOnly = false,
-                State = LocalOrderState.Venturing
+                State = LocalOrderState.Pending
             };
 
             var temporalOrders = _positionOrders.GetOrAdd(currencyPair, _ => new EnhancedObservableCollection<Order>());
@@ -1421,7 +1421,7 @@ public sealed class TradeSubServiceOperationsHelper
             return;
         }
 
-        _notificationManager.PlaySound(SoundType.PositionFilled);
+        _notificationManager.PlaySound(SoundType.OrderFilled);
     }
 
     /// <summary>
@@ -1434,7 +1434,7 @@ public sealed class TradeSubServiceOperationsHelper
             return;
         }
 
-        _notificationManager.PlaySound(SoundType.PositionFilled);
+        _notificationManager.PlaySound(SoundType.OrderFilled);
     }
 
     private void UpdateOpenPositionPnl(CurrencyPair currencyPair, Order order, ExchangeEnvironment? exchangeEnvironment)
@@ -1463,7 +1463,7 @@ public sealed class TradeSubServiceOperationsHelper
         }
 
         var opposingStopLossOrders = _orders.LinqWithReadLock(currencyPair, orders => orders
-            .Where(x => x.Type is CommonOrderType.StopMarketLimit or CommonOrderType.StopMarket)
+            .Where(x => x.Type is CommonOrderType.StopLossMarket or CommonOrderType.StopMarket)
             .ToList());
 
         if (opposingStopLossOrders.Count > 0)
@@ -1555,7 +1555,7 @@ public sealed class TradeSubServiceOperationsHelper
             // Each chunk is floored to the lot step, so the sum of chunks can be less than
             // totalQuantity; any leftover below the minimum lot is dropped by the break below and
             // never sent.
-            quantityPart = quantityPart.TryFloorToPrecision(currencyPair.LotQuantityStep);
+            quantityPart = quantityPart.TryFloorToPrecision(currencyPair.LotQuantityStep ?? 0m);
             // Stops the loop once a chunk cannot meet the minimum lot; this also guarantees
             // termination when flooring would otherwise produce a zero chunk.
             if (quantityPart < currencyPair.MarketMinLotFilter)

@@ -36,11 +36,12 @@ public sealed class TrailingStopSimulationRunner
     /// </summary>
     public void OnPriceUpdate(CurrencyPair currencyPair, decimal price)
     {
-        // Only centralized-exchange trailing orders with a positive activation price qualify.
+        // Only centralized-exchange trailing orders (not HyperLiquid or Lighter) with a positive
+        // activation price qualify.
         var activeTrailingOrders = _orders.GetItems(
             currencyPair,
-            filter: o => o.Type is CommonOrderType.TrailingLimit or CommonOrderType.TrailingMarket
-                         && o.CurrencyPair.ExchangeType == ExchangeType.Cex
+            predicate: o => o.Type is CommonOrderType.TrailingStopLimit or CommonOrderType.TrailingStopMarket
+                         && o.CurrencyPair.ExchangeType is not (CommonExchangeType.HyperLiquid or CommonExchangeType.Lighter)
                          && o.ActivationPrice is > 0m);
 
         // These ids decide which existing simulators survive the cleanup pass below.
@@ -72,7 +73,7 @@ public sealed class TrailingStopSimulationRunner
                 var simulator = new TrailingStopSimulator(
                     side: order.Side,
                     activationPrice: order.ActivationPrice!.Value,
-                    callbackRatioPercent: callbackRatio,
+                    callbackRatePercent: callbackRatio,
                     tickSize: tickSize);
 
                 void OnActivated(decimal extremum) { }

@@ -68,7 +68,7 @@ public class AnalyticsService : InitializableService
     {
         var monitoredObject = new OrderBookMonitoredObject
         {
-            Type = MonitoredObjectType.DensityChangePlaceMarketOrder,
+            Type = MonitoredObjectType.OnDensityChangePlaceMarketOrder,
             TargetPrice = targetPrice,
             MonitoredObjectParams = new MonitoredObjectParams(initialQuantity, unitType, operationType, orderQuantity, targetPrice),
             OrderBookMonitoringActions = new OrderBookMonitoringActions(
@@ -146,7 +146,7 @@ public class AnalyticsService : InitializableService
     {
         var monitoredObject = new OrderBookMonitoredObject
         {
-            Type = MonitoredObjectType.DensityChangeSignal,
+            Type = MonitoredObjectType.OnDensityChangeSignal,
             TargetPrice = targetPrice,
             OrderBookMonitoringActions = new OrderBookMonitoringActions(
                 update =>
@@ -166,7 +166,7 @@ public class AnalyticsService : InitializableService
                 update =>
                 {
                     _handlingNotificationManager.ShowNotification(Constants.NEXT_CORE_WORDING1 + currencyPair.Symbol,
-                        $"{Constants.NEXT_CORE_WORDING2}{targetPrice.ToString(System.Globalization.CultureInfo.InvariantCulture).TrimEnd('0').TrimEnd('.')}{Constants.NEXT_CORE_WORDING3}{_appConfiguration.OrderBookGenericConfiguration.DensityChangeSignalPercent}{Constants.NEXT_CORE_WORDING4}", currencyPair, NotificationType.OrderBookCellDensityChanged);
+                        $"{Constants.NEXT_CORE_WORDING2}{targetPrice.ToString(System.Globalization.CultureInfo.InvariantCulture).TrimEnd('0').TrimEnd('.')}{Constants.NEXT_CORE_WORDING3}{_appConfiguration.OrderBookGenericConfiguration.DensityChangeSignalPercent}{Constants.NEXT_CORE_WORDING4}", currencyPair, NotificationType.Signal);
 
                     _drawingDataService.NotifyDensityTriggered(currencyPair, targetPrice);
                     return Task.CompletedTask;

@@ -57,7 +57,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics
                         _cts = new CancellationTokenSource();
                         _orderBook = _orderBookFactory.GetAndIncrementOrAdd(_currencyPair, this,
                             new OrderBookActions(
-                                SubscribeAction: book =>
+                                AfterOrderBookSyncedAction: book =>
                                 {
                                     _orderBook = book;
                                     // Detaching before attaching keeps the handler attached once
@@ -66,7 +66,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics
                                     book.OnOrderBookUpdate -= OnOrderBookUpdation;
                                     book.OnOrderBookUpdate += OnOrderBookUpdation;
                                 },
-                                UnsubscribeAction: book => { book.OnOrderBookUpdate -= OnOrderBookUpdation; }));
+                                AfterOrderBookReleasedAction: book => { book.OnOrderBookUpdate -= OnOrderBookUpdation; }));
                     }
                 }
                 finally
@@ -132,7 +132,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics
             obj.IsTriggered = triggered;
             // Triggered alerts stay in the list and only the view is refreshed; any other item is
             // removed.
-            if (obj is { IsTriggered: true, Type: MonitoredObjectType.Alert })
+            if (obj is { IsTriggered: true, Type: MonitoredObjectType.OnDensityChangeSignal })
                 Application.Current.Dispatcher.Invoke(() => { _monitoredObjects.Refresh(); });
             else
                 Application.Current.Dispatcher.Invoke(() => { _monitoredObjects.Remove(obj); });

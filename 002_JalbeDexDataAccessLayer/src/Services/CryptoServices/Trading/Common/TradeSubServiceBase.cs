@@ -229,7 +229,7 @@ public abstract class TradeSubServiceBase : InitializableService, ITradeService,
             }
             catch (Exception exception)
             {
-                NotificationManager.ShowNotification($"{apiKeyConfigurationModel.ExchangeType}", "Failed to inject API key to determined exchange.", NotificationType.Fatal);
+                NotificationManager.ShowNotification($"{apiKeyConfigurationModel.ExchangeType}", "Failed to inject API key to determined exchange.", NotificationType.Error);
                 Logger.LogError(exception, "Failed to inject API key into {ExchangeType} due to unexpected error. Exception: {ExceptionMessage}", apiKeyConfigurationModel.ExchangeType, exception);
             }
 

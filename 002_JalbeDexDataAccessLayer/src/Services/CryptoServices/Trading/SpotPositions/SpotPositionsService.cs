@@ -48,7 +48,7 @@ public class SpotPositionsService
         {
             [CommonExchangeType.Binance] = binanceSpotPositionsSubService,
             [CommonExchangeType.Bybit] = bybitSpotPositionsSubService,
-            [CommonExchangeType.Okx] = okxSpotPositionsSubService,
+            [CommonExchangeType.OKX] = okxSpotPositionsSubService,
             [CommonExchangeType.Kucoin] = kucoinSpotPositionsSubService,
             [CommonExchangeType.Gate] = gateSpotPositionsSubService,
             [CommonExchangeType.Bitget] = bitgetSpotPositionsSubService,
@@ -165,7 +165,7 @@ public class SpotPositionsService
             // quantity.
             if (!spotPositions.TryGetValue(currencyPair, out var existing))
             {
-                Position position = new(currencyPair, sign * q, priceInit, decimal.Zero, decimal.Zero, CommonMarginType.Crossed, currencyPair.Leverage, side);
+                Position position = new(currencyPair, sign * q, priceInit, decimal.Zero, decimal.Zero, CommonMarginType.Cross, currencyPair.Leverage, side, decimal.Zero, null);
 
                 position.AddFill(position.RealPositionSide == TradeMapper.MapCommonInverse(sideInit), priceInit, quantityInit, feeInit, exchangeEnvironment);
 
@@ -196,8 +196,8 @@ public class SpotPositionsService
                 if (isContained)
                     tradeSubServiceOperationsHelper.TryRemovePosition(existing, currencyPair, exchangeEnvironment);
 
-                Position position = new(currencyPair, existing.Quantity + sign * q, priceInit, decimal.Zero, decimal.Zero, CommonMarginType.Crossed,
-                    currencyPair.Leverage, side);
+                Position position = new(currencyPair, existing.Quantity + sign * q, priceInit, decimal.Zero, decimal.Zero, CommonMarginType.Cross,
+                    currencyPair.Leverage, side, decimal.Zero, null);
 
                 position.AddFill(position.RealPositionSide == TradeMapper.MapCommonInverse(sideInit), priceInit, quantityInit, feeInit, exchangeEnvironment);
 

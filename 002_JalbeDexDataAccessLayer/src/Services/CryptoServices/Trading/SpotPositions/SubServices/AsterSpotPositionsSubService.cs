@@ -34,7 +34,7 @@ public class AsterSpotPositionsSubService(
             ct);
     }
 
-    protected override async Task<(decimal AvgPrice, decimal Volume, decimal LastPrice)> ReconstructSpotPositionAsync(
+    protected override async Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(
         string baseAsset,
         decimal? maxBaseAmountToReconstruct,
         CancellationToken ct)

@@ -57,7 +57,7 @@ public class BinanceSpotPositionsSubService(
     /// <param name="maxBaseAmountToReconstruct">The max base amount to reconstruct.</param>
     /// <param name="ct">The cancellation token.</param>
     /// <returns>The reconstructed spot position.</returns>
-    protected override async Task<(decimal accBaseVol, decimal accPrice, decimal mark)> ReconstructSpotPositionAsync(
+    protected override async Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(
         string baseAsset,
         decimal? maxBaseAmountToReconstruct,
         CancellationToken ct)

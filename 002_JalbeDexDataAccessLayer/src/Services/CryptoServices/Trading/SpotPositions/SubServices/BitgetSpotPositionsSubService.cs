@@ -42,7 +42,7 @@ public class BitgetSpotPositionsSubService(
     /// Returns all zeros when no pair or price is available; once the price is known, failures
     /// still return it with zero amount.
     /// </summary>
-    protected override async Task<(decimal Amount, decimal AvgPrice, decimal MarkPrice)> ReconstructSpotPositionAsync(
+    protected override async Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(
         string baseAsset,
         decimal? maxBaseAmountToReconstruct,
         CancellationToken ct)

@@ -28,7 +28,7 @@ public class BlofinSpotPositionsSubService(
         return Task.FromResult<IReadOnlyDictionary<CurrencyPair, Position>>(new Dictionary<CurrencyPair, Position>());
     }
 
-    protected override Task<(decimal Amount, decimal AvgPrice, decimal MarkPrice)> ReconstructSpotPositionAsync(
+    protected override Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(
         string baseAsset,
         decimal? maxBaseAmountToReconstruct,
         CancellationToken ct)

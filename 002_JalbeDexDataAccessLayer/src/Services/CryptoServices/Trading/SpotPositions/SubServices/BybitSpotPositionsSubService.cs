@@ -56,7 +56,7 @@ public class BybitSpotPositionsSubService
 
 
 
-    protected override async Task<(decimal baseAmount, decimal averagePrice, decimal marketPrice)> ReconstructSpotPositionAsync(
+    protected override async Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(
         string baseAsset,
         decimal? maxBaseAmountToReconstruct,
         CancellationToken ct

@@ -7,7 +7,6 @@ using Kucoin.Net.Objects.Models;
 using Kucoin.Net.Objects.Models.Spot;
 using JalbeDex.ApplicationCore.Interface.DataAccessLayer.Services.CryptoServices.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Interface.DataAccessLayer.Services.CryptoServices.Models.Trading;
-using JalbeDex.ApplicationCore.Primitives.Constants.ExternalApi;
 using JalbeDex.ApplicationCore.Primitives.Enums.Common;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Helpers.Trading;
@@ -45,7 +44,7 @@ public class KucoinSpotPositionsSubService(ExchangeInfoService exchangeInfoServi
     }
 
     /// <inheritdoc />
-    protected override async Task<(decimal Volume, decimal AveragePrice, decimal CurrentPrice)> ReconstructSpotPositionAsync(string baseAsset, decimal? maxBaseAmountToReconstruct, CancellationToken ct)
+    protected override async Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(string baseAsset, decimal? maxBaseAmountToReconstruct, CancellationToken ct)
     {
         var cp = GetPrioritizedCurrencyPair(baseAsset);
         if (cp == null) return (0, 0, 0);

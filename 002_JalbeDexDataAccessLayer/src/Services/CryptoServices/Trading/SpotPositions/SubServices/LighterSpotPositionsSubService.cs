@@ -22,7 +22,7 @@ public sealed class LighterSpotPositionsSubService(ExchangeInfoService exchangeI
     }
 
     /// <inheritdoc />
-    protected override Task<(decimal Volume, decimal AveragePrice, decimal CurrentPrice)> ReconstructSpotPositionAsync(string baseAsset, decimal? maxBaseAmountToReconstruct, CancellationToken ct)
+    protected override Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(string baseAsset, decimal? maxBaseAmountToReconstruct, CancellationToken ct)
     {
         // Zero volume, average and price mean no position, matching what the other exchange
         // returns when nothing is held.

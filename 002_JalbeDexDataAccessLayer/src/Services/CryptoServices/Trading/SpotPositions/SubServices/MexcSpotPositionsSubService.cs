@@ -30,7 +30,7 @@ public class MexcSpotPositionsSubService(
         return await InjectSpotPositions(new HashSet<CommonAccountType> { CommonAccountType.Spot }, ct);
     }
 
-    protected override async Task<(decimal volume, decimal averageCostPerUnit, decimal currentUnitPrice)> ReconstructSpotPositionAsync(string baseAsset, decimal? maxBaseAmountToReconstruct, CancellationToken ct)
+    protected override async Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(string baseAsset, decimal? maxBaseAmountToReconstruct, CancellationToken ct)
     {
         var cp = GetPrioritizedCurrencyPair(baseAsset);
         if (cp is null) return (0m, 0m, 0m);

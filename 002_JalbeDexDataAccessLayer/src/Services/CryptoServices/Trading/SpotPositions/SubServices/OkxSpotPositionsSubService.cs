@@ -13,7 +13,7 @@ public class OkxSpotPositionsSubService(
     ExchangeInfoService exchangeInfoService,
     TradingInformationContainer tradingInformationContainer,
     ECC ecc
-) : SpotPositionsSubServiceBase(CommonExchangeType.Okx, exchangeInfoService, tradingInformationContainer, ecc)
+) : SpotPositionsSubServiceBase(CommonExchangeType.OKX, exchangeInfoService, tradingInformationContainer, ecc)
 {
     private IOKXRestClient? _okxRestClient;
 
@@ -25,7 +25,7 @@ public class OkxSpotPositionsSubService(
         return await InjectSpotPositions(new HashSet<CommonAccountType> { CommonAccountType.Spot }, ct);
     }
 
-    protected override async Task<(decimal BaseAmount, decimal AveragePrice, decimal CurrentPrice)> ReconstructSpotPositionAsync(
+    protected override async Task<(decimal amountToReconstruct, decimal averageEntryPrice, decimal latestMatchingOrderPrice)> ReconstructSpotPositionAsync(
         string baseAsset, decimal? maxBaseAmountToReconstruct, CancellationToken ct)
     {
         var currencyPair = GetPrioritizedCurrencyPair(baseAsset);

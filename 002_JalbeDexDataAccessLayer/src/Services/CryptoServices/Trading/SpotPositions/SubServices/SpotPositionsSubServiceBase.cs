@@ -96,7 +96,7 @@ public abstract class SpotPositionsSubServiceBase
                 .GetAllCurrencyPairs(ExchangeType)
                 .FirstOrDefault(cp =>
                    Str.Equals(cp.BaseAsset, baseAsset) &&
-                   cp.MarketType == CommonMarketType.Spot &&
+                   cp.MarketType == MarketType.Spot &&
                    cp.Status is CommonSymbolStatus.Trading &&
                    Str.Equals(cp.QuoteAsset, quoteAsset));
             
@@ -171,18 +171,16 @@ public abstract class SpotPositionsSubServiceBase
                 var side = CommonPositionSide.Both;
                 var position = new Position(
                     currencyPair,
-                    lotSize: ExchangeUtils.TryFloorToPrecision(1 * amountToReconstruct,
+                    quantity: ExchangeUtils.TryFloorToPrecision(1 * amountToReconstruct,
                         currencyPair.LotQuantityPrecision),
                     entryPrice: Math.Round(averageEntryPrice, currencyPair.PricePrecision),
-                    cumulativeFundingFee: 0,
-                    unrealizedProfit: (latestMatchingOrderPrice - averageEntryPrice) * amountToReconstruct,
+                    liquidationPrice: 0,
+                    unrealizedPnl: (latestMatchingOrderPrice - averageEntryPrice) * amountToReconstruct,
                     marginType: CommonMarginType.Cross,
                     leverage: currencyPair.Leverage,
-                    positionSide: side,
-                    takeProfitPrice: 0,
-                    isolatedMargin: null,
-                    cumulativeQuoteSize: 0,
-                    maxPosition: 0,
+                    side: side,
+                    realizedPnl: 0,
+                    breakevenPrice: null,
                     exchangeEnvironment: null);
                     
                 // Tasks write in parallel, hence the concurrent dictionary; two assets resolving

@@ -462,7 +462,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
     /// </summary>
     private async Task PlaceOrderStopLoss(CurrencyPair pair, Position position, decimal targetPrice, bool reopen)
     {
-        var existingOrder = Orders.GetFirst(pair, static x => x.Type == CommonOrderType.StopLoss);
+        var existingOrder = Orders.GetFirst(pair, static x => x.Type == CommonOrderType.StopLossMarket);
 
         if (reopen && existingOrder is not null)
         {
@@ -527,7 +527,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
     /// </summary>
     private async Task PlaceOrderTakeProfit(CurrencyPair pair, Position position, decimal targetPrice, bool reopen)
     {
-        var existingOrder = Orders.GetFirst(pair, static x => x.Type == CommonOrderType.TakeProfit);
+        var existingOrder = Orders.GetFirst(pair, static x => x.Type == CommonOrderType.TakeProfitMarket);
 
         if (reopen && existingOrder is not null)
         {
@@ -693,7 +693,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
     {
         // A quote amount is turned into base units at the market price. For example, 500 at price
         // 25000 gives 0.02, rounded to the lot precision.
-        orderQuantity = unitType == TradingUnitType.Currency ?
+        orderQuantity = unitType == TradingUnitType.Lot ?
             orderQuantity : 
             Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
         
@@ -715,10 +715,10 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
     private async Task PlaceStopLimitOrder(CurrencyPair currencyPair, TradingOperationType operation, 
         decimal orderQty, decimal triggerPrice, decimal marketPrice, decimal percentRange)
     {
-        OrderSide side = operation == TradingOperationType.LongTrade ? OrderSide.Buy : OrderSide.Sell;
+        OrderSide side = operation == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
 
         var priceOffset = triggerPrice * percentRange / 100;
-        var limitPrice = triggerPrice + (operation == TradingOperationType.LongTrade ? -priceOffset : priceOffset);
+        var limitPrice = triggerPrice + (operation == TradingOperationType.Buy ? -priceOffset : priceOffset);
         limitPrice = Math.Round(limitPrice, TradeUtilities.GetPrecisionFraction(triggerPrice));
 
         // The type depends on which way the price must move to hit the trigger. A long whose
@@ -727,13 +727,13 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         var orderType = OrderType.TakeProfit;
         switch (operation)
         {
-            case TradingOperationType.LongTrade:
+            case TradingOperationType.Buy:
                 if (marketPrice <= triggerPrice)
                 {
                     orderType = OrderType.Stop;
                 }
                 break;
-            case TradingOperationType.ShortTrade:
+            case TradingOperationType.Sell:
                 if (marketPrice >= triggerPrice)
                 {
                     orderType = OrderType.Stop;
@@ -760,19 +760,19 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
     private async Task PlaceStopMarketOrder(CurrencyPair currencyPair, TradingOperationType operation,
         decimal orderQty, decimal triggerPrice, decimal marketPrice)
     {
-        OrderSide side = operation == TradingOperationType.LongTrade ? OrderSide.Buy : OrderSide.Sell;
+        OrderSide side = operation == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
 
         // Same type choice as the stop-limit order, with the market variants.
         var orderType = OrderType.TakeProfitMarket;
         switch (operation)
         {
-            case TradingOperationType.LongTrade:
+            case TradingOperationType.Buy:
                 if (marketPrice <= triggerPrice)
                 {
                     orderType = OrderType.StopMarket;
                 }
                 break;
-            case TradingOperationType.ShortTrade:
+            case TradingOperationType.Sell:
                 if (marketPrice >= triggerPrice)
                 {
                     orderType = OrderType.StopMarket;

@@ -73,7 +73,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             .GroupByMapBuild(currencyPairs, position => position.Symbol, group => group.Key, group => new(group.Select(item => new Position
             {
                 AverageOpenPrice = item.EntryPrice,
-                PositionUnit = TradingUnitType.BaseAsset,
+                PositionUnit = TradingUnitType.Lot,
                 PositionQuantity = item.Quantity,
                 PositionLiquidationPrice = item.LiquidationPrice,
                 PositionLeverage = item.Leverage
@@ -351,7 +351,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             case CommonOrderType.Limit:
                 _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
                 break;
-            case CommonOrderType.TrailingStop:
+            case CommonOrderType.TrailingStopMarket:
                 _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
                 break;
         }
@@ -491,8 +491,8 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         // quote amount of 500 then becomes 5, and with a MinOrderQuantity of 0.001 that becomes a
         // quantity of 5000. Any other unit type gives 0.
         var contractSize = currencyPair.NotionalValue / currencyPair.MinPrice;
-        var quantity = (unitType == TradingUnitType.QuoteAsset ? orderQuantity / contractSize :
-                    unitType == TradingUnitType.BaseAsset ? orderQuantity : 0) /
+        var quantity = (unitType == TradingUnitType.Usdt ? orderQuantity / contractSize :
+                    unitType == TradingUnitType.Lot ? orderQuantity : 0) /
                    currencyPair.MinOrderQuantity;
 
         // A limit price within 0.01% of the market price is sent as a market order. For example,

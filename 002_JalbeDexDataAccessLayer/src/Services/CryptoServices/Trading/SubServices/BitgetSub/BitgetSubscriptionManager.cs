@@ -306,11 +306,11 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
     {
         foreach (var updatedAsset in obj.Data)
         {
-            var key = new AssetKey(Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.CommonAccountType.Futures, updatedAsset.MarginAsset);
+            var key = new AssetKey(Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.CommonAccountType.Futures, updatedAsset.MarginAsset);
 
             Assets.AddOrUpdate(key, _ => new Asset
             {
-                ExchangeType = Primitives.Enums.Trade.CommonExchangeType.BitGet,
+                ExchangeType = Primitives.Enums.Trade.CommonExchangeType.Bitget,
                 AccountType = key.AccountType,
                 AssetName = key.AssetName,
                 WalletBalance = updatedAsset.Available + updatedAsset.Frozen,
@@ -336,11 +336,11 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
     {
         foreach (var updatedAsset in obj.Data.ToList())
         {
-            var key = new AssetKey(Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.CommonAccountType.Spot, updatedAsset.Asset);
+            var key = new AssetKey(Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.CommonAccountType.Spot, updatedAsset.Asset);
 
             Assets.AddOrUpdate(key, _ => new Asset
             {
-                ExchangeType = Primitives.Enums.Trade.CommonExchangeType.BitGet,
+                ExchangeType = Primitives.Enums.Trade.CommonExchangeType.Bitget,
                 AccountType = key.AccountType,
                 AssetName = key.AssetName,
                 WalletBalance = updatedAsset.Available + (updatedAsset.Locked ?? updatedAsset.Frozen ?? 0),
@@ -363,7 +363,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
         foreach (var updatedOrder in obj.Data)
         {
             var symbol = ExchangeInfoService.GetCurrencyPair(updatedOrder.Symbol,
-                Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.MarketType.Spot);
+                Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.MarketType.Spot);
 
             // If a pair is not in the exchange info cache, an exception is thrown. Any later items
             // in the same batch are then not processed.
@@ -375,7 +375,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             // An order update with no stored order returns early here. The order is left for the
             // placement response to add.
             var existingOrder = TradeSubServiceOperationsHelper.TryGetOrAddOrder(updatedOrder, symbol);
-            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.BitGet)
+            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.Bitget)
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
@@ -439,7 +439,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
         foreach (var updatedOrder in obj.Data)
         {
             var symbol = ExchangeInfoService.GetCurrencyPair(updatedOrder.Symbol,
-                Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.MarketType.Futures);
+                Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.MarketType.Futures);
 
             if (symbol == null)
             {
@@ -447,7 +447,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             }
 
             var existingOrder = TradeSubServiceOperationsHelper.TryGetOrAddOrder(updatedOrder, symbol);
-            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.BitGet)
+            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.Bitget)
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
@@ -513,7 +513,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
         foreach (var updatedTriggerOrder in obj.Data)
         {
             var symbol = ExchangeInfoService.GetCurrencyPair(updatedTriggerOrder.Symbol,
-                Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.MarketType.Futures);
+                Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.MarketType.Futures);
 
             if (symbol == null)
             {
@@ -521,7 +521,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             }
 
             var existingOrder = TradeSubServiceOperationsHelper.TryGetOrAddOrder(updatedTriggerOrder, symbol);
-            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.BitGet)
+            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.Bitget)
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
@@ -562,7 +562,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
         foreach (var updatedTriggerOrder in obj.Data)
         {
             var symbol = ExchangeInfoService.GetCurrencyPair(updatedTriggerOrder.Symbol,
-                Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.MarketType.Spot);
+                Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.MarketType.Spot);
 
             if (symbol == null)
             {
@@ -570,7 +570,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             }
 
             var existingOrder = TradeSubServiceOperationsHelper.TryGetOrAddOrder(updatedTriggerOrder, symbol);
-            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.BitGet)
+            if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.Bitget)
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
@@ -607,7 +607,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
         foreach (var updatedPosition in obj.Data)
         {
             var symbol = ExchangeInfoService.GetCurrencyPair(updatedPosition.Symbol,
-                Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.MarketType.Futures);
+                Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.MarketType.Futures);
 
             if (symbol == null)
             {
@@ -656,7 +656,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
         foreach (var updatedPositionHistory in obj.Data)
         {
             var symbol = ExchangeInfoService.GetCurrencyPair(updatedPositionHistory.Symbol,
-                Primitives.Enums.Trade.CommonExchangeType.BitGet, Primitives.Enums.Trade.MarketType.Futures);
+                Primitives.Enums.Trade.CommonExchangeType.Bitget, Primitives.Enums.Trade.MarketType.Futures);
 
             if (symbol == null)
             {

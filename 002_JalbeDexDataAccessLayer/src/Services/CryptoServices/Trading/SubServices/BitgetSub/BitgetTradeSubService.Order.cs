@@ -631,7 +631,7 @@ public sealed partial class BitgetTradeSubService
 						NotificationManager.ShowNotification(
 							Localize.Error,
 							Localize.OppositePriceError,
-							NotificationType.Caution);
+							NotificationType.Warning);
 					}
 					break;
 				}
@@ -651,7 +651,7 @@ public sealed partial class BitgetTradeSubService
 						NotificationManager.ShowNotification(
 							Localize.Error,
 							Localize.OppositePriceError,
-							NotificationType.Caution);
+							NotificationType.Warning);
 					}
 					break;
 				}
@@ -660,7 +660,7 @@ public sealed partial class BitgetTradeSubService
 				NotificationManager.ShowNotification(
 					Localize.Error,
 					Localize.OppositePriceError,
-					NotificationType.Caution);
+					NotificationType.Warning);
 				break;
 		}
 	}
@@ -678,7 +678,7 @@ public sealed partial class BitgetTradeSubService
 		decimal price, 
 		bool shouldReopen)
 	{
-		var existingOrder = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfit);
+		var existingOrder = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfitMarket);
 
 		// Without shouldReopen an existing take-profit is kept and a second one is placed next to
 		// it.
@@ -727,7 +727,7 @@ public sealed partial class BitgetTradeSubService
 		decimal price,
 		bool shouldReopen)
 	{
-		var existingOrder = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopLoss);
+		var existingOrder = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopLossMarket);
 
 		// Without shouldReopen an existing stop-loss is kept and a second one is placed next to
 		// it.

@@ -203,9 +203,9 @@ public class BlofinTradeSubService : TradeSubServiceBase
 
     private static bool IsTpSlOrder(Order order)
     {
-        return order.Type is CommonOrderType.StopLoss
+        return order.Type is CommonOrderType.StopLossMarket
             or CommonOrderType.StopLossLimit
-            or CommonOrderType.TakeProfit
+            or CommonOrderType.TakeProfitMarket
             or CommonOrderType.TakeProfitLimit
             or CommonOrderType.TakeProfitMarket
             or CommonOrderType.StopLossMarket;
@@ -347,7 +347,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
             NotificationManager.ShowNotification(
                 TradeNotifications.Data_Position_Not_Found_Header,
                 TradeNotifications.Data_Position_Not_Found_Message,
-                NotificationType.Event);
+                NotificationType.Information);
             
             return;
         }
@@ -375,7 +375,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
             NotificationManager.ShowNotification(
                 TradeNotifications.Data_Position_Not_Found_Header,
                 TradeNotifications.Data_Position_Not_Found_Message,
-                NotificationType.Event);
+                NotificationType.Information);
             
             return;
         }
@@ -391,7 +391,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
         // reduceOnly is false so that the half beyond the current size can open the opposite
         // position.
         await PlaceMarketOrder(currencyPair, quantity, orderSide,
-            TradingUnitType.Underlying, currencyPair.MarketPrice, false);
+            TradingUnitType.Lot, currencyPair.MarketPrice, false);
     }
 
     public override async Task ChangeLeverage(CurrencyPair currencyPair, int leverage)
@@ -424,7 +424,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
             NotificationManager.ShowNotification(
                 TradeNotifications.Data_Position_Not_Found_Header,
                 TradeNotifications.Data_Position_Not_Found_Message,
-                NotificationType.Event);
+                NotificationType.Information);
 
             return;
         }
@@ -451,12 +451,12 @@ public class BlofinTradeSubService : TradeSubServiceBase
             NotificationManager.ShowNotification(
                 TradeNotifications.Data_Position_Not_Found_Header,
                 TradeNotifications.Data_Position_Not_Found_Message,
-                NotificationType.NonHazardous);
+                NotificationType.Information);
                 
             return;
         }
         
-        var st = s == true ? CommonOrderType.TakeProfit : CommonOrderType.StopLoss;
+        var st = s == true ? CommonOrderType.TakeProfitMarket : CommonOrderType.StopLossMarket;
         
         var order = Orders.GetFirst(currencyPair, o => o.Type ==  st);
 
@@ -587,7 +587,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
         // Non-underlying amounts are converted to underlying using the market price and rounded to
         // lot precision. For example, 500 at a price of 25000 gives 0.02. The result is divided by
         // ContractMultiplier only when it is sent.
-        var quantity = unitType == TradingUnitType.Underlying
+        var quantity = unitType == TradingUnitType.Lot
             ? orderQuantity
             : Math.Round(orderQuantity / marketPrice, 
                 currencyPair.LotQuantityPrecision);

@@ -112,12 +112,12 @@ public class BybitTradeSubService : TradeSubServiceBase
                      .ToDictionary(b => new AssetKey
                      (
                          CommonExchangeType.Bybit,
-                         CommonAccountType.Perpetual,
+                         CommonAccountType.Futures,
                          b.Asset
                      ), b => new Asset
                      {
                          ExchangeType = CommonExchangeType.Bybit,
-                         AccountType = CommonAccountType.Perpetual,
+                         AccountType = CommonAccountType.Futures,
                          AssetName = b.Asset,
                          AvailableBalance = b.Equity ?? 0,
                          UnrealizedPnl = b.UnrealizedPnl ?? 0,
@@ -203,7 +203,7 @@ public class BybitTradeSubService : TradeSubServiceBase
 
         CurrencyPair GetCurrencyPairBySymbol(BybitOrder b)
         {
-            var pair = allCurrencyPairs.FirstOrDefault(c => c is { MarketType: MarketType.Perpetual } && Str.Equals(c.Symbol, b.Symbol));
+            var pair = allCurrencyPairs.FirstOrDefault(c => c is { MarketType: MarketType.Futures } && Str.Equals(c.Symbol, b.Symbol));
 
             if (pair == null)
                 throw new NotImplementedException(BybitTradeSubService_CurrencyPairNotFound);
@@ -239,7 +239,7 @@ public class BybitTradeSubService : TradeSubServiceBase
         // The lookup is keyed by symbol case-insensitively. If a symbol appears more than once,
         // the first pair wins.
         var allCurrencyPairs = currencyPairs
-            .Where(c => c.MarketType == MarketType.Perpetual)
+            .Where(c => c.MarketType == MarketType.Futures)
             .GroupBy(c => c.Symbol, StringComparer.OrdinalIgnoreCase)
             .ToDictionary(
                 g => g.Key,
@@ -285,7 +285,7 @@ public class BybitTradeSubService : TradeSubServiceBase
             // This uses a linear search rather than the dictionary above. A position on an unknown
             // perpetual symbol throws and aborts the load.
             var pair = currencyPairs.FirstOrDefault(c =>
-                c is { MarketType: MarketType.Perpetual } &&
+                c is { MarketType: MarketType.Futures } &&
                 Str.Equals(c.Symbol, b.Symbol)
             );
 
@@ -377,7 +377,7 @@ public class BybitTradeSubService : TradeSubServiceBase
         // the position side. reduceOnly true keeps the order from opening a new position.
         var quantity = Math.Abs(existingPosition.Quantity);
 
-        var orderSide = existingPosition.RealPositionSide == RealPositionSide.Buy ? OrderSide.Sell : OrderSide.Buy;
+        var orderSide = existingPosition.RealPositionSide == RealPositionSide.Long ? OrderSide.Sell : OrderSide.Buy;
 
         await PlaceSimpleMarketOrderAsync(currencyPair, quantity, orderSide, TradingUnitType.Lot, currencyPair.MarketPrice, true);
     }
@@ -401,7 +401,7 @@ public class BybitTradeSubService : TradeSubServiceBase
         // set. Example: long 0.5 becomes a sell of 1.0.
         var quantity = Math.Abs(existingPosition.Quantity) * 2m;
 
-        var orderSide = existingPosition.RealPositionSide == RealPositionSide.Buy ? OrderSide.Sell : OrderSide.Buy;
+        var orderSide = existingPosition.RealPositionSide == RealPositionSide.Long ? OrderSide.Sell : OrderSide.Buy;
 
         await PlaceSimpleMarketOrderAsync(currencyPair, quantity, orderSide, TradingUnitType.Lot, currencyPair.MarketPrice);
     }
@@ -411,7 +411,7 @@ public class BybitTradeSubService : TradeSubServiceBase
         // Only perpetual pairs have leverage. Spot pairs are ignored without a notification. The
         // same value is sent for the buy and sell leverage. The local leverage changes only after
         // the exchange accepts it.
-        if (currencyPair.MarketType == MarketType.Perpetual)
+        if (currencyPair.MarketType == MarketType.Futures)
         {
             var leverageResponse = await _bybitRestClient!.V5Api.Account.SetLeverageAsync
             (
@@ -452,17 +452,17 @@ public class BybitTradeSubService : TradeSubServiceBase
         switch (existingPosition.RealPositionSide)
         {
             // Long position
-            case RealPositionSide.Buy when targetPrice > bestAskPrice:
+            case RealPositionSide.Long when targetPrice > bestAskPrice:
                 await PlaceTakeProfitAsync(currencyPair, existingPosition, targetPrice, shouldReopen);
                 break;
-            case RealPositionSide.Buy when targetPrice < bestBidPrice:
+            case RealPositionSide.Long when targetPrice < bestBidPrice:
                 await PlaceStopLossAsync(currencyPair, existingPosition, targetPrice, shouldReopen);
                 break;
             // Short position
-            case RealPositionSide.Sell when targetPrice < bestBidPrice:
+            case RealPositionSide.Short when targetPrice < bestBidPrice:
                 await PlaceTakeProfitAsync(currencyPair, existingPosition, targetPrice, shouldReopen);
                 break;
-            case RealPositionSide.Sell when targetPrice > bestAskPrice:
+            case RealPositionSide.Short when targetPrice > bestAskPrice:
                 await PlaceStopLossAsync(currencyPair, existingPosition, targetPrice, shouldReopen);
                 break;
             default:
@@ -723,7 +723,7 @@ public class BybitTradeSubService : TradeSubServiceBase
     private async Task PlaceStopMarketAsync(CurrencyPair currencyPair, TradingUnitType unitType, TradingOperationType operationType,
         decimal orderQuantity, decimal stopPrice, decimal marketPrice)
     {
-        var side = operationType == TradingOperationType.Long ? OrderSide.Buy : OrderSide.Sell;
+        var side = operationType == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
 
         // The order type is Market, and only triggerPrice makes it a conditional order.
         var orderResponse = await _bybitRestClient!.V5Api.Trading.PlaceOrderAsync(
@@ -757,9 +757,9 @@ public class BybitTradeSubService : TradeSubServiceBase
     private async Task PlaceStopLimitAsync(CurrencyPair currencyPair, TradingUnitType unitType, TradingOperationType operationType,
         decimal orderQuantity, decimal stopPrice, decimal marketPrice, decimal percentRange)
     {
-        var side = operationType == TradingOperationType.Long ? OrderSide.Buy : OrderSide.Sell;
+        var side = operationType == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
         var pricePercent = stopPrice * percentRange / 100;
-        var actualPrice = stopPrice + (operationType == TradingOperationType.Long ? -pricePercent : pricePercent);
+        var actualPrice = stopPrice + (operationType == TradingOperationType.Buy ? -pricePercent : pricePercent);
         actualPrice = Math.Round(actualPrice, TradeUtilities.GetPrecisionFraction(stopPrice));
 
         var orderResponse = await _bybitRestClient!.V5Api.Trading.PlaceOrderAsync

@@ -438,7 +438,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             // A FiredOrderId of zero gives status New. That branch also records the fire time and
             // a price, then removes the order. A nonzero id only sets Filled and leaves the order
             // in place.
-            resultOrder.OrderStatus = data.FiredOrderId == 0 ? CommonOrderStatus.New : CommonOrderStatus.Filled;
+            resultOrder.OrderStatus = data.FiredOrderId == 0 ? CommonOrderStatus.Created : CommonOrderStatus.Filled;
             if (data.FiredOrderId == 0)
             {
                 resultOrder.FilledTime = data.FireTime;
@@ -457,7 +457,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             {
                 var currencyPair =
                     ExchangeInfoService.GetCurrencyPair(order.Contract, CommonExchangeType.Gate,
-                        MarketType.Swap);
+                        MarketType.Futures);
                 if (currencyPair is null)
                 {
                     throw new Exception(String
@@ -556,7 +556,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             {
                 var currencyPair =
                     ExchangeInfoService.GetCurrencyPair(update.Order.Contract, CommonExchangeType.Gate,
-                        MarketType.Swap);
+                        MarketType.Futures);
                 if (currencyPair is null)
                 {
                     throw new Exception(String
@@ -595,7 +595,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             {
                 var currencyPair =
                     ExchangeInfoService.GetCurrencyPair(update.Order.Contract, CommonExchangeType.Gate,
-                        MarketType.Swap);
+                        MarketType.Futures);
                 if (currencyPair is null)
                 {
                     throw new Exception(String
@@ -634,7 +634,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             foreach (var update in updates.Data)
             {
                 var currency = ExchangeInfoService.GetCurrencyPair(update.Contract, CommonExchangeType.Gate,
-                    MarketType.Swap);
+                    MarketType.Futures);
                 if (currency is null)
                 {
                     throw new Exception(String
@@ -670,7 +670,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             foreach (var update in updates.Data)
             {
                 var currency = ExchangeInfoService.GetCurrencyPair(update.Contract, CommonExchangeType.Gate,
-                    MarketType.Swap);
+                    MarketType.Futures);
                 if (currency is null)
                 {
                     throw new Exception(String
@@ -701,7 +701,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                 // position-close stream.
                 if (position.Size == 0) { continue; }
                 var currency = ExchangeInfoService.GetCurrencyPair(position.Contract, CommonExchangeType.Gate,
-                    MarketType.Swap);
+                    MarketType.Futures);
                 if (currency is null)
                 {
                     throw new Exception(String
@@ -767,7 +767,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
         {
             foreach (var balance in data.Data)
             {
-                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Swap, balance.Asset.ToUpper());
+                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Futures, balance.Asset.ToUpper());
                 // Swap balances report one figure, so wallet and available balance are both set to
                 // it. Inverse and USDT balances share the Swap account key, so the same asset name
                 // from either stream overwrites the same entry.
@@ -793,7 +793,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
         {
             foreach (var balance in data.Data)
             {
-                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Swap, balance.Asset.ToUpper());
+                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Futures, balance.Asset.ToUpper());
                 Assets.AddOrUpdate(key, (AssetKey _) => new Asset
                 {
                     ExchangeType = CommonExchangeType.Gate,

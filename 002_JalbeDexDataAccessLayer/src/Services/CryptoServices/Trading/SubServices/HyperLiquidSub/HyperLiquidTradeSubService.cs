@@ -450,7 +450,7 @@ public sealed class HyperLiquidTradeSubService(
             position.RealPositionSide is RealPositionSide.Long
                 ? OrderSide.Sell
                 : OrderSide.Buy,
-            TradingUnitType.Quantity,
+            TradingUnitType.Lot,
             marketPrice,
             true);
     }
@@ -484,7 +484,7 @@ public sealed class HyperLiquidTradeSubService(
             position.RealPositionSide is RealPositionSide.Long
                 ? OrderSide.Sell
                 : OrderSide.Buy,
-            TradingUnitType.Quantity,
+            TradingUnitType.Lot,
             marketPrice);
     }
 
@@ -571,8 +571,8 @@ public sealed class HyperLiquidTradeSubService(
         bool shouldReopen)
     {
         CommonOrderType orderType = isStopLoss
-            ? CommonOrderType.StopLoss
-            : CommonOrderType.TakeProfit;
+            ? CommonOrderType.StopLossMarket
+            : CommonOrderType.TakeProfitMarket;
 
         Order? existingOrder = Orders.GetFirst(currencyPair,
             o => o.Type == orderType);
@@ -618,8 +618,8 @@ public sealed class HyperLiquidTradeSubService(
                 response,
                 currencyPair,
                 isStopLoss
-                    ? CommonOrderType.StopLoss
-                    : CommonOrderType.TakeProfit,
+                    ? CommonOrderType.StopLossMarket
+                    : CommonOrderType.TakeProfitMarket,
                 (close is OrderSide.Buy) ? TradingOperationType.Buy : TradingOperationType.Sell,
                 triggerPrice,
                 rawQuantity, true);
@@ -771,7 +771,7 @@ public sealed class HyperLiquidTradeSubService(
 
         // For non-quantity units the amount is divided by marketPrice, so marketPrice must be
         // non-zero here. The Quantity branch is passed through without rounding to lot precision.
-        decimal lotQuantity = unitType is TradingUnitType.Quantity
+        decimal lotQuantity = unitType is TradingUnitType.Lot
             ? orderQuantity
             : Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
 

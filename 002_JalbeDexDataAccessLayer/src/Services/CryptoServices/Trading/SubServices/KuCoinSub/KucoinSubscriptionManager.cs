@@ -575,8 +575,8 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                      // are cancelled. The cancels are not awaited, and their
                                      // results are not checked.
                                      var orders = Orders.GetItems(currencyPair
-                                         , order => order.Type is CommonOrderType.StopLoss
-                                             or CommonOrderType.TakeProfit);
+                                         , order => order.Type is CommonOrderType.StopLossMarket
+                                             or CommonOrderType.TakeProfitMarket);
 
                                      foreach (var order in orders)
                                          _ = _rest.FuturesApi.Trading.CancelOrderAsync(order.Id, ct);

@@ -26,7 +26,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.K
 /// </summary>
 public class KucoinTradeSubService : TradeSubServiceBase
 {
-    protected override CommonExchangeType ExchangeType => CommonExchangeType.KUCOIN;
+    protected override CommonExchangeType ExchangeType => CommonExchangeType.Kucoin;
     protected override ExchangeEnvironment? SpecialEnvironment => specialEnvironment;
 
     private readonly ExchangeEnvironment specialEnvironment;
@@ -56,7 +56,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
         // positions to the shared collections.
         await CleanAsync();
 
-        var activeApiKey = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(CommonExchangeType.KUCOIN);
+        var activeApiKey = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(CommonExchangeType.Kucoin);
 
         if (activeApiKey != null)
         {
@@ -101,9 +101,9 @@ public class KucoinTradeSubService : TradeSubServiceBase
         // trade account per asset.
         var assets = accountsResult.Data
             .Where(m => Str.Equals(m.Asset, StableCoin.USD_T) || Str.Equals(m.Asset, StableCoin.USD_C) || m.Total != decimal.Zero || m.Available != decimal.Zero)
-            .ToDictionary(m => new AssetKey(CommonExchangeType.KUCOIN, CommonAccountType.Spot, m.Asset), m => new Asset
+            .ToDictionary(m => new AssetKey(CommonExchangeType.Kucoin, CommonAccountType.Spot, m.Asset), m => new Asset
             {
-                ExchangeType = CommonExchangeType.KUCOIN,
+                ExchangeType = CommonExchangeType.Kucoin,
                 AccountType = CommonAccountType.Spot,
                 AssetName = m.Asset,
                 AvailableBalance = m.Available,
@@ -129,7 +129,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
 
         JalbeDex.ApplicationCore.Exceptions.ExchangeException.ThrowIfNotSuccess(ordersResult);
 
-        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.KUCOIN);
+        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Kucoin);
 
         // An order whose symbol has no matching spot pair in the exchange info throws and aborts
         // the load. This means exchange info must be warmed up before this runs.
@@ -153,7 +153,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
 
         JalbeDex.ApplicationCore.Exceptions.ExchangeException.ThrowIfNotSuccess(ordersResult);
 
-        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.KUCOIN);
+        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Kucoin);
 
         var orders = ordersResult.Data.Items.GroupBy(x =>
                 currencyPairs.FirstOrDefault(p => p.MarketType == MarketType.Futures && Str.Equals(p.Symbol, x.Symbol)) ??
@@ -176,7 +176,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
 
         JalbeDex.ApplicationCore.Exceptions.ExchangeException.ThrowIfNotSuccess(result);
 
-        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.KUCOIN);
+        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Kucoin);
 
         var orders = result.Data.Items.GroupBy(x =>
                 currencyPairs.FirstOrDefault(p => p.MarketType == MarketType.Futures && Str.Equals(p.Symbol, x.Symbol)) ??
@@ -199,7 +199,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
 
         JalbeDex.ApplicationCore.Exceptions.ExchangeException.ThrowIfNotSuccess(result);
 
-        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.KUCOIN);
+        var currencyPairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Kucoin);
 
         var positions = result.Data.GroupBy(x =>
                 currencyPairs.FirstOrDefault(p => p.MarketType == MarketType.Futures && Str.Equals(p.Symbol, x.Symbol)) ??
@@ -240,9 +240,9 @@ public class KucoinTradeSubService : TradeSubServiceBase
         // requests are expected to come back with distinct assets.
         var assets = new[] { result.Data, result2.Data, result3.Data }
             .Where(m => Str.Equals(m.Asset, StableCoin.USD_C) || Str.Equals(m.Asset, StableCoin.USD_T) || m.AccountEquity != decimal.Zero || m.AvailableBalance != decimal.Zero)
-            .ToDictionary(m => new AssetKey(CommonExchangeType.KUCOIN, CommonAccountType.Futures, m.Asset), m => new Asset
+            .ToDictionary(m => new AssetKey(CommonExchangeType.Kucoin, CommonAccountType.Futures, m.Asset), m => new Asset
             {
-                ExchangeType = CommonExchangeType.KUCOIN,
+                ExchangeType = CommonExchangeType.Kucoin,
                 AccountType = CommonAccountType.Futures,
                 AssetName = m.Asset,
                 AvailableBalance = m.AvailableBalance,
@@ -361,7 +361,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
         // of -3 becomes a buy of 3.
         var quantity2 = Math.Abs(position.Quantity);
 
-        await PlaceMarketOrderAsync(currencyPair, TradingUnitType.Base, quantity2,
+        await PlaceMarketOrderAsync(currencyPair, TradingUnitType.Lot, quantity2,
             position.RealPositionSide == RealPositionSide.Long ? OrderSide.Sell : OrderSide.Buy, true);
     }
 
@@ -383,7 +383,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
 
         var quantity2 = Math.Abs(position.Quantity) * 2;
 
-        await PlaceMarketOrderAsync(currencyPair, TradingUnitType.Base, quantity2,
+        await PlaceMarketOrderAsync(currencyPair, TradingUnitType.Lot, quantity2,
             position.RealPositionSide == RealPositionSide.Long ? OrderSide.Sell : OrderSide.Buy, false);
     }
 
@@ -562,7 +562,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
     private async Task PlaceTakeProfit(CurrencyPair currencyPair, Position position, decimal targetPrice,
         bool shouldReopen)
     {
-        var orders = Orders.LinqWithReadLock(currencyPair, x => x.Where(x => x.Type == CommonOrderType.TakeProfit).ToList());
+        var orders = Orders.LinqWithReadLock(currencyPair, x => x.Where(x => x.Type == CommonOrderType.TakeProfitMarket).ToList());
 
         if (shouldReopen)
         {
@@ -616,7 +616,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
     private async Task PlaceStopLoss(CurrencyPair currencyPair, Position position, decimal targetPrice,
         bool shouldReopen)
     {
-        var orders = Orders.LinqWithReadLock(currencyPair, x => x.Where(x => x.Type == CommonOrderType.StopOrder).ToList());
+        var orders = Orders.LinqWithReadLock(currencyPair, x => x.Where(x => x.Type == CommonOrderType.StopLossMarket).ToList());
 
         if (shouldReopen)
         {
@@ -667,9 +667,9 @@ public class KucoinTradeSubService : TradeSubServiceBase
         {
             var result = await restClient.SpotApi.Trading.PlaceOrderAsync(currencyPair.Symbol, orderSide,
                 NewOrderType.Market,
-                unitType == TradingUnitType.Base ? orderQuantity.TryFloorToPrecision(currencyPair.LotQuantityPrecision) : null,
+                unitType == TradingUnitType.Lot ? orderQuantity.TryFloorToPrecision(currencyPair.LotQuantityPrecision) : null,
                 null,
-                unitType == TradingUnitType.Quote ? orderQuantity : null,
+                unitType == TradingUnitType.Usdt ? orderQuantity : null,
                 TimeInForce.GoodTillCanceled);
 
             if (result.Success)
@@ -687,8 +687,8 @@ public class KucoinTradeSubService : TradeSubServiceBase
                 NewOrderType.Market, currencyPair.Leverage, null, null, TimeInForce.GoodTillCanceled,
                 null, null, null, null, null, null, null, null, reduceOnly, null, null, null, null,
                 FuturesMarginMode.Cross,
-                unitType == TradingUnitType.Base ? orderQuantity : null,
-                unitType == TradingUnitType.Quote ? orderQuantity : null);
+                unitType == TradingUnitType.Lot ? orderQuantity : null,
+                unitType == TradingUnitType.Usdt ? orderQuantity : null);
 
             if (result.Success)
             {
@@ -709,7 +709,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
             // For spot limit orders, a quote amount is turned into a base size at the limit price.
             // Example: 100 quote at a price of 25 gives 4 base, which is then floored to the lot
             // precision.
-            orderQuantity = unitType == TradingUnitType.Base ? orderQuantity.TryFloorToPrecision(currencyPair.LotQuantityPrecision) : (orderQuantity / orderPrice).TryFloorToPrecision(currencyPair.LotQuantityPrecision);
+            orderQuantity = unitType == TradingUnitType.Lot ? orderQuantity.TryFloorToPrecision(currencyPair.LotQuantityPrecision) : (orderQuantity / orderPrice).TryFloorToPrecision(currencyPair.LotQuantityPrecision);
 
             var result = await restClient.SpotApi.Trading.PlaceOrderAsync(currencyPair.Symbol, orderSide,
                 NewOrderType.Limit, orderQuantity, orderPrice, null, TimeInForce.GoodTillCanceled);
@@ -731,8 +731,8 @@ public class KucoinTradeSubService : TradeSubServiceBase
                 NewOrderType.Limit, currencyPair.Leverage, null, orderPrice, TimeInForce.GoodTillCanceled,
                 null, null, null, null, null, null, null, null, reduceOnly, null, null, null, null,
                 FuturesMarginMode.Cross,
-                unitType == TradingUnitType.Base ? orderQuantity : null,
-                unitType == TradingUnitType.Quote ? orderQuantity : null);
+                unitType == TradingUnitType.Lot ? orderQuantity : null,
+                unitType == TradingUnitType.Usdt ? orderQuantity : null);
 
             if (result.Success)
             {
@@ -809,8 +809,8 @@ public class KucoinTradeSubService : TradeSubServiceBase
             NewOrderType.Limit, currencyPair.Leverage, null, limitPrice, null,
             null, null, null, null, null, stopType, StopPriceType.TradePrice, stopPrice,
             null, null, null, null, null, null,
-            unitType == TradingUnitType.Base ? orderQuantity : null,
-            unitType == TradingUnitType.Quote ? orderQuantity : null);
+            unitType == TradingUnitType.Lot ? orderQuantity : null,
+            unitType == TradingUnitType.Usdt ? orderQuantity : null);
 
         if (result.Success)
         {
@@ -858,8 +858,8 @@ public class KucoinTradeSubService : TradeSubServiceBase
             NewOrderType.Market, currencyPair.Leverage, null, null, null,
             null, null, null, null, null, stopType, StopPriceType.TradePrice, stopPrice,
             null, null, null, null, null, null,
-            unitType == TradingUnitType.Base ? orderQuantity : null,
-            unitType == TradingUnitType.Quote ? orderQuantity : null);
+            unitType == TradingUnitType.Lot ? orderQuantity : null,
+            unitType == TradingUnitType.Usdt ? orderQuantity : null);
 
         if (result.Success)
         {

@@ -133,12 +133,12 @@ public class LighterTradeSubService(
          var assetName = string.IsNullOrEmpty(a.Symbol)
             ? $"#{a.AssetIndex}"
             : a.Symbol.ToUpperInvariant();
-         var key = new AssetKey(ExchangeType, CommonAccountType.Perpetual, assetName);
+         var key = new AssetKey(ExchangeType, CommonAccountType.Futures, assetName);
 
          Assets.Add(key, new Asset
          {
             ExchangeType = ExchangeType,
-            AccountType = CommonAccountType.Perpetual,
+            AccountType = CommonAccountType.Futures,
             AssetName = assetName,
             AvailableBalance = a.AvailableBalance,
             UnrealizedPnl = a.UnrealizedPnl,
@@ -162,13 +162,13 @@ public class LighterTradeSubService(
          {
             CurrencyPair = currencyPair,
             Id = o.OrderIndex.ToString(CultureInfo.InvariantCulture),
-            OrderStatus = CommonOrderStatus.New,
+            OrderStatus = CommonOrderStatus.Created,
             Side = o.IsAsk ? TradingOperationType.Sell : TradingOperationType.Buy,
             Type = MapOrderType(o.OrderType),
             Price = Math.Round(o.Price, currencyPair.PricePrecision),
             Quantity = o.BaseAmount.TryFloorToPrecision(currencyPair.LotQuantityPrecision),
             ReduceOnly = o.ReduceOnly,
-            State = LocalOrderState.PlacedOnExchange,
+            State = LocalOrderState.Default,
             QuantityFilled = o.FilledBaseAmount.TryFloorToPrecision(currencyPair.LotQuantityPrecision)
          };
          Orders.AddItem(order);
@@ -277,7 +277,7 @@ public class LighterTradeSubService(
          ? TradingOperationType.Sell
          : TradingOperationType.Buy;
 
-      await PlaceOrder(currencyPair, TradingUnitType.Coin, operationType, qty, 0,
+      await PlaceOrder(currencyPair, TradingUnitType.Lot, operationType, qty, 0,
          0, reduceOnly: true, forceMarketOrder: true);
    }
 
@@ -295,7 +295,7 @@ public class LighterTradeSubService(
          ? TradingOperationType.Sell
          : TradingOperationType.Buy;
 
-      await PlaceOrder(currencyPair, TradingUnitType.Coin, operationType, totalQty, 0,
+      await PlaceOrder(currencyPair, TradingUnitType.Lot, operationType, totalQty, 0,
          0, reduceOnly: false, forceMarketOrder: true);
    }
 

@@ -505,7 +505,7 @@ public class MexcTradeSubService(
 
         // A Quote quantity is used as given. Any other unit is divided by marketPrice and rounded
         // to LotQuantityPrecision, so marketPrice must be non-zero here.
-        var quantity = unitType == TradingUnitType.Quote 
+        var quantity = unitType == TradingUnitType.Usdt 
             ? orderQuantity 
             : Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
 
@@ -693,7 +693,7 @@ public class MexcTradeSubService(
         // is sent. That cancel itself goes through UpdatePositionTpSlAsync.
         if (shouldReopen)
         {
-            var type = isTakeProfit.Value ? CommonOrderType.TakeProfit : CommonOrderType.StopLoss;
+            var type = isTakeProfit.Value ? CommonOrderType.TakeProfitMarket : CommonOrderType.StopLossMarket;
             var mexcOrder = Orders.GetFirst(currencyPair, x => x.Type == type);
             if (mexcOrder is not null)
                 await CancelFuturesOrderAsync(mexcOrder);
@@ -802,8 +802,8 @@ public class MexcTradeSubService(
         // place duplicates.
         using (await _gate.LockAsync())
         {
-            var existingStopLoss = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopLoss);
-            var existingTakeProfit = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfit);
+            var existingStopLoss = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopLossMarket);
+            var existingTakeProfit = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfitMarket);
         
             decimal? slPrice = existingStopLoss?.Price;
             decimal? tpPrice = existingTakeProfit?.Price;
@@ -839,7 +839,7 @@ public class MexcTradeSubService(
             var contractVolume = ToMexcContractsVolume(currencyPair, Math.Abs(position.Quantity));
         
             var existingTpSlOrders = Orders.GetItems(currencyPair, static x =>
-                x.Type is CommonOrderType.StopLoss or CommonOrderType.TakeProfit).ToList();
+                x.Type is CommonOrderType.StopLossMarket or CommonOrderType.TakeProfitMarket).ToList();
 
             // When orders exist but both target prices end up null, every TP/SL order on the
             // position is cancelled in one call instead of being edited.
@@ -858,8 +858,8 @@ public class MexcTradeSubService(
                 // One exchange TP/SL order carries both prices, so editing one row updates both
                 // legs. The take-profit row is preferred; the stop-loss row is used only when no
                 // take-profit exists.
-                var orderToEdit = existingTpSlOrders.FirstOrDefault(x => x.Type == CommonOrderType.TakeProfit) 
-                                 ?? existingTpSlOrders.FirstOrDefault(x => x.Type == CommonOrderType.StopLoss);
+                var orderToEdit = existingTpSlOrders.FirstOrDefault(x => x.Type == CommonOrderType.TakeProfitMarket) 
+                                 ?? existingTpSlOrders.FirstOrDefault(x => x.Type == CommonOrderType.StopLossMarket);
                 
                 // TP/SL order ids are stored as "<exchange id>_tp" or "<exchange id>_sl" by
                 // PopulateTpSlOrders, so the part before the first underscore is the numeric id.
@@ -958,8 +958,8 @@ public class MexcTradeSubService(
         // orders are cancelled by numeric id, and long.Parse throws on a non-numeric id.
         switch (order.Type)
         {
-            case CommonOrderType.TakeProfit:
-            case CommonOrderType.StopLoss:
+            case CommonOrderType.TakeProfitMarket:
+            case CommonOrderType.StopLossMarket:
             case CommonOrderType.TakeProfitLimit:
             case CommonOrderType.StopLossLimit:
             {
@@ -968,15 +968,15 @@ public class MexcTradeSubService(
                 {
                     await UpdatePositionTpSlAsync(currencyPair, position, new TpSlUpdateRequest
                     {
-                        CancelStopLoss = order.Type == CommonOrderType.StopLoss,
-                        CancelTakeProfit = order.Type == CommonOrderType.TakeProfit
+                        CancelStopLoss = order.Type == CommonOrderType.StopLossMarket,
+                        CancelTakeProfit = order.Type == CommonOrderType.TakeProfitMarket
                     });
                 }
                 break;
             }
                 
-            case CommonOrderType.Trailing:
-            case CommonOrderType.TrailingStop:
+            case CommonOrderType.TrailingStopLimit:
+            case CommonOrderType.TrailingStopMarket:
             {
                 var response1 = await _client.FuturesApi.Trading.CancelTrailingOrderAsync(currencyPair.Symbol, 
                     long.Parse(order.Id));

@@ -217,8 +217,8 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         var order = data.Data;
 
         var currencyPair = ExchangeInfoService.GetCurrencyPair(order.Symbol,
-            CommonExchangeType.Okx,
-            MarketType.Swap
+            CommonExchangeType.OKX,
+            MarketType.Futures
         );
 
         // An update for a symbol missing from exchange info throws inside the socket callback, and
@@ -234,7 +234,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         );
 
         // Updates whose tracked order has no result, or belongs to another exchange, are ignored.
-        if (tradingOrder is null || tradingOrder.CurrencyPair.ExchangeType != CommonExchangeType.Okx)
+        if (tradingOrder is null || tradingOrder.CurrencyPair.ExchangeType != CommonExchangeType.OKX)
         {
             return;
         }
@@ -285,7 +285,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         var order = data.Data;
 
         var currencyPair = ExchangeInfoService.GetCurrencyPair(order.Symbol,
-            CommonExchangeType.Okx,
+            CommonExchangeType.OKX,
             MarketType.Spot
         );
 
@@ -299,7 +299,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
             currencyPair
         );
 
-        if (tradingOrder is null || tradingOrder.CurrencyPair.ExchangeType != CommonExchangeType.Okx)
+        if (tradingOrder is null || tradingOrder.CurrencyPair.ExchangeType != CommonExchangeType.OKX)
         {
             return;
         }
@@ -358,7 +358,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         var order = data.Data;
 
         var currencyPair = ExchangeInfoService.GetCurrencyPair(order.Symbol,
-            CommonExchangeType.Okx,
+            CommonExchangeType.OKX,
             marketType
         );
 
@@ -372,7 +372,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
             currencyPair
         );
 
-        if (tradingOrder is null || tradingOrder.CurrencyPair.ExchangeType != CommonExchangeType.Okx)
+        if (tradingOrder is null || tradingOrder.CurrencyPair.ExchangeType != CommonExchangeType.OKX)
         {
             return;
         }
@@ -411,7 +411,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
 
     private void OnSwapAlgoOrderUpdated(CryptoExchange.Net.Objects.Sockets.DataEvent<OKXAlgoOrderUpdate> data)
     {
-        OnAlgoOrderUpdated(MarketType.Swap, data);
+        OnAlgoOrderUpdated(MarketType.Futures, data);
     }
 
     /// <summary>
@@ -424,8 +424,8 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
 
         foreach (var position in positions)
         {
-            var currencyPair = ExchangeInfoService.GetCurrencyPair(position.Symbol, CommonExchangeType.Okx,
-                MarketType.Swap
+            var currencyPair = ExchangeInfoService.GetCurrencyPair(position.Symbol, CommonExchangeType.OKX,
+                MarketType.Futures
             );
 
             if (currencyPair is null)
@@ -507,7 +507,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         foreach (var symbol in balances.Details)
         {
             // Every OKX balance is stored under the Unified account type, keyed by asset name.
-            var assetKey = new AssetKey(CommonExchangeType.Okx,
+            var assetKey = new AssetKey(CommonExchangeType.OKX,
                 CommonAccountType.Unified,
                 symbol.Asset
             );
@@ -517,7 +517,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
             Assets.AddOrUpdate(assetKey,
                 createValueFactory: key => new Asset
                 {
-                    ExchangeType = CommonExchangeType.Okx,
+                    ExchangeType = CommonExchangeType.OKX,
                     AccountType = key.AccountType,
                     AssetName = key.AssetName,
                     WalletBalance = (symbol.AvailableBalance ?? 0) + (symbol.FrozenBalance ?? 0),

@@ -27,7 +27,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     private IOKXRestClient restClient = null!;
     private IOKXSocketClient socketClient = null!;
 
-    protected override CommonExchangeType ExchangeType => CommonExchangeType.Okx;
+    protected override CommonExchangeType ExchangeType => CommonExchangeType.OKX;
 
     protected override ExchangeEnvironment SpecialEnvironment => this.exchangeEnvironment;
 
@@ -56,10 +56,10 @@ public class OkxTradeSubService : TradeSubServiceBase
         var assets = acctBal.Data.Details
             .Where(d => d.Asset.Equals(TradingConstants.DefaultReferenceAssets.Usdt) || d.Asset.Equals(TradingConstants.DefaultReferenceAssets.Usdc) ||
                         (d.AvailableBalance.HasValue && d.AvailableBalance.Value != 0))
-            .ToDictionary(d => new AssetKey(CommonExchangeType.Okx, CommonAccountType.Futures, d.Asset),
+            .ToDictionary(d => new AssetKey(CommonExchangeType.OKX, CommonAccountType.Futures, d.Asset),
                 d => new Asset
                 {
-                    ExchangeType = CommonExchangeType.Okx,
+                    ExchangeType = CommonExchangeType.OKX,
                     AccountType = CommonAccountType.Futures,
                     AssetName = d.Asset,
                     AvailableBalance = d.AvailableBalance ?? 0,
@@ -78,7 +78,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     {
         var posData = await restClient.UnifiedApi.Account.GetPositionsAsync(InstrumentType.Swap);
         ExchangeException.ThrowIfNotSuccess(posData);
-        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Okx);
+        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.OKX);
 
         var positions = posData.Data
             .GroupBy(x => exchangeCps.FirstOrDefault(cp => cp.MarketType == MarketType.Futures && cp.Symbol.Equals(x.Symbol)) ??
@@ -100,7 +100,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     {
         var osR = await restClient.UnifiedApi.Trading.GetOrdersAsync(InstrumentType.Spot);
         ExchangeException.ThrowIfNotSuccess(osR);
-        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Okx);
+        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.OKX);
 
         var orders = osR.Data
             .GroupBy(x => exchangeCps.FirstOrDefault(cp => cp.MarketType == MarketType.Spot && cp.Symbol.Equals(x.Symbol)) ??
@@ -118,7 +118,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     {
         var osR = await restClient.UnifiedApi.Trading.GetOrdersAsync(InstrumentType.Swap);
         ExchangeException.ThrowIfNotSuccess(osR);
-        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Okx);
+        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.OKX);
 
         var orders = osR.Data
             .GroupBy(x => exchangeCps.FirstOrDefault(cp => cp.MarketType == MarketType.Futures && cp.Symbol.Equals(x.Symbol)) ??
@@ -136,7 +136,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     {
         var osR = await restClient.UnifiedApi.Trading.GetAlgoOrderListAsync(AlgoOrderType.Conditional);
         ExchangeException.ThrowIfNotSuccess(osR);
-        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Okx);
+        var exchangeCps = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.OKX);
 
         var orders = osR.Data
             .GroupBy(x => exchangeCps.FirstOrDefault(cp =>
@@ -163,7 +163,7 @@ public class OkxTradeSubService : TradeSubServiceBase
         // returns and leaves the collections empty with no clients created.
         await CleanAsync();
 
-        var apiKey = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(CommonExchangeType.Okx);
+        var apiKey = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(CommonExchangeType.OKX);
 
         if (apiKey is null)
         {
@@ -291,7 +291,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     {
         // The list is copied first because each cancel removes entries from Orders during the
         // loop. Orders are cancelled one at a time, not in batches.
-        foreach (var order in Orders.GetItems(x => x.CurrencyPair.ExchangeType == CommonExchangeType.Okx).ToList())
+        foreach (var order in Orders.GetItems(x => x.CurrencyPair.ExchangeType == CommonExchangeType.OKX).ToList())
         {
             await CancelOrder(order);
         }
@@ -314,7 +314,7 @@ public class OkxTradeSubService : TradeSubServiceBase
         // flips it when the local quantity is stale.
         await PlaceOrderInternal(currencyPair, positionQuantity,
             position.RealPositionSide == RealPositionSide.Long ? OrderSide.Sell : OrderSide.Buy,
-            TradingUnitType.Base, currencyPair.MarketPrice, true);
+            TradingUnitType.Lot, currencyPair.MarketPrice, true);
     }
 
     public override async Task ReversePosition(CurrencyPair currencyPair)
@@ -337,7 +337,7 @@ public class OkxTradeSubService : TradeSubServiceBase
 
         await PlaceOrderInternal(currencyPair, quantity,
             position.RealPositionSide == RealPositionSide.Long ? OrderSide.Sell : OrderSide.Buy,
-            TradingUnitType.Base, currencyPair.MarketPrice);
+            TradingUnitType.Lot, currencyPair.MarketPrice);
     }
 
     public override async Task ChangeLeverage(CurrencyPair currencyPair, int leverage)
@@ -425,7 +425,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     private async Task PlaceTakeProfitOrder(CurrencyPair currencyPair, Position position, decimal triggerPrice,
         bool shouldReopen)
     {
-        var order = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfit);
+        var order = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.TakeProfitMarket);
 
         // With shouldReopen, the existing order of the same type is cancelled first. Without it,
         // the existing order stays and a second one is added next to it.
@@ -489,7 +489,7 @@ public class OkxTradeSubService : TradeSubServiceBase
     private async Task PlaceStopLossOrder(CurrencyPair currencyPair, Position position, decimal triggerPrice,
         bool shouldReopen)
     {
-        var order = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopLoss);
+        var order = Orders.GetFirst(currencyPair, x => x.Type == CommonOrderType.StopLossMarket);
 
         if (shouldReopen && order is not null)
         {
@@ -581,7 +581,7 @@ public class OkxTradeSubService : TradeSubServiceBase
         // base units and are converted to contracts.
         if (currencyPair.MarketType == MarketType.Spot && orderSide == OrderSide.Buy)
         {
-            if (unitType == TradingUnitType.Base)
+            if (unitType == TradingUnitType.Lot)
             {
                 orderQuantity *= currencyPair.MarketPrice;
             }
@@ -638,7 +638,7 @@ public class OkxTradeSubService : TradeSubServiceBase
         {
             // A quote amount is turned into base units and rounded to the lot precision. For
             // example, 100 quote at a price of 25 gives 4. Base amounts pass through unchanged.
-            orderQuantity = unitType == TradingUnitType.Base
+            orderQuantity = unitType == TradingUnitType.Lot
                 ? orderQuantity
                 : Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
 
@@ -647,7 +647,7 @@ public class OkxTradeSubService : TradeSubServiceBase
             return;
         }
 
-        orderQuantity = unitType == TradingUnitType.Base
+        orderQuantity = unitType == TradingUnitType.Lot
             ? orderQuantity
             : Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
 
