@@ -193,8 +193,8 @@ namespace Aster.Net.Clients.FuturesApi
             }, k.Symbol, SocketUpdateType.Update, DateTime.UtcNow))));
 
         /// <summary>
-        /// Account (balances and positions moved by orders) and order updates of the market. The stand-in exchange has no leverage, margin
-        /// or listen-key-expiry events, so those callbacks are kept but not called.
+        /// Leverage changes, account (balances and positions moved by orders) and order updates of the market. The stand-in exchange has no
+        /// margin-call or listen-key-expiry events, so those callbacks are kept but not called.
         /// </summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToUserDataUpdatesAsync(string listenKey, Action<DataEvent<AsterConfigUpdate>>? onLeverageUpdate = null,
             Action<DataEvent<AsterMarginUpdate>>? onMarginUpdate = null, Action<DataEvent<AsterAccountUpdate>>? onAccountUpdate = null,
@@ -203,8 +203,13 @@ namespace Aster.Net.Clients.FuturesApi
         {
             if (!AsterListenKeys.IsValid(_market, listenKey))
                 return Task.FromResult(new CallResult<UpdateSubscription>(new ServerError(-1125, new ErrorInfo(ErrorType.Unauthorized, false, "This listenKey does not exist."))));
-            var subscriptions = new List<UpdateSubscription>
+            var subscriptions = new[]
             {
+                _market.OnLeverage(l => onLeverageUpdate?.Invoke(new DataEvent<AsterConfigUpdate>(new AsterConfigUpdate
+                {
+                    EventTime = DateTime.UtcNow,
+                    LeverageUpdateData = new AsterLeverageUpdateData { Symbol = l.Symbol, Leverage = l.Leverage }
+                }, l.Symbol, SocketUpdateType.Update, DateTime.UtcNow))),
                 _market.OnBalance(b => onAccountUpdate?.Invoke(new DataEvent<AsterAccountUpdate>(new AsterAccountUpdate
                 {
                     EventTime = b.UpdateTime,
@@ -252,7 +257,7 @@ namespace Aster.Net.Clients.FuturesApi
                     }
                 }, o.Symbol, SocketUpdateType.Update, o.UpdateTime)))
             };
-            return StandInCall.Subscribed(AsterMap.Combine(subscriptions));
+            return StandInCall.Subscribed(UpdateSubscription.Combine(subscriptions));
         }
     }
 }

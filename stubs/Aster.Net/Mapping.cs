@@ -2,7 +2,6 @@
 // listen keys the user data streams are opened with.
 using System.Collections.Concurrent;
 using Aster.Net.Enums;
-using CryptoExchange.Net.Objects.Sockets;
 using CryptoExchange.Net.StandIn;
 
 namespace Aster.Net.Objects
@@ -84,17 +83,6 @@ namespace Aster.Net.Objects
             _ => TimeSpan.FromMinutes(1)
         };
 
-        /// <summary>One handle for several market subscriptions: the first one; closing it closes the others.</summary>
-        public static UpdateSubscription Combine(List<UpdateSubscription> subscriptions)
-        {
-            var first = subscriptions[0];
-            first.ConnectionClosed += () =>
-            {
-                foreach (var other in subscriptions.Skip(1))
-                    other.CloseAsync();
-            };
-            return first;
-        }
     }
 
     /// <summary>The listen keys handed out per market; a user data stream opens only with a key of its market.</summary>

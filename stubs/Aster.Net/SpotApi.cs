@@ -179,7 +179,7 @@ namespace Aster.Net.Clients.SpotApi
         {
             if (!AsterListenKeys.IsValid(_market, listenKey))
                 return Task.FromResult(new CallResult<UpdateSubscription>(new ServerError(-1125, new ErrorInfo(ErrorType.Unauthorized, false, "This listenKey does not exist."))));
-            var subscriptions = new List<UpdateSubscription>
+            var subscriptions = new[]
             {
                 _market.OnBalance(b => onAccountUpdate?.Invoke(new DataEvent<AsterSpotAccountUpdate>(new AsterSpotAccountUpdate
                 {
@@ -204,7 +204,7 @@ namespace Aster.Net.Clients.SpotApi
                     UpdateTime = o.UpdateTime
                 }, o.Symbol, SocketUpdateType.Update, o.UpdateTime)))
             };
-            return StandInCall.Subscribed(AsterMap.Combine(subscriptions));
+            return StandInCall.Subscribed(UpdateSubscription.Combine(subscriptions));
         }
     }
 }

@@ -123,7 +123,7 @@ namespace BloFin.Net.Clients.FuturesApi
                 : limit ? StandInOrderType.TakeProfitLimit : StandInOrderType.TakeProfitMarket;
             var clientOrderId = BloFinAlgoOrders.Add(_market, new BloFinAlgoLeg(BloFinOrderKind.Trigger, null, false, positionSide ?? PositionSide.Net));
             var result = _market.PlaceOrder(symbol, BloFinMap.Side(side), type, quantity, limit ? orderPrice : null, triggerPrice,
-                reduceOnly: reduceOnly ?? false, positionSide: PositionOf(symbol, positionSide), clientOrderId: clientOrderId);
+                reduceOnly: reduceOnly ?? false, positionSide: PositionOf(symbol, positionSide), clientOrderId: clientOrderId, algo: true);
             return StandInCall.From(_market, "api/v1/trade/order-algo", result, o => new BloFinAlgoOrderId { AlgoId = o.Id.ToString() });
         }
 
@@ -152,7 +152,7 @@ namespace BloFin.Net.Clients.FuturesApi
                     : price == null ? StandInOrderType.StopMarket : StandInOrderType.StopLimit;
                 var clientOrderId = BloFinAlgoOrders.Add(_market, new BloFinAlgoLeg(BloFinOrderKind.TpSl, group, takeProfit, positionSide ?? PositionSide.Net));
                 var result = _market.PlaceOrder(symbol, BloFinMap.Side(side), type, size, price, trigger, reduceOnly: true,
-                    closePosition: size == null, positionSide: PositionOf(symbol, positionSide), clientOrderId: clientOrderId);
+                    closePosition: size == null, positionSide: PositionOf(symbol, positionSide), clientOrderId: clientOrderId, algo: true);
                 first ??= result;
                 if (!result.Success)
                     break;
@@ -229,14 +229,14 @@ namespace BloFin.Net.Clients.FuturesApi
         }
 
         public Task<WebCallResult<BloFinOrder[]>> GetOpenOrdersAsync(string? symbol = null, CancellationToken ct = default)
-            => StandInCall.Ok(_market, "api/v1/trade/orders-pending", _market.OpenOrders(symbol).Where(BloFinAlgoOrders.IsRegular).Select(BloFinMap.Order).ToArray());
+            => StandInCall.Ok(_market, "api/v1/trade/orders-pending", _market.OpenOrders(symbol, algo: false).Select(BloFinMap.Order).ToArray());
 
         public Task<WebCallResult<BloFinAlgoOrder[]>> GetOpenTriggerOrdersAsync(string? symbol = null, CancellationToken ct = default)
-            => StandInCall.Ok(_market, "api/v1/trade/orders-algo-pending", _market.OpenOrders(symbol)
+            => StandInCall.Ok(_market, "api/v1/trade/orders-algo-pending", _market.OpenOrders(symbol, algo: true)
                 .Where(o => BloFinAlgoOrders.Leg(o)?.Kind == BloFinOrderKind.Trigger).Select(BloFinMap.AlgoOrder).ToArray());
 
         public Task<WebCallResult<BloFinTpSlOrder[]>> GetOpenTpSlOrdersAsync(string? symbol = null, CancellationToken ct = default)
-            => StandInCall.Ok(_market, "api/v1/trade/orders-tpsl-pending", _market.OpenOrders(symbol)
+            => StandInCall.Ok(_market, "api/v1/trade/orders-tpsl-pending", _market.OpenOrders(symbol, algo: true)
                 .Where(o => BloFinAlgoOrders.Leg(o)?.Kind == BloFinOrderKind.TpSl)
                 .GroupBy(BloFinAlgoOrders.Group)
                 .Select(g => BloFinMap.TpSlOrder(g.Key, g.ToList())).ToArray());
@@ -266,17 +266,15 @@ namespace BloFin.Net.Clients.FuturesApi
 
         /// <summary>The account's balances as they stand, each time one changes.</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToBalanceUpdatesAsync(Action<DataEvent<BloFinFuturesBalances>> onMessage, CancellationToken ct = default)
-            => StandInCall.Subscribed(BloFinMap.Combine(
-            [
+            => StandInCall.Subscribed(UpdateSubscription.Combine(
                 _market.OnBalance(b => onMessage(new DataEvent<BloFinFuturesBalances>(BloFinMap.Balances(_market), null, SocketUpdateType.Update, b.UpdateTime))),
-                _market.OnPosition(p => onMessage(new DataEvent<BloFinFuturesBalances>(BloFinMap.Balances(_market), null, SocketUpdateType.Update, p.UpdateTime)))
-            ]));
+                _market.OnPosition(p => onMessage(new DataEvent<BloFinFuturesBalances>(BloFinMap.Balances(_market), null, SocketUpdateType.Update, p.UpdateTime)))));
 
         /// <summary>Changes of regular orders.</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToOrderUpdatesAsync(Action<DataEvent<BloFinOrder[]>> onMessage, CancellationToken ct = default)
             => StandInCall.Subscribed(_market.OnOrder(o =>
             {
-                if (BloFinAlgoOrders.IsRegular(o))
+                if (!o.Algo)
                     onMessage(new DataEvent<BloFinOrder[]>([BloFinMap.Order(o)], o.Symbol, SocketUpdateType.Update, o.UpdateTime));
             }));
 

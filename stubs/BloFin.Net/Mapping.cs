@@ -6,7 +6,6 @@ using BloFin.Net.Enums;
 using BloFin.Net.Objects.Models;
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Errors;
-using CryptoExchange.Net.Objects.Sockets;
 using CryptoExchange.Net.StandIn;
 
 namespace BloFin.Net.Objects
@@ -47,8 +46,6 @@ namespace BloFin.Net.Objects
 
         /// <summary>The id the caller knows the order by: the TP/SL group's for a TP/SL leg, else the order's own.</summary>
         public static long Group(StandInOrder order) => Leg(order)?.Group ?? order.Id;
-
-        public static bool IsRegular(StandInOrder order) => Leg(order) == null;
 
         public static IEnumerable<StandInOrder> TpSlGroup(StandInMarket market, long group)
             => market.Orders().Where(o => Leg(o) is { Kind: BloFinOrderKind.TpSl } && Group(o) == group);
@@ -217,15 +214,5 @@ namespace BloFin.Net.Objects
 
         public static Error UnknownOrder(string id) => new ServerError(-1, new ErrorInfo(ErrorType.UnknownOrder, false, $"Order {id} does not exist"));
 
-        public static UpdateSubscription Combine(List<UpdateSubscription> subscriptions)
-        {
-            var first = subscriptions[0];
-            first.ConnectionClosed += () =>
-            {
-                foreach (var other in subscriptions.Skip(1))
-                    other.CloseAsync();
-            };
-            return first;
-        }
     }
 }

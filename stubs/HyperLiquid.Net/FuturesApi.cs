@@ -108,11 +108,9 @@ namespace HyperLiquid.Net.Clients.FuturesApi
         /// <summary>The futures account (margin and every open position) as it stands, each time a position or balance changes.</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToBalanceAndPositionUpdatesAsync(string? address, string? dex,
             Action<DataEvent<HyperLiquidPositionUpdate>> onMessage, CancellationToken ct = default)
-            => StandInCall.Subscribed(HyperLiquidMap.Combine(
-            [
+            => StandInCall.Subscribed(UpdateSubscription.Combine(
                 _market.OnPosition(p => onMessage(Event(address))),
-                _market.OnBalance(b => onMessage(Event(address)))
-            ]));
+                _market.OnBalance(b => onMessage(Event(address)))));
 
         private DataEvent<HyperLiquidPositionUpdate> Event(string? address)
             => new(new HyperLiquidPositionUpdate { User = address ?? string.Empty, Data = HyperLiquidMap.Account(_market) }, null,

@@ -1,6 +1,5 @@
 // Stand-in for HyperLiquid.Net (not served here): maps the stand-in exchange's records and the HyperLiquid enums and models onto each
 // other.
-using CryptoExchange.Net.Objects.Sockets;
 using CryptoExchange.Net.StandIn;
 using HyperLiquid.Net.Enums;
 using HyperLiquid.Net.Objects.Models;
@@ -183,16 +182,5 @@ namespace HyperLiquid.Net.Objects
         public static HyperLiquidBalance[] Balances(StandInMarket spot)
             => spot.Balances.Select(b => new HyperLiquidBalance { Asset = b.Asset, Total = b.Total, Hold = b.Total - b.Available }).ToArray();
 
-        /// <summary>One handle for several market subscriptions: the first one; closing it closes the others.</summary>
-        public static UpdateSubscription Combine(List<UpdateSubscription> subscriptions)
-        {
-            var first = subscriptions[0];
-            first.ConnectionClosed += () =>
-            {
-                foreach (var other in subscriptions.Skip(1))
-                    other.CloseAsync();
-            };
-            return first;
-        }
     }
 }

@@ -130,11 +130,9 @@ namespace HyperLiquid.Net.Clients.SpotApi
         /// <summary>Each change of an order of the account, spot and futures.</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToOrderUpdatesAsync(string? address, Action<DataEvent<HyperLiquidOrderStatus[]>> onMessage,
             CancellationToken ct = default)
-            => StandInCall.Subscribed(HyperLiquidMap.Combine(
-            [
+            => StandInCall.Subscribed(UpdateSubscription.Combine(
                 _spot.OnOrder(o => onMessage(Event(o, SymbolType.Spot))),
-                _futures.OnOrder(o => onMessage(Event(o, SymbolType.Futures)))
-            ]));
+                _futures.OnOrder(o => onMessage(Event(o, SymbolType.Futures)))));
 
         private static DataEvent<HyperLiquidOrderStatus[]> Event(StandInOrder o, SymbolType symbolType)
             => new([new HyperLiquidOrderStatus { Order = HyperLiquidMap.Order(o, symbolType), Status = HyperLiquidMap.Status(o), Timestamp = o.UpdateTime }],
