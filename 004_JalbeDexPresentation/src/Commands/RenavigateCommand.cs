@@ -1,6 +1,4 @@
 using JalbeDex.ApplicationCore.Services.State;
-using JalbeDex.Presentation.Services;
-using JalbeDex.Presentation.Services.Navigation;
 using Microsoft.Extensions.Logging;
 using System.Threading.Tasks;
 

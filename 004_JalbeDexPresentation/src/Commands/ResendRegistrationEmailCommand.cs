@@ -1,9 +1,7 @@
 using JalbeDex.ApplicationCore.Services;
 using JalbeDex.Presentation.Commands;
-using JalbeDex.Presentation.Services.Navigation;
 using JalbeDex.Presentation.ViewModels.Authentication;
 using JalbeDex.Presentation.Views.Authorization.Localization;
-using JalbeDex.Presentation.Views.Main.Windows;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Net.Http.Json;

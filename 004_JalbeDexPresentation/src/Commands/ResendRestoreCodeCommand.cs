@@ -1,7 +1,5 @@
 using JalbeDex.ApplicationCore.Services;
 using JalbeDex.Presentation.Commands;
-using JalbeDex.Presentation.Services.Navigation;
-using JalbeDex.Presentation.Services;
 using JalbeDex.Presentation.ViewModels.Authentication;
 using JalbeDex.Presentation.Views.Authorization.Localization;
 using Microsoft.Extensions.Logging;

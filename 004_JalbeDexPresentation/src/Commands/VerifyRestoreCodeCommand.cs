@@ -2,8 +2,6 @@ using JalbeDex.ApplicationCore.DTOS.Auth;
 using JalbeDex.ApplicationCore.Primitives.Responses.Launcher;
 using JalbeDex.ApplicationCore.Services;
 using JalbeDex.ApplicationCore.Services.State;
-using JalbeDex.Presentation.Services;
-using JalbeDex.Presentation.Services.Navigation;
 using JalbeDex.Presentation.ViewModels.Authentication;
 using JalbeDex.Presentation.Views.Authorization.Localization;
 using Microsoft.Extensions.Logging;

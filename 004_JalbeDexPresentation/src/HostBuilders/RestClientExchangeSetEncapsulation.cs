@@ -2,8 +2,6 @@ using Bitget.Net.Clients;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.DataAccessLayer.Managers;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Exchange.Bitget;
-using JalbeDex.Presentation.ViewModels.Windows.Settings.Service.Tabs.Bitget;
-using JalbeDex.Presentation.ViewModels.Windows.Settings.Service.Tabs.Bitget.SubTabs;
 using CryptoExchange.Net.Clients;
 using CryptoExchange.Net.CommonObjects;
 using CryptoExchange.Net.Interfaces;

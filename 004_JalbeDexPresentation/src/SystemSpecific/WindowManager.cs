@@ -1,7 +1,6 @@
 using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
 using JalbeDex.ApplicationCore.Services.State;
 using JalbeDex.Presentation.HostBuilders;
-using JalbeDex.Presentation.Utilities;
 using JalbeDex.Presentation.ViewModels.Base;
 using JalbeDex.Presentation.ViewModels.Configuration.Application;
 using JalbeDex.Presentation.ViewModels.Configuration.Chart;

@@ -1,4 +1,3 @@
-using JalbeDex.Presentation.ViewModels.Abstract;
 using System.Windows;
 
 namespace JalbeDex.Presentation.Windows {

@@ -5,23 +5,18 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using JalbeDex.Presentation.ViewModels.Base;
 using JalbeDex.Presentation.SystemSpecific.StateServices;
-using JalbeDex.Presentation.Windows.Managers;
-using JalbeDex.Presentation.Services;
 using JalbeDex.DataAccessLayer.Managers;
 using Key = System.Windows.Input.Key;
 using JalbeDex.Presentation.Windows.Helpers;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.Presentation.SystemSpecific;
-using JalbeDex.Presentation.ViewModels.Tabs;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
 using JalbeDex.DataAccessLayer.SystemServices;
 using JalbeDex.ApplicationCore.Primitives.Enums.Application;
-using JalbeDex.Presentation.SystemSpecific.Win32;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.Presentation.ViewModels.Main;
 
 using Window = System.Windows.Window;
-using JalbeDex.Presentation.TabUtils.HeaderedItemViewModel;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeDex.Presentation.Windows;

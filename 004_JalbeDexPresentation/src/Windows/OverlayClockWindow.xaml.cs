@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using Key = System.Windows.Input.Key;
 using Point = System.Windows.Point;
-using JalbeDex.Presentation.SystemSpecific.Win32;
 
 namespace JalbeDex.Presentation.Windows;
 

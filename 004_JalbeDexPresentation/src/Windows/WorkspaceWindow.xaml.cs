@@ -5,7 +5,6 @@ using JalbeDex.Presentation.SystemSpecific.StateServices;
 using JalbeDex.Presentation.ViewModels.Main;
 using JalbeDex.Presentation.Windows.Helpers;
 using Window = System.Windows.Window;
-using JalbeDex.Presentation.TabUtils.HeaderedItemViewModel;
 using JalbeDex.ApplicationCore.Configurations.Workspace;
 using Key = System.Windows.Input.Key;
 

@@ -18,7 +18,6 @@ using JalbeDex.Presentation.ViewModels.Base;
 using JalbeDex.Presentation.ViewModels.Main.Widgets;
 using JalbeDex.Presentation.ViewModels.Main.WorkspaceSidePanel;
 using JalbeDex.Presentation.Views;
-using JalbeDex.Presentation.Views.Chart.IntervalElement;
 using System;
 using System.Net.Http;
 using System.Threading.Channels;

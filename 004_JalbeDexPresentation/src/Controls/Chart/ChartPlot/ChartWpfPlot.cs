@@ -16,7 +16,6 @@ using JalbeDex.Presentation.Controls.Chart.ChartSync;
 using JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 using JalbeDex.Presentation.Controls.Chart.Extensions;
 using JalbeDex.Presentation.Controls.Chart.Indicators;
-using JalbeDex.Presentation.Controls.CommonWpfPlot.Models.Colors;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
 using ScottPlot;
 using ScottPlot.AxisRules;

@@ -1,6 +1,5 @@
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.Presentation.Controls.CommonWpfPlot.Configuration.Primitives.Plot.Interfaces;
 using ScottPlot;
 using SkiaSharp;
 using System;

@@ -6,8 +6,6 @@ using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Hotkeys;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookBase;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers;
 using JalbeDex.Presentation.Controls.OrderBook.Utilities;
-using JalbeDex.Presentation.Utilities;
-using JalbeDex.Presentation.ViewModels.Window.Dialog;
 using ScottPlot;
 using ScottPlot.Rendering;
 using ScottPlot.WPF;

@@ -7,7 +7,6 @@ using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Drawings;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Primitives.Responses;
-using JalbeDex.Presentation.Controls.CommonWpfPlot.Renderers;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookBase;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers;

@@ -1,5 +1,4 @@
 using JalbeDex.ApplicationCore.Primitives.Enums.OrderBook;
-using JalbeDex.Presentation.Controls.CommonWpfPlot.Primitives;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookBase;
 using ScottPlot;

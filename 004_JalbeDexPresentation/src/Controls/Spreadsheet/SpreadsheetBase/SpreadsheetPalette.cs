@@ -4,7 +4,6 @@ using JalbeDex.ApplicationCore.Primitives.Interfaces.Themes;
 using JalbeDex.Presentation.Controls.CommonWpfPlot;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
 using JalbeDex.Presentation.Controls.Spreadsheet.SpreadsheetPlot;
-using JalbeDex.Presentation.Controls.Themes.Core.Extensions;
 using SkiaSharp;
 
 namespace JalbeDex.Presentation.Controls.Spreadsheet.SpreadsheetBase;

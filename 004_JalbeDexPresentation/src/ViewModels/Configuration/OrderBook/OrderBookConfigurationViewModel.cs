@@ -1,5 +1,4 @@
 using JalbeDex.ApplicationCore.Configurations;
-using JalbeDex.Presentation.ViewModels.Aggregations;
 using JalbeDex.Presentation.ViewModels.Base;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration;
