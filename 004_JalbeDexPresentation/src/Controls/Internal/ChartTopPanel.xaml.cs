@@ -35,12 +35,12 @@ public partial class ChartTopPanel : UserControl
             if (args.NewSize.Width <= CollapsedWidth && _isButtonsTextVisible)
             {
                 _isButtonsTextVisible = false;
-                IntervalsOverlayMenu.SetIsTextVisible(false);
+                Extensions.SetIsTextVisible(IntervalsOverlayMenu, false);
             }
             else if (args.NewSize.Width > CollapsedWidth && !_isButtonsTextVisible)
             {
                 _isButtonsTextVisible = true;
-                IntervalsOverlayMenu.SetIsTextVisible(true);
+                Extensions.SetIsTextVisible(IntervalsOverlayMenu, true);
             }
         };
     }

@@ -6,7 +6,7 @@ using JalbeDex.Presentation.Controls.Chart.Extensions;
 using ScottPlot;
 using SkiaSharp;
 using System;
-using static JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.ChartBase;
 
 namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 

@@ -6,7 +6,7 @@ using ScottPlot;
 using SkiaSharp;
 using System;
 using System.Globalization;
-using static JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.ChartBase;
 
 namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 

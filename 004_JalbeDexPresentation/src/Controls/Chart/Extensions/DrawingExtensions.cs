@@ -46,7 +46,7 @@ public static class DrawingExtensions
         return direction;
     }
 
-    public static SKPoint GetCenterBetween(SKPoint start, SKPoint end)
+    public static SKPoint GetCenterBetween(this SKPoint start, SKPoint end)
     {
         var x = (start.X + end.X) / 2;
         var y = (start.Y + end.Y) / 2;
@@ -54,7 +54,7 @@ public static class DrawingExtensions
         return new SKPoint(x,y);
     }
 
-    public static Coordinates GetCenterBetween(Coordinates start, Coordinates end)
+    public static Coordinates GetCenterBetween(this Coordinates start, Coordinates end)
     {
         var x = (start.X + end.X) / 2;
         var y = (start.Y + end.Y) / 2;
@@ -65,7 +65,7 @@ public static class DrawingExtensions
     /// Angle at a between rays ab and ac, in degrees. The sign is positive when b lies below c on
     /// screen, because y grows downward.
     /// </summary>
-    public static double GetAngleBetweenLines(SKPoint a, SKPoint b, SKPoint c)
+    public static double GetAngleBetweenLines(this SKPoint a, SKPoint b, SKPoint c)
     {
         var ab = b.X - a.X;
         var db = b.Y - a.Y;
@@ -107,7 +107,7 @@ public static class DrawingExtensions
     /// arrowAngle is in radians. The two barb points lie arrowLength from end, turned by plus and
     /// minus arrowAngle from the backward direction.
     /// </summary>
-    public static SKPoint[] GetArrowPoints(SKPoint start, SKPoint end, float arrowAngle, float arrowLength)
+    public static SKPoint[] GetArrowPoints(this SKPoint start, SKPoint end, float arrowAngle, float arrowLength)
     {
         var angle = MathF.Atan2(end.Y - start.Y, end.X - start.X) + MathF.PI;
         var point1 = new SKPoint(
@@ -125,7 +125,7 @@ public static class DrawingExtensions
     /// (negatives too) are rounded to decimals; without reduction, the full invariant-culture value
     /// is shown.
     /// </summary>
-    public static string GetQuantityText(decimal quantity, bool isThousandsReduced, int decimals)
+    public static string GetQuantityText(this decimal quantity, bool isThousandsReduced, int decimals)
     {
         var sb = new StringBuilder();
         if (isThousandsReduced)

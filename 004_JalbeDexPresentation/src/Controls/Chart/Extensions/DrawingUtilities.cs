@@ -15,7 +15,7 @@ public static class DrawingUtilities
     /// <param name="rp">The render pack containing the rendering context.</param>
     /// <param name="paint">The paint used to draw the line.</param>
     /// <param name="points">The list of coordinates.</param>
-    public static void DrawLines(RenderPack rp, SKPaint paint, IEnumerable<SKPoint> points)
+    public static void DrawLines(this RenderPack rp, SKPaint paint, IEnumerable<SKPoint> points)
     {
         // Materialised once so the sequence is enumerated a single time; fewer than two points
         // draws nothing, and each pair of neighbours gets its own segment, so the path is open.
@@ -35,7 +35,7 @@ public static class DrawingUtilities
     /// <param name="strokePaint">The paint used to draw the border of the marker.</param>
     /// <param name="center">The center point of the marker.</param>
     /// <param name="radius">The radius of the marker.</param>
-    public static void DrawMarker(RenderPack rp, SKPaint mainPaint, SKPaint strokePaint, SKPoint center, float radius)
+    public static void DrawMarker(this RenderPack rp, SKPaint mainPaint, SKPaint strokePaint, SKPoint center, float radius)
     {
         // Fill first, then the outline on top, so the border is never covered by the fill.
         rp.Canvas.DrawCircle(center, radius, mainPaint);
@@ -79,7 +79,7 @@ public static class DrawingUtilities
     /// <param name="height">Optional height for the rectangle. If 0, it will be calculated based on the text height and padding.</param>
     /// <param name="lineSpacing">Line spacing for text.</param>
     /// <param name="margin">Margin around the rectangle.</param>
-    public static void DrawRectangleWithText(RenderPack renderPack, SKPoint startPoint, SKPoint endPoint, SKPaint textPaint, SKPaint backgroundPaint, SKPaint borderColor, string text, float radius, SKTextAlign horizontalTextAlignment, PixelPadding? textPadding = null, float width = 0, float height = 0, float lineSpacing = 0, PixelPadding? margin = null)
+    public static void DrawRectangleWithText(this RenderPack renderPack, SKPoint startPoint, SKPoint endPoint, SKPaint textPaint, SKPaint backgroundPaint, SKPaint borderColor, string text, float radius, SKTextAlign horizontalTextAlignment, PixelPadding? textPadding = null, float width = 0, float height = 0, float lineSpacing = 0, PixelPadding? margin = null)
     {
         textPadding ??= PixelPadding.Zero;
         margin ??= PixelPadding.Zero;
@@ -154,7 +154,7 @@ public static class DrawingUtilities
     /// Same layout as the overload above, but the box's top-left corner is the given point rather
     /// than a centre, and no border is drawn.
     /// </summary>
-    public static void DrawRectangleWithText(RenderPack renderPack, SKPoint point, SKPaint textPaint, SKPaint backgroundPaint, string text, float radius, SKTextAlign horizontalTextAlignment, PixelPadding? textPadding = null, float width = 0, float height = 0, float lineSpacing = 0, PixelPadding? margin = null)
+    public static void DrawRectangleWithText(this RenderPack renderPack, SKPoint point, SKPaint textPaint, SKPaint backgroundPaint, string text, float radius, SKTextAlign horizontalTextAlignment, PixelPadding? textPadding = null, float width = 0, float height = 0, float lineSpacing = 0, PixelPadding? margin = null)
     {
         textPadding ??= PixelPadding.Zero;
         margin ??= PixelPadding.Zero;

@@ -25,14 +25,14 @@ public static partial class PlotUtilities
 
     #region Helpers
 
-    public static Color ConvertToPlotColor(string hexString, double alphaDouble)
+    public static Color ConvertToPlotColor(this string hexString, double alphaDouble)
     {
         string hex = ColorUtilities.ValidateHexString(hexString);
         var baseColor = Color.FromHex(hex);
         return baseColor.WithAlpha(alphaDouble);
     }
 
-    public static Color ConvertToPlotColor(string hexString)
+    public static Color ConvertToPlotColor(this string hexString)
     {
         string hex = ColorUtilities.ValidateHexString(hexString);
         var baseColor = Color.FromHex(hex);
@@ -250,7 +250,7 @@ public static class RendererUtilities
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-    public static void RenderRoundRow(SKCanvas canvas, SKPaint paint, float left, float right, float height, float yPixelPosition, float xPixelLeftOffset = default, float xPixelRightOffset = default)
+    public static void RenderRoundRow(this SKCanvas canvas, SKPaint paint, float left, float right, float height, float yPixelPosition, float xPixelLeftOffset = default, float xPixelRightOffset = default)
     {
         var xPixelFrom = left + xPixelLeftOffset;
         var xPixelTo = right - xPixelRightOffset;
@@ -271,7 +271,7 @@ public static class RendererUtilities
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public static void RenderRoundRectangle(
-        SKCanvas canvas,
+        this SKCanvas canvas,
         SKPaint paint,
         float left,
         float right,
@@ -338,13 +338,13 @@ public static class RendererUtilities
     public static void RenderScreenerText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
     => RenderText(canvas, paint, xPixelPosition, yPixelPosition, text, alignment, Cache);
 
-    public static void RenderOrderBookText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
+    public static void RenderOrderBookText(this SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
     => RenderText(canvas, paint, xPixelPosition, yPixelPosition, text, alignment, OrderBookCache);
 
-    public static void RenderOrderBookDisplayText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
+    public static void RenderOrderBookDisplayText(this SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
     => RenderText(canvas, paint, xPixelPosition, yPixelPosition, text, alignment, OrderBookDisplayCache);
 
-    public static void RenderOrderBookBoldText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
+    public static void RenderOrderBookBoldText(this SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
     => RenderText(canvas, paint, xPixelPosition, yPixelPosition, text, alignment, OrderBookBoldCache);
 
     public static void RenderTradeTicksBoldText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)

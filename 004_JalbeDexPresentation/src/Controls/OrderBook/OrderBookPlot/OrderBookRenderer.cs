@@ -46,8 +46,9 @@ public class OrderBookRenderer : IPlottable
 
     public void Render(RenderPack rp)
     {
-        if (Axes.YAxis == null || Axes.XAxis == null || rp.DataRect is not { } dataRect)
+        if (Axes.YAxis == null || Axes.XAxis == null)
             return;
+        var dataRect = rp.DataRect;
 
         var axisLimits = (Min: Axes.YAxis.Min, Max: Axes.YAxis.Max);
         var rows = _orderBookProcessor.GetDisplayedOrderBookRowsOnUi(axisLimits);

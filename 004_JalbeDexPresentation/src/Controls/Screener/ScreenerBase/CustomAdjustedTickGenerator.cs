@@ -35,7 +35,7 @@ public class CustomAdjustedTickGenerator : ITickGenerator
         CoordinateRange range,
         Edge edge,
         PixelLength size,
-        SKPaint paint,
+        Paint paint,
         LabelStyle labelStyle)
     {
         List<Tick> ticks = [];

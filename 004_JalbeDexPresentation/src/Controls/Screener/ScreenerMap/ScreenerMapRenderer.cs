@@ -83,7 +83,7 @@ public class ScreenerMapRenderer(
         {
             // The label text comes from the raw value, but it is placed at the adjusted
             // coordinate, the same adjustment the axis ticks use, so labels and grid stay aligned.
-            var adjustedCoordinate = textPositionY.AdjustDistanceCoordinates();
+            var adjustedCoordinate = ScreenerUtilities.AdjustDistanceCoordinates(textPositionY);
 
             RendererUtilities.RenderScreenerText(canvas, _palette.TextPaintGeneric, mediumXColumn,
                 Axes.GetPixelY(adjustedCoordinate),

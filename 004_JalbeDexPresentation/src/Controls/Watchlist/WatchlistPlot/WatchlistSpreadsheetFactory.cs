@@ -245,7 +245,7 @@ public static class WatchlistSpreadsheetFactory
 	private static void SetVolume(DisplayedWatchlistRow row)
 	{
 		decimal volume24h = ScreenerMetricsUtils.GetVolume24h(row.CurrencyPair);
-		row.StringData[2] = PlotUtilities.GetQuantityText(volume24h, compact: true, 4);
+		row.StringData[2] = PlotUtilities.GetQuantityText(volume24h, isThousandsReduced: true, 4);
 		WatchlistSpreadsheetFactory.AssignPercentData(row, 2, volume24h);
 	}
 
@@ -353,7 +353,7 @@ public static class WatchlistSpreadsheetFactory
 		if (num.HasValue)
 		{
 			decimal num2 = num.GetValueOrDefault();
-			row.StringData[12] = PlotUtilities.GetQuantityText(num2, compact: true, 4);
+			row.StringData[12] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 12, num2);
 		}
 	}
@@ -364,7 +364,7 @@ public static class WatchlistSpreadsheetFactory
 		if (num.HasValue)
 		{
 			decimal num2 = num.GetValueOrDefault();
-			row.StringData[13] = PlotUtilities.GetQuantityText(num2, compact: true, 4);
+			row.StringData[13] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 13, num2);
 		}
 	}
@@ -375,7 +375,7 @@ public static class WatchlistSpreadsheetFactory
 		if (num.HasValue)
 		{
 			decimal num2 = num.GetValueOrDefault();
-			row.StringData[14] = PlotUtilities.GetQuantityText(num2, compact: true, 4);
+			row.StringData[14] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 14, num2);
 		}
 	}
@@ -386,7 +386,7 @@ public static class WatchlistSpreadsheetFactory
 		if (num.HasValue)
 		{
 			decimal num2 = num.GetValueOrDefault();
-			row.StringData[15] = PlotUtilities.GetQuantityText(num2, compact: true, 4);
+			row.StringData[15] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 15, num2);
 		}
 	}
