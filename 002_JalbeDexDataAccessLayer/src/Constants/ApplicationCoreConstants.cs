@@ -1,17 +1,21 @@
-namespace JalbeDex.ApplicationCore.Primitives;
+// Constant tables 002 reads under JalbeDex.ApplicationCore.Primitives.Constants.* and no part declares.
 
-/// <summary>
-/// The constants 002 reads as JalbeDex.ApplicationCore.Primitives.Constants.X (no part declares them).
-/// </summary>
-internal static class Constants
+namespace JalbeDex.ApplicationCore.Primitives.Constants
 {
-    /// <summary>Gate perpetual futures settle currency.</summary>
-    public const string SETTLE = "usdt";
-
     /// <summary>gRPC metadata keys of the agg-trade feed (lower case, as gRPC requires).</summary>
-    public static class VkHeaders
+    internal static class VkHeaders
     {
         public const string AggTradeExchangeType = "x-exchange-type";
         public const string AuthorizationHeader = "authorization";
+    }
+}
+
+namespace JalbeDex.ApplicationCore.Primitives.Constants.Info.Exchanges
+{
+    /// <summary>Aster spot: the asset fees can be paid in, and the main quote coin.</summary>
+    internal static class SpotExchangeInfo
+    {
+        public const string FeeCurrency = "ASTER";
+        public const string MainStableCoin = "USDT";
     }
 }

@@ -89,7 +89,7 @@ public class ExchangeWarmUpService : IDisposable
             {
                 var (gateApi, _) = _ecc.Gate(ExchangeClientVariant.ApiKey, exchangeEnvironment);
                 _ = WarmUpLoopAsync(() => gateApi.SpotApi.Account.GetAccountBalancesAsync(ct: cts.Token),  TimeSpan.FromMinutes(1), cts.Token);
-                _ = WarmUpLoopAsync(() => gateApi.PerpetualFuturesApi.Account.GetAccountAsync(JalbeDex.ApplicationCore.Primitives.Constants.SETTLE, ct: cts.Token),  TimeSpan.FromMinutes(1), cts.Token);
+                _ = WarmUpLoopAsync(() => gateApi.PerpetualFuturesApi.Account.GetAccountAsync("usdt", ct: cts.Token),  TimeSpan.FromMinutes(1), cts.Token);
                 break;
             }
             case CommonExchangeType.Bitget:

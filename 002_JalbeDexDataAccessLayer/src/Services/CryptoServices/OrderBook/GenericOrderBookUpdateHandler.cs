@@ -16,7 +16,7 @@ public class GenericOrderBookUpdateHandler : IOrderBookUpdateHandler
     public required IOrderBookRefreshService? RefreshService { get; set; }
 
     public virtual void HandleOrderBookUpdate(
-        (ISymbolOrderBookEntry[] Asks, ISymbolOrderBookEntry[] Bids) update)
+        (ISymbolOrderBookEntry[] Bids, ISymbolOrderBookEntry[] Asks) update)
     {
         if (IsSnapshotAdded)
         {

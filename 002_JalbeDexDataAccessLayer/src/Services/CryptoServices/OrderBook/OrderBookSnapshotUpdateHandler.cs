@@ -9,7 +9,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
 public class OrderBookSnapshotUpdateHandler : GenericOrderBookUpdateHandler, IOrderBookUpdateHandler
 {
     public override void HandleOrderBookUpdate(
-        (ISymbolOrderBookEntry[] Asks, ISymbolOrderBookEntry[] Bids) update)
+        (ISymbolOrderBookEntry[] Bids, ISymbolOrderBookEntry[] Asks) update)
     {
         if (IsSnapshotAdded)
         {
