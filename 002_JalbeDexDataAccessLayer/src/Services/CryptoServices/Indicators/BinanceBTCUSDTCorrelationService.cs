@@ -1,5 +1,6 @@
 using Binance.Net.Clients;
 using Binance.Net.Enums;
+using KlineInterval = Binance.Net.Enums.KlineInterval;
 using Binance.Net.Interfaces;
 using Binance.Net.Interfaces.Clients;
 using Binance.Net.Objects.Models.Spot.Socket;

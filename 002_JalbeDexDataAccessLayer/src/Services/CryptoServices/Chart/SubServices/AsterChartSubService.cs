@@ -1,6 +1,7 @@
 using Aster.Net.Clients.FuturesApi;
 using Aster.Net.Clients.SpotApi;
 using Aster.Net.Enums;
+using KlineInterval = Aster.Net.Enums.KlineInterval;
 using Aster.Net.Interfaces.Clients;
 using Aster.Net.Objects;
 using Aster.Net.Objects.Models;

@@ -2,6 +2,7 @@
 
 using Binance.Net.Clients;
 using Binance.Net.Enums;
+using KlineInterval = Binance.Net.Enums.KlineInterval;
 using Binance.Net.Interfaces.Clients;
 using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;

@@ -1,4 +1,5 @@
 using HyperLiquid.Net.Enums;
+using KlineInterval = HyperLiquid.Net.Enums.KlineInterval;
 using HyperLiquid.Net.Interfaces.Clients;
 using HyperLiquid.Net.Objects.Models;
 using Microsoft.Extensions.Logging;
