@@ -1,4 +1,4 @@
-namespace JalbeDex.ApplicationCore.Primitives.Models.Chart
+namespace JalbeDex.ApplicationCore.Primitives.Models
 {
     /// <summary>
     /// Kline interval codes, the <see cref="Interval.Value"/> of each chart interval. Case matters:
