@@ -502,7 +502,7 @@ public sealed class PhemexMarketDataClient : IDisposable
             // Minimum quantity is taken to be one quantity step.
             var minQty = qtyStep;
             list.Add(new PhemexProductDescriptor(
-                symbol, baseCurrency, "Spot", quoteCurrency, settleCurrency,
+                symbol, string.Empty, "Spot", baseCurrency, quoteCurrency,
                 status, priceStep > 0 ? priceStep : 0.01m,
                 qtyStep > 0 ? qtyStep : 0.000001m,
                 minQty, minNotional, /*contractSize*/ 1m, 8, 8, 8, precision > 0 ? precision : 8));
@@ -538,7 +538,7 @@ public sealed class PhemexMarketDataClient : IDisposable
             var valuePrec = ReadInt32(entry, "valuePrecision");
             var riskLimitPrec = ReadInt32(entry, "riskLimitPrecision");
             list.Add(new PhemexProductDescriptor(
-                symbol, baseCurrency, "PerpetualV2", quoteCurrency, settleCurrency,
+                symbol, string.Empty, "PerpetualV2", baseCurrency, quoteCurrency,
                 status,
                 priceStep > 0 ? priceStep : 0.01m,
                 qtyStep > 0 ? qtyStep : 0.001m,
