@@ -5,7 +5,6 @@ using JalbeDex.Presentation.SystemSpecific.StateServices;
 using JalbeDex.Presentation.ViewModels.Main;
 using JalbeDex.Presentation.Windows.Helpers;
 using Window = System.Windows.Window;
-using JalbeDex.Presentation.TabUtils.HeaderedItemViewModel;
 using JalbeDex.ApplicationCore.Configurations.Workspace;
 using Key = System.Windows.Input.Key;
 
@@ -79,7 +78,7 @@ public partial class WorkspaceWindow : BaseWindow
         // CloseAll routes through the main window, whose close saves settings and shuts down the
         // app, closing this window too.
         if (closeWindow.Decision.HasValue &&
-            closeWindow.Decision.Value == ApplicationCore.Primitives.Enums.Application.CloseWindowDecision.CloseAll)
+            closeWindow.Decision.Value == ApplicationCore.Primitives.Enums.Application.CloseWindowDecision.CloseApp)
         {
             _applicationStateService.MainWindow?.ExternalCloseWindow();
             return;

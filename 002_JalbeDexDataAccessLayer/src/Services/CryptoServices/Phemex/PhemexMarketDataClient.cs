@@ -9,6 +9,8 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common.Transport;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.Params;
+
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
 
 /// <summary>
@@ -18,8 +20,9 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
 /// </summary>
 public sealed class PhemexMarketDataClient : IDisposable
 {
-    private const string RestBaseUrl = "https://api.phemex.com";
-    private const string WebSocketUrl = "wss://ws.phemex.com";
+    // The addresses default to Phemex; JALBEDEX_PHEMEX_REST_URL / JALBEDEX_PHEMEX_WS_URL point a run elsewhere (e.g. the stand-in).
+    private static readonly string RestBaseUrl = Environment.GetEnvironmentVariable("JALBEDEX_PHEMEX_REST_URL") ?? "https://api.phemex.com";
+    private static readonly string WebSocketUrl = Environment.GetEnvironmentVariable("JALBEDEX_PHEMEX_WS_URL") ?? "wss://ws.phemex.com";
     private static readonly Uri ShardBase = new(RestBaseUrl);
 
     private readonly ECC _eccService;
@@ -268,10 +271,10 @@ public sealed class PhemexMarketDataClient : IDisposable
         // "book" is tried before "orderbook". A missing book keeps the timestamp and sequence but
         // returns empty sides.
         if (!result.TryGetProperty("book", out var book) && !result.TryGetProperty("orderbook", out book))
-            return new PhemexOrderBookSnapshot(symbol, ts, sequence, true, [], []);
+            return new PhemexOrderBookSnapshot(symbol, sequence, ts, true, [], []);
         var bids = ParseOrderBookSide(book, "bids", priceScale, qtyScale, isPerpetualV2);
         var asks = ParseOrderBookSide(book, "asks", priceScale, qtyScale, isPerpetualV2);
-        return new PhemexOrderBookSnapshot(symbol, ts, sequence, true, bids, asks);
+        return new PhemexOrderBookSnapshot(symbol, sequence, ts, true, bids, asks);
     }
 
     /// <summary>Subscribe to a single-symbol order book updates stream.</summary>
@@ -311,7 +314,7 @@ public sealed class PhemexMarketDataClient : IDisposable
                 // Only a "type" of "snapshot" marks a full book. Anything else, including a
                 // missing type, is reported as an incremental update.
                 bool isSnapshot = string.Equals(ReadString(root, "type"), "snapshot", StringComparison.OrdinalIgnoreCase);
-                onUpdate(new PhemexOrderBookSnapshot(symbol, ts, sequence, isSnapshot, bids, asks));
+                onUpdate(new PhemexOrderBookSnapshot(symbol, sequence, ts, isSnapshot, bids, asks));
             },
         });
 
@@ -499,7 +502,7 @@ public sealed class PhemexMarketDataClient : IDisposable
             // Minimum quantity is taken to be one quantity step.
             var minQty = qtyStep;
             list.Add(new PhemexProductDescriptor(
-                symbol, baseCurrency, "Spot", quoteCurrency, settleCurrency,
+                symbol, string.Empty, "Spot", baseCurrency, quoteCurrency,
                 status, priceStep > 0 ? priceStep : 0.01m,
                 qtyStep > 0 ? qtyStep : 0.000001m,
                 minQty, minNotional, /*contractSize*/ 1m, 8, 8, 8, precision > 0 ? precision : 8));
@@ -535,7 +538,7 @@ public sealed class PhemexMarketDataClient : IDisposable
             var valuePrec = ReadInt32(entry, "valuePrecision");
             var riskLimitPrec = ReadInt32(entry, "riskLimitPrecision");
             list.Add(new PhemexProductDescriptor(
-                symbol, baseCurrency, "PerpetualV2", quoteCurrency, settleCurrency,
+                symbol, string.Empty, "PerpetualV2", baseCurrency, quoteCurrency,
                 status,
                 priceStep > 0 ? priceStep : 0.01m,
                 qtyStep > 0 ? qtyStep : 0.001m,
@@ -709,15 +712,3 @@ public sealed class PhemexMarketDataClient : IDisposable
         }
     }
 }
-
-/// <summary>One price/qty level on either side of an order book.</summary>
-public sealed record PhemexOrderBookLevel(decimal Price, decimal Quantity);
-
-/// <summary>One-shot or live order-book snapshot.</summary>
-public sealed record PhemexOrderBookSnapshot(
-    string Symbol,
-    long Timestamp,
-    long Sequence,
-    bool IsSnapshot,
-    IReadOnlyList<PhemexOrderBookLevel> Bids,
-    IReadOnlyList<PhemexOrderBookLevel> Asks);
