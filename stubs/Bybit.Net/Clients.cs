@@ -738,13 +738,8 @@ namespace Bybit.Net.Clients.V5
                 }
             ], symbol, SocketUpdateType.Update, DateTime.UtcNow))));
 
-        /// <summary>One subscription over two: closing it closes both.</summary>
-        public static UpdateSubscription Both(UpdateSubscription first, UpdateSubscription second)
-            => new(() =>
-            {
-                first.CloseAsync();
-                second.CloseAsync();
-            });
+        /// <summary>One subscription over two: closing it closes both, and their connection events are its own.</summary>
+        public static UpdateSubscription Both(UpdateSubscription first, UpdateSubscription second) => UpdateSubscription.Combine(first, second);
 
         public static async Task<WebCallResult> Dataless<T>(Task<WebCallResult<T>> call) => (await call).AsDataless();
     }

@@ -271,13 +271,9 @@ namespace Mexc.Net.Clients
             };
         }
 
-        /// <summary>One subscription over several: closing it closes them all.</summary>
+        /// <summary>One subscription over several: closing it closes them all, and their connection events are its own.</summary>
         public static UpdateSubscription All(IReadOnlyList<UpdateSubscription> subscriptions)
-            => subscriptions.Count == 1 ? subscriptions[0] : new UpdateSubscription(() =>
-            {
-                foreach (var subscription in subscriptions)
-                    subscription.CloseAsync();
-            });
+            => subscriptions.Count == 1 ? subscriptions[0] : UpdateSubscription.Combine([.. subscriptions]);
 
         public static Task<WebCallResult<T>> Fail<T>(StandInMarket market, string path, string message, ErrorType type = ErrorType.InvalidParameter)
             => StandInCall.Fail<T>(market, path, new ServerError(600, new ErrorInfo(type, false, message)), HttpMethod.Post);

@@ -738,13 +738,9 @@ namespace OKX.Net.Clients.UnifiedApi
             };
         }
 
-        /// <summary>One subscription over several: closing it closes them all.</summary>
+        /// <summary>One subscription over several: closing it closes them all, and their connection events are its own.</summary>
         public static UpdateSubscription All(IReadOnlyList<UpdateSubscription> subscriptions)
-            => subscriptions.Count == 1 ? subscriptions[0] : new UpdateSubscription(() =>
-            {
-                foreach (var subscription in subscriptions)
-                    subscription.CloseAsync();
-            });
+            => subscriptions.Count == 1 ? subscriptions[0] : UpdateSubscription.Combine([.. subscriptions]);
 
         public static async Task<WebCallResult> Dataless<T>(Task<WebCallResult<T>> call) => (await call).AsDataless();
     }
