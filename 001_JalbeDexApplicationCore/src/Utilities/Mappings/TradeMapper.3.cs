@@ -34,7 +34,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                     Price = order.StopPrice ?? order.Price,
                     Quantity = order.Quantity,
                     Type = ToCommon(order.Type, order.Quantity),
-                    Side = order.Side,
+                    Side = (TradingOperationType)order.Side,
                     ReduceOnly = order.ReduceOnly,
                     State = LocalOrderState.Default
                 };
@@ -49,7 +49,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                     Price = order.Price == 0 ? order.StopPrice ?? order.Price : order.Price,
                     Quantity = order.Quantity,
                     Type = ToCommon(order.Type, order.Quantity),
-                    Side = order.Side,
+                    Side = (TradingOperationType)order.Side,
                     ReduceOnly = order.ReduceOnly,
                     State = LocalOrderState.Default
                 };
@@ -72,7 +72,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                     Price = order.TriggerPrice == null || order.TriggerPrice == 0 ? order.Price : order.TriggerPrice.Value,
                     Quantity = order.Quantity,
                     Type = ToCommon(order.Type, order.Quantity),
-                    Side = order.Side,
+                    Side = (TradingOperationType)order.Side,
                     ReduceOnly = order.ReduceOnly,
                     State = LocalOrderState.Default
                 };
@@ -96,7 +96,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Price = price,
                 Quantity = order.Quantity,
                 Type = ToCommon(order.Type, order.Quantity),
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = order.ReduceOnly,
                 State = LocalOrderState.Default,
                 ActivationPrice = activationPrice
@@ -119,7 +119,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                     Price = order.StopPrice == 0 ? order.Price : order.StopPrice,
                     Quantity = order.Quantity,
                     Type = ToCommon(order.Type, order.Quantity),
-                    Side = order.Side,
+                    Side = (TradingOperationType)order.Side,
                     ReduceOnly = order.IsReduce,
                     State = LocalOrderState.Default
                 };
@@ -134,7 +134,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                     Price = order.Price != 0 ? order.Price : order.StopPrice,
                     Quantity = order.Quantity,
                     Type = ToCommon(order.Type, order.Quantity),
-                    Side = order.Side,
+                    Side = (TradingOperationType)order.Side,
                     ReduceOnly = order.IsReduce,
                     State = LocalOrderState.Default
                 };
@@ -157,7 +157,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                     Price = order.TriggerPrice == null || order.TriggerPrice == 0 ? order.Price : order.TriggerPrice.Value,
                     Quantity = order.Quantity,
                     Type = ToCommon(order.Type, order.Quantity),
-                    Side = order.Side,
+                    Side = (TradingOperationType)order.Side,
                     ReduceOnly = order.ReduceOnly,
                     State = LocalOrderState.Default
                 };
@@ -182,7 +182,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                     Price = price,
                     Quantity = order.Quantity,
                     Type = ToCommon(order.Type, order.Quantity),
-                    Side = order.Side,
+                    Side = (TradingOperationType)order.Side,
                     ReduceOnly = order.ReduceOnly,
                     State = LocalOrderState.Default,
                     ActivationPrice = null
@@ -207,7 +207,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Price = order.Price != 0 ? order.Price : order.StopPrice,
                 Quantity = order.Quantity,
                 Type = ToCommon(order.Type),
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = false,
                 State = LocalOrderState.Default
             };
@@ -227,7 +227,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Quantity = order.Quantity,
                 Type = ToCommon(order.Type),
                 QuantityFilled = order.QuantityFilled,
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = false,
                 State = LocalOrderState.Default
             };
@@ -247,7 +247,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Quantity = order.Quantity,
                 Type = ToCommon(order.Type),
                 QuantityFilled = order.QuantityFilled,
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = false,
                 State = LocalOrderState.Default
             };
@@ -325,7 +325,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Price = price,
                 Quantity = order.StopOrderType == Bybit.Net.Enums.StopOrderType.StopLoss || order.StopOrderType == Bybit.Net.Enums.StopOrderType.TakeProfit ? 0m : order.Quantity,
                 Type = isStopMarketOrder ? Primitives.Enums.Trade.CommonOrderType.Limit : ToCommon(order.OrderType, order.StopOrderType, price, order.LastPriceOnCreated ?? price),
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = order.ReduceOnly ?? false,
                 State = LocalOrderState.Default
             };
@@ -347,7 +347,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Price = price,
                 Quantity = order.StopOrderType == Bybit.Net.Enums.StopOrderType.StopLoss || order.StopOrderType == Bybit.Net.Enums.StopOrderType.TakeProfit ? 0m : order.Quantity,
                 Type = isStopMarketOrder ? Primitives.Enums.Trade.CommonOrderType.Limit : ToCommon(order.OrderType, order.StopOrderType, price, order.LastPriceOnCreated ?? price),
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = order.ReduceOnly ?? false,
                 State = LocalOrderState.Default
             };
@@ -394,7 +394,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Quantity = (order.Quantity ?? 0) * currencyPair.ContractMultiplier,
                 Type = ToCommon(order.OrderType),
                 QuantityFilled = order.QuantityFilled ?? 0,
-                Side = order.OrderSide,
+                Side = (TradingOperationType)order.OrderSide,
                 ReduceOnly = order.ReduceOnly,
                 State = LocalOrderState.Default
             };
@@ -429,7 +429,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Price = price,
                 Quantity = (order.Quantity ?? 0) * currencyPair.ContractMultiplier,
                 Type = type,
-                Side = order.OrderSide,
+                Side = (TradingOperationType)order.OrderSide,
                 ReduceOnly = order.ReduceOnly,
                 State = LocalOrderState.Default
             };
@@ -449,7 +449,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 Price = order.Price ?? 0,
                 Quantity = (order.Quantity ?? 0) * currencyPair.ContractMultiplier,
                 Type = ToCommon(order.OrderType),
-                Side = order.OrderSide,
+                Side = (TradingOperationType)order.OrderSide,
                 ReduceOnly = order.ReduceOnly,
                 State = LocalOrderState.Default
             };

@@ -65,7 +65,7 @@ public static partial class TradeMapper
             Type = ToCommonOrderType(order.Type, null, null, null, order.Quantity == 0),
             OrderStatus = CommonOrderStatus.Active,
             QuantityFilled = order.QuantityFilled,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             Id = order.Id,
             State = LocalOrderState.Default
@@ -88,7 +88,7 @@ public static partial class TradeMapper
                 order.Quantity == 0),
             OrderStatus = ToCommon(order.Status),
             QuantityFilled = order.QuantityFilled,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = order.ReduceOnly,
             Id = order.Id,
             State = LocalOrderState.Default
@@ -106,7 +106,7 @@ public static partial class TradeMapper
             Quantity = order.OriginalQuantity,
             Type = ToCommonOrderType(order.OrderType, null, null, null, order.OriginalQuantity == 0),
             QuantityFilled = 0,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -127,7 +127,7 @@ public static partial class TradeMapper
             Quantity = order.OriginalQuantity,
             Type = ToCommonOrderType(order.OrderType, null, null, null, order.Quantity == 0),
             QuantityFilled = order.QuantityFilled,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -148,7 +148,7 @@ public static partial class TradeMapper
             Quantity = order.Quantity * currencyPair.ContractMultiplier,
             Type = ToCommonOrderType(order.OrderType, null, null, null, order.Quantity == 0),
             QuantityFilled = order.QuantityFilled * currencyPair.ContractMultiplier,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -169,7 +169,7 @@ public static partial class TradeMapper
             Type = type,
             Quantity = order.Quantity * currencyPair.ContractMultiplier,
             QuantityFilled = 0,
-            Side = order.OrderSide,
+            Side = (TradingOperationType)order.OrderSide,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -230,7 +230,7 @@ public static partial class TradeMapper
             Quantity = order.Quantity,
             Type = ToCommon(order.Type),
             QuantityFilled = order.QuantityFilled,
-            Side = order.Side,
+            Side = order.Side == GateIoEnum.OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -279,7 +279,7 @@ public static partial class TradeMapper
             Quantity = order.Order.Quantity,
             Type = orderType,
             QuantityFilled = 0,
-            Side = order.Order.Side,
+            Side = order.Order.Side == GateIoEnum.OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -342,7 +342,7 @@ public static partial class TradeMapper
             Quantity = order.Quantity,
             Type = ToCommon(order.OrderType),
             QuantityFilled = order.Quantity - order.QuantityRemaining,
-            Side = order.Side,
+            Side = order.Side == GateIoEnum.OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };

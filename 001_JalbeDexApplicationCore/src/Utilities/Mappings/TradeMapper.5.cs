@@ -22,7 +22,7 @@ public static partial class TradeMapper {
             Quantity = order.Quantity,
             Type = ToCommonOrderType(order),
             QuantityFilled = 0,
-            Side = order.OrderSide,
+            Side = order.OrderSide == OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -119,7 +119,7 @@ public static partial class TradeMapper {
                 Quantity = order.Quantity,
                 Type = ToCommon(order.Type, order.Quantity),
 
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = order.ReduceOnly,
                 State = LocalOrderState.Default,
             };
@@ -148,7 +148,7 @@ public static partial class TradeMapper {
             Quantity = order.Quantity,
             Type = ToCommon(order.Type, order.Quantity),
 
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = order.ReduceOnly,
             State = LocalOrderState.Default,
 
@@ -170,7 +170,7 @@ public static partial class TradeMapper {
                 Quantity = order.Quantity,
                 Type = ToCommon(order.Type, order.Quantity),
 
-                Side = order.Side,
+                Side = (TradingOperationType)order.Side,
                 ReduceOnly = order.IsReduce,
                 State = LocalOrderState.Default
             };
@@ -186,7 +186,7 @@ public static partial class TradeMapper {
             Quantity = order.Quantity,
             Type = ToCommon(order.Type, order.Quantity),
 
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = order.IsReduce,
             State = LocalOrderState.Default
         };
@@ -206,7 +206,7 @@ public static partial class TradeMapper {
 
         // For plotting purposes
         QuantityFilled = order.QuantityFilled,
-        Side = order.Side,
+        Side = (TradingOperationType)order.Side,
         ReduceOnly = false,
         State = LocalOrderState.Default
     };
@@ -224,7 +224,7 @@ public static partial class TradeMapper {
         Quantity = order.Quantity,
         Type = ToCommon(order.Type),
 
-        Side = order.Side,
+        Side = (TradingOperationType)order.Side,
         ReduceOnly = false,
         State = LocalOrderState.Default
     };
@@ -261,7 +261,7 @@ public static partial class TradeMapper {
         Type = ToCommon(order.OrderType),
         
         QuantityFilled = order.QuantityFilled,
-        Side = order.Side,
+        Side = (TradingOperationType)order.Side,
         ReduceOnly = order.ReduceOnly,
         State = LocalOrderState.Default
     };
@@ -283,7 +283,7 @@ public static partial class TradeMapper {
             Price = price,
             Quantity = (order.Quantity ?? 0) * currencyPair.ContractMultiplier,
             Type = type,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = order.ReduceOnly,
             State = LocalOrderState.Default
         };
@@ -297,7 +297,7 @@ public static partial class TradeMapper {
             Price = order.TriggerPrice ?? 0,
             Quantity = order.Quantity * currencyPair.ContractMultiplier,
             Type = CommonOrderType.StopMarket,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -319,7 +319,7 @@ public static partial class TradeMapper {
             Price = price,
             Quantity = order.Quantity * currencyPair.ContractMultiplier,
             Type = type,
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = order.ReduceOnly,
             State = LocalOrderState.Default
         };

@@ -111,7 +111,7 @@ public static partial class TradeMapper
     /// <summary>
     /// The lookup uses only the two type values. The price arguments do not affect the result.
     /// </summary>
-    public static CommonOrderType ToCommon(Bybit.Net.Enums.OrderType orderType, Bybit.Net.Enums.StopOrderType? stopOrderType, decimal price, decimal lastPrice) =>
+    public static CommonOrderType ToCommon(Bybit.Net.Enums.OrderType? orderType, Bybit.Net.Enums.StopOrderType? stopOrderType, decimal price, decimal lastPrice) =>
         BybitOrderTypeMap[(orderType, stopOrderType)];
 
     public static CommonSymbolStatus ToCommon(OKX.Net.Enums.InstrumentState symbolStatus) =>

@@ -312,7 +312,7 @@ public static class BitgetTradeMapper
             Price = order.Price ?? order.AveragePrice ?? order.TriggerPrice ?? 0,
             Quantity = order.Quantity,
             Type = ToCommonOrderType(order.OrderType),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -332,7 +332,7 @@ public static class BitgetTradeMapper
             Price = order.Price ?? order.AveragePrice ?? order.TakeProfitPrice ?? order.StopLossPrice ?? 0,
             Quantity = order.Quantity,
             Type = ToCommonOrderType(order.OrderType),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = order.ReduceOnly,
             State = LocalOrderState.Default
         };
@@ -353,7 +353,7 @@ public static class BitgetTradeMapper
                 order.StopLossPrice ?? order.TriggerPrice ?? 0,
             Quantity = order.Quantity,
             Type = ToCommonOrderType(order),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -372,7 +372,7 @@ public static class BitgetTradeMapper
             Price = order.Price ?? order.AveragePrice ?? 0,
             Quantity = order.OrderQuantity ?? 0,
             Type = ToCommonOrderType(order.OrderType),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -388,7 +388,7 @@ public static class BitgetTradeMapper
             Price = order.Price ?? order.AveragePrice ?? 0,
             Quantity = order.Quantity,
             Type = ToCommonOrderType(order.OrderType),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = order.ReduceOnly,
             State = LocalOrderState.Default
         };
@@ -409,7 +409,7 @@ public static class BitgetTradeMapper
             Price = order.TriggerPrice,
             Quantity = order.Quantity == decimal.Zero ? order.ActualQuantity : order.Quantity,
             Type = ToCommonOrderType(order.OrderType),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -431,7 +431,7 @@ public static class BitgetTradeMapper
                 order.TakeProfitPrice ?? order.StopLossTriggerPrice ?? order.TakeProfitTriggerPrice ?? 0,
             Quantity = order.Quantity == decimal.Zero ? order.ActualQuantity : order.Quantity,
             Type = ToCommonOrderType(order),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };

@@ -177,7 +177,7 @@ public static class MexcTradeMapper
             Price = (order.Price == 0 ? order.StopPrice : order.Price) ?? 0,
             Quantity = order.Quantity,
             Type = ToCommon(order.OrderType),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
@@ -194,7 +194,7 @@ public static class MexcTradeMapper
             Price = (order.Price == 0 ? order.AveragePrice : order.Price) ?? 0,
             Quantity = order.Quantity,
             Type = ToCommon(order.OrderType),
-            Side = order.Side,
+            Side = (TradingOperationType)order.Side,
             ReduceOnly = false,
             State = LocalOrderState.Default
         };
