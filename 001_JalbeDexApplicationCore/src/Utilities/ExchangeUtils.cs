@@ -32,22 +32,23 @@ public static class ExchangeUtils
         (long)timeZone.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds;
 
     /// <summary>
-    /// Largest absolute quantity a position has reached. A closed position (zero) resets it, and a
-    /// position that turns to the other side starts again from its new size.
+    /// Largest absolute quantity a position has reached, given the quantity just stored and the one
+    /// before it. A closed position (zero) resets it, and a position that turns to the other side
+    /// starts again from its new size.
     /// </summary>
-    public static decimal GetNewMaximumQuantityForPosition(decimal maximumQuantity, decimal oldQuantity, decimal newQuantity)
+    public static decimal GetNewMaximumQuantityForPosition(decimal maximumQuantity, decimal quantity, decimal previousQuantity)
     {
-        if (newQuantity == 0)
+        if (quantity == 0)
         {
             return 0;
         }
 
-        if (Math.Sign(oldQuantity) != Math.Sign(newQuantity))
+        if (Math.Sign(previousQuantity) != Math.Sign(quantity))
         {
-            return Math.Abs(newQuantity);
+            return Math.Abs(quantity);
         }
 
-        return Math.Max(maximumQuantity, Math.Abs(newQuantity));
+        return Math.Max(maximumQuantity, Math.Abs(quantity));
     }
 
     /// <summary>
