@@ -1,9 +1,6 @@
 using Grpc.Core;
-using JalbeDex.ApplicationCore.Entities;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Requests.AggTradeService;
-using JalbeDex.ApplicationCore.Primitives.Responses.Launcher;
-using JalbeDex.ApplicationCore.Services;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
 using Lorvinor.Aggtrades;
 using Xunit;
@@ -37,29 +34,6 @@ public class AggTradeClientTests
         public override AsyncUnaryCall<TResponse> AsyncUnaryCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string? host, CallOptions options, TRequest request) => throw new NotSupportedException();
         public override AsyncClientStreamingCall<TRequest, TResponse> AsyncClientStreamingCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string? host, CallOptions options) => throw new NotSupportedException();
         public override AsyncDuplexStreamingCall<TRequest, TResponse> AsyncDuplexStreamingCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string? host, CallOptions options) => throw new NotSupportedException();
-    }
-
-    private sealed class Authenticator : IAuthenticator
-    {
-        public int Refreshes;
-        public User User { get; init; } = new() { AuthorizationToken = "token-1" };
-        public bool ShouldRefreshFromRememberedRefreshToken => false;
-        public Task<bool> TryRefreshFromRememberedRefreshToken() => Task.FromResult(false);
-        public void ForgetRefreshToken() { }
-        public Task<LauncherResponse> Refresh()
-        {
-            Refreshes++;
-            User.AuthorizationToken = "token-2";
-            return Task.FromResult(new LauncherResponse());
-        }
-        public Task<LauncherResponse> Login(string email, string password, bool shouldRemember = false) => throw new NotSupportedException();
-        public Task<LauncherResponse> Register(string username, string email, string password) => throw new NotSupportedException();
-        public Task<LauncherResponse> VerifyUser(string code) => throw new NotSupportedException();
-        public Task<LauncherResponse> SendRestoreCode(string email) => throw new NotSupportedException();
-        public Task<LauncherResponse> VerifyRestoreCode(string verificationCode) => throw new NotSupportedException();
-        public Task<LauncherResponse> ChangePassword(string password) => throw new NotSupportedException();
-        public Task<LauncherResponse> ResendRegistrationEmail() => throw new NotSupportedException();
-        public Task<LauncherResponse> ResendRestoreCode() => throw new NotSupportedException();
     }
 
     private static StreamEnvelope Batch(long aggId)

@@ -1,4 +1,7 @@
 using System.Net;
+using JalbeDex.ApplicationCore.Entities;
+using JalbeDex.ApplicationCore.Primitives.Responses.Launcher;
+using JalbeDex.ApplicationCore.Services;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeDex.Tests.DataAccessLayer;
@@ -26,4 +29,28 @@ internal sealed class RecordingLogger<T> : ILogger<T>
 
     public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
         => Entries.Add((logLevel, formatter(state, exception)));
+}
+
+/// <summary>Holds a token; Refresh swaps it for "token-2" and answers 200.</summary>
+internal sealed class Authenticator : IAuthenticator
+{
+    public int Refreshes;
+    public User User { get; init; } = new() { AuthorizationToken = "token-1" };
+    public bool ShouldRefreshFromRememberedRefreshToken => false;
+    public Task<bool> TryRefreshFromRememberedRefreshToken() => Task.FromResult(false);
+    public void ForgetRefreshToken() { }
+    public Task<LauncherResponse> Refresh()
+    {
+        Refreshes++;
+        User.AuthorizationToken = "token-2";
+        return Task.FromResult(new LauncherResponse { StatusCode = HttpStatusCode.OK });
+    }
+    public Task<LauncherResponse> Login(string email, string password, bool shouldRemember = false) => throw new NotSupportedException();
+    public Task<LauncherResponse> Register(string username, string email, string password) => throw new NotSupportedException();
+    public Task<LauncherResponse> VerifyUser(string code) => throw new NotSupportedException();
+    public Task<LauncherResponse> SendRestoreCode(string email) => throw new NotSupportedException();
+    public Task<LauncherResponse> VerifyRestoreCode(string verificationCode) => throw new NotSupportedException();
+    public Task<LauncherResponse> ChangePassword(string password) => throw new NotSupportedException();
+    public Task<LauncherResponse> ResendRegistrationEmail() => throw new NotSupportedException();
+    public Task<LauncherResponse> ResendRestoreCode() => throw new NotSupportedException();
 }
