@@ -3,7 +3,9 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Cerberus;
+using JalbeDex.ApplicationCore.Primitives.Requests.Profile;
 using JalbeDex.DataAccessLayer.Services.CerberusService;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.ProfileServices;
 using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
 using JalbeDex.ServerStandIn;
 using Microsoft.AspNetCore.Builder;
@@ -91,5 +93,22 @@ public class ProductServerTests(ProductServerFixture server) : IClassFixture<Pro
         var (none, refused) = await anonymous.GetLevels();
         Assert.Null(none);
         Assert.Equal("Unexpected status code: 401", refused);
+    }
+
+    [Fact]
+    public async Task Profile_is_read_and_edited_on_the_server()
+    {
+        var token = await RegisteredToken("profile@example.test");
+        var client = server.Client("ps/");
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var profiles = new ProfileService(client);
+
+        var edited = await profiles.EditUserProfile(new EditUserProfileRequest { Bio = "scalper", ProfilePicture = "" });
+        var current = await profiles.GetCurrentUserProfile();
+
+        Assert.True(edited.IsT0, edited.IsT1 ? edited.AsT1 : null);
+        Assert.Equal("scalper", current.AsT0.Bio);
+        Assert.Equal("trader", current.AsT0.Username);
+        Assert.True((await new ProfileService(server.Client("ps/")).GetCurrentUserProfile()).IsT1);
     }
 }
