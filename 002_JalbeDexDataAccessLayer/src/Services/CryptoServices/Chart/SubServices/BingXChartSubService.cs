@@ -1,4 +1,5 @@
 using BingX.Net.Enums;
+using KlineInterval = BingX.Net.Enums.KlineInterval;
 using BingX.Net.Interfaces.Clients;
 using BingX.Net.Objects.Models;
 

@@ -1,4 +1,5 @@
 using BitMart.Net.Enums;
+using KlineInterval = BitMart.Net.Enums.KlineInterval;
 using BitMart.Net.Interfaces.Clients;
 using BitMart.Net.Interfaces.Clients.FuturesApi;
 using BitMart.Net.Interfaces.Clients.SpotApi;

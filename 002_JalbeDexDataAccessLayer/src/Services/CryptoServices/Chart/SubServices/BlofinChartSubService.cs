@@ -1,4 +1,5 @@
 using BloFin.Net.Enums;
+using KlineInterval = BloFin.Net.Enums.KlineInterval;
 using BloFin.Net.Interfaces.Clients;
 using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Primitives.Enums;

@@ -1,4 +1,5 @@
 using Bybit.Net.Enums;
+using KlineInterval = Bybit.Net.Enums.KlineInterval;
 using Bybit.Net.Interfaces.Clients;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeGateway;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;

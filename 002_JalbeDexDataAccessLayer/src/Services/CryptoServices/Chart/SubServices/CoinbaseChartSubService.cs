@@ -1,4 +1,5 @@
 using Coinbase.Net.Enums;
+using KlineInterval = Coinbase.Net.Enums.KlineInterval;
 using Coinbase.Net.Interfaces.Clients;
 using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Primitives.Extensions;

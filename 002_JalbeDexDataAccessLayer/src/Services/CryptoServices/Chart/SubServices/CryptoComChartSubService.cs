@@ -1,5 +1,6 @@
 using CryptoCom.Net.Clients;
 using CryptoCom.Net.Enums;
+using KlineInterval = CryptoCom.Net.Enums.KlineInterval;
 using CryptoCom.Net.Interfaces.Clients;
 using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Interfaces.Accounts;

@@ -1,5 +1,6 @@
 using CryptoExchange.Net.Objects.Sockets;
 using HTX.Net.Enums;
+using KlineInterval = HTX.Net.Enums.KlineInterval;
 using HTX.Net.Interfaces.Clients;
 using HTX.Net.Objects.Models;
 using Microsoft.Extensions.Logging;

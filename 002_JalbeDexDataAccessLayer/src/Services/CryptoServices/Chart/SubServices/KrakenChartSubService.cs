@@ -1,5 +1,6 @@
 using Kraken.Net.Clients;
 using Kraken.Net.Enums;
+using KlineInterval = Kraken.Net.Enums.KlineInterval;
 using Kraken.Net.Interfaces.Clients;
 using Kraken.Net.Interfaces.Clients.SpotApi;
 using Kraken.Net.Objects.Models;

@@ -2,6 +2,7 @@ using Upbit.Net.Interfaces.Clients;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeGateway;
 using Microsoft.Extensions.Logging;
 using Upbit.Net.Enums;
+using KlineInterval = Upbit.Net.Enums.KlineInterval;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using CryptoExchange.Net.Objects;
