@@ -33,21 +33,21 @@ public partial class PriceUpdater : IDisposable
     }
 
     /// <summary>
-    /// A pair counts as active only while its kwr entry exists with a count above zero.
+    /// A pair counts as active only while its subscriptionParams entry exists with a count above zero.
     /// StopSubscription relies on this, so a pair with no entry or a zero count is never closed
     /// there.
     /// </summary>
     public bool HasActivePriceSubscription(
         CurrencyPair currencyPair)
     {
-        return kwr.TryGetValue(currencyPair, out var subscriptionsParam) &&
+        return subscriptionParams.TryGetValue(currencyPair, out var subscriptionsParam) &&
                subscriptionsParam.SubscriptionCount > 0;
     }
 
     /// <summary>
     /// The first request for a pair opens the stream with a count of one. Later requests only raise
     /// the count and set ShouldRenew.TryCancel on the shared params. The check looks at
-    /// _pairSubscriptions and not kwr, so a pair whose stream is still being opened also goes to
+    /// _pairSubscriptions and not subscriptionParams, so a pair whose stream is still being opened also goes to
     /// StartSubscription, where the failed TryAdd makes it return without counting.
     /// </summary>
     public async Task BeginUpdatingAsync(CurrencyPair currencyPair)
@@ -60,7 +60,7 @@ public partial class PriceUpdater : IDisposable
 
         // AddOrUpdate mutates the existing params object in place, so the RenewableSubscription
         // created with the same ShouldRenew instance sees the change.
-        var subscriptionsParams = kwr
+        var subscriptionsParams = subscriptionParams
             .AddOrUpdate(currencyPair, _ => new MarketPriceSubscriptionParams { SubscriptionCount = 1 },
                 (key, oldValue) =>
                 {
@@ -86,10 +86,10 @@ public partial class PriceUpdater : IDisposable
     /// </summary>
     public async Task StopUpdatingAsync(CurrencyPair currencyPair)
     {
-        if (!kwr.TryGetValue(currencyPair, out var counter))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var counter))
             return;
 
-        // With a count of one, the kwr entry is not decremented to zero. The entry and the stream
+        // With a count of one, the subscriptionParams entry is not decremented to zero. The entry and the stream
         // are removed together in StopSubscription.
         if (counter.SubscriptionCount == 1)
             // if there is only one subscription, it removes the subscription completely.
@@ -111,17 +111,17 @@ public partial class PriceUpdater : IDisposable
     }
 
     /// <summary>
-    /// Opens the exchange stream for a pair and registers it. Both the kwr entry and the
+    /// Opens the exchange stream for a pair and registers it. Both the subscriptionParams entry and the
     /// _pairSubscriptions entry must exist for the pair to be treated as running.
     /// </summary>
     private async Task StartSubscription(CurrencyPair currencyPair)
     {
         var pairSubscriptionParams = new MarketPriceSubscriptionParams { SubscriptionCount = 1 };
 
-        // The params must be in kwr before the starter runs, because every Start...Async method
+        // The params must be in subscriptionParams before the starter runs, because every Start...Async method
         // reads them and throws InvalidOperationException if they are missing. A failed TryAdd
         // means another start for the pair already owns the entry, so this call does nothing.
-        bool added = kwr.TryAdd(currencyPair, pairSubscriptionParams);
+        bool added = subscriptionParams.TryAdd(currencyPair, pairSubscriptionParams);
         if (!added) return;
 
         // Every supported CommonExchangeType needs a case here. A new enum value that is not
@@ -190,7 +190,7 @@ public partial class PriceUpdater : IDisposable
                 subscriptionStarter = StartWeexWebSocketSubscriptionAsync;
                 break;
             default:
-                // The kwr entry added above is not removed on this path, so a pair with an
+                // The subscriptionParams entry added above is not removed on this path, so a pair with an
                 // unmapped exchange keeps a count of one and no stream.
                 throw new ArgumentException("Invalid exchange type");
         }
@@ -205,23 +205,23 @@ public partial class PriceUpdater : IDisposable
         {
             // Undo the registration so a later BeginUpdatingAsync can try again. The exception
             // still reaches the caller.
-            kwr.TryRemove(currencyPair, out _);
+            subscriptionParams.TryRemove(currencyPair, out _);
             throw;
         }
 
-        if (kwr.TryGetValue(currencyPair, out var counterValue) && 
+        if (subscriptionParams.TryGetValue(currencyPair, out var counterValue) && 
             counterValue.SubscriptionCount > 1)
         {
             // if received cancel command while awaiting the Subscription payload, then
             // unsubscribe and remove query immediately.
             await subscription.CloseAsync();
-            kwr.TryRemove(currencyPair, out _);
+            subscriptionParams.TryRemove(currencyPair, out _);
             return;
         }
 
         // Registration happens last, after the recheck, so a stream closed by that recheck is
         // never stored.
-        kvr.Modified(currencyPair);
+        watchlistNotifier.Modified(currencyPair);
         _pairSubscriptions.TryAdd(currencyPair, subscription);
     }
 
@@ -233,7 +233,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartGateIoTickerWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -246,7 +246,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -262,7 +262,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBinanceWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -274,14 +274,14 @@ public partial class PriceUpdater : IDisposable
                     // WatchedTicker for the pair's name and its fields are used.
                     if (data.Data != null)
                     {
-                        kvr.Modified(currencyPair);
+                        watchlistNotifier.Modified(currencyPair);
                         SetCipFields(currencyPair, data.Data.LastPrice, data.Data.Volume,
                             data.Data.PriceChangePercent);
                         return;
                     }
 
                     var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -297,7 +297,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBloFinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -307,7 +307,7 @@ public partial class PriceUpdater : IDisposable
                 {
                     // The handler reads data.Data without a null check, so every update is
                     // expected to carry a ticker.
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, data.Data.LastPrice, data.Data.Volume24H,
                         data.Data.PriceChangePercent24H);
                 }, cancellationToken);
@@ -324,7 +324,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBybitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -335,7 +335,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
 
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent24H);
                 }, cancellationToken);
@@ -353,7 +353,7 @@ public partial class PriceUpdater : IDisposable
         CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -364,7 +364,7 @@ public partial class PriceUpdater : IDisposable
                     // The update is read through the WatchedTicker conversion, with the symbol
                     // taken from the pair and not from the payload.
                     var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -380,7 +380,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartDeribitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -388,7 +388,7 @@ public partial class PriceUpdater : IDisposable
             .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
                 data =>
                 {
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
 
                     SetCipFields(currencyPair, data.Data.LastPrice, data.Data.Volume24h,
                         data.Data.PriceChange24H);
@@ -406,7 +406,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartDigifinexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -415,7 +415,7 @@ public partial class PriceUpdater : IDisposable
                 data =>
                 {
                     var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -431,7 +431,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartHtxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -442,7 +442,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     
                     // Missing values become zero, so a missing price is stored as a market price
                     // of 0.
@@ -462,7 +462,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartKucoinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -473,7 +473,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -489,7 +489,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartOkxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager.GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.OKXClient>()
@@ -499,7 +499,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
@@ -515,7 +515,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBingxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -526,7 +526,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
@@ -542,7 +542,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBitgetWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -553,7 +553,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
@@ -569,7 +569,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBitMartWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -580,7 +580,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     // BitMart reports the change as FluctuationRate, which is passed on without
                     // scaling because BitMart is not listed in CalculateCip.
                     SetCipFields(currencyPair, pair.LastPrice, pair.BaseVolume, pair.FluctuationRate);
@@ -598,7 +598,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBitmexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -609,7 +609,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChange24H);
                 }, cancellationToken);
 
@@ -625,7 +625,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartCoinbaseWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -634,7 +634,7 @@ public partial class PriceUpdater : IDisposable
                 data =>
                 {
                     var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -650,7 +650,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartCryptoComWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -661,7 +661,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
@@ -677,7 +677,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartMexcWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -687,7 +687,7 @@ public partial class PriceUpdater : IDisposable
                 data =>
                 {
                     var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -703,7 +703,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartToobitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -713,7 +713,7 @@ public partial class PriceUpdater : IDisposable
                 data =>
                 {
                     var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
@@ -729,7 +729,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartUpbitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -740,7 +740,7 @@ public partial class PriceUpdater : IDisposable
                     if (data.Data == null || !data.Data.Any()) return;
 
                     var pair = data.Data.First();
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     // LastPrice is unwrapped with Value, so an update without a last price throws
                     // inside the handler. A missing volume or change becomes zero.
                     SetCipFields(currencyPair, pair.LastPrice!.Value, pair.Volume ?? 0,
@@ -759,7 +759,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartWeexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!kwr.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -772,7 +772,7 @@ public partial class PriceUpdater : IDisposable
                     // and then binds the first ticker.
                     if (data?.Data?.FirstOrDefault() is not { } d) return;
                    
-                    kvr.Modified(currencyPair);
+                    watchlistNotifier.Modified(currencyPair);
                     SetCipFields(currencyPair, d.LastPrice, d.Volume24H, d.PriceChangePercent24H);
                 }, cancellationToken);
 
@@ -795,7 +795,7 @@ public partial class PriceUpdater : IDisposable
         currencyPair.MarketPrice = marketPrice;
         currencyPair.Volume24H = Math.Round(volume24H, 3);
         currencyPair.Change24H = Math.Round(CalculateCip(priceChange24H, currencyPair.ExchangeType), 3);
-        kvr.Modified(currencyPair);
+        watchlistNotifier.Modified(currencyPair);
     }
 
     /// <summary>
@@ -849,9 +849,9 @@ public partial class PriceUpdater : IDisposable
                 cancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(10));
 
                 await subscription.Value.CloseAsync(cancellationTokenSource.Token);
-                // The kwr entry is removed only after a successful close. If the close throws, the
+                // The subscriptionParams entry is removed only after a successful close. If the close throws, the
                 // entry stays.
-                kwr.TryRemove(subscription.Key, out var _);
+                subscriptionParams.TryRemove(subscription.Key, out var _);
             }
             catch
             {
@@ -863,13 +863,13 @@ public partial class PriceUpdater : IDisposable
     private Task StopSubscription(CurrencyPair currencyPair)
     {
         // Pairs that are not active return at once. The order matters: the active check comes
-        // first, then the removal from kwr, so a pair whose stream is still starting has no stream
+        // first, then the removal from subscriptionParams, so a pair whose stream is still starting has no stream
         // to close here.
         if (!HasActivePriceSubscription(currencyPair))
             return Task.CompletedTask;
         // If another caller removed the entry first, this one stops, so a stream is closed at most
         // once per removal.
-        if (!kwr.TryRemove(currencyPair, out _))
+        if (!subscriptionParams.TryRemove(currencyPair, out _))
             return Task.CompletedTask;
 
         return StopSubscriptionAsync(currencyPair);

@@ -63,7 +63,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 // The first registration of a pair starts its count at 1 and each later
                 // registration adds one, so the count equals the number of active subscribers for
                 // that pair.
-                kwr.AddOrUpdate(item,
+                subscriptionParams.AddOrUpdate(item,
                     key => new MarketPriceSubscriptionParams { SubscriptionCount = 1 },
                     (key, existing) =>
                     {
@@ -88,10 +88,10 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             {
                 // Pairs that were never registered are ignored, so unregistering them cannot drive
                 // a count negative.
-                if (kwr.TryGetValue(item, out var subscription))
+                if (subscriptionParams.TryGetValue(item, out var subscription))
                 {
                     subscription.SubscriptionCount--;
-                    // The entry stays in kwr after its count reaches zero; only the returned set
+                    // The entry stays in subscriptionParams after its count reaches zero; only the returned set
                     // tells the caller which pairs have no subscribers left. Using <= rather than
                     // == still releases a pair if its count is already at or below zero.
                     if (subscription.SubscriptionCount <= 0)
@@ -107,7 +107,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         }
 
         /// <summary>
-        /// This has the same counting rules as RegisterPairs and writes to the same kwr and kwt, so
+        /// This has the same counting rules as RegisterPairs and writes to the same subscriptionParams and kwt, so
         /// a pair registered through both methods is counted twice.
         /// </summary>
         private HashSet<CurrencyPair> RegisterPairsSecondary(IGrouping<ExchangeMarketKey, CurrencyPair> request)
@@ -116,7 +116,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
             foreach (var item in pairs)
             {
-                kwr.AddOrUpdate(item,
+                subscriptionParams.AddOrUpdate(item,
                     key => new MarketPriceSubscriptionParams { SubscriptionCount = 1 },
                     (key, existing) =>
                     {
@@ -131,7 +131,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         }
 
         /// <summary>
-        /// This mirrors UnregisterPairs against the same kwr.
+        /// This mirrors UnregisterPairs against the same subscriptionParams.
         /// </summary>
         private HashSet<CurrencyPair> UnregisterPairsSecondary(IGrouping<ExchangeMarketKey, CurrencyPair> request)
         {
@@ -139,7 +139,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
             foreach (var item in request)
             {
-                if (kwr.TryGetValue(item, out var subscription))
+                if (subscriptionParams.TryGetValue(item, out var subscription))
                 {
                     subscription.SubscriptionCount--;
                     if (subscription.SubscriptionCount <= 0)
@@ -161,7 +161,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             var ticker = message.Data;
             // Symbols with no known pair are dropped without error, because only tracked pairs are
             // updated.
-            var pair = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Binance, MarketType.Spot);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Binance, MarketType.Spot);
 
             if (pair is null)
             {
@@ -170,14 +170,14 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
             겛(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
             // The announcement carries the market price after 겛 has run, so subscribers see the
-            // updated value; a null kwz skips it.
-            kwz?.Invoke(pair, pair.MarketPrice);
+            // updated value; a null MarketPriceUpdated skips it.
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         private void OnTickerUpdate(DataEvent<Binance.Net.Interfaces.IBinance24HPrice> message)
         {
             var ticker = message.Data;
-            var pair = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Binance, MarketType.Futures);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Binance, MarketType.Futures);
 
             if (pair is null)
             {
@@ -185,7 +185,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             }
 
             겛(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         #endregion
@@ -203,7 +203,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            var pair = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Bybit, MarketType.Spot);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Bybit, MarketType.Spot);
 
             if (pair is null)
             {
@@ -211,7 +211,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             }
 
             겛(pair, ticker.LastPrice, ticker.Volume24h, ticker.PricePercentage24h);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         private void OnTickerUpdate(DataEvent<Bybit.Net.Objects.Models.V5.BybitLinearTickerUpdate> message)
@@ -226,7 +226,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            var pair = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Bybit, MarketType.Futures);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Bybit, MarketType.Futures);
 
             if (pair is null)
             {
@@ -235,7 +235,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
             // Bybit futures are priced from the mark price, not the last traded price.
             겛(pair, ticker.MarkPrice.Value, ticker.Volume24h.Value, ticker.PricePercentage24h.Value);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         #endregion
@@ -257,7 +257,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 ? (symbol: ticker.Symbol, type: MarketType.Futures)
                 : (symbol: ticker.Symbol, type: MarketType.Spot);
 
-            var pair = kvs.GetCurrencyPair(market.symbol, CommonExchangeType.OKX, market.type);
+            var pair = exchangeInfoService.GetCurrencyPair(market.symbol, CommonExchangeType.OKX, market.type);
 
             if (pair is null)
             {
@@ -268,7 +268,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             // price is passed twice, so the daily change is worked out from open and last rather
             // than read from the ticker.
             겛(pair, ticker.LastPrice.Value, ticker.Volume, ticker.OpenPrice.Value, ticker.LastPrice.Value);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         #endregion
@@ -284,7 +284,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            var pair = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.KuCoin, MarketType.Spot);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.KuCoin, MarketType.Spot);
 
             if (pair is null)
             {
@@ -292,7 +292,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             }
 
             겛(pair, ticker.LastPrice.Value, ticker.MarketChange24h.VolumeValue, ticker.MarketChange24h.ChangeRate);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         private void OnTickerUpdate(DataEvent<Kucoin.Net.Objects.Models.Futures.Socket.KucoinStreamTransactionStatisticsUpdate> message)
@@ -306,7 +306,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            var pair = kvs.GetCurrencyPair(message.Symbol, CommonExchangeType.KuCoin, MarketType.Futures);
+            var pair = exchangeInfoService.GetCurrencyPair(message.Symbol, CommonExchangeType.KuCoin, MarketType.Futures);
 
             if (pair is null)
             {
@@ -314,7 +314,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             }
 
             겛(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercentage);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         #endregion
@@ -324,7 +324,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         private void OnTickerUpdate(DataEvent<GateIo.Net.Objects.Models.GateIoTickerUpdate> message)
         {
             var ticker = message.Data;
-            var pair = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.GateIo, MarketType.Spot);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.GateIo, MarketType.Spot);
 
             if (pair is null)
             {
@@ -332,7 +332,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             }
 
             겛(pair, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage24h);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         #endregion
@@ -350,7 +350,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            var pair = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Bitget, MarketType.Spot);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Bitget, MarketType.Spot);
 
             if (pair is null)
             {
@@ -358,7 +358,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             }
 
             겛(pair, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage);
-            kwz?.Invoke(pair, pair.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
         #endregion

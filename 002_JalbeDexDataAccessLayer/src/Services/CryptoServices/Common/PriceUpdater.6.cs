@@ -18,7 +18,7 @@ public partial class PriceUpdater : IDisposable
         Mexc.Net.Objects.Models.Spot.MexcStreamKline e = b.Data;
         // A null symbol becomes an empty string so the lookup still runs; an unmatched symbol just
         // drops the update.
-        var node = kvs.GetCurrencyPair(b.Symbol ?? string.Empty, CommonExchangeType.Mexc, MarketType.Spot);
+        var node = exchangeInfoService.GetCurrencyPair(b.Symbol ?? string.Empty, CommonExchangeType.Mexc, MarketType.Spot);
         if (node == null)
             return;
 
@@ -26,14 +26,14 @@ public partial class PriceUpdater : IDisposable
         // OpenPrice in between.
         UpdateCurrencyPair(node, e.ClosePrice, e.Volume, e.OpenPrice, e.ClosePrice);
         
-        kwz?.Invoke(node, node.MarketPrice);
+        MarketPriceUpdated?.Invoke(node, node.MarketPrice);
     }
 
     private void OnMexcFuturesTickerUpdate(DataEvent<Mexc.Net.Objects.Models.Futures.MexcFuturesTickerUpdate[]> b)
     {
         foreach (var ticker in b.Data)
         {
-            var node = kvs.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Mexc, MarketType.Futures);
+            var node = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Mexc, MarketType.Futures);
             if (node == null)
                 continue;
 
@@ -43,7 +43,7 @@ public partial class PriceUpdater : IDisposable
 
             // Listeners receive the price stored on the pair after the update, not the raw ticker
             // value.
-            kwz?.Invoke(node, node.MarketPrice);
+            MarketPriceUpdated?.Invoke(node, node.MarketPrice);
         }
     }
 }

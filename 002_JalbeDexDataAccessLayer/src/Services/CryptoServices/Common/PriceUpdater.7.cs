@@ -11,8 +11,8 @@ public partial class PriceUpdater : IDisposable
 {
     /// <summary>
     /// Swaps one set of watched pairs for another. When one side is empty it hands off to the
-    /// single-direction path; otherwise removals and additions happen together under kwu so the
-    /// batch table kwq is never seen half-changed.
+    /// single-direction path; otherwise removals and additions happen together under subscriptionLock so the
+    /// batch table watchlistBatches is never seen half-changed.
     /// </summary>
     private async Task ReplaceUpdatingAsync(IList<CurrencyPair> pairsToAdd, IList<CurrencyPair> pairsToRemove)
     {
@@ -38,7 +38,7 @@ public partial class PriceUpdater : IDisposable
         {
             // Held until every start and stop below has finished, so a second replace waits for
             // this one to settle.
-            await kwu.WaitAsync();
+            await subscriptionLock.WaitAsync();
             try
             {
                 Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> addedByMarket = pairsToAdd.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(겟));
@@ -51,7 +51,7 @@ public partial class PriceUpdater : IDisposable
                     keyValuePair.Deconstruct(out ExchangeMarketKey key, out HashSet<CurrencyPair> value);
                     ExchangeMarketKey exchangeMarketKey = key;
                     HashSet<CurrencyPair> hashSet = value;
-                    List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list = kwq[exchangeMarketKey];
+                    List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list = watchlistBatches[exchangeMarketKey];
                     using List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)>.Enumerator enumerator2 = list.GetEnumerator();
                     while (enumerator2.MoveNext())
                     {
@@ -79,7 +79,7 @@ public partial class PriceUpdater : IDisposable
                     keyValuePair.Deconstruct(out ExchangeMarketKey key, out HashSet<CurrencyPair> value);
                     ExchangeMarketKey key2 = key;
                     HashSet<CurrencyPair> hashSet2 = value;
-                    foreach ((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) item in kwq[key2])
+                    foreach ((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) item in watchlistBatches[key2])
                     {
                         HashSet<CurrencyPair> item2 = item.Item1;
                         // Pairs already covered by a remaining batch are skipped, so each pair is
@@ -87,22 +87,22 @@ public partial class PriceUpdater : IDisposable
                         hashSet2.ExceptWith(item2);
                     }
                     겛(key2, hashSet2);
-                    // New feeds are cut to the per-market batch size in kwy; for example 25 pairs
+                    // New feeds are cut to the per-market batch size in maxSymbolsPerEndpoint; for example 25 pairs
                     // with a size of 10 give batches of 10, 10 and 5.
-                    foreach (CurrencyPair[] item3 in hashSet2.Chunk(kwy[key2]))
+                    foreach (CurrencyPair[] item3 in hashSet2.Chunk(maxSymbolsPerEndpoint[key2]))
                     {
                         HashSet<CurrencyPair> hashSet3 = new HashSet<CurrencyPair>(item3);
-                        SubscriptionLifecycle<HashSet<CurrencyPair>> item4 = kww[key2]();
+                        SubscriptionLifecycle<HashSet<CurrencyPair>> item4 = watchlistSubscriptionFactories[key2]();
                         HashSet<CurrencyPair> item5 = hashSet3;
                         tasks.Add(item4.StartAsync(item5, fullySync: true));
-                        kwq[key2].Add((item5, item4));
+                        watchlistBatches[key2].Add((item5, item4));
                     }
                 }
                 await Task.WhenAll(tasks);
             }
             finally
             {
-                kwu.Release();
+                subscriptionLock.Release();
             }
         }
     }
@@ -115,10 +115,10 @@ public partial class PriceUpdater : IDisposable
     {
         try
         {
-            // Cancelled first so that work tied to kwx stops before the feeds are shut down.
-            kwx.Cancel();
-            IEnumerable<Task> first = kws.Values.Select((SubscriptionLifecycle<CurrencyPair> subscription) => subscription.StopAsync());
-            IEnumerable<Task> second = kwq.Values.SelectMany((List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list) => list).Select(((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) entry) => entry.Item2.StopAsync());
+            // Cancelled first so that work tied to cancellationTokenSource stops before the feeds are shut down.
+            cancellationTokenSource.Cancel();
+            IEnumerable<Task> first = subscriptionLifecycles.Values.Select((SubscriptionLifecycle<CurrencyPair> subscription) => subscription.StopAsync());
+            IEnumerable<Task> second = watchlistBatches.Values.SelectMany((List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list) => list).Select(((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) entry) => entry.Item2.StopAsync());
             await Task.WhenAll(first.Concat(second)).ConfigureAwait(continueOnCapturedContext: false);
             GC.SuppressFinalize(this);
         }

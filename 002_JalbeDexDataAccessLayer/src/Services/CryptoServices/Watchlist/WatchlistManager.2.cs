@@ -48,7 +48,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     {
         // The second and third flags select spot or futures pairs, so only the key's own market
         // type is fetched.
-        var spotCurrencyPairs = baq.GetWatchlistCurrencyPairs(key.ExchangeType, key.MarketType == MarketType.Spot, key.MarketType == MarketType.Futures, out isRestBased);
+        var spotCurrencyPairs = exchangeInfoService.GetWatchlistCurrencyPairs(key.ExchangeType, key.MarketType == MarketType.Spot, key.MarketType == MarketType.Futures, out isRestBased);
 
         if (spotCurrencyPairs.Count == 0)
         {
@@ -62,7 +62,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     private bool _syncDisplayedCurrencyPairs(CommonExchangeType exchangeType, WatchlistModel watchlist, out List<CurrencyPair> addedCurrencyPairs, out bool isRestBased)
     {
         // Both flags set, so pairs of every market type on the exchange are fetched.
-        var displayedCurrencyPairs = baq.GetWatchlistCurrencyPairs(exchangeType, true, true, out isRestBased);
+        var displayedCurrencyPairs = exchangeInfoService.GetWatchlistCurrencyPairs(exchangeType, true, true, out isRestBased);
 
         if (displayedCurrencyPairs.Count == 0)
         {
@@ -365,11 +365,11 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     {
         if (keys is null)
         {
-            bbd.TryRemove(watchlist, out var _);
+            enabledMarketsHashSaves.TryRemove(watchlist, out var _);
             return;
         }
 
-        bbd.AddOrUpdate(watchlist, keys, (_, _) => keys);
+        enabledMarketsHashSaves.AddOrUpdate(watchlist, keys, (_, _) => keys);
     }
 
     /// <summary>
@@ -379,7 +379,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     {
         var allKeys = new HashSet<ExchangeAndMarketTypeKey>();
 
-        foreach (var kvp in bbd)
+        foreach (var kvp in enabledMarketsHashSaves)
             allKeys.UnionWith(kvp.Value);
 
         return allKeys.ToList();

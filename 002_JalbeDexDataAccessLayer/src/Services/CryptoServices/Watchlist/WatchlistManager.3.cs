@@ -32,10 +32,10 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     {
         canStart = false;
 
-        if (!bbc.TryGetValue(model, out var list))
+        if (!refreshServices.TryGetValue(model, out var list))
         {
             list = [];
-            bbc.TryAdd(model, list);
+            refreshServices.TryAdd(model, list);
             canStart = true;
         }
 
@@ -51,11 +51,11 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     {
         shouldStop = false;
 
-        if (!bbc.TryGetValue(model, out var list)) return;
+        if (!refreshServices.TryGetValue(model, out var list)) return;
         list.Remove(service);
 
         if (list.Count != 0) return;
-        bbc.TryRemove(model, out _);
+        refreshServices.TryRemove(model, out _);
         shouldStop = true;
     }
 
@@ -86,12 +86,12 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     private void CreateEmptyDefaultModel()
     {
         var model = AddNewEmptyWatchlist();
-        bay?.Invoke(model);
+        DefaultWatchlistsCreated?.Invoke(model);
     }
 
     public WatchlistModel AddNewEmptyWatchlist()
     {
-        var newModel = WatchlistModel.CreateEmpty(CreateWatchlistModelDataProviders(), baw);
+        var newModel = WatchlistModel.CreateEmpty(watchlistGenericConfiguration, createPaywallAccessCoordinator);
         // The suffix uses the count before this model is added. With 2 existing lists, the new
         // title gets index 2.
         if (WatchlistModels.Count > 0)
@@ -218,7 +218,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
     public void Dispose()
     {
-        bar.ExchangeReloadFinished -= ReloadWatchlistModels;
+        exchangeAvailabilityService.ExchangeReloadFinished -= ReloadWatchlistModels;
     }
 
     // Event handler
