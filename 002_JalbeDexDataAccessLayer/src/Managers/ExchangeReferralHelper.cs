@@ -16,8 +16,8 @@ public static class ExchangeReferralHelper
         [new(CommonExchangeType.Bybit, MarketType.Spot)] = EncodingConstants.BybitRefCode,
         [new(CommonExchangeType.Bybit, MarketType.Futures)] = EncodingConstants.BybitRefCode,
 
-        [new(CommonExchangeType.Okx, MarketType.Spot)] = EncodingConstants.OkxRefCode,
-        [new(CommonExchangeType.Okx, MarketType.Futures)] = EncodingConstants.OkxRefCode,
+        [new(CommonExchangeType.OKX, MarketType.Spot)] = EncodingConstants.OkxRefCode,
+        [new(CommonExchangeType.OKX, MarketType.Futures)] = EncodingConstants.OkxRefCode,
 
         [new(CommonExchangeType.Kucoin, MarketType.Spot)] = EncodingConstants.KucoinRefCode,
         [new(CommonExchangeType.Kucoin, MarketType.Futures)] = EncodingConstants.KucoinRefCode

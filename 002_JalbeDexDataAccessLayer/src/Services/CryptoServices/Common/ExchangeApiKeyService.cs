@@ -90,7 +90,7 @@ public class ExchangeApiKeyService
                 CommonExchangeType.Binance when apiKeyConfigurationModel.Environment.Equals(ExchangeEnvironment.TigerX) => await CheckTigerXApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Binance => await CheckBinanceApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Bybit => await CheckBybitApiKeyValidity(apiKeyConfigurationModel),
-                CommonExchangeType.Okx => await CheckOkxApiKeyValidity(apiKeyConfigurationModel),
+                CommonExchangeType.OKX => await CheckOkxApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Kucoin => await CheckKucoinApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Asterdex => await CheckAsterApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Gate => await CheckGateApiKeyValidity(apiKeyConfigurationModel),

@@ -227,8 +227,8 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
                     connectivity, () => bybitRestClient.V5Api.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                     tokenSource.Token);
                 break;
-            case CommonExchangeType.Okx:
-                Ping(CommonExchangeType.Okx,
+            case CommonExchangeType.OKX:
+                Ping(CommonExchangeType.OKX,
                     connectivity, () => okxRestClient.UnifiedApi.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                     tokenSource.Token);
                 break;

@@ -84,7 +84,7 @@ public partial class PriceUpdater : IDisposable
                     }
                 }
                 break;
-            case (CommonExchangeType.Okx, MarketType.Spot):
+            case (CommonExchangeType.OKX, MarketType.Spot):
                 foreach (var pair in pairs)
                 {
                     // Even though spot was requested, the returned type is still checked below
@@ -105,7 +105,7 @@ public partial class PriceUpdater : IDisposable
                     }
                 }
                 break;
-            case (CommonExchangeType.Okx, MarketType.Futures):
+            case (CommonExchangeType.OKX, MarketType.Futures):
                 foreach (var pair in pairs)
                 {
                     var okxSwapPriceResult = await okxRestClient.UnifiedApi.ExchangeData.GetTickersAsync(OKX.Net.Enums.InstrumentType.Futures, pair.Symbol);

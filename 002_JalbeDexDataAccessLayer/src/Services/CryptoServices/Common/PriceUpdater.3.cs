@@ -129,7 +129,7 @@ public partial class PriceUpdater : IDisposable
         Func<CurrencyPair, CancellationToken, Task<RenewableSubscription>> subscriptionStarter;
         switch (currencyPair.ExchangeType)
         {
-            case CommonExchangeType.GateIo:
+            case CommonExchangeType.Gate:
                 subscriptionStarter = StartGateIoTickerWebSocketSubscriptionAsync;
                 break;
             case CommonExchangeType.Bybit:
@@ -138,7 +138,7 @@ public partial class PriceUpdater : IDisposable
             case CommonExchangeType.Binance:
                 subscriptionStarter = StartBinanceWebSocketSubscriptionAsync;
                 break;
-            case CommonExchangeType.BloFin:
+            case CommonExchangeType.Blofin:
                 subscriptionStarter = StartBloFinWebSocketSubscriptionAsync;
                 break;
             case CommonExchangeType.CoinEx:
@@ -159,13 +159,13 @@ public partial class PriceUpdater : IDisposable
             case CommonExchangeType.OKX:
                 subscriptionStarter = StartOkxWebSocketSubscriptionAsync;
                 break;
-            case CommonExchangeType.Bingx:
+            case CommonExchangeType.BingX:
                 subscriptionStarter = StartBingxWebSocketSubscriptionAsync;
                 break;
             case CommonExchangeType.Bitget:
                 subscriptionStarter = StartBitgetWebSocketSubscriptionAsync;
                 break;
-            case CommonExchangeType.BitMart:
+            case CommonExchangeType.Bitmart:
                 subscriptionStarter = StartBitMartWebSocketSubscriptionAsync;
                 break;
             case CommonExchangeType.Bitmex:

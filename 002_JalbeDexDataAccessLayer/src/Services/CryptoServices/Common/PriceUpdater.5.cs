@@ -284,7 +284,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.KuCoin, MarketType.Spot);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Kucoin, MarketType.Spot);
 
             if (pair is null)
             {
@@ -306,7 +306,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            var pair = exchangeInfoService.GetCurrencyPair(message.Symbol, CommonExchangeType.KuCoin, MarketType.Futures);
+            var pair = exchangeInfoService.GetCurrencyPair(message.Symbol, CommonExchangeType.Kucoin, MarketType.Futures);
 
             if (pair is null)
             {
@@ -324,7 +324,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         private void OnTickerUpdate(DataEvent<GateIo.Net.Objects.Models.GateIoTickerUpdate> message)
         {
             var ticker = message.Data;
-            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.GateIo, MarketType.Spot);
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Gate, MarketType.Spot);
 
             if (pair is null)
             {

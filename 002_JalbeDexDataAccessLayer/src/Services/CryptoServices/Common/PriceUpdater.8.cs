@@ -75,7 +75,7 @@ public partial class PriceUpdater : IDisposable
                     HandleData(inst, detector.MarkPrice, detector.Volume24h, detector.PriceChangePercentage24h);
                 }
                 break;
-            case Primitives.Enums.Trade.CommonExchangeType.Okx:
+            case Primitives.Enums.Trade.CommonExchangeType.OKX:
                 if (inst.MarketType == Primitives.Enums.Trade.MarketType.Spot ||
                     inst.MarketType == Primitives.Enums.Trade.MarketType.Perpetual)
                 {
@@ -114,7 +114,7 @@ public partial class PriceUpdater : IDisposable
                     HandleData(inst, detector.MarkPrice ?? 0, detector.Volume24H, detector.PriceChangePercentage);
                 }
                 break;
-            case Primitives.Enums.Trade.CommonExchangeType.Gateio:
+            case Primitives.Enums.Trade.CommonExchangeType.Gate:
                 if (inst.MarketType == Primitives.Enums.Trade.MarketType.Spot)
                 {
                     WebCallResult<GateIo.Net.Objects.Models.GateIoTicker[]> priceResGioSpot = await gateIoClient.SpotApi.ExchangeData.GetTickersAsync(inst.Symbol);

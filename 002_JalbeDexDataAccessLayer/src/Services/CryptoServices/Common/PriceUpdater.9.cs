@@ -156,7 +156,7 @@ public partial class PriceUpdater : IDisposable
                         throw new NotSupportedException($"Неподдерживаемый тип рынка: {marketType}");
                     break;
 
-                case CommonExchangeType.Okx:
+                case CommonExchangeType.OKX:
                     // Only perpetual futures are accepted for Okx, so the plain "BASE-QUOTE" arm
                     // of the instId choice below is never reached from this method.
                     if (marketType != MarketType.LinearInverseFutures)
@@ -248,7 +248,7 @@ public partial class PriceUpdater : IDisposable
                         throw new NotSupportedException($"Неподдерживаемый тип рынка: {marketType}");
                     break;
 
-                case CommonExchangeType.Gateio:
+                case CommonExchangeType.Gate:
                     if (marketType == MarketType.Spot)
                     {
                         var response = await _gateIoMarketDataSpotService.GetTickerAsync();
@@ -443,7 +443,7 @@ public partial class PriceUpdater : IDisposable
                         throw new NotSupportedException($"Неподдерживаемый тип рынка: {marketType}");
                     break;
 
-                case CommonExchangeType.Hyperliquid:
+                case CommonExchangeType.HyperLiquid:
                     if (marketType == MarketType.Spot)
                     {
                         var response = await _hyperliquidMarketDataService2.GetInfoAndTickersAsync();

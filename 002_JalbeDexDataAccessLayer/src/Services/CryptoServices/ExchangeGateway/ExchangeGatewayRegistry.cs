@@ -122,13 +122,13 @@ public sealed partial class ExchangeGatewayRegistry : IExchangeGatewayRegistry
         Register<IBybitRestClient, IBybitSocketClient>(CommonExchangeType.Bybit,
             () => ecc.Bybit(ExchangeClientVariant.Chart).Rest, () => ecc.Bybit(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
-        Register<IBitgetRestClient, IBitgetSocketClient>(CommonExchangeType.BitGet,
+        Register<IBitgetRestClient, IBitgetSocketClient>(CommonExchangeType.Bitget,
             () => ecc.Bitget(ExchangeClientVariant.Chart).Rest, () => ecc.Bitget(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
         Register<IOKXRestClient, IOKXSocketClient>(CommonExchangeType.OKX,
             () => ecc.OKX(ExchangeClientVariant.Chart).Rest, () => ecc.OKX(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
-        Register<IKucoinRestClient, IKucoinSocketClient>(CommonExchangeType.KuCoin,
+        Register<IKucoinRestClient, IKucoinSocketClient>(CommonExchangeType.Kucoin,
             () => ecc.Kucoin(ExchangeClientVariant.Chart).Rest, () => ecc.Kucoin(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
         Register<IGateIoRestClient, IGateIoSocketClient>(CommonExchangeType.Gate,
@@ -142,7 +142,7 @@ public sealed partial class ExchangeGatewayRegistry : IExchangeGatewayRegistry
             static mode => mode is ProxyMode.Active);
         // Same pattern as above; the only difference is the line break for the longer client type
         // names.
-        Register<IHyperLiquidRestClient, IHyperLiquidSocketClient>(CommonExchangeType.Hyperliquid,
+        Register<IHyperLiquidRestClient, IHyperLiquidSocketClient>(CommonExchangeType.HyperLiquid,
             () => ecc.HyperLiquid(ExchangeClientVariant.Chart).Rest,
             () => ecc.HyperLiquid(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
@@ -155,10 +155,10 @@ public sealed partial class ExchangeGatewayRegistry : IExchangeGatewayRegistry
         Register<IAsterRestClient, IAsterSocketClient>(CommonExchangeType.Aster,
             () => ecc.Aster(ExchangeClientVariant.Chart).Rest, () => ecc.Aster(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
-        Register<IBitMartRestClient, IBitMartSocketClient>(CommonExchangeType.BitMart,
+        Register<IBitMartRestClient, IBitMartSocketClient>(CommonExchangeType.Bitmart,
             () => ecc.Bitmart(ExchangeClientVariant.Chart).Rest, () => ecc.Bitmart(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
-        Register<IBloFinRestClient, IBloFinSocketClient>(CommonExchangeType.BloFin,
+        Register<IBloFinRestClient, IBloFinSocketClient>(CommonExchangeType.Blofin,
             () => ecc.Blofin(ExchangeClientVariant.Chart).Rest, () => ecc.Blofin(ExchangeClientVariant.Chart).Socket,
             static mode => mode is ProxyMode.Active);
         Register<ICryptoComRestClient, ICryptoComSocketClient>(CommonExchangeType.CryptoCom,

@@ -17,7 +17,7 @@ public sealed class MexcInfoSubService : ExchangeInfoSubServiceBase<MexcExchange
 {
 	private readonly IMexcRestClient _api;
 
-	public override CommonExchangeType ExchangeType => CommonExchangeType.MEXC;
+	public override CommonExchangeType ExchangeType => CommonExchangeType.Mexc;
 
 	public override string AlternativeFeeAsset => "mx";
 
@@ -50,7 +50,7 @@ public sealed class MexcInfoSubService : ExchangeInfoSubServiceBase<MexcExchange
 			BaseAsset = symbolInfo.BaseAsset,
 			QuoteAsset = symbolInfo.QuoteAsset,
 			Status = MexcTradeMapper.ToCommon(symbolInfo.Status),
-			ExchangeType = CommonExchangeType.MEXC,
+			ExchangeType = CommonExchangeType.Mexc,
 			MarketType = MarketType.Spot,
 			MinLotFilter = 0,
 			MaxLotFilter = 0,
@@ -73,7 +73,7 @@ public sealed class MexcInfoSubService : ExchangeInfoSubServiceBase<MexcExchange
 			QuoteAsset = symbolInfo.QuoteAsset,
 			DisplaySymbol = MapDisplaySymbol(symbolInfo.DisplayName),
 			Status = MexcTradeMapper.ToCommon(symbolInfo.ContractStatus),
-			ExchangeType = CommonExchangeType.MEXC,
+			ExchangeType = CommonExchangeType.Mexc,
 			MarketType = MarketType.Futures,
 			MinLotFilter = symbolInfo.MinQuantity,
 			MaxLotFilter = symbolInfo.MaxQuantity,

@@ -71,7 +71,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook
                 CommonExchangeType.Binance => new OrderBookSnapshotUpdateHandler { RefreshService = _refreshService },
                 CommonExchangeType.Aster => new OrderBookSnapshotUpdateHandler { RefreshService = _refreshService },
                 CommonExchangeType.Bybit => new OrderBookSnapshotUpdateHandler { RefreshService = _refreshService },
-                CommonExchangeType.Okx => new OrderBookSnapshotUpdateHandler { RefreshService = _refreshService },
+                CommonExchangeType.OKX => new OrderBookSnapshotUpdateHandler { RefreshService = _refreshService },
                 CommonExchangeType.Mexc => new OrderBookSnapshotUpdateHandler { RefreshService = _refreshService },
                 _ => new GenericOrderBookUpdateHandler() { RefreshService = _refreshService },
             };

@@ -36,7 +36,7 @@ public class ExchangeOrderBookServiceInitializationHelper
     /// </summary>
     private readonly IReadOnlySet<CommonExchangeType> _commonExchangeTypes = new HashSet<CommonExchangeType>()
     {
-        CommonExchangeType.Bybit, CommonExchangeType.Kucoin, CommonExchangeType.GateIo, CommonExchangeType.Mexc
+        CommonExchangeType.Bybit, CommonExchangeType.Kucoin, CommonExchangeType.Gate, CommonExchangeType.Mexc
     };
     /// <summary>
     /// These sets record pairs already filled so repeated calls skip the network request; a failed
@@ -84,7 +84,7 @@ public class ExchangeOrderBookServiceInitializationHelper
                 var (bybitRest, _) = _ecc.Bybit(ExchangeClientVariant.ApiKey, environment: apiKeyConfigurationModel.Environment);
                 _bybitRest = bybitRest;
                 break;
-            case CommonExchangeType.GateIo:
+            case CommonExchangeType.Gate:
                 var (gateRest, _) = _ecc.Gate(ExchangeClientVariant.ApiKey, environment: apiKeyConfigurationModel.Environment);
                 _gateIoRest = gateRest;
                 break;
@@ -176,7 +176,7 @@ public class ExchangeOrderBookServiceInitializationHelper
         }
         else if (currencyPair is
                  {
-                     ExchangeType: CommonExchangeType.GateIo,
+                     ExchangeType: CommonExchangeType.Gate,
                      MarketType: MarketType.Futures
                  })
         {

@@ -103,7 +103,7 @@ public class ExchangeTradeTicksService : IDisposable, IPaywallAware
 						TimeSpan.FromHours(Math.Min(orderBookSettings.MaxTickHistoryPreload, 2));
 					break;
 				}
-			case CommonExchangeType.Okx:
+			case CommonExchangeType.OKX:
 				{
 					_hasValue = _paywallAccessCoordinator.HasAccess;
 					_maxHistoryDuration = _hasValue ?
@@ -143,7 +143,7 @@ public class ExchangeTradeTicksService : IDisposable, IPaywallAware
 						TimeSpan.FromHours(Math.Min(orderBookSettings.MaxTickHistoryPreload, 2));
 					break;
 				}
-			case CommonExchangeType.Htx:
+			case CommonExchangeType.HTX:
 				{
 					_maxHistoryDuration = TimeSpan.Zero;
 					break;
@@ -182,7 +182,7 @@ public class ExchangeTradeTicksService : IDisposable, IPaywallAware
 						TimeSpan.FromHours(Math.Min(orderBookSettings.MaxTickHistoryPreload, 2));
 					break;
 				}
-			case CommonExchangeType.BitMart:
+			case CommonExchangeType.Bitmart:
 				{
 					_maxHistoryDuration = TimeSpan.Zero;
 					break;
@@ -222,7 +222,7 @@ public class ExchangeTradeTicksService : IDisposable, IPaywallAware
 					agg,
 					_logger);
 				break;
-			case CommonExchangeType.Okx:
+			case CommonExchangeType.OKX:
 				_exchangeTradeTicksSubService = new OkxTradeTicksSubService(
 					ecc.OKX(ExchangeClientVariant.TradeTicks).Rest,
 					ecc.OKX(ExchangeClientVariant.TradeTicks).Socket,
@@ -257,7 +257,7 @@ public class ExchangeTradeTicksService : IDisposable, IPaywallAware
 					agg,
 					_logger);
 				break;
-			case CommonExchangeType.Htx:
+			case CommonExchangeType.HTX:
 				_exchangeTradeTicksSubService = new HtxTradeTicksSubService(
 					ecc.HTX(ExchangeClientVariant.TradeTicks).Rest,
 					ecc.HTX(ExchangeClientVariant.TradeTicks).Socket,
@@ -295,7 +295,7 @@ public class ExchangeTradeTicksService : IDisposable, IPaywallAware
                     agg,
                     _logger);
 				break;
-			case CommonExchangeType.BitMart:
+			case CommonExchangeType.Bitmart:
 				_exchangeTradeTicksSubService = new BitmartTradeTicksSubService(
 					 ecc.Bitmart(ExchangeClientVariant.TradeTicks).Rest,
 					 ecc.Bitmart(ExchangeClientVariant.TradeTicks).Socket,

@@ -87,7 +87,7 @@ public class OrderBookFactory
 
         _order_book_generators = new Dictionary<ExchangeMarketKey, Func<CurrencyPair, ISymbolOrderBook>>
         {
-            [new(CommonExchangeType.BINANCE, MarketType.SPOT)] = (p) => new BinanceSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Binance, MarketType.Spot)] = (p) => new BinanceSpotSymbolOrderBook(p.Symbol,
                 options =>
                 {
                     options.UpdateInterval = 100;
@@ -95,7 +95,7 @@ public class OrderBookFactory
                 },
                 loggerFactory, ecc.Binance(ExchangeClientVariant.OrderBook).Rest, ecc.Binance(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BINANCE, MarketType.FUTURES)] = (p) => new BinanceFuturesUsdtSymbolOrderBook(
+            [new(CommonExchangeType.Binance, MarketType.Futures)] = (p) => new BinanceFuturesUsdtSymbolOrderBook(
                 p.Symbol,
                 options =>
                 {
@@ -104,7 +104,7 @@ public class OrderBookFactory
                 },
                 loggerFactory, ecc.Binance(ExchangeClientVariant.OrderBook).Rest, ecc.Binance(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BYBIT, MarketType.SPOT)] = (p) => new BybitSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Bybit, MarketType.Spot)] = (p) => new BybitSymbolOrderBook(p.Symbol,
                 Category.Spot,
                 options =>
                 {
@@ -113,7 +113,7 @@ public class OrderBookFactory
                 },
                 loggerFactory, ecc.Bybit(ExchangeClientVariant.OrderBook).Socket),
         
-            [new(CommonExchangeType.BYBIT, MarketType.FUTURES)] = (p) => new BybitSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Bybit, MarketType.Futures)] = (p) => new BybitSymbolOrderBook(p.Symbol,
             Category.Linear,
             options =>
             {
@@ -121,40 +121,40 @@ public class OrderBookFactory
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Bybit(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.OKX, MarketType.SPOT)] = (p) => new OKXSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.OKX, MarketType.Spot)] = (p) => new OKXSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.Limit = 400;
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.OKX(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.OKX, MarketType.FUTURES)] = (p) => new OKXSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.OKX, MarketType.Futures)] = (p) => new OKXSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.Limit = 400;
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.OKX(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.KUCOIN, MarketType.SPOT)] = (p) => new KucoinSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Kucoin, MarketType.Spot)] = (p) => new KucoinSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.Limit = 50;
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Kucoin(ExchangeClientVariant.OrderBook).Rest, ecc.Kucoin(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.KUCOIN, MarketType.FUTURES)] = (p) => new KucoinFuturesSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Kucoin, MarketType.Futures)] = (p) => new KucoinFuturesSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Kucoin(ExchangeClientVariant.OrderBook).Rest, ecc.Kucoin(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.GATEIO, MarketType.SPOT)] = (p) => new GateIoSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Gate, MarketType.Spot)] = (p) => new GateIoSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Gate(ExchangeClientVariant.OrderBook).Rest, ecc.Gate(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.GATEIO, MarketType.FUTURES)] = (p) => new GateIoPerpetualFuturesSymbolOrderBook(p.QuoteAsset, p.Symbol,
+            [new(CommonExchangeType.Gate, MarketType.Futures)] = (p) => new GateIoPerpetualFuturesSymbolOrderBook(p.QuoteAsset, p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
@@ -162,67 +162,67 @@ public class OrderBookFactory
                 options.UpdateInterval = 100;
             }, loggerFactory, ecc.Gate(ExchangeClientVariant.OrderBook).Rest, ecc.Gate(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BITGET, MarketType.SPOT)] = (p) => new BitgetSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Bitget, MarketType.Spot)] = (p) => new BitgetSpotSymbolOrderBook(p.Symbol,
             options =>
             {
 
             }, loggerFactory, ecc.Bitget(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BITGET, MarketType.FUTURES)] = (p) => new BitgetFuturesSymbolOrderBook(
+            [new(CommonExchangeType.Bitget, MarketType.Futures)] = (p) => new BitgetFuturesSymbolOrderBook(
                 p.GetBitgetProductType(), p.Symbol,
             options =>
             {
 
             }, loggerFactory, ecc.Bitget(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.MEXC, MarketType.SPOT)] = (p) => new MexcSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Mexc, MarketType.Spot)] = (p) => new MexcSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Mexc(ExchangeClientVariant.OrderBook).Rest, ecc.Mexc(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.MEXC, MarketType.FUTURES)] = (p) => new MexcFuturesSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Mexc, MarketType.Futures)] = (p) => new MexcFuturesSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Mexc(ExchangeClientVariant.OrderBook).Rest, ecc.Mexc(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.HTX, MarketType.SPOT)] = (p) => new HTXSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.HTX, MarketType.Spot)] = (p) => new HTXSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
                 options.Levels = 150;
             }, loggerFactory, ecc.HTX(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.HTX, MarketType.FUTURES)] = (p) => new HTXUsdtFuturesSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.HTX, MarketType.Futures)] = (p) => new HTXUsdtFuturesSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
                 options.Levels = 150;
             }, loggerFactory, ecc.HTX(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.HYPERLIQUID, MarketType.SPOT)] = (p) => new HyperLiquidSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.HyperLiquid, MarketType.Spot)] = (p) => new HyperLiquidSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
                 options.Limit = 100;
             }, loggerFactory, ecc.HyperLiquid(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.HYPERLIQUID, MarketType.FUTURES)] = (p) => new HyperLiquidSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.HyperLiquid, MarketType.Futures)] = (p) => new HyperLiquidSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
                 options.Limit = 100;
             }, loggerFactory, ecc.HyperLiquid(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BINGX, MarketType.SPOT)] = (p) => new BingXSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.BingX, MarketType.Spot)] = (p) => new BingXSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
                 options.Limit = 100;
             }, loggerFactory, ecc.BingX(ExchangeClientVariant.OrderBook).Rest, ecc.BingX(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BINGX, MarketType.FUTURES)] = (p) => new BingXPerpetualFuturesSymbolOrderBook(
+            [new(CommonExchangeType.BingX, MarketType.Futures)] = (p) => new BingXPerpetualFuturesSymbolOrderBook(
                 p.Symbol,
             options =>
             {
@@ -230,75 +230,75 @@ public class OrderBookFactory
                 options.Limit = 100;
             }, loggerFactory, ecc.BingX(ExchangeClientVariant.OrderBook).Rest, ecc.BingX(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.UPBIT, MarketType.SPOT)] = (p) => new UpbitSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Upbit, MarketType.Spot)] = (p) => new UpbitSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
                 options.Limit = 100;
             }, loggerFactory, ecc.Upbit(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.ASTER, MarketType.SPOT)] = (p) => new AsterSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Aster, MarketType.Spot)] = (p) => new AsterSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Aster(ExchangeClientVariant.OrderBook).Rest, ecc.Aster(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.ASTER, MarketType.FUTURES)] = (p) => new AsterFuturesSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Aster, MarketType.Futures)] = (p) => new AsterFuturesSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Aster(ExchangeClientVariant.OrderBook).Rest, ecc.Aster(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.LIGHTER, MarketType.SPOT)] = (p) => new LighterSymbolOrderBook(int.TryParse(p.Symbol, out var mid) ? mid : 0, lighterClient),
+            [new(CommonExchangeType.Lighter, MarketType.Spot)] = (p) => new LighterSymbolOrderBook(int.TryParse(p.Symbol, out var mid) ? mid : 0, lighterClient),
 
-            [new(CommonExchangeType.LIGHTER, MarketType.FUTURES)] = (p) => new LighterSymbolOrderBook(int.TryParse(p.Symbol, out var mid1) ? mid1 : 0, lighterClient),
+            [new(CommonExchangeType.Lighter, MarketType.Futures)] = (p) => new LighterSymbolOrderBook(int.TryParse(p.Symbol, out var mid1) ? mid1 : 0, lighterClient),
 
-            [new(CommonExchangeType.BITMART, MarketType.SPOT)] = (p) => new BitMartSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Bitmart, MarketType.Spot)] = (p) => new BitMartSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Bitmart(ExchangeClientVariant.OrderBook).Rest, ecc.Bitmart(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BITMART, MarketType.FUTURES)] = (p) => new BitMartUsdFuturesSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Bitmart, MarketType.Futures)] = (p) => new BitMartUsdFuturesSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Bitmart(ExchangeClientVariant.OrderBook).Rest, ecc.Bitmart(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.BLOFIN, MarketType.FUTURES)] = (p) => new BloFinFuturesSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Blofin, MarketType.Futures)] = (p) => new BloFinFuturesSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Blofin(ExchangeClientVariant.OrderBook).Rest, ecc.Blofin(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.PHEMEX, MarketType.SPOT)] = (p) => new PhemexSymbolOrderBook(p, phemexClient),
+            [new(CommonExchangeType.Phemex, MarketType.Spot)] = (p) => new PhemexSymbolOrderBook(p, phemexClient),
 
-            [new(CommonExchangeType.PHEMEX, MarketType.FUTURES)] = (p) => new PhemexSymbolOrderBook(p, phemexClient),
+            [new(CommonExchangeType.Phemex, MarketType.Futures)] = (p) => new PhemexSymbolOrderBook(p, phemexClient),
 
-            [new(CommonExchangeType.CRYPTODOTCOM, MarketType.SPOT)] = (p) => new CryptoComSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.CryptoCom, MarketType.Spot)] = (p) => new CryptoComSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.CryptoCom(ExchangeClientVariant.OrderBook).Rest, ecc.CryptoCom(ExchangeClientVariant.OrderBook).Socket),
-            [new(CommonExchangeType.CRYPTODOTCOM, MarketType.FUTURES)] = (p) => new CryptoComSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.CryptoCom, MarketType.Futures)] = (p) => new CryptoComSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.CryptoCom(ExchangeClientVariant.OrderBook).Rest, ecc.CryptoCom(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.COINBASE, MarketType.SPOT)] = (p) => new CoinbaseSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Coinbase, MarketType.Spot)] = (p) => new CoinbaseSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Coinbase(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.KRAKEN, MarketType.SPOT)] = (p) => new KrakenSpotSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Kraken, MarketType.Spot)] = (p) => new KrakenSpotSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);
             }, loggerFactory, ecc.Kraken(ExchangeClientVariant.OrderBook).Socket),
 
-            [new(CommonExchangeType.KRAKEN, MarketType.FUTURES)] = (p) => new KrakenFuturesSymbolOrderBook(p.Symbol,
+            [new(CommonExchangeType.Kraken, MarketType.Futures)] = (p) => new KrakenFuturesSymbolOrderBook(p.Symbol,
             options =>
             {
                 options.InitialDataTimeout = TimeSpan.FromSeconds(2);

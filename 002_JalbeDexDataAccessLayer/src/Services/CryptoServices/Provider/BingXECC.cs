@@ -20,7 +20,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider
     public sealed class BingXECC(ILoggerFactory loggerFactory) 
         : ExchangeClientContainerBase<BingXRestClient, 
             BingXSocketClient,  
-            BingXCredentials>(CommonExchangeType.Bingx, loggerFactory)
+            BingXCredentials>(CommonExchangeType.BingX, loggerFactory)
     {
         protected override ConcreteExchangeClientDuo<BingXRestClient, BingXSocketClient> Create(VariantEnvironmentKey key)
         {

@@ -18,7 +18,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 /// </summary>
 public sealed class KucoinECC : ExchangeClientContainerBase<KucoinRestClient, KucoinSocketClient, KucoinCredentials>
 {
-    public KucoinECC(ILoggerFactory loggerFactory) : base(CommonExchangeType.KuCoin, loggerFactory) { }
+    public KucoinECC(ILoggerFactory loggerFactory) : base(CommonExchangeType.Kucoin, loggerFactory) { }
 
     protected override ConcreteExchangeClientDuo<KucoinRestClient, KucoinSocketClient> Create(VariantEnvironmentKey key)
     {

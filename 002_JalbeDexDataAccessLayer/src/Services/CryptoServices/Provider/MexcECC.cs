@@ -21,7 +21,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 /// </summary>
 public sealed class MexcECC : ExchangeClientContainerBase<MexcRestClient, MexcSocketClient, MexcCredentials>
 {
-    public MexcECC(ILoggerFactory loggerFactory) : base(CommonExchangeType.MEXC, loggerFactory) { }
+    public MexcECC(ILoggerFactory loggerFactory) : base(CommonExchangeType.Mexc, loggerFactory) { }
 
     protected override ConcreteExchangeClientDuo<MexcRestClient, MexcSocketClient> Create(VariantEnvironmentKey key)
     {

@@ -62,8 +62,8 @@ public sealed class ExchangeChartSubServiceBuilder : IExchangeChartSubServiceBui
                 _gateways.Get<IBinanceRestClient, IBinanceSocketClient>(CommonExchangeType.Binance), _aggTradeClient, _logger),
             CommonExchangeType.Bybit => new BybitChartSubService(
                 _gateways.Get<IBybitRestClient, IBybitSocketClient>(CommonExchangeType.Bybit), _aggTradeClient, _logger),
-            CommonExchangeType.Okx => new OkxChartSubService(
-                _gateways.Get<IOKXRestClient, IOKXSocketClient>(CommonExchangeType.Okx), _aggTradeClient, _logger),
+            CommonExchangeType.OKX => new OkxChartSubService(
+                _gateways.Get<IOKXRestClient, IOKXSocketClient>(CommonExchangeType.OKX), _aggTradeClient, _logger),
             CommonExchangeType.Kucoin => new KucoinChartSubService(
                 _gateways.Get<IKucoinRestClient, IKucoinSocketClient>(CommonExchangeType.Kucoin), _aggTradeClient, _logger),
             CommonExchangeType.Gate => new GateChartSubService(
@@ -72,8 +72,8 @@ public sealed class ExchangeChartSubServiceBuilder : IExchangeChartSubServiceBui
                 _gateways.Get<IBitgetRestClient, IBitgetSocketClient>(CommonExchangeType.Bitget), _aggTradeClient, _logger),
             CommonExchangeType.Mexc => new MexcChartSubService(
                 _gateways.Get<IMexcRestClient, IMexcSocketClient>(CommonExchangeType.Mexc), _aggTradeClient, _logger),
-            CommonExchangeType.Htx => new HtxChartSubService(
-                _gateways.Get<IHTXRestClient, IHTXSocketClient>(CommonExchangeType.Htx), _logger),
+            CommonExchangeType.HTX => new HtxChartSubService(
+                _gateways.Get<IHTXRestClient, IHTXSocketClient>(CommonExchangeType.HTX), _logger),
             CommonExchangeType.HyperLiquid => new HyperLiquidChartSubService(
                 _gateways.Get<IHyperLiquidRestClient, IHyperLiquidSocketClient>(CommonExchangeType.HyperLiquid), _aggTradeClient, _logger),
             CommonExchangeType.Upbit => new UpbitChartSubService(

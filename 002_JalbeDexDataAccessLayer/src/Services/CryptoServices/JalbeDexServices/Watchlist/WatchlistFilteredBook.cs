@@ -280,7 +280,7 @@ public class WatchlistFilteredBook(
                 // threshold enabled; pairs seen before such a subscriber arrives stay unsubscribed
                 // until they update again.
                 bool hasSubscribers = subscribers.Any(s => s.Key.FundingThresholdEnabled);
-                if (filteredCurrencyPair.CurrencyPair.MarketType == MarketType.FUTURES && hasSubscribers)
+                if (filteredCurrencyPair.CurrencyPair.MarketType == MarketType.Futures && hasSubscribers)
                 {
                     // This runs before candidacy is evaluated, but a fresh subscription may not
                     // have delivered a rate yet, so funding-filtered watchlists can reject the
@@ -337,7 +337,7 @@ public class WatchlistFilteredBook(
 
         // With the funding threshold enabled, spot and other non-futures pairs can never qualify,
         // and neither can a futures pair whose funding has not arrived yet.
-        if (cp.MarketType != MarketType.FUTURES)
+        if (cp.MarketType != MarketType.Futures)
         {
             return false;
         }

@@ -426,7 +426,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
 
         foreach (var message in messages)
         {
-            var marketType = message.IsFutures ? MarketType.FUTURES : MarketType.SPOT;
+            var marketType = message.IsFutures ? MarketType.Futures : MarketType.Spot;
             var currencyPair = _exchangeInfoService.GetCurrencyPairByDisplaySymbol(message.Symbol, message.Exchange,
                 marketType);
 
