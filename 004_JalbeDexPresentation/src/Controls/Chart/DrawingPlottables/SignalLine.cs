@@ -87,7 +87,7 @@ public class SignalLine : AbstractDrawingPlottable, IDrawingLevelPlottable, IRen
             return;
         }
 
-        var text = $"{Math.Round(price, Precision).ToGeneralPrice(ChartConfiguration.PrecisionShortenFromEnabled, ChartConfiguration.PrecisionShortenFrom)}";
+        var text = $"{Math.Round(price, Precision).ToChartDisplayString(ChartConfiguration.PrecisionShortenFromEnabled, ChartConfiguration.PrecisionShortenFrom)}";
         var paintText = palette.PaintSignalLabelText;
         var textSize = RendererUtilities.Measure(paintText, text);
 
