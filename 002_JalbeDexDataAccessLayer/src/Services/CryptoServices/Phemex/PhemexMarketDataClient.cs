@@ -20,8 +20,9 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
 /// </summary>
 public sealed class PhemexMarketDataClient : IDisposable
 {
-    private const string RestBaseUrl = "https://api.phemex.com";
-    private const string WebSocketUrl = "wss://ws.phemex.com";
+    // The addresses default to Phemex; JALBEDEX_PHEMEX_REST_URL / JALBEDEX_PHEMEX_WS_URL point a run elsewhere (e.g. the stand-in).
+    private static readonly string RestBaseUrl = Environment.GetEnvironmentVariable("JALBEDEX_PHEMEX_REST_URL") ?? "https://api.phemex.com";
+    private static readonly string WebSocketUrl = Environment.GetEnvironmentVariable("JALBEDEX_PHEMEX_WS_URL") ?? "wss://ws.phemex.com";
     private static readonly Uri ShardBase = new(RestBaseUrl);
 
     private readonly ECC _eccService;
@@ -501,7 +502,7 @@ public sealed class PhemexMarketDataClient : IDisposable
             // Minimum quantity is taken to be one quantity step.
             var minQty = qtyStep;
             list.Add(new PhemexProductDescriptor(
-                symbol, baseCurrency, "Spot", quoteCurrency, settleCurrency,
+                symbol, string.Empty, "Spot", baseCurrency, quoteCurrency,
                 status, priceStep > 0 ? priceStep : 0.01m,
                 qtyStep > 0 ? qtyStep : 0.000001m,
                 minQty, minNotional, /*contractSize*/ 1m, 8, 8, 8, precision > 0 ? precision : 8));
@@ -537,7 +538,7 @@ public sealed class PhemexMarketDataClient : IDisposable
             var valuePrec = ReadInt32(entry, "valuePrecision");
             var riskLimitPrec = ReadInt32(entry, "riskLimitPrecision");
             list.Add(new PhemexProductDescriptor(
-                symbol, baseCurrency, "PerpetualV2", quoteCurrency, settleCurrency,
+                symbol, string.Empty, "PerpetualV2", baseCurrency, quoteCurrency,
                 status,
                 priceStep > 0 ? priceStep : 0.01m,
                 qtyStep > 0 ? qtyStep : 0.001m,
