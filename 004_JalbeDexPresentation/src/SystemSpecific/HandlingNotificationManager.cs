@@ -38,7 +38,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
     private static readonly Dictionary<NotificationType, Notification.Wpf.NotificationType> NotificationTypeMap = new()
     {
         { NotificationType.Error,    Notification.Wpf.NotificationType.Error   },
-        { NotificationType.Info,     Notification.Wpf.NotificationType.Warning },
+        { NotificationType.Information,     Notification.Wpf.NotificationType.Warning },
         { NotificationType.Success,  Notification.Wpf.NotificationType.Success },
         { NotificationType.Warning,  Notification.Wpf.NotificationType.Warning },
         { NotificationType.Alert,    Notification.Wpf.NotificationType.Alert   },
@@ -82,21 +82,21 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
 
 
     public void ShowNotification(string title, string message,
-        NotificationType notificationType = NotificationType.Info, TimeSpan? expirationTime = null)
+        NotificationType notificationType = NotificationType.Information, TimeSpan? expirationTime = null)
     {
         ShowNotification(title, message, notificationType, NotificationTypeMap[notificationType], expirationTime);
     }
 
 
     public void ShowNotification(string title, string message, CurrencyPair currencyPair,
-        NotificationType notificationType = NotificationType.Info, TimeSpan? expirationTime = null)
+        NotificationType notificationType = NotificationType.Information, TimeSpan? expirationTime = null)
     {
         ShowNotification(title, message, currencyPair, notificationType, NotificationTypeMap[notificationType], expirationTime);
     }
     
 
     public void ShowNotification(CryptoExchange.Net.Objects.Error error, string? title = null,
-        NotificationType notificationType = NotificationType.Info)
+        NotificationType notificationType = NotificationType.Information)
     {
         // This must be computed before the ??= below, because afterwards title is never null.
         var addExchangeErrorMessage = title == null;
@@ -106,7 +106,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
         // notificationType ignored.
         if (error == null)
         {
-            ShowNotification(title, "Unhandled error", NotificationType.Info);
+            ShowNotification(title, "Unhandled error", NotificationType.Information);
             return;
         }
 
@@ -221,7 +221,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
 
     #region AddAlert
     
-    private void AddAlert(string title, string message, NotificationType type = NotificationType.Info)
+    private void AddAlert(string title, string message, NotificationType type = NotificationType.Information)
     {
         // Invoke is synchronous, so the caller blocks until the bound ObservableCollection has
         // been changed on the UI thread.
@@ -255,7 +255,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
         });
     }
 
-    private void AddAlert(string title, string message, CurrencyPair currencyPair, NotificationType type = NotificationType.Info)
+    private void AddAlert(string title, string message, CurrencyPair currencyPair, NotificationType type = NotificationType.Information)
     {
         Application.Current.Dispatcher.Invoke(() =>
         {

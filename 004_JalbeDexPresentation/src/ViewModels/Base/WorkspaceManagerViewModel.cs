@@ -204,7 +204,7 @@ public class WorkspaceManagerViewModel : ViewModelBase, ISavableViewModel
     public void CreateSetOfAllExchangesByPair(
         string title,
         List<(CurrencyPair CurrencyPair, bool HasLinkedSpot)> currencyPairs,
-        LinkedModel linkedModel)
+        LinkedModel? linkedModel = null)
     {
         var workspaceConfig = _appConfiguration.WorkspaceGenericConfiguration;
         var allowedKeys = workspaceConfig.AllowedAggregatedExchangeMarketTypes;
@@ -272,7 +272,7 @@ public class WorkspaceManagerViewModel : ViewModelBase, ISavableViewModel
             _notificationManager.ShowNotification(
                 "Unable to create the instrument set",
                 "There are no allowed exchanges",
-                NotificationType.Info);
+                NotificationType.Information);
             return;
         }
 
@@ -288,7 +288,7 @@ public class WorkspaceManagerViewModel : ViewModelBase, ISavableViewModel
             _notificationManager.ShowNotification(
                 "Unable to create the instrument set",
                 "Enable at least chart or order book for the aggregated set",
-                NotificationType.Info);
+                NotificationType.Information);
             return;
         }
 
@@ -323,13 +323,13 @@ public class WorkspaceManagerViewModel : ViewModelBase, ISavableViewModel
         {
             var specs = currencyPairs.Select(cp => new InstrumentSetSpec(
                 cp.HasLinkedSpot ? ControlsLayoutType.Chart : ControlsLayoutType.OrderBook,
-                instrument: cp.CurrencyPair,
-                linkedModel: linkedModel,
-                exchangeType: cp.CurrencyPair.ExchangeType,
-                includeChart: includeChart,
-                includeOrderBook: includeOrderBook,
-                chartPosition: chartPosition,
-                orderBookCompressionPercentOverride: compressionOverride)).ToList();
+                CurrencyPair: cp.CurrencyPair,
+                LinkedModel: linkedModel,
+                LockedExchange: cp.CurrencyPair.ExchangeType,
+                IncludeChart: includeChart,
+                IncludeOrderBook: includeOrderBook,
+                ChartPosition: chartPosition,
+                OrderBookDynamicPrecisionOverride: compressionOverride)).ToList();
             var instrumentSets = newTab.CreateSetsOfInstrumentsBatch(specs);
             DockManagerService.PreloadSetsLayout(newTab.Guid, instrumentSets, includeChart);
         });

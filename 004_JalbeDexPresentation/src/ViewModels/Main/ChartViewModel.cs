@@ -121,7 +121,7 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
                     return;
 
                 var exchangesByPair = ExchangeInfoService.GetAllExchangesByCurrencyPair(selectedCurrencyPair);
-                Parent.Parent.Parent.CreateSetOfAllExchangesByPair(selectedCurrencyPair.DisplaySymbol, exchangesByPair, LinkedModel);
+                Parent.Parent.Parent.CreateSetOfAllExchangesByPair(selectedCurrencyPair.DisplaySymbol, exchangesByPair);
             });
         });
     }

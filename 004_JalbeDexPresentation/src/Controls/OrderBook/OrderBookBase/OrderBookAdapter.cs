@@ -1293,7 +1293,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
             DensitySignalTitle,
             GetDensityMonitoringMessage(densityPrice, densityQuantity),
             currentCurrencyPair!,
-            NotificationType.Info);
+            NotificationType.Information);
     }
 
     private bool IsSignalMonitorAtHighlightedPrice(OrderBookMonitoredObject monitoredObject)
@@ -1330,7 +1330,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 DensityMonitoringTitle,
                 $"No active API key for {currentCurrencyPair.DisplaySymbol} on {currentCurrencyPair.ExchangeType} {currentCurrencyPair.MarketType}. Add an API key for {currentCurrencyPair.ExchangeType}.",
                 currentCurrencyPair,
-                NotificationType.Info);
+                NotificationType.Information);
             return;
         }
 
@@ -1357,7 +1357,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
             DensityMonitoringTitle,
             GetDensityMonitoringMessage(densityPrice, densityQuantity),
             currentCurrencyPair!,
-            NotificationType.Info);
+            NotificationType.Information);
     }
 
     private bool TryGetHighlightedDensity(out decimal densityPrice, out decimal densityQuantity)
@@ -1388,7 +1388,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
 
         if (densityEntry is null)
         {
-            notificationManager.ShowNotification("Density", "No density found at the selected price.", NotificationType.Info);
+            notificationManager.ShowNotification("Density", "No density found at the selected price.", NotificationType.Information);
             return false;
         }
 
@@ -1849,7 +1849,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
 
             if (position is null)
             {
-                notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.NoPosition], NotificationType.Info);
+                notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.NoPosition], NotificationType.Information);
                 return;
             }
 
@@ -1950,7 +1950,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
 
         if (orders.Count == 0)
         {
-            notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.SharedOrderBookAdaptersInactiveMessage], NotificationType.Info);
+            notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.SharedOrderBookAdaptersInactiveMessage], NotificationType.Information);
             return;
         }
 
@@ -2184,7 +2184,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
         if (CurrentQuantity is not { } quantity || quantity <= 0)
         {
             trueContractQuantity = default;
-            notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.NoQuantityHasBeenChosen], NotificationType.Info);
+            notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.NoQuantityHasBeenChosen], NotificationType.Information);
             return false;
         }
         

@@ -76,7 +76,7 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
             _handlingNotificationManager.ShowNotification(
                 L.CopyMcpLocalServerUrl,
                 McpLocalServerBaseUrl,
-                NotificationType.Successful);
+                NotificationType.Success);
         }
         catch
         {
@@ -104,7 +104,7 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
         try
         {
             Clipboard.SetText(token);
-            _handlingNotificationManager.ShowNotification(L.McpCopyBearerToken, L.McpBearerTokenCopySuccess, NotificationType.Successful);
+            _handlingNotificationManager.ShowNotification(L.McpCopyBearerToken, L.McpBearerTokenCopySuccess, NotificationType.Success);
         }
         catch
         {
@@ -119,6 +119,6 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
         // The success toast is shown unconditionally; the masked display refreshes through the
         // PropertyChanged handler.
         McpLocalConfiguration.RegenerateMcpBearerToken();
-        _handlingNotificationManager.ShowNotification(L.McpRegenerateBearerToken, L.McpBearerTokenRegenerateSuccess, NotificationType.Successful);
+        _handlingNotificationManager.ShowNotification(L.McpRegenerateBearerToken, L.McpBearerTokenRegenerateSuccess, NotificationType.Success);
     }
 }

@@ -556,7 +556,7 @@ public class OverlayClocksConfigurationViewModel : BaseConfigurationAreaViewMode
             // Shown instead of speaking when the text to speak is blank.
             NotificationManager.ShowNotification("TTS",
                 L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.TtsExampleHint],
-                NotificationType.Info);
+                NotificationType.Information);
             return;
         }
 

@@ -108,7 +108,7 @@ public class ProfileViewModel : BaseConfigurationAreaViewModel
                 NotificationManager.ShowNotification(
                     "Unable to change avatar",
                     errorMessage,
-                    NotificationType.Danger);
+                    NotificationType.Error);
         }
     }
 

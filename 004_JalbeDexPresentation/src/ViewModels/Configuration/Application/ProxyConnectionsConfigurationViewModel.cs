@@ -53,7 +53,7 @@ public class ProxyConnectionsConfigurationViewModel : BaseConfigurationAreaViewM
                 {
                     notificationManager.ShowNotification("Unable to add new proxy server",
                         "Proxy name must be in the range of 3 and 20 symbols",
-                        NotificationType.Danger);
+                        NotificationType.Error);
                     return;
                 }
 
@@ -67,7 +67,7 @@ public class ProxyConnectionsConfigurationViewModel : BaseConfigurationAreaViewM
                     notificationManager.ShowNotification(
                         "Unable to add proxy server",
                         result.AsT1,
-                        NotificationType.Danger);
+                        NotificationType.Error);
                 else
                     ProxyConfigurationModel = new ProxyConfigurationModel();
 
@@ -99,7 +99,7 @@ public class ProxyConnectionsConfigurationViewModel : BaseConfigurationAreaViewM
                         notificationManager.ShowNotification(
                             "Unable to establish connection to proxy server",
                             result.AsT1,
-                            NotificationType.Danger);
+                            NotificationType.Error);
                 }
 
                 IsLoading = false;
