@@ -597,7 +597,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
             // Example: last refresh at tick 1000, now 1025, window 60, so the call is refused with
             // remainingMs of 35 and one deferred redraw is armed. A burst of updates inside the
             // window keeps re-arming the same single timer instead of stacking redraws.
-            if (UiRateLimiter.TryStart(_lastOrderBookRefreshTick, environmentTickCount, num, out var remainingMs))
+            if (RateLimitHelper.TryAcquire(_lastOrderBookRefreshTick, environmentTickCount, num, out var remainingMs))
             {
                 // Cancels any deferred redraw, because this immediate one already shows the newest
                 // state.
