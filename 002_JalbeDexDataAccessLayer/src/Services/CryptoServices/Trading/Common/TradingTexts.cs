@@ -97,12 +97,12 @@ public static class TradeNotifications
 
 public static class Notifications
 {
-    public const string Trade_ClosePosition_Title = "Close position";
-    public const string Trade_ClosePosition_Position_Is_Null = "There is no position to close";
-    public const string Trade_ReversePosition_Position_Is_Null = "There is no position to reverse";
-    public const string Trade_StopLimitVisualPosition_Title = "Stop order";
-    public const string Trade_StopLimitVisualPosition_Position_Is_Null = "There is no position for the stop order";
-    public const string Trade_StopLimitVisualPosition_Price_Incorrect = "The stop price is incorrect";
+    public static string Trade_ClosePosition_Title() => "Close position";
+    public static string Trade_ClosePosition_Position_Is_Null() => "There is no position to close";
+    public static string Trade_ReversePosition_Position_Is_Null() => "There is no position to reverse";
+    public static string Trade_StopLimitVisualPosition_Title() => "Stop order";
+    public static string Trade_StopLimitVisualPosition_Position_Is_Null() => "There is no position for the stop order";
+    public static string Trade_StopLimitVisualPosition_Price_Incorrect() => "The stop price is incorrect";
 }
 
 public static class LogMessages
@@ -144,4 +144,9 @@ public static partial class Constants
     public const string NEXT_CORE_WORDING2 = "The density at ";
     public const string NEXT_CORE_WORDING3 = " changed by more than ";
     public const string NEXT_CORE_WORDING4 = "%";
+}
+
+public static class AC
+{
+    public const string ConvertationExceptionCurrencyPair = "The currency pair of the update could not be found";
 }

@@ -298,7 +298,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.A
                     // Every other expiry removes it.
                     TradeSubServiceOperationsHelper.TryRemoveOrder(order, cp,
                         () => !TradeMapper.IsStopOrder(order)
-                            || order.OrderStatus != CommonOrderStatus.StopOrderTriggered
+                            || order.OrderStatus != CommonOrderStatus.Triggered
                             || updateData.ExecutionType != ExecutionType.Expired);
                     break;
                 case OrderStatus.Insurance:

@@ -343,8 +343,8 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         }
         else
         {
-            NotificationManager.ShowNotification(L[TranslationKey.Error], 
-                L[TranslationKey.NoPositionsFound]);
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                L.Instance[TranslationKey.NoPositionsFound]);
         }
     }
 
@@ -371,8 +371,8 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         }
         else
         {
-            NotificationManager.ShowNotification(L[TranslationKey.Error], 
-                L[TranslationKey.NoPositionsFound]);
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                L.Instance[TranslationKey.NoPositionsFound]);
         }
     }
 
@@ -408,8 +408,8 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         
         if (position == null)
         {
-            NotificationManager.ShowNotification(L[TranslationKey.Error], 
-                L[TranslationKey.NoPositionsFound]);
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                L.Instance[TranslationKey.NoPositionsFound]);
             return;
         }
         switch (position.RealPositionSide)
@@ -426,8 +426,8 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
                 }
                 else
                 {
-                    NotificationManager.ShowNotification(L[TranslationKey.Error], 
-                        L[TranslationKey.Nope], NotificationType.Warning);    
+                    NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                        L.Instance[TranslationKey.Nope], NotificationType.Warning);    
                 }    
                 break;
             }
@@ -443,15 +443,15 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
                 }
                 else
                 {
-                    NotificationManager.ShowNotification(L[TranslationKey.Error], 
-                        L[TranslationKey.Nope], NotificationType.Warning);    
+                    NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                        L.Instance[TranslationKey.Nope], NotificationType.Warning);    
                 }
                 
                 break;
             }
             default:
-                NotificationManager.ShowNotification(L[TranslationKey.Error], 
-                    L[TranslationKey.Nope], NotificationType.Warning);
+                NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                    L.Instance[TranslationKey.Nope], NotificationType.Warning);
                 break;
         }    
     }
@@ -478,7 +478,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         {
             // Spot quantity is floored to the lot step so the order never asks for more than is
             // held.
-            var quantity = ExchangeUtils.TryFloorToPrecision(position.Quantity, pair.LotQuantityStep);
+            var quantity = ExchangeUtils.TryFloorToPrecision(position.Quantity, pair.LotQuantityStep ?? 0m);
 
             var webRequest = await _restClient!.SpotApi.Trading.PlaceOrderAsync(pair.Symbol,
                 side, OrderType.StopMarket, quantity: Math.Abs(quantity),
@@ -540,7 +540,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
 
         if (pair.MarketType == MarketType.Spot)
         {
-            var quantity = ExchangeUtils.TryFloorToPrecision(position.Quantity, pair.LotQuantityStep);
+            var quantity = ExchangeUtils.TryFloorToPrecision(position.Quantity, pair.LotQuantityStep ?? 0m);
 
             var webRequest = await _restClient!.SpotApi.Trading.PlaceOrderAsync(pair.Symbol,
                 side, OrderType.TakeProfitMarket, quantity: Math.Abs(quantity),
@@ -650,7 +650,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         {
             // Only spot market orders are floored here. Futures sizing is left to the chunk
             // helper.
-            qty = ExchangeUtils.TryFloorToPrecision(qty, currencyPair.LotQuantityStep);
+            qty = ExchangeUtils.TryFloorToPrecision(qty, currencyPair.LotQuantityStep ?? 0m);
             
             var webRequest = await _restClient!.SpotApi.Trading.PlaceOrderAsync(currencyPair.Symbol,
                 side, type: OrderType.Market, quantity: qty, quoteQuantity: null, 
@@ -812,8 +812,8 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         var position = Positions.GetFirst(currencyPair);
         if (position is null)
         {
-            NotificationManager.ShowNotification(L[TranslationKey.Error],
-                L[TranslationKey.NoPositionsFound]);
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error],
+                L.Instance[TranslationKey.NoPositionsFound]);
             return;
         }
 
@@ -873,7 +873,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
             }
 
             NotificationManager.ShowNotification(
-                string.Join(L[TranslationKey.TriStrConcat],
+                string.Join(L.Instance[TranslationKey.TriStrConcat],
                     currencyPair.ExchangeType.ToString(),
                     currencyPair.MarketType.ToString(),
                     currencyPair.Symbol),

@@ -55,15 +55,15 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
 
         // The spot lifecycle gets no resubscribe delegate because there is no listen key to renew.
         _userDataStreamLifecycle = new SubscriptionLifecycle(
-                subscribeDelegate: SubscribeToUserDataAsync,
-                resubscribeDelegate: null,
-                onFailedReconnection: FailedToSubscribeAfterReconnect
+                subscribeAsync: SubscribeToUserDataAsync,
+                keepAliveAsync: null,
+                failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
                 );
 
         _futuresUserDataStreamLifecycle = new SubscriptionLifecycle(
-                subscribeDelegate: SubscribeToFuturesUserDataAsync,
-                resubscribeDelegate: ResubscribeToFuturesUserDataAsync,
-                onFailedReconnection: FailedToSubscribeAfterReconnect
+                subscribeAsync: SubscribeToFuturesUserDataAsync,
+                keepAliveAsync: ResubscribeToFuturesUserDataAsync,
+                failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
                 );
 
         // Spot is started before futures; if the spot start throws, the futures stream is never
@@ -101,8 +101,8 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
         ExchangeException.ThrowIfNotSuccess(updateSubscriptionResult);
 
         return new RenewableSubscription(
-            subscription: updateSubscriptionResult.Data,
-            listenKey: listenKey
+            UpdateSubscription: updateSubscriptionResult.Data,
+            ListenKey: listenKey
             );
     }
 
@@ -138,8 +138,8 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
         ExchangeException.ThrowIfNotSuccess(updateSubscriptionResult);
 
         return new RenewableSubscription(
-            subscription: updateSubscriptionResult.Data,
-            listenKey: null
+            UpdateSubscription: updateSubscriptionResult.Data,
+            ListenKey: null
             );
     }
 
@@ -202,7 +202,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
             // stored balance rather than adding to it.
             Assets.AddOrUpdate(
                 key: key,
-                addValue: _ => new Asset() // Note: this has never been used but has been left for safety sake
+                addValueFactory: _ => new Asset() // Note: this has never been used but has been left for safety sake
                 {
                     ExchangeType = CommonExchangeType.Binance,
                     AccountType = key.AccountType,
@@ -230,7 +230,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
             var currencyPair = ExchangeInfoService.GetCurrencyPair(positionUpdate.Symbol, CommonExchangeType.Binance, MarketType.Futures) ?? throw new Exception(Resources.CurrencyPairCannotBeFound);
             // Positions are matched by currency pair and side, so in hedge mode a long and a short
             // on the same symbol are tracked separately.
-            var currentPosition = Positions.GetFirst(currencyPair, i => i.Side == positionUpdate.PositionSide.ToCommon());
+            var currentPosition = Positions.GetFirst(currencyPair, i => i.Side == TradeMapper.ToCommon(positionUpdate.PositionSide));
 
             // An entry price of zero is treated as a closed position: the tracked one, if any, is
             // removed and its price updates stop, and no new position is created for it.
@@ -253,10 +253,10 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
             }
             else
             {
-                currentPosition.Side = positionUpdate.PositionSide.ToCommon();
+                currentPosition.Side = TradeMapper.ToCommon(positionUpdate.PositionSide);
                 currentPosition.EntryPrice = positionUpdate.EntryPrice;
                 currentPosition.Quantity = positionUpdate.Quantity;
-                currentPosition.MarginType = positionUpdate.MarginType.ToCommon();
+                currentPosition.MarginType = TradeMapper.ToCommon(positionUpdate.MarginType);
                 currentPosition.UnrealizedPnl = positionUpdate.UnrealizedPnl;
                 currentPosition.RealizedPnl = positionUpdate.RealizedPnl;
                 currentPosition.BreakEvenPrice = positionUpdate.BreakEvenPrice;
@@ -278,7 +278,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
 
         // The status is written before the switch so that the Expired removal check below sees the
         // new value.
-        order.OrderStatus = data.Data.UpdateData.Status.ToCommon();
+        order.OrderStatus = TradeMapper.ToCommon(data.Data.UpdateData.Status);
 
         switch (data.Data.UpdateData.Status)
         {
@@ -320,7 +320,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
                 TradeSubServiceOperationsHelper.TryRemoveOrder(
                     order,
                     currencyPair,
-                    additionalCheck: () =>
+                    shouldAddToDeletedOrderIds: () =>
                     {
                         if (currencyPair.ExchangeType != CommonExchangeType.Binance)
                         {
@@ -374,7 +374,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
             return;
         }
 
-        order.OrderStatus = algoUpdateOrder.Status.ToCommon();
+        order.OrderStatus = TradeMapper.ToCommon(algoUpdateOrder.Status);
 
         switch (algoUpdateOrder.Status)
         {
@@ -404,7 +404,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
                 TradeSubServiceOperationsHelper.TryRemoveOrder(
                     order,
                     currencyPair,
-                    additionalCheck: () =>
+                    shouldAddToDeletedOrderIds: () =>
                     {
                         if (currencyPair.ExchangeType != CommonExchangeType.Binance)
                         {
@@ -441,7 +441,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
         }
 
         // Fee and fee asset are refreshed on every spot event, whatever the status.
-        orderToUpdate.OrderStatus = order.Status.ToCommon();
+        orderToUpdate.OrderStatus = TradeMapper.ToCommon(order.Status);
         orderToUpdate.Fee = order.Fee;
         orderToUpdate.FeeAsset = order.FeeAsset;
 
@@ -508,7 +508,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
             AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Unified, balance.Asset);
             Assets.AddOrUpdate(
                 key: key,
-                addValue: _ => new Asset() // Note: this has never been used but has been left for safety sake
+                addValueFactory: _ => new Asset() // Note: this has never been used but has been left for safety sake
                 {
                     ExchangeType = CommonExchangeType.Binance,
                     AccountType = key.AccountType,

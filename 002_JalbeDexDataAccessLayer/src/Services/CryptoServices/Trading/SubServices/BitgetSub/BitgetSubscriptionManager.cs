@@ -61,24 +61,24 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             // Each stream has its own lifecycle, so a failed or renewed subscription on one stream
             // does not disturb the others. Every lifecycle calls the same handler when it cannot
             // subscribe again after a reconnect.
-            _orderSpotLifecycle = new SubscriptionLifecycle(SubscribeOrderSpotMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _triggerOrderSpotLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderSpotMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _assetSpotLifecycle = new SubscriptionLifecycle(SubscribeAssetSpotMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _orderSpotLifecycle = new SubscriptionLifecycle(SubscribeOrderSpotMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _triggerOrderSpotLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderSpotMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _assetSpotLifecycle = new SubscriptionLifecycle(SubscribeAssetSpotMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _orderFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _orderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _orderFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _orderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _triggerOrderFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _triggerOrderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _triggerOrderFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _triggerOrderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _positionFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _positionUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _positionFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _positionUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _positionHistoryFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _positionHistoryUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _positionHistoryFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _positionHistoryUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _assetFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _assetUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _assetFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _assetUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
             // With shouldAwaitCompletion false, the starts run side by side inside the lock.
             // WhenAll faults if any start fails, and the lifecycles that did start stay in their

@@ -49,7 +49,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
         {
             // USDT is always listed, even with a zero balance. Other assets are listed only when
             // their available amount is nonzero.
-            if (Str.Equals(acc.Asset, "USDT") || Str.Equals(acc.Asset, Assets.USDT) ||
+            if (Str.Equals(acc.Asset, "USDT") || Str.Equals(acc.Asset, StableCoin.USD_T) ||
                 acc.Available != 0)
             {
                 var key = new AssetKey(CommonExchangeType.Blofin, CommonAccountType.Futures, acc.Asset);
@@ -607,7 +607,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
             // of fraction digits.
             decimal percentDifference = stopPrice * percentRange / 100;
             limitOffset = stopPrice + (operationType == TradingOperationType.Buy ? -percentDifference : percentDifference);
-            limitOffset = Math.Round(limitOffset.Value, stopPrice.GetPrecisionFraction());
+            limitOffset = Math.Round(limitOffset.Value, TradeUtilities.GetPrecisionFraction(stopPrice));
         }
         
         var placeStopOrderResult = await _restClient.FuturesApi.Trading

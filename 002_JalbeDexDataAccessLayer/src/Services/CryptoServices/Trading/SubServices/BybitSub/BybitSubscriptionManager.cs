@@ -125,7 +125,7 @@ public class BybitSubscriptionManager : SubscriptionManagerBase
             {
                 case Bybit.Net.Enums.Category.Linear:
                 case Bybit.Net.Enums.Category.Spot:
-                    marketType = bybitOrderUpdate.Category.ToCommon();
+                    marketType = TradeMapper.ToCommon(bybitOrderUpdate.Category);
                     break;
 
                 default:
@@ -141,7 +141,7 @@ public class BybitSubscriptionManager : SubscriptionManagerBase
             // changed.
             if (order == null || order.CurrencyPair.ExchangeType != CommonExchangeType.Bybit) continue;
 
-            order.OrderStatus = bybitOrderUpdate.Status.ToCommon();
+            order.OrderStatus = TradeMapper.ToCommon(bybitOrderUpdate.Status);
 
             order.Fee = bybitOrderUpdate.ExecutedFee.GetValueOrDefault();
             order.FeeAsset = bybitOrderUpdate.FeeAsset;
@@ -214,7 +214,7 @@ public class BybitSubscriptionManager : SubscriptionManagerBase
             if (bybitPosition.Category != Bybit.Net.Enums.Category.Linear ||
                 bybitPosition.PositionIdx != Bybit.Net.Enums.PositionIdx.MergedSingle) continue;
 
-            var marketType = bybitPosition.Category.ToCommon();
+            var marketType = TradeMapper.ToCommon(bybitPosition.Category);
 
             // An unknown symbol throws and drops the rest of this batch. Positions after it in the
             // array are not processed.
@@ -245,10 +245,10 @@ public class BybitSubscriptionManager : SubscriptionManagerBase
                 currentPosition.EntryPrice = bybitPosition.AveragePrice.GetValueOrDefault();
                 currentPosition.LiquidationPrice = bybitPosition.LiquidationPrice.GetValueOrDefault();
                 currentPosition.UnrealizedPnl = bybitPosition.UnrealizedPnl.GetValueOrDefault();
-                currentPosition.MarginType = bybitPosition.TradeMode.ToCommon();
+                currentPosition.MarginType = TradeMapper.ToCommon(bybitPosition.TradeMode);
                 // Leverage is truncated to an integer and defaults to 1 when missing.
                 currentPosition.Leverage = (int)(bybitPosition.Leverage ?? 1);
-                currentPosition.Side = bybitPosition.Side.GetValueOrDefault(Bybit.Net.Enums.PositionSide.None).ToCommon();
+                currentPosition.Side = TradeMapper.ToCommon(bybitPosition.Side.GetValueOrDefault(Bybit.Net.Enums.PositionSide.None));
                 currentPosition.RealizedPnl = bybitPosition.RealizedPnl.GetValueOrDefault();
                 Positions.UpdateItem(currentPosition);
             }
@@ -262,7 +262,7 @@ public class BybitSubscriptionManager : SubscriptionManagerBase
             var accountType = balance.AccountType;
             foreach (var asset in balance.Assets)
             {
-                AssetKey assetKey = new(CommonExchangeType.Bybit, accountType.ToCommon(), asset.Asset);
+                AssetKey assetKey = new(CommonExchangeType.Bybit, TradeMapper.ToCommon(accountType), asset.Asset);
                 // A newly seen asset is only stored. Its realized PnL is not recorded as a profit
                 // change, because only the update path compares old and new values.
                 Assets.AddOrUpdate(assetKey, _ =>

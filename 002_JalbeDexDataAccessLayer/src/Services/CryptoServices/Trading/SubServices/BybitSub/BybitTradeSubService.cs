@@ -26,6 +26,8 @@ public class BybitTradeSubService : TradeSubServiceBase
 {
     #region Properties
 
+    private const string BybitTradeSubService_CurrencyPairNotFound = "The currency pair was not found in the exchange info cache";
+
     protected override CommonExchangeType ExchangeType => CommonExchangeType.Bybit;
 
     private IBybitRestClient? _bybitRestClient;

@@ -370,7 +370,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
 
                 // Status, fee and fee asset are written for every finish type before the branch,
                 // so a removed order still carries them.
-                resultOrder.OrderStatus = order.FinishType.ToCommon();
+                resultOrder.OrderStatus = TradeMapper.ToCommon(order.FinishType);
                 resultOrder.Fee = order.Fee;
                 resultOrder.FeeAsset = order.FeeAsset;
 
@@ -468,7 +468,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                 if (TradeSubServiceOperationsHelper.TryGetOrAddOrder(order, currencyPair) is not { } resultOrder
                     || resultOrder.CurrencyPair.ExchangeType != CommonExchangeType.Gate) { return; }
 
-                resultOrder.OrderStatus = order.FinishedAs.ToCommon();
+                resultOrder.OrderStatus = TradeMapper.ToCommon(order.FinishedAs);
                 // With FinishedAs null, the order's Status decides removal. The switch below then
                 // matches no case, because none of its cases is null.
                 if (order.FinishedAs is null)
@@ -568,7 +568,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                 if (TradeSubServiceOperationsHelper.TryGetOrAddOrder(update, currencyPair) is not { } resultOrder
                     || resultOrder.CurrencyPair.ExchangeType != CommonExchangeType.Gate) { return; }
 
-                resultOrder.OrderStatus = update.Status.ToCommon();
+                resultOrder.OrderStatus = TradeMapper.ToCommon(update.Status);
                 switch (update.Status)
                 {
                     case FuturesTriggerOrderStatus.Open:
@@ -606,7 +606,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                 if (TradeSubServiceOperationsHelper.TryGetOrAddOrder(update, currencyPair) is not { } resultOrder
                     || resultOrder.CurrencyPair.ExchangeType != CommonExchangeType.Gate) { return; }
 
-                resultOrder.OrderStatus = update.Status.ToCommon();
+                resultOrder.OrderStatus = TradeMapper.ToCommon(update.Status);
                 // Only the USDT trigger handler rounds quantity, to the pair's lot precision. For
                 // example, 0.12345 at precision 3 becomes 0.123. The inverse handler keeps the raw
                 // quantity.
@@ -713,7 +713,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                 // the position on that side is used.
                 var existingPosition = position.PositionMode is null
                     ? Positions.GetFirst(currency)
-                    : Positions.GetFirst(currency, p => p.Side == position.PositionMode.ToCommon());
+                    : Positions.GetFirst(currency, p => p.Side == TradeMapper.ToCommon(position.PositionMode));
                 if (existingPosition is null)
                 {
                     // An unknown position is created from the update as a whole and is not patched
@@ -731,7 +731,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                 // A leverage of zero marks cross margin. The cross leverage limit is then used as
                 // the leverage, or 0 when it is absent.
                 existingPosition.MarginType = position.Leverage == 0 ? CommonMarginType.Cross : CommonMarginType.Isolated;
-                existingPosition.Side = position.PositionMode.ToCommon();
+                existingPosition.Side = TradeMapper.ToCommon(position.PositionMode);
                 existingPosition.Leverage = position.Leverage == 0 
                     ? position.CrossLeverageLimit ?? 0 
                     : position.Leverage;

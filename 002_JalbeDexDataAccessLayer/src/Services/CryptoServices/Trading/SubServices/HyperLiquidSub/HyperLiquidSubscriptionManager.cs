@@ -48,13 +48,13 @@ public class HyperLiquidSubscriptionManager : SubscriptionManagerBase
             // Despite the field names, the futures lifecycle carries orders, the spot lifecycle
             // carries positions and margin, and the defi lifecycle carries spot balances.
             _subscriptionManager_futures = new SubscriptionLifecycle(GetOrderSubscription,
-                exception: FailedToSubscribeAfterReconnect);
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
             _subscriptionManager_spot = new SubscriptionLifecycle(GetPositionSubscription,
-                exception: FailedToSubscribeAfterReconnect);
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
             _subscriptionManager_defi = new SubscriptionLifecycle(GetBalanceSubscription,
-                exception: FailedToSubscribeAfterReconnect);
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
             // The feeds start one after another. If one start throws, the later ones are never
             // started, and the earlier ones keep running until the next stop.
@@ -179,7 +179,7 @@ public class HyperLiquidSubscriptionManager : SubscriptionManagerBase
 
             // The status is written before the switch, so statuses not listed below still update
             // the order but leave it in the list.
-            maybeOrder.OrderStatus = status.Status.ToCommon();
+            maybeOrder.OrderStatus = TradeMapper.ToCommon(status.Status);
 
             switch (status.Status)
             {
@@ -203,7 +203,7 @@ public class HyperLiquidSubscriptionManager : SubscriptionManagerBase
                     // types other than Market and Limit. Market and Limit orders stay in the list
                     // with their status set to canceled.
                     TradeSubServiceOperationsHelper.TryRemoveOrder(maybeOrder, maybeCurrencyPair,
-                        filter: () => hyperLiquidOrderData.OrderType is not (HyperLiquid.Net.Enums.OrderType.Market
+                        shouldAddToDeletedOrderIds: () => hyperLiquidOrderData.OrderType is not (HyperLiquid.Net.Enums.OrderType.Market
                             or HyperLiquid.Net.Enums.OrderType.Limit));
                     break;
 
@@ -316,7 +316,7 @@ public class HyperLiquidSubscriptionManager : SubscriptionManagerBase
                     maybeCurrencyPair,
                     () =>
                     {
-                        return maybeCurrencyPair.ToCommon(hyperLiquidPosition);
+                        return TradeMapper.ToCommon(maybeCurrencyPair, hyperLiquidPosition);
                     });
             }
             else
@@ -329,7 +329,7 @@ public class HyperLiquidSubscriptionManager : SubscriptionManagerBase
                 if (maybeLeverage is not null)
                 {
                     maybePosition.Leverage = maybeLeverage.Value;
-                    maybePosition.MarginType = maybeLeverage.MarginType.ToCommon();
+                    maybePosition.MarginType = TradeMapper.ToCommon(maybeLeverage.MarginType);
                 }
 
                 // A zero quantity cannot reach here because of the check above, so the >= only

@@ -63,37 +63,37 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
 
             _orderSubscription = new SubscriptionLifecycle(
                 async ct => await SubscribeToOrderUpdatesAsync(ct),
-                onConnectionRestored: FailedToSubscribeAfterReconnect
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
             );
 
             _futuresOrderSubscription = new SubscriptionLifecycle(
                 async ct => await SubscribeToFuturesOrderUpdatesAsync(ct),
-                onConnectionRestored: FailedToSubscribeAfterReconnect
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
             );
 
             _stopOrderSubscription = new SubscriptionLifecycle(
                 async ct => await SubscribeToStopOrderUpdatesAsync(ct),
-                onConnectionRestored: FailedToSubscribeAfterReconnect
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
             );
 
             _positionSubscription = new SubscriptionLifecycle(
                 async ct => await SubscribeToPositionUpdatesAsync(ct),
-                onConnectionRestored: FailedToSubscribeAfterReconnect
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
             );
 
             _balanceSubscription = new SubscriptionLifecycle(
                 async ct => await SubscribeToBalanceUpdatesAsync(ct),
-                onConnectionRestored: FailedToSubscribeAfterReconnect
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
             );
 
             _futuresBalanceSubscription = new SubscriptionLifecycle(
                 async ct => await SubscribeToFuturesBalanceUpdatesAsync(ct),
-                onConnectionRestored: FailedToSubscribeAfterReconnect
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
             );
 
             _crossMarginLeverageSubscription = new SubscriptionLifecycle(
                 async ct => await SubscribeToCrossMarginLeverageUpdatesAsync(ct),
-                onConnectionRestored: FailedToSubscribeAfterReconnect
+                keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect
             );
 
 
@@ -293,7 +293,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                  // Status is only overwritten when the update carries one. A null
                                  // status keeps the previous value and matches no case below.
                                  if (updateData.Status.HasValue)
-                                     order.OrderStatus = updateData.Status.Value.ToCommon();
+                                     order.OrderStatus = TradeMapper.ToCommon(updateData.Status.Value);
 
                                  switch (updateData.Status)
                                  {
@@ -410,7 +410,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                  if (order is not { CurrencyPair.ExchangeType: CommonExchangeType.Kucoin })
                                      return;
 
-                                 order.OrderStatus = updateData.Status.ToCommon();
+                                 order.OrderStatus = TradeMapper.ToCommon(updateData.Status);
                                  switch (updateData.Status)
                                  {
                                      case ExtendedOrderStatus.Active:
@@ -484,7 +484,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
             return;
 
         // The stop-order status comes from the event type, not from a separate status field.
-        order.OrderStatus = updateData.Type.ToCommon();
+        order.OrderStatus = TradeMapper.ToCommon(updateData.Type);
 
         switch (updateData.Type)
         {
@@ -554,7 +554,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                                     ? Positions.GetFirst(currencyPair)
                                                     : Positions.GetFirst(currencyPair,
                                                         position => position.Side ==
-                                                                    updateData.PositionSide.Value.ToCommon());
+                                                                    TradeMapper.ToCommon(updateData.PositionSide.Value));
 
                                  // Closing order matters. The final realized PnL is stored before
                                  // the position is removed, so consumers of the removal see it.
@@ -595,11 +595,11 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                      position.EntryPrice = updateData.AverageEntryPrice;
                                      position.LiquidationPrice = updateData.LiquidationPrice;
                                      position.UnrealizedPnl = updateData.UnrealizedPnl;
-                                     position.MarginType = updateData.MarginMode.Value.ToCommon();
+                                     position.MarginType = TradeMapper.ToCommon(updateData.MarginMode.Value);
                                      // Leverage is truncated to a whole number, so 12.7 becomes
                                      // 12. A missing value counts as 1.
                                      position.Leverage = (decimal)(int)(updateData.Leverage ?? 1);
-                                     position.Side = updateData.PositionSide.Value.ToCommon();
+                                     position.Side = TradeMapper.ToCommon(updateData.PositionSide.Value);
                                      position.RealizedPnl = updateData.RealizedPnl;
 
                                      Positions.UpdateItem(position);

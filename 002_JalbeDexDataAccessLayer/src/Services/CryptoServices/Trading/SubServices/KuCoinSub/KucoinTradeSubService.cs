@@ -777,7 +777,7 @@ public class KucoinTradeSubService : TradeSubServiceBase
                              (operationType == TradingOperationType.Buy ? -absPercent : absPercent);
 
         limitPrice =
-            Math.Round(limitPrice, stopPrice.GetPrecisionFraction());
+            Math.Round(limitPrice, TradeUtilities.GetPrecisionFraction(stopPrice));
 
         StopType stopType = StopType.Down;
 

@@ -37,6 +37,10 @@ public class LighterTradeSubService(
       tradeSubServiceOperationsHelper, notificationManager, logger)
 {
    private const string BaseUrl = "https://mainnet.zklighter.elliot.ai";
+   // Expiry the signer takes for an immediate-or-cancel order (none) and for a resting or trigger
+   // order (the venue's default lifetime).
+   private const long ImmediateOrderExpiry = 0;
+   private const long DefaultOrderExpiry = -1;
    private readonly ExchangeAvailabilityService _availability = availability;
 
    private LighterTransactionSigner _signer;
@@ -90,7 +94,7 @@ public class LighterTradeSubService(
       var account = await _client.GetAccountAsync(ct);
       ApplyAccount(account);
 
-      var activeOrders = await _client.GetActiveOrdersAsync(cancellationToken: ct);
+      var activeOrders = await _client.GetActiveOrdersAsync(null, ct);
       ApplyActiveOrders(activeOrders);
    }
 
@@ -211,7 +215,9 @@ public class LighterTradeSubService(
             priceLimitTicks, isAsk,
             LighterOrderType.Market,
             LighterTimeInForce.ImmediateOrCancel,
-            reduceOnly ?? false);
+            reduceOnly ?? false,
+            0,
+            ImmediateOrderExpiry);
       }
       else
       {
@@ -221,7 +227,9 @@ public class LighterTradeSubService(
             priceTicks, isAsk,
             LighterOrderType.Limit,
             LighterTimeInForce.GoodTillTime,
-            reduceOnly ?? false);
+            reduceOnly ?? false,
+            0,
+            DefaultOrderExpiry);
       }
 
       await SendTxAsync(tx, currencyPair, S.LighterServicePlacingOrder);
@@ -373,7 +381,8 @@ public class LighterTradeSubService(
          orderType,
          LighterTimeInForce.ImmediateOrCancel,
          true,
-         priceTicks);
+         priceTicks,
+         DefaultOrderExpiry);
 
       await SendTxAsync(tx, currencyPair,
          isTakeProfit ? S.LighterServiceSettingTakeProfit : S.LighterServiceSettingStopLoss);
@@ -416,7 +425,8 @@ public class LighterTradeSubService(
          orderType,
          LighterTimeInForce.GoodTillTime,
          false,
-         priceTicks);
+         priceTicks,
+         DefaultOrderExpiry);
 
       await SendTxAsync(tx, currencyPair, S.LighterServicePlacingOrder);
    }

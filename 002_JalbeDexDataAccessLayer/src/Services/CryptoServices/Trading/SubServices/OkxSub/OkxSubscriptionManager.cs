@@ -49,20 +49,20 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         // Every lifecycle shares one reconnect-failure handler from the base class. Only the
         // subscribe delegate differs between them.
         _ordersSwapLifecycle = new SubscriptionLifecycle(SubscribeToOrdersSwapAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _ordersSpotLifecycle = new SubscriptionLifecycle(SubscribeToOrdersSpotAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _algoOrdersSpotLifecycle = new SubscriptionLifecycle(SubscribeToAlgoOrdersSpotAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _algoOrdersMarginLifecycle = new SubscriptionLifecycle(SubscribeToAlgoOrdersMarginAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _algoOrdersSwapLifecycle = new SubscriptionLifecycle(SubscribeToAlgoOrdersSwapAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
         _positionLifecycle = new SubscriptionLifecycle(SubscribeToPositionAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _accountLifecycle = new SubscriptionLifecycle(SubscribeToAccountAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
         // All seven feeds start together while Lock is held. If any start fails, WhenAll still
         // waits for the rest to finish and then rethrows. Feeds that did start stay assigned, so a
@@ -515,7 +515,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
             // The update factory changes the existing Asset in place and returns it, so references
             // held elsewhere see the new values.
             Assets.AddOrUpdate(assetKey,
-                createValueFactory: key => new Asset
+                addValueFactory: key => new Asset
                 {
                     ExchangeType = CommonExchangeType.OKX,
                     AccountType = key.AccountType,

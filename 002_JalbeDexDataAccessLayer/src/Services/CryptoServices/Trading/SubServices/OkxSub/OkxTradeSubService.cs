@@ -666,7 +666,7 @@ public class OkxTradeSubService : TradeSubServiceBase
         var triggerPrice = stopPrice + (operationType == TradingOperationType.Buy ? -priceDiff : priceDiff);
         // The trigger is rounded to the number of decimals stopPrice itself carries, so 98.0004
         // next to a stop of 100.5 becomes 98.0.
-        triggerPrice = Math.Round(triggerPrice, stopPrice.GetPrecisionFraction());
+        triggerPrice = Math.Round(triggerPrice, TradeUtilities.GetPrecisionFraction(stopPrice));
         // This picks which of the two trigger groups below receives stopPrice. With a positive
         // percentRange, a buy trigger is always below the stop and a sell trigger above it, so the
         // first group is used. A zero or negative range switches to the second group.
