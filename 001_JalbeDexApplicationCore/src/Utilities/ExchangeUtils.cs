@@ -7,7 +7,7 @@ namespace JalbeDex.ApplicationCore.Utilities;
 /// <summary>
 /// Shared exchange helpers: supported-exchange sets, precision and quantity rules.
 /// </summary>
-public static class ExchangeUtils
+public static partial class ExchangeUtils
 {
     /// <summary>
     /// Exchanges the screener has settings for. No narrower list exists, so every exchange is listed.

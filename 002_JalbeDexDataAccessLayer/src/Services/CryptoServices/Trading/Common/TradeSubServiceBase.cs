@@ -14,7 +14,6 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Trades;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
 

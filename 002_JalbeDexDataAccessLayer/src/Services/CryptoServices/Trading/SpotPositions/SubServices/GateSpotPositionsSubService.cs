@@ -5,7 +5,6 @@ using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.DataAccessLayer.Services.CryptoServices._Interface;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using JalbeDex.ApplicationCore.Interface.DataAccessLayer.Services.CryptoServices.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;

@@ -2,7 +2,6 @@ using Mexc.Net.Extensions;
 using Mexc.Net.Interfaces.Clients;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
-using JalbeDex.ApplicationCore.Primitives.Models.Collections;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;

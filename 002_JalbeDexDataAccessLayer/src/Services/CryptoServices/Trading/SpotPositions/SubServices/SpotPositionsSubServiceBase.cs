@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;
-using JalbeDex.ApplicationCore.Primitives.Models.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;

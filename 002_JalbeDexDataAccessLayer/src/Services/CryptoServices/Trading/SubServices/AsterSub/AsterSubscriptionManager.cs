@@ -6,7 +6,6 @@ using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Enums;
 using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
-using JalbeDex.ApplicationCore.Primitives.Messages.Trading;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;

@@ -6,7 +6,6 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
-using JalbeDex.ApplicationCore.Primitives.Statics;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.ApplicationCore.Utilities.Mappings.BitgetMap;

@@ -2,7 +2,6 @@ using Bitget.Net.Enums;
 using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
-using JalbeDex.ApplicationCore.Primitives.Statics;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
 

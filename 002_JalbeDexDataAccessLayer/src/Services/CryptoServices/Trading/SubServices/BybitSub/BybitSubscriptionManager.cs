@@ -11,7 +11,6 @@ using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Web.Helpers;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BybitSub;

@@ -1,5 +1,4 @@
 using JalbeDex.ApplicationCore.Exceptions;
-using JalbeDex.ApplicationCore.Primitives.Enums.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;

@@ -9,7 +9,6 @@ using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Exchanges;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
@@ -21,7 +20,6 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
-using JalbeDex.Language.Resources;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.MexcSub;
 
