@@ -113,6 +113,17 @@ public static partial class ExchangeUtils
         cumulativeAsset.TotalProfit += change;
     }
 
+    /// <summary>
+    /// A stop order waits for a trigger price: stop, stop-loss, take-profit and trailing orders, in
+    /// their market and limit forms.
+    /// </summary>
+    public static bool IsStopOrder(this Order order) => order.Type is
+        CommonOrderType.Stop or CommonOrderType.StopMarket or CommonOrderType.StopLimit or
+        CommonOrderType.StopLossMarket or CommonOrderType.StopLossLimit or
+        CommonOrderType.TakeProfitMarket or CommonOrderType.TakeProfitLimit or
+        CommonOrderType.TrailingStopMarket or CommonOrderType.TrailingStopLimit or
+        CommonOrderType.TpSlOrder or CommonOrderType.Conditional;
+
     private static decimal GetReferencePrice(decimal orderPrice, decimal marketPrice, bool isMarket)
     {
         if (isMarket)

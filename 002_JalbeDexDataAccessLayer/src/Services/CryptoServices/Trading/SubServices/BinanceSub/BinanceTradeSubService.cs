@@ -14,6 +14,8 @@ using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
+using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
@@ -26,8 +28,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using static JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BinanceSub.BinanceRestMethodsEx;
-using static JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BinanceSub.BinanceSocketMethodsEx;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BinanceSub;
 
@@ -63,17 +63,13 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
     {
         // Entries with an entry price of zero are dropped, so a symbol with no open position gets
         // no Position entry from this data.
+        // Symbols with no pair among the given ones are dropped as well.
         return positions
             .Where(position => position.EntryPrice != 0)
-            .ToArray()
-            .GroupByMapBuild(currencyPairs, position => position.Symbol, group => group.Key, group => new(group.Select(item => new Position
-            {
-                AverageOpenPrice = item.EntryPrice,
-                PositionUnit = TradingUnitType.Lot,
-                PositionQuantity = item.Quantity,
-                PositionLiquidationPrice = item.LiquidationPrice,
-                PositionLeverage = item.Leverage
-            })));
+            .Select(position => (Pair: currencyPairs.FirstOrDefault(pair => pair.MarketType == MarketType.Futures && Str.Equals(pair.Symbol, position.Symbol)), Position: position))
+            .Where(item => item.Pair is not null)
+            .GroupBy(item => item.Pair!)
+            .ToDictionary(group => group.Key, group => new EnhancedObservableCollection<Position>(group.Select(item => TradeMapper.ToCommon(group.Key, item.Position))));
     }
 
     private async Task UpdateOpenOrdersAsync()
@@ -81,33 +77,33 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         try
         {
             // Futures, conditional and spot open orders are fetched one after another. If any
-            // fetch or grouping throws, the catch block logs the error and OpenOrders keeps its
-            // previous contents, because it is only cleared at line 138.
+            // fetch or grouping throws, the catch block logs the error and Orders keeps its
+            // previous contents, because it is only cleared after the merge.
             var futuresOrdersResult = await restClient.
                 UsdFuturesApi.Trading
                 .GetOpenOrdersAsync();
 
-            // Orders are grouped by CurrencyPair built from the raw symbol and this exchange. Spot
-            // and futures orders for the same symbol therefore end up under one key.
+            // Orders are grouped by the cached pair of their symbol: futures and conditional orders
+            // under the futures pair, spot orders under the spot pair.
             var ordersBySymbol = futuresOrdersResult.Data
-                .GroupBy(x => new CurrencyPair(x.Symbol, ExchangeType))
-                .ToDictionary(x => x.Key, y => new EnhancedObservableCollection<Order>(y.Select(Transform)));
+                .GroupBy(x => GetCurrencyPair(x.Symbol, MarketType.Futures))
+                .ToDictionary(x => x.Key, y => new EnhancedObservableCollection<Order>(y.Select(o => TradeMapper.ToCommon(y.Key, o))));
 
             var conditionalOrdersResult = await restClient.UsdFuturesApi.Trading
                 .GetOpenConditionalOrdersAsync();
             var conditionalOrders = conditionalOrdersResult.Data
-                .GroupBy(x => new CurrencyPair(x.Symbol, ExchangeType))
+                .GroupBy(x => GetCurrencyPair(x.Symbol, MarketType.Futures))
                 .ToDictionary(x => x.Key, y =>
                 new EnhancedObservableCollection<Order>(
-                y.Select(Converter)));
+                y.Select(o => TradeMapper.ToCommon(y.Key, o))));
 
             var spotOrdersResult = await restClient.SpotApi.Trading
                 .GetOpenOrdersAsync();
             var spotOrders = spotOrdersResult.Data
-                .GroupBy(x => new CurrencyPair(x.Symbol, ExchangeType))
+                .GroupBy(x => GetCurrencyPair(x.Symbol, MarketType.Spot))
                 .ToDictionary(x => x.Key, y =>
                 new EnhancedObservableCollection<Order>(
-                    y.Select(Converter)));
+                    y.Select(o => TradeMapper.ToCommon(y.Key, o))));
 
             foreach (var spotOrder in spotOrders)
             {
@@ -138,12 +134,12 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
                 }
             }
 
-            // The map is cleared and refilled only after every source has been merged, so readers
-            // never see a partly built set from this pass.
-            OpenOrders.Clear();
+            // This exchange's orders are cleared and refilled only after every source has been
+            // merged, so readers never see a partly built set from this pass.
+            Orders.Clear(ExchangeType);
             foreach (var orders in ordersBySymbol)
             {
-                OpenOrders[orders.Key] = orders.Value;
+                Orders.AddRange(orders.Value);
             }
         }
         catch (Exception ex)
@@ -173,18 +169,16 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
 
         try
         {
-            var ECC = Eccs[ApiType.Public];
-
             // ToDictionary throws if two entries share an asset name. The error is caught and
             // logged, and no asset from this call is written.
             var assets = accountInfo.Assets
                 .Where(x => x.WalletBalance != 0)
-                .ToDictionary(x => new AssetKey(x.Asset),
-                x => new Asset(ECC.ToCommonTradingSymbol(x.Asset), x.WalletBalance));
+                .ToDictionary(x => new AssetKey(ExchangeType, CommonAccountType.Futures, x.Asset),
+                x => NewAsset(CommonAccountType.Futures, x.Asset, x.WalletBalance, x.AvailableBalance));
 
             foreach (var asset in assets)
             {
-                Assets[asset.Key] = asset.Value;
+                Assets.AddOrUpdate(asset.Key, _ => asset.Value, (_, _) => asset.Value);
             }
         }
         catch (Exception ex)
@@ -209,17 +203,15 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
 
         try
         {
-            var ECC = Eccs[ApiType.Public];
-
             // A balance is kept when either its free or its locked part is non-zero.
             var assets = accountInfo.Balances
                 .Where(x => !x.Locked.Equals(0) || !x.Free.Equals(0))
-                .ToDictionary(x => new AssetKey(x.Asset),
-                x => new Asset(ECC.ToCommonTradingSymbol(x.Asset), x.Free + x.Locked));
+                .ToDictionary(x => new AssetKey(ExchangeType, CommonAccountType.Spot, x.Asset),
+                x => NewAsset(CommonAccountType.Spot, x.Asset, x.Free + x.Locked, x.Free));
 
             foreach (var asset in assets)
             {
-                if (!Assets.ContainsKey(asset.Key)) Assets[asset.Key] = asset.Value;
+                Assets.AddOrUpdate(asset.Key, _ => asset.Value, (_, existing) => existing);
             }
         }
         catch (Exception ex)
@@ -235,17 +227,21 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
     private async Task UpdatePositionsAsync()
     {
         var positionsResult = await restClient.UsdFuturesApi.Account.GetPositionInformationAsync();
+        ExchangeException.ThrowIfNotSuccess(positionsResult);
         // Guarantees an entry for the service's own asset, with a zero balance, before positions
         // are published.
-        if (!Assets.TryGetValue(ECC.AssetKey, out _)) Assets[ECC.AssetKey] = new(ECC.Asset, 0);
+        var marginAssetKey = new AssetKey(ExchangeType, CommonAccountType.Futures, MarginAsset);
+        Assets.AddOrUpdate(marginAssetKey, _ => NewAsset(CommonAccountType.Futures, MarginAsset, 0, 0), (_, existing) => existing);
 
         // Only Binance pairs from the cache are passed as the key set for grouping positions.
-        Positions = await MapPositionsAsync(positionsResult.Data, AllCurrencyPairsCache.Keys.Where(x =>
-               x.ExchangeType == CommonExchangeType.Binance).ToArray());
+        var binancePairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Binance).ToArray();
+        foreach (var positions in await MapPositionsAsync(positionsResult.Data, binancePairs))
+        {
+            Positions.AddRange(positions.Value);
+        }
          // Funding positions are refreshed without awaiting, so this method can return before that
          // update finishes, and its exceptions are not observed here.
-         _ = UpdateFundingPositionAsync(AllCurrencyPairsCache.Keys
-               .Where(x => x.ExchangeType == CommonExchangeType.Binance && x is CurrencyPair).OfType<CurrencyPair>().ToList());
+         _ = UpdateFundingPositionAsync(binancePairs.Where(x => x.MarketType == MarketType.Futures).ToList());
     }
 
     private async Task UpdateSpotAccountAsync()
@@ -258,12 +254,15 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
     {
         try
         {
-            await base.InitializeService(ct);
-            restClient = new BinanceRestClient();
-            restClient.SetApiCredentials(new ApiCredentials(PrivateKeys.BNB));
+            // Clearing first lets a repeated initialize start from an empty state. With no active
+            // key the service stays in this cleared state.
+            await CleanAsync();
 
-            socketClient = new BinanceSocketClient();
-            socketClient.SetApiCredentials(new ApiCredentials(PrivateKeys.BNB));
+            var keyConfig = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(ExchangeType);
+            if (keyConfig is null) return;
+            environment = keyConfig.Environment;
+
+            (restClient, socketClient) = ECC.Binance(ExchangeClientVariant.ApiKey, keyConfig.Environment);
 
             // Only assets whose detail entry has neither a minimum withdraw amount nor a withdraw
             // fee are kept as spot candidates.
@@ -274,8 +273,8 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             {
                 spotAssets = assetDetailsResult.Data
                     .Where(x => x.Value.MinWithdrawAmount == null && x.Value.WithdrawFee == null)
-                    .ToDictionary(x => new AssetKey(x.Key), x =>
-                        new Asset(Converter(x.Key), 0));
+                    .ToDictionary(x => new AssetKey(ExchangeType, CommonAccountType.Spot, x.Key), x =>
+                        NewAsset(CommonAccountType.Spot, x.Key, 0, 0));
             }
 
             var futuresAssetsResult = await restClient.UsdFuturesApi.CommonFuturesClient.GetAssetsAsync();
@@ -288,18 +287,21 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             {
                 if (futuresAsset.MinWithdrawAmount == null &&
                     futuresAsset.WithdrawFee == null &&
-                    spotAssets.TryGetValue(new AssetKey(futuresAsset.Asset), out var asset))
+                    spotAssets.TryGetValue(new AssetKey(ExchangeType, CommonAccountType.Spot, futuresAsset.Asset), out var asset))
                 {
-                    tradableAssets.Add(new AssetKey(futuresAsset.Asset), asset);
+                    tradableAssets.Add(new AssetKey(ExchangeType, CommonAccountType.Spot, futuresAsset.Asset), asset);
                 }
             }
 
             var defaultAssets = new Dictionary<AssetKey, Asset>()
-            { { new AssetKey(ECC.Asset), new(ECC.Asset, 0) } };
+            { { new AssetKey(ExchangeType, CommonAccountType.Futures, MarginAsset), NewAsset(CommonAccountType.Futures, MarginAsset, 0, 0) } };
 
             // Assets is rebuilt from the tradable assets plus a zero-balance entry for the
             // service's own asset, before any balances are loaded.
-            Assets = new(tradableAssets.Concat(defaultAssets).ToDictionary());
+            foreach (var (key, value) in tradableAssets.Concat(defaultAssets))
+            {
+                Assets.Add(key, value);
+            }
 
             // The account, positions and order refreshes run concurrently and all write into the
             // shared Assets, Positions and order state.
@@ -329,26 +331,25 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
     {
         // Orders without an id, with an id that is not a long, or without a symbol are skipped
         // silently.
-        if (order.OrderId == null ||
-            !long.TryParse(order.OrderId, out long longOrderId) ||
-            order.Symbol == null)
+        if (order.Id == null ||
+            !long.TryParse(order.Id, out long longOrderId) ||
+            order.CurrencyPair?.Symbol == null)
             return;
 
-        switch (order.TradingOrderType!.CommonType)
+        switch (order.Type)
         {
             // Stop orders are cancelled on the exchange and then go through CancelStopOrder,
             // unlike the other order types.
             case CommonOrderType.Stop:
-                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
+                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.CurrencyPair.Symbol, longOrderId);
                 await CancelStopOrder(order);
                 break;
-            case CommonOrderType.Reduce:
             case CommonOrderType.Market:
             case CommonOrderType.Limit:
-                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
+                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.CurrencyPair.Symbol, longOrderId);
                 break;
             case CommonOrderType.TrailingStopMarket:
-                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.Symbol.ToString(), longOrderId);
+                _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.CurrencyPair.Symbol, longOrderId);
                 break;
         }
     }
@@ -361,7 +362,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
 
     public override async Task CancelOrders(CurrencyPair currencyPair)
         => await JoinAll(
-            OpenOrders[currencyPair],
+            Orders.GetItems(currencyPair),
             FilterCast(Network.Futures, CancelOrderAsync));
 
     /// <summary>
@@ -377,32 +378,29 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
     public override async Task ClosePosition(CurrencyPair currencyPair)
     {
         // Nothing is sent when no position is recorded for the pair.
-        if (!Positions.ContainsKey(currencyPair))
+        if (Positions.GetFirst(currencyPair) is null)
         {
             return;
         }
 
-        _ = await restClient.UsdFuturesApi.Trading.ClosePositionAsync(currencyPair.ToString(), null);
+        _ = await restClient.UsdFuturesApi.Trading.ClosePositionAsync(currencyPair.Symbol, null);
     }
 
     public override async Task ReversePosition(CurrencyPair currencyPair)
     {
-        if (!Positions.TryGetValue(currencyPair, out var positions))
-            return;
-
-        var lastPosition = positions.LastOrDefault();
+        var lastPosition = Positions.GetFirst(currencyPair);
         if (lastPosition == null) return;
 
-        var quantity = lastPosition.PositionQuantity;
-        var averageOpenPrice = lastPosition.AverageOpenPrice;
-        var positionSideTask = restClient.UsdFuturesApi.CommonFuturesClient.GetPositionSideAsync(currencyPair.ToString());
-        var bracketsTask = restClient.UsdFuturesApi.Trading.GetBracketsAsync(currencyPair.ToString());
+        var quantity = Math.Abs(lastPosition.Quantity);
+        var averageOpenPrice = lastPosition.EntryPrice;
+        var positionSideTask = restClient.UsdFuturesApi.CommonFuturesClient.GetPositionSideAsync(currencyPair.Symbol);
+        var bracketsTask = restClient.UsdFuturesApi.Trading.GetBracketsAsync(currencyPair.Symbol);
         await Task.WhenAll(positionSideTask, bracketsTask);
         var positionSideResult = positionSideTask.Result;
         var bracketsResult = bracketsTask.Result;
         // If the side lookup fails, the position is treated as long, so the order side becomes
         // Sell.
-        var positionSide = positionSideResult.Success ? CommonMethodsEx.Converter(positionSideResult.Data) : CommonPositionSide.Long;
+        var positionSide = positionSideResult.Success ? TradeMapper.ToCommon(positionSideResult.Data) : CommonPositionSide.Long;
         var symbolBracket = bracketsResult.Success ? bracketsResult.Data.First() : null;
         // The leverage is the highest initial leverage across the symbol's brackets, or -1 when
         // brackets could not be loaded. With -1, the leverage change below is skipped.
@@ -419,7 +417,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         // A second market order on the same side, marked reduce-only, is sent only when a leverage
         // above 1 was found and the change of initial leverage failed.
         if (leverage > 1 &&
-            !(await restClient.UsdFuturesApi.Trading.ChangeInitialLeverageAsync(currencyPair.ToString(), leverage)).Success)
+            !(await restClient.UsdFuturesApi.Trading.ChangeInitialLeverageAsync(currencyPair.Symbol, leverage)).Success)
         {
             await PlaceMarketOrderAsync(
                 currencyPair,
@@ -428,7 +426,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
                 true);
         }
 
-        Position? newPosition = Positions[currencyPair].LastOrDefault();
+        Position? newPosition = Positions.GetFirst(currencyPair);
         if (newPosition == null)
             return;
 
@@ -446,21 +444,18 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             return;
         }
 
-        _ = await restClient.UsdFuturesApi.Trading.ChangeInitialLeverageAsync(currencyPair.ToString(), leverage);
+        _ = await restClient.UsdFuturesApi.Trading.ChangeInitialLeverageAsync(currencyPair.Symbol, leverage);
     }
 
     public override async Task PlaceStopLossTakeProfit(CurrencyPair currencyPair, decimal targetPrice, decimal bestBidPrice, decimal bestAskPrice, bool shouldReopen)
     {
-        if (!Positions.TryGetValue(currencyPair, out var positions))
-            return;
-
-        var lastPosition = positions.LastOrDefault();
+        var lastPosition = Positions.GetFirst(currencyPair);
         // A stop-loss or take-profit is placed only for a Binance pair that has a non-zero last
-        // position and whose symbol data resolves to a pair.
+        // position and whose symbol resolves to a cached pair.
         if (lastPosition == null ||
                currencyPair.ExchangeType != CommonExchangeType.Binance ||
-               !currencyPair.SymbolData.TryGetCurrencyPair(false, out CurrencyPair _) ||
-               lastPosition.PositionQuantity == 0)
+               ExchangeInfoService.GetCurrencyPair(currencyPair.Symbol, ExchangeType, currencyPair.MarketType) is null ||
+               lastPosition.Quantity == 0)
         {
             return;
         }
@@ -483,13 +478,10 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         bool forceMarketOrder = false)
     {
         var side = operationType == TradingOperationType.Sell ? OrderSide.Sell : OrderSide.Buy;
-        // Example: a NotionalValue of 10 with a MinPrice of 0.1 gives a contractSize of 100. A
-        // quote amount of 500 then becomes 5, and with a MinOrderQuantity of 0.001 that becomes a
-        // quantity of 5000. Any other unit type gives 0.
-        var contractSize = currencyPair.NotionalValue / currencyPair.MinPrice;
-        var quantity = (unitType == TradingUnitType.Usdt ? orderQuantity / contractSize :
-                    unitType == TradingUnitType.Lot ? orderQuantity : 0) /
-                   currencyPair.MinOrderQuantity;
+        // A quote amount is turned into lots at the order price (the market price for a market
+        // order) and floored to the lot step, as the other exchanges size their orders.
+        var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, operationType, unitType, orderQuantity, orderPrice,
+            marketPrice, forceMarketOrder);
 
         // A limit price within 0.01% of the market price is sent as a market order. For example,
         // 100.005 against 100 is 0.005%. A marketPrice of zero throws DivideByZeroException unless
@@ -509,7 +501,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         // Market orders are sent with GoodTillCanceled as the time in force. Limit orders below
         // pass no time in force.
         _ = await restClient.UsdFuturesApi.Trading
-            .PlaceOrderAsync(currencyPair.ToString(), side, FuturesOrderType.Market, quantity,
+            .PlaceOrderAsync(currencyPair.Symbol, side, FuturesOrderType.Market, quantity,
             timeInForce: TimeInForce.GoodTillCanceled,
             reduceOnly: reduceOnly);
     }
@@ -522,7 +514,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         bool? reduceOnly = null)
     {
         _ = await restClient.UsdFuturesApi.Trading.PlaceOrderAsync(
-            currencyPair.ToString(), side, FuturesOrderType.Limit, quantity, price: price, reduceOnly: reduceOnly);
+            currencyPair.Symbol, side, FuturesOrderType.Limit, quantity, price: price, reduceOnly: reduceOnly);
     }
 
     public override async Task PlaceStopOrder(
