@@ -35,12 +35,12 @@ public static partial class ExchangeUtils
     /// The result is floored to the pair's lot step, or to its lot precision when it has no step.
     /// </summary>
     public static decimal GetLotOrderQuantity(CurrencyPair currencyPair, TradingOperationType operationType,
-        TradingUnitType unitType, decimal quantity, decimal orderPrice, decimal marketPrice, bool isMarket = false)
+        TradingUnitType unitType, decimal quantity, decimal orderPrice, decimal marketPrice, bool forceMarketOrder = false)
     {
         var lots = quantity;
         if (unitType == TradingUnitType.Usdt)
         {
-            var price = GetReferencePrice(orderPrice, marketPrice, isMarket);
+            var price = GetReferencePrice(orderPrice, marketPrice, forceMarketOrder);
             lots = price > 0 ? quantity / price : 0;
         }
 
@@ -53,12 +53,12 @@ public static partial class ExchangeUtils
     /// its price precision when it has none.
     /// </summary>
     public static decimal GetUsdtOrderQuantity(CurrencyPair currencyPair, TradingOperationType operationType,
-        TradingUnitType unitType, decimal quantity, decimal orderPrice, decimal marketPrice, bool isMarket = false)
+        TradingUnitType unitType, decimal quantity, decimal orderPrice, decimal marketPrice, bool forceMarketOrder = false)
     {
         var amount = quantity;
         if (unitType == TradingUnitType.Lot)
         {
-            amount = quantity * GetReferencePrice(orderPrice, marketPrice, isMarket);
+            amount = quantity * GetReferencePrice(orderPrice, marketPrice, forceMarketOrder);
         }
 
         return amount.TryFloorToPrecision(currencyPair.QuoteQuantityPrecision ?? currencyPair.PricePrecision);

@@ -20,6 +20,7 @@ using JalbeDex.ApplicationCore.Primitives.Models.ExchangeAvailability;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
+using static JalbeDex.DataAccessLayer.Services.CryptoServices.Provider.ExchangeClientContainerManager;
 
 #endregion
 

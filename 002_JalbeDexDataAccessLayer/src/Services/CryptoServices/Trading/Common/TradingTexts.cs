@@ -150,3 +150,11 @@ public static class AC
 {
     public const string ConvertationExceptionCurrencyPair = "The currency pair of the update could not be found";
 }
+
+public static partial class Strings
+{
+    public const string This_exchange_feature_is_not_supported_yet = "This exchange feature is not supported yet";
+    public const string Not_supported = "Not supported";
+    public const string CurrencyPairNotFoundInCache = "The currency pair was not found in the cache";
+    public const string HTX_ = "HTX";
+}

@@ -84,24 +84,24 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             // WhenAll faults if any start fails, and the lifecycles that did start stay in their
             // fields for the next Stop.
             await Task.WhenAll([
-                _orderSpotLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _triggerOrderSpotLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _assetSpotLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _orderSpotLifecycle!.StartAsync(),
+                _triggerOrderSpotLifecycle!.StartAsync(),
+                _assetSpotLifecycle!.StartAsync(),
 
-                _orderFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _orderUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _orderFuturesLifecycle!.StartAsync(),
+                _orderUsdcFuturesLifecycle!.StartAsync(),
 
-                _triggerOrderFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _triggerOrderUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _triggerOrderFuturesLifecycle!.StartAsync(),
+                _triggerOrderUsdcFuturesLifecycle!.StartAsync(),
 
-                _positionFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _positionUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _positionFuturesLifecycle!.StartAsync(),
+                _positionUsdcFuturesLifecycle!.StartAsync(),
 
-                _positionHistoryFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _positionHistoryUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _positionHistoryFuturesLifecycle!.StartAsync(),
+                _positionHistoryUsdcFuturesLifecycle!.StartAsync(),
 
-                _assetFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _assetUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _assetFuturesLifecycle!.StartAsync(),
+                _assetUsdcFuturesLifecycle!.StartAsync(),
             ]);
         }
     }
@@ -488,7 +488,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
                         if (!Str.Equals(x.FeeAsset, symbol.QuoteAsset))
                         {
                             // Multiplying the ABS value by price and flooring it is much more correct than calculating it using the multiplication of total fee and price
-                            return ExchangeUtils.TryFloorToPrecision(Math.Abs(x.Fee) * existingOrder.Price, symbol.QuoteQuantityPrecision);
+                            return ExchangeUtils.TryFloorToPrecision(Math.Abs(x.Fee) * existingOrder.Price, symbol.QuoteQuantityPrecision ?? symbol.PricePrecision);
                         }
 
                         return x.Fee;

@@ -251,7 +251,7 @@ public sealed partial class BitgetTradeSubService
 				var result = await _bitgetRestClient.FuturesApiV2.Trading
 					.CancelTriggerOrdersAsync(
 						productType: orderPair.GetBitgetProductType(),
-						planType: order.Type.ToTriggerPlanTypeFilter(),
+						planType: BitgetTradeMapper.ToTriggerPlanTypeFilter(order.Type),
 						symbol: order.CurrencyPair.Symbol,
 						marginCoin: order.CurrencyPair.QuoteAsset.ToUpper(),
 						orders:
@@ -339,7 +339,7 @@ public sealed partial class BitgetTradeSubService
 				// precision. With lot precision 0 the quantity is sent unchanged.
 				var qty = side == OrderSide.Buy ?
 					(orderQuantity * marketPrice).TryFloorToPrecision(
-						currencyPair.QuoteQuantityPrecision) :
+						currencyPair.QuoteQuantityPrecision ?? currencyPair.PricePrecision) :
 					orderQuantity.TryFloorToPrecision(
 						currencyPair.LotQuantityPrecision);
 
@@ -460,9 +460,9 @@ public sealed partial class BitgetTradeSubService
 		bool isLimit,
 		decimal percentRange)
 	{
-		// Amounts not in 金の量 units are turned into base quantity at the market price, e.g. 100 /
+		// Amounts not in lot units are turned into base quantity at the market price, e.g. 100 /
 		// 50 = 2, rounded to lot precision.
-		orderQuantity = (unitType == TradingUnitType.金の量) ?
+		orderQuantity = (unitType == TradingUnitType.Lot) ?
 			orderQuantity :
 			Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
 

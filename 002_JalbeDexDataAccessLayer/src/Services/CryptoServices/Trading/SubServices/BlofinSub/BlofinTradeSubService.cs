@@ -554,7 +554,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
         // market order has no limit.
         var quantity = ExchangeUtils.GetLotOrderQuantity(
             cp,
-            side,
+            side == OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell,
             unitType,
             orderQuantity / cp.ContractMultiplier,
             marketPrice,

@@ -42,7 +42,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         // StopSubscriptionsAsync takes the same lock itself. A restart therefore always tears down
         // the previous set before building a new one.
         await StopSubscriptionsAsync();
-        await using var _ = await Lock.LockAsync();
+        using var _ = await Lock.LockAsync();
 
         (_rest, _socket) = ECC.OKX(ExchangeClientVariant.ApiKey, environment);
         // Every lifecycle shares one reconnect-failure handler from the base class. Only the
@@ -83,7 +83,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
     /// </summary>
     public override async Task StopSubscriptionsAsync()
     {
-        await using var _ = await Lock.LockAsync();
+        using var _ = await Lock.LockAsync();
 
         if (_ordersSwapLifecycle is not null)
         {
