@@ -6,7 +6,6 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
-using JalbeDex.ApplicationCore.Primitives.Statics;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.ApplicationCore.Utilities.Mappings.BitgetMap;
@@ -252,7 +251,7 @@ public sealed partial class BitgetTradeSubService
 				var result = await _bitgetRestClient.FuturesApiV2.Trading
 					.CancelTriggerOrdersAsync(
 						productType: orderPair.GetBitgetProductType(),
-						planType: order.Type.ToTriggerPlanTypeFilter(),
+						planType: BitgetTradeMapper.ToTriggerPlanTypeFilter(order.Type),
 						symbol: order.CurrencyPair.Symbol,
 						marginCoin: order.CurrencyPair.QuoteAsset.ToUpper(),
 						orders:
@@ -340,7 +339,7 @@ public sealed partial class BitgetTradeSubService
 				// precision. With lot precision 0 the quantity is sent unchanged.
 				var qty = side == OrderSide.Buy ?
 					(orderQuantity * marketPrice).TryFloorToPrecision(
-						currencyPair.QuoteQuantityPrecision) :
+						currencyPair.QuoteQuantityPrecision ?? currencyPair.PricePrecision) :
 					orderQuantity.TryFloorToPrecision(
 						currencyPair.LotQuantityPrecision);
 
@@ -461,9 +460,9 @@ public sealed partial class BitgetTradeSubService
 		bool isLimit,
 		decimal percentRange)
 	{
-		// Amounts not in 金の量 units are turned into base quantity at the market price, e.g. 100 /
+		// Amounts not in lot units are turned into base quantity at the market price, e.g. 100 /
 		// 50 = 2, rounded to lot precision.
-		orderQuantity = (unitType == TradingUnitType.金の量) ?
+		orderQuantity = (unitType == TradingUnitType.Lot) ?
 			orderQuantity :
 			Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
 
