@@ -33,6 +33,8 @@ public class McpLocalConfiguration : NotifyPropertyChangedBase, IMcpLocalConfigu
 
     private string mcpLocalBearerToken = string.Empty;
 
+    private int mcpLocalPort = McpLocalServerConstants.ListenPort;
+
     public bool EnableMcpLocalServer
     {
         get => enableMcpLocalServer;
@@ -56,6 +58,13 @@ public class McpLocalConfiguration : NotifyPropertyChangedBase, IMcpLocalConfigu
     {
         get => mcpLocalBearerToken;
         set => SetProperty(ref mcpLocalBearerToken, value ?? string.Empty, OnChangedMcpLocalServerState, nameof(McpLocalBearerToken));
+    }
+
+    /// <summary>Loopback port the local server listens on; read when the server starts.</summary>
+    public int McpLocalPort
+    {
+        get => mcpLocalPort;
+        set => SetProperty(ref mcpLocalPort, value, nameof(McpLocalPort));
     }
 
     public event Action? ChangedMcpLocalServerState;
@@ -118,6 +127,7 @@ public class McpLocalConfiguration : NotifyPropertyChangedBase, IMcpLocalConfigu
             // Token is assigned before the enable flag so that enabling does not generate a new
             // token that the stored one would then overwrite.
             McpLocalBearerToken = dto.McpLocalBearerToken ?? string.Empty;
+            McpLocalPort = dto.McpLocalPort;
             EnableMcpLocalServer = dto.EnableMcpLocalServer;
 
             // Covers a stored state that is enabled with a blank token; enabling through the
@@ -133,7 +143,8 @@ public class McpLocalConfiguration : NotifyPropertyChangedBase, IMcpLocalConfigu
         return new McpLocalConfigurationDTO
         {
             EnableMcpLocalServer = EnableMcpLocalServer,
-            McpLocalBearerToken = McpLocalBearerToken
+            McpLocalBearerToken = McpLocalBearerToken,
+            McpLocalPort = McpLocalPort
         };
     }
 
@@ -145,6 +156,7 @@ public class McpLocalConfiguration : NotifyPropertyChangedBase, IMcpLocalConfigu
         McpLocalConfiguration def = new();
         EnableMcpLocalServer = def.EnableMcpLocalServer;
         McpLocalBearerToken = def.McpLocalBearerToken;
+        McpLocalPort = def.McpLocalPort;
         PropertyChanged += OnPropertyChanged;
     }
 

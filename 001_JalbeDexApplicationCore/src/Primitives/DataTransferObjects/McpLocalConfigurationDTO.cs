@@ -19,6 +19,12 @@ namespace JalbeDex.ApplicationCore.Primitives.DataTransferObjects
         [JsonPropertyName("mcp_local_bearer_token")]
         public string McpLocalBearerToken { get; set; } = string.Empty;
 
+        /// <summary>
+        /// Files saved before the port was stored keep the default port.
+        /// </summary>
+        [JsonPropertyName("mcp_local_port")]
+        public int McpLocalPort { get; set; } = Configurations.McpLocalServerConstants.ListenPort;
+
         #endregion
     }
 }

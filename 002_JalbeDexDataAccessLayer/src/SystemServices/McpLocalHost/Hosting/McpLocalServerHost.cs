@@ -80,7 +80,7 @@ public sealed class McpLocalServerHost : IDisposable, IAsyncDisposable
             // it, so repeated enable notifications leave the running server untouched.
             if (_app is not null) throw new InvalidOperationException("MCP local server уже запущен");
             _cts = new CancellationTokenSource();
-            var port = McpLocalServerConstants.ListenPort;
+            var port = _appConfiguration.McpLocalConfiguration.McpLocalPort;
             var app = BuildApp(port);
             _app = app;
             // Binds to IPv4 loopback only, so the server is reachable just from this machine.

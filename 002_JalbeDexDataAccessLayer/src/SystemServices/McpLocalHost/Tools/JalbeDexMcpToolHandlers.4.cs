@@ -34,17 +34,17 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
         {
             // Both the exchange and the market type must parse before the symbol is looked up,
             // because the lookup depends on both values.
-            if (!TryParse<CommonExchangeType>(exchange, out var commonExchangeType) || !TryParse<MarketType>(marketType, out var marketTypeVal))
-                return Err("unsupported_exchange_or_marketType");
+            if (!TryParseExchange(exchange, out var commonExchangeType) || !TryParseMarket(marketType, out var marketTypeVal))
+                return EncodeError("unsupported_exchange_or_marketType");
 
             // Symbols are trimmed and lower-cased before lookup, so 'BTCUSDT ' and 'btcusdt'
             // resolve to the same pair.
             var currencyPair = _coinListService.GetCurrencyPair(symbol.Trim().ToLowerInvariant(), commonExchangeType, marketTypeVal);
             if (currencyPair == null)
-                return Err("unknown_symbol");
+                return EncodeError("unknown_symbol");
 
             if (string.IsNullOrWhiteSpace(chartExchange))
-                return Err("missing_chart_exchange");
+                return EncodeError("missing_chart_exchange");
 
             // Out-of-range values are clamped rather than rejected. For example, historyLimit 5000
             // becomes 1000 and rsiPeriod 1 becomes 2.
@@ -60,7 +60,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                 var initialKlines = await chartService.GetKlinesAsync(DateTimeOffset.UtcNow, boundedHistoryLimit).ConfigureAwait(false);
                 if (initialKlines == null || initialKlines.Count == 0)
                 {
-                    return Err("no_candles");
+                    return EncodeError("no_candles");
                 }
 
                 // RSI is computed only on request. Leading bars without enough history come back
@@ -96,7 +96,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                     });
                 }
 
-                return JsonSerializer.Serialize(bars, JsonOpts);
+                return JsonSerializer.Serialize(bars, Json);
             }
             finally
             {
@@ -196,24 +196,24 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
             [Description("Optional. Start level of the computation. Min: 1, Default: 1.")] int startLevel = 1,
             CancellationToken cancellationToken = default)
         {
-            if (!TryParse<CommonExchangeType>(exchange, out var commonExchangeType) || !TryParse<MarketType>(marketType, out var marketTypeVal))
-                return Err("unsupported_exchange_or_marketType");
+            if (!TryParseExchange(exchange, out var commonExchangeType) || !TryParseMarket(marketType, out var marketTypeVal))
+                return EncodeError("unsupported_exchange_or_marketType");
 
             var currencyPair = _coinListService.GetCurrencyPair(symbol.Trim().ToLowerInvariant(), commonExchangeType, marketTypeVal);
             if (currencyPair == null)
-                return Err("unknown_symbol");
+                return EncodeError("unknown_symbol");
 
             // A null side is treated as 'All'. Matching is case-insensitive, and anything other
             // than all, buy or sell is rejected.
             var sideRaw = side ?? "All";
             var normalizedSide = sideRaw.Trim().ToLowerInvariant();
             if (normalizedSide != "all" && normalizedSide != "buy" && normalizedSide != "sell")
-                return Err("unsupported_side");
+                return EncodeError("unsupported_side");
 
             // A chart recompute is requested explicitly, so it cannot go ahead without a chart
             // source to read candles from.
             if (computeFromChart && string.IsNullOrWhiteSpace(chartExchange))
-                return Err("chart_exchange_required");
+                return EncodeError("chart_exchange_required");
 
             var boundedMaxReturnedLevels = Math.Clamp(maxReturnedLevels, 1, 1000);
 
@@ -225,7 +225,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
 
             if (snapshotLevels.Count > 0)
             {
-                return JsonSerializer.Serialize(CreateAutoLevelsSnapshotDto(currencyPair, commonExchangeType, marketTypeVal, snapshotLevels, normalizedSide, strengthDirectionOnly, strengthMin, strengthMax, boundedMaxReturnedLevels), JsonOpts);
+                return JsonSerializer.Serialize(CreateAutoLevelsSnapshotDto(currencyPair, commonExchangeType, marketTypeVal, snapshotLevels, normalizedSide, strengthDirectionOnly, strengthMin, strengthMax, boundedMaxReturnedLevels), Json);
             }
 
             // If no stored levels exist and no chart exchange was given, an empty result is
@@ -242,7 +242,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                     Side = normalizedSide,
                     ReturnedCount = 0,
                     Levels = Array.Empty<AutoLevelDto>()
-                }, JsonOpts);
+                }, Json);
             }
 
             // The level computation needs at least 200 candles, so smaller requests are raised to
@@ -259,7 +259,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
 
                 if (initialKlines == null || initialKlines.Count == 0)
                 {
-                    return Err("empty_response");
+                    return EncodeError("empty_response");
                 }
                 
                 // Candles are copied in the order they arrive; the computation sees them in the
@@ -286,7 +286,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                     chartExchangeName,
                     initialKlines.Count);
                            
-                return JsonSerializer.Serialize(dto, JsonOpts);                
+                return JsonSerializer.Serialize(dto, Json);                
                 
             }finally{
                 await chartService.DisposeAsync().ConfigureAwait(false);

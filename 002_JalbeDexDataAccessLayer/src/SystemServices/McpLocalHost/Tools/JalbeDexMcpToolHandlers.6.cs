@@ -51,9 +51,9 @@ public sealed partial class JalbeDexMcpToolHandlers
         CancellationToken cancellationToken = default)
     {
         if (!TryParseExchange(exchange, out CommonExchangeType ex) ||
-            !TryParseMarketType(marketType, out MarketType mt))
+            !TryParseMarket(marketType, out MarketType mt))
         {
-            return Error(JalbeDexMcpToolResultErrors.ExchangeOrMarketTypeInvalid);
+            return EncodeError(JalbeDexMcpToolResultErrors.ExchangeOrMarketTypeInvalid);
         }
 
         // Which mode runs is decided only by the pair id; the bulk-only parameters are ignored on
@@ -69,7 +69,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             }
             catch (KeyNotFoundException)
             {
-                return Error(JalbeDexMcpToolResultErrors.NoPairsForExchangeType);
+                return EncodeError(JalbeDexMcpToolResultErrors.NoPairsForExchangeType);
             }
 
             // The catalog lookup is per exchange only, so the market type is filtered here; this
@@ -78,7 +78,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             int tradingPairsTotal = candidates.Count;
             if (tradingPairsTotal == 0)
             {
-                return Error(JalbeDexMcpToolResultErrors.NoPairsForMarketType);
+                return EncodeError(JalbeDexMcpToolResultErrors.NoPairsForMarketType);
             }
 
             // Whitespace-only input counts as no filter, which keeps it out of the echoed filters
@@ -97,7 +97,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             int pairsAfterPreFilter = candidates.Count;
             if (pairsAfterPreFilter == 0)
             {
-                return Error(JalbeDexMcpToolResultErrors.NoPairsForQuoteAsset);
+                return EncodeError(JalbeDexMcpToolResultErrors.NoPairsForQuoteAsset);
             }
 
             // Sorting by base asset before the cap makes the chosen subset stable between calls;
@@ -176,7 +176,7 @@ public sealed partial class JalbeDexMcpToolHandlers
                     AppliedFilters = quoteFiltersEcho,
                     Quotes = sorted
                 },
-                JsonOptions);
+                Json);
         }
 
         CurrencyPair? pair = instrumentCatalogService.GetCurrencyPair(
@@ -186,20 +186,20 @@ public sealed partial class JalbeDexMcpToolHandlers
 
         if (pair is null)
         {
-            return Error(JalbeDexMcpToolResultErrors.CurrencyPairNotFoundForPair);
+            return EncodeError(JalbeDexMcpToolResultErrors.CurrencyPairNotFoundForPair);
         }
 
         // Guards against the catalog returning a pair whose exchange or market differs from the
         // one requested.
         if (pair.ExchangeType != ex || pair.MarketType != mt)
         {
-            return Error(JalbeDexMcpToolResultErrors.PairExchangeMarketMismatch);
+            return EncodeError(JalbeDexMcpToolResultErrors.PairExchangeMarketMismatch);
         }
 
         var key = new ExchangeAndMarketTypeKey(ex, mt);
         var timeout = TimeSpan.FromSeconds(Math.Clamp(timeoutSeconds, 5, 90));
         var result = await GetQuoteSnapshotForMcpAsync(pair, key, timeout, cancellationToken).ConfigureAwait(false);
-        return JsonSerializer.Serialize(result, JsonOptions);
+        return JsonSerializer.Serialize(result, Json);
     }
 
     /// <summary>
@@ -242,7 +242,7 @@ public sealed partial class JalbeDexMcpToolHandlers
         // than filtering on half a key.
         if (hasExchange != hasMarketType)
         {
-            return Error(JalbeDexMcpToolResultErrors.ExchangeOrMarketTypeInvalid);
+            return EncodeError(JalbeDexMcpToolResultErrors.ExchangeOrMarketTypeInvalid);
         }
 
         CommonExchangeType? ex = null;
@@ -253,16 +253,16 @@ public sealed partial class JalbeDexMcpToolHandlers
         if (hasExchange && hasMarketType)
         {
             if (!TryParseExchange(exchange!, out CommonExchangeType parsedEx) ||
-                !TryParseMarketType(marketType!, out MarketType parsedMt))
+                !TryParseMarket(marketType!, out MarketType parsedMt))
             {
-                return Error(JalbeDexMcpToolResultErrors.ExchangeOrMarketTypeInvalid);
+                return EncodeError(JalbeDexMcpToolResultErrors.ExchangeOrMarketTypeInvalid);
             }
 
             // Checked before touching configuration so an unsupported exchange never gets its
             // scope enabled or pushed.
             if (!ExchangeUtils.JalbeDexScreenerSupportedExchanges.Contains(parsedEx))
             {
-                return Error(JalbeDexMcpToolResultErrors.ScreenerExchangeNotSupportedForBookProv);
+                return EncodeError(JalbeDexMcpToolResultErrors.ScreenerExchangeNotSupportedForBookProv);
             }
 
             ScreenerMarketConfiguration? screenerScope =
@@ -271,7 +271,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             // can be enabled.
             if (screenerScope is null)
             {
-                return Error(JalbeDexMcpToolResultErrors.ScreenerMarketConfigMissing);
+                return EncodeError(JalbeDexMcpToolResultErrors.ScreenerMarketConfigMissing);
             }
 
             if (!screenerScope.IsEnabled)
@@ -299,7 +299,7 @@ public sealed partial class JalbeDexMcpToolHandlers
         string side = (level ?? "newbids").Trim().ToLowerInvariant();
         if (side != "newbids" && side != "newasks" && side != "droppedbids")
         {
-            return Error(JalbeDexMcpToolResultErrors.ScreenerDensityLevelInvalid);
+            return EncodeError(JalbeDexMcpToolResultErrors.ScreenerDensityLevelInvalid);
         }
 
         (List<ScreenerUpdate> Bids, List<ScreenerUpdate> Asks) book = screenerClient.ScreenerBook.GetSnapshot();
@@ -355,7 +355,7 @@ public sealed partial class JalbeDexMcpToolHandlers
                 Bids = bidsOut,
                 Asks = asksOut
             },
-            JsonOptions);
+            Json);
         return json;
     }
 }

@@ -33,9 +33,9 @@ public sealed partial class JalbeDexMcpToolHandlers
         [Description("Seconds to wait for order book sync (default 20)")] int syncTimeoutSeconds = 20,
         CancellationToken cancellationToken = default)
     {
-        if (!EnumParsing.TryParseExchange(exchange, out var ex))
+        if (!TryParseExchange(exchange, out var ex))
             return "ERROR: unknown exchange";
-        if (!EnumParsing.TryParseMarket(market, out var mk))
+        if (!TryParseMarket(market, out var mk))
             return "ERROR: market must be spot or futures";
 
         // The depth is clamped to between 1 and the factory's MCP limit, so zero or negative
@@ -43,7 +43,7 @@ public sealed partial class JalbeDexMcpToolHandlers
         depth = Math.Clamp(depth, 1, OrderBookFactory.MaxMcpOrderBookDepth);
         var result = await OrderBookFactory.GetMcpOrderBookAsync(ex, mk, symbol.Trim(), depth,
             TimeSpan.FromSeconds(Math.Clamp(syncTimeoutSeconds, 1, 120)), cancellationToken);
-        return JsonSerializer.Serialize(result, McpToolJson.Options);
+        return JsonSerializer.Serialize(result, Json);
     }
 
     /// <summary>
@@ -88,9 +88,9 @@ public sealed partial class JalbeDexMcpToolHandlers
         [Description("RSI period when include_rsi=true (default 14, clamped 2–200). First rsi_period bars get rsi=null.")] int rsiPeriod = 14,
         CancellationToken cancellationToken = default)
     {
-        if (!EnumParsing.TryParseExchange(exchange, out var ex))
+        if (!TryParseExchange(exchange, out var ex))
             return "ERROR: unknown exchange";
-        if (!EnumParsing.TryParseMarket(market, out var mk))
+        if (!TryParseMarket(market, out var mk))
             return "ERROR: market must be spot or futures";
 
         // The trimmed symbol is used both as the symbol and as the display symbol, because only
@@ -177,7 +177,7 @@ public sealed partial class JalbeDexMcpToolHandlers
                 };
             }).ToList(),
         };
-        return JsonSerializer.Serialize(envelope, McpToolJson.Options);
+        return JsonSerializer.Serialize(envelope, Json);
     }
 
     /// <summary>
@@ -273,13 +273,13 @@ public sealed partial class JalbeDexMcpToolHandlers
 
         if (!string.IsNullOrWhiteSpace(exchange))
         {
-            if (!EnumParsing.TryParseExchange(exchange!, out var parsedEx))
+            if (!TryParseExchange(exchange!, out var parsedEx))
                 return "ERROR: unknown exchange";
             ex = parsedEx;
         }
         if (!string.IsNullOrWhiteSpace(market))
         {
-            if (!EnumParsing.TryParseMarket(market!, out var parsedMk))
+            if (!TryParseMarket(market!, out var parsedMk))
                 return "ERROR: market must be spot or futures";
             mk = parsedMk;
         }
@@ -395,7 +395,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             bids = bidsRows,
             asks = asksRows,
         };
-        return JsonSerializer.Serialize(payload, McpToolJson.Options);
+        return JsonSerializer.Serialize(payload, Json);
     }
 
     private static List<ScreenerUpdate> ApplyScreenerFilters(
@@ -490,9 +490,9 @@ public sealed partial class JalbeDexMcpToolHandlers
         int pageSize = 500,
         CancellationToken cancellationToken = default)
     {
-        if (!EnumParsing.TryParseExchange(exchange, out var ex))
+        if (!TryParseExchange(exchange, out var ex))
             return "ERROR: unknown exchange";
-        if (!EnumParsing.TryParseMarket(market, out var mk))
+        if (!TryParseMarket(market, out var mk))
             return "ERROR: market must be spot or futures";
 
         // Explicit bounds are converted to UTC. A DateTime of Unspecified kind is treated as local
@@ -544,7 +544,7 @@ public sealed partial class JalbeDexMcpToolHandlers
 
         var payload = MapHeatmapDensityList(snapshot, pair, ex, mk, windowStart, windowEnd, minVolume,
             sideNorm, sortBy, sortDesc, maxRecords, pageSize);
-        return JsonSerializer.Serialize(payload, McpToolJson.Options);
+        return JsonSerializer.Serialize(payload, Json);
     }
 
     private static HeatmapSnapshotDto MapHeatmapDensityList(

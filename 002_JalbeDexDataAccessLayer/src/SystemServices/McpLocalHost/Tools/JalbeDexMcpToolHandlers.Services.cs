@@ -1,0 +1,86 @@
+using JalbeDex.ApplicationCore.Configurations;
+using JalbeDex.ApplicationCore.Primitives.Interfaces;
+using JalbeDex.DataAccessLayer.Factories;
+using JalbeDex.DataAccessLayer.Managers;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
+
+namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools;
+
+/// <summary>
+/// The services the tool pieces read, taken from the application's own singletons (McpLocalServerHost registers them
+/// in its host). The pieces name the same service under several names; each name is pointed at that service.
+/// </summary>
+public sealed partial class JalbeDexMcpToolHandlers
+{
+    // Instruments / exchange info.
+    private readonly ExchangeInfoService _coinListService;
+    private readonly ExchangeInfoService _tradingServices;
+    private readonly ExchangeInfoService instrumentCatalogService;
+
+    // Live prices.
+    private readonly PriceUpdater _priceSubscriptionService;
+    private readonly PriceUpdater _coinsManager;
+    private readonly PriceUpdater ajv;
+
+    // Funding.
+    private readonly IFundingService _fundingSubscribe;
+    private readonly IFundingService ajt;
+
+    // Order books, charts, heatmap, open interest.
+    private readonly OrderBookFactory OrderBookFactory;
+    private readonly OrderBookFactory _localBook;
+    private readonly IExchangeChartServiceFactory _exchangeChartServiceFactory;
+    private readonly IExchangeChartServiceFactory _chartCandles;
+    private readonly IHeatmapServiceFactory _heatmapServiceFactory;
+    private readonly IOpenInterestService _openInterestService;
+
+    // Auto levels.
+    private readonly AutoLevelsService _autoLevelsService;
+    private readonly AutoLevelsService _brainSnapshotService;
+    private readonly AutoLevelsCalculator _brainService;
+
+    // Screener and settings.
+    private readonly ScreenerService screenerClient;
+    private readonly AppConfiguration applicationSettingsService;
+    private readonly AppConfigurationManager screenerConfigurationService;
+
+    public JalbeDexMcpToolHandlers(
+        ExchangeInfoService exchangeInfoService,
+        PriceUpdater priceUpdater,
+        IFundingService fundingService,
+        OrderBookFactory orderBookFactory,
+        IExchangeChartServiceFactory exchangeChartServiceFactory,
+        IHeatmapServiceFactory heatmapServiceFactory,
+        IOpenInterestService openInterestService,
+        AutoLevelsService autoLevelsService,
+        AutoLevelsCalculator autoLevelsCalculator,
+        ScreenerService screenerService,
+        AppConfiguration appConfiguration,
+        AppConfigurationManager appConfigurationManager)
+    {
+        _coinListService = exchangeInfoService;
+        _tradingServices = exchangeInfoService;
+        instrumentCatalogService = exchangeInfoService;
+        _priceSubscriptionService = priceUpdater;
+        _coinsManager = priceUpdater;
+        ajv = priceUpdater;
+        _fundingSubscribe = fundingService;
+        ajt = fundingService;
+        OrderBookFactory = orderBookFactory;
+        _localBook = orderBookFactory;
+        _exchangeChartServiceFactory = exchangeChartServiceFactory;
+        _chartCandles = exchangeChartServiceFactory;
+        _heatmapServiceFactory = heatmapServiceFactory;
+        _openInterestService = openInterestService;
+        _autoLevelsService = autoLevelsService;
+        _brainSnapshotService = autoLevelsService;
+        _brainService = autoLevelsCalculator;
+        screenerClient = screenerService;
+        applicationSettingsService = appConfiguration;
+        screenerConfigurationService = appConfigurationManager;
+    }
+}
