@@ -20,8 +20,8 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
 
     public McpLocalConfiguration McpLocalConfiguration => AppConfiguration.McpLocalConfiguration;
 
-    /// <summary>Базовый URL MCP: всегда <c>http://127.0.0.1:17890/mcp</c> (доступ по Bearer-токену).</summary>
-    public string McpLocalServerBaseUrl => "http://127.0.0.1:17890/mcp";
+    /// <summary>Базовый URL MCP: <c>http://127.0.0.1:{McpLocalPort}/mcp</c> (доступ по Bearer-токену).</summary>
+    public string McpLocalServerBaseUrl => $"http://127.0.0.1:{McpLocalConfiguration.McpLocalPort}/mcp";
 
     /// <summary>Токен для клиентов: первые 6 символов, затем <c>****</c> и последние 4 символа (длинные значения).</summary>
     public string McpBearerTokenMaskedDisplay
@@ -63,6 +63,10 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
         if (e.PropertyName == nameof(McpLocalConfiguration.McpLocalBearerToken))
         {
             OnPropertyChanged(nameof(McpBearerTokenMaskedDisplay));
+        }
+        else if (e.PropertyName == nameof(McpLocalConfiguration.McpLocalPort))
+        {
+            OnPropertyChanged(nameof(McpLocalServerBaseUrl));
         }
     }
 
