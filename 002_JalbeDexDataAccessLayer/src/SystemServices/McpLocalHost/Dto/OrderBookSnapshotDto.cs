@@ -7,6 +7,15 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Dto;
 /// </summary>
 public sealed class OrderBookSnapshotDto
 {
+    [JsonPropertyName("exchange")]
+    public string? Exchange { get; init; }
+
+    [JsonPropertyName("symbol")]
+    public string? Symbol { get; init; }
+
+    [JsonPropertyName("captured_at_utc")]
+    public DateTime? CapturedAtUtc { get; init; }
+
     /// <summary>
     /// Gets or initializes a value indicating whether live order-book data was obtained successfully.
     /// </summary>

@@ -51,6 +51,68 @@ public sealed partial class JalbeDexMcpToolHandlers
         return JsonSerializer.Serialize(dto, Json);
     }
 
+    [McpServerTool(Name = "get_order_book")]
+    [Description("L2 order book levels from locally replicated order book.")]
+    public async Task<string> GetOrderBook(
+        string exchange,
+        string marketType,
+        string displaySymbol,
+        int maxRows = 80,
+        int syncTimeoutSeconds = 45,
+        CancellationToken cancellationToken = default)
+    {
+        if (!TryParseExchange(exchange, out var et) ||
+            !TryParseMarket(marketType, out var mt))
+        {
+            return EncodeError(QuoteServiceConstants.UnknownExchangeErrorMessage);
+        }
+
+        var pair = _tradingServices.GetCurrencyPair(displaySymbol.Trim().ToLowerInvariant(), et, mt);
+        if (pair is null)
+            return EncodeError(QuoteServiceConstants.InvalidPairErrorMessage);
+
+        // Book depth is bounded to 1–1000 levels per side, and the sync wait is bounded to 5–120
+        // s.
+        var rows = Math.Clamp(maxRows, 1, 1000);
+        var syncTimeout = TimeSpan.FromSeconds(Math.Clamp(syncTimeoutSeconds, 5, 120));
+
+        try
+        {
+            var dto = await _localBook.WithRentedOrderBookAsync(pair, async (ISymbolOrderBook book) =>
+            {
+                // The bid and ask lists are built inside the callback, so every level is copied
+                // before WithRentedOrderBookAsync returns.
+                var bids = new List<OrderBookLevelDto>(
+                    book.Bids.Take(rows)
+                        .Select(static entry => new OrderBookLevelDto { Price = entry.Price, Quantity = entry.Quantity }));
+
+                var asks = new List<OrderBookLevelDto>(
+                    book.Asks.Take(rows)
+                        .Select(static entry => new OrderBookLevelDto { Price = entry.Price, Quantity = entry.Quantity }));
+
+                return new OrderBookSnapshotDto
+                {
+                    Available = true,
+                    Exchange = book.Exchange,
+                    Symbol = book.Symbol,
+                    CapturedAtUtc = DateTime.UtcNow,
+                    Bids = bids,
+                    Asks = asks
+                };
+            }, syncTimeout, cancellationToken).ConfigureAwait(false);
+
+            return JsonSerializer.Serialize(dto, Json);
+        }
+        catch (TimeoutException ex)
+        {
+            return EncodeError(ex.Message);
+        }
+        catch (OperationCanceledException)
+        {
+            return EncodeError(GeneratorExceptionMessages.OrderBookSyncCancelledErrorMessage);
+        }
+    }
+    
     [McpServerTool(Name = "get_open_interest")]
     [Description("Open interest for an instrument: current snapshot plus an optional gap-filled history series " +
                  "(aligned to the interval boundary grid, chronological order). History points with no stored data are " +

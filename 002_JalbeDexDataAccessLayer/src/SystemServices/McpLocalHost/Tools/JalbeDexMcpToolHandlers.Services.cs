@@ -6,6 +6,7 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Watchlist;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
 
 namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools;
@@ -25,6 +26,9 @@ public sealed partial class JalbeDexMcpToolHandlers
     private readonly PriceUpdater _priceSubscriptionService;
     private readonly PriceUpdater _coinsManager;
     private readonly PriceUpdater ajv;
+
+    // Markets held open for MCP reads on top of the watchlist's own.
+    private readonly WatchlistFiltersService _dataSubscriptionService;
 
     // Funding.
     private readonly IFundingService _fundingSubscribe;
@@ -51,6 +55,7 @@ public sealed partial class JalbeDexMcpToolHandlers
     public JalbeDexMcpToolHandlers(
         ExchangeInfoService exchangeInfoService,
         PriceUpdater priceUpdater,
+        WatchlistFiltersService watchlistFiltersService,
         IFundingService fundingService,
         OrderBookFactory orderBookFactory,
         IExchangeChartServiceFactory exchangeChartServiceFactory,
@@ -68,6 +73,7 @@ public sealed partial class JalbeDexMcpToolHandlers
         _priceSubscriptionService = priceUpdater;
         _coinsManager = priceUpdater;
         ajv = priceUpdater;
+        _dataSubscriptionService = watchlistFiltersService;
         _fundingSubscribe = fundingService;
         ajt = fundingService;
         OrderBookFactory = orderBookFactory;

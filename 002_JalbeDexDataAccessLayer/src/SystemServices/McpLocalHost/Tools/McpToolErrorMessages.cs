@@ -17,3 +17,11 @@ public static class MexcMcpErrors
 {
     public const string IntervalRequiredErrorMessage = "Interval is required (e.g. 5m, 1h).";
 }
+
+/// <summary>
+/// Error text of the order book tool when the wait for the book is cancelled.
+/// </summary>
+public static class GeneratorExceptionMessages
+{
+    public const string OrderBookSyncCancelledErrorMessage = "Order book sync was cancelled.";
+}
