@@ -35,7 +35,6 @@ public sealed partial class JalbeDexMcpToolHandlers
     private readonly IFundingService ajt;
 
     // Order books, charts, heatmap, open interest.
-    private readonly OrderBookFactory OrderBookFactory;
     private readonly OrderBookFactory _localBook;
     private readonly IExchangeChartServiceFactory _exchangeChartServiceFactory;
     private readonly IExchangeChartServiceFactory _chartCandles;
@@ -76,7 +75,6 @@ public sealed partial class JalbeDexMcpToolHandlers
         _dataSubscriptionService = watchlistFiltersService;
         _fundingSubscribe = fundingService;
         ajt = fundingService;
-        OrderBookFactory = orderBookFactory;
         _localBook = orderBookFactory;
         _exchangeChartServiceFactory = exchangeChartServiceFactory;
         _chartCandles = exchangeChartServiceFactory;
