@@ -3,8 +3,10 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Cerberus;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Requests.Profile;
 using JalbeDex.DataAccessLayer.Services.CerberusService;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Heatmap.Binance;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.ProfileServices;
 using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
 using JalbeDex.ServerStandIn;
@@ -110,5 +112,31 @@ public class ProductServerTests(ProductServerFixture server) : IClassFixture<Pro
         Assert.Equal("scalper", current.AsT0.Bio);
         Assert.Equal("trader", current.AsT0.Username);
         Assert.True((await new ProfileService(server.Client("ps/")).GetCurrentUserProfile()).IsT1);
+    }
+
+    [Fact]
+    public async Task Heatmap_densities_are_paged_from_the_server()
+    {
+        var token = await RegisteredToken("heatmap@example.test");
+        var start = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        var fed = await server.Client("").PostAsJsonAsync("test/heatmap/bfhs", new[]
+        {
+            new { pair = "ETHUSDT", side = "bid", price = 3000m, volume = 500m, startTime = start.AddMinutes(1) },
+            new { pair = "ETHUSDT", side = "ask", price = 3100m, volume = 900m, startTime = start.AddMinutes(2) },
+            new { pair = "ETHUSDT", side = "ask", price = 3200m, volume = 50m, startTime = start.AddMinutes(3) }
+        });
+        fed.EnsureSuccessStatusCode();
+        var client = server.Client("bfhs/");
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var heatmap = new BinanceFuturesHeatmapService(client);
+        var query = new HeatmapSnapshotParams { Pair = "ETHUSDT", StartTime = start, EndTime = start.AddHours(1), MinimalVolume = 100m, PageSize = 1 };
+
+        var first = await heatmap.GetHeatmapSnapshotAsync(query);
+        query.AfterTime = first.AsT0.NextAfterTime;
+        query.AfterPrice = first.AsT0.NextAfterPrice;
+        var second = await heatmap.GetHeatmapSnapshotAsync(query);
+
+        Assert.Equal(3000m, Assert.Single(first.AsT0.Records).Price);
+        Assert.Equal(3100m, Assert.Single(second.AsT0.Records).Price);
     }
 }
