@@ -9,7 +9,7 @@ public static partial class Constants
     {
         public const string Usdt = "USDT";
         public const string Bnb = "BNB";
-        public const string Bx = "VST";
+        public const string Bx = "BX";
     }
 
     public static class ChartIntervals
