@@ -1,0 +1,63 @@
+using Binance.Net.Enums;
+using Binance.Net.Objects.Models.Futures;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
+using Xunit;
+
+namespace JalbeDex.Tests.ApplicationCore;
+
+public class TradeMapperTests
+{
+    private static readonly CurrencyPair Pair = new()
+    {
+        Status = CommonSymbolStatus.Trading,
+        Symbol = "BTCUSDT",
+        BaseAsset = "BTC",
+        QuoteAsset = "USDT",
+        ExchangeType = CommonExchangeType.Binance,
+        MarketType = MarketType.Futures,
+        TickSize = 0.1m
+    };
+
+    [Fact]
+    public void A_binance_stop_order_maps_to_a_common_order()
+    {
+        var closeAll = TradeMapper.ToCommon(Pair, new BinanceUsdFuturesOrder
+        {
+            Id = 7, Type = FuturesOrderType.StopMarket, Side = OrderSide.Sell, Status = OrderStatus.PendingCancel,
+            Price = 0, StopPrice = 95m, Quantity = 0, ReduceOnly = true
+        });
+
+        Assert.Equal("7", closeAll.Id);
+        Assert.Equal(CommonOrderType.StopLossMarket, closeAll.Type);
+        Assert.Equal(CommonOrderStatus.Cancelled, closeAll.OrderStatus);
+        Assert.Equal(TradingOperationType.Sell, closeAll.Side);
+        Assert.Equal(95m, closeAll.Price);
+
+        var sized = TradeMapper.ToCommon(Pair, new BinanceUsdFuturesOrder
+        {
+            Id = 8, Type = FuturesOrderType.StopMarket, Side = OrderSide.Buy, Status = OrderStatus.New, StopPrice = 105m, Quantity = 1m
+        });
+        Assert.Equal(CommonOrderType.StopMarket, sized.Type);
+        Assert.Equal(TradingOperationType.Buy, sized.Side);
+    }
+
+    [Fact]
+    public void A_one_way_binance_position_takes_its_side_from_the_quantity_sign()
+    {
+        var position = TradeMapper.ToCommon(Pair, new BinancePositionDetailsUsdt
+        {
+            PositionSide = PositionSide.Both, Quantity = -2m, EntryPrice = 100m, MarkPrice = 99m,
+            UnrealizedPnl = 2m, Leverage = 5, MarginType = FuturesMarginType.Cross
+        });
+
+        Assert.Equal(RealPositionSide.Short, position.RealPositionSide);
+        Assert.Equal(CommonPositionSide.Both, position.Side);
+        Assert.Equal(99m, position.MarketPrice);
+        // No breakeven from the exchange: entry less 0.05% for a short, floored to the tick.
+        Assert.Equal(99.9m, position.BreakEvenPrice);
+        Assert.Equal(2m, position.MaximumQuantity);
+    }
+}
