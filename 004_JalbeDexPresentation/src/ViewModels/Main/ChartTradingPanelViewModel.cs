@@ -1146,13 +1146,13 @@ namespace JalbeDex.Presentation.ViewModels.Main
                     quoteMatch = asset;
                 }
                 else if (bnfcrMatch is null
-                    && pair.ExchangeType == ExchangeType.Binance
+                    && pair.ExchangeType == CommonExchangeType.Binance
                     && string.Equals(asset.AssetName, "BNFCR", StringComparison.OrdinalIgnoreCase))
                 {
                     bnfcrMatch = asset;
                 }
 
-                if (quoteMatch is not null && (pair.ExchangeType != ExchangeType.Binance || bnfcrMatch is not null))
+                if (quoteMatch is not null && (pair.ExchangeType != CommonExchangeType.Binance || bnfcrMatch is not null))
                     break;
             }
 

@@ -236,7 +236,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     {
         Plot.Axes.Right.TickGenerator = new NumericAutomatic
         {
-            LabelFormatter = value => Shortenings.Shorten(Math.Round(value, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)), chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom)
+            LabelFormatter = value => Math.Round(value, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)).ToChartDisplayString(chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom)
         };
         Plot.Axes.Bottom.TickGenerator = new DateTimeAutomatic
         {
@@ -1038,7 +1038,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
         }
         else
         {
-            yText = Shortenings.Shorten(Math.Round(yPosition, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)), chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
+            yText = Math.Round(yPosition, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)).ToChartDisplayString(chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
         }
         string xText = time.ToString(ChartServiceUtilities.SecondIntervals.Contains(chartAdapter.Interval.Value) ? "" : "", CultureInfo.InvariantCulture);
         CrossX = snappedXPosition;
@@ -1920,7 +1920,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
         UpdateCrosshairPosition(coordinates);
         if (CandlestickPlot != null)
         {
-            Crosshair.HorizontalLine.Text = Shortenings.Shorten(coordinates.Y, chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
+            Crosshair.HorizontalLine.Text = coordinates.Y.ToChartDisplayString(chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
             Crosshair.HorizontalLine.LabelStyle.OffsetX = Crosshair.HorizontalLine.Text.Length * 2;
         }
         if (e.LeftButton == MouseButtonState.Pressed && !chartAdapter.IsDrawing)
