@@ -1,4 +1,3 @@
-using JalbeDex.ApplicationCore.DTOS.Auth;
 using JalbeDex.ApplicationCore.Primitives.Responses.Launcher;
 using JalbeDex.ApplicationCore.Services;
 using JalbeDex.ApplicationCore.Services.State;

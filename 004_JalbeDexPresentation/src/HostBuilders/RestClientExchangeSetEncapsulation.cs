@@ -1,7 +1,6 @@
 using Bitget.Net.Clients;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.DataAccessLayer.Managers;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Exchange.Bitget;
 using CryptoExchange.Net.Clients;
 using CryptoExchange.Net.CommonObjects;
 using CryptoExchange.Net.Interfaces;

@@ -10,8 +10,6 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.SessionState;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
-using JalbeDex.DataAccessLayer.Models;
-using JalbeDex.DataAccessLayer.Models.Serializable;
 using JalbeDex.Presentation.Commands;
 using JalbeDex.Presentation.ViewModels.Main;
 using JalbeDex.Presentation.ViewModels.Main.Widgets;

@@ -1,6 +1,5 @@
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.Chart;
-using JalbeDex.ApplicationCore.Primitives.Configuration.Interfaces;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Themes;

@@ -1,6 +1,5 @@
 using System.Threading;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Paywall;
-using JalbeDex.ApplicationCore.Services.Paywall;
 
 namespace JalbeDex.ApplicationCore.Helpers;
 

@@ -8,7 +8,6 @@ using JalbeDex.ApplicationCore.Configurations.Font;
 using JalbeDex.ApplicationCore.Configurations.OrderBook;
 using JalbeDex.ApplicationCore.Primitives.Enums.OrderBook;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.OrderBook;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.OrderBook.Generic;

@@ -17,7 +17,6 @@ using System.Windows.Input;
 using JalbeDex.ApplicationCore.Localization.Notifications;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.Presentation.ViewModels.Configuration.Base;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Services;
 using JalbeDex.Presentation.SystemSpecific;
 
 namespace JalbeDex.Presentation.ViewModels.Configuration.Screener

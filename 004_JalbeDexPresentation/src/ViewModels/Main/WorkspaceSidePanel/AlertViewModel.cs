@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Localization.Services;
 using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Localization;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Notifications;
 using JalbeDex.Presentation.ViewModels.Base;
