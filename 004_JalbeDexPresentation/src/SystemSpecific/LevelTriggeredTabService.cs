@@ -88,8 +88,8 @@ public class LevelTriggeredTabService
                 foreach (InternalTabViewModel internalTab in workspace.InternalDocuments)
                 {
                     if (internalTab.TabContentType
-                            is not (InternalTabContentType.WorkspaceChart
-                            or InternalTabContentType.WorkspaceOrderBook))
+                            is not (InternalTabContentType.Chart
+                            or InternalTabContentType.OrderBook))
                         continue;
                     if (internalTab.CurrentContentViewModel is not InstrumentViewModelBase instrumentVm
                         || !Equals(args.CurrencyPair, instrumentVm.SelectedCurrencyPair))

@@ -87,8 +87,8 @@ namespace JalbeDex.Presentation.Resources.AvalonDock
 
             // Wallet, History and Events go to the horizontal anchorable pane. All other types go
             // to the vertical one.
-            if (internalVM.TabContentType is InternalTabContentType.Wallet or InternalTabContentType.History
-                or InternalTabContentType.Events)
+            if (internalVM.TabContentType is InternalTabContentType.Assets or InternalTabContentType.TradeLog
+                or InternalTabContentType.Diary)
             {
                 pane = AvalonDockLayoutUtils.FindOrCreateLAnchorablePane(layout, _mainPaneGroup, Orientation.Horizontal);
             }

@@ -882,7 +882,7 @@ namespace JalbeDex.Presentation.ViewModels.Main
 
             ToggleUnitTypeCommand = new RelayCommand(_ =>
             {
-                UnitType = UnitType == TradingUnitType.Quantity ? TradingUnitType.Usdt : TradingUnitType.Quantity;
+                UnitType = UnitType == TradingUnitType.Lot ? TradingUnitType.Usdt : TradingUnitType.Lot;
                 RecomputeSizeFromPercent();
             });
 

@@ -68,7 +68,7 @@ public class InternalTabViewModel : DynamicLocalizedViewModelBase, ISavableViewM
     /// </summary>
     public bool IsPairSelectableTab => TabContentType switch
     {
-        InternalTabContentType.Chart or InternalTabContentType.Orderbook => true,
+        InternalTabContentType.Chart or InternalTabContentType.OrderBook => true,
         _ => false
     };
     public IFullScreenModeManager FullScreenModeManager => Parent.FullScreenModeManager;
@@ -246,7 +246,7 @@ public class InternalTabViewModel : DynamicLocalizedViewModelBase, ISavableViewM
                 CurrentContentViewModel = chartViewModel;
                 InitializeLinkable(chartViewModel);
                 break;
-            case InternalTabContentType.Orderbook:
+            case InternalTabContentType.OrderBook:
                 TitleTranslationKey = TranslationKey.Orderbook;
                 var orderBookViewModel = _orderBookViewModel.Value;
                 CurrentContentViewModel = orderBookViewModel;
@@ -258,7 +258,7 @@ public class InternalTabViewModel : DynamicLocalizedViewModelBase, ISavableViewM
                 CurrentContentViewModel = _watchlistViewModel.Value;
                 InitializeLinkable(watchlistViewModel);
                 break;
-            case InternalTabContentType.Wallet:
+            case InternalTabContentType.Assets:
                 TitleTranslationKey = TranslationKey.Assets;
                 CurrentContentViewModel = _walletViewModel.Value;
                 break;
@@ -274,7 +274,7 @@ public class InternalTabViewModel : DynamicLocalizedViewModelBase, ISavableViewM
                 TitleTranslationKey = TranslationKey.Screener;
                 CurrentContentViewModel = _screenerViewModel.Value;
                 break;
-            case InternalTabContentType.Alerts:
+            case InternalTabContentType.Alert:
                 TitleTranslationKey = TranslationKey.Alerts;
                 CurrentContentViewModel = _alertViewModel.Value;
                 break;
@@ -466,7 +466,7 @@ public class InternalTabViewModel : DynamicLocalizedViewModelBase, ISavableViewM
         return TabContentType switch
         {
             InternalTabContentType.Chart => _appConfiguration.ChartGenericConfiguration.CopyTickerOnTabClick,
-            InternalTabContentType.Orderbook => _appConfiguration.OrderBookGenericConfiguration.CopyTickerOnTabClick,
+            InternalTabContentType.OrderBook => _appConfiguration.OrderBookGenericConfiguration.CopyTickerOnTabClick,
             _ => true
         };
     }

@@ -200,19 +200,19 @@ public class WorkspaceTabViewModel : DynamicLocalizedViewModelBase, ITabViewMode
         NewPositionsCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Positions),
                                                () => InternalTools.FirstOrDefault(m => m.TabContentType == InternalTabContentType.Positions) == null);
 
-        NewOrdersCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.OpenOrders),
-                                               () => InternalTools.FirstOrDefault(m => m.TabContentType == InternalTabContentType.OpenOrders) == null);
+        NewOrdersCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Orders),
+                                               () => InternalTools.FirstOrDefault(m => m.TabContentType == InternalTabContentType.Orders) == null);
 
         NewScreenerCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Screener),
                                                () => InternalTools.FirstOrDefault(m => m.TabContentType == InternalTabContentType.Screener) == null);
 
-        NewWalletCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Wallet),
-                                          () => InternalTools.FirstOrDefault(m => m.TabContentType == InternalTabContentType.Wallet) == null);
+        NewWalletCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Assets),
+                                          () => InternalTools.FirstOrDefault(m => m.TabContentType == InternalTabContentType.Assets) == null);
 
         // Watchlists and alerts may be opened any number of times.
         NewWatchlistCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Watchlist), () => true);
 
-        NewAlertCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Notifications), () => true);
+        NewAlertCommand = new RelayCommand(() => CreateNewTool(InternalTabContentType.Alert), () => true);
 
         // Can-execute is re-queried on every tool add or remove, so the single-instance commands
         // re-enable when their tool is closed.

@@ -20,7 +20,7 @@ public class OrderBookQuantityPickerViewModel : ViewModelBase
     private EnhancedObservableCollection<OrderBookQuantityViewModel> LotQuantityList { get; } = [];
     private EnhancedObservableCollection<OrderBookQuantityViewModel> FiatQuantityList { get; } = [];
     
-    public EnhancedObservableCollection<OrderBookQuantityViewModel> DisplayedQuantityList => SelectedTradingUnitType == TradingUnitType.Fiat ? FiatQuantityList : LotQuantityList;
+    public EnhancedObservableCollection<OrderBookQuantityViewModel> DisplayedQuantityList => SelectedTradingUnitType == TradingUnitType.Usdt ? FiatQuantityList : LotQuantityList;
 
     
 
@@ -56,7 +56,7 @@ public class OrderBookQuantityPickerViewModel : ViewModelBase
         set => SetProperty(ref _orderBookAdapter.CurrentTradingUnitType, value, () => OnPropertyChanged(nameof(SelectedTradingUnitName)), nameof(SelectedTradingUnitType));
     }
 
-    public string SelectedTradingUnitName => _orderBookAdapter.CurrentTradingUnitType == TradingUnitType.Fiat ? "USDT" : "Lot";
+    public string SelectedTradingUnitName => _orderBookAdapter.CurrentTradingUnitType == TradingUnitType.Usdt ? "USDT" : "Lot";
     
 
     public bool IsEditing
@@ -148,13 +148,13 @@ public class OrderBookQuantityPickerViewModel : ViewModelBase
         
         ChangeTradingUnitType = new RelayCommand(eventObject =>
         {
-            if (SelectedTradingUnitType == TradingUnitType.Fiat)
+            if (SelectedTradingUnitType == TradingUnitType.Usdt)
             {
                 SelectedTradingUnitType = TradingUnitType.Lot;
             }
             else
             {
-                SelectedTradingUnitType = TradingUnitType.Fiat;
+                SelectedTradingUnitType = TradingUnitType.Usdt;
             }
             
             // DisplayedQuantityList is computed from the unit type and raises no notification of

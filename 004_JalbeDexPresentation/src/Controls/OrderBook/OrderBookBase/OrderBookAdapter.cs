@@ -198,7 +198,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
         }
     }
 
-    public TradingUnitType CurrentTradingUnitType = TradingUnitType.Fiat;
+    public TradingUnitType CurrentTradingUnitType = TradingUnitType.Usdt;
 
     private OrderBookPresetConfigurationModel orderBookPresetConfigurationModel = null!;
 

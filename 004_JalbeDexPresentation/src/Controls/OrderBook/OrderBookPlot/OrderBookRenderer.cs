@@ -259,13 +259,13 @@ public class OrderBookRenderer : IPlottable
             // The bid summary is pinned one row above the bottom edge and the ask summary one row
             // below the top edge, each nudged 3 px toward its edge.
             float y = (float)(dataRect.Bottom - pixelRowHeight + 3f - bottomLinesOnTop);
-            RenderCombinedOrders(rp.Canvas, combinedBid, TradingOperationType.Bid, y, pixelXZero, pixelXBorder, pixelRowHeight, _orderBookPalette.CombinedOrdersBuyTextPaint, _orderBookPalette.CombinedOrdersBuyTextPaint);
+            RenderCombinedOrders(rp.Canvas, combinedBid, TradingOperationType.Buy, y, pixelXZero, pixelXBorder, pixelRowHeight, _orderBookPalette.CombinedOrdersBuyTextPaint, _orderBookPalette.CombinedOrdersBuyTextPaint);
         }
 
         if (combinedAsk.HasValue)
         {
             float y = (float)(dataRect.Top + pixelRowHeight - 3f + topLinesOnTop);
-            RenderCombinedOrders(rp.Canvas, combinedAsk, TradingOperationType.Ask, y, pixelXZero, pixelXBorder, pixelRowHeight, _orderBookPalette.CombinedOrdersSellTextPaint, _orderBookPalette.CombinedOrdersSellTextPaint);
+            RenderCombinedOrders(rp.Canvas, combinedAsk, TradingOperationType.Sell, y, pixelXZero, pixelXBorder, pixelRowHeight, _orderBookPalette.CombinedOrdersSellTextPaint, _orderBookPalette.CombinedOrdersSellTextPaint);
         }
     }
 
@@ -275,11 +275,11 @@ public class OrderBookRenderer : IPlottable
         SKPaint orderStrokePaint;
         // A reduce-only colour only applies to an executed order. A not-executed order always
         // takes the not-executed colour, whatever its reduce-only flag.
-        if (tradingOperationType == TradingOperationType.Bid && !isNotExecuted && reduceOnly)
+        if (tradingOperationType == TradingOperationType.Buy && !isNotExecuted && reduceOnly)
         {
             orderStrokePaint = _orderBookPalette.OrderPaintReduceOnlyStroke;
         }
-        else if (tradingOperationType == TradingOperationType.Ask && !isNotExecuted && reduceOnly)
+        else if (tradingOperationType == TradingOperationType.Sell && !isNotExecuted && reduceOnly)
         {
             orderStrokePaint = _orderBookPalette.OrderPaintReduceOnlyStroke;
         }
@@ -287,10 +287,10 @@ public class OrderBookRenderer : IPlottable
         {
             orderStrokePaint = (tradingOperationType, isNotExecuted) switch
             {
-                (TradingOperationType.Bid, false) => _orderBookPalette.OrderPaintBidStroke,
-                (TradingOperationType.Ask, false) => _orderBookPalette.OrderPaintAskStroke,
-                (TradingOperationType.Bid, true) => _orderBookPalette.OrderPaintNotExecutedStroke,
-                (TradingOperationType.Ask, true) => _orderBookPalette.OrderPaintNotExecutedStroke,
+                (TradingOperationType.Buy, false) => _orderBookPalette.OrderPaintBidStroke,
+                (TradingOperationType.Sell, false) => _orderBookPalette.OrderPaintAskStroke,
+                (TradingOperationType.Buy, true) => _orderBookPalette.OrderPaintNotExecutedStroke,
+                (TradingOperationType.Sell, true) => _orderBookPalette.OrderPaintNotExecutedStroke,
                 _ => _orderBookPalette.OrderPaintBidStroke,
             };
         }
@@ -309,15 +309,15 @@ public class OrderBookRenderer : IPlottable
 
         SKPaint fillPaint = tradingOperationType switch
         {
-            TradingOperationType.Bid => _orderBookPalette.OrderPaintBidFill,
-            TradingOperationType.Ask => _orderBookPalette.OrderPaintAskFill,
+            TradingOperationType.Buy => _orderBookPalette.OrderPaintBidFill,
+            TradingOperationType.Sell => _orderBookPalette.OrderPaintAskFill,
             _ => _orderBookPalette.OrderBookPaintBidFill,
         };
 
         SKPaint strokePaint = tradingOperationType switch
         {
-            TradingOperationType.Bid => _orderBookPalette.OrderPaintBidStroke,
-            TradingOperationType.Ask => _orderBookPalette.OrderPaintAskStroke,
+            TradingOperationType.Buy => _orderBookPalette.OrderPaintBidStroke,
+            TradingOperationType.Sell => _orderBookPalette.OrderPaintAskStroke,
             _ => _orderBookPalette.OrderBookPaintBidFill,
         };
 

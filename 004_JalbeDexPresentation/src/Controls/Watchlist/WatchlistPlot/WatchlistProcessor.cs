@@ -250,7 +250,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
 
                 _isSortByFlagEnabled = false;
                 foreach (var c in GetCachedColumns())
-                    c.SortMode = c.Index == (int)watchlistColumn ? sortMode : SpreadsheetSortMode.NoSort;
+                    c.SortMode = c.Index == (int)watchlistColumn ? sortMode : SpreadsheetSortMode.None;
 
                 ApplySorting(comparison);
             }
@@ -273,7 +273,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
                 if (enabled)
                 {
                     _rowComparison = WatchlistComparisons.Default;
-                    foreach (var c in GetCachedColumns()) c.SortMode = SpreadsheetSortMode.NoSort;
+                    foreach (var c in GetCachedColumns()) c.SortMode = SpreadsheetSortMode.None;
                 }
 
                 ApplySorting(_rowComparison);
@@ -291,7 +291,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
     {
         foreach (var col in GetCachedColumns())
         {
-            if (col.SortMode != SpreadsheetSortMode.NoSort)
+            if (col.SortMode != SpreadsheetSortMode.None)
                 return col.Index == 0;
         }
 

@@ -592,10 +592,10 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
         // descending goes to ascending. So the first click on a column always sorts descending.
         var mode = tuple.mode switch
         {
-            SpreadsheetSortMode.Off => SpreadsheetSortMode.Down_Desc,
-            SpreadsheetSortMode.Up_Asc => SpreadsheetSortMode.Down_Desc,
-            SpreadsheetSortMode.Down_Desc => SpreadsheetSortMode.Up_Asc,
-            _ => SpreadsheetSortMode.Down_Desc,
+            SpreadsheetSortMode.None => SpreadsheetSortMode.Descending,
+            SpreadsheetSortMode.Ascending => SpreadsheetSortMode.Descending,
+            SpreadsheetSortMode.Descending => SpreadsheetSortMode.Ascending,
+            _ => SpreadsheetSortMode.Descending,
         };
 
         // If no comparison exists for a column and mode, nothing changes, and flag sorting stays
