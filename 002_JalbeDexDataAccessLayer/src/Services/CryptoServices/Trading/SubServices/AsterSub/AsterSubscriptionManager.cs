@@ -6,7 +6,6 @@ using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Enums;
 using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
-using JalbeDex.ApplicationCore.Primitives.Messages.Trading;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
@@ -298,7 +297,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.A
                     // Every other expiry removes it.
                     TradeSubServiceOperationsHelper.TryRemoveOrder(order, cp,
                         () => !TradeMapper.IsStopOrder(order)
-                            || order.OrderStatus != CommonOrderStatus.StopOrderTriggered
+                            || order.OrderStatus != CommonOrderStatus.Triggered
                             || updateData.ExecutionType != ExecutionType.Expired);
                     break;
                 case OrderStatus.Insurance:

@@ -7,7 +7,6 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common.Interfaces;
 using OKX.Net.Clients;
 using OKX.Net.Interfaces.Clients;
 using OKX.Net.Objects.Account;
@@ -43,26 +42,26 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
         // StopSubscriptionsAsync takes the same lock itself. A restart therefore always tears down
         // the previous set before building a new one.
         await StopSubscriptionsAsync();
-        await using var _ = await Lock.LockAsync();
+        using var _ = await Lock.LockAsync();
 
         (_rest, _socket) = ECC.OKX(ExchangeClientVariant.ApiKey, environment);
         // Every lifecycle shares one reconnect-failure handler from the base class. Only the
         // subscribe delegate differs between them.
         _ordersSwapLifecycle = new SubscriptionLifecycle(SubscribeToOrdersSwapAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _ordersSpotLifecycle = new SubscriptionLifecycle(SubscribeToOrdersSpotAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _algoOrdersSpotLifecycle = new SubscriptionLifecycle(SubscribeToAlgoOrdersSpotAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _algoOrdersMarginLifecycle = new SubscriptionLifecycle(SubscribeToAlgoOrdersMarginAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _algoOrdersSwapLifecycle = new SubscriptionLifecycle(SubscribeToAlgoOrdersSwapAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
         _positionLifecycle = new SubscriptionLifecycle(SubscribeToPositionAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
         _accountLifecycle = new SubscriptionLifecycle(SubscribeToAccountAsync,
-            onReconnectedAfterSuccessfulStopAndStart: FailedToSubscribeAfterReconnect);
+            keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
         // All seven feeds start together while Lock is held. If any start fails, WhenAll still
         // waits for the rest to finish and then rethrows. Feeds that did start stay assigned, so a
@@ -84,7 +83,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
     /// </summary>
     public override async Task StopSubscriptionsAsync()
     {
-        await using var _ = await Lock.LockAsync();
+        using var _ = await Lock.LockAsync();
 
         if (_ordersSwapLifecycle is not null)
         {
@@ -515,7 +514,7 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
             // The update factory changes the existing Asset in place and returns it, so references
             // held elsewhere see the new values.
             Assets.AddOrUpdate(assetKey,
-                createValueFactory: key => new Asset
+                addValueFactory: key => new Asset
                 {
                     ExchangeType = CommonExchangeType.OKX,
                     AccountType = key.AccountType,
