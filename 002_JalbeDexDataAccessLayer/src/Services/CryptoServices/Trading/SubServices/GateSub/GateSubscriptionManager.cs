@@ -356,10 +356,10 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             {
                 // An unknown symbol throws out of the update handler, and the rest of this batch
                 // is not processed.
-                var currencyPair = ExchangeInfoService.GetCurrencyPair(order.Symbol, CommonExchangeType.Gate);
+                var currencyPair = ExchangeInfoService.GetCurrencyPair(order.Symbol, CommonExchangeType.Gate, MarketType.Spot);
                 if (currencyPair is null)
                 {
-                    throw new Exception(String.Warn.Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    throw new Exception(Strings.CurrencyPairNotFoundInCache);
                 }
 
                 // This is a return, not a continue. An order that cannot be resolved, or that
@@ -425,11 +425,11 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
         private void SpotConditionalOrderUpdate(DataEvent<GateIoTriggerOrderUpdate> update)
         {
             var data = update.Data;
-            var currencyPair = ExchangeInfoService.GetCurrencyPair(data.Symbol, CommonExchangeType.Gate);
+            var currencyPair = ExchangeInfoService.GetCurrencyPair(data.Symbol, CommonExchangeType.Gate, MarketType.Spot);
             if (currencyPair is null)
             {
                 throw new Exception(
-                    String.Warn.Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    Strings.CurrencyPairNotFoundInCache);
             }
 
             if (TradeSubServiceOperationsHelper.TryGetOrAddOrder(data, currencyPair) is not { } resultOrder
@@ -460,9 +460,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                         MarketType.Futures);
                 if (currencyPair is null)
                 {
-                    throw new Exception(String
-                        .Warn
-                        .Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    throw new Exception(Strings.CurrencyPairNotFoundInCache);
                 }
 
                 if (TradeSubServiceOperationsHelper.TryGetOrAddOrder(order, currencyPair) is not { } resultOrder
@@ -559,9 +557,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                         MarketType.Futures);
                 if (currencyPair is null)
                 {
-                    throw new Exception(String
-                        .Warn
-                        .Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    throw new Exception(Strings.CurrencyPairNotFoundInCache);
                 }
                 
                 // As with spot orders, an unresolved or foreign order ends the whole batch here.
@@ -598,9 +594,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                         MarketType.Futures);
                 if (currencyPair is null)
                 {
-                    throw new Exception(String
-                        .Warn
-                        .Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    throw new Exception(Strings.CurrencyPairNotFoundInCache);
                 }
 
                 if (TradeSubServiceOperationsHelper.TryGetOrAddOrder(update, currencyPair) is not { } resultOrder
@@ -637,9 +631,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                     MarketType.Futures);
                 if (currency is null)
                 {
-                    throw new Exception(String
-                        .Warn
-                        .Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    throw new Exception(Strings.CurrencyPairNotFoundInCache);
                 }
                 // The side is matched by the numeric value of each enum, so the two enums must
                 // list their sides in the same order. The USDT handler compares enum names as
@@ -673,9 +665,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                     MarketType.Futures);
                 if (currency is null)
                 {
-                    throw new Exception(String
-                        .Warn
-                        .Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    throw new Exception(Strings.CurrencyPairNotFoundInCache);
                 }
                 // The position's real side and the update side are matched by name, so the two
                 // enums need the same member names.
@@ -704,9 +694,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
                     MarketType.Futures);
                 if (currency is null)
                 {
-                    throw new Exception(String
-                        .Warn
-                        .Это_когда_ОБНОВЛЯЕТСЯ_Информ);
+                    throw new Exception(Strings.CurrencyPairNotFoundInCache);
                 }
 
                 // Without a position mode, the first position on the pair is used. With a mode,

@@ -1,0 +1,112 @@
+using GateIo.Net.Enums;
+using GateIo.Net.Objects.Models;
+using JalbeDex.ApplicationCore.Exceptions;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
+using Microsoft.Extensions.Logging;
+using CurrencyPair = JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair;
+
+namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
+
+/// <summary>
+/// The private half of the Gate sub-service: account, order and position loaders and the entry
+/// orders GateTradeSubService.cs calls.
+/// </summary>
+public partial class GateTradeSubService
+{
+    /// <summary>The futures the service trades are USDT-settled.</summary>
+    private const string SettlementAsset = ETC.CROSSED_POSITION_HOLD_MODE;
+
+    private sealed record GateOpenOrders(GateIoPerpOrder[] PerpOrders, GateIoPerpTriggerOrder[] PerpTriggerOrders);
+
+    private sealed record GatePositions(Dictionary<CurrencyPair, EnhancedObservableCollection<Position>> FuturesPositions);
+
+    private CurrencyPair GetFuturesPair(string contract) =>
+        ExchangeInfoService.GetCurrencyPair(contract, ExchangeType, MarketType.Futures)
+        ?? throw new InvalidOperationException($"{ExchangeType} futures pair {contract} is not in the exchange info cache");
+
+    /// <summary>
+    /// Base quantity in whole contracts of the pair, rounded down.
+    /// </summary>
+    private static int ToContracts(CurrencyPair currencyPair, decimal quantity) =>
+        (int)Math.Floor(currencyPair.ContractMultiplier > 0 ? quantity / currencyPair.ContractMultiplier : quantity);
+
+    /// <summary>
+    /// Spot balances and the USDT- and BTC-settled futures accounts. A part that fails to load is
+    /// returned as null and logged. Both futures accounts are handed to the subscription manager,
+    /// whose account streams are opened with their user ids.
+    /// </summary>
+    private async Task<(GateIoBalance[]? Spot, GateIoFuturesAccount[]? Futures)> GetInitialInfo(CancellationToken ct)
+    {
+        var restClient = _restClient!;
+        var spotTask = restClient.SpotApi.Account.GetBalancesAsync(ct: ct);
+        var usdtTask = restClient.PerpetualFuturesApi.Account.GetAccountAsync(ETC.CROSSED_POSITION_HOLD_MODE, ct);
+        var btcTask = restClient.PerpetualFuturesApi.Account.GetAccountAsync(ETC.CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY, ct);
+        await Task.WhenAll(spotTask, usdtTask, btcTask);
+
+        if (!spotTask.Result.Success)
+        {
+            Logger.LogWarning("Failed to load {ExchangeType} spot balances: {Error}", ExchangeType, spotTask.Result.Error?.Message);
+        }
+
+        ExchangeException.ThrowIfNotSuccess(usdtTask.Result);
+        ExchangeException.ThrowIfNotSuccess(btcTask.Result);
+        SubscriptionManager.SetAdditionalInformation(new GateSubscriptionManagerParams(usdtTask.Result.Data, btcTask.Result.Data));
+
+        return (spotTask.Result.Success ? spotTask.Result.Data : null, [usdtTask.Result.Data, btcTask.Result.Data]);
+    }
+
+    /// <summary>
+    /// Open futures orders and open futures trigger orders.
+    /// </summary>
+    private async Task<GateOpenOrders> GetOrders()
+    {
+        var restClient = _restClient!;
+        var ordersTask = restClient.PerpetualFuturesApi.Trading.GetOrdersAsync(SettlementAsset, OrderStatus.Open);
+        var triggerOrdersTask = restClient.PerpetualFuturesApi.Trading.GetTriggerOrdersAsync(SettlementAsset, true);
+        await Task.WhenAll(ordersTask, triggerOrdersTask);
+        ExchangeException.ThrowIfNotSuccess(ordersTask.Result);
+        ExchangeException.ThrowIfNotSuccess(triggerOrdersTask.Result);
+
+        return new GateOpenOrders(ordersTask.Result.Data, triggerOrdersTask.Result.Data);
+    }
+
+    /// <summary>
+    /// Open futures positions (non-zero size), each under its futures pair.
+    /// </summary>
+    private async Task<GatePositions> GetPositions()
+    {
+        var result = await _restClient!.PerpetualFuturesApi.Trading.GetPositionsAsync(SettlementAsset);
+        ExchangeException.ThrowIfNotSuccess(result);
+
+        return new GatePositions(result.Data
+            .Where(p => p.Size != 0)
+            .GroupBy(p => GetFuturesPair(p.Contract))
+            .ToDictionary(g => g.Key, g => new EnhancedObservableCollection<Position>(g.Select(p => TradeMapper.ToCommon(g.Key, p)))));
+    }
+
+    /// <summary>
+    /// A buy: the quantity is sized by the shared lot rule and sent as a market order when forced
+    /// (price 0), else as a limit order at the order price.
+    /// </summary>
+    private async Task PlaceLongOrder(CurrencyPair currencyPair, TradingUnitType unitType, decimal orderPrice, decimal marketPrice,
+        decimal orderQuantity, bool reduceOnly, bool forceMarketOrder)
+    {
+        var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, TradingOperationType.Buy, unitType, orderQuantity, orderPrice,
+            marketPrice, forceMarketOrder);
+        await PlaceOrderInternal(currencyPair, quantity, OrderSide.Buy, reduceOnly, forceMarketOrder ? 0 : orderPrice);
+    }
+
+    /// <summary>
+    /// The sell counterpart of <see cref="PlaceLongOrder"/>.
+    /// </summary>
+    private async Task PlaceShortOrder(CurrencyPair currencyPair, TradingUnitType unitType, decimal orderPrice, decimal marketPrice,
+        decimal orderQuantity, bool reduceOnly, bool forceMarketOrder)
+    {
+        var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, TradingOperationType.Sell, unitType, orderQuantity, orderPrice,
+            marketPrice, forceMarketOrder);
+        await PlaceOrderInternal(currencyPair, quantity, OrderSide.Sell, reduceOnly, forceMarketOrder ? 0 : orderPrice);
+    }
+}
