@@ -20,8 +20,8 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
 
     public McpLocalConfiguration McpLocalConfiguration => AppConfiguration.McpLocalConfiguration;
 
-    /// <summary>Базовый URL MCP: всегда <c>http://127.0.0.1:17890/mcp</c> (доступ по Bearer-токену).</summary>
-    public string McpLocalServerBaseUrl => "http://127.0.0.1:17890/mcp";
+    /// <summary>Базовый URL MCP: <c>http://127.0.0.1:{McpLocalPort}/mcp</c> (доступ по Bearer-токену).</summary>
+    public string McpLocalServerBaseUrl => $"http://127.0.0.1:{McpLocalConfiguration.McpLocalPort}/mcp";
 
     /// <summary>Токен для клиентов: первые 6 символов, затем <c>****</c> и последние 4 символа (длинные значения).</summary>
     public string McpBearerTokenMaskedDisplay
@@ -64,6 +64,10 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
         {
             OnPropertyChanged(nameof(McpBearerTokenMaskedDisplay));
         }
+        else if (e.PropertyName == nameof(McpLocalConfiguration.McpLocalPort))
+        {
+            OnPropertyChanged(nameof(McpLocalServerBaseUrl));
+        }
     }
 
     private void CopyMcpLocalServerUrl()
@@ -76,7 +80,7 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
             _handlingNotificationManager.ShowNotification(
                 L.CopyMcpLocalServerUrl,
                 McpLocalServerBaseUrl,
-                NotificationType.Successful);
+                NotificationType.Success);
         }
         catch
         {
@@ -104,7 +108,7 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
         try
         {
             Clipboard.SetText(token);
-            _handlingNotificationManager.ShowNotification(L.McpCopyBearerToken, L.McpBearerTokenCopySuccess, NotificationType.Successful);
+            _handlingNotificationManager.ShowNotification(L.McpCopyBearerToken, L.McpBearerTokenCopySuccess, NotificationType.Success);
         }
         catch
         {
@@ -119,6 +123,6 @@ public class ExternalIntegrationsViewModel : BaseConfigurationAreaViewModel
         // The success toast is shown unconditionally; the masked display refreshes through the
         // PropertyChanged handler.
         McpLocalConfiguration.RegenerateMcpBearerToken();
-        _handlingNotificationManager.ShowNotification(L.McpRegenerateBearerToken, L.McpBearerTokenRegenerateSuccess, NotificationType.Successful);
+        _handlingNotificationManager.ShowNotification(L.McpRegenerateBearerToken, L.McpBearerTokenRegenerateSuccess, NotificationType.Success);
     }
 }
