@@ -158,3 +158,14 @@ public static partial class Strings
     public const string CurrencyPairNotFoundInCache = "The currency pair was not found in the cache";
     public const string HTX_ = "HTX";
 }
+
+/// <summary>Settlement currencies of Kucoin futures accounts (USDT is reported under two names).</summary>
+public static class AvailableStableCoins
+{
+    public static class Upper
+    {
+        public const string USD_T = "USDT";
+        public const string USD_T_Kucoin = "USDTM";
+        public const string USD_C = "USDC";
+    }
+}

@@ -100,13 +100,13 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
             // every lifecycle is already assigned, so the next stop still tears each one down.
             await Task.WhenAll
             (
-                _orderSubscription.StartAsync(retry: false),
-                _futuresOrderSubscription.StartAsync(retry: false),
-                _stopOrderSubscription.StartAsync(retry: false),
-                _positionSubscription.StartAsync(retry: false),
-                _balanceSubscription.StartAsync(retry: false),
-                _futuresBalanceSubscription.StartAsync(retry: false),
-                _crossMarginLeverageSubscription.StartAsync(retry: false)
+                _orderSubscription.StartAsync(),
+                _futuresOrderSubscription.StartAsync(),
+                _stopOrderSubscription.StartAsync(),
+                _positionSubscription.StartAsync(),
+                _balanceSubscription.StartAsync(),
+                _futuresBalanceSubscription.StartAsync(),
+                _crossMarginLeverageSubscription.StartAsync()
             );
         }
     }
@@ -334,7 +334,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                             order.Quantity = updateData.OriginalQuantity == 0 && order.Price != 0
                                                                  ? (updateData.OriginalValue / order.Price)
                                                                    .TryFloorToPrecision(
-                                                                       currencyPair.LotQuantityStep)
+                                                                       currencyPair.LotQuantityStep ?? 0m)
                                                                  : updateData.OriginalQuantity;
                                             order.FilledTime = updateData.Timestamp;
                                             order.QuantityFilled = updateData.QuantityFilled;

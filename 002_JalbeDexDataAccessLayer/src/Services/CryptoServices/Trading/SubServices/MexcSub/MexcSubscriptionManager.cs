@@ -278,7 +278,7 @@ public class MexcSubscriptionManager : SubscriptionManagerBase
         var currencyPair = ExchangeInfoService.GetCurrencyPair(@event.Symbol ?? string.Empty, CommonExchangeType.Mexc, MarketType.Spot) ?? throw new Exception($"Mexc {nameof(HandleSpotOrderUpdate)} unhandled ");
         // Each fill adds its fee to the asset's running fee total, with the fill price passed
         // along.
-        TradeSubServiceOperationsHelper.UpdateAssetTotalFeeAfterFilledOrder(currencyPair, data.Price, data.FeeAsset, data.Fee);
+        TradeSubServiceOperationsHelper.UpdateAssetTotalFeeAfterFilledOrder(currencyPair, data.Price, data.FeeAsset, data.Fee, null);
     }
 
     /// <summary>

@@ -317,7 +317,7 @@ public class MexcTradeSubService(
 
     public override async Task CancelAllOrders() => 
         await Task.WhenAll(Orders.GetCurrencyPairs(
-            selector: kvp => kvp.Key.ExchangeType == ExchangeType).Select(CancelOrders));
+            predicate: kvp => kvp.Key.ExchangeType == ExchangeType).Select(CancelOrders));
 
     public override async Task ClosePosition(CurrencyPair currencyPair)
     {
@@ -327,7 +327,7 @@ public class MexcTradeSubService(
         {
             NotificationManager.ShowNotification(Lng.Trade_NoOpenedPosition,
                 Lng.Trade_PositionNotFound,
-                type: NotificationType.Warning);
+                notificationType: NotificationType.Warning);
             return;
         }
 
@@ -351,7 +351,7 @@ public class MexcTradeSubService(
         {
             NotificationManager.ShowNotification(Lng.Trade_NoOpenedPosition, 
                 Lng.Trade_PositionNotFound,
-                type: NotificationType.Warning);
+                notificationType: NotificationType.Warning);
             return;
         }
         
@@ -494,8 +494,8 @@ public class MexcTradeSubService(
     {
         if (currencyPair.MarketType != MarketType.Futures)
         {
-            NotificationManager.ShowNotification(ExchangeType 
-                                                 + Lng.Trade_StopOrdersUnsupported);
+            NotificationManager.ShowNotification($"{ExchangeType}",
+                                                 Lng.Trade_StopOrdersUnsupported);
             return;
         }
 
@@ -643,7 +643,7 @@ public class MexcTradeSubService(
     {
         if (currencyPair.MarketType != MarketType.Futures)
         {
-            NotificationManager.ShowNotification(ExchangeType + Lng.Trade_StopOrdersUnsupported);
+            NotificationManager.ShowNotification($"{ExchangeType}", Lng.Trade_StopOrdersUnsupported);
             return;
         }
 
