@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Binance.Net.Enums;
+using Bitget.Net.Enums;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
@@ -123,6 +124,20 @@ public static partial class ExchangeUtils
         CommonOrderType.TakeProfitMarket or CommonOrderType.TakeProfitLimit or
         CommonOrderType.TrailingStopMarket or CommonOrderType.TrailingStopLimit or
         CommonOrderType.TpSlOrder or CommonOrderType.Conditional;
+
+    /// <summary>
+    /// Bitget futures product type of a pair, read from its quote asset: USDT- and USDC-margined
+    /// contracts have their own types, every other quote is coin-margined.
+    /// </summary>
+    public static BitgetProductTypeV2 GetBitgetProductType(this CurrencyPair currencyPair)
+    {
+        if (Str.Equals(currencyPair.QuoteAsset, "USDT"))
+        {
+            return BitgetProductTypeV2.UsdtFutures;
+        }
+
+        return Str.Equals(currencyPair.QuoteAsset, "USDC") ? BitgetProductTypeV2.UsdcFutures : BitgetProductTypeV2.CoinFutures;
+    }
 
     private static decimal GetReferencePrice(decimal orderPrice, decimal marketPrice, bool isMarket)
     {
