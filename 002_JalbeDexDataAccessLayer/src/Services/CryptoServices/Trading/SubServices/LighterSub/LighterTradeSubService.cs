@@ -36,7 +36,8 @@ public class LighterTradeSubService(
       spotPositionsService, priceUpdater, exchangeWarmUpService, connectionsConfigurationService,
       tradeSubServiceOperationsHelper, notificationManager, logger)
 {
-   private const string BaseUrl = "https://mainnet.zklighter.elliot.ai";
+   // The same setting as LighterTradingClient reads, so a run can point it at this machine.
+   private static readonly string BaseUrl = Environment.GetEnvironmentVariable("JALBEDEX_LIGHTER_REST_URL") ?? "https://mainnet.zklighter.elliot.ai";
    // Expiry the signer takes for an immediate-or-cancel order (none) and for a resting or trigger
    // order (the venue's default lifetime).
    private const long ImmediateOrderExpiry = 0;
