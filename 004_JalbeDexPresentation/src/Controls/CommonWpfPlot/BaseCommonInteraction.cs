@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Hotkeys;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using ScottPlot;

@@ -260,5 +260,8 @@ public enum ThemeColorType
     SurfaceOverlay,
     Secondary,
     Tertiary,
-    TextOption
+    TextOption,
+    /// <summary>NATR pane table backgrounds.</summary>
+    ChartNatrPrimaryTable,
+    ChartNatrSecondaryTable
 }

@@ -8,8 +8,6 @@ using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.Chart;
 using JalbeDex.ApplicationCore.Configurations.Font;
 using JalbeDex.ApplicationCore.Configurations.TimeZone;
-using JalbeDex.ApplicationCore.Consts;
-using JalbeDex.ApplicationCore.Consts.Trade;
 using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;

@@ -1,5 +1,4 @@
 using JalbeDex.ApplicationCore.Helpers;
-using JalbeDex.ApplicationCore.Primitives.Data;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Hotkeys;

@@ -1,6 +1,5 @@
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.Chart;
-using JalbeDex.ApplicationCore.Primitives.Configuration.Interfaces;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Themes;
@@ -205,33 +204,33 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
             // Read on every call, so a size change is picked up even when this is reached through
             // a theme or font-family change.
             _fontSize = _chartGenericConfiguration.FontSize;
-            this.ApplyTextPaint(this.PaintText, ToolsTheme.HexDictionary[ThemeColorType.TextPrimary].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintText, ToolsTheme.HexDictionary[ThemeColorType.ChartText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintStatusLabelText, ToolsTheme.HexDictionary[ThemeColorType.TextPrimary].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintStatusLabelText, ToolsTheme.HexDictionary[ThemeColorType.ChartStatusLabelText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintStatusValueText, ToolsTheme.HexDictionary[ThemeColorType.Emission].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintStatusValueText, ToolsTheme.HexDictionary[ThemeColorType.ChartStatusValueText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintRisingLineText, ToolsTheme.HexDictionary[ThemeColorType.RisingLineText].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintRisingLineText, ToolsTheme.HexDictionary[ThemeColorType.ChartRisingLineText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintFallingLineText, ToolsTheme.HexDictionary[ThemeColorType.FallingLineText].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintFallingLineText, ToolsTheme.HexDictionary[ThemeColorType.ChartFallingLineText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintLineLabelText, ToolsTheme.HexDictionary[ThemeColorType.FreeLine].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintLineLabelText, ToolsTheme.HexDictionary[ThemeColorType.ChartLineLabelText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintHorizontalRayLabelText, ToolsTheme.HexDictionary[ThemeColorType.HorizontalRayAnnotationText].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintHorizontalRayLabelText, ToolsTheme.HexDictionary[ThemeColorType.ChartHorizontalRayLabelText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintLevelLabelText, ToolsTheme.HexDictionary[ThemeColorType.LevelAnnotationText].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintLevelLabelText, ToolsTheme.HexDictionary[ThemeColorType.ChartLevelLabelText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintSignalLabelText, ToolsTheme.HexDictionary[ThemeColorType.SignalMbAnnotation].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintSignalLabelText, ToolsTheme.HexDictionary[ThemeColorType.ChartSignalLineLabelText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintTriggeredSignalLabelText, ToolsTheme.HexDictionary[ThemeColorType.TriggeredSignalAnnotation].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintTriggeredSignalLabelText, ToolsTheme.HexDictionary[ThemeColorType.ChartTriggeredSignalLabelText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintRulerText, ToolsTheme.HexDictionary[ThemeColorType.PositionLimitText].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintRulerText, ToolsTheme.HexDictionary[ThemeColorType.ChartRulerText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintRisingText, ToolsTheme.HexDictionary[ThemeColorType.RisingFillingText].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintRisingText, ToolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingBody].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintFallingText, ToolsTheme.HexDictionary[ThemeColorType.FallingFillingText].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintFallingText, ToolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingBody].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyTextPaint(this.PaintCrosshairLabelText, ToolsTheme.HexDictionary[ThemeColorType.CrosshairLabel].ConvertToPlotColor(),
+            this.ApplyTextPaint(this.PaintCrosshairLabelText, ToolsTheme.HexDictionary[ThemeColorType.ChartCrosshairText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
         }
 
@@ -245,156 +244,156 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
 
             // Candle lines and wicks use a fixed 1 px width. Only the user-drawn tools below
             // follow DrawnLinesThickness.
-            this.ApplyLinePaint(this.PaintRisingLine, toolsTheme.HexDictionary[ThemeColorType.Rising].ConvertToPlotColor(), drawnLinesThickness: 1);
-            this.ApplyLinePaint(this.PaintFallingLine, toolsTheme.HexDictionary[ThemeColorType.Falling].ConvertToPlotColor(), drawnLinesThickness: 1);
-            this.ApplyLinePaint(this.PaintRisingRulerLine, toolsTheme.HexDictionary[ThemeColorType.RisingRulerLine].ConvertToPlotColor(), drawnLinesThickness: 2);
-            this.ApplyLinePaint(this.PaintFallingRulerLine, toolsTheme.HexDictionary[ThemeColorType.FallingRulerLine].ConvertToPlotColor(), drawnLinesThickness: 2);
+            this.ApplyLinePaint(this.PaintRisingLine, toolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingWick].ConvertToPlotColor(), drawnLinesThickness: 1);
+            this.ApplyLinePaint(this.PaintFallingLine, toolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingWick].ConvertToPlotColor(), drawnLinesThickness: 1);
+            this.ApplyLinePaint(this.PaintRisingRulerLine, toolsTheme.HexDictionary[ThemeColorType.ChartRulerLineLong].ConvertToPlotColor(), drawnLinesThickness: 2);
+            this.ApplyLinePaint(this.PaintFallingRulerLine, toolsTheme.HexDictionary[ThemeColorType.ChartRulerLineShort].ConvertToPlotColor(), drawnLinesThickness: 2);
 
             // The candle fills reuse the filling-text colours, so candle bodies and their labels
             // always share one hue per direction.
-            ApplyFillPaint(this.PaintRising, toolsTheme.HexDictionary[ThemeColorType.RisingFillingText].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintFalling, toolsTheme.HexDictionary[ThemeColorType.FallingFillingText].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintRising, toolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingBody].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintFalling, toolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingBody].ConvertToPlotColor());
 
-            ApplyFillPaint(this.PaintRisingBody, toolsTheme.HexDictionary[ThemeColorType.RisingFillingText].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintFallingBody, toolsTheme.HexDictionary[ThemeColorType.FallingFillingText].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintRisingBody, toolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingBody].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintFallingBody, toolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingBody].ConvertToPlotColor());
 
             // A 0.6 px border keeps the candle outline thinner than the wick.
-            this.ApplyLinePaint(this.PaintRisingBorder, toolsTheme.HexDictionary[ThemeColorType.RisingBorder].ConvertToPlotColor(), drawnLinesThickness: 0.6f);
-            this.ApplyLinePaint(this.PaintFallingBorder, toolsTheme.HexDictionary[ThemeColorType.FallingBorder].ConvertToPlotColor(), drawnLinesThickness: 0.6f);
+            this.ApplyLinePaint(this.PaintRisingBorder, toolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingBorder].ConvertToPlotColor(), drawnLinesThickness: 0.6f);
+            this.ApplyLinePaint(this.PaintFallingBorder, toolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingBorder].ConvertToPlotColor(), drawnLinesThickness: 0.6f);
 
-            this.ApplyLinePaint(this.PaintRisingWick, toolsTheme.HexDictionary[ThemeColorType.Rising].ConvertToPlotColor(), drawnLinesThickness: 1);
-            this.ApplyLinePaint(this.PaintFallingWick, toolsTheme.HexDictionary[ThemeColorType.Falling].ConvertToPlotColor(), drawnLinesThickness: 1);
+            this.ApplyLinePaint(this.PaintRisingWick, toolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingWick].ConvertToPlotColor(), drawnLinesThickness: 1);
+            this.ApplyLinePaint(this.PaintFallingWick, toolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingWick].ConvertToPlotColor(), drawnLinesThickness: 1);
 
-            this.ApplyFillPaint(this.PaintRisingVolume, toolsTheme.HexDictionary[ThemeColorType.RisingVolume].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintRisingVolume, toolsTheme.HexDictionary[ThemeColorType.ChartRisingVolume].ConvertToPlotColor());
 
-            this.ApplyFillPaint(this.PaintFallingVolume, toolsTheme.HexDictionary[ThemeColorType.FallingVolume].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintFallingVolume, toolsTheme.HexDictionary[ThemeColorType.ChartFallingVolume].ConvertToPlotColor());
             // User-drawn tools such as lines, trend lines, rays, levels and rectangles take their
             // width from the configuration, so a thickness change must go through this method.
-            this.ApplyLinePaint(this._paintLine, toolsTheme.HexDictionary[ThemeColorType.LineChartColor].ConvertToPlotColor(),
+            this.ApplyLinePaint(this._paintLine, toolsTheme.HexDictionary[ThemeColorType.ChartLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness);
-            this.ApplyFillPaint(this._paintLineLabel, toolsTheme.HexDictionary[ThemeColorType.LineChartColor].ConvertToPlotColor());
-            this.ApplyLinePaint(this._paintTrendLine, toolsTheme.HexDictionary[ThemeColorType.PriceMovementLineColor].ConvertToPlotColor(),
+            this.ApplyFillPaint(this._paintLineLabel, toolsTheme.HexDictionary[ThemeColorType.ChartLine].ConvertToPlotColor());
+            this.ApplyLinePaint(this._paintTrendLine, toolsTheme.HexDictionary[ThemeColorType.ChartTrendLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness);
-            this.ApplyLinePaint(this._paintHorizontalRay, toolsTheme.HexDictionary[ThemeColorType.HorizontalRayColor].ConvertToPlotColor(),
+            this.ApplyLinePaint(this._paintHorizontalRay, toolsTheme.HexDictionary[ThemeColorType.ChartHorizontalRay].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness);
-            this.ApplyFillPaint(this.PaintHorizontalRayLabelBackground, toolsTheme.HexDictionary[ThemeColorType.HorizontalRayAnnotationBackground].ConvertToPlotColor());
-            this.ApplyLinePaint(this._paintLevel, toolsTheme.HexDictionary[ThemeColorType.LevelColor].ConvertToPlotColor(),
+            this.ApplyFillPaint(this.PaintHorizontalRayLabelBackground, toolsTheme.HexDictionary[ThemeColorType.ChartHorizontalRayLabelBackground].ConvertToPlotColor());
+            this.ApplyLinePaint(this._paintLevel, toolsTheme.HexDictionary[ThemeColorType.ChartLevel].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness);
-            this.ApplyFillPaint(this.PaintLevelLabelBackground, toolsTheme.HexDictionary[ThemeColorType.LevelAnnotationBackground].ConvertToPlotColor());
-            this.ApplyLinePaint(this._paintRectangle, toolsTheme.HexDictionary[ThemeColorType.RectangleColor].ConvertToPlotColor(),
+            this.ApplyFillPaint(this.PaintLevelLabelBackground, toolsTheme.HexDictionary[ThemeColorType.ChartLevelLabelBackground].ConvertToPlotColor());
+            this.ApplyLinePaint(this._paintRectangle, toolsTheme.HexDictionary[ThemeColorType.ChartRectangle].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness);
-            this.ApplyFillPaint(this.PaintRectangleBackground, toolsTheme.HexDictionary[ThemeColorType.RectangleBackground].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintRectangleBackground, toolsTheme.HexDictionary[ThemeColorType.ChartRectangleBackground].ConvertToPlotColor());
 
-            this.ApplyFillPaint(this.PaintRulerBackgroundLong, toolsTheme.HexDictionary[ThemeColorType.PositionLimitBackgroundLong].ConvertToPlotColor());
-            this.ApplyFillPaint(this.PaintRulerBackgroundShort, toolsTheme.HexDictionary[ThemeColorType.PositionLimitBackgroundShort].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintRulerBackgroundLong, toolsTheme.HexDictionary[ThemeColorType.ChartRulerBackgroundLong].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintRulerBackgroundShort, toolsTheme.HexDictionary[ThemeColorType.ChartRulerBackgroundShort].ConvertToPlotColor());
 
             // Signal lines and signal trend lines are dashed so they stand apart from solid drawn
             // lines of the same width.
-            this.ApplyLinePaint(this._paintSignalLine, toolsTheme.HexDictionary[ThemeColorType.SignalMb].ConvertToPlotColor(),
+            this.ApplyLinePaint(this._paintSignalLine, toolsTheme.HexDictionary[ThemeColorType.ChartSignalLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness, linePattern: LinePattern.Dashed);
-            this.ApplyFillPaint(this._paintSignalLineLabel, toolsTheme.HexDictionary[ThemeColorType.SignalMb].ConvertToPlotColor());
-            this.ApplyLinePaint(this._paintTriggeredSignalLine, toolsTheme.HexDictionary[ThemeColorType.TriggeredSignal].ConvertToPlotColor(),
+            this.ApplyFillPaint(this._paintSignalLineLabel, toolsTheme.HexDictionary[ThemeColorType.ChartSignalLine].ConvertToPlotColor());
+            this.ApplyLinePaint(this._paintTriggeredSignalLine, toolsTheme.HexDictionary[ThemeColorType.ChartTriggeredSignalLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness, linePattern: LinePattern.Dashed);
 
-            this.ApplyLinePaint(this._paintSignalTrendLine, toolsTheme.HexDictionary[ThemeColorType.SignalTrendLine].ConvertToPlotColor(),
+            this.ApplyLinePaint(this._paintSignalTrendLine, toolsTheme.HexDictionary[ThemeColorType.ChartSignalTrendLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness, linePattern: LinePattern.Dashed);
-            this.ApplyLinePaint(this._paintTriggeredSignalTrendLine, toolsTheme.HexDictionary[ThemeColorType.TriggeredSignalTrendLine].ConvertToPlotColor(),
+            this.ApplyLinePaint(this._paintTriggeredSignalTrendLine, toolsTheme.HexDictionary[ThemeColorType.ChartTriggeredSignalTrendLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness, linePattern: LinePattern.Dashed);
 
             // This paint is set as a fill, not a stroke, even though its name mentions a line.
-            this.ApplyFillPaint(this._paintAutoLevelLine, toolsTheme.HexDictionary[ThemeColorType.AutoLevel].ConvertToPlotColor());
+            this.ApplyFillPaint(this._paintAutoLevelLine, toolsTheme.HexDictionary[ThemeColorType.OrderBookAutoLevel].ConvertToPlotColor());
 
-            this.ApplyLinePaint(this._paintAutoTrendsLine, toolsTheme.HexDictionary[ThemeColorType.AutoTrends].ConvertToPlotColor(),
+            this.ApplyLinePaint(this._paintAutoTrendsLine, toolsTheme.HexDictionary[ThemeColorType.ChartAutoTrendsLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness);
-            this.ApplyLinePaint(this._paintMarker, toolsTheme.HexDictionary[ThemeColorType.MarkerColor].ConvertToPlotColor(),
+            this.ApplyLinePaint(this._paintMarker, toolsTheme.HexDictionary[ThemeColorType.ChartMarkerMain].ConvertToPlotColor(),
                 drawnLinesThickness: 2);
             // A fixed white that does not follow the theme; only its transparency is set.
             this.ApplyFillPaint(this._paintFillWhite, ScottPlot.Colors.White.SetTransparency(80));
             // These two paints are private and have no public getter, so only this class can reach
             // them.
             this.ApplyLinePaint(PaintRisingLineTransparent,
-                toolsTheme.HexDictionary[ThemeColorType.Rising].ConvertToPlotColor(),
+                toolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingWick].ConvertToPlotColor(),
                 drawnLinesThickness: 2,
                 linePattern: LinePattern.Dotted);
             this.ApplyLinePaint(PaintFallingLineTransparent,
-                toolsTheme.HexDictionary[ThemeColorType.Falling].ConvertToPlotColor(),
+                toolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingWick].ConvertToPlotColor(),
                 drawnLinesThickness: 2,
                 linePattern: LinePattern.Dotted);
-            this.ApplyLinePaint(this.PaintScreenerBuyLevel, toolsTheme.HexDictionary[ThemeColorType.ScreenerBuy].ConvertToPlotColor(), drawnLinesThickness: 1);
-            this.ApplyLinePaint(this.PaintScreenerSellLevel, toolsTheme.HexDictionary[ThemeColorType.ScreenerSell].ConvertToPlotColor(), drawnLinesThickness: 1);
-            this.ApplyTextPaint(this.PaintScreenerBuyDensityText, toolsTheme.HexDictionary[ThemeColorType.ScreenerBuyDensityText].ConvertToPlotColor(),
+            this.ApplyLinePaint(this.PaintScreenerBuyLevel, toolsTheme.HexDictionary[ThemeColorType.ChartScreenerBuyLevel].ConvertToPlotColor(), drawnLinesThickness: 1);
+            this.ApplyLinePaint(this.PaintScreenerSellLevel, toolsTheme.HexDictionary[ThemeColorType.ChartScreenerSellLevel].ConvertToPlotColor(), drawnLinesThickness: 1);
+            this.ApplyTextPaint(this.PaintScreenerBuyDensityText, toolsTheme.HexDictionary[ThemeColorType.ChartScreenerBuyDensityText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyFillPaint(this.PaintScreenerBuyDensityBackground, toolsTheme.HexDictionary[ThemeColorType.ScreenerLevelBuyDensityBackground].ConvertToPlotColor());
-            this.ApplyTextPaint(this.PaintScreenerSellDensityText, toolsTheme.HexDictionary[ThemeColorType.ScreenerSellDensityText].ConvertToPlotColor(),
+            this.ApplyFillPaint(this.PaintScreenerBuyDensityBackground, toolsTheme.HexDictionary[ThemeColorType.ChartScreenerBuyDensityBackground].ConvertToPlotColor());
+            this.ApplyTextPaint(this.PaintScreenerSellDensityText, toolsTheme.HexDictionary[ThemeColorType.ChartScreenerSellDensityText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyFillPaint(this.PaintScreenerSellDensityBackground, toolsTheme.HexDictionary[ThemeColorType.ScreenerLevelSellDensityBackground].ConvertToPlotColor());
-            this.ApplyFillPaint(this.PaintHeatmapLongLine, toolsTheme.HexDictionary[ThemeColorType.HeatmapLongLine].ConvertToPlotColor());
-            this.ApplyFillPaint(this.PaintHeatmapShortLine, toolsTheme.HexDictionary[ThemeColorType.HeatmapShortLine].ConvertToPlotColor());
-            this.ApplyTextPaint(this.PaintHeatmapBuyDensityText, toolsTheme.HexDictionary[ThemeColorType.HeatmapBuyDensityText].ConvertToPlotColor(),
+            this.ApplyFillPaint(this.PaintScreenerSellDensityBackground, toolsTheme.HexDictionary[ThemeColorType.ChartScreenerSellDensityBackground].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintHeatmapLongLine, toolsTheme.HexDictionary[ThemeColorType.ChartHeatmapLongLine].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintHeatmapShortLine, toolsTheme.HexDictionary[ThemeColorType.ChartHeatmapShortLine].ConvertToPlotColor());
+            this.ApplyTextPaint(this.PaintHeatmapBuyDensityText, toolsTheme.HexDictionary[ThemeColorType.ChartHeatmapBuyDensityText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyFillPaint(this.PaintHeatmapBuyDensityBackground, toolsTheme.HexDictionary[ThemeColorType.HeatmapBuyDensityBackground].ConvertToPlotColor());
-            this.ApplyTextPaint(this.PaintHeatmapSellDensityText, toolsTheme.HexDictionary[ThemeColorType.HeatmapSellDensityText].ConvertToPlotColor(),
+            this.ApplyFillPaint(this.PaintHeatmapBuyDensityBackground, toolsTheme.HexDictionary[ThemeColorType.ChartHeatmapBuyDensityBackground].ConvertToPlotColor());
+            this.ApplyTextPaint(this.PaintHeatmapSellDensityText, toolsTheme.HexDictionary[ThemeColorType.ChartHeatmapSellDensityText].ConvertToPlotColor(),
                 TypefaceManager.GenericTypeFace, _fontSize);
-            this.ApplyFillPaint(this.PaintHeatmapSellDensityBackground, toolsTheme.HexDictionary[ThemeColorType.HeatmapSellDensityBackground].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintHeatmapSellDensityBackground, toolsTheme.HexDictionary[ThemeColorType.ChartHeatmapSellDensityBackground].ConvertToPlotColor());
 
-            ApplyFillPaint(this.PaintPositionLongZone, toolsTheme.HexDictionary[ThemeColorType.PositionLongZone].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintPositionShortZone, toolsTheme.HexDictionary[ThemeColorType.PositionShortZone].ConvertToPlotColor());
-            this.ApplyLinePaint(this.PaintPositionLongLine, toolsTheme.HexDictionary[ThemeColorType.PositionLongLine].ConvertToPlotColor(),
+            ApplyFillPaint(this.PaintPositionLongZone, toolsTheme.HexDictionary[ThemeColorType.ChartPositionLongZone].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintPositionShortZone, toolsTheme.HexDictionary[ThemeColorType.ChartPositionShortZone].ConvertToPlotColor());
+            this.ApplyLinePaint(this.PaintPositionLongLine, toolsTheme.HexDictionary[ThemeColorType.ChartPositionLongLine].ConvertToPlotColor(),
                 drawnLinesThickness: 2, linePattern: LinePattern.Dotted);
-            this.ApplyLinePaint(this.PaintPositionShortLine, toolsTheme.HexDictionary[ThemeColorType.PositionShortLine].ConvertToPlotColor(),
+            this.ApplyLinePaint(this.PaintPositionShortLine, toolsTheme.HexDictionary[ThemeColorType.ChartPositionShortLine].ConvertToPlotColor(),
                 drawnLinesThickness: 2, linePattern: LinePattern.Dotted);
-            ApplyFillPaint(this.PaintPositionLongLabel, toolsTheme.HexDictionary[ThemeColorType.PositionLongLabel].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintPositionShortLabel, toolsTheme.HexDictionary[ThemeColorType.PositionShortLabel].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintBuyFilledOrder, toolsTheme.HexDictionary[ThemeColorType.PaintBuyFilledOrder].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintSellFilledOrder, toolsTheme.HexDictionary[ThemeColorType.PaintSellFilledOrder].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintPositionLongPercent, toolsTheme.HexDictionary[ThemeColorType.PositionLongPercent].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintPositionShortPercent, toolsTheme.HexDictionary[ThemeColorType.PositionShortPercent].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintPositionLongVolume, toolsTheme.HexDictionary[ThemeColorType.PositionLongVolume].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintPositionShortVolume, toolsTheme.HexDictionary[ThemeColorType.PositionShortVolume].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintHorizontalVolume, toolsTheme.HexDictionary[ThemeColorType.HorizontalVolume].ConvertToPlotColor());
-            this.ApplyLinePaint(this.PaintHorizontalVolumeProfileLine, toolsTheme.HexDictionary[ThemeColorType.HorizontalVolumeProfileLine].ConvertToPlotColor(),
+            ApplyFillPaint(this.PaintPositionLongLabel, toolsTheme.HexDictionary[ThemeColorType.ChartPositionLongLabel].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintPositionShortLabel, toolsTheme.HexDictionary[ThemeColorType.ChartPositionShortLabel].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintBuyFilledOrder, toolsTheme.HexDictionary[ThemeColorType.ChartFilledBuyOrder].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintSellFilledOrder, toolsTheme.HexDictionary[ThemeColorType.ChartFilledSellOrder].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintPositionLongPercent, toolsTheme.HexDictionary[ThemeColorType.ChartPositionLongPercent].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintPositionShortPercent, toolsTheme.HexDictionary[ThemeColorType.ChartPositionShortPercent].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintPositionLongVolume, toolsTheme.HexDictionary[ThemeColorType.ChartPositionLongVolume].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintPositionShortVolume, toolsTheme.HexDictionary[ThemeColorType.ChartPositionShortVolume].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintHorizontalVolume, toolsTheme.HexDictionary[ThemeColorType.ChartHorizontalVolumes].ConvertToPlotColor());
+            this.ApplyLinePaint(this.PaintHorizontalVolumeProfileLine, toolsTheme.HexDictionary[ThemeColorType.ChartHorizontalVolumeProfileLine].ConvertToPlotColor(),
                 drawnLinesThickness: _chartGenericConfiguration.DrawnLinesThickness);
-            ApplyFillPaint(this.PaintHorizontalVolumeProfileBars, toolsTheme.HexDictionary[ThemeColorType.HorizontalVolumeProfileBackground].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintCrosshairLabel, toolsTheme.HexDictionary[ThemeColorType.ScottPlotCrosshairLabel].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintHorizontalVolumeProfileBars, toolsTheme.HexDictionary[ThemeColorType.ChartHorizontalVolumeProfileBars].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintCrosshairLabel, toolsTheme.HexDictionary[ThemeColorType.ChartCrosshair].ConvertToPlotColor());
 
             // Called here so that a theme change also recolours the crosshair line. It can also
             // run on its own when only the crosshair settings change.
             UpdateCrosshairForThemeChange();
 
-            ApplyFillPaint(this.PaintPrimaryNatrTable, toolsTheme.HexDictionary[ThemeColorType.WaveNatrPrimaryTable].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintSecondaryNatrTable, toolsTheme.HexDictionary[ThemeColorType.WaveNatrSecondaryTable].ConvertToPlotColor());
-            ApplyFillPaint(this.PaintNatrHighValue, toolsTheme.HexDictionary[ThemeColorType.WaveNatrTopValue].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintPrimaryNatrTable, toolsTheme.HexDictionary[ThemeColorType.ChartNatrPrimaryTable].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintSecondaryNatrTable, toolsTheme.HexDictionary[ThemeColorType.ChartNatrSecondaryTable].ConvertToPlotColor());
+            ApplyFillPaint(this.PaintNatrHighValue, toolsTheme.HexDictionary[ThemeColorType.ChartNatrHighValue].ConvertToPlotColor());
             // The border colour is a fixed constant, so it does not follow the theme.
             this.ApplyLinePaint(this.PaintBorder, BorderColorHex.ConvertToPlotColor(), drawnLinesThickness: 2, linePattern: LinePattern.Solid);
 
             // RSI indicator paints
-            this.ApplyLinePaint(this.PaintRsiLine, toolsTheme.HexDictionary[ThemeColorType.IndicatorSecondaryLineColor].ConvertToPlotColor(), drawnLinesThickness: 1.5f);
-            this.ApplyLinePaint(this.PaintRsiMaLine, toolsTheme.HexDictionary[ThemeColorType.IndicatorMasterLineColor].ConvertToPlotColor(), drawnLinesThickness: 1.2f);
-            this.ApplyLinePaint(this.PaintRsiOverboughtLine, toolsTheme.HexDictionary[ThemeColorType.RsiOverboughtLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
-            this.ApplyLinePaint(this.PaintRsiOversoldLine, toolsTheme.HexDictionary[ThemeColorType.RsiOversoldLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
-            this.ApplyLinePaint(this.PaintRsiMidline, toolsTheme.HexDictionary[ThemeColorType.RsiMidline].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyLinePaint(this.PaintRsiLine, toolsTheme.HexDictionary[ThemeColorType.ChartRsiLine].ConvertToPlotColor(), drawnLinesThickness: 1.5f);
+            this.ApplyLinePaint(this.PaintRsiMaLine, toolsTheme.HexDictionary[ThemeColorType.ChartRsiMaLine].ConvertToPlotColor(), drawnLinesThickness: 1.2f);
+            this.ApplyLinePaint(this.PaintRsiOverboughtLine, toolsTheme.HexDictionary[ThemeColorType.ChartRsiOverboughtLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyLinePaint(this.PaintRsiOversoldLine, toolsTheme.HexDictionary[ThemeColorType.ChartRsiOversoldLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyLinePaint(this.PaintRsiMidline, toolsTheme.HexDictionary[ThemeColorType.ChartRsiMidline].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
             // The RSI band fill takes the minor grid colour rather than a colour of its own.
-            this.ApplyFillPaint(this.PaintRsiBandFill, toolsTheme.HexDictionary[ThemeColorType.ChartGridMinorLine].ConvertToPlotColor());
-            this.ApplyLinePaint(this.PaintRsiAxis, toolsTheme.HexDictionary[ThemeColorType.ChartAxisLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
-            this.ApplyLinePaint(this.PaintOpenInterestLine, toolsTheme.HexDictionary[ThemeColorType.OpenInterestIndicatorLine].ConvertToPlotColor(), drawnLinesThickness: 1.5f);
-            this.ApplyLinePaint(this.PaintOpenInterestAxis, toolsTheme.HexDictionary[ThemeColorType.OpenInterestIndicatorAxis].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyFillPaint(this.PaintRsiBandFill, toolsTheme.HexDictionary[ThemeColorType.ChartRsiBandFill].ConvertToPlotColor());
+            this.ApplyLinePaint(this.PaintRsiAxis, toolsTheme.HexDictionary[ThemeColorType.ChartRsiAxis].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyLinePaint(this.PaintOpenInterestLine, toolsTheme.HexDictionary[ThemeColorType.ChartOpenInterestLine].ConvertToPlotColor(), drawnLinesThickness: 1.5f);
+            this.ApplyLinePaint(this.PaintOpenInterestAxis, toolsTheme.HexDictionary[ThemeColorType.ChartOpenInterestAxis].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
             
             // Open Interest histogram paints
-            this.ApplyFillPaint(this.PaintOpenInterestHistogramRising, toolsTheme.HexDictionary[ThemeColorType.OpenInterestHistogramRising].ConvertToPlotColor());
-            this.ApplyFillPaint(this.PaintOpenInterestHistogramFalling, toolsTheme.HexDictionary[ThemeColorType.OpenInterestHistogramFalling].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintOpenInterestHistogramRising, toolsTheme.HexDictionary[ThemeColorType.ChartOpenInterestHistogramRising].ConvertToPlotColor());
+            this.ApplyFillPaint(this.PaintOpenInterestHistogramFalling, toolsTheme.HexDictionary[ThemeColorType.ChartOpenInterestHistogramFalling].ConvertToPlotColor());
             
             // Stochastic indicator paints
-            this.ApplyLinePaint(this.PaintStochasticKLine, toolsTheme.HexDictionary[ThemeColorType.StochasticKLine].ConvertToPlotColor(), drawnLinesThickness: 1.5f);
-            this.ApplyLinePaint(this.PaintStochasticDLine, toolsTheme.HexDictionary[ThemeColorType.StochasticDLine].ConvertToPlotColor(), drawnLinesThickness: 1.2f);
-            this.ApplyLinePaint(this.PaintStochasticOverboughtLine, toolsTheme.HexDictionary[ThemeColorType.StochasticOverboughtLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
-            this.ApplyLinePaint(this.PaintStochasticOversoldLine, toolsTheme.HexDictionary[ThemeColorType.StochasticOversoldLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
-            this.ApplyLinePaint(this.PaintStochasticMidline, toolsTheme.HexDictionary[ThemeColorType.StochasticMidline].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
-            this.ApplyFillPaint(this.PaintStochasticBandFill, toolsTheme.HexDictionary[ThemeColorType.StochasticBandFill].ConvertToPlotColor());
-            this.ApplyLinePaint(this.PaintStochasticAxis, toolsTheme.HexDictionary[ThemeColorType.StochasticAxis].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyLinePaint(this.PaintStochasticKLine, toolsTheme.HexDictionary[ThemeColorType.ChartStochasticKLine].ConvertToPlotColor(), drawnLinesThickness: 1.5f);
+            this.ApplyLinePaint(this.PaintStochasticDLine, toolsTheme.HexDictionary[ThemeColorType.ChartStochasticDLine].ConvertToPlotColor(), drawnLinesThickness: 1.2f);
+            this.ApplyLinePaint(this.PaintStochasticOverboughtLine, toolsTheme.HexDictionary[ThemeColorType.ChartStochasticOverboughtLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyLinePaint(this.PaintStochasticOversoldLine, toolsTheme.HexDictionary[ThemeColorType.ChartStochasticOversoldLine].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyLinePaint(this.PaintStochasticMidline, toolsTheme.HexDictionary[ThemeColorType.ChartStochasticMidline].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
+            this.ApplyFillPaint(this.PaintStochasticBandFill, toolsTheme.HexDictionary[ThemeColorType.ChartStochasticBandFill].ConvertToPlotColor());
+            this.ApplyLinePaint(this.PaintStochasticAxis, toolsTheme.HexDictionary[ThemeColorType.ChartStochasticAxis].ConvertToPlotColor(), drawnLinesThickness: 1.0f);
 
             // Latest trade arrow colors
-            LatestTradeBuyColor = toolsTheme.HexDictionary[ThemeColorType.RisingFillingText].ConvertToPlotColor();
-            LatestTradeSellColor = toolsTheme.HexDictionary[ThemeColorType.FallingFillingText].ConvertToPlotColor();
+            LatestTradeBuyColor = toolsTheme.HexDictionary[ThemeColorType.ChartCandleRisingBody].ConvertToPlotColor();
+            LatestTradeSellColor = toolsTheme.HexDictionary[ThemeColorType.ChartCandleFallingBody].ConvertToPlotColor();
         }
 
         /// <summary>
@@ -412,7 +411,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
                 _ => LinePattern.Solid
             };
 
-            this.ApplyLinePaint(this.PaintCrosshairLine, ToolsTheme.HexDictionary[ThemeColorType.CrosshairLine].ConvertToPlotColor(), dynamicLinePattern, _chartGenericConfiguration.CrosshairLineThickness);
+            this.ApplyLinePaint(this.PaintCrosshairLine, ToolsTheme.HexDictionary[ThemeColorType.ChartCrosshairLine].ConvertToPlotColor(), dynamicLinePattern, _chartGenericConfiguration.CrosshairLineThickness);
         }
         #endregion
 

@@ -8,6 +8,7 @@ using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
 using JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.ChartPlot.Setup.Crosshair;
 using JalbeDex.Presentation.Controls.Chart.ChartRender;
 using JalbeDex.Presentation.Controls.Chart.ChartSouces;
 using JalbeDex.Presentation.Controls.Chart.ChartState;
@@ -91,7 +92,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     public string? CrossXText;
     public string? CrossYText;
     public bool CrosshairVisible;
-    private CrosshairLabelsPlottable? crosshairLabels;
+    private ViewerCrosshairPlottable? crosshairLabels;
     private bool isOrderDragActive;
     const double wheelZoomStep = 1.1;
     private bool wasMouseDown;
@@ -810,7 +811,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
                 Axes = CandlestickPlot.Axes,
             };
             Plot.PlottableList.Add(ChartStatusInfo);
-            crosshairLabels = new CrosshairLabelsPlottable(this, chartPalette)
+            crosshairLabels = new ViewerCrosshairPlottable(this, chartPalette)
             {
                 Axes = CandlestickPlot.Axes,
                 IsVisible = true,

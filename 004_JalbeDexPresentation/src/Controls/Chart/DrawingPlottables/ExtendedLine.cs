@@ -1,3 +1,10 @@
+using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
+using JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.Extensions;
+using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
+using ScottPlot;
+using SkiaSharp;
+
 namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 
 /// <summary>

@@ -15,7 +15,7 @@ namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 /// Rectangle between two corner points used for a volume profile; it is selected only by its top or
 /// bottom edge.
 /// </summary>
-public class HorizontalVolumeProfile : AbstractDrawingPlottable
+public partial class HorizontalVolumeProfile : AbstractDrawingPlottable
 {
     // MARK: Constants
     

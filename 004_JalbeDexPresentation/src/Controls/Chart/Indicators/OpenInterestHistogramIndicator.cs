@@ -61,7 +61,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
         _appConfiguration.ChartGenericConfiguration.OpenInterestHistogramPaneHeight = newPixelHeight;
     }
 
-    public override (double Min, double Max) GetPaneYRange()
+    public override (double min, double max) GetPaneYRange()
     {
         return new ValueTuple<double, double>(_paneMin, _paneMax);
     }

@@ -242,13 +242,13 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
             // typeface.
             ApplyTextPaint(_textPaintGeneric, 
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.RulerText]), 
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookRulerText]), 
                 typeFace: TypefaceManager.GenericTypeFace, 
                 size: _cachedFontSize);
 
             ApplyTextPaint(_textPaintDisplay,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.RulerText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookRulerText]),
                 typeFace: TypefaceManager.DisplayTypeFace,
                 size: _cachedFontSize);
 
@@ -256,55 +256,55 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
             // The bold text paint takes the TextBid colour, not RulerText.
             ApplyTextPaint(_textPaintBold,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.TextBid]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookBoldRoundNumbersText]),
                 typeFace: TypefaceManager.BoldTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_priceTextPaint, 
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.PriceText]), 
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookPriceText]), 
                 typeFace: TypefaceManager.GenericTypeFace, 
                 size: _cachedFontSize);
 
             ApplyTextPaint(_volumeTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.VolumeText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookVolumeText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_largeVolumeTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.LargeVolumeText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookLargeVolumeText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_extraLargeVolumeTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ExtraLargeVolumeText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookExtraLargeVolumeText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_largeVolumeTextBoldPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.LargeVolumeText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookLargeVolumeText]),
                 typeFace: TypefaceManager.BoldTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_extraLargeVolumeTextBoldPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ExtraLargeVolumeText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookExtraLargeVolumeText]),
                 typeFace: TypefaceManager.BoldTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_rulerTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.RulerText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookRulerText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_rulerTextBoldPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.RulerText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookRulerText]),
                 typeFace: TypefaceManager.BoldTypeFace,
                 size: _cachedFontSize);
 
@@ -312,87 +312,87 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
             // Tick text uses the ticks font size, not the general font size.
             ApplyTextPaint(_tickBidTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.TickPaintBidText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookTickBidText]),
                 typeFace: TypefaceManager.BoldTypeFace,
                 size: _cachedTicksFontSize);
 
             ApplyTextPaint(_tickAskTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.TickPaintAskText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookTickAskText]),
                 typeFace: TypefaceManager.BoldTypeFace,
                 size: _cachedTicksFontSize);
 
             // The trade-ticks bold paint uses the bid tick text colour and the ticks font size.
             ApplyTextPaint(_textPaintTradeTicksBold,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.TickPaintBidText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookTickBidText]),
                 typeFace: TypefaceManager.BoldTypeFace,
                 size: _cachedTicksFontSize);
 
 
             ApplyTextPaint(_clusterBidRowTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintBidRowText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookClusterBidRowText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_clusterAskRowTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintAskRowText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookClusterAskRowText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_combinedOrdersBuyTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.CombinedOrdersBuyText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookCombinedOrdersBuyText]),
                 typeFace: TypefaceManager.DisplayTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_combinedOrdersSellTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.CombinedOrdersSellText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookCombinedOrdersSellText]),
                 typeFace: TypefaceManager.DisplayTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_slTpPnlBadgeProfitTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.SlTpPnlBadgeProfitText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookSlTpPnlBadgeProfitText]),
                 typeFace: TypefaceManager.DisplayTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_slTpPnlBadgeLossTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.SlTpPnlBadgeLossText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookSlTpPnlBadgeLossText]),
                 typeFace: TypefaceManager.DisplayTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_clusterPaintInfoTotalText,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintTotalText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoTotalText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_clusterPaintInfoBidText,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintBidText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoBidText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_clusterPaintInfoAskText,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintAskText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoAskText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_clusterPaintInfoDateText,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintDateText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoDateText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
 
             ApplyTextPaint(_fundingLevelTextPaint,
                 color: PlotUtilities.ConvertToPlotColor(
-                    ToolsTheme.HexDictionary[ThemeColorType.FundingHistogramText]),
+                    ToolsTheme.HexDictionary[ThemeColorType.OrderBookFundingLevelText]),
                 typeFace: TypefaceManager.GenericTypeFace,
                 size: _cachedFontSize);
         }
@@ -409,8 +409,8 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
 
             // The per-side base opacity comes from the alpha channel of the theme's cluster fill
             // colour. Until the first theme is applied, the field defaults of 0.6 hold.
-            _clusterRowOpacityFactorBid = (float)ColorUtilities.HexAlphaToDouble(toolsTheme.HexDictionary[ThemeColorType.ClusterPaintBidFill]);
-            _clusterRowOpacityFactorAsk = (float)ColorUtilities.HexAlphaToDouble(toolsTheme.HexDictionary[ThemeColorType.ClusterPaintAskFill]);
+            _clusterRowOpacityFactorBid = (float)ColorUtilities.HexAlphaToDouble(toolsTheme.HexDictionary[ThemeColorType.OrderBookBidCluster]);
+            _clusterRowOpacityFactorAsk = (float)ColorUtilities.HexAlphaToDouble(toolsTheme.HexDictionary[ThemeColorType.OrderBookAskCluster]);
 
             // The row paints cached under the old colours and opacity factors must be dropped
             // here. Otherwise GetPaintClusterRow would keep returning fills from the previous
@@ -422,226 +422,226 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
             // gives it.
             ApplyFillPaint(_plotPaintBackgroundFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PlotPaintBackgroundFill], 1.0));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBackground], 1.0));
 
             ApplyFillPaint(_orderPaintOrderShadowFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintOrderShadowFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderShadow]));
 
             ApplyFillPaint(_orderPaintBidFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintBidFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderBid]));
 
             ApplyFillPaint(_orderPaintAskFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintAskFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderAsk]));
 
             // Bid and ask order strokes reuse the fill colour keys, so the outline always matches
             // its fill within a theme.
             ApplyStrokePaint(_orderPaintBidStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintBidFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderBid]));
 
             ApplyStrokePaint(_orderPaintAskStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintAskFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderAsk]));
 
             ApplyStrokePaint(_orderPaintReduceOnlyStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintReduceOnlyStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderReduceOnly]));
 
             ApplyFillPaint(_orderPaintNotExecutedFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintNotExecutedFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderNotExecuted]));
 
             // Not-executed orders likewise stroke with their fill colour.
             ApplyStrokePaint(_orderPaintNotExecutedStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderPaintNotExecutedFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookOrderNotExecuted]));
 
             ApplyFillPaint(_positionPaintLongFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPaintLongFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionLong]));
 
             ApplyFillPaint(_positionPaintShortFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPainShortFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionShort]));
 
             // Position long and short strokes follow their fill colours. Note the key spelling
             // PositionPainShortFill, which matches the enum as it stands.
             ApplyStrokePaint(_positionPaintLongStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPaintLongFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionLong]));
 
             ApplyStrokePaint(_positionPaintShortStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPainShortFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionShort]));
 
             ApplyFillPaint(_positionPaintProfitFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPaintProfitFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionProfit]));
 
             ApplyFillPaint(_positionPaintLossFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPaintLossFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionLoss]));
 
             ApplyFillPaint(_slTpPnlBadgeProfitFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.SlTpPnlBadgeProfitFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookSlTpPnlBadgeProfitBackground]));
 
             ApplyFillPaint(_slTpPnlBadgeLossFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.SlTpPnlBadgeLossFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookSlTpPnlBadgeLossBackground]));
 
             // Profit and loss strokes also reuse the fill keys.
             ApplyStrokePaint(_positionPaintProfitStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPaintProfitFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionProfit]));
 
             ApplyStrokePaint(_positionPaintLossStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.PositionPaintLossFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPositionLoss]));
 
             ApplyStrokePaint(_levelPaintStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.LevelPaintStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookLevel]));
             
             ApplyStrokePaint(_levelPaintTriggeredStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.LevelPaintTriggeredStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTriggeredLevel]));
 
             ApplyStrokePaint(_signalLevelPaintStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.SignalLevelPaintStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookSignalLevel]));
 
             ApplyStrokePaint(_signalLevelPaintTriggeredStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.SignalLevelPaintTriggeredStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookSignalTriggeredLevel]));
 
             ApplyStrokePaint(_densityLevelPaintStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.DensityLevelPaintStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookDensityLevel]));
 
             ApplyStrokePaint(_densityLevelPaintTriggeredStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.DensityLevelPaintTriggeredStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookDensityTriggeredLevel]));
 
             ApplyStrokePaint(_autoLevelPaintTriggeredStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.AutoLevelPaintTriggeredStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTriggeredLevel]));
 
             ApplyStrokePaint(_fundingLevelPaintStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.FundingLevelPaint]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookFundingLevel]));
 
             ApplyFillPaint(_rulerPaintFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.RulerPaintFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookRulerBackground]));
 
             ApplyStrokePaint(_rulerPaintStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.RulerPaintStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookRulerBorder]));
 
             ApplyFillPaint(_orderBookPaintHighlightedRowFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintHighlightedRowFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookHighlightedRow]));
 
             ApplyFillPaint(_orderBookPaintBidFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintBidFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBid]));
 
             ApplyFillPaint(_orderBookPaintAskFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintAskFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookAsk]));
 
             ApplyFillPaint(_orderBookPaintBestBidFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintBestBidFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBestBid]));
 
             ApplyFillPaint(_orderBookPaintBestAskFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintBestAskFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBestAsk]));
 
             ApplyFillPaint(_orderBookPaintBidVolumeFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintBidVolumeFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBidVolume]));
 
             ApplyFillPaint(_orderBookPaintAskVolumeFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintAskVolumeFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookAskVolume]));
 
             ApplyFillPaint(_orderBookPaintBestBidVolumeFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintBestBidVolumeFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBestBidVolume]));
 
             ApplyFillPaint(_orderBookPaintBestAskVolumeFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintBestAskVolumeFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBestAskVolume]));
 
             ApplyFillPaint(_orderBookPaintLargeVolumeFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintLargeVolumeFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookLargeVolume]));
 
             ApplyFillPaint(_orderBookPaintExtraLargeVolumeFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.OrderBookPaintExtraLargeVolumeFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookExtraLargeVolume]));
 
             ApplyFillPaint(_tickPaintBidFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.TickPaintBidFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTickBid]));
 
             ApplyFillPaint(_tickPaintAskFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.TickPaintAskFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTickAsk]));
 
             // Tick outlines use an explicit 1-pixel width, while the other strokes keep the
             // default width of ApplyStrokePaint.
             ApplyStrokePaint(_tickPaintOutlineStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.TickPaintOutlineStroke]),
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTickOutline]),
                 width: 1.0f);
 
             ApplyStrokePaint(_tickPaintOutlineBidStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.TickPaintOutlineBidStroke]),
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTickOutlineBid]),
                 width: 1.0f);
 
             ApplyStrokePaint(_tickPaintOutlineAskStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.TickPaintOutlineAskStroke]), 
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTickOutlineAsk]), 
                 width: 1.0f);
 
             ApplyStrokePaint(_tickPaintLineStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.TickPaintLineStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookTickLine]));
 
             ApplyFillPaint(_clusterPaintBidFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.ClusterPaintBidFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookBidCluster]));
 
             ApplyFillPaint(_clusterPaintAskFill,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.ClusterPaintAskFill]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookAskCluster]));
 
             ApplyStrokePaint(_clusterPaintBorderStroke,
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.ClusterPaintBorderStroke]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookClusterBorder]));
 
             ApplyFillPaint(_clusterPaintInfoTotalBackground, 
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.ClusterPaintTotalBackground]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoTotalBackground]));
 
             ApplyFillPaint(_clusterPaintInfoBidBackground, 
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.ClusterPaintBidBackground]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoBidBackground]));
 
             ApplyFillPaint(_clusterPaintInfoAskBackground, 
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.ClusterPaintAskBackground]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoAskBackground]));
 
             ApplyFillPaint(_clusterPaintInfoDateBackground, 
                 color: PlotUtilities.ConvertToPlotColor(
-                    toolsTheme.HexDictionary[ThemeColorType.ClusterPaintDateBackground]));
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookClusterInfoDateBackground]));
         }
         #endregion
         #region(Public)
@@ -677,8 +677,8 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
             // comes from the factor derived from that same entry's alpha. The explicit opacity
             // then replaces the alpha from the hex string.
             string colorHex = orderType == OrderType.Bid
-                ? ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintBidFill]
-                : ToolsTheme.HexDictionary[ThemeColorType.ClusterPaintAskFill];
+                ? ToolsTheme.HexDictionary[ThemeColorType.OrderBookBidCluster]
+                : ToolsTheme.HexDictionary[ThemeColorType.OrderBookAskCluster];
 
             var newPaint = new SKPaint();
 

@@ -1,7 +1,5 @@
 using JalbeDex.ApplicationCore.Primitives.Enums.Analytics;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
-using JalbeDex.ApplicationCore.Synchronization.Analytics;
-using JalbeDex.ApplicationCore.Synchronization.Localization;
 using ScottPlot;
 
 namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot;

@@ -103,17 +103,17 @@ public class ScreenerPalette : BaseCommonPalette
         _previousFontSize = fontSize;
 
         ApplyTextPaint(TextPaintGeneric, color: PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[
-            ThemeColorType.ScreenerLegendTextColor]), font: TypefaceManager.GenericTypeFace, currentFontSize: _previousFontSize);
+            ThemeColorType.ScreenerText]), font: TypefaceManager.GenericTypeFace, currentFontSize: _previousFontSize);
 
         ApplyTextPaint(TextPaintDisplay, color: PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[
-            ThemeColorType.ScreenerLegendTextColor]), font: TypefaceManager.DisplayTypeFace, currentFontSize: _previousFontSize);
+            ThemeColorType.ScreenerText]), font: TypefaceManager.DisplayTypeFace, currentFontSize: _previousFontSize);
 
         ApplyTextPaint(BidDensityTextPaint, color:
-            PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[ThemeColorType.ScreenerBidDensityTextColor])
+            PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[ThemeColorType.ScreenerBidDensityText])
             , font: TypefaceManager.GenericTypeFace, currentFontSize: _previousFontSize);
 
         ApplyTextPaint(AskDensityTextPaint, color:
-            PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[ThemeColorType.ScreenerAskDensityTextColor])
+            PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[ThemeColorType.ScreenerAskDensityText])
             , font: TypefaceManager.GenericTypeFace, currentFontSize: _previousFontSize);
     }
 
@@ -127,20 +127,20 @@ public class ScreenerPalette : BaseCommonPalette
 
         // fills - separator color
         ApplyFillPaint(SeparatorFill, PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[
-            ThemeColorType.ScreenerSeparatorColor], 1.0));
+            ThemeColorType.ScreenerSeparator], 1.0));
 
         // fills - plot background
         ApplyFillPaint(BackgroundFill, PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[
-            ThemeColorType.GenericBackgroundColor], 1.0));
+            ThemeColorType.ScreenerBackground], 1.0));
 
         ApplyFillPaint(HighlightedDensityFill, PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[
-            ThemeColorType.ScreenerHighlightedDensityColor]));
+            ThemeColorType.ScreenerHighlightedDensity]));
 
         ApplyFillPaint(BidDensityFill, PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[
-            ThemeColorType.ScreenerBidDensityColor]));
+            ThemeColorType.ScreenerBidDensity]));
 
         ApplyFillPaint(AskDensityFill, PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[
-            ThemeColorType.ScreenerAskDensityColor]));
+            ThemeColorType.ScreenerAskDensity]));
     }
 
     public SKPaint SeparatorFill

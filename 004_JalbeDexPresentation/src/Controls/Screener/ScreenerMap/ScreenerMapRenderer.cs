@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using JalbeDex.ApplicationCore.Exceptions.Common;
 using JalbeDex.ApplicationCore.Primitives.Enums.Screener;
 using JalbeDex.Presentation.Controls.Screener.ScreenerBase;
 using JalbeDex.Presentation.Controls.Screener.ScreenerManagers;

@@ -89,8 +89,8 @@ public sealed class ScreenerMapWpfPlot : BaseCommonWpfPlot
     {
         IToolsTheme theme = _adapter.Theme;
 
-        var figureColor = PlotUtilities.ConvertToPlotColor(theme.HexDictionary[ThemeColorType.PlotBackground]);
-        var gridColor = PlotUtilities.ConvertToPlotColor(theme.HexDictionary[ThemeColorType.PlotBorder]);
+        var figureColor = PlotUtilities.ConvertToPlotColor(theme.HexDictionary[ThemeColorType.ScreenerBackground]);
+        var gridColor = PlotUtilities.ConvertToPlotColor(theme.HexDictionary[ThemeColorType.ScreenerGrid]);
 
         Plot.FigureBackground.Color = figureColor;
         Plot.Axes.DefaultGrid.LineColor = gridColor;

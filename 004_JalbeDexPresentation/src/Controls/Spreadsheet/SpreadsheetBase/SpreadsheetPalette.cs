@@ -76,16 +76,16 @@ public class SpreadsheetPalette : BaseCommonPalette
 
         _watchlistTextFontSize = fontSize;
 
-        ApplyTextPaint(TextPaintGeneric, ToolsTheme.HexDictionary[ThemeColorType.Title].ConvertToPlotColor(), 
+        ApplyTextPaint(TextPaintGeneric, ToolsTheme.HexDictionary[ThemeColorType.SpreadsheetText].ConvertToPlotColor(), 
             TypefaceManager.GenericTypeFace, _watchlistTextFontSize);
         
-        ApplyTextPaint(TextPaintIncreased, ToolsTheme.HexDictionary[ThemeColorType.IncreasedPrice].ConvertToPlotColor(), 
+        ApplyTextPaint(TextPaintIncreased, ToolsTheme.HexDictionary[ThemeColorType.SpreadsheetValueIncreasedText].ConvertToPlotColor(), 
             TypefaceManager.GenericTypeFace, _watchlistTextFontSize);
         
-        ApplyTextPaint(TextPaintDecreased, ToolsTheme.HexDictionary[ThemeColorType.DecreasedPrice].ConvertToPlotColor(), 
+        ApplyTextPaint(TextPaintDecreased, ToolsTheme.HexDictionary[ThemeColorType.SpreadsheetValueDecreasedText].ConvertToPlotColor(), 
             TypefaceManager.GenericTypeFace, _watchlistTextFontSize);
         
-        ApplyTextPaint(TextPaintDisplay, ToolsTheme.HexDictionary[ThemeColorType.Title].ConvertToPlotColor(), 
+        ApplyTextPaint(TextPaintDisplay, ToolsTheme.HexDictionary[ThemeColorType.SpreadsheetText].ConvertToPlotColor(), 
             TypefaceManager.DisplayTypeFace, _watchlistTextFontSize);
     }
 
@@ -96,11 +96,11 @@ public class SpreadsheetPalette : BaseCommonPalette
 
         // Separator and background colours are passed an explicit 1; the other fills use the
         // default opacity, and the hover flag uses 0.58.
-        ApplyFillPaint(SeparatorFill, theme.HexDictionary[ThemeColorType.ColumnSeparator].ConvertToPlotColor(1));
+        ApplyFillPaint(SeparatorFill, theme.HexDictionary[ThemeColorType.SpreadsheetSeparator].ConvertToPlotColor(1));
         ApplyFillPaint(BackgroundFill, theme.HexDictionary[ThemeColorType.SpreadsheetBackground].ConvertToPlotColor(1));
-        ApplyFillPaint(HighlightedFill, theme.HexDictionary[ThemeColorType.SpreadsheetRowBackground].ConvertToPlotColor());
-        ApplyFillPaint(FilteredFill, theme.HexDictionary[ThemeColorType.SpreadsheetRowBackground_Filtered].ConvertToPlotColor());
-        ApplyFillPaint(WatchlistHoverGroupFlagFill, theme.HexDictionary[ThemeColorType.Title].ConvertToPlotColor(alpha: 0.58));
+        ApplyFillPaint(HighlightedFill, theme.HexDictionary[ThemeColorType.SpreadsheetHighlighted].ConvertToPlotColor());
+        ApplyFillPaint(FilteredFill, theme.HexDictionary[ThemeColorType.SpreadsheetFiltered].ConvertToPlotColor());
+        ApplyFillPaint(WatchlistHoverGroupFlagFill, theme.HexDictionary[ThemeColorType.SpreadsheetText].ConvertToPlotColor(alpha: 0.58));
     }
     
     /// <summary>
@@ -109,8 +109,8 @@ public class SpreadsheetPalette : BaseCommonPalette
     /// </summary>
     public SKPaint GetTextPaint(ThemeColorType type) => type switch
     {
-        ThemeColorType.IncreasedPrice => TextPaintIncreased,
-        ThemeColorType.DecreasedPrice => TextPaintDecreased,
+        ThemeColorType.SpreadsheetValueIncreasedText => TextPaintIncreased,
+        ThemeColorType.SpreadsheetValueDecreasedText => TextPaintDecreased,
         _ => TextPaintGeneric
     };
 

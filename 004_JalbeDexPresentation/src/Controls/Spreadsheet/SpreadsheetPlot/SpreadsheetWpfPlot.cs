@@ -142,8 +142,8 @@ public sealed class SpreadsheetWpfPlot : BaseCommonWpfPlot
     {
         var toolsTheme = _adapter.ToolsTheme;
         var figureBackgroundColor =
-            PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[ThemeColorType.Black100]);
-        var axisColor = PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[ThemeColorType.Black100]);
+            PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[ThemeColorType.SpreadsheetBackground]);
+        var axisColor = PlotUtilities.ConvertToPlotColor(toolsTheme.HexDictionary[ThemeColorType.SpreadsheetBackground]);
 
         Plot.FigureBackground.Color = figureBackgroundColor;
         Plot.Axes.DefaultGrid.LineColor = axisColor;

@@ -207,7 +207,7 @@ namespace JalbeDex.Presentation.Controls.Watchlist.WatchlistPlot {
                     }
 
                     string text = displayedRow.GetText(column.Index);
-                    var color = displayedRow.GetColor(column.Index) ?? ThemeColorType.LIST_VIEW_ITEM;
+                    var color = displayedRow.GetColor(column.Index) ?? ThemeColorType.SpreadsheetText;
                     if (!string.IsNullOrEmpty(text)) {
                         RendererUtilities.RenderWatchlistText(
                             rp.Canvas,

@@ -29,12 +29,12 @@ public static class WatchlistSpreadsheetFactory
 		row.DecimalsData[columnIndex] = value;
 		if (value > 0)
 		{
-			row.ColorData[columnIndex] = ThemeColorType.Positive;
+			row.ColorData[columnIndex] = ThemeColorType.SpreadsheetValueIncreasedText;
 			return;
 		}
 		if (value < 0)
 		{
-			row.ColorData[columnIndex] = ThemeColorType.Negative;
+			row.ColorData[columnIndex] = ThemeColorType.SpreadsheetValueDecreasedText;
 			return;
 		}
 		row.ColorData[columnIndex] = ThemeColorType.Primary;
