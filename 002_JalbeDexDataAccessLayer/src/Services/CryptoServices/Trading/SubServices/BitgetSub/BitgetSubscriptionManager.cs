@@ -61,47 +61,47 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             // Each stream has its own lifecycle, so a failed or renewed subscription on one stream
             // does not disturb the others. Every lifecycle calls the same handler when it cannot
             // subscribe again after a reconnect.
-            _orderSpotLifecycle = new SubscriptionLifecycle(SubscribeOrderSpotMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _triggerOrderSpotLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderSpotMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _assetSpotLifecycle = new SubscriptionLifecycle(SubscribeAssetSpotMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _orderSpotLifecycle = new SubscriptionLifecycle(SubscribeOrderSpotMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _triggerOrderSpotLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderSpotMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _assetSpotLifecycle = new SubscriptionLifecycle(SubscribeAssetSpotMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _orderFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _orderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _orderFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _orderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeOrderUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _triggerOrderFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _triggerOrderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _triggerOrderFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _triggerOrderUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeTriggerOrderUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _positionFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _positionUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _positionFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _positionUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _positionHistoryFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _positionHistoryUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _positionHistoryFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _positionHistoryUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribePositionHistoryUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
-            _assetFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
-            _assetUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetUsdcFuturesMessagesWithoutLockAsync, onFailedToSubscribe: FailedToSubscribeAfterReconnect);
+            _assetFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
+            _assetUsdcFuturesLifecycle = new SubscriptionLifecycle(SubscribeAssetUsdcFuturesMessagesWithoutLockAsync, keepAliveAsync: null, failedToSubscribeAfterReconnect: FailedToSubscribeAfterReconnect);
 
             // With shouldAwaitCompletion false, the starts run side by side inside the lock.
             // WhenAll faults if any start fails, and the lifecycles that did start stay in their
             // fields for the next Stop.
             await Task.WhenAll([
-                _orderSpotLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _triggerOrderSpotLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _assetSpotLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _orderSpotLifecycle!.StartAsync(),
+                _triggerOrderSpotLifecycle!.StartAsync(),
+                _assetSpotLifecycle!.StartAsync(),
 
-                _orderFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _orderUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _orderFuturesLifecycle!.StartAsync(),
+                _orderUsdcFuturesLifecycle!.StartAsync(),
 
-                _triggerOrderFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _triggerOrderUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _triggerOrderFuturesLifecycle!.StartAsync(),
+                _triggerOrderUsdcFuturesLifecycle!.StartAsync(),
 
-                _positionFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _positionUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _positionFuturesLifecycle!.StartAsync(),
+                _positionUsdcFuturesLifecycle!.StartAsync(),
 
-                _positionHistoryFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _positionHistoryUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _positionHistoryFuturesLifecycle!.StartAsync(),
+                _positionHistoryUsdcFuturesLifecycle!.StartAsync(),
 
-                _assetFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
-                _assetUsdcFuturesLifecycle!.StartAsync(shouldAwaitCompletion: false),
+                _assetFuturesLifecycle!.StartAsync(),
+                _assetUsdcFuturesLifecycle!.StartAsync(),
             ]);
         }
     }
@@ -488,7 +488,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
                         if (!Str.Equals(x.FeeAsset, symbol.QuoteAsset))
                         {
                             // Multiplying the ABS value by price and flooring it is much more correct than calculating it using the multiplication of total fee and price
-                            return ExchangeUtils.TryFloorToPrecision(Math.Abs(x.Fee) * existingOrder.Price, symbol.QuoteQuantityPrecision);
+                            return ExchangeUtils.TryFloorToPrecision(Math.Abs(x.Fee) * existingOrder.Price, symbol.QuoteQuantityPrecision ?? symbol.PricePrecision);
                         }
 
                         return x.Fee;

@@ -10,10 +10,8 @@ using JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
-using JalbeDex.ApplicationCore.Resources.Localization.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
-using JalbeDex.ApplicationCore.Utilities.Trading;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
@@ -49,7 +47,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
         {
             // USDT is always listed, even with a zero balance. Other assets are listed only when
             // their available amount is nonzero.
-            if (Str.Equals(acc.Asset, "USDT") || Str.Equals(acc.Asset, Assets.USDT) ||
+            if (Str.Equals(acc.Asset, "USDT") || Str.Equals(acc.Asset, StableCoin.USD_T) ||
                 acc.Available != 0)
             {
                 var key = new AssetKey(CommonExchangeType.Blofin, CommonAccountType.Futures, acc.Asset);
@@ -556,7 +554,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
         // market order has no limit.
         var quantity = ExchangeUtils.GetLotOrderQuantity(
             cp,
-            side,
+            side == OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell,
             unitType,
             orderQuantity / cp.ContractMultiplier,
             marketPrice,
@@ -607,7 +605,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
             // of fraction digits.
             decimal percentDifference = stopPrice * percentRange / 100;
             limitOffset = stopPrice + (operationType == TradingOperationType.Buy ? -percentDifference : percentDifference);
-            limitOffset = Math.Round(limitOffset.Value, stopPrice.GetPrecisionFraction());
+            limitOffset = Math.Round(limitOffset.Value, TradeUtilities.GetPrecisionFraction(stopPrice));
         }
         
         var placeStopOrderResult = await _restClient.FuturesApi.Trading
