@@ -63,88 +63,88 @@ public sealed class QuoteSnapshotDto
 
     /// <summary>Признак того, что данные скринера ещё пересобираются.</summary>
     [JsonPropertyName("screener_updating")]
-    public bool ScreenerUpdating { get; init; }
+    public bool ScreenerUpdating { get; set; }
 
     /// <summary>Изменение цены за последний час (если есть нужные свечи; иначе <c>null</c>).</summary>
     [JsonPropertyName("change_1h_percent")]
-    public decimal? Change1HPercent { get; init; }
+    public decimal? Change1HPercent { get; set; }
 
     /// <summary>Изменение цены за последние четыре часа.</summary>
     [JsonPropertyName("change_4h_percent")]
-    public decimal? Change4HPercent { get; init; }
+    public decimal? Change4HPercent { get; set; }
 
     /// <summary>Волатильность в процентах (NATR, %).</summary>
     [JsonPropertyName("natr_percent")]
-    public decimal? NatrPercent { get; init; }
+    public decimal? NatrPercent { get; set; }
 
     /// <summary>Корреляция с эталоном <c>BTCUSDT</c>.</summary>
     [JsonPropertyName("btc_correlation")]
-    public decimal? BtcCorrelation { get; init; }
+    public decimal? BtcCorrelation { get; set; }
 
     /// <summary>Относительный объём в процентах.</summary>
     [JsonPropertyName("relative_volume_percent")]
-    public decimal? RelativeVolumePercent { get; init; }
+    public decimal? RelativeVolumePercent { get; set; }
 
     /// <summary>Объём последней свечи (для колонки относительного объёма).</summary>
     [JsonPropertyName("latest_candle_volume")]
-    public decimal? LatestCandleVolume { get; init; }
+    public decimal? LatestCandleVolume { get; set; }
 
     /// <summary>Средний объём свечей.</summary>
     [JsonPropertyName("average_volume")]
-    public decimal? AverageVolume { get; init; }
+    public decimal? AverageVolume { get; set; }
 
     /// <summary>Волатильность в процентах.</summary>
     [JsonPropertyName("volatility_percent")]
-    public decimal? VolatilityPercent { get; init; }
+    public decimal? VolatilityPercent { get; set; }
 
     /// <summary>Расширение волатильности в процентах.</summary>
     [JsonPropertyName("volatility_expand_percent")]
-    public decimal? VolatilityExpandPercent { get; init; }
+    public decimal? VolatilityExpandPercent { get; set; }
 
     /// <summary>Импульс в процентах.</summary>
     [JsonPropertyName("impulse_percent")]
-    public decimal? ImpulsePercent { get; init; }
+    public decimal? ImpulsePercent { get; set; }
 
     /// <summary>
     /// Trade counts are nullable decimals and stay null when the metric is not available for the
     /// symbol.
     /// </summary>
     [JsonPropertyName("trades_5m")]
-    public decimal? Trades5m { get; init; }
+    public decimal? Trades5m { get; set; }
 
     [JsonPropertyName("trades_1h")]
-    public decimal? Trades1h { get; init; }
+    public decimal? Trades1h { get; set; }
 
     [JsonPropertyName("trades_4h")]
-    public decimal? Trades4h { get; init; }
+    public decimal? Trades4h { get; set; }
 
     [JsonPropertyName("trades_24h")]
-    public decimal? Trades24h { get; init; }
+    public decimal? Trades24h { get; set; }
 
     /// <summary>Фактор нарастания объёма.</summary>
     [JsonPropertyName("volume_expand")]
-    public decimal? VolumeExpand { get; init; }
+    public decimal? VolumeExpand { get; set; }
 
     /// <summary>Ставка фандинга (проц.) при наличии.</summary>
     [JsonPropertyName("funding_rate_pct")]
-    public decimal? FundingRatePercent { get; init; }
+    public decimal? FundingRatePercent { get; set; }
 
     /// <summary>Следующий запланированный фандинг в UTC при наличии.</summary>
     [JsonPropertyName("funding_next_time_utc")]
-    public DateTime? FundingNextTimeUtc { get; init; }
+    public DateTime? FundingNextTimeUtc { get; set; }
 
     /// <summary>
     /// Funding-side mark price; kept separate from FuturesMarkPrice and may be null even on
     /// futures.
     /// </summary>
     [JsonPropertyName("funding_mark_price")]
-    public decimal? FundingMarkPrice { get; init; }
+    public decimal? FundingMarkPrice { get; set; }
 
     /// <summary>
     /// Funding-side index price; null when no funding data is present.
     /// </summary>
     [JsonPropertyName("funding_index_price")]
-    public decimal? FundingIndexPrice { get; init; }
+    public decimal? FundingIndexPrice { get; set; }
 }
 
 /// <summary>Снимок котировок по торговым парам биржи/сегмента.</summary>

@@ -7,11 +7,11 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Drawings;
-using JalbeDex.DataAccessLayer.Services.AutoLevels;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Dto;
+using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Infrastructure;
 using JalbeDex.ApplicationCore.Primitives.Models.OpenInterest;
 
 // ReSharper disable once CheckNamespace
@@ -51,7 +51,7 @@ public sealed partial class JalbeDexMcpToolHandlers
 
         var dto = new QuoteSnapshotDto
         {
-            SnapshotKind  = SnapshotKind.Snapshot,
+            SnapshotKind  = McpLocalHostImplementation.QuotePayloadSnapshotKindExact,
             DisplaySymbol = pair.DisplaySymbol,
             Symbol        = pair.Symbol,
             BaseAsset     = pair.BaseAsset.ToUpperInvariant(),
@@ -141,7 +141,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             // Waits for the next price update on the pair's own exchange and market. The snapshot
             // is then built from the pair's current state, not from the payload value.
             var payload = await bag.WaitForNextAsync<decimal>(
-                ServiceAction.Price, key.Exchange, key.MarketType, cts.Token);
+                ServiceAction.Price, key.ExchangeType, key.MarketType, cts.Token);
             if (payload is null) return null;
             // The screener and funding fields are read after the price arrives, so they reflect
             // the state at that moment.
@@ -293,23 +293,23 @@ public sealed partial class JalbeDexMcpToolHandlers
         if (minPrice.HasValue)
         {
             var min = minPrice.GetValueOrDefault();
-            filtered = filtered.Where(l => l.PriceLevel >= min);
+            filtered = filtered.Where(l => l.Price >= min);
         }
 
         if (maxPrice.HasValue)
         {
             var max = maxPrice.GetValueOrDefault();
-            filtered = filtered.Where(l => l.PriceLevel <= max);
+            filtered = filtered.Where(l => l.Price <= max);
         }
 
         // Levels are sorted by ascending price before the cap. Trimming therefore drops the
         // highest prices first.
         var cachedView = filtered
-            .OrderBy(l => l.PriceLevel)
+            .OrderBy(l => l.Price)
             .Take(maxLevels)
             .Select(l => new AutoLevelDto
             {
-                Price     = l.PriceLevel,
+                Price     = l.Price,
                 Side      = l.Side.ToString().ToLowerInvariant(),
                 AzThreshold = l.AzThreshold,
                 DzThreshold = l.DzThreshold,
@@ -345,21 +345,21 @@ public sealed partial class JalbeDexMcpToolHandlers
         if (minPrice.HasValue)
         {
             var min = minPrice.GetValueOrDefault();
-            filtered = filtered.Where(l => l.PriceLevel >= min);
+            filtered = filtered.Where(l => l.Price >= min);
         }
 
         if (maxPrice.HasValue)
         {
             var max = maxPrice.GetValueOrDefault();
-            filtered = filtered.Where(l => l.PriceLevel <= max);
+            filtered = filtered.Where(l => l.Price <= max);
         }
 
         var computedView = filtered
-            .OrderBy(l => l.PriceLevel)
+            .OrderBy(l => l.Price)
             .Take(maxLevels)
             .Select(l => new AutoLevelDto
             {
-                Price     = l.PriceLevel,
+                Price     = l.Price,
                 Side      = l.Side.ToString().ToLowerInvariant(),
                 AzThreshold = l.AzThreshold,
                 DzThreshold = l.DzThreshold,

@@ -47,7 +47,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             }
 
             // After the deadline, pairs still at zero price are returned as they are.
-            return pairs.Select(ToQuoteSnapshot).ToList();
+            return pairs.Select(ProjectSnapshot).ToList();
         }
         finally
         {

@@ -67,7 +67,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                 // as NaN and are sent as a null Rsi.
                 double[] rsiValues = null;
                 if (includeRsi)
-                    rsiValues = ComputeRsi(initialKlines, boundedPeriod);
+                    rsiValues = ComputeRsiSeries(initialKlines, boundedPeriod);
 
                 var bars = new List<CandleBarDto>(initialKlines.Count);
                 for (int i = 0; i < initialKlines.Count; i++){
@@ -148,7 +148,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                 while (DateTime.UtcNow < deadline && !cancellationToken.IsCancellationRequested)
                 {
                     bool haveLivePrice     = !needsTemporarySub || currencyPair.MarketPrice != decimal.Zero;
-                    bool mcpReadyOrSkipped  = !attemptedMcpSubscription || IsMcpSubscriptionReady(currencyPair);
+                    bool mcpReadyOrSkipped  = !attemptedMcpSubscription || HasLiveService(currencyPair);
 
                     if (haveLivePrice && mcpReadyOrSkipped)
                         break;
@@ -158,7 +158,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                     await Task.Delay(100, cancellationToken).ConfigureAwait(false);
                 }
 
-                quote = CreateQuoteSnapshot(currencyPair);
+                quote = ProjectSnapshot(currencyPair);
             }
             finally
             {

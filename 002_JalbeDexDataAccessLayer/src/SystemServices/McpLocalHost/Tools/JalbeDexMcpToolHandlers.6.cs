@@ -5,8 +5,6 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Screener;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
-using JalbeDex.ApplicationCore.Services.SystemServices.Analytics;
-using JalbeDex.ApplicationCore.Services.SystemServices.HistoricalData;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Dto;
 using System.Text.Json;
@@ -115,7 +113,7 @@ public sealed partial class JalbeDexMcpToolHandlers
             var bulkTimeout = TimeSpan.FromSeconds(Math.Clamp(timeoutSeconds, 5, 45));
 
             List<QuoteSnapshotDto> snapshots =
-                await GetQuoteSnapshotsForMcpAsync(selected, bulkTimeout, cancellationToken).ConfigureAwait(false);
+                await CollectQuoteSnapshotsAsync(selected, bulkTimeout, cancellationToken).ConfigureAwait(false);
             List<QuoteSnapshotDto> filtered = FilterQuoteSnapshots(
                 snapshots,
                 minPrice,
@@ -198,7 +196,7 @@ public sealed partial class JalbeDexMcpToolHandlers
 
         var key = new ExchangeAndMarketTypeKey(ex, mt);
         var timeout = TimeSpan.FromSeconds(Math.Clamp(timeoutSeconds, 5, 90));
-        var result = await GetQuoteSnapshotForMcpAsync(pair, key, timeout, cancellationToken).ConfigureAwait(false);
+        var result = await ReadQuoteWithTemporarySubscriptionAsync(pair, key, timeout, cancellationToken).ConfigureAwait(false);
         return JsonSerializer.Serialize(result, Json);
     }
 

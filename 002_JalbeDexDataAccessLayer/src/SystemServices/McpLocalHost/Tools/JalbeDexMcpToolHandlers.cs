@@ -127,62 +127,6 @@ public sealed partial class JalbeDexMcpToolHandlers
         return JsonSerializer.Serialize(envelope, Json);
     }
 
-    /// <summary>
-    /// Wilder's RSI on Close prices.
-    /// </summary>
-    private static double[] ComputeRsiSeries(IReadOnlyList<Kline> klines, int period)
-    {
-        int n = klines.Count;
-        double[] rsi = new double[n];
-        // With n <= period there is no full change window (period changes need period+1 closes),
-        // so every bar is NaN and the caller reports "no RSI values". Example: period 14 and 14
-        // bars gives 14 NaNs.
-        if (n <= period)
-        {
-            for (int i = 0; i < n; i++) rsi[i] = double.NaN;
-            return rsi;
-        }
-        double gainSum = 0, lossSum = 0;
-        // The seed averages are simple means of the first period close-to-close changes, from
-        // index 1 through period inclusive. Losses are summed as positive magnitudes.
-        for (int i = 1; i <= period; i++)
-        {
-            double change = (double)(klines[i].Close - klines[i - 1].Close);
-            if (change >= 0) gainSum += change;
-            else lossSum -= change;
-        }
-        double avgGain = gainSum / period;
-        double avgLoss = lossSum / period;
-        // Bars 0..period stay NaN as warmup; bar 0 has no previous close, so the first RSI lands
-        // on index period. Example: period 14 means indices 0..13 are NaN and index 14 holds the
-        // first value.
-        for (int i = 0; i <= period; i++) rsi[i] = double.NaN;
-        rsi[period] = RsiValue(avgGain, avgLoss);
-        for (int i = period + 1; i < n; i++)
-        {
-            double change = (double)(klines[i].Close - klines[i - 1].Close);
-            double gain = change > 0 ? change : 0;
-            double loss = change < 0 ? -change : 0;
-            // Wilder smoothing: each new average keeps (period-1)/period of the old one. Example:
-            // period 14, avgGain 2.0 and gain 4.0 give (2.0*13+4.0)/14 = 2.142857.
-            avgGain = (avgGain * (period - 1) + gain) / period;
-            avgLoss = (avgLoss * (period - 1) + loss) / period;
-            rsi[i] = RsiValue(avgGain, avgLoss);
-        }
-        return rsi;
-    }
-
-    private static double RsiValue(double avgGain, double avgLoss)
-    {
-        // A zero average loss would divide by zero. A flat series (no gain, no loss) maps to the
-        // neutral 50, and pure gains map to 100.
-        if (avgLoss <= 0) return avgGain <= 0 ? 50.0 : 100.0;
-        double rs = avgGain / avgLoss;
-        // Standard RSI form. Example: avgGain 1.0 and avgLoss 0.5 give rs 2, so the result is 100
-        // - 100/3 = 66.67.
-        return 100.0 - 100.0 / (1.0 + rs);
-    }
-
     [McpServerTool(Name = "get_screener_densities")]
     [Description("Screener density snapshot. Response JSON fields: screener_scope_config_synced, filter_exchange, filter_market_type, bids_total/asks_total (snapshot totals before filters), side, sort_by/sort_desc, applied_filters, bids[], asks[] (each row: side, symbol, exchange, market_type, price, price_level_volume, base_volume). exchange + market (optional together — e.g. Binance + futures) enable that screener market, push screener config to the account server and refresh the screener websocket. Filters applied to the snapshot: display_symbol (single pair), min_price_level_volume (density size), min_base_volume, min_price/max_price (price-level range), side (bid|ask|both). Result is sorted by sort_by (price_level_volume default | base_volume | price) and capped per side by max_per_side.")]
     public async Task<string> GetScreenerDensities(

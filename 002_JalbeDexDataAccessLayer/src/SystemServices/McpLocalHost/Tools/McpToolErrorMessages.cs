@@ -25,3 +25,19 @@ public static class GeneratorExceptionMessages
 {
     public const string OrderBookSyncCancelledErrorMessage = "Order book sync was cancelled.";
 }
+
+/// <summary>
+/// Error texts of the quote and screener snapshot tools.
+/// </summary>
+public static class JalbeDexMcpToolResultErrors
+{
+    public const string ExchangeOrMarketTypeInvalid = "Exchange or market type is invalid; pass both or neither.";
+    public const string NoPairsForExchangeType = "No instruments are loaded for this exchange.";
+    public const string NoPairsForMarketType = "No instruments of this market type on this exchange.";
+    public const string NoPairsForQuoteAsset = "No instruments with this quote asset on this market.";
+    public const string CurrencyPairNotFoundForPair = "Currency pair not found for this exchange and market.";
+    public const string PairExchangeMarketMismatch = "The pair found belongs to another exchange or market.";
+    public const string ScreenerExchangeNotSupportedForBookProv = "The screener does not support this exchange.";
+    public const string ScreenerMarketConfigMissing = "The screener has no configuration for this market.";
+    public const string ScreenerDensityLevelInvalid = "Level must be newbids, newasks or droppedbids.";
+}
