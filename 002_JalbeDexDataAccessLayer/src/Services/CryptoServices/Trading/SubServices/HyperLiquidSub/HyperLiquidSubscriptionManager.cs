@@ -199,9 +199,9 @@ public class HyperLiquidSubscriptionManager : SubscriptionManagerBase
                     break;
 
                 case HyperLiquid.Net.Enums.OrderStatus.Canceled:
-                    // A plain cancel removes the order only when the filter passes, i.e. for order
-                    // types other than Market and Limit. Market and Limit orders stay in the list
-                    // with their status set to canceled.
+                    // A plain cancel removes the order. Its id is remembered as deleted only for
+                    // order types other than Market and Limit, so later updates of a Market or
+                    // Limit order may bring it back.
                     TradeSubServiceOperationsHelper.TryRemoveOrder(maybeOrder, maybeCurrencyPair,
                         shouldAddToDeletedOrderIds: () => hyperLiquidOrderData.OrderType is not (HyperLiquid.Net.Enums.OrderType.Market
                             or HyperLiquid.Net.Enums.OrderType.Limit));
