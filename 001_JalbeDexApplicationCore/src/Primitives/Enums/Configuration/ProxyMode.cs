@@ -6,5 +6,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 public enum ProxyMode
 {
     OnlyTrade,
-    Everything
+    Everything,
+    None,
+    Active,
+    Cloudflare
 }

@@ -24,6 +24,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
         Phemex,
         Kraken,
         CryptoCom,
-        Coinbase
+        Coinbase,
+        TigerX,
+        BingXAI
     }
 }

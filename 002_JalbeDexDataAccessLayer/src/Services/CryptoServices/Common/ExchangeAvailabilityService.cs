@@ -1,12 +1,10 @@
 using System.Threading.Tasks;
 using JalbeDex.ApplicationCore.Configurations;
-using JalbeDex.ApplicationCore.Primitives.Enums.CryptoExchange;
 using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Proxy;
-using JalbeDex.ApplicationCore.Primitives.Models.Exchange;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeAvailability;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;

@@ -6,7 +6,6 @@ using JalbeDex.ApplicationCore.Primitives.Models.Connectivity;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Responses.TigerX;
 using JalbeDex.DataAccessLayer.Factories;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Exchanges;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.TigerX;
 using System.Net;

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
-using JalbeDex.ApplicationCore.Specifications.Chart;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Exchanges;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common;

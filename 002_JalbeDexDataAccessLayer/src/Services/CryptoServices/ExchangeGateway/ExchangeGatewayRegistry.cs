@@ -4,7 +4,6 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Proxy;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.DataAccessLayer.Factories;
-using JalbeDex.DataAccessLayer.Models.ExchangeApi.Connection;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
 using Aster.Net.Interfaces.Clients;

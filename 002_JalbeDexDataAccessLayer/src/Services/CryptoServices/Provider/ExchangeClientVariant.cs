@@ -13,5 +13,6 @@ public enum ExchangeClientVariant
     TradeTicks,
     ApiKeyCheck,
     ApiProxyCheck,
-    StatelessMisc
+    StatelessMisc,
+    Rest
 }

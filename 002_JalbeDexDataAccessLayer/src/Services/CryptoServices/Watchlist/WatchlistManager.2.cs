@@ -1,15 +1,9 @@
-using JalbeDex.ApplicationCore.Logging;
 using JalbeDex.ApplicationCore.Primitives.Constants;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
-using JalbeDex.ApplicationCore.Primitives.Exceptions.Paywall;
-using JalbeDex.ApplicationCore.Primitives.Exceptions.Watchlist;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Initialization;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Paywall;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Services.CryptoServices.Watchlist;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
-using JalbeDex.ApplicationCore.Primitives.Models.Common;
-using JalbeDex.ApplicationCore.Primitives.Models.CryptoExchange.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;

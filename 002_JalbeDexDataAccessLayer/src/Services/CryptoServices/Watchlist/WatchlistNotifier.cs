@@ -20,7 +20,7 @@ public class WatchlistNotifier
 
     public async Task Subscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
-        if (Subscribe(currencyPair, subscriber))
+        if (TryAddSubscriber(currencyPair, subscriber))
         {
             Refresh(currencyPair, subscriber, CollectionEventType.Add);
         }
@@ -28,7 +28,7 @@ public class WatchlistNotifier
     
     public async Task Unsubscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
-        if (Unsubscribe(currencyPair, subscriber))
+        if (TryRemoveSubscriber(currencyPair, subscriber))
         {
             Refresh(currencyPair, subscriber, CollectionEventType.Remove);
         }
@@ -39,7 +39,7 @@ public class WatchlistNotifier
         var newlyAdded = new List<CurrencyPair>();
         foreach (var currencyPair in currencyPairs)
         {
-            if (Subscribe(currencyPair, subscriber))
+            if (TryAddSubscriber(currencyPair, subscriber))
             {
                 newlyAdded.Add(currencyPair);
             }
@@ -54,7 +54,7 @@ public class WatchlistNotifier
         var newlyAdded = new List<CurrencyPair>();
         foreach (var currencyPair in currencyPairs)
         {
-            if (Unsubscribe(currencyPair, subscriber))
+            if (TryRemoveSubscriber(currencyPair, subscriber))
             {
                 newlyAdded.Add(currencyPair);
             }
@@ -90,7 +90,7 @@ public class WatchlistNotifier
     /// Returns true only when the subscriber was not already on the pair, so callers notify just
     /// once per real addition.
     /// </summary>
-    bool Subscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
+    bool TryAddSubscriber(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
         // Lock only this specific pair instead of entire notifier
         lock (_pairLocks.GetOrAdd(currencyPair, _ => new Lock()))
@@ -130,7 +130,7 @@ public class WatchlistNotifier
     /// Returns false when the subscriber was not on the pair; a pair emptied from _multi is removed
     /// from it rather than moved back to _single.
     /// </summary>
-    bool Unsubscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
+    bool TryRemoveSubscriber(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
         // Lock only this specific pair instead of entire notifier
         lock (_pairLocks.GetOrAdd(currencyPair, _ => new Lock()))

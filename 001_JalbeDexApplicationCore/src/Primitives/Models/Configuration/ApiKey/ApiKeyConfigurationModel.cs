@@ -16,6 +16,11 @@ namespace JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;
 /// </summary>
 public class ApiKeyConfigurationModel : NotifyPropertyChangedBase
 {
+    /// <summary>
+    /// Passphrase used when an exchange that needs one gets none.
+    /// </summary>
+    public const string DefaultPassword = "";
+
     private CommonExchangeType _exchangeType;
     private string _name = string.Empty;
     private ExchangeEnvironment? _environment;

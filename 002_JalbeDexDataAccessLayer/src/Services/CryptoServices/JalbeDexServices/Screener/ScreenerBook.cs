@@ -17,7 +17,7 @@ public class ScreenerBook : IScreenerBook
     private readonly IHandlingNotificationManager _handlingNotificationManager;
 
     public event Action? OnNewSnapshot;
-    public event Func<(List<ScreenerUpdate> Bids, List<ScreenerUpdate> Asks), Task>? OnUpdate;
+    public event Func<(List<ScreenerUpdate> forceList, List<ScreenerUpdate> normalList), Task>? OnUpdate;
 
     private readonly SemaphoreSlim _locker = new(1);
 
@@ -33,7 +33,7 @@ public class ScreenerBook : IScreenerBook
         _screenerGenericConfiguration.ScreenerFiltersAreaChanged += ApplyFiltersAndNotify;
     }
 
-    public (List<ScreenerUpdate> Bids, List<ScreenerUpdate> Asks) GetSnapshot()
+    public (List<ScreenerUpdate>, List<ScreenerUpdate>) GetSnapshot()
     {
         // The same semaphore guards every read and write of both dictionary pairs, so the snapshot
         // never sees a half-applied batch.

@@ -6,20 +6,12 @@ using JalbeDex.ApplicationCore.Configurations.Screener;
 using JalbeDex.ApplicationCore.Extensions;
 using JalbeDex.ApplicationCore.Primitives.Enums;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Chart;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Exchange.Trading;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Initialization;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Screener;
 using JalbeDex.ApplicationCore.Primitives.Models;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
-using JalbeDex.ApplicationCore.Primitives.Models.Position;
 using JalbeDex.ApplicationCore.Primitives.Models.Screener;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
-using JalbeDex.ApplicationCore.Primitives.Models.Trading.Positions;
-using JalbeDex.ApplicationCore.Primitives.Models.Trading.Responses;
-using JalbeDex.ApplicationCore.Primitives.MultimodalInterfaces.Chart;
-using JalbeDex.ApplicationCore.Primitives.MultimodalInterfaces.Exchange;
-using static JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener.ScreenerLocalizer;
-using static JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener.ScreenerRefreshService;
 
 
 #nullable enable
