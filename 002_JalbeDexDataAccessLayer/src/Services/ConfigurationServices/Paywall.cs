@@ -69,8 +69,8 @@ public class Paywall : NotifyPropertyChangedBase, IPaywall
         var area = _geoLocationService.IsInRestrictedAreasCached ? "Restricted area" : "US jurisdiction";
         var reason = _appConfiguration.LanguageConfiguration.Language switch
         {
-            Language.en_US => "You have been classified under terms of service",
-            Language.ru_RU => "Вы были классифицированы согласно пользовательскому соглашению",
+            Language.English => "You have been classified under terms of service",
+            Language.Russian => "Вы были классифицированы согласно пользовательскому соглашению",
             _ => "You have been classified under terms of service"
         };
 

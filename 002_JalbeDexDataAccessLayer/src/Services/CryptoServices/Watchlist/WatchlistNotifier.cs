@@ -22,7 +22,7 @@ public class WatchlistNotifier
     {
         if (TryAddSubscriber(currencyPair, subscriber))
         {
-            Refresh(currencyPair, subscriber, CollectionEventType.Add);
+            Refresh(currencyPair, subscriber, CollectionEventType.Added);
         }
     }
     
@@ -30,7 +30,7 @@ public class WatchlistNotifier
     {
         if (TryRemoveSubscriber(currencyPair, subscriber))
         {
-            Refresh(currencyPair, subscriber, CollectionEventType.Remove);
+            Refresh(currencyPair, subscriber, CollectionEventType.Removed);
         }
     }
     
@@ -46,7 +46,7 @@ public class WatchlistNotifier
         }
         
         // Called even when newlyAdded is empty, so the subscriber may be refreshed with no pairs.
-        Refresh(newlyAdded, subscriber, CollectionEventType.Add);
+        Refresh(newlyAdded, subscriber, CollectionEventType.Added);
     }
 
     public async Task Unsubscribe(IReadOnlyList<CurrencyPair> currencyPairs, IWatchlistRefreshService subscriber)
@@ -60,7 +60,7 @@ public class WatchlistNotifier
             }
         }
         
-        Refresh(newlyAdded, subscriber, CollectionEventType.Remove);
+        Refresh(newlyAdded, subscriber, CollectionEventType.Removed);
     }
     
     /// <summary>
@@ -76,12 +76,12 @@ public class WatchlistNotifier
             {
                 foreach (var m in multi)
                 {
-                    Refresh(currencyPair, m, CollectionEventType.Modify);
+                    Refresh(currencyPair, m, CollectionEventType.Modified);
                 }
             }
             else if (_single.TryGetValue(currencyPair, out var single))
             {
-                Refresh(currencyPair, single, CollectionEventType.Modify);
+                Refresh(currencyPair, single, CollectionEventType.Modified);
             }
         }
     }

@@ -209,6 +209,52 @@ public sealed partial class ResilientWebSocketSupervisor : IDisposable
         }
     }
 
+    private async Task ReceiveLoopAsync(CancellationToken ct)
+    {
+        byte[] buffer = new byte[_bufferSize];
+        using CancellationTokenSource heartbeatCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+        Task heartbeat = Task.Run(async () =>
+        {
+            using PeriodicTimer timer = new PeriodicTimer(_heartbeatInterval);
+            while (await timer.WaitForNextTickAsync(heartbeatCts.Token).ConfigureAwait(continueOnCapturedContext: false))
+            {
+                await SendHeartbeatIfIdleAsync().ConfigureAwait(continueOnCapturedContext: false);
+            }
+        }, CancellationToken.None);
+        try
+        {
+            while (!ct.IsCancellationRequested)
+            {
+                // A socket that stays silent past the receive timeout throws here, and RunAsync
+                // reconnects.
+                using CancellationTokenSource receiveCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+                receiveCts.CancelAfter(_receiveTimeout);
+                string? content = await ReceiveMessageAsync(buffer, receiveCts.Token).ConfigureAwait(continueOnCapturedContext: false);
+                if (content == null)
+                {
+                    return;
+                }
+                Interlocked.Exchange(ref _lastMessageAt, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                if (TryHandlePing(content))
+                {
+                    continue;
+                }
+                DispatchMessage(content);
+            }
+        }
+        finally
+        {
+            heartbeatCts.Cancel();
+            try
+            {
+                await heartbeat.ConfigureAwait(continueOnCapturedContext: false);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+    }
+
     private bool TryHandlePing(string content)
     {
         try

@@ -131,18 +131,18 @@ public class ScreenerBook : IScreenerBook
                 {
                     // ? для ключа есть значение 0, чтобы на клиенте ключ удалился 
                     var remove = new ScreenerUpdate(
-                        CurrencyPair: update.CurrencyPair,
-                        PriceLevel: update.PriceLevel,
-                        PriceLevelVolume: 0,
-                        BaseVolume: update.BaseVolume,
-                        DistanceFromSpread: update.DistanceFromSpread,
-                        FoundTimestamp: update.FoundTimestamp,
-                        IsBuyer: update.IsBuyer,
-                        Volatility: update.Volatility,
-                        Delta: update.Delta,
-                        DeltaTime: update.DeltaTime,
-                        DensityErosionTime: update.DensityErosionTime,
-                        PercentageDelta: update.PercentageDelta);
+                        currencyPair: update.CurrencyPair,
+                        priceLevel: update.PriceLevel,
+                        priceLevelVolume: 0,
+                        baseVolume: update.BaseVolume,
+                        distanceFromSpread: update.DistanceFromSpread,
+                        foundTimestamp: update.FoundTimestamp,
+                        isBuyer: update.IsBuyer,
+                        volatility: update.Volatility,
+                        delta: update.Delta,
+                        deltaTime: update.DeltaTime,
+                        densityErosionTime: update.DensityErosionTime,
+                        percentageDelta: update.PercentageDelta);
 
                     filteredResult.Add(remove);
                 }
@@ -156,20 +156,20 @@ public class ScreenerBook : IScreenerBook
         // "1.50" and then "1.5".
         _handlingNotificationManager.ShowAndAddScreenerAlert(
             currencyPair: screenerUpdate.CurrencyPair,
-            distanceFromSpread: (100m * screenerUpdate.DistanceFromSpread)
+            distance: (100m * screenerUpdate.DistanceFromSpread)
                 .ToString(CultureInfo.InvariantCulture)
                 .TrimEnd('0')
                 .TrimEnd('.'),
-            matchedItems: _screenerGenericConfiguration.FilteredCurrencyPairs,
-            notificationType: NotificationType.ScreenerAlert);
+            filters: _screenerGenericConfiguration.FilteredCurrencyPairs,
+            notificationType: NotificationType.Screener);
     }
 
     private void ShowScreenerNewDensityAlert(in ScreenerUpdate screenerUpdate)
     {
         _handlingNotificationManager.ShowAndAddScreenerNewDensityAlert(
-            screenerUpdate: screenerUpdate,
-            matchedItems: _screenerGenericConfiguration.FilteredCurrencyPairs,
-            notificationType: NotificationType.ScreenerAlert);
+            update: screenerUpdate,
+            filters: _screenerGenericConfiguration.FilteredCurrencyPairs,
+            notificationType: NotificationType.Screener);
     }
 
     public async Task Clear()
