@@ -1,5 +1,5 @@
+using JalbeDex.ApplicationCore.Configurations.Screener;
 using JalbeDex.ApplicationCore.Primitives.DataTransferObjects.Legacy;
-using JalbeDex.ApplicationCore.Primitives.Enums.Screener;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using Xunit;
 
@@ -8,7 +8,7 @@ namespace JalbeDex.Tests.ApplicationCore;
 public class LegacyScreenerMigrationTests
 {
     [Fact]
-    public void Legacy_v2_screener_settings_become_per_market_settings_with_rules_under_their_saved_keys()
+    public void Legacy_v2_screener_settings_load_as_per_market_settings_with_their_notification_rules()
     {
         var legacy = new LegacyV2ScreenerConfigurationDTO
         {
@@ -21,19 +21,17 @@ public class LegacyScreenerMigrationTests
             },
         };
 
-        var exchanges = legacy.MigrateFromLegacyV2().ScreenerOptions.Exchanges;
+        var screener = new ScreenerGenericConfiguration();
+        screener.Load(legacy.MigrateFromLegacyV2());
 
-        var binance = exchanges[(int)CommonExchangeType.Binance];
-        Assert.True(binance[(int)MarketType.Spot].Enabled);
-        Assert.False(binance[(int)MarketType.Futures].Enabled);
+        var spot = screener.GetMarketConfiguration(CommonExchangeType.Binance, MarketType.Spot)!;
+        Assert.True(spot.IsEnabled);
+        Assert.False(screener.GetMarketConfiguration(CommonExchangeType.Binance, MarketType.Futures)!.IsEnabled);
 
-        // The saved rule keys are the rule type's numbers: Natr is 0 and DensityNearby 9.
-        var rules = binance[(int)MarketType.Spot].Notifications.Rules;
-        Assert.Equal(0, (int)NotificationRuleType.Natr);
-        Assert.Equal(9, (int)NotificationRuleType.DensityNearby);
-        Assert.True(rules[0].Enabled);
-        Assert.Equal(3m, rules[0].Threshold);
-        Assert.False(rules[9].Enabled);
-        Assert.Equal(0.5m, rules[9].Threshold);
+        // The saved rules are keyed by rule type; each lands on its own setting.
+        Assert.True(spot.NatrThresholdEnabled);
+        Assert.Equal(3m, spot.NatrThreshold);
+        Assert.False(spot.DensityNearbyThresholdEnabled);
+        Assert.Equal(0.5m, spot.DensityNearbyThreshold);
     }
 }
