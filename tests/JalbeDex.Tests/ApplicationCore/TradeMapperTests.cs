@@ -60,4 +60,22 @@ public class TradeMapperTests
         Assert.Equal(99.9m, position.BreakEvenPrice);
         Assert.Equal(2m, position.MaximumQuantity);
     }
+
+    [Fact]
+    public void A_sell_fill_closes_a_long_position_and_realizes_its_profit_less_fees()
+    {
+        var position = TradeMapper.ToCommon(Pair, new BinancePositionDetailsUsdt
+        {
+            PositionSide = PositionSide.Long, Quantity = 2m, EntryPrice = 100m, Leverage = 5, MarginType = FuturesMarginType.Cross
+        });
+
+        position.AddFill(new Order
+        {
+            CurrencyPair = Pair, Id = "9", OrderStatus = CommonOrderStatus.Filled, Type = CommonOrderType.Market,
+            Side = TradingOperationType.Sell, Price = 110m, Quantity = 2m, Fee = 0.5m,
+            ReduceOnly = true, State = LocalOrderState.Default
+        });
+
+        Assert.Equal(19.5m, position.GetRealizedPnLFromFills());
+    }
 }
