@@ -24,7 +24,7 @@ public class ExchangeTypeToPassPhaseVisibilityConverter : IValueConverter
 
         return commonExchangeType switch
         {
-            CommonExchangeType.OkxCom => Visibility.Visible,
+            CommonExchangeType.OKX => Visibility.Visible,
             CommonExchangeType.Kucoin => Visibility.Visible,
             CommonExchangeType.Bitget => Visibility.Visible,
             CommonExchangeType.Blofin => Visibility.Visible,

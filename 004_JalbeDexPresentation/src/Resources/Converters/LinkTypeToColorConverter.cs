@@ -16,32 +16,32 @@ public class LinkTypeToColorConverter : IValueConverter
             // DeepSkyBlue; changing a brush here changes how that link type looks.
             return alertType switch
             {
-                LinkType.Unknown => Brushes.Transparent,
-                LinkType.Red => Brushes.Firebrick,
-                LinkType.Green => Brushes.ForestGreen,
-                LinkType.Blue => Brushes.MediumBlue,
-                LinkType.Yellow => Brushes.Yellow,
-                LinkType.Purple => Brushes.Purple,
-                LinkType.Crimson => Brushes.Crimson,
-                LinkType.LightGreen => Brushes.LimeGreen,
-                LinkType.DarkCyan => Brushes.DarkCyan,
-                LinkType.SandyBrown => Brushes.SandyBrown,
-                LinkType.HotPink => Brushes.HotPink,
-                LinkType.Chocolate => Brushes.Chocolate,
-                LinkType.Aquamarine => Brushes.MediumAquamarine,
-                LinkType.Lavender => Brushes.SlateBlue,
-                LinkType.Fuchsia => Brushes.Fuchsia,
-                LinkType.Navy => Brushes.Navy,
-                LinkType.OrangeRed => Brushes.OrangeRed,
-                LinkType.SkyBlue => Brushes.DeepSkyBlue,
-                LinkType.Gold => Brushes.Gold,
-                LinkType.PaleVioletRed => Brushes.MediumVioletRed,
-                LinkType.DarkOliveGreen => Brushes.DarkOliveGreen,
+                LinkType.None => Brushes.Transparent,
+                LinkType.Link1 => Brushes.Firebrick,
+                LinkType.Link2 => Brushes.ForestGreen,
+                LinkType.Link3 => Brushes.MediumBlue,
+                LinkType.Link4 => Brushes.Yellow,
+                LinkType.Link5 => Brushes.Purple,
+                LinkType.Link6 => Brushes.Crimson,
+                LinkType.Link7 => Brushes.LimeGreen,
+                LinkType.Link8 => Brushes.DarkCyan,
+                LinkType.Link9 => Brushes.SandyBrown,
+                LinkType.Link10 => Brushes.HotPink,
+                LinkType.Link11 => Brushes.Chocolate,
+                LinkType.Link12 => Brushes.MediumAquamarine,
+                LinkType.Link13 => Brushes.SlateBlue,
+                LinkType.Link14 => Brushes.Fuchsia,
+                LinkType.Link15 => Brushes.Navy,
+                LinkType.Link16 => Brushes.OrangeRed,
+                LinkType.Link17 => Brushes.DeepSkyBlue,
+                LinkType.Link18 => Brushes.Gold,
+                LinkType.Link19 => Brushes.MediumVioletRed,
+                LinkType.Link20 => Brushes.DarkOliveGreen,
                 _ => Brushes.Transparent
             };
         }
 
-        // Values that are not a LinkType, and link types not listed, such as Auto, are transparent
+        // Values that are not a LinkType, and link types not listed, such as LinkAuto, are transparent
         // rather than causing an error.
         return Brushes.Transparent;
     }

@@ -11,12 +11,12 @@ namespace JalbeDex.Presentation.Resources.Converters
         {
             if (value is LinkType alertType)
             {
-                // Only Auto has its own icon; every other link type, including Unknown, uses the
+                // Only Auto has its own icon; every other link type, including None, uses the
                 // plain link icon.
                 var resourceKey = alertType switch
                 {
-                    LinkType.Unknown => "SvgDgLink",
-                    LinkType.Auto => "SvgDgAutoLink",
+                    LinkType.None => "SvgDgLink",
+                    LinkType.LinkAuto => "SvgDgAutoLink",
                     _ => "SvgDgLink"
                 };
 

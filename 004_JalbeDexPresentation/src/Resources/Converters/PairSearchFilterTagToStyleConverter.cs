@@ -28,20 +28,20 @@ public class PairSearchFilterTagToStyleConverter : IValueConverter
         // exchange tag needs adding to the exchange list, or it gets the no-filter style.
         return pairSearchFilterTag switch
         {
-            PairSearchFilterTag.MarketTypeSpot or PairSearchFilterTag.MarketTypeFutures =>
+            PairSearchFilterTag.Spot or PairSearchFilterTag.Futures =>
                 Application.Current.FindResource("MiscFilterTagMarketTypeButton") as Style ?? throw new InvalidOperationException(),
 
-            PairSearchFilterTag.ExchangeBinance or
-                PairSearchFilterTag.ExchangeBybit or
-                PairSearchFilterTag.ExchangeOkx or
-                PairSearchFilterTag.ExchangeKucoin or
-                PairSearchFilterTag.ExchangeGate or
-                PairSearchFilterTag.ExchangeBitGet or
-                PairSearchFilterTag.ExchangeMexc or
-                PairSearchFilterTag.ExchangeHtx or
-                PairSearchFilterTag.ExchangeHyperLiquid or
-                PairSearchFilterTag.ExchangeUpbit or
-                PairSearchFilterTag.ExchangeBingX or
+            PairSearchFilterTag.Binance or
+                PairSearchFilterTag.Bybit or
+                PairSearchFilterTag.Okx or
+                PairSearchFilterTag.Kucoin or
+                PairSearchFilterTag.Gate or
+                PairSearchFilterTag.Bitget or
+                PairSearchFilterTag.Mexc or
+                PairSearchFilterTag.Htx or
+                PairSearchFilterTag.Hyperliquid or
+                PairSearchFilterTag.Upbit or
+                PairSearchFilterTag.Bingx or
                 PairSearchFilterTag.ExchangeAster or
                 PairSearchFilterTag.ExchangeLighter or
                 PairSearchFilterTag.ExchangeBitmart or

@@ -20,11 +20,11 @@ public class WatchlistGroupTypeToColorConverter : IValueConverter
             return groupType switch
             {
                 WatchlistGroupType.None => Brushes.Transparent,
-                WatchlistGroupType.Red => Brushes.Firebrick,
-                WatchlistGroupType.Green => Brushes.ForestGreen,
-                WatchlistGroupType.Blue => Brushes.DarkCyan,
-                WatchlistGroupType.Orange => Brushes.SandyBrown,
-                WatchlistGroupType.Violet => Brushes.Purple,
+                WatchlistGroupType.Group1 => Brushes.Firebrick,
+                WatchlistGroupType.Group2 => Brushes.ForestGreen,
+                WatchlistGroupType.Group3 => Brushes.DarkCyan,
+                WatchlistGroupType.Group4 => Brushes.SandyBrown,
+                WatchlistGroupType.Group5 => Brushes.Purple,
                 _ => Brushes.Transparent
             };
 
