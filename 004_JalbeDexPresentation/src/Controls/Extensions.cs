@@ -77,10 +77,10 @@ public class Extensions
     }
 
     /// <summary>
-    /// Defaults to TabTypes.None when the property is never set.
+    /// Defaults to TabTypes.Workspace when the property is never set.
     /// </summary>
     public static readonly DependencyProperty TabTypeProperty =
-        DependencyProperty.RegisterAttached("TabType", typeof(TabTypes), typeof(Extensions), new PropertyMetadata(TabTypes.None));
+        DependencyProperty.RegisterAttached("TabType", typeof(TabTypes), typeof(Extensions), new PropertyMetadata(TabTypes.Workspace));
 
     public static void SetTabType(UIElement element, TabTypes value)
     {

@@ -3017,5 +3017,28 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         /// The last member. New keys go after it, so existing values keep their numbers.
         /// </summary>
         TradeTickSpacing,
+        // Open interest histogram texts.
+        [DefaultEnglishText("increase")]
+        Increase,
+        [DefaultEnglishText("decrease")]
+        Decrease,
+        [DefaultEnglishText("OI {0}: {1}")]
+        OpenInterestHistogramIndicatorDelta,
+        [DefaultEnglishText("Loading...")]
+        Loading,
+        [DefaultEnglishText("No data")]
+        NoData,
+        [DefaultEnglishText("Unavailable: ")]
+        UnavailablePrefix,
+        [DefaultEnglishText("Unknown status")]
+        UnknownStatus,
+        [DefaultEnglishText("B")]
+        BAbbreviation,
+        [DefaultEnglishText("M")]
+        MAbbreviation,
+        [DefaultEnglishText("K")]
+        KAbbreviation,
+        [DefaultEnglishText("...")]
+        NAbbreviatition,
     }
 }

@@ -17,12 +17,12 @@ public abstract class BaseCommonPalette(IToolsTheme toolsTheme, AppConfiguration
     protected readonly TypefaceManager TypefaceManager = new();
     protected readonly IToolsTheme ToolsTheme = toolsTheme;
     
-    protected void ApplyTextPaint(SKPaint paint, ScottPlot.Color color, SKTypeface typeface, float fontSize)
+    protected void ApplyTextPaint(SKPaint paint, ScottPlot.Color color, SKTypeface typeFace, float size)
     {
         paint.TextAlign = SKTextAlign.Left;
         paint.IsStroke = false;
-        paint.Typeface = typeface;
-        paint.TextSize = fontSize;
+        paint.Typeface = typeFace;
+        paint.TextSize = size;
         paint.Color = color.ToSKColor();
         paint.IsAntialias = true;
     }
@@ -45,25 +45,25 @@ public abstract class BaseCommonPalette(IToolsTheme toolsTheme, AppConfiguration
     /// Unlike the overload above, this one also sets StrokeWidth; the other keeps whatever width
     /// the paint already had.
     /// </summary>
-    protected void ApplyStrokePaint(SKPaint paint, ScottPlot.Color color, float strokeWidth)
+    protected void ApplyStrokePaint(SKPaint paint, ScottPlot.Color color, float width)
     {
         paint.IsStroke = true;
         paint.Color = color.ToSKColor();
         paint.IsAntialias = true;
-        paint.StrokeWidth = strokeWidth;
+        paint.StrokeWidth = width;
     }
 
     protected void ApplyLinePaint(SKPaint paint,
                                   ScottPlot.Color color,
                                   LinePattern? linePattern = null,
-                                  float strokeWidth = 2f)
+                                  float drawnLinesThickness = 2f)
     {
         // A default parameter has to be a constant, so the Solid default is applied here instead.
         linePattern ??= LinePattern.Solid;
         
         paint.Color = color.ToSKColor();
         paint.IsStroke = true;
-        paint.StrokeWidth = strokeWidth;
+        paint.StrokeWidth = drawnLinesThickness;
         paint.IsAntialias = true;
         // Always replaces the path effect, so a paint reused after a dashed line goes back to
         // solid when given Solid.

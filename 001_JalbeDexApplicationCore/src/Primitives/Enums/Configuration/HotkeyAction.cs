@@ -136,6 +136,15 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Configuration
         IncreaseAutoTakeProfitRange,
         DecreaseAutoTakeProfitRange,
         IncreaseAutoStopLossRange,
-        DecreaseAutoStopLossRange
+        DecreaseAutoStopLossRange,
+        /// <summary>Spreadsheet mouse actions and the watchlist's link actions.</summary>
+        MouseKeyBack,
+        MouseKeyForward,
+        MouseKeyRight,
+        OnLeftDoubleClick,
+        NextRow,
+        LinkPairPrevTimeframe,
+        LinkPairSameTimeframe,
+        LinkPairNextTimeframe
     }
 }

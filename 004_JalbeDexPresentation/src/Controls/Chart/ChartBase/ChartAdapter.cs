@@ -306,7 +306,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 		}
 
 		CopyDrawingStyle((AbstractDrawingPlottable)plottable, plottableToCopyProperties);
-		((AbstractDrawingPlottable)plottable).DrawingState = DrawingState.Drawned;
+		((AbstractDrawingPlottable)plottable).DrawingState = DrawingState.DrawingEnded;
 		AssignAxes(plottable);
 		AddPlottableToPlPlot((AbstractDrawingPlottable)plottable);
 		RefreshPlot();
@@ -321,7 +321,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 
 		var plottable = _chartWpfPlot.Plot.Add.DrawingPlottable(drawElementType, start, ChartPalette, ChartGenericConfiguration, GetPriceDecimalPlaces(), false, plottableToCopyProperties.Id);
 		CopyDrawingStyle((AbstractDrawingPlottable)plottable, plottableToCopyProperties);
-		((AbstractDrawingPlottable)plottable).DrawingState = DrawingState.Drawned;
+		((AbstractDrawingPlottable)plottable).DrawingState = DrawingState.DrawingEnded;
 		AssignAxes(plottable);
 		AddPlottableToPlPlot((AbstractDrawingPlottable)plottable);
 		RefreshPlot();
@@ -562,7 +562,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 		_drawingPlottable.Axes.YAxis = _chartWpfPlot.Plot.Axes.Right;
 		_drawingPlottable.Axes.XAxis = _chartWpfPlot.Plot.Axes.Bottom;
 
-		if (_drawingPlottable.DrawingState == DrawingState.Drawned) {
+		if (_drawingPlottable.DrawingState == DrawingState.DrawingEnded) {
 			FinishDrawing();
 			IsDrawingStarted = false;
 			IsContextMenuVisible = true;
@@ -626,7 +626,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			_drawingPlottable.Axes = _chartWpfPlot.CandlestickPlot.Axes;
 			_drawingPlottable.Axes.YAxis = _chartWpfPlot.Plot.Axes.Right;
 			_drawingPlottable.Axes.XAxis = _chartWpfPlot.Plot.Axes.Bottom;
-			if (_drawingPlottable.DrawingState == DrawingState.Drawned) {
+			if (_drawingPlottable.DrawingState == DrawingState.DrawingEnded) {
 				FinishDrawing();
 				IsDrawingStarted = false;
 				IsContextMenuVisible = true;
@@ -635,7 +635,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 
 			_drawingPlottable.DrawingState = DrawingState.Drawing;
 			_chartWpfPlot.MouseMove += handleMouseMove;
-		} else if (_drawingPlottable?.AddCoordinate(coordinate) is DrawingState.Drawned || _drawingPlottable?.DrawingState == DrawingState.Drawned) {
+		} else if (_drawingPlottable?.AddCoordinate(coordinate) is DrawingState.DrawingEnded || _drawingPlottable?.DrawingState == DrawingState.DrawingEnded) {
 			FinishDrawing();
 			IsDrawingStarted = false;
 			IsContextMenuVisible = true;
@@ -675,7 +675,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 		IsDrawing = false;
 		IsContextMenuVisible = true;
 		if (_drawingPlottable is not null) {
-			_drawingPlottable.DrawingState = DrawingState.Drawned;
+			_drawingPlottable.DrawingState = DrawingState.DrawingEnded;
 		}
 
 		_startCoordinate = null;
@@ -919,7 +919,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 						var time2 = level.TimeStamp2.Value;
 						var price2 = level.Price2.Value;
 						trendLine.Points[1].Coordinates = new Coordinates(time2.ToOADate(), (double)price2);
-						trendLine.DrawingState = DrawingState.Drawned;
+						trendLine.DrawingState = DrawingState.DrawingEnded;
 					}
 
 					_levelPlottableCache[level] = plottable;
@@ -1168,13 +1168,13 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 					break;
 				}
 
-				_drawingPlottable.DrawingState = DrawingState.Drawned;
+				_drawingPlottable.DrawingState = DrawingState.DrawingEnded;
 				CancelDrawing();
 				break;
 			case HotkeyAction.Undo:
 				// While a polyline or trajectory is being drawn, Undo removes its last point and
 				// never its first. Otherwise it undoes the last chart action.
-				if (_drawingPlottable is PolyLine or Trajectory && _drawingPlottable.DrawingState != DrawingState.Drawned) {
+				if (_drawingPlottable is PolyLine or Trajectory && _drawingPlottable.DrawingState != DrawingState.DrawingEnded) {
 					if (_drawingPlottable.Points.Count <= 1) {
 						break;
 					}

@@ -405,9 +405,9 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
             LinePattern dynamicLinePattern = _chartGenericConfiguration.CrosshairLineStyleConfigurationModel.Type switch
             {
                 CrosshairLineStyle.Solid => LinePattern.Solid,
-                CrosshairLineStyle.Dash => LinePattern.Dashed,
-                CrosshairLineStyle.DashDot => Dash_Dot,
-                CrosshairLineStyle.Dot => LinePattern.Dotted,
+                CrosshairLineStyle.Dashed => LinePattern.Dashed,
+                CrosshairLineStyle.DashDots => Dash_Dot,
+                CrosshairLineStyle.Dots => LinePattern.Dotted,
                 _ => LinePattern.Solid
             };
 

@@ -1425,7 +1425,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
         for (int i = Plot.PlottableList.Count - 1; i >= 0; i--)
         {
             if (Plot.PlottableList[i] is not AbstractDrawingPlottable drawingPlottable
-                || drawingPlottable.DrawingState != DrawingState.Drawn
+                || drawingPlottable.DrawingState != DrawingState.DrawingEnded
                 || !drawingPlottable.IsPointNear(pt, out int pointIndex))
                 continue;
 

@@ -19,7 +19,7 @@ public class AbstractDrawingPlottableConverter : JsonConverter<AbstractDrawingPl
 	private static readonly Dictionary<DrawElementType, Type> ElementTypes = new Dictionary<DrawElementType, Type>
 	{
 		{
-			DrawElementType.Line,
+			DrawElementType.TrendLine,
 			typeof(Line)
 		},
 		{
@@ -27,7 +27,7 @@ public class AbstractDrawingPlottableConverter : JsonConverter<AbstractDrawingPl
 			typeof(Rectangle)
 		},
 		{
-			DrawElementType.PolyLine,
+			DrawElementType.LongLine,
 			typeof(PolyLine)
 		},
 		{
@@ -63,7 +63,7 @@ public class AbstractDrawingPlottableConverter : JsonConverter<AbstractDrawingPl
 			typeof(VerticalLine)
 		},
 		{
-			DrawElementType.ParallelChannel,
+			DrawElementType.ParallelChanel,
 			typeof(ParallelChannel)
 		},
 		{

@@ -61,7 +61,7 @@ public class Arc : AbstractDrawingPlottable
 	{
 		// First click fixes the chord end and adds the bend point at the same place; any later
 		// click sets the bend point and finishes.
-		if (base.DrawingState == DrawingState.Building && base.Points.Count == 2)
+		if (base.DrawingState == DrawingState.Drawing && base.Points.Count == 2)
 		{
 			Points[1].Coordinates = coordinate;
 			base.Points.Add(new PixelCoordinates(coordinate));
@@ -69,14 +69,14 @@ public class Arc : AbstractDrawingPlottable
 		else
 		{
 			Points[2].Coordinates = coordinate;
-			base.DrawingState = DrawingState.Drawn;
+			base.DrawingState = DrawingState.DrawingEnded;
 		}
 		return base.DrawingState;
 	}
 
 	public override void ChangeCurrentCoordinate(Coordinates coordinate)
 	{
-		if (base.DrawingState == DrawingState.Building && base.Points.Count == 2)
+		if (base.DrawingState == DrawingState.Drawing && base.Points.Count == 2)
 		{
 			Points[1].Coordinates = coordinate;
 		}

@@ -17,7 +17,7 @@ public class Arrow : AbstractDrawingPlottable
 	{
 		base.Points.Add(new PixelCoordinates(point1));
 		base.Points.Add(new PixelCoordinates(point2));
-		base.DrawingState = DrawingState.Building;
+		base.DrawingState = DrawingState.Drawing;
 		base.Id = guid;
 		base.DrawingElementType = DrawElementType.Arrow;
 	}
@@ -46,10 +46,10 @@ public class Arrow : AbstractDrawingPlottable
 	public override DrawingState AddCoordinate(Coordinates coordinates)
 	{
 		// The second click finishes the shape; clicks after that change nothing.
-		if (base.DrawingState == DrawingState.Building)
+		if (base.DrawingState == DrawingState.Drawing)
 		{
 			Points[1].Coordinates = coordinates;
-			base.DrawingState = DrawingState.Drawn;
+			base.DrawingState = DrawingState.DrawingEnded;
 		}
 		return base.DrawingState;
 	}
@@ -57,7 +57,7 @@ public class Arrow : AbstractDrawingPlottable
 	public override void ChangeCurrentCoordinate(Coordinates coordinate)
 	{
 		// While building, the mouse drags the head end.
-		if (base.DrawingState == DrawingState.Building)
+		if (base.DrawingState == DrawingState.Drawing)
 		{
 			Points[1].Coordinates = coordinate;
 		}

@@ -43,17 +43,17 @@ public class Circle : AbstractDrawingPlottable
 
 	public override DrawingState AddCoordinate(Coordinates coordinate)
 	{
-		if (base.DrawingState == DrawingState.Building)
+		if (base.DrawingState == DrawingState.Drawing)
 		{
 			Points[1].Coordinates = coordinate;
-			base.DrawingState = DrawingState.Drawn;
+			base.DrawingState = DrawingState.DrawingEnded;
 		}
 		return base.DrawingState;
 	}
 
 	public override void ChangeCurrentCoordinate(Coordinates coordinate)
 	{
-		if (base.DrawingState == DrawingState.Building)
+		if (base.DrawingState == DrawingState.Drawing)
 		{
 			Points[1].Coordinates = coordinate;
 		}

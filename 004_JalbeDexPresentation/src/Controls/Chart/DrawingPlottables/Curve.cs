@@ -56,9 +56,9 @@ public class Curve : AbstractDrawingPlottable
 	{
 		// The state is set before the end point; ChangeCurrentCoordinate still runs after drawing,
 		// recomputing the control point.
-		if (base.DrawingState == DrawingState.Building)
+		if (base.DrawingState == DrawingState.Drawing)
 		{
-			base.DrawingState = DrawingState.Drawn;
+			base.DrawingState = DrawingState.DrawingEnded;
 			Points[1].Coordinates = coordinate;
 		}
 		return base.DrawingState;

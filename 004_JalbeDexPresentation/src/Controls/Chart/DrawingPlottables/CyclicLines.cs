@@ -64,9 +64,9 @@ public class CyclicLines : AbstractDrawingPlottable
 
 	public override DrawingState AddCoordinate(Coordinates coordinate)
 	{
-		if (base.DrawingState == DrawingState.Building)
+		if (base.DrawingState == DrawingState.Drawing)
 		{
-			base.DrawingState = DrawingState.Drawn;
+			base.DrawingState = DrawingState.DrawingEnded;
 			Points[1].Coordinates = coordinate;
 		}
 		return base.DrawingState;
@@ -74,7 +74,7 @@ public class CyclicLines : AbstractDrawingPlottable
 
 	public override void ChangeCurrentCoordinate(Coordinates coordinate)
 	{
-		if (base.DrawingState == DrawingState.Building)
+		if (base.DrawingState == DrawingState.Drawing)
 		{
 			Points[1].Coordinates = coordinate;
 		}

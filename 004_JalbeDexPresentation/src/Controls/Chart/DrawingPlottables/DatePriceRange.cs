@@ -108,9 +108,9 @@ public class DatePriceRange: AbstractDrawingPlottable
     {
         // Only the click that ends Process sets point 1. Later calls return Completed and change
         // nothing.
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
-            DrawingState = DrawingState.Completed;
+            DrawingState = DrawingState.DrawingEnded;
             Points[1].Coordinates = coordinate;
         }
 
@@ -120,7 +120,7 @@ public class DatePriceRange: AbstractDrawingPlottable
     /// <inheritdoc/>
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
         }

@@ -97,7 +97,7 @@ public class DateRange : AbstractDrawingPlottable
     {
         // There is no state check here. Every call completes the drawing and overwrites point 1,
         // even after completion.
-        DrawingState = DrawingState.Completed;
+        DrawingState = DrawingState.DrawingEnded;
         Points[1].Coordinates = coordinate;
         return DrawingState;
     }
@@ -106,7 +106,7 @@ public class DateRange : AbstractDrawingPlottable
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
         // Point 1 follows the mouse only while drawing is in progress.
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
         }

@@ -36,7 +36,7 @@ public class DownArrow : AbstractDrawingPlottable
     {
         Points = new() { new(position) };
         // The arrow is completed at creation, because one click places it.
-        DrawingState = DrawingState.Completed;
+        DrawingState = DrawingState.DrawingEnded;
         Id = guid;
         DrawingElementType = DrawElementType.DownArrow;
     }
@@ -98,16 +98,16 @@ public class DownArrow : AbstractDrawingPlottable
         }
 
         // Every render sets the state back to Completed.
-        DrawingState = DrawingState.Completed;
+        DrawingState = DrawingState.DrawingEnded;
     }
 
     /// <inheritdoc/>
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[0].Coordinates = coordinate;
-            DrawingState = DrawingState.Completed;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;

@@ -88,7 +88,7 @@ public class Ellipse : AbstractDrawingPlottable
     {
         // The first click fixes point 1 and adds point 2 at the same spot to follow the mouse. Any
         // later call sets point 2 and completes, and the else branch needs three points to exist.
-        if (DrawingState == DrawingState.Process && Points.Count == 2)
+        if (DrawingState == DrawingState.Drawing && Points.Count == 2)
         {
             Points[1].Coordinates = coordinate;
             Points.Add(new(coordinate));
@@ -96,7 +96,7 @@ public class Ellipse : AbstractDrawingPlottable
         else
         {
             Points[2].Coordinates = coordinate;
-            DrawingState = DrawingState.Completed;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;
@@ -106,7 +106,7 @@ public class Ellipse : AbstractDrawingPlottable
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
         // With two points, dragging moves point 1; once the third exists, dragging moves point 2.
-        if (DrawingState == DrawingState.Process && Points.Count == 2)
+        if (DrawingState == DrawingState.Drawing && Points.Count == 2)
         {
             Points[1].Coordinates = coordinate;
         }

@@ -30,7 +30,7 @@ public class ExtendedLine : AbstractDrawingPlottable
         Points.Add(new(startCoordinate));
         Points.Add(new(startCoordinate));
         Id = guid;
-        DrawingElementType = DrawElementType.Line;
+        DrawingElementType = DrawElementType.ExtendedLine;
     }
 
     /// <summary>
@@ -77,10 +77,10 @@ public class ExtendedLine : AbstractDrawingPlottable
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
         // Only the click that ends Process sets point 1.
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
-            DrawingState = DrawingState.Completed;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;
@@ -89,7 +89,7 @@ public class ExtendedLine : AbstractDrawingPlottable
     /// <inheritdoc/>
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
         }

@@ -111,11 +111,11 @@ public class FibRetracement : AbstractDrawingPlottable
 
         // Pixel Y grows downward, so a start point lower on screen than the end point means price
         // rose: UP.
-        _direction = Points[0].Pixel.Y > Points[1].Pixel.Y ? FibonacciTrend.UP : FibonacciTrend.Down;
+        _direction = Points[0].Pixel.Y > Points[1].Pixel.Y ? FibonacciTrend.UpTrend : FibonacciTrend.DownTrend;
         // _minRange is always the lower price and _maxRange the higher one, whichever point was
         // placed first.
-        _minRange = rp.Plot.Axes.Right.GetCoordinate(_direction == FibonacciTrend.UP ? Points[1].Pixel.Y : Points[0].Pixel.Y, rp.DataRect);
-        _maxRange = rp.Plot.Axes.Right.GetCoordinate(_direction == FibonacciTrend.UP ? Points[0].Pixel.Y : Points[1].Pixel.Y, rp.DataRect);
+        _minRange = rp.Plot.Axes.Right.GetCoordinate(_direction == FibonacciTrend.UpTrend ? Points[1].Pixel.Y : Points[0].Pixel.Y, rp.DataRect);
+        _maxRange = rp.Plot.Axes.Right.GetCoordinate(_direction == FibonacciTrend.UpTrend ? Points[0].Pixel.Y : Points[1].Pixel.Y, rp.DataRect);
 
         var fibValues = ComputeLevelValues();
         var linePixels = GetHorizontalLinesSkPoints(rp, fibValues);
@@ -137,7 +137,7 @@ public class FibRetracement : AbstractDrawingPlottable
         // end so band colours keep the same order as in UP.
         for(var i = 0; i<10;i++)
         {
-            if (_direction == FibonacciTrend.UP)
+            if (_direction == FibonacciTrend.UpTrend)
                 rp.Canvas.DrawRect(new SKRect(linePixels.Left[i].X, linePixels.Left[i].Y, linePixels.Right[i+1].X, linePixels.Right[i+1].Y), _paints[i+1]);
             else
                 rp.Canvas.DrawRect(new SKRect(linePixels.Left[^(i+1)].X, linePixels.Left[^(i+1)].Y, linePixels.Right[^(i+2)].X, linePixels.Right[^(i+2)].Y), _paints[^(i+1)]);
@@ -159,7 +159,7 @@ public class FibRetracement : AbstractDrawingPlottable
     private double[] ComputeLevelValues()
     {
         var result = new double[fibLevels.Length];
-        if (_direction == FibonacciTrend.UP)
+        if (_direction == FibonacciTrend.UpTrend)
         {
             for (var i = 0; i < fibLevels.Length; i++)
                 result[i] = _minRange + (_maxRange - _minRange) * fibLevels[i];
@@ -183,7 +183,7 @@ public class FibRetracement : AbstractDrawingPlottable
         {
             // Label text is the ratio, not the price, rounded to 3 places with invariant culture
             // so the decimal point never becomes a comma.
-            stringPositions[i] = Math.Round(_direction == FibonacciTrend.UP ? fibLevels[i] : fibLevels[^(i+1)], 3)
+            stringPositions[i] = Math.Round(_direction == FibonacciTrend.UpTrend ? fibLevels[i] : fibLevels[^(i+1)], 3)
                 .ToString(CultureInfo.InvariantCulture);
             pointPositions[i] = new SKPoint(leftBound - 35, linePixels.Left[i].Y);
             rp.Canvas.DrawLine(linePixels.Left[i], linePixels.Right[i], _paints[i]);
@@ -219,17 +219,17 @@ public class FibRetracement : AbstractDrawingPlottable
     /// </summary>
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState != DrawingState.Created)
+        if (DrawingState != DrawingState.Drawing)
             return DrawingState;
 
-        DrawingState = DrawingState.InProgress;
+        DrawingState = DrawingState.DrawingEnded;
         Points[1].Coordinates = coordinate;
         return DrawingState;
     }
 
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Created)
+        if (DrawingState == DrawingState.Drawing)
             Points[1].Coordinates = coordinate;
     }
 

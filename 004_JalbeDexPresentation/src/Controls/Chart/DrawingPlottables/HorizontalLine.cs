@@ -31,7 +31,7 @@ public class HorizontalLine : AbstractDrawingPlottable, IDrawingLevelPlottable
 
         Id = guid;
         DrawingElementType = DrawElementType.HorizontalLine;
-        DrawingState = DrawingState.InProgress;
+        DrawingState = DrawingState.DrawingEnded;
     }
 
     public HorizontalLine()
@@ -42,7 +42,7 @@ public class HorizontalLine : AbstractDrawingPlottable, IDrawingLevelPlottable
     {
         // Rendering forces InProgress, so once drawn the line no longer accepts a placement
         // coordinate in AddCoordinate.
-        DrawingState = DrawingState.InProgress;
+        DrawingState = DrawingState.DrawingEnded;
 
         Points[0].Pixel = Axes.GetSkPoint(Points[0].Coordinates);
         // X comes from 0 to figure width regardless of the anchor's X; only its Y, the price,
@@ -158,10 +158,10 @@ public class HorizontalLine : AbstractDrawingPlottable, IDrawingLevelPlottable
 
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState is DrawingState.Created)
+        if (DrawingState is DrawingState.Drawing)
         {
             Points[0].Coordinates = coordinate;
-            DrawingState = DrawingState.InProgress;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;

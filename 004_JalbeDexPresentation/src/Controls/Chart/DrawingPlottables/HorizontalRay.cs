@@ -30,7 +30,7 @@ public class HorizontalRay : AbstractDrawingPlottable, IDrawingLevelPlottable
 
         Id = guid;
         DrawingElementType = DrawElementType.HorizontalRay;
-        DrawingState = DrawingState.InProgress;
+        DrawingState = DrawingState.DrawingEnded;
     }
 
     public HorizontalRay()
@@ -41,7 +41,7 @@ public class HorizontalRay : AbstractDrawingPlottable, IDrawingLevelPlottable
     {
         // Rendering forces InProgress, so AddCoordinate stops changing the anchor after the first
         // frame.
-        DrawingState = DrawingState.InProgress;
+        DrawingState = DrawingState.DrawingEnded;
 
         Points[0].Pixel = Axes.GetSkPoint(Points[0].Coordinates);
 
@@ -73,10 +73,10 @@ public class HorizontalRay : AbstractDrawingPlottable, IDrawingLevelPlottable
 
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState is DrawingState.Created)
+        if (DrawingState is DrawingState.Drawing)
         {
             Points[0].Coordinates = coordinate;
-            DrawingState = DrawingState.InProgress;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;

@@ -1,3 +1,4 @@
+using JalbeDex.Presentation.Controls.Chart.Extensions;
 using ScottPlot;
 using SkiaSharp;
 using System;

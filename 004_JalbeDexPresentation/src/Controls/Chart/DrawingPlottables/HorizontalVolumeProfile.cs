@@ -34,7 +34,7 @@ public partial class HorizontalVolumeProfile : AbstractDrawingPlottable
         Points.Add(new PixelCoordinates(point2));
 
         Id = guid;
-        DrawingElementType = DrawElementType.HorizontalVolume;
+        DrawingElementType = DrawElementType.HorizontalVolumeProfile;
     }
     
     public HorizontalVolumeProfile()
@@ -45,10 +45,10 @@ public partial class HorizontalVolumeProfile : AbstractDrawingPlottable
     
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Created)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
-            DrawingState = DrawingState.InProgress;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;
@@ -56,7 +56,7 @@ public partial class HorizontalVolumeProfile : AbstractDrawingPlottable
 
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Created)
+        if (DrawingState == DrawingState.Drawing)
             Points[1].Coordinates = coordinate;
     }
 

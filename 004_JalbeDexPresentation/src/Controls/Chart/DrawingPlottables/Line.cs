@@ -19,7 +19,7 @@ public class Line : AbstractDrawingPlottable
         Points.Add(new PixelCoordinates(secondPoint));
 
         // Starts in Created so the next AddCoordinate or mouse move sets the second point.
-        DrawingState = DrawingState.Created;
+        DrawingState = DrawingState.Drawing;
 
         Id = guid;
         DrawingElementType = DrawElementType.TrendLine;
@@ -62,10 +62,10 @@ public class Line : AbstractDrawingPlottable
     /// </summary>
     public override DrawingState AddCoordinate(Coordinates coordinates)
     {
-        if (DrawingState == DrawingState.Created)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinates;
-            DrawingState = DrawingState.InProgress;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;
@@ -73,7 +73,7 @@ public class Line : AbstractDrawingPlottable
 
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Created)
+        if (DrawingState == DrawingState.Drawing)
             Points[1].Coordinates = coordinate;
     }
 

@@ -24,7 +24,7 @@ namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables
             Points.Add(new(startCoordinate));
             Points.Add(new(firstLineEnd));
             Id = guid;
-            DrawingElementType = DrawElementType.ParallelChannel;
+            DrawingElementType = DrawElementType.ParallelChanel;
         }
 
         public ParallelChannel() { }
@@ -85,7 +85,7 @@ namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables
             else
             {
                 Points[2].Coordinates = coordinate;
-                DrawingState = DrawingState.Done;
+                DrawingState = DrawingState.DrawingEnded;
             }
 
             return DrawingState;

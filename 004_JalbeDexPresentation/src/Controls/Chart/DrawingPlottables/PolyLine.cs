@@ -21,7 +21,7 @@ public class PolyLine : AbstractDrawingPlottable
     {
         Points.Add(new PixelCoordinates(startCoordinate));
         Points.Add(new PixelCoordinates(startCoordinate));
-        DrawingElementType = DrawElementType.PolyLine;
+        DrawingElementType = DrawElementType.LongLine;
         Id = guid;
     }
 

@@ -89,22 +89,22 @@ namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables
             var isRising = y1 > y2;
 
             rp.DrawRectangleWithText(
-                topLeftPoint: Points[1].Pixel,
-                bottomRightPoint: Points[3].Pixel,
+                startPoint: Points[1].Pixel,
+                endPoint: Points[3].Pixel,
                 textPaint: Palette.PaintText,
                 backgroundPaint: isRising ? Palette.PaintRising : Palette.PaintFalling,
-                rectangleBorder: Palette.PaintBorder,
+                borderColor: Palette.PaintBorder,
                 text: text,
-                textSize: 5.0f,
-                textAlign: SKTextAlign.Center,
-                textOffsetPixels: isRising ? new(0, 0, -30.0f, 0) : new(0, 0, 30.0f, 0));
+                radius: 5.0f,
+                horizontalTextAlignment: SKTextAlign.Center,
+                textPadding: isRising ? new(0, 0, -30.0f, 0) : new(0, 0, 30.0f, 0));
         }
 
         public override DrawingState AddCoordinate(Coordinates coordinate)
         {
             if (DrawingState is DrawingState.Drawing)
             {
-                DrawingState = DrawingState.Done;
+                DrawingState = DrawingState.DrawingEnded;
                 Points[1].Coordinates = coordinate;
             }
             return DrawingState;

@@ -60,7 +60,7 @@ namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables
         {
             if (DrawingState is DrawingState.Drawing)
             {
-                DrawingState = DrawingState.Done;
+                DrawingState = DrawingState.DrawingEnded;
                 Points[1].Coordinates = coordinate;
             }
             return DrawingState;

@@ -59,7 +59,7 @@ public class Rectangle : AbstractDrawingPlottable
         if (DrawingState is DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
-            DrawingState = DrawingState.Done;
+            DrawingState = DrawingState.DrawingEnded;
         }
         return DrawingState;
     }

@@ -29,7 +29,7 @@ public class SignalLine : AbstractDrawingPlottable, IDrawingLevelPlottable, IRen
         Points.Add(new(startCoordinate));
         Id = guid;
         DrawingElementType = DrawElementType.SignalLine;
-        DrawingState = DrawingState.Done;
+        DrawingState = DrawingState.DrawingEnded;
         IsTriggered = isTriggered;
     }
 
@@ -40,7 +40,7 @@ public class SignalLine : AbstractDrawingPlottable, IDrawingLevelPlottable, IRen
     {
         // Every render forces the state back to Done, so anything that sets it to Drawing only
         // lasts until the next frame.
-        DrawingState = DrawingState.Done;
+        DrawingState = DrawingState.DrawingEnded;
 
         Points[0].Pixel = Axes.GetSkPoint(Points[0].Coordinates);
         // The line runs from X 0 to the figure width and ignores the X coordinate of the point;
@@ -99,7 +99,7 @@ public class SignalLine : AbstractDrawingPlottable, IDrawingLevelPlottable, IRen
         // The box starts 12 pixels inside the data area and extends 8 pixels past the clip edge,
         // so its right corners are never visible.
         var points4RelativeToDataMargin = rightMarginPixels.Left - 12;
-        var points4MarginEdge = clipBounds.Right + 8;
+        var points4MarginEdge = clipBounds.Right + 8f;
 
         var baseBoxRight = points4MarginEdge;
         var marginSpace = baseBoxRight - points4RelativeToDataMargin;
@@ -174,7 +174,7 @@ public class SignalLine : AbstractDrawingPlottable, IDrawingLevelPlottable, IRen
         if (DrawingState is DrawingState.Drawing)
         {
             Points[0].Coordinates = coordinate;
-            DrawingState = DrawingState.Done;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;

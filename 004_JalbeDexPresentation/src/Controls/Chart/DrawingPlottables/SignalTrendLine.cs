@@ -34,9 +34,9 @@ public class SignalTrendLine : AbstractDrawingPlottable, IDrawingLevelPlottable
         Points.Add(new PixelCoordinates(firstPoint));
         Points.Add(new PixelCoordinates(secondPoint));
         Points.Add(new PixelCoordinates());
-        DrawingState    = DrawingState.Processing;
+        DrawingState    = DrawingState.Drawing;
         Id              = guid;
-        DrawingElementType = DrawElementType.SignalLeftTrend;
+        DrawingElementType = DrawElementType.SignalTrendLine;
         IsTriggered     = isTriggered;
     }
     
@@ -77,10 +77,10 @@ public class SignalTrendLine : AbstractDrawingPlottable, IDrawingLevelPlottable
     /// </summary>
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates    = coordinate;
-            DrawingState    = DrawingState.Completed;
+            DrawingState    = DrawingState.DrawingEnded;
         }
         
         return DrawingState;
@@ -88,7 +88,7 @@ public class SignalTrendLine : AbstractDrawingPlottable, IDrawingLevelPlottable
     
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
             Points[1].Coordinates = coordinate;
     }
 

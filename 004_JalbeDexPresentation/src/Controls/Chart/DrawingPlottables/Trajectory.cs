@@ -74,7 +74,7 @@ public class Trajectory : AbstractDrawingPlottable
     /// </summary>
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
             Points.Add(new PixelCoordinates(coordinate));
 
         return DrawingState;
@@ -84,7 +84,7 @@ public class Trajectory : AbstractDrawingPlottable
     {
         // The last point follows the mouse as a preview until the next AddCoordinate appends a new
         // one.
-        if (DrawingState == DrawingState.Processing && Points.Count >= 2)
+        if (DrawingState == DrawingState.Drawing && Points.Count >= 2)
             Points.EditLast(new PixelCoordinates(coordinate));
     }
 

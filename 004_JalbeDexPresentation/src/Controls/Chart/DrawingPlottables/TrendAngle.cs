@@ -80,10 +80,10 @@ public class TrendAngle : AbstractDrawingPlottable
     
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates    = coordinate;
-            DrawingState    = DrawingState.Completed;
+            DrawingState    = DrawingState.DrawingEnded;
         }
         
         return DrawingState;
@@ -91,7 +91,7 @@ public class TrendAngle : AbstractDrawingPlottable
     
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
             Points[1].Coordinates = coordinate;
     }
 

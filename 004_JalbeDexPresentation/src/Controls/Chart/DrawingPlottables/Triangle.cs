@@ -60,7 +60,7 @@ public class Triangle : AbstractDrawingPlottable
     
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
             switch (Points.Count)
             {
                 // The first click fixes the second corner and appends a third point at the same
@@ -73,7 +73,7 @@ public class Triangle : AbstractDrawingPlottable
                 // The second click fixes the third corner and completes the shape.
                 case 3:
                     Points[2].Coordinates    = coordinate;
-                    DrawingState    = DrawingState.Completed;
+                    DrawingState    = DrawingState.DrawingEnded;
                     break;
             }
         
@@ -105,7 +105,7 @@ public class Triangle : AbstractDrawingPlottable
     public override bool IsPointOverLine(SKPoint pixel)
     {
         return
-            DrawingState == DrawingState.Completed &&
+            DrawingState == DrawingState.DrawingEnded &&
             (pixel.IsOverLine(Points[0].Pixel, Points[1].Pixel, 4f) ||
              pixel.IsOverLine(Points[1].Pixel, Points[2].Pixel, 4f) ||
              pixel.IsOverLine(Points[0].Pixel, Points[2].Pixel, 4f));

@@ -29,7 +29,7 @@ public class UpArrow : AbstractDrawingPlottable
     public UpArrow(Coordinates position, ChartPalette palette, Guid guid) : base(palette)
     {
         Points.Add(new PixelCoordinates(position));
-        DrawingState        = DrawingState.Completed;
+        DrawingState        = DrawingState.DrawingEnded;
         DrawingElementType  = DrawElementType.UpArrow;
         Id                  = guid;
     }
@@ -93,15 +93,15 @@ public class UpArrow : AbstractDrawingPlottable
         
         // Render forces the state to Completed, so an arrow built with the parameterless
         // constructor becomes complete once it is drawn.
-        DrawingState = DrawingState.Completed;
+        DrawingState = DrawingState.DrawingEnded;
     }
     
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[0].Coordinates    = coordinate;
-            DrawingState      = DrawingState.Completed;
+            DrawingState      = DrawingState.DrawingEnded;
         }
         
         return DrawingState;

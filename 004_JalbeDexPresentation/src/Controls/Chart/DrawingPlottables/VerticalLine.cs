@@ -26,7 +26,7 @@ public class VerticalLine : AbstractDrawingPlottable
     public VerticalLine(Coordinates startCoordinate, ChartPalette palette, Guid guid) : base(palette)
     {
         Points.Add(new PixelCoordinates(new SKPoint(), startCoordinate));
-        DrawingState        = DrawingState.Completed;
+        DrawingState        = DrawingState.DrawingEnded;
         DrawingElementType  = DrawElementType.VerticalLine;
         Id                  = guid;
     }
@@ -46,15 +46,15 @@ public class VerticalLine : AbstractDrawingPlottable
             DrawingUtilities.DrawMarker(rp, resolvedPaint, Palette.PaintMarker, Points[0].Pixel);
         
         // Render forces the state to Completed, as the arrow does.
-        DrawingState = DrawingState.Completed;
+        DrawingState = DrawingState.DrawingEnded;
     }
     
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Processing)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[0].Coordinates   = coordinate;
-            DrawingState            = DrawingState.Completed;
+            DrawingState            = DrawingState.DrawingEnded;
         }
         
         return DrawingState;

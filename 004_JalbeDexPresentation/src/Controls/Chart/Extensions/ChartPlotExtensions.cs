@@ -11,38 +11,37 @@ namespace JalbeDex.Presentation.Controls.Chart.Extensions;
 public static class ChartPlotExtensions
 {
     /// <summary>
-    /// Signal and Trigger here map the other way round from DrawingPlottable: Trigger builds a
-    /// SignalLine and Signal builds a SignalTrendLine. Unknown level types throw rather than return
-    /// null.
+    /// Signal builds a SignalLine and SignalTrend a SignalTrendLine. Unknown level types throw
+    /// rather than return null.
     /// </summary>
     public static IDrawingLevelPlottable DrawingLevelPlottable(this PlottableAdder adder, Coordinates coordinates, ChartPalette chartPalette, ChartGenericConfiguration chartGenericConfiguration, int precision, bool isTriggered, Guid guid, GenericLevelType genericLevelType)
     {
         switch (genericLevelType)
         {
-            case GenericLevelType.HorizontalLine:
+            case GenericLevelType.Level:
             {
-                return adder.Plottable(new HorizontalLine(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
+                return (IDrawingLevelPlottable)adder.Plottable(new HorizontalLine(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
             }
             case GenericLevelType.Ray:
             {
-                return adder.Plottable(new HorizontalRay(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
+                return (IDrawingLevelPlottable)adder.Plottable(new HorizontalRay(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
             }
 
-            case GenericLevelType.Trigger:
-            {
-                return adder.Plottable(new SignalLine(coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
-            }
             case GenericLevelType.Signal:
+            {
+                return (IDrawingLevelPlottable)adder.Plottable(new SignalLine(coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
+            }
+            case GenericLevelType.SignalTrend:
             {
                 // A two-point shape starts with both ends at the same coordinates; the second end
                 // is moved later while dragging.
-                return adder.Plottable(new SignalTrendLine(coordinates, coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
+                return (IDrawingLevelPlottable)adder.Plottable(new SignalTrendLine(coordinates, coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
             }
 
-            // Oscillator levels reuse the horizontal ray, so they render the same as the Ray case.
-            case GenericLevelType.OscillatorLevel:
+            // Auto levels reuse the horizontal ray, so they render the same as the Ray case.
+            case GenericLevelType.AutoLevel:
             {
-                return adder.Plottable(new HorizontalRay(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
+                return (IDrawingLevelPlottable)adder.Plottable(new HorizontalRay(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
             }
 
             default:
@@ -61,139 +60,139 @@ public static class ChartPlotExtensions
             // position.
             case DrawElementType.Curve:
             {
-                return adder.Plottable(new Curve(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Curve(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.Arc:
             {
-                return adder.Plottable(new Arc(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Arc(coordinates, coordinates, chartPalette, guid));
             }
 
-            case DrawElementType.Line:
+            case DrawElementType.TrendLine:
             {
-                return adder.Plottable(new Line(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new DrawingPlottables.Line(coordinates, coordinates, chartPalette, guid));
             }
             
             case DrawElementType.Rectangle:
             {
-                return adder.Plottable(new Rectangle(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Rectangle(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.FibRetracement:
             {
-                return adder.Plottable(new FibRetracement(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new FibRetracement(coordinates, coordinates, chartPalette, guid));
             }
 
             // PolyLine, Trajectory and the single-anchor tools take one coordinate only.
-            case DrawElementType.PolyLine:
+            case DrawElementType.LongLine:
             {
-                return adder.Plottable(new PolyLine(coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new PolyLine(coordinates, chartPalette, guid));
             }
 
             case DrawElementType.Ray:
             {
-                return adder.Plottable(new Ray(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Ray(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.ExtendedLine:
             {
-                return adder.Plottable(new ExtendedLine(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new ExtendedLine(coordinates, coordinates, chartPalette, guid));
             }
 
-            case DrawElementType.Angle:
+            case DrawElementType.TrendAngle:
             {
                 var tmp = new TrendAngle(coordinates, coordinates, chartPalette, guid);
-                return adder.Plottable(tmp);
+                return (IDrawingPlottable)adder.Plottable(tmp);
             }
 
             case DrawElementType.Arrow:
             {
-                return adder.Plottable(new Arrow(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Arrow(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.HorizontalLine:
             {
-                return adder.Plottable(new HorizontalLine(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
+                return (IDrawingPlottable)adder.Plottable(new HorizontalLine(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
             }
 
             // Signal maps to SignalLine and Trigger to SignalTrendLine, the reverse of the
             // GenericLevelType mapping above.
-            case DrawElementType.Signal:
+            case DrawElementType.SignalLine:
             {
-                return adder.Plottable(new SignalLine(coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
+                return (IDrawingPlottable)adder.Plottable(new SignalLine(coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
             }
 
-            case DrawElementType.Trigger:
+            case DrawElementType.SignalTrendLine:
             {
-                return adder.Plottable(new SignalTrendLine(coordinates, coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
+                return (IDrawingPlottable)adder.Plottable(new SignalTrendLine(coordinates, coordinates, chartPalette, chartGenericConfiguration, precision, isTriggered, guid));
             }
             case DrawElementType.VerticalLine:
             {
-                return adder.Plottable(new VerticalLine(coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new VerticalLine(coordinates, chartPalette, guid));
             }
 
             // Ray2 is the horizontal ray with price precision, unlike Ray, which is a two-point
             // ray.
-            case DrawElementType.Ray2:
+            case DrawElementType.HorizontalRay:
             {
-                return adder.Plottable(new HorizontalRay(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
+                return (IDrawingPlottable)adder.Plottable(new HorizontalRay(coordinates, chartPalette, chartGenericConfiguration, precision, guid));
             }
 
-            case DrawElementType.ParallelChannel:
+            case DrawElementType.ParallelChanel:
             {
-                return adder.Plottable(new ParallelChannel(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new ParallelChannel(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.UpArrow:
             {
-                return adder.Plottable(new UpArrow(coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new UpArrow(coordinates, chartPalette, guid));
             }
 
             case DrawElementType.DownArrow:
             {
-                return adder.Plottable(new DownArrow(coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new DownArrow(coordinates, chartPalette, guid));
             }
 
             case DrawElementType.Circle:
             {
-                return adder.Plottable(new Circle(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Circle(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.Trajectory:
             {
-                return adder.Plottable(new Trajectory(coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Trajectory(coordinates, chartPalette, guid));
             }
 
             case DrawElementType.Ellipse:
             {
-                return adder.Plottable(new Ellipse(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Ellipse(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.PriceRange:
             {
-                return adder.Plottable(new PriceRange(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new PriceRange(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.DatePriceRange:
             {
-                return adder.Plottable(new DatePriceRange(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new DatePriceRange(coordinates, coordinates, chartPalette, guid));
             }
             case DrawElementType.DateRange:
             {
-                return adder.Plottable(new DateRange(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new DateRange(coordinates, coordinates, chartPalette, guid));
             }
 
             case DrawElementType.CyclicLines:
             {
-                return adder.Plottable(new CyclicLines(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new CyclicLines(coordinates, coordinates, chartPalette, guid));
             }
             case DrawElementType.Triangle:
             {
-                return adder.Plottable(new Triangle(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new Triangle(coordinates, coordinates, chartPalette, guid));
             }
             case DrawElementType.HorizontalVolumeProfile:
             {
-                return adder.Plottable(new HorizontalVolumeProfile(coordinates, coordinates, chartPalette, guid));
+                return (IDrawingPlottable)adder.Plottable(new HorizontalVolumeProfile(coordinates, coordinates, chartPalette, guid));
             }
             default:
                 return null;

@@ -107,7 +107,7 @@ public static class DrawingExtensions
     /// arrowAngle is in radians. The two barb points lie arrowLength from end, turned by plus and
     /// minus arrowAngle from the backward direction.
     /// </summary>
-    public static SKPoint[] GetArrowPoints(this SKPoint start, SKPoint end, float arrowAngle, float arrowLength)
+    public static SKPoint[] GetArrowPoints(this SKPoint start, SKPoint end, float arrowAngle, float arrowLength = 20f)
     {
         var angle = MathF.Atan2(end.Y - start.Y, end.X - start.X) + MathF.PI;
         var point1 = new SKPoint(

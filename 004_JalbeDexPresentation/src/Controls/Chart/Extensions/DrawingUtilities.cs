@@ -35,7 +35,7 @@ public static class DrawingUtilities
     /// <param name="strokePaint">The paint used to draw the border of the marker.</param>
     /// <param name="center">The center point of the marker.</param>
     /// <param name="radius">The radius of the marker.</param>
-    public static void DrawMarker(this RenderPack rp, SKPaint mainPaint, SKPaint strokePaint, SKPoint center, float radius)
+    public static void DrawMarker(this RenderPack rp, SKPaint mainPaint, SKPaint strokePaint, SKPoint center, float radius = 5f)
     {
         // Fill first, then the outline on top, so the border is never covered by the fill.
         rp.Canvas.DrawCircle(center, radius, mainPaint);

@@ -16,8 +16,8 @@ public class AbstractIndicatorConverter : JsonConverter<AbstractIndicator>
 {
     private static readonly Dictionary<IndicatorType, Type> IndicatorTypes = new()
     {
-        { IndicatorType.Atr, typeof(NatrIndicator) },
-        { IndicatorType.HorizontalVolume, typeof(HorizontalVolume) }
+        { IndicatorType.ScalpBoard, typeof(NatrIndicator) },
+        { IndicatorType.VolumeProfile, typeof(HorizontalVolume) }
     };
 
     public override AbstractIndicator Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)

@@ -55,7 +55,7 @@ public class AutoLevels : AbstractIndicator, IDisposable
     private const int BREAK_LOOKBACK_CANDLES = 300;
     private const int MAX_SYNC_CANDIDATES = 64;
     private const int SYNC_THROTTLE_MS = 350;
-    private const GenericLevelType AUTO_LEVEL_GENERIC_TYPE = GenericLevelType.Level3Like;
+    private const GenericLevelType AUTO_LEVEL_GENERIC_TYPE = GenericLevelType.AutoLevel;
 
     private string? _syncedLevelKey;
     private decimal _syncedPriceStep;
@@ -101,7 +101,7 @@ public class AutoLevels : AbstractIndicator, IDisposable
     /// <param name="cfg">Конфигурация</param>
     /// <param name="autoLevelsService">Сервис синхронизации авто-уровней</param>
     public AutoLevels(AppConfiguration cfg, AutoLevelsService autoLevelsService)
-        : base(TranslationKey.AutoLevels, IndicatorType.Line)
+        : base(TranslationKey.AutoLevels, IndicatorType.AutoLevels)
     {
         _cfg = cfg;
         _autoLevelsService = autoLevelsService;

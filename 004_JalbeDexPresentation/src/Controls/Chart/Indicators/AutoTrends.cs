@@ -131,8 +131,8 @@ public class AutoTrends : AbstractIndicator, IDisposable
     #endregion
 
     public AutoTrends(AppConfiguration cfg) : base(
-        TranslationKey.AutoTrends,
-        IndicatorType.AbovePrice)
+        TranslationKey.AutoTrendsIndicator,
+        IndicatorType.AutoTrends)
     {
         _config = cfg;
         _syncContext = SynchronizationContext.Current ?? new SynchronizationContext();

@@ -56,7 +56,7 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
     public Heatmap(
         AppConfiguration localConfigurationModel,
         IHeatmapServiceFactory heatmapFactory,
-        IPaywall paywall) : base(TranslationKey.Heatmap, IndicatorType.Heatmap)
+        IPaywall paywall) : base(TranslationKey.HeatmapIndicator, IndicatorType.Heatmap)
     {
         _heatmapFactory = heatmapFactory;
         _paywall = paywall;
@@ -75,11 +75,11 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
             (currencyPair.ExchangeType != CommonExchangeType.Binance &&
              currencyPair.ExchangeType != CommonExchangeType.Bitget &&
              currencyPair.ExchangeType != CommonExchangeType.Bybit &&
-             currencyPair.ExchangeType != CommonExchangeType.GateIo &&
-             currencyPair.ExchangeType != CommonExchangeType.Okx &&
+             currencyPair.ExchangeType != CommonExchangeType.Gate &&
+             currencyPair.ExchangeType != CommonExchangeType.OKX &&
              currencyPair.ExchangeType != CommonExchangeType.HyperLiquid &&
-             currencyPair.ExchangeType != CommonExchangeType.BitMart &&
-             currencyPair.ExchangeType != CommonExchangeType.BloFin &&
+             currencyPair.ExchangeType != CommonExchangeType.Bitmart &&
+             currencyPair.ExchangeType != CommonExchangeType.Blofin &&
              currencyPair.ExchangeType != CommonExchangeType.Kucoin &&
              currencyPair.ExchangeType != CommonExchangeType.Mexc))
             return;

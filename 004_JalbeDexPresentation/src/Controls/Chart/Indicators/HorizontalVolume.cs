@@ -27,11 +27,11 @@ namespace JalbeDex.Presentation.Controls.Chart.Indicators
         private double _volumeProfileMaxWidthRatio = 20;
         private bool _showProfileLine = true;
         private double _profileLineThickness = 1;
-        private VolumeAggregationModesConfigurationModel _aggregationMode = new(VolumeAggregationMode.High);
+        private VolumeAggregationModesConfigurationModel _aggregationMode = new(VolumeAggregationMode.Sum);
 
-        public HorizontalVolume(AppConfiguration localConfigurationModel) : base(TranslationKey.HorizontalVolumeIndicator, IndicatorType.Overlay)
+        public HorizontalVolume(AppConfiguration localConfigurationModel) : base(TranslationKey.HorizontalVolume, IndicatorType.VolumeProfile)
         {
-            IndicatorType = IndicatorType.Overlay;
+            IndicatorType = IndicatorType.VolumeProfile;
             _localConfigurationModel = localConfigurationModel;
             LoadFromConfig();
             _localConfigurationModel.ChartGenericConfiguration.HorizontalVolumesChanged += LoadFromConfig;
@@ -179,7 +179,7 @@ namespace JalbeDex.Presentation.Controls.Chart.Indicators
                     double lowerBound = minPrice + ((double)i * (double)priceStep);
                     double upperBound = lowerBound + (double)priceStep;
 
-                    if (mode.Type == VolumeAggregationMode.High)
+                    if (mode.Type == VolumeAggregationMode.Sum)
                     {
                         // High mode credits the full candle volume to every band its range
                         // touches, so one candle can be counted several times and the bands do not
@@ -189,7 +189,7 @@ namespace JalbeDex.Presentation.Controls.Chart.Indicators
                             profile[i].Volume += candle.Volume;
                         }
                     }
-                    else if (mode.Type == VolumeAggregationMode.Balanced)
+                    else if (mode.Type == VolumeAggregationMode.Proportional)
                     {
                         // Balanced mode splits a candle's volume over bands in proportion to how
                         // much of its range overlaps each band. Example: range 100 to 120 with 30%

@@ -59,9 +59,9 @@ public class NatrIndicator : AbstractIndicator
         BinanceBTCUSDTCorrelationService correlationService,
         AppConfiguration localConfigurationModel,
         IFundingService? fundingService = null)
-        : base(INDICATOR_NATR, IndicatorType.Generic)
+        : base(INDICATOR_NATR, IndicatorType.ScalpBoard)
     {
-        IndicatorType = IndicatorType.Generic;
+        IndicatorType = IndicatorType.ScalpBoard;
         _correlationService = correlationService;
         _localConfigurationModel = localConfigurationModel;
         _fundingService = fundingService;

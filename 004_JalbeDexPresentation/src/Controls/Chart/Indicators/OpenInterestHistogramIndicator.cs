@@ -42,7 +42,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
     public override int PaneBandHeight => _appConfiguration.ChartGenericConfiguration.OpenInterestHistogramPaneHeight;
 
     public OpenInterestHistogramIndicator(IOpenInterestService oiService, AppConfiguration appConfiguration) : base(
-        TranslationKey.OpenInterestHistogramIndicatorButtonToolTip, IndicatorType.OpenInterestHistogram)
+        TranslationKey.OpenInterestHistogram, IndicatorType.OpenInterestHistogram)
     {
         _openInterestService = oiService;
         _appConfiguration = appConfiguration;
@@ -178,7 +178,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
                 continue;
             }
 
-            double delta = Math.Abs(snapshot[i].OpenInterest - snapshot[i - 1].OpenInterest);
+            double delta = (double)Math.Abs(snapshot[i].OpenInterest - snapshot[i - 1].OpenInterest);
             if (delta > maxDelta)
             {
                 maxDelta = delta;
@@ -216,7 +216,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
                 break;
             }
 
-            double delta = snapshot[i].OpenInterest - snapshot[i - 1].OpenInterest;
+            double delta = (double)(snapshot[i].OpenInterest - snapshot[i - 1].OpenInterest);
             if (delta != 0.0)
             {
                 float pixelX = (float)axes.GetPixelX(x);
@@ -272,7 +272,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
 
             OpenInterestPoint openInterestPoint = snapshot[index];
             OpenInterestPoint openInterestPoint2 = snapshot[index - 1];
-            double delta = openInterestPoint.OpenInterest - openInterestPoint2.OpenInterest;
+            double delta = (double)(openInterestPoint.OpenInterest - openInterestPoint2.OpenInterest);
             string arg = ((!(delta >= 0.0)) ? JalbeDexTranslationSource.Instance[TranslationKey.Decrease]
                 : JalbeDexTranslationSource.Instance[TranslationKey.Increase]);
             text = string.Format(CultureInfo.InvariantCulture,
@@ -388,20 +388,20 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
     {
         if (ohlc.Count < 2)
         {
-            return JalbeDexTranslationSource.Instance[TranslationKey.Autox1];
+            return JalbeDexTranslationSource.Instance[TranslationKey.Auto];
         }
 
         return (ohlc[1].DateTime - ohlc[0].DateTime).TotalMinutes switch
         {
-            < 15.0 => JalbeDexTranslationSource.Instance[TranslationKey.Autox1],
-            < 30.0 => JalbeDexTranslationSource.Instance[TranslationKey.Min5],
-            < 60.0 => JalbeDexTranslationSource.Instance[TranslationKey.Min15],
-            < 120.0 => JalbeDexTranslationSource.Instance[TranslationKey.Min30],
-            < 240.0 => JalbeDexTranslationSource.Instance[TranslationKey.H1],
-            < 360.0 => JalbeDexTranslationSource.Instance[TranslationKey.H2],
-            < 720.0 => JalbeDexTranslationSource.Instance[TranslationKey.H4],
-            < 1440.0 => JalbeDexTranslationSource.Instance[TranslationKey.H6],
-            _ => JalbeDexTranslationSource.Instance[TranslationKey.H12]
+            < 15.0 => JalbeDexTranslationSource.Instance[TranslationKey.Auto],
+            < 30.0 => JalbeDexTranslationSource.Instance[TranslationKey.FiveMinutes],
+            < 60.0 => JalbeDexTranslationSource.Instance[TranslationKey.FifteenMinutes],
+            < 120.0 => JalbeDexTranslationSource.Instance[TranslationKey.ThirtyMinutes],
+            < 240.0 => JalbeDexTranslationSource.Instance[TranslationKey.OneHour],
+            < 360.0 => JalbeDexTranslationSource.Instance[TranslationKey.TwoHours],
+            < 720.0 => JalbeDexTranslationSource.Instance[TranslationKey.FourHours],
+            < 1440.0 => JalbeDexTranslationSource.Instance[TranslationKey.SixHours],
+            _ => JalbeDexTranslationSource.Instance[TranslationKey.TwelveHours]
         };
     }
 

@@ -44,7 +44,7 @@ public sealed class OpenInterestIndicator : AbstractIndicator
     private bool _paneYUserOverridden;
 
     public OpenInterestIndicator(IOpenInterestService? oiService, AppConfiguration appConfiguration)
-        : base(TranslationKey.IndicatorOpenInterest, IndicatorType.OpenInterest)
+        : base(TranslationKey.OpenInterest, IndicatorType.OpenInterest)
     {
         _oiService = oiService;
         _appConfiguration = appConfiguration;

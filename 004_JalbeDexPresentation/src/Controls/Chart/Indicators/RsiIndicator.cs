@@ -61,7 +61,7 @@ public sealed class RsiIndicator : AbstractIndicator
     /// RenderPane call.
     /// </summary>
     public RsiIndicator(AppConfiguration appConfiguration)
-        : base(TranslationKey.Indicator_1037, IndicatorType.Rsi)
+        : base(TranslationKey.Rsi, IndicatorType.Rsi)
     {
         _appConfiguration = appConfiguration;
         // This sets again the indicator type already passed to the base constructor.
@@ -324,7 +324,7 @@ public sealed class RsiIndicator : AbstractIndicator
 
         switch (type)
         {
-            case NatrAverageType.SMA:
+            case NatrAverageType.Sma:
                 {
                     double sum = 0;
                     for (int i = first; i < first + period; i++) sum += values[i];
@@ -338,7 +338,7 @@ public sealed class RsiIndicator : AbstractIndicator
                     }
                     break;
                 }
-            case NatrAverageType.EMA:
+            case NatrAverageType.Ema:
                 {
                     // Standard EMA weight. A period of 9 gives alpha 0.2.
                     double alpha = 2.0 / (period + 1);
@@ -351,7 +351,7 @@ public sealed class RsiIndicator : AbstractIndicator
                         ma[i] = alpha * values[i] + (1 - alpha) * ma[i - 1];
                     break;
                 }
-            case NatrAverageType.SMMA:
+            case NatrAverageType.Rma:
                 {
                     double sum = 0;
                     for (int i = first; i < first + period; i++) sum += values[i];
@@ -360,7 +360,7 @@ public sealed class RsiIndicator : AbstractIndicator
                         ma[i] = (ma[i - 1] * (period - 1) + values[i]) / period;
                     break;
                 }
-            case NatrAverageType.WMA:
+            case NatrAverageType.Wma:
                 {
                     // Weights period..1, newest heaviest. For period 3 the weights are 3,2,1 with
                     // a sum of 6.

@@ -52,7 +52,7 @@ public sealed class StochasticIndicator : AbstractIndicator
     }
 
     public StochasticIndicator(AppConfiguration appConfiguration)
-        : base(TranslationKey.Indicator_1141, IndicatorType.Stochastic)
+        : base(TranslationKey.Stochastic, IndicatorType.Stochastic)
     {
         _appConfiguration = appConfiguration;
         // This sets again the indicator type already passed to the base constructor.

@@ -25,11 +25,11 @@ public static partial class PlotUtilities
 
     #region Helpers
 
-    public static Color ConvertToPlotColor(this string hexString, double alphaDouble)
+    public static Color ConvertToPlotColor(this string hexString, double alpha)
     {
         string hex = ColorUtilities.ValidateHexString(hexString);
         var baseColor = Color.FromHex(hex);
-        return baseColor.WithAlpha(alphaDouble);
+        return baseColor.WithAlpha(alpha);
     }
 
     public static Color ConvertToPlotColor(this string hexString)

@@ -121,7 +121,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
                 quantity = value;
                 // Loading takes precedence over every other branch, whatever the quantity or
                 // market.
-                if (State == LocalOrderState.Loading)
+                if (State == LocalOrderState.Pending)
                 {
                     QuantityText = Res(() => g.무);
                 }

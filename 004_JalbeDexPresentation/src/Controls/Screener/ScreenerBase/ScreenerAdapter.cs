@@ -100,7 +100,7 @@ public class ScreenerAdapter : NotifyPropertyChangedBase, IDisposable
         }
     }
 
-    private ScreenerMode screenerMode = ScreenerMode.Map;
+    private ScreenerMode screenerMode = ScreenerMode.Default;
 
     public ScreenerMode ScreenerMode
     {

@@ -103,18 +103,18 @@ public class ScreenerPalette : BaseCommonPalette
         _previousFontSize = fontSize;
 
         ApplyTextPaint(TextPaintGeneric, color: PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[
-            ThemeColorType.ScreenerText]), font: TypefaceManager.GenericTypeFace, currentFontSize: _previousFontSize);
+            ThemeColorType.ScreenerText]), typeFace: TypefaceManager.GenericTypeFace, size: _previousFontSize);
 
         ApplyTextPaint(TextPaintDisplay, color: PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[
-            ThemeColorType.ScreenerText]), font: TypefaceManager.DisplayTypeFace, currentFontSize: _previousFontSize);
+            ThemeColorType.ScreenerText]), typeFace: TypefaceManager.DisplayTypeFace, size: _previousFontSize);
 
         ApplyTextPaint(BidDensityTextPaint, color:
             PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[ThemeColorType.ScreenerBidDensityText])
-            , font: TypefaceManager.GenericTypeFace, currentFontSize: _previousFontSize);
+            , typeFace: TypefaceManager.GenericTypeFace, size: _previousFontSize);
 
         ApplyTextPaint(AskDensityTextPaint, color:
             PlotUtilities.ConvertToPlotColor(ToolsTheme.HexDictionary[ThemeColorType.ScreenerAskDensityText])
-            , font: TypefaceManager.GenericTypeFace, currentFontSize: _previousFontSize);
+            , typeFace: TypefaceManager.GenericTypeFace, size: _previousFontSize);
     }
 
     /// <summary>

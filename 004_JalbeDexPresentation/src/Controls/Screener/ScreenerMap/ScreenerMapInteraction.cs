@@ -23,8 +23,8 @@ public sealed class ScreenerMapInteraction : BaseScreenerInteraction
     protected override void RegisterInternalActions(Dictionary<HotkeyAction, Action> actions)
     {
         // Up and Down change the precision step instead of scrolling.
-        actions[HotkeyAction.Up] = Adapter.IncreasePrecision;
-        actions[HotkeyAction.Down] = Adapter.DecreasePrecision;
+        actions[HotkeyAction.IncreasePrecision] = Adapter.IncreasePrecision;
+        actions[HotkeyAction.DecreasePrecision] = Adapter.DecreasePrecision;
     }
 
     /// <summary>

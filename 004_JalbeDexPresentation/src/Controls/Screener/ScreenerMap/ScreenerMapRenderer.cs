@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using JalbeDex.ApplicationCore.Primitives.Enums.Screener;
 using JalbeDex.Presentation.Controls.Screener.ScreenerBase;
 using JalbeDex.Presentation.Controls.Screener.ScreenerManagers;
@@ -108,8 +109,8 @@ public class ScreenerMapRenderer(
             {
                 DensitySizeType.Small => smallXColumn,
                 DensitySizeType.Medium => mediumXColumn,
-                DensitySizeType.Large => largeXColumn,
-                _ => throw new InvalidEnumArgumentException(highlightedDensityOnUi.DensitySizeType)
+                DensitySizeType.Huge => largeXColumn,
+                _ => throw new InvalidEnumArgumentException(nameof(highlightedDensityOnUi.DensitySizeType), (int)highlightedDensityOnUi.DensitySizeType, typeof(DensitySizeType))
             };
 
             RenderDensity(canvas, highlightedDensityOnUi, pixelXByDensityType, spaceXAxis);
@@ -140,8 +141,8 @@ public class ScreenerMapRenderer(
             {
                 DensitySizeType.Small => firstColumnX,
                 DensitySizeType.Medium => secondColumnX,
-                DensitySizeType.Large => thirdColumnX,
-                _ => throw new InvalidEnumArgumentException(densityBytype)
+                DensitySizeType.Huge => thirdColumnX,
+                _ => throw new InvalidEnumArgumentException(nameof(densityBytype), (int)densityBytype, typeof(DensitySizeType))
             };
 
             RenderDensity(canvas, displayedScreenerMapColumn.DisplayedScreenerDensity, pixelX, spaceXAxis);
@@ -247,8 +248,8 @@ public class ScreenerMapRenderer(
             _palette.SeparatorFill,
             columnsLowerEdge,
             columnUpperEdge,
-            topY: spaceXAxis,
-            bottomY: xAxisPixelY
+            xAxisPixelY - spaceXAxis,
+            (spaceXAxis + xAxisPixelY) / 2
         );
 
         //Текст под сепаратором

@@ -35,7 +35,7 @@ public class ScreenerUtilities
         {
             DensitySizeType.Small => FirstColumnCoordinate,
             DensitySizeType.Medium => SecondColumnCoordinate,
-            DensitySizeType.Big => ThirdColumnCoordinate,
+            DensitySizeType.Huge => ThirdColumnCoordinate,
             _ => throw new ArgumentOutOfRangeException(nameof(sizeType), sizeType, null)
         };
     }
@@ -81,6 +81,6 @@ public class ScreenerUtilities
     {
         if (volume < mediumThreshHold) return DensitySizeType.Small;
         if (volume < hugeThreshHold) return DensitySizeType.Medium;
-        return DensitySizeType.Big;
+        return DensitySizeType.Huge;
     }
 }

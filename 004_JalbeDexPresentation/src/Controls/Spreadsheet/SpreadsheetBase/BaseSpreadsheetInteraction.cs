@@ -71,7 +71,7 @@ public class BaseSpreadsheetInteraction : BaseCommonInteraction
         // panned only when the selection reaches that edge.
         if (forcedSelectedRow != null && Math.Abs(topEdge) <= forcedSelectedRow)
         {
-            PlotControl.Plot.Axes.Pan(new(0, -(topEdge + forcedSelectedRow.Value)));
+            PlotControl.Plot.Axes.Pan(new ScottPlot.CoordinateOffset(0, -(topEdge + forcedSelectedRow.Value)));
         }
     }
 
@@ -84,7 +84,7 @@ public class BaseSpreadsheetInteraction : BaseCommonInteraction
         var bottomEdge = (int)PlotControl.Plot.Axes.Left.Max - 2;
         if (forcedSelectedRow != null && Math.Abs(bottomEdge) >= forcedSelectedRow)
         {
-            PlotControl.Plot.Axes.Pan(new(0, Math.Abs(bottomEdge + forcedSelectedRow.Value)));
+            PlotControl.Plot.Axes.Pan(new ScottPlot.CoordinateOffset(0, Math.Abs(bottomEdge + forcedSelectedRow.Value)));
         }
     }
 
@@ -139,7 +139,7 @@ public class BaseSpreadsheetInteraction : BaseCommonInteraction
         if (DraggablePlotHandler is { IsDragged: true }) return;
 
         var mouseKey = DeviceHelper.GetMouseKey(e.ChangedButton);
-        if (mouseKey == MouseKeyType.UNKNOWN) return;
+        if (mouseKey == MouseKeyType.None) return;
         ExecuteActionByMouseKey(mouseKey);
     }
 
@@ -241,7 +241,7 @@ public class BaseSpreadsheetInteraction : BaseCommonInteraction
         {
             performer();
         }
-        else if (action != HotkeyAction.Unknown)
+        else if (action != HotkeyAction.None)
         {
             Adapter.ApplyAction(action); //performing our special handlers with Owner
         }

@@ -19,7 +19,7 @@ public class SpreadsheetModeManager(
 
         // Only Normal mode is wired here; it shows the plot and attaches the handler, row selector
         // and renderer.
-        var isSpreadsheetMode = mode is SpreadsheetMode.Normal;
+        var isSpreadsheetMode = mode is SpreadsheetMode.Default;
         if (isSpreadsheetMode)
         {
             _parent.DefaultModeContainer.Child = _parent.SpreadsheetWpfPlot;

@@ -137,15 +137,15 @@ public class WatchlistAdapter : SpreadsheetAdapter
                 break;
             // The same-timeframe and next-timeframe actions link exactly like LinkPair; only the
             // previous-timeframe action passes true.
-            case HotkeyAction.LinkPair:
+            case HotkeyAction.WatchlistSetCurrencyPairToLink:
             case HotkeyAction.LinkPairSameTimeframe:
             case HotkeyAction.LinkPairNextTimeframe:
 
                 SetCurrencyPairToLink?.Invoke(false);
 
                 break;
-            // GoBack toggles symbol search in this control.
-            case HotkeyAction.GoBack:
+            // ToggleSymbolSearch toggles symbol search in this control.
+            case HotkeyAction.ToggleSymbolSearch:
 
                 ToggleSymbolSearch?.Invoke();
 

@@ -158,7 +158,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
             {
                 switch (eventType)
                 {
-                    case CollectionEventType.Change:
+                    case CollectionEventType.Modified:
                         foreach (var currencyPair in currencyPairs)
                             if (_allBoundRows.TryGetValue(currencyPair, out var row))
                                 WatchlistSpreadsheetFactory.UpdateRow(row, _rowSetters);
@@ -166,7 +166,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
 
                     // Pairs that are already bound are updated in place rather than duplicated. A
                     // new row is shown only if it matches the current search.
-                    case CollectionEventType.Add:
+                    case CollectionEventType.Added:
                         foreach (var currencyPair in currencyPairs)
                         {
                             if (!_allBoundRows.TryGetValue(currencyPair, out var row))
@@ -192,7 +192,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
                         SetCachedRows(_displayedRows.ToArray());
                         break;
 
-                    case CollectionEventType.Remove:
+                    case CollectionEventType.Removed:
                         foreach (var currencyPair in currencyPairs)
                         {
                             // Funding is unsubscribed only for pairs that were actually bound, so
@@ -250,7 +250,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
 
                 _isSortByFlagEnabled = false;
                 foreach (var c in GetCachedColumns())
-                    c.SortMode = c.Index == (int)watchlistColumn ? sortMode : SpreadsheetSortMode.NoSort;
+                    c.SortMode = c.Index == (int)watchlistColumn ? sortMode : SpreadsheetSortMode.None;
 
                 ApplySorting(comparison);
             }
@@ -273,7 +273,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
                 if (enabled)
                 {
                     _rowComparison = WatchlistComparisons.Default;
-                    foreach (var c in GetCachedColumns()) c.SortMode = SpreadsheetSortMode.NoSort;
+                    foreach (var c in GetCachedColumns()) c.SortMode = SpreadsheetSortMode.None;
                 }
 
                 ApplySorting(_rowComparison);
@@ -291,7 +291,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
     {
         foreach (var col in GetCachedColumns())
         {
-            if (col.SortMode != SpreadsheetSortMode.NoSort)
+            if (col.SortMode != SpreadsheetSortMode.None)
                 return col.Index == 0;
         }
 

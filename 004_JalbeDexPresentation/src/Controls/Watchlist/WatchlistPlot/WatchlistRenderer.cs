@@ -192,7 +192,7 @@ namespace JalbeDex.Presentation.Controls.Watchlist.WatchlistPlot {
 
                     // Markers are collected inside the column loop, so a grouped row is added once
                     // per visible column and its flag is drawn that many times.
-                    if (displayedRow.CurrencyPair.WatchlistGroup != WatchlistGroupType.NONE) {
+                    if (displayedRow.CurrencyPair.WatchlistGroup != WatchlistGroupType.None) {
                         groupMarkers.Add((displayedRow.CurrencyPair.WatchlistGroup, rowCenterY));
                     }
 
@@ -238,7 +238,7 @@ namespace JalbeDex.Presentation.Controls.Watchlist.WatchlistPlot {
             // Rows without a group show a hover-coloured flag when hovered or pinned by the group
             // picker, marking that a group can be chosen there.
             for (int row = startIndex; row <= endIndex; row++) {
-                if (rows[row].CurrencyPair.WatchlistGroup != WatchlistGroupType.NONE) {
+                if (rows[row].CurrencyPair.WatchlistGroup != WatchlistGroupType.None) {
                     continue;
                 }
 

@@ -46,7 +46,7 @@ public static class WatchlistSpreadsheetFactory
 		{
 			// Only perpetual futures carry a funding rate. Other market types leave column 17
 			// unset, so the row has no entry under that key at all.
-			if (row.CurrencyPair.MarketType != MarketType.FuturesPerpetual)
+			if (row.CurrencyPair.MarketType != MarketType.Futures)
 			{
 				return;
 			}
@@ -173,19 +173,19 @@ public static class WatchlistSpreadsheetFactory
 			WatchlistSpreadsheetFactory.SetPrice
 		},
 		{
-			WatchlistColumn.Volume,
+			WatchlistColumn.Vol24h,
 			WatchlistSpreadsheetFactory.SetVolume
 		},
 		{
-			WatchlistColumn.Change1h,
+			WatchlistColumn.ChangePercent1h,
 			WatchlistSpreadsheetFactory.SetChange1h
 		},
 		{
-			WatchlistColumn.Change4h,
+			WatchlistColumn.ChangePercent4h,
 			WatchlistSpreadsheetFactory.SetChange4h
 		},
 		{
-			WatchlistColumn.Change24h,
+			WatchlistColumn.ChangePercent24h,
 			WatchlistSpreadsheetFactory.SetChange24h
 		},
 		{
@@ -193,7 +193,7 @@ public static class WatchlistSpreadsheetFactory
 			WatchlistSpreadsheetFactory.SetNatr
 		},
 		{
-			WatchlistColumn.Correlation,
+			WatchlistColumn.BtcCorr,
 			WatchlistSpreadsheetFactory.SetCorrelation
 		},
 		{
@@ -209,7 +209,7 @@ public static class WatchlistSpreadsheetFactory
 			WatchlistSpreadsheetFactory.SetVolatilityExpand
 		},
 		{
-			WatchlistColumn.Impulse,
+			WatchlistColumn.ImpulsePercent,
 			WatchlistSpreadsheetFactory.SetImpulse
 		},
 		{
@@ -412,7 +412,7 @@ public static class WatchlistSpreadsheetFactory
 		// requested column order. Each setter writes only its own cell index, so the order does
 		// not change the result.
 		List<Action<DisplayedWatchlistRow>> list = WatchlistSpreadsheetFactory.FixedSetters.Where<KeyValuePair<WatchlistColumn, Action<DisplayedWatchlistRow>>>((KeyValuePair<WatchlistColumn, Action<DisplayedWatchlistRow>> kvp) => watchlistColumns.Contains(kvp.Key)).Select((KeyValuePair<WatchlistColumn, Action<DisplayedWatchlistRow>> kvp) => kvp.Value).ToList();
-		if (watchlistColumns.Contains(WatchlistColumn.FundingRate) && fundingService != null)
+		if (watchlistColumns.Contains(WatchlistColumn.Funding) && fundingService != null)
 		{
 			list.Add(WatchlistSpreadsheetFactory.BuildFundingSetter(fundingService));
 		}
@@ -426,24 +426,24 @@ public static class WatchlistSpreadsheetFactory
 	/// </summary>
 	private static readonly SpreadsheetColumnDescriptor[] AllColumnDescriptors = new SpreadsheetColumnDescriptor[18]
 	{
-		new SpreadsheetColumnDescriptor(0, TranslationKey.ScreenerMarket, 1.5),
-		new SpreadsheetColumnDescriptor(1, TranslationKey.ScreenerPrice, 1.0),
-		new SpreadsheetColumnDescriptor(2, TranslationKey.ScreenerLiquidity, 1.0),
-		new SpreadsheetColumnDescriptor(3, TranslationKey.ScreenerTime1h, 1.0),
-		new SpreadsheetColumnDescriptor(4, TranslationKey.ScreenerTime4h, 1.0),
-		new SpreadsheetColumnDescriptor(5, TranslationKey.ScreenerTime24h, 1.0),
-		new SpreadsheetColumnDescriptor(6, TranslationKey.ScreenerNatr, 1.0),
-		new SpreadsheetColumnDescriptor(7, TranslationKey.ScreenerCorrBtc, 1.0),
-		new SpreadsheetColumnDescriptor(8, TranslationKey.ScreenerVolRelative, 1.0),
-		new SpreadsheetColumnDescriptor(9, TranslationKey.ScreenerVolatility, 1.0),
-		new SpreadsheetColumnDescriptor(10, TranslationKey.ScreenerVolExpand, 1.0),
-		new SpreadsheetColumnDescriptor(11, TranslationKey.ScreenerImpulse, 1.0),
-		new SpreadsheetColumnDescriptor(12, TranslationKey.ScreenerTrades5m, 1.0),
-		new SpreadsheetColumnDescriptor(13, TranslationKey.ScreenerTrades1h, 1.0),
-		new SpreadsheetColumnDescriptor(14, TranslationKey.ScreenerTrades4h, 1.0),
-		new SpreadsheetColumnDescriptor(15, TranslationKey.ScreenerTrades24h, 1.0),
-		new SpreadsheetColumnDescriptor(16, TranslationKey.ScreenerVolCompr, 1.0),
-		new SpreadsheetColumnDescriptor(17, TranslationKey.ScreenerFundingRate, 1.0)
+		new SpreadsheetColumnDescriptor(0, TranslationKey.Market, 1.5),
+		new SpreadsheetColumnDescriptor(1, TranslationKey.Price, 1.0),
+		new SpreadsheetColumnDescriptor(2, TranslationKey.WatchlistVolume24HChangeShort, 1.0),
+		new SpreadsheetColumnDescriptor(3, TranslationKey.WatchlistPriceChange1HShort, 1.0),
+		new SpreadsheetColumnDescriptor(4, TranslationKey.WatchlistPriceChange4HShort, 1.0),
+		new SpreadsheetColumnDescriptor(5, TranslationKey.WatchlistPriceChange24HShort, 1.0),
+		new SpreadsheetColumnDescriptor(6, TranslationKey.WatchlistNATRShort, 1.0),
+		new SpreadsheetColumnDescriptor(7, TranslationKey.WatchlistBtcCorrShort, 1.0),
+		new SpreadsheetColumnDescriptor(8, TranslationKey.WatchlistRelativeVolumeShort, 1.0),
+		new SpreadsheetColumnDescriptor(9, TranslationKey.WatchlistVolatilityShort, 1.0),
+		new SpreadsheetColumnDescriptor(10, TranslationKey.WatchlistVolatilityExpandShort, 1.0),
+		new SpreadsheetColumnDescriptor(11, TranslationKey.WatchlistImpulsePercentShort, 1.0),
+		new SpreadsheetColumnDescriptor(12, TranslationKey.WatchlistTrades5mThresholdShort, 1.0),
+		new SpreadsheetColumnDescriptor(13, TranslationKey.WatchlistTrades1hThresholdShort, 1.0),
+		new SpreadsheetColumnDescriptor(14, TranslationKey.WatchlistTrades4hThresholdShort, 1.0),
+		new SpreadsheetColumnDescriptor(15, TranslationKey.WatchlistTrades24hThresholdShort, 1.0),
+		new SpreadsheetColumnDescriptor(16, TranslationKey.WatchlistVolumeExpandThresholdShort, 1.0),
+		new SpreadsheetColumnDescriptor(17, TranslationKey.WatchlistFundingShort, 1.0)
 	};
 
 	private readonly record struct SpreadsheetColumnDescriptor(int ColumnIndex, TranslationKey TranslationKey, double Width, SpreadsheetSortMode SortMode = default);

@@ -23,4 +23,5 @@ public static class ExchangeColoredIconsResourcesMap
     public const string CryptocomColoredIcon = nameof(CryptocomColoredIcon);
     public const string CoinbaseColoredIcon = nameof(CoinbaseColoredIcon);
     public const string KrakenColoredIcon = nameof(KrakenColoredIcon);
+    public const string UpbitColoredIcon = nameof(UpbitColoredIcon);
 }
