@@ -54,6 +54,23 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
         LimitBorrowRepay,
         TrailingTpSl,
         TpSlOrder,
-        Conditional
+        Conditional,
+        /// <summary>Trigger and algorithmic order types the order book lists as stop-like.</summary>
+        TimeReached,
+        FirstTouch,
+        DoubleTouch,
+        TwapLimit,
+        VwapLimit,
+        IcebergLimit,
+        PeggedMarket,
+        PeggedLimit,
+        Reserve,
+        BuyStart,
+        StaircaseStart,
+        TWAPStart,
+        GridStart,
+        VWAPStart,
+        IcebergStart,
+        ScaledStart
     }
 }

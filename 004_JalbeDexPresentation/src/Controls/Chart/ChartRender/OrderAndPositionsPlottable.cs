@@ -1,4 +1,5 @@
 using JalbeDex.ApplicationCore.Configurations.Chart;
+using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Chart;

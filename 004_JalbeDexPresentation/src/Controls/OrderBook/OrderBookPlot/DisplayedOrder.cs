@@ -87,7 +87,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
                     or CommonOrderType.TrailingStopMarket or CommonOrderType.TrailingStopLimit
                     or CommonOrderType.TimeReached or CommonOrderType.FirstTouch or CommonOrderType.DoubleTouch
                     or CommonOrderType.TwapLimit or CommonOrderType.VwapLimit or CommonOrderType.IcebergLimit
-                    or CommonOrderType.PeggedMarket or CommonOrderType.PositionTpSl or CommonOrderType.PeggedLimit
+                    or CommonOrderType.PeggedMarket or CommonOrderType.TpSlOrder or CommonOrderType.PeggedLimit
                     or CommonOrderType.Reserve or CommonOrderType.BuyStart
                     or CommonOrderType.StaircaseStart or CommonOrderType.TWAPStart
                     or CommonOrderType.GridStart or CommonOrderType.VWAPStart
@@ -135,7 +135,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
                         CommonOrderType.TakeProfitLimit => Res(() => g.TakeProfitLabel),
                         CommonOrderType.StopLossMarket => Res(() => g.StopLossLabel),
                         CommonOrderType.StopLossLimit => Res(() => g.StopLossLabel),
-                        CommonOrderType.PositionTpSl => Res(() => o.겉),
+                        CommonOrderType.TpSlOrder => Res(() => o.겉),
                         CommonOrderType.TrailingStopMarket => Res(() => g.TrailingStopLabel),
                         CommonOrderType.TrailingStopLimit => Res(() => g.TrailingStopLabel),
                         _ => string.Join(Res(() => o.겨), Res(() => o.i), quantity)
