@@ -8,6 +8,7 @@ using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
 using JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.ChartPlot.Setup.Crosshair;
 using JalbeDex.Presentation.Controls.Chart.ChartRender;
 using JalbeDex.Presentation.Controls.Chart.ChartSouces;
 using JalbeDex.Presentation.Controls.Chart.ChartState;
@@ -91,7 +92,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     public string? CrossXText;
     public string? CrossYText;
     public bool CrosshairVisible;
-    private CrosshairLabelsPlottable? crosshairLabels;
+    private ViewerCrosshairPlottable? crosshairLabels;
     private bool isOrderDragActive;
     const double wheelZoomStep = 1.1;
     private bool wasMouseDown;
@@ -236,7 +237,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     {
         Plot.Axes.Right.TickGenerator = new NumericAutomatic
         {
-            LabelFormatter = value => Shortenings.Shorten(Math.Round(value, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)), chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom)
+            LabelFormatter = value => Math.Round(value, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)).ToChartDisplayString(chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom)
         };
         Plot.Axes.Bottom.TickGenerator = new DateTimeAutomatic
         {
@@ -810,7 +811,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
                 Axes = CandlestickPlot.Axes,
             };
             Plot.PlottableList.Add(ChartStatusInfo);
-            crosshairLabels = new CrosshairLabelsPlottable(this, chartPalette)
+            crosshairLabels = new ViewerCrosshairPlottable(this, chartPalette)
             {
                 Axes = CandlestickPlot.Axes,
                 IsVisible = true,
@@ -1038,7 +1039,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
         }
         else
         {
-            yText = Shortenings.Shorten(Math.Round(yPosition, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)), chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
+            yText = Math.Round(yPosition, TradeUtilities.GetEffectiveDecimalPlaces(CurrencyPair.TickSize)).ToChartDisplayString(chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
         }
         string xText = time.ToString(ChartServiceUtilities.SecondIntervals.Contains(chartAdapter.Interval.Value) ? "" : "", CultureInfo.InvariantCulture);
         CrossX = snappedXPosition;
@@ -1920,7 +1921,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
         UpdateCrosshairPosition(coordinates);
         if (CandlestickPlot != null)
         {
-            Crosshair.HorizontalLine.Text = Shortenings.Shorten(coordinates.Y, chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
+            Crosshair.HorizontalLine.Text = coordinates.Y.ToChartDisplayString(chartAdapter.ChartGenericConfiguration.PrecisionShortenFromEnabled, chartAdapter.ChartGenericConfiguration.PrecisionShortenFrom);
             Crosshair.HorizontalLine.LabelStyle.OffsetX = Crosshair.HorizontalLine.Text.Length * 2;
         }
         if (e.LeftButton == MouseButtonState.Pressed && !chartAdapter.IsDrawing)
