@@ -1,16 +1,11 @@
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using JalbeDex.ApplicationCore.Configurations;
-using JalbeDex.ApplicationCore.Configurations.Themes;
-using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
-using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
-using JalbeDex.ApplicationCore.Primitives.Enums.Sounds;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Themes;
-using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Sounds;
-using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.ApplicationCore.Configurations.McpLocal;
 using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -29,7 +24,7 @@ public class McpLocalServerHostTests
     public async Task Enabled_host_lists_its_tools_to_a_client_with_the_token_and_refuses_calls_without_it()
     {
         var port = FreeLoopbackPort();
-        var appConfiguration = new AppConfiguration(new ThemesConfiguration(new NoThemeManager()), new SilentSoundManager(), null!);
+        var appConfiguration = AppConfigurationWithMcpSettingsOnly();
         appConfiguration.McpLocalConfiguration.McpLocalPort = port;
         appConfiguration.McpLocalConfiguration.McpLocalBearerToken = "mcp-test-token";
         var root = new ServiceCollection().AddSingleton(appConfiguration).BuildServiceProvider();
@@ -88,24 +83,12 @@ public class McpLocalServerHostTests
         }
     }
 
-    private sealed class NoThemeManager : IApplicationThemeManager
+    // AppConfiguration's other areas (hotkeys, themes) need WPF, which can't load here; the host reads only McpLocalConfiguration.
+    private static AppConfiguration AppConfigurationWithMcpSettingsOnly()
     {
-        public void ChangeTheme(ApplicationThemeType themeType) { }
-        public void SyncDynamicTheme(IToolsTheme toolsTheme) { }
-    }
-
-    private sealed class SilentSoundManager : ISoundManager
-    {
-        public SavableConfigurationType ConfigurationAreaType => SavableConfigurationType.Sounds;
-        public event EventHandler<SavableConfigurationType>? ConfigurationAreaChanged;
-        public void InitConfigurationAreaChanged() { }
-        public void Load(SoundsConfigurationDTO dto) { }
-        public SoundsConfigurationDTO? Save() => null;
-        public void PlaySound(SoundType soundType) { }
-        public void AddCustomSound(SoundType soundType, string filePath) { }
-        public void SetVolume(SoundType soundType, float volume) { }
-        public EnhancedObservableCollection<SoundConfigurationModel> SoundModels { get; } = new();
-        public string TtsVoiceName { get; set; } = string.Empty;
-        public void Reset() { }
+        var appConfiguration = (AppConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(AppConfiguration));
+        typeof(AppConfiguration).GetField("_mcpLocalConfiguration", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(appConfiguration, new McpLocalConfiguration());
+        return appConfiguration;
     }
 }
