@@ -14,10 +14,20 @@ public static class StandInServer
         var builder = WebApplication.CreateBuilder(args);
         if (string.IsNullOrEmpty(builder.Configuration["urls"]))
             builder.WebHost.UseUrls("http://127.0.0.1:5080");
+        // HTTP/1.1 for the REST routes and websockets, HTTP/2 (prior knowledge on plain http) for the gRPC feed;
+        // the gRPC client names its scheme (http) while the connection counts as negotiated.
+        builder.WebHost.ConfigureKestrel(kestrel =>
+        {
+            kestrel.AllowAlternateSchemes = true;
+            kestrel.ConfigureEndpointDefaults(listen => listen.UsePriorKnowledgeHttp2());
+        });
 
         builder.Services.AddSingleton<AccountStore>();
         builder.Services.AddSingleton<TokenIssuer>();
         builder.Services.AddSingleton<HeatmapStore>();
+        builder.Services.AddSingleton<MarketFeedStore>();
+        builder.Services.AddSingleton<AggTradeStore>();
+        builder.Services.AddGrpc();
         builder.Services.AddExchangeStandIns();
 
         var app = builder.Build();
@@ -29,6 +39,8 @@ public static class StandInServer
         app.MapCerberusRoutes();
         app.MapHeatmapRoutes();
         app.MapExchangeRoutes();
+        app.MapMarketFeedSocket();
+        app.MapGrpcService<AggTradeFeedService>();
         if (withTestRoutes)
         {
             app.MapTestRoutes();

@@ -1,7 +1,9 @@
 // Stand-in test hooks: the only way an account gets a licence ("license" claim of "lite" or "pro" in the
 // tokens issued afterwards), the mailbox a test reads the codes from (they are also logged), and the way
-// heatmap density records get into the stand-in. Mapped only when a
+// heatmap density records, screener densities and notifications, watchlist rows and aggregated trades get
+// into the stand-in. Mapped only when a
 // test builds the stand-in with withTestRoutes: true.
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 
 namespace JalbeDex.ServerStandIn;
@@ -28,6 +30,31 @@ public static class TestRoutes
             if (!HeatmapStore.Segments.Contains(segment, StringComparer.OrdinalIgnoreCase))
                 return Results.NotFound();
             store.Add(segment, records);
+            return Results.Ok();
+        });
+
+        app.MapPost("test/screener/densities", (List<JsonObject> densities, MarketFeedStore store) =>
+        {
+            store.FeedDensities(densities);
+            return Results.Ok();
+        });
+        app.MapPost("test/screener/notifications", (List<JsonObject> notifications, MarketFeedStore store) =>
+        {
+            store.FeedNotifications(notifications);
+            return Results.Ok();
+        });
+        app.MapPost("test/watchlist", (List<JsonObject> rows, MarketFeedStore store) =>
+        {
+            store.FeedRows(rows);
+            return Results.Ok();
+        });
+
+        // {exchange} as the client's x-exchange-type header names it (e.g. Binance), {market} spot or futures.
+        app.MapPost("test/aggtrades/{exchange}/{market}/{symbol}", (string exchange, string market, string symbol, List<AggTrade> trades, AggTradeStore store) =>
+        {
+            if (!market.Equals("spot", StringComparison.OrdinalIgnoreCase) && !market.Equals("futures", StringComparison.OrdinalIgnoreCase))
+                return Results.NotFound();
+            store.Add(exchange, market.Equals("futures", StringComparison.OrdinalIgnoreCase), symbol, trades);
             return Results.Ok();
         });
     }

@@ -21,6 +21,7 @@ public sealed class TokenIssuer
         var claims = new List<Claim>
         {
             new(JwtRegisteredClaimNames.Sub, account.Id),
+            new(JwtRegisteredClaimNames.Jti, Guid.NewGuid().ToString("N")),
             new(JwtRegisteredClaimNames.Email, account.Email),
             new("username", account.Username)
         };
