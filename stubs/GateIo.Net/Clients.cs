@@ -4,6 +4,7 @@
 // socket subscriptions are called back by the stand-in exchange. Trigger orders are stand-in trigger orders.
 using GateIo.Net.Clients.PerpetualFuturesApi;
 using GateIo.Net.Clients.SpotApi;
+using GateIo.Net.Clients.UnifiedApi;
 using GateIo.Net.Enums;
 using GateIo.Net.Interfaces.Clients;
 using GateIo.Net.Objects.Models;
@@ -23,6 +24,7 @@ namespace GateIo.Net.Interfaces.Clients
     {
         GateIoRestClientSpotApi SpotApi { get; }
         GateIoRestClientPerpetualFuturesApi PerpetualFuturesApi { get; }
+        GateIoRestClientUnifiedApi UnifiedApi { get; }
         void SetApiCredentials(ApiCredentials credentials);
     }
 
@@ -49,11 +51,13 @@ namespace GateIo.Net.Clients
                 SetApiCredentials(ClientOptions.ApiCredentials);
             SpotApi = new GateIoRestClientSpotApi(this);
             PerpetualFuturesApi = new GateIoRestClientPerpetualFuturesApi(this);
+            UnifiedApi = new GateIoRestClientUnifiedApi(this);
         }
 
         public GateIoRestOptions ClientOptions { get; }
         public GateIoRestClientSpotApi SpotApi { get; }
         public GateIoRestClientPerpetualFuturesApi PerpetualFuturesApi { get; }
+        public GateIoRestClientUnifiedApi UnifiedApi { get; }
     }
 
     public class GateIoSocketClient : ExchangeSocketClient, IGateIoSocketClient

@@ -19,7 +19,20 @@ public partial class GateTradeSubService
     /// <summary>The futures the service trades are USDT-settled.</summary>
     private const string SettlementAsset = ETC.CROSSED_POSITION_HOLD_MODE;
 
-    private sealed record GateOpenOrders(GateIoPerpOrder[] PerpOrders, GateIoPerpTriggerOrder[] PerpTriggerOrders);
+    private sealed record GateSpotInfo(GateIoBalance[] Balances);
+
+    /// <summary>
+    /// Open orders of the unified account: spot (loan) orders and spot trigger orders, futures orders and futures trigger
+    /// orders, and the orders already kept per pair for the spot and futures accounts and the futures stop orders.
+    /// </summary>
+    private sealed record GateOpenOrders(
+        GateIoOrder[] OrderOrders,
+        GateIoTriggerOrderUpdate[] TriggerOrders,
+        GateIoPerpOrder[] PerpOrders,
+        GateIoPerpTriggerOrder[] PerpTriggerOrders,
+        Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> SpotOrders,
+        Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> FuturesOrders,
+        Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> FuturesStopOrders);
 
     private sealed record GatePositions(Dictionary<CurrencyPair, EnhancedObservableCollection<Position>> FuturesPositions);
 
@@ -28,17 +41,11 @@ public partial class GateTradeSubService
         ?? throw new InvalidOperationException($"{ExchangeType} futures pair {contract} is not in the exchange info cache");
 
     /// <summary>
-    /// Base quantity in whole contracts of the pair, rounded down.
-    /// </summary>
-    private static int ToContracts(CurrencyPair currencyPair, decimal quantity) =>
-        (int)Math.Floor(currencyPair.ContractMultiplier > 0 ? quantity / currencyPair.ContractMultiplier : quantity);
-
-    /// <summary>
     /// Spot balances and the USDT- and BTC-settled futures accounts. A part that fails to load is
     /// returned as null and logged. Both futures accounts are handed to the subscription manager,
     /// whose account streams are opened with their user ids.
     /// </summary>
-    private async Task<(GateIoBalance[]? Spot, GateIoFuturesAccount[]? Futures)> GetInitialInfo(CancellationToken ct)
+    private async Task<(GateSpotInfo? Spot, GateIoFuturesAccount[]? Futures)> GetInitialInfo(CancellationToken ct)
     {
         var restClient = _restClient!;
         var spotTask = restClient.SpotApi.Account.GetBalancesAsync(ct: ct);
@@ -55,11 +62,11 @@ public partial class GateTradeSubService
         ExchangeException.ThrowIfNotSuccess(btcTask.Result);
         SubscriptionManager.SetAdditionalInformation(new GateSubscriptionManagerParams(usdtTask.Result.Data, btcTask.Result.Data));
 
-        return (spotTask.Result.Success ? spotTask.Result.Data : null, [usdtTask.Result.Data, btcTask.Result.Data]);
+        return (spotTask.Result.Success ? new GateSpotInfo(spotTask.Result.Data) : null, [usdtTask.Result.Data, btcTask.Result.Data]);
     }
 
     /// <summary>
-    /// Open futures orders and open futures trigger orders.
+    /// Open futures orders and open futures trigger orders; the spot parts and the already-kept orders start empty.
     /// </summary>
     private async Task<GateOpenOrders> GetOrders()
     {
@@ -70,7 +77,7 @@ public partial class GateTradeSubService
         ExchangeException.ThrowIfNotSuccess(ordersTask.Result);
         ExchangeException.ThrowIfNotSuccess(triggerOrdersTask.Result);
 
-        return new GateOpenOrders(ordersTask.Result.Data, triggerOrdersTask.Result.Data);
+        return new GateOpenOrders([], [], ordersTask.Result.Data, triggerOrdersTask.Result.Data, [], [], []);
     }
 
     /// <summary>

@@ -1,14 +1,11 @@
 using GateIo.Net.Enums;
 using GateIo.Net.Interfaces.Clients;
 using GateIo.Net.Objects.Models;
-using JalbeDex.ApplicationCore.Exceptions;
-using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
@@ -17,6 +14,11 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateS
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions;
 using Microsoft.Extensions.Logging;
 using CurrencyPair = JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair;
+using GateOrderStatus = GateIo.Net.Enums.OrderStatus;
+using GateTimeInForce = GateIo.Net.Enums.TimeInForce;
+using GateTriggerOrderStatus = GateIo.Net.Enums.FuturesTriggerOrderStatus;
+using PositionModeV4 = GateIo.Net.Enums.PositionMode;
+using PriceComparison = GateIo.Net.Enums.TriggerType;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
 
@@ -38,32 +40,23 @@ public partial class GateTradeSubService(
         exchangeWarmUpService, connectionsConfigurationService, tradeSubServiceOperationsHelper, notificationManager,
         logger)
 {
-    private readonly ExchangeEnvironment _gateEnvironment;
+    private readonly ExchangeEnvironment? _gateEnvironment;
 
     protected override CommonExchangeType ExchangeType => CommonExchangeType.Gate;
 
-    protected override ExchangeEnvironment SpecialEnvironment => _gateEnvironment;
+    protected override ExchangeEnvironment? SpecialEnvironment => _gateEnvironment;
 
     private IGateIoRestClient? _restClient;
     private IGateIoSocketClient? _socketClient;
 
     protected override async Task InitializeService(CancellationToken ct)
     {
-        // Clearing first lets a repeated initialize start from an empty state. With no active
-        // key the service stays in this cleared state.
-        await CleanAsync();
-
-        var keyConfig = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(ExchangeType);
-        if (keyConfig is null) return;
-
-        (_restClient, _socketClient) = ECC.Gate(ExchangeClientVariant.ApiKey, keyConfig.Environment);
+        (_restClient, _socketClient) = ECC.Gate(ExchangeClientVariant.ApiKey, _gateEnvironment);
         // Assets, orders and positions load one after another, so the container is filled in that
-        // order during start-up. The account streams start after that.
+        // order during start-up.
         await UpdateAssets(ct);
         await UpdateOrders();
         await UpdatePositions();
-
-        await SubscriptionManager.StartSubscriptionsAsync(keyConfig.Environment);
     }
 
     private async Task UpdateAssets(CancellationToken ct)
@@ -76,7 +69,7 @@ public partial class GateTradeSubService(
             // The stable coin and the native currency are kept even at zero balance, so they
             // always get an entry. Every other spot asset is kept only if it has an available or
             // locked amount.
-            assets.AddRange(spotInfoResult
+            assets.AddRange(spotInfoResult.Balances
                 .Where(b => Str.Equals(b.Asset, Global.StableCoin) || Str.Equals(b.Asset, Global.NativeCurrency) ||
                             b.Available != 0 ||
                             b.Locked != 0)
@@ -112,12 +105,9 @@ public partial class GateTradeSubService(
 
         // ToDictionary throws on a duplicate key. Spot and futures entries differ by account type,
         // but two balances with the same asset name in one account would throw here.
-        foreach (var (key, asset) in assets.ToDictionary(
+        TradingInformationContainer.UpdateAssets(assets.ToDictionary(
             a => new AssetKey(a.ExchangeType, a.AccountType, a.AssetName),
-            _ => _))
-        {
-            Assets.Add(key, asset);
-        }
+            _ => _));
     }
 
     private async Task UpdateOrders()
@@ -130,166 +120,290 @@ public partial class GateTradeSubService(
         var gateOrders = await GetOrders();
 
         // Orders are grouped by currency pair, and each group becomes one observable collection.
+        // The ! on Id assumes every returned order carries an id.
+        var entryOrders =
+            gateOrders.OrderOrders
+                .GroupBy(o => o.CurrencyPair)
+                .ToDictionary(
+                    g => g.Key,
+                    g => new EnhancedObservableCollection<Order>(
+                        g.Select(o => new Order
+                        {
+                            ExchangeType = CommonExchangeType.Gate,
+                            Symbol = o.CurrencyPair.Name,
+                            OrderType = TradingOperationType.Entry,
+                            OrderId = o.Id!,
+                            OrderPrice = o.Price ?? 0,
+                            OrderQuantity = o.Amount ?? 0,
+                            ReduceOnly = o.IsReduceOnly,
+                            Status = o.Status == GateOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
+                            CreationTime = o.CreationTime
+                        })
+                    )
+                );
+
+        // Trigger orders are stored as StopEntry. Their price is the trigger price, not the limit
+        // price, and it falls back to 0 when the trigger is absent.
+        var stopEntryOrders =
+            gateOrders.TriggerOrders
+                .GroupBy(o => o.CurrencyPair)
+                .ToDictionary(
+                    g => g.Key,
+                    g => new EnhancedObservableCollection<Order>(
+                        g.Select(o => new Order
+                        {
+                            ExchangeType = CommonExchangeType.Gate,
+                            Symbol = o.CurrencyPair.Name,
+                            OrderType = TradingOperationType.StopEntry,
+                            OrderId = o.Id!,
+                            OrderPrice = o.Trigger?.Price ?? 0,
+                            OrderQuantity = o.OrderDetails?.Amount ?? 0,
+                            ReduceOnly = o.OrderDetails?.IsReduceOnly ?? false,
+                            Status = o.Status == GateTriggerOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
+                            CreationTime = o.CreationTime
+                        })
+                    ));
+
         var entryOrderOrders =
             gateOrders.PerpOrders
-                .GroupBy(o => GetFuturesPair(o.Contract))
+                .GroupBy(o => o.CurrencyPair)
                 .ToDictionary(
                     g => g.Key,
                     g => new EnhancedObservableCollection<Order>(
-                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
+                        g.Select(o => new Order
+                        {
+                            ExchangeType = CommonExchangeType.Gate,
+                            Symbol = o.CurrencyPair.Name,
+                            OrderType = TradingOperationType.Entry,
+                            OrderId = o.Id!,
+                            OrderPrice = o.Price ?? 0,
+                            OrderQuantity = Math.Abs(o.Quantity ?? 0),
+                            ReduceOnly = o.IsReduceOnly,
+                            Status = o.Status == GateOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
+                            CreationTime = o.CreationTime
+                        })
                     )
                 );
 
-        // Trigger orders keep their trigger price as the order price.
         var stopEntryOrderOrders =
             gateOrders.PerpTriggerOrders
-                .GroupBy(o => GetFuturesPair(o.Order.Contract))
+                .GroupBy(o => o.CurrencyPair)
                 .ToDictionary(
                     g => g.Key,
                     g => new EnhancedObservableCollection<Order>(
-                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
+                        g.Select(o => new Order
+                        {
+                            ExchangeType = CommonExchangeType.Gate,
+                            Symbol = o.CurrencyPair.Name,
+                            OrderType = TradingOperationType.StopEntry,
+                            OrderId = o.Id!,
+                            OrderPrice = o.Trigger?.Price ?? 0,
+                            OrderQuantity = Math.Abs(o.Initial?.Quantity ?? 0),
+                            ReduceOnly = o.Initial?.IsReduceOnly ?? false,
+                            Status = o.Status == GateTriggerOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
+                            CreationTime = o.CreationTime
+                        })
                     )
                 );
 
-        foreach (var orders in entryOrderOrders.Values.Concat(stopEntryOrderOrders.Values))
-        {
-            Orders.AddRange(orders);
-        }
+        // Only Spot-account entries are taken from SpotOrders before merging. ToDictionary throws
+        // if a key appears in both sources.
+        TradingInformationContainer.UpdateOrders(
+            gateOrders.SpotOrders.Where(k => k.Key.AccountType == CommonAccountType.Spot).Concat(entryOrders)
+                .ToDictionary(k => k.Key, v => v.Value));
+
+        TradingInformationContainer.UpdateOrders(
+            gateOrders.FuturesOrders.Where(k => k.Key.AccountType == CommonAccountType.Futures).Concat(entryOrderOrders)
+                .ToDictionary(k => k.Key, v => v.Value));
+
+        // Futures stop orders, spot trigger orders and perpetual trigger orders all merge into one
+        // stop-order map, so a key repeated across them throws.
+        TradingInformationContainer.UpdateStopOrders(
+            gateOrders.FuturesStopOrders.Where(k => k.Key.AccountType == CommonAccountType.Futures)
+                .Concat(stopEntryOrders)
+                .Concat(stopEntryOrderOrders)
+                .ToDictionary(k => k.Key, v => v.Value));
     }
 
     private async Task UpdatePositions()
     {
         var gatePositions = await GetPositions();
-        foreach (var positions in gatePositions.FuturesPositions.Values)
-        {
-            Positions.AddRange(positions);
-        }
+        TradingInformationContainer.UpdatePositions(
+            gatePositions.FuturesPositions.ToDictionary(k => k.Key, v => v.Value));
     }
 
     public override async Task CancelOrders(CurrencyPair currencyPair, List<Order> orders)
     {
         var restClient = _restClient!;
 
-        // Orders sharing an id are handled once, using the first order in the group.
+        // Orders sharing an OrderId are handled once, using the first order in the group.
         var orderGroup = orders
-            .GroupBy(o => o.Id)
+            .GroupBy(o => o.OrderId)
             .ToList();
 
         foreach (var group in orderGroup)
         {
             var order = group.First();
+            var orderId = order.OrderId;
 
-            // Only orders still open on the exchange are cancelled.
-            if (order.OrderStatus is not (CommonOrderStatus.Active or CommonOrderStatus.Created or CommonOrderStatus.Untriggered)
-                || !long.TryParse(order.Id, out var orderId))
+            // A zero quantity is filled in from the exchange before the status check. This changes
+            // the caller's Order object, even for orders that are then skipped.
+            if (order.OrderQuantity == 0)
+            {
+                var orderInfoResult = await restClient.UnifiedApi.Trading.GetLoanOrderAsync(orderId);
+                if (orderInfoResult.Success)
+                {
+                    order.OrderQuantity = orderInfoResult.Data.Quantity;
+                }
+            }
+
+            // Only orders that are Open, Queuing or Confirmed are sent for cancellation. Every
+            // other status is skipped.
+            if (order.Status is not OrderStatus.Open and not OrderStatus.Queuing and not OrderStatus.Confirmed)
             {
                 continue;
             }
 
-            // Spot orders are cancelled through the spot API. Futures trigger (stop) orders and
-            // plain futures orders each have their own cancel call.
-            if (order.CurrencyPair.MarketType == MarketType.Spot)
+            // Plain spot orders go to the loan-order cancel call. Spot stop orders and all
+            // non-spot orders go to the general cancel call.
+            if (order.ContractType == ContractType.Spot &&
+                order.OrderType is not TradingOperationType.StopEntry and not TradingOperationType.StopLoss)
             {
-                var orderCancelResult = await restClient.SpotApi.Trading.CancelOrderAsync(order.CurrencyPair.Symbol, orderId);
+                var orderCancelResult = await restClient.UnifiedApi.Trading.CancelLoanOrderAsync(orderId);
                 if (!orderCancelResult.Success)
                 {
                     Logger.LogError(
-                        $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
+                        $"[GATE][{order.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
-                TradeSubServiceOperationsHelper.TryRemoveOrderIfSuccess(order, currencyPair, orderCancelResult);
-            }
-            else if (order.IsStopOrder())
-            {
-                var orderCancelResult = await restClient.PerpetualFuturesApi.Trading.CancelTriggerOrderAsync(SettlementAsset, orderId);
-                if (!orderCancelResult.Success)
-                {
-                    Logger.LogError(
-                        $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
-                }
-                TradeSubServiceOperationsHelper.TryRemoveOrderIfSuccess(order, currencyPair, orderCancelResult);
             }
             else
             {
-                var orderCancelResult = await restClient.PerpetualFuturesApi.Trading.CancelOrderAsync(SettlementAsset, orderId);
+                var orderCancelResult = await restClient.UnifiedApi.Trading.CancelOrderAsync(orderId);
                 if (!orderCancelResult.Success)
                 {
                     Logger.LogError(
-                        $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
+                        $"[GATE][{order.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
-                TradeSubServiceOperationsHelper.TryRemoveOrderIfSuccess(order, currencyPair, orderCancelResult);
             }
         }
     }
 
     public override async Task CancelOrders(CurrencyPair currencyPair)
     {
-        // Every order known for the pair is cancelled.
-        await CancelOrders(currencyPair, Orders.GetItems(currencyPair));
+        var restClient = _restClient!;
+        // An underscore is inserted before the stable coin suffix. With a stable coin X, "ABCX"
+        // becomes "ABC_X". Replace changes every occurrence, not only the suffix.
+        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
+
+        var orderCancelResult =
+            await restClient.UnifiedApi.Trading.CancelOrdersAsync(symbol);
+
+        // An empty cancelled list is also logged as a failure, so a pair with no open orders
+        // produces an error entry.
+        if (!orderCancelResult.Success || orderCancelResult.Data.Cancelled.Count() == 0)
+        {
+            Logger.LogError(
+                $"[GATE][{currencyPair}] Orders cancelling failed : {orderCancelResult.Error?.Message}");
+        }
     }
 
     public override async Task CancelAllOrders()
     {
-        // Every Gate order known locally is cancelled, pair by pair.
-        foreach (var currencyPair in Orders.GetCurrencyPairs(p => p.Key.ExchangeType == ExchangeType))
+        var restClient = _restClient!;
+
+        var orderCancelResult =
+            await restClient.UnifiedApi.Trading.CancelAllOrdersAsync();
+
+        // An empty result is logged as a failure too, even when the call itself succeeded.
+        if (!orderCancelResult.Success || orderCancelResult.Data.Count() == 0)
         {
-            await CancelOrders(currencyPair);
+            Logger.LogError(
+                $"[GATE] Orders cancelling failed : {orderCancelResult.Error?.Message}");
         }
     }
 
     public override async Task ClosePosition(CurrencyPair currencyPair)
     {
-        var position = Positions.GetFirst(currencyPair);
+        // Only UsdTMargin positions of this exchange are considered. They are matched by the
+        // pair's string form.
+        var position = TradingInformationContainer.Positions.Values
+            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin).FirstOrDefault(
+                p => p.Symbol == currencyPair.ToString());
 
         if (position is null)
         {
             return;
         }
 
-        // A reduce-only market order (IOC at price 0) against the position closes it.
+        var restClient = _restClient!;
+
+        // A positive quantity is a long and is closed with a sell. Anything else, zero included,
+        // goes to the buy branch with the absolute quantity.
         if (position.Quantity > 0)
         {
-            await PlaceOrderInternal(currencyPair, position.Quantity, OrderSide.Sell, true, 0);
+            _ = await restClient.UnifiedApi.Trading.CreateOrderAsync(
+                contractType: GateExchangeConverter.ConvertContractTypeReverse(position.ContractType),
+                symbol: currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin),
+                side: OrderSide.Sell,
+                type: FuturesOrderType.Limit,
+                 quantity: position.Quantity,
+                closePosition: true);
         }
         else
         {
             var absoluteQuantity = Math.Abs(position.Quantity);
 
-            await PlaceOrderInternal(currencyPair, absoluteQuantity, OrderSide.Buy, true, 0);
+            _ = await restClient.UnifiedApi.Trading.CreateOrderAsync(
+                contractType: GateExchangeConverter.ConvertContractTypeReverse(position.ContractType),
+                symbol: currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin),
+                side: OrderSide.Buy,
+                type: FuturesOrderType.Limit,
+                quantity: absoluteQuantity,
+                closePosition: true);
         }
     }
 
     public override async Task ReversePosition(CurrencyPair currencyPair)
     {
-        var position = Positions.GetFirst(currencyPair);
+        var position = TradingInformationContainer.Positions.Values
+            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin).FirstOrDefault(
+                p => p.Symbol == currencyPair.ToString());
 
         if (position is null)
         {
             return;
         }
 
-        if (position.Leverage != 0)
+        // The position's own leverage is applied again before reversing. A null or zero value is
+        // skipped, which also avoids casting null to int.
+        if (position.SelectedLeverage != null && position.SelectedLeverage != 0)
         {
-            await ChangeLeverage(currencyPair, (int)position.Leverage);
+            await ChangeLeverage(currencyPair, (int)position.SelectedLeverage);
         }
 
-        // Twice the position size on the other side closes it and opens the same size the other way.
         if (position.Quantity > 0)
         {
-            await PlaceOrderInternal(currencyPair, position.Quantity * 2, OrderSide.Sell, orderPrice: 0);
+            // Doubling the quantity closes the position and opens the same size the other way. For
+            // example, a long of 3 sells 6 and ends as a short of 3.
+            await PlaceOrderInternal(currencyPair, position.Quantity * 2, OrderSide.Sell);
         }
         else
         {
-            await PlaceOrderInternal(currencyPair, Math.Abs(position.Quantity) * 2, OrderSide.Buy, orderPrice: 0);
+            await PlaceOrderInternal(currencyPair, Math.Abs(position.Quantity) * 2, OrderSide.Buy);
         }
     }
 
     public override async Task ChangeLeverage(CurrencyPair currencyPair, int leverage)
     {
         var restClient = _restClient!;
+        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
 
+        // Leverage is always set for USDT futures with the DualLong position mode, whatever the
+        // position's side.
         var changeLeverageResult =
-            await restClient.PerpetualFuturesApi.Trading.UpdatePositionLeverageAsync(SettlementAsset,
-                currencyPair.Symbol,
+            await restClient.UnifiedApi.Trading.SetLeverageAsync(GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol,
+                PositionModeV4.DualLong,
                 leverage);
         if (!changeLeverageResult.Success)
         {
@@ -297,68 +411,59 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Leverage change failed : {changeLeverageResult.Error}");
             return;
         }
-
-        currencyPair.Leverage = leverage;
     }
 
     public override async Task PlaceStopLossTakeProfit(CurrencyPair currencyPair, decimal targetPrice,
         decimal bestBidPrice,
         decimal bestAskPrice, bool shouldReopen = false)
     {
-        var position = Positions.GetFirst(currencyPair);
+        // Both prices are computed before the position lookup, so the calculation runs even when
+        // no position exists.
+        var (stopLoss, takeProfit) =
+            TradeSubServiceOperationsHelper.CalculateTpSlPrice(
+                currencyPair, targetPrice, shouldReopen);
+
+        var position = TradingInformationContainer.Positions.Values
+            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin).FirstOrDefault(
+                p => p.Symbol == currencyPair.ToString());
 
         if (position is null)
         {
             return;
         }
 
-        // Above the ask a long takes profit and a short stops its loss; below the bid the other
-        // way round. A target inside the spread is refused.
-        var isLong = position.Quantity > 0;
-        bool isTakeProfit;
-        if (targetPrice > bestAskPrice)
-        {
-            isTakeProfit = isLong;
-        }
-        else if (targetPrice < bestBidPrice)
-        {
-            isTakeProfit = !isLong;
-        }
-        else
-        {
-            NotificationManager.ShowNotification(TradingConstants.PositionStrings.StopLossTakeProfitErrorDefaultTitle,
-                TradingConstants.PositionStrings.PriceEqualToMarketUseTrailingStopLoss, NotificationType.Warning);
-            return;
-        }
+        // Every order is taken from any stop-order group that holds at least one order for this
+        // symbol.
+        var orders = TradingInformationContainer.StopOrders.Values
+            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin)
+            .Where(p => p.Orders.Any(o => o.Symbol == currencyPair.ToString()))
+            .SelectMany(p => p.Orders).ToList();
 
-        var orderType = isTakeProfit ? CommonOrderType.TakeProfitMarket : CommonOrderType.StopLossMarket;
-        var orders = Orders.GetItems(currencyPair, o => o.Type == orderType);
-
-        // With reopen set, the existing order of the kind is moved to the new price; otherwise a
-        // new one is added next to it.
-        if (shouldReopen && orders.Count > 0)
-        {
-            await Task.WhenAll(orders.Select(async order => await ModifyPositionOrder(currencyPair, order, position, targetPrice,
+        // Stop-loss orders are modified concurrently. Take-profit orders start only after all
+        // stop-loss tasks have finished.
+        await Task.WhenAll(orders.Where(o => o.OrderType is TradingOperationType.StopLoss)
+            .Select(async order => await ModifyPositionOrder(currencyPair, order, position, stopLoss,
                 shouldReopen)));
-            return;
-        }
 
-        await PlacePositionTriggerOrder(currencyPair, position, targetPrice);
+        await Task.WhenAll(orders.Where(o => o.OrderType is TradingOperationType.TakeProfit)
+            .Select(async order => await ModifyPositionOrder(currencyPair, order, position, takeProfit,
+                shouldReopen)));
     }
 
+    /// <summary>
+    /// The existing order is cancelled first and then recreated at the new price. A failed cancel
+    /// leaves the old order in place. A failed placement after a successful cancel leaves no order
+    /// at all.
+    /// </summary>
     private async Task ModifyPositionOrder(CurrencyPair currencyPair, Order order, Position position,
         decimal orderPrice,
         bool shouldReopen = false)
     {
         var restClient = _restClient!;
 
-        if (!long.TryParse(order.Id, out var orderId))
-        {
-            return;
-        }
-
         var cancelResult =
-            await restClient.PerpetualFuturesApi.Trading.CancelTriggerOrderAsync(SettlementAsset, orderId);
+            await restClient.UnifiedApi.Trading.CancelOrderAsync(
+                GateExchangeConverter.ConvertContractTypeReverse(position.ContractType), order.OrderId);
         if (!cancelResult.Success)
         {
             Logger.LogError(
@@ -366,27 +471,15 @@ public partial class GateTradeSubService(
             return;
         }
 
-        TradeSubServiceOperationsHelper.TryRemoveOrder(order, currencyPair);
-
-        await PlacePositionTriggerOrder(currencyPair, position, orderPrice);
-    }
-
-    /// <summary>
-    /// A trigger order that closes the whole position at market once the price crosses the
-    /// target: upwards for a target above the market, downwards for one below.
-    /// </summary>
-    private async Task PlacePositionTriggerOrder(CurrencyPair currencyPair, Position position, decimal orderPrice)
-    {
-        var restClient = _restClient!;
+        // The replacement order sits on the side opposite the position: a sell for a long, a buy
+        // for a short or zero quantity.
         var side = position.Quantity > 0 ? OrderSide.Sell : OrderSide.Buy;
-        var triggerType = orderPrice >= currencyPair.MarketPrice ? TriggerType.GreaterThanOrEqual : TriggerType.LessThanOrEqual;
 
         var placeOrderResult =
-            await restClient.PerpetualFuturesApi.Trading.PlaceTriggerOrderAsync(
-                SettlementAsset,
-                currencyPair.Symbol, side, 0,
-                triggerType, orderPrice, 0, closePosition: true,
-                priceType: PriceType.MarkPrice, timeInForce: TimeInForce.ImmediateOrCancel);
+            await restClient.UnifiedApi.Trading.CreateOrderAsync(
+                GateExchangeConverter.ConvertContractTypeReverse(position.ContractType),
+                currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin), side,
+                FuturesOrderType.Limit, order.OrderQuantity, orderPrice);
 
         if (!placeOrderResult.Success)
         {
@@ -394,8 +487,6 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Failed to modify tp price : {placeOrderResult.Error}");
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(placeOrderResult, currencyPair);
     }
 
     public override async Task PlaceOrder(CurrencyPair currencyPair, TradingUnitType unitType,
@@ -403,17 +494,39 @@ public partial class GateTradeSubService(
         decimal orderQuantity, decimal orderPrice, decimal marketPrice, bool? reduceOnly = null,
         bool forceMarketOrder = false)
     {
-        // Buys go through the long entry and sells through the short entry; an exit is a
-        // reduce-only order on the same side.
-        if (operationType is TradingOperationType.Buy)
+        OrderSide side;
+
+        // Entries default reduceOnly to false. Exits pass it on as given, possibly null.
+        if (operationType is TradingOperationType.Entry)
         {
-            await PlaceLongOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
-                forceMarketOrder);
+            if (unitType == TradingUnitType.Long)
+            {
+                await PlaceLongOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
+                    forceMarketOrder);
+                return;
+            }
+            else
+            {
+                await PlaceShortOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
+                    forceMarketOrder);
+                return;
+            }
         }
         else
         {
-            await PlaceShortOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
-                forceMarketOrder);
+            // An exit trades against the unit's direction: a long closes with a sell, a short with
+            // a buy.
+            if (unitType == TradingUnitType.Long)
+            {
+                side = OrderSide.Sell;
+            }
+            else
+            {
+                side = OrderSide.Buy;
+            }
+
+            // forceMarketOrder sends a price of 0. Otherwise the price is left null.
+            await PlaceOrderInternal(currencyPair, orderQuantity, side, reduceOnly, forceMarketOrder ? 0 : null);
         }
     }
 
@@ -422,46 +535,47 @@ public partial class GateTradeSubService(
     {
         var restClient = _restClient!;
 
-        // Futures sizes are whole contracts. A price of 0 is a market order, sent IOC; a limit
-        // order rests until cancelled.
-        var orderResult = await restClient.PerpetualFuturesApi.Trading.PlaceOrderAsync(
-            SettlementAsset, currencyPair.Symbol, side,
-            ToContracts(currencyPair, orderQuantity), orderPrice,
-            reduceOnly: reduceOnly,
-            timeInForce: orderPrice is 0 ? TimeInForce.ImmediateOrCancel : TimeInForce.GoodTillCancel);
+        // Every order here is immediate-or-cancel on USDT futures, so any part that does not fill
+        // at once does not rest on the book.
+        var orderResult = await restClient.UnifiedApi.Trading.CreateOrderAsync(
+            GateIo.Net.Enums.ContractType.UsdtFutures, currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin), side,
+            FuturesOrderType.Limit, orderQuantity, orderPrice,
+            reduceOnly: reduceOnly, timeInForce: GateTimeInForce.ImmediateOrCancel);
 
         if (!orderResult.Success)
         {
             Logger.LogError(
                 $"[GATE][{currencyPair}] Order placement failed : {orderResult.Error}");
-            NotificationManager.ShowNotification(orderResult.Error);
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(orderResult, currencyPair);
     }
 
     public override async Task PlaceStopOrder(CurrencyPair currencyPair, TradingUnitType unitType,
         TradingOperationType operationType,
         decimal orderQuantity, decimal stopPrice, decimal marketPrice, bool isLimit, decimal percentRange)
     {
-        var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, operationType, unitType, orderQuantity, stopPrice,
-            marketPrice, !isLimit);
-
-        // A limit stop rests percentRange beyond its trigger, above it for a buy and below it for
-        // a sell; a market stop has no limit price.
-        if (operationType is TradingOperationType.Buy)
+        // Only StopEntry is handled. Any other operation type returns without placing anything or
+        // logging.
+        if (operationType is not TradingOperationType.StopEntry)
         {
-            var orderPrice = isLimit ? stopPrice * (1 + percentRange / 100) : 0;
+            return;
+        }
 
-            await PlaceStopLongOrder(currencyPair, unitType, operationType, quantity, stopPrice, marketPrice,
+        if (unitType is TradingUnitType.Long)
+        {
+            // percentRange is a fraction of the stop price. A stop of 100 with 0.01 gives a long
+            // limit price of 101. Without isLimit, the limit price equals the stop price.
+            var orderPrice = isLimit ? stopPrice * (1 + percentRange) : stopPrice;
+
+            await PlaceStopLongOrder(currencyPair, unitType, operationType, orderQuantity, stopPrice, marketPrice,
                 orderPrice);
         }
-        else
+        else if (unitType is TradingUnitType.Short)
         {
-            var orderPrice = isLimit ? stopPrice * (1 - percentRange / 100) : 0;
+            // For a short the offset goes down. A stop of 100 with 0.01 gives a limit price of 99.
+            var orderPrice = isLimit ? stopPrice * (1 - percentRange) : stopPrice;
 
-            await PlaceStopShortOrder(currencyPair, unitType, operationType, quantity, stopPrice,
+            await PlaceStopShortOrder(currencyPair, unitType, operationType, orderQuantity, stopPrice,
                 orderPrice);
         }
     }
@@ -470,17 +584,19 @@ public partial class GateTradeSubService(
         TradingOperationType operationType, decimal orderQuantity, decimal stopPrice, decimal bestBidPrice,
         decimal orderPrice)
     {
+        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
         var restClient = _restClient!;
 
-        // A buy stop fires when the price rises to the stop, or falls to it when the stop lies
-        // below the market.
+        // A long stop entry buys once the price is less than or equal to stopPrice. The
+        // bestBidPrice argument is not used in the request.
         var placeOrderResult =
-            await restClient.PerpetualFuturesApi.Trading.PlaceTriggerOrderAsync(
-                SettlementAsset,
-                currencyPair.Symbol,
+            await restClient.UnifiedApi.Trading.CreatePriceTriggeredOrderAsync(
+                GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol,
                 OrderSide.Buy,
-                ToContracts(currencyPair, orderQuantity),
-                stopPrice >= bestBidPrice ? TriggerType.GreaterThanOrEqual : TriggerType.LessThanOrEqual,
+                orderQuantity,
+                FuturesOrderType.Limit,
+                PriceComparison.LessThanOrEqual,
                 stopPrice,
                 orderPrice
             );
@@ -491,23 +607,24 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Failed to fix stop order : {placeOrderResult.Error}");
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(placeOrderResult, currencyPair);
     }
 
     private async Task PlaceStopShortOrder(CurrencyPair currencyPair, TradingUnitType unitType,
         TradingOperationType operationType, decimal orderQuantity, decimal stopPrice,
         decimal orderPrice)
     {
+        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
         var restClient = _restClient!;
 
+        // A short stop entry sells once the price is greater than or equal to stopPrice.
         var placeOrderResult =
-            await restClient.PerpetualFuturesApi.Trading.PlaceTriggerOrderAsync(
-                SettlementAsset,
-                currencyPair.Symbol,
+            await restClient.UnifiedApi.Trading.CreatePriceTriggeredOrderAsync(
+                GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol,
                 OrderSide.Sell,
-                ToContracts(currencyPair, orderQuantity),
-                TriggerType.LessThanOrEqual,
+                orderQuantity,
+                FuturesOrderType.Limit,
+                PriceComparison.GreaterThanOrEqual,
                 stopPrice,
                 orderPrice
             );
@@ -518,7 +635,5 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Failed to stop order : {placeOrderResult.Error}");
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(placeOrderResult, currencyPair);
     }
 }
