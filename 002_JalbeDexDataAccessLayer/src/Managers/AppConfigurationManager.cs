@@ -235,14 +235,14 @@ public class AppConfigurationManager : InitializableService
             // least one area's Save returned non-null.
             configurationDto.AppearanceConfiguration = areaTypes.Contains(SavableConfigurationType.Appearance) ? _appConfiguration.AppearanceGenericConfiguration.Save() : null;
             configurationDto.LanguageConfiguration = areaTypes.Contains(SavableConfigurationType.Language) ? _appConfiguration.LanguageConfiguration.Save() : null;
-            configurationDto.ThemeConfiguration = areaTypes.Contains(SavableConfigurationType.Theme) ? _appConfiguration.ThemesConfiguration.Save() : null;
-            configurationDto.ChartConfiguration = areaTypes.Contains(SavableConfigurationType.Chart) ? _appConfiguration.ChartGenericConfiguration.Save() : null;
-            configurationDto.OrderBookConfiguration = areaTypes.Contains(SavableConfigurationType.Orderbook) ? _appConfiguration.OrderBookGenericConfiguration.Save() : null;
-            configurationDto.ScreenerConfiguration = areaTypes.Contains(SavableConfigurationType.Screener) ? _appConfiguration.ScreenerGenericConfiguration.Save() : null;
-            configurationDto.OrderBookPairsConfiguration = areaTypes.Contains(SavableConfigurationType.OrderbookPresets) ? _appConfiguration.OrderBookPresetsConfiguration.Save() : null;
-            configurationDto.HotkeyConfiguration = areaTypes.Contains(SavableConfigurationType.Hotkey) ? _appConfiguration.HotKeysConfiguration.Save() : null;
-            configurationDto.CerberusGenericConfiguration = areaTypes.Contains(SavableConfigurationType.Cerberus) ? _appConfiguration.CerberusGenericConfiguration.Save() : null;
-            configurationDto.WatchlistConfiguration = areaTypes.Contains(SavableConfigurationType.Watchlist) ? _appConfiguration.WatchlistGenericConfiguration.Save() : null;
+            configurationDto.ThemeConfiguration = areaTypes.Contains(SavableConfigurationType.Themes) ? _appConfiguration.ThemesConfiguration.Save() : null;
+            configurationDto.ChartConfiguration = areaTypes.Contains(SavableConfigurationType.ChartGeneric) ? _appConfiguration.ChartGenericConfiguration.Save() : null;
+            configurationDto.OrderBookConfiguration = areaTypes.Contains(SavableConfigurationType.OrderBookGeneric) ? _appConfiguration.OrderBookGenericConfiguration.Save() : null;
+            configurationDto.ScreenerConfiguration = areaTypes.Contains(SavableConfigurationType.ScreenerGeneric) ? _appConfiguration.ScreenerGenericConfiguration.Save() : null;
+            configurationDto.OrderBookPairsConfiguration = areaTypes.Contains(SavableConfigurationType.OrderBookPresets) ? _appConfiguration.OrderBookPresetsConfiguration.Save() : null;
+            configurationDto.HotkeyConfiguration = areaTypes.Contains(SavableConfigurationType.Hotkeys) ? _appConfiguration.HotKeysConfiguration.Save() : null;
+            configurationDto.CerberusGenericConfiguration = areaTypes.Contains(SavableConfigurationType.CerberusGeneric) ? _appConfiguration.CerberusGenericConfiguration.Save() : null;
+            configurationDto.WatchlistConfiguration = areaTypes.Contains(SavableConfigurationType.WatchlistGeneric) ? _appConfiguration.WatchlistGenericConfiguration.Save() : null;
 
             isSaved |= configurationDto.AppearanceConfiguration != null;
             isSaved |= configurationDto.LanguageConfiguration != null;
@@ -268,29 +268,29 @@ public class AppConfigurationManager : InitializableService
         await Task.Run(async () =>
         {
             // A password change forces the credentials to be saved even when the Credentials area
-            // itself was not marked. The flag is passed on to Encrypt.
+            // itself was not marked. The flag is passed on to EncryptAsync.
             var isPasswordChanged = areaTypes.Contains(SavableConfigurationType.CredentialsPassword);
             var credentials = isPasswordChanged || areaTypes.Contains(SavableConfigurationType.Credentials)
                 ? _appConfiguration.CredentialsConfiguration.Save()
                 : null;
             if (credentials != null)
             {
-                var encryptedCredentials = await _remoteEncryptionService.Encrypt(credentials, isPasswordChanged);
+                var encryptedCredentials = await _remoteEncryptionService.EncryptAsync(credentials, isPasswordChanged);
                 localConfigurationDto.ExchangeCredentials = new ExchangeCredentialsDTO { EncryptedCredentials = encryptedCredentials };
             }
 
             localConfigurationDto.AvailabilityConfiguration = areaTypes.Contains(SavableConfigurationType.Availability) ? _appConfiguration.AvailabilityConfiguration.Save() : null;
             // Exchanges reported as unavailable are passed to Save for the watchlist pairs here
             // and for the drawings below.
-            localConfigurationDto.WatchlistPairsConfiguration = areaTypes.Contains(SavableConfigurationType.WatchlistPairs) ? _appConfiguration.WatchlistModelsConfiguration.Save(_exchangeAvailabilityService.GetUnavailableExchanges()) : null;
+            localConfigurationDto.WatchlistPairsConfiguration = areaTypes.Contains(SavableConfigurationType.WatchlistPresets) ? _appConfiguration.WatchlistModelsConfiguration.Save(_exchangeAvailabilityService.GetUnavailableExchanges()) : null;
             localConfigurationDto.SoundsConfiguration = areaTypes.Contains(SavableConfigurationType.Sounds) ? ((ISoundConfigurationSavable)_appConfiguration.SoundManager).Save() : null;
             localConfigurationDto.Drawings = areaTypes.Contains(SavableConfigurationType.Drawings) ? _appConfiguration.DrawingDataConfiguration.Save(_exchangeAvailabilityService.GetUnavailableExchanges()) : null;
-            localConfigurationDto.FontFamilyConfiguration = areaTypes.Contains(SavableConfigurationType.Fonts) ? _appConfiguration.FontFamilyConfiguration.Save() : null;
+            localConfigurationDto.FontFamilyConfiguration = areaTypes.Contains(SavableConfigurationType.FontFamily) ? _appConfiguration.FontFamilyConfiguration.Save() : null;
             localConfigurationDto.TimeConfiguration = areaTypes.Contains(SavableConfigurationType.Time) ? _appConfiguration.TimeConfiguration.Save() : null;
-            localConfigurationDto.WorkspaceConfiguration = areaTypes.Contains(SavableConfigurationType.Workspace) ? _appConfiguration.WorkspaceGenericConfiguration.Save() : null;
+            localConfigurationDto.WorkspaceConfiguration = areaTypes.Contains(SavableConfigurationType.WorkspaceGeneric) ? _appConfiguration.WorkspaceGenericConfiguration.Save() : null;
             localConfigurationDto.OverlayClocksConfiguration = areaTypes.Contains(SavableConfigurationType.OverlayClocks) ? _appConfiguration.OverlayClocksConfiguration.Save() : null;
             localConfigurationDto.ChartHeatmapPairFiltersConfiguration = areaTypes.Contains(SavableConfigurationType.ChartHeatmapPairFilters) ? _appConfiguration.ChartHeatmapPairFiltersConfiguration.Save() : null;
-            localConfigurationDto.ChartTradingPanelGenericConfiguration = areaTypes.Contains(SavableConfigurationType.ChartTradingPanel) ? _appConfiguration.ChartTradingPanelGenericConfiguration.Save() : null;
+            localConfigurationDto.ChartTradingPanelGenericConfiguration = areaTypes.Contains(SavableConfigurationType.ChartTradingPanelGeneric) ? _appConfiguration.ChartTradingPanelGenericConfiguration.Save() : null;
             localConfigurationDto.ChartTradingPanelThemeConfiguration = areaTypes.Contains(SavableConfigurationType.ChartTradingPanelTheme) ? _appConfiguration.ChartTradingPanelThemeConfiguration.Save() : null;
 
             isSaved |= localConfigurationDto.ExchangeCredentials != null;
@@ -497,7 +497,7 @@ public class AppConfigurationManager : InitializableService
     {
         cancellationToken.ThrowIfCancellationRequested();
         await SaveConfigurationAreasAsync([
-            SavableConfigurationType.Screener
+            SavableConfigurationType.ScreenerGeneric
         ]);
     }
 
@@ -642,7 +642,7 @@ public class AppConfigurationManager : InitializableService
                 // Only the Fonts local area is rewritten alongside the reset server-side areas.
                 // The other local areas in the DTO stay null.
                 _ = await OnSaveLocalConfiguration(aggregateConfigurationDto.LocalConfiguration,
-                    new HashSet<SavableConfigurationType> { SavableConfigurationType.Fonts });
+                    new HashSet<SavableConfigurationType> { SavableConfigurationType.FontFamily });
 
                 _configurationServiceProvider.Save(aggregateConfigurationDto);
 
@@ -668,7 +668,7 @@ public class AppConfigurationManager : InitializableService
         await Task.Run(async () => await SaveConfigurationAreasAsync([
             SavableConfigurationType.Credentials,
             SavableConfigurationType.Availability,
-            SavableConfigurationType.WatchlistPairs,
+            SavableConfigurationType.WatchlistPresets,
             SavableConfigurationType.Drawings,
             SavableConfigurationType.Sounds,
             SavableConfigurationType.OverlayClocks,

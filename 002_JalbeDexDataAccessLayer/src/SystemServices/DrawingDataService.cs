@@ -253,7 +253,7 @@ public class DrawingDataService(
                             : SignalData.SignalTypeLevel;
                         notificationManager.ShowNotification(title,
                             $"{header}{SignalData.SignalTickerLabel}{currencyPair.DisplaySymbol}{SignalData.SignalExchangeLabel}{currencyPair.ExchangeType}{SignalData.SignalMarketTypeLabel}{currencyPair.MarketType}{SignalData.SignalPriceLabel}{price.ToString(CultureInfo.InvariantCulture).TrimEnd('0').TrimEnd('.')}",
-                            currencyPair, tag: NotificationType.UiSound);
+                            currencyPair, notificationType: NotificationType.Signal);
                     }
 
                     // With eternal levels on, the four family types stay untriggered and fire

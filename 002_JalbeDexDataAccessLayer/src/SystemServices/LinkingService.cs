@@ -59,7 +59,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices
         /// members. Auto is reserved for ChangeAutoLinkedModel.
         /// </summary>
         public static bool IsLinkSlotOpenForNewInstrumentSet(LinkedModel lm)
-            => lm.ExchangeType is null && lm.LinkType is not (LinkType.None or LinkType.Auto) && !lm.Taken;
+            => lm.ExchangeType is null && lm.LinkType is not (LinkType.None or LinkType.LinkAuto) && !lm.Taken;
 
         /// <summary>
         /// Returns null when no slot is open, even though the return type is not nullable. A model
@@ -295,7 +295,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices
         /// </summary>
         public void ChangeAutoLinkedModel(CurrencyPair currencyPair)
         {
-            var linkType = LinkType.Auto;
+            var linkType = LinkType.LinkAuto;
             var newLinkedModel = _linkedModelDictionary[linkType];
 
             if (currencyPair.GetLinkingSymbol() != newLinkedModel.DisplaySymbol ||
@@ -303,7 +303,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices
             {
                 Executor.AvoidMainThread(() =>
                 {
-                    using (GetLock(linkType).EnterScope())
+                    lock (GetLock(linkType))
                     {
                         SetInitialLinkedModelValues(newLinkedModel, currencyPair);
                         UpdateInstrumentChangeForGroup(newLinkedModel);

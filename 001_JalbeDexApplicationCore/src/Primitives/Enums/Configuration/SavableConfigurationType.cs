@@ -36,5 +36,7 @@ public enum SavableConfigurationType
     ChartTradingPanelGeneric,
 
     /// <summary>Per-theme trading panel color overrides.</summary>
-    ChartTradingPanelTheme
+    ChartTradingPanelTheme,
+    /// <summary>The credentials password changed; the credentials are saved under a new key.</summary>
+    CredentialsPassword
 }

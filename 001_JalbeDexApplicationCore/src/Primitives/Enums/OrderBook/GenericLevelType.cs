@@ -9,5 +9,9 @@ public enum GenericLevelType
     Signal, 
     Ray, 
     AutoLevel, 
-    SignalTrend
+    SignalTrend,
+    Density,
+    Line,
+    Rectangle,
+    TriggerZone
 }

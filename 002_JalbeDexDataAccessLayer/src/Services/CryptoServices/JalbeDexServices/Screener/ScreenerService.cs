@@ -131,7 +131,7 @@ public class ScreenerService : InitializableService, JalbeDex.ApplicationCore.Pr
 
         await jalbeDexSharedWebsocketContainer.StartAsync(new ScreenerSocketMessage
         {
-            Method = ScreenerMethod.StartScreenerStream
+            Method = ScreenerMethod.Subscription
         }, cancellationToken, true).ConfigureAwait(false);
 
         isSessionActive = true;
@@ -149,7 +149,7 @@ public class ScreenerService : InitializableService, JalbeDex.ApplicationCore.Pr
 
         await jalbeDexSharedWebsocketContainer.StopAsync(new ScreenerSocketMessage
         {
-            Method = ScreenerMethod.StopScreenerStream
+            Method = ScreenerMethod.AbortSession
         }).ConfigureAwait(false);
 
         // Clearing after the stop request leaves the book empty once the session ends.
@@ -190,7 +190,7 @@ public class ScreenerService : InitializableService, JalbeDex.ApplicationCore.Pr
         {
             // The start reply and later stream frames carry the same item list and are handled the
             // same way.
-            case ScreenerMethod.StartScreenerStream:
+            case ScreenerMethod.Subscription:
                 var allItems = screenerMessage.ScreenerSocketParams?.ScreenerSocketInternalParams.ScreenerSocketMessages;
 
                 if (allItems == null)
@@ -199,7 +199,7 @@ public class ScreenerService : InitializableService, JalbeDex.ApplicationCore.Pr
                 screenerBook.ProcessScreenerUpdate(ProcessScreenerItems(allItems));
                 break;
 
-            case ScreenerMethod.ReceiveScreenerStream:
+            case ScreenerMethod.NewDensity:
                 var items = screenerMessage.ScreenerSocketParams?.ScreenerSocketInternalParams.ScreenerSocketMessages;
 
                 if (items == null)
@@ -208,7 +208,7 @@ public class ScreenerService : InitializableService, JalbeDex.ApplicationCore.Pr
                 screenerBook.ProcessScreenerUpdate(ProcessScreenerItems(items));
                 break; 
 
-            case ScreenerMethod.ReceiveNotification:
+            case ScreenerMethod.NewNotification:
                 var notifications = screenerMessage.ScreenerSocketParams?.ScreenerSocketInternalParams.ScreenerSocketNotifications;
 
                 if (notifications == null)
@@ -290,7 +290,7 @@ public class ScreenerService : InitializableService, JalbeDex.ApplicationCore.Pr
                 notification,
                 currencyPair,
                 FilteredCurrencyPairs,
-                NotificationType.ScreenerAlert);
+                NotificationType.Screener);
         }
     }
 
@@ -316,7 +316,7 @@ public class ScreenerService : InitializableService, JalbeDex.ApplicationCore.Pr
 
             await jalbeDexSharedWebsocketContainer.StartAsync(new ScreenerSocketMessage
             {
-                Method = ScreenerMethod.StartScreenerStream
+                Method = ScreenerMethod.Subscription
             }, cancellationToken, false).ConfigureAwait(false);
         }
         finally

@@ -233,7 +233,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
         {
             await _jalbeDexSharedWebsocketContainer.StopAsync(new WatchlistSocketMessage
             {
-                Method = SpreadsheetMethod.UNREGISTER_METHODS
+                Method = SpreadsheetMethod.AbortSession
             }, ct);
             _socketRegistered = false;
         }
@@ -245,7 +245,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
             {
                 await _jalbeDexSharedWebsocketContainer.StopAsync(new WatchlistSocketMessage
                 {
-                    Method = SpreadsheetMethod.UNREGISTER_METHODS
+                    Method = SpreadsheetMethod.AbortSession
                 }, ct);
                 _socketRegistered = false;
             }
@@ -268,7 +268,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
         {
             await _jalbeDexSharedWebsocketContainer.StopAsync(new WatchlistSocketMessage
             {
-                Method = SpreadsheetMethod.UNREGISTER_METHODS
+                Method = SpreadsheetMethod.AbortSession
             }, ct);
             _socketRegistered = false;
         }
@@ -287,7 +287,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
     private static WatchlistSocketMessage CreateRegisterMessage(IReadOnlyList<MarketSubscriptionDto> marketSubs) =>
         new()
         {
-            Method = SpreadsheetMethod.SPREADSHEET_UPDATE,
+            Method = SpreadsheetMethod.Subscription,
             SpreadsheetSocketParams = new WatchlistSocketParams
             {
                 Recipients = [],
@@ -359,7 +359,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
         _jalbeDexSharedWebsocketContainer.OnReconnect -= HandleReconnectAsync;
         await _jalbeDexSharedWebsocketContainer.StopAsync(new WatchlistSocketMessage
         {
-            Method = SpreadsheetMethod.UNREGISTER_METHODS
+            Method = SpreadsheetMethod.AbortSession
         }, default);
 
         _socketRegistered = false;
@@ -394,7 +394,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
 
         switch (result.Method)
         {
-            case SpreadsheetMethod.SPREADSHEET_UPDATE:
+            case SpreadsheetMethod.Subscription:
             {
                 var spreadsheetSocketInternalMessages = result.SpreadsheetSocketParams?.WatchlistSocketInternalParams?.SpreadsheetSocketInternalMessages;
                 if (spreadsheetSocketInternalMessages is null)
@@ -404,7 +404,7 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
                 _watchlistFilteredBook.ProcessWatchlistUpdate(mappedMessages);
                 break;
             }
-            case SpreadsheetMethod.SPREADSHEET_UPDATE_SUMMARY:
+            case SpreadsheetMethod.SpreadsheetNewUpdate:
             {
                 var spreadsheetSocketInternalSummaryMessages = result.SpreadsheetSocketParams?.WatchlistSocketInternalParams?.SpreadsheetSocketInternalMessages;
                 if (spreadsheetSocketInternalSummaryMessages is null)
@@ -430,9 +430,9 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
 
             if (currencyPair is null)
             {
-                // For these two exchanges, only the display-symbol lookup is used, and rows that
-                // miss it are skipped.
-                var skipRawLookup = message.Exchange is CommonExchangeType.Binance or CommonExchangeType.BinancePerp;
+                // For Binance, only the display-symbol lookup is used, and rows that miss it are
+                // skipped.
+                var skipRawLookup = message.Exchange is CommonExchangeType.Binance;
 
                 currencyPair = skipRawLookup ? null : _exchangeInfoService.GetCurrencyPair(
                     message.Symbol,
