@@ -20,14 +20,14 @@ using Microsoft.Extensions.Options;
 
 namespace Bitget.Net.Interfaces.Clients
 {
-    public interface IBitgetRestClient : IDisposable
+    public interface IBitgetRestClient : CryptoExchange.Net.Interfaces.Clients.IRestClient
     {
         BitgetRestClientSpotApiV2 SpotApiV2 { get; }
         BitgetRestClientFuturesApiV2 FuturesApiV2 { get; }
         void SetApiCredentials(ApiCredentials credentials);
     }
 
-    public interface IBitgetSocketClient : IDisposable
+    public interface IBitgetSocketClient : CryptoExchange.Net.Interfaces.Clients.ISocketClient
     {
         BitgetSocketClientSpotApiV2 SpotApiV2 { get; }
         BitgetSocketClientFuturesApiV2 FuturesApiV2 { get; }

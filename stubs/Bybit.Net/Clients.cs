@@ -17,13 +17,13 @@ using Microsoft.Extensions.Options;
 
 namespace Bybit.Net.Interfaces.Clients
 {
-    public interface IBybitRestClient : IDisposable
+    public interface IBybitRestClient : CryptoExchange.Net.Interfaces.Clients.IRestClient
     {
         BybitRestClientApi V5Api { get; }
         void SetApiCredentials(ApiCredentials credentials);
     }
 
-    public interface IBybitSocketClient : IDisposable
+    public interface IBybitSocketClient : CryptoExchange.Net.Interfaces.Clients.ISocketClient
     {
         BybitSocketClientSpotApi V5SpotApi { get; }
         BybitSocketClientLinearApi V5LinearApi { get; }

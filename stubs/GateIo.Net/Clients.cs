@@ -19,14 +19,14 @@ using Microsoft.Extensions.Options;
 
 namespace GateIo.Net.Interfaces.Clients
 {
-    public interface IGateIoRestClient : IDisposable
+    public interface IGateIoRestClient : CryptoExchange.Net.Interfaces.Clients.IRestClient
     {
         GateIoRestClientSpotApi SpotApi { get; }
         GateIoRestClientPerpetualFuturesApi PerpetualFuturesApi { get; }
         void SetApiCredentials(ApiCredentials credentials);
     }
 
-    public interface IGateIoSocketClient : IDisposable
+    public interface IGateIoSocketClient : CryptoExchange.Net.Interfaces.Clients.ISocketClient
     {
         GateIoSocketClientSpotApi SpotApi { get; }
         GateIoSocketClientPerpetualFuturesApi PerpetualFuturesApi { get; }

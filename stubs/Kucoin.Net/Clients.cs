@@ -23,14 +23,14 @@ using Microsoft.Extensions.Options;
 
 namespace Kucoin.Net.Interfaces.Clients
 {
-    public interface IKucoinRestClient : IDisposable
+    public interface IKucoinRestClient : CryptoExchange.Net.Interfaces.Clients.IRestClient
     {
         KucoinRestClientSpotApi SpotApi { get; }
         KucoinRestClientFuturesApi FuturesApi { get; }
         void SetApiCredentials(ApiCredentials credentials);
     }
 
-    public interface IKucoinSocketClient : IDisposable
+    public interface IKucoinSocketClient : CryptoExchange.Net.Interfaces.Clients.ISocketClient
     {
         KucoinSocketClientSpotApi SpotApi { get; }
         KucoinSocketClientFuturesApi FuturesApi { get; }

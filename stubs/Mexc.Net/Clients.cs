@@ -22,14 +22,14 @@ using Microsoft.Extensions.Options;
 
 namespace Mexc.Net.Interfaces.Clients
 {
-    public interface IMexcRestClient : IDisposable
+    public interface IMexcRestClient : CryptoExchange.Net.Interfaces.Clients.IRestClient
     {
         MexcRestClientSpotApi SpotApi { get; }
         MexcRestClientFuturesApi FuturesApi { get; }
         void SetApiCredentials(ApiCredentials credentials);
     }
 
-    public interface IMexcSocketClient : IDisposable
+    public interface IMexcSocketClient : CryptoExchange.Net.Interfaces.Clients.ISocketClient
     {
         MexcSocketClientSpotApi SpotApi { get; }
         MexcSocketClientFuturesApi FuturesApi { get; }

@@ -21,13 +21,13 @@ using Microsoft.Extensions.Options;
 
 namespace OKX.Net.Interfaces.Clients
 {
-    public interface IOKXRestClient : IDisposable
+    public interface IOKXRestClient : CryptoExchange.Net.Interfaces.Clients.IRestClient
     {
         OKXRestClientUnifiedApi UnifiedApi { get; }
         void SetApiCredentials(ApiCredentials credentials);
     }
 
-    public interface IOKXSocketClient : IDisposable
+    public interface IOKXSocketClient : CryptoExchange.Net.Interfaces.Clients.ISocketClient
     {
         OKXSocketClientUnifiedApi UnifiedApi { get; }
         void SetApiCredentials(ApiCredentials credentials);

@@ -27,7 +27,7 @@ public static partial class ExchangeUtils
     /// Exchange quantities of contracts are turned into base units with the pair's contract size; a
     /// pair without one counts each unit as one.
     /// </summary>
-    public static decimal GetQuantityWithMultiplier(decimal quantity, CurrencyPair currencyPair) =>
+    public static decimal GetQuantityWithMultiplier(this decimal quantity, CurrencyPair currencyPair) =>
         currencyPair.ContractMultiplier > 0 ? quantity * currencyPair.ContractMultiplier : quantity;
 
     /// <summary>

@@ -1,4 +1,5 @@
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
 using System;
 using System.Collections.Concurrent;
@@ -93,12 +94,12 @@ public sealed class ExchangeChartServiceFactory : IExchangeChartServiceFactory {
     /// </summary>
     private sealed class SharedInstanceKey : IEquatable<SharedInstanceKey> {
         public SharedInstanceKey(CurrencyPair currencyPair, string interval) {
-            CryptoSegment = currencyPair.CryptoSegment;
+            CryptoSegment = new ExchangeAndMarketTypeKey(currencyPair.ExchangeType, currencyPair.MarketType);
             Symbol = currencyPair.Symbol;
             Interval = interval;
         }
 
-        public CryptoSegment CryptoSegment { get; }
+        public ExchangeAndMarketTypeKey CryptoSegment { get; }
         public string Symbol { get; }
         public string Interval { get; }
 

@@ -1,3 +1,5 @@
+using BingX.Net.Interfaces.Clients;
+using BingX.Net.Objects.Models;
 using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;

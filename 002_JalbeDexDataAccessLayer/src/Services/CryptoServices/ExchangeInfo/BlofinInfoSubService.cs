@@ -11,7 +11,6 @@ using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Base;
-using static Dto.Messages.Action.Crypto.ExchangeInfo.Types;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;

@@ -9,7 +9,6 @@ using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Base;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
-using static Dto.Messages.Action.Crypto.ExchangeInfo.Types;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;

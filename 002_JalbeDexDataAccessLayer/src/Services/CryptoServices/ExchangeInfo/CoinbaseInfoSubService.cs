@@ -9,6 +9,7 @@ using ApplicationCore.Utilities;
 using Base;
 using Coinbase.Net.Enums;
 using Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using CryptoExchange.Net.CommonObjects;
 using Microsoft.Extensions.Logging;
 using Provider;

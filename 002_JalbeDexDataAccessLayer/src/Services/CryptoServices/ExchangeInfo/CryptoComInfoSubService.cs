@@ -9,8 +9,8 @@ using ApplicationCore.Utilities;
 using CryptoCom.Net.Enums;
 using Base;
 using Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using CryptoExchange.Net.CommonObjects;
-using LocalObjects.Account;
 using Microsoft.Extensions.Logging;
 using Provider;
 

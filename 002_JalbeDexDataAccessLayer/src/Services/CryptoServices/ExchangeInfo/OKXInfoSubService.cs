@@ -3,7 +3,6 @@ using OKX.Net.Enums;
 using OKX.Net.Interfaces.Clients;
 using OKX.Net.Objects.Public;
 using JalbeDex.ApplicationCore.Exceptions;
-using JalbeDex.ApplicationCore.Primitives.Enums.InternalCommunication;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;

@@ -91,7 +91,7 @@ public sealed class PhemexInfoSubService : InitializableService, IExchangeInfoSe
                 // perpetual.
                 var marketType = string.Equals(product.Type, "Spot", StringComparison.OrdinalIgnoreCase)
                     ? MarketType.Spot
-                    : MarketType.Perpetual;
+                    : MarketType.Futures;
 
                 // A blank base currency falls back to the raw symbol; both assets are lower-cased
                 // so later comparisons need no case handling.

@@ -13,7 +13,7 @@ public sealed class BybitOpenInterestGateway : IExchangeOpenInterestGateway
     readonly BybitRestClient _rest;
     public CommonExchangeType ExchangeType => CommonExchangeType.Bybit;
 
-    public bool Supports(CurrencyPair currencyPair) => currencyPair.ExchangeType == CommonExchangeType.Bybit && currencyPair.MarketType == MarketType.Swap;
+    public bool Supports(CurrencyPair currencyPair) => currencyPair.ExchangeType == CommonExchangeType.Bybit && currencyPair.MarketType == MarketType.Futures;
     public BybitOpenInterestGateway(ECC ecc)
     {
         (_rest, var _) = ecc.Bybit(ExchangeClientVariant.PriceUpdater, null);

@@ -12,7 +12,7 @@ public sealed class OkxOpenInterestGateway : IExchangeOpenInterestGateway
     readonly OKXRestClient _rest;
     public CommonExchangeType ExchangeType => CommonExchangeType.OKX;
 
-    public bool Supports(CurrencyPair currencyPair) => currencyPair.ExchangeType == CommonExchangeType.OKX && currencyPair.MarketType == MarketType.Swap;
+    public bool Supports(CurrencyPair currencyPair) => currencyPair.ExchangeType == CommonExchangeType.OKX && currencyPair.MarketType == MarketType.Futures;
     public OkxOpenInterestGateway(ECC ecc)
     {
         (_rest, var _) = ecc.OKX(ExchangeClientVariant.PriceUpdater, null);

@@ -1,7 +1,6 @@
 using CryptoExchange.Net.Interfaces;
 using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
-using JalbeDex.ApplicationCore.Primitives.Extensions;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Cluster;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.OrderBook;

@@ -6,10 +6,8 @@ using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.OrderBook;
 using JalbeDex.ApplicationCore.Extensions;
-using JalbeDex.ApplicationCore.Factories;
 using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
-using JalbeDex.ApplicationCore.Primitives.Enums.Ui.Errors;
 using JalbeDex.ApplicationCore.Primitives.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Paywall;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
@@ -23,7 +21,6 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTrade
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter;
-using JalbeDex.ApplicationCore.Primitives.Localizations;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
 

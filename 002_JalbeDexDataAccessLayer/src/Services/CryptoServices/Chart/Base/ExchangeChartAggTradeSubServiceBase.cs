@@ -128,15 +128,15 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
 
         var spec = BuildAggTradeKlineSubscriptionSpec(serviceParams);
 
-        await Gateway.SubscribeAsync((client) =>
+        await Gateway.SuperviseSubscriptionAsync((client) =>
         {
-            return spec.Call(client, (tr) =>
+            return spec.Call!(client, (tr) =>
             {
                 // The trade time is marked as UTC so the aggregator buckets every trade on the
                 // same clock.
                 agg.OnTrade(DateTime.SpecifyKind(tr.TradeTime, DateTimeKind.Utc), tr.Price, tr.Qty);
             });
-        })!.ConfigureAwait(false);
+        }, ServiceGuid, CreateWsLog(serviceParams, nameof(SubscribeInternal)))!.ConfigureAwait(false);
     }
 
     /// <inheritdoc/>
@@ -214,8 +214,8 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
         // and to at 12:00:03, the candle opening at 12:00:00 closes at 12:00:05 and is excluded.
         var klines = ChartServiceUtilities
             .AggregateTradesToKlines(list, p.IntervalTimeSpan)
-            .Where(x => (DateTimeOffset)(x.OpenTime + x.ResolutionTime) <= to)
-            .OrderBy(x => x.OpenTime)
+            .Where(x => (DateTimeOffset)(x.Timestamp + x.Span) <= to)
+            .OrderBy(x => x.Timestamp)
             .TakeLast(klinesLimit)
             .Select(t =>
             {
@@ -224,10 +224,10 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
                     high: (decimal)t.High,
                     low: (decimal)t.Low,
                     close: (decimal)t.Close,
-                    openTime: t.OpenTime,
-                    resolutionTime: t.ResolutionTime,
+                    start: t.Timestamp,
+                    span: t.Span,
                     volume: (decimal)t.Volume,
-                    quoteVolume: (decimal)t.Item8);
+                    quoteVolume: (decimal)t.QuoteTurnover);
             })
             .ToList();
 
@@ -252,15 +252,10 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
         ChartServiceParams serviceParams,
         CancellationToken cancellationToken = default)
     {
-        var candles = await Gateway.CallAsync(async (client) =>
-        {
-            var spec = BuildFallbackAggTradeCandlesSpec(utcStartTime, utcEndTime, serviceParams);
+        var spec = BuildFallbackAggTradeCandlesSpec(utcStartTime, utcEndTime, serviceParams);
 
-            var err = ((Action<string, Exception?>)((t, ex) => Logger.LogError(ex, $"{spec.OperationName} ({t}) {serviceParams.CurrencyPair.CanonicalSymbolString}")));
-            using var evaluator = RetryCallEvaluator<TRestClient, RetryCallResult<AggTradeCandle[]>>.From(spec, err);
-
-            return await evaluator.EvaluateAsync().ConfigureAwait(false);
-        }, cancellationToken).ConfigureAwait(false);
+        var err = CreateRestLog(serviceParams, nameof(FetchAggTradesByChunksAsync));
+        var candles = (await Gateway.CallWithRetryAsync(spec.Call!, cancellationToken, err, spec.IsSuccess, spec.FailureReason).ConfigureAwait(false))?.Data;
 
         // A null result from the retry evaluator leaves target unchanged, so the caller sees an
         // empty list.
@@ -277,7 +272,7 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
 
         // The emitter is cleared before disposal so the aggregator holds no reference back to this
         // service's callback.
-        _aggregator?.SetEmitter();
+        _aggregator?.SetEmitter(null!);
         _aggregator?.Dispose();
         _aggregator = null;
     }

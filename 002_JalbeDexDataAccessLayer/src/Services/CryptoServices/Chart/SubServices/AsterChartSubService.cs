@@ -38,21 +38,21 @@ public class
     /// </summary>
     private readonly Dictionary<string, KlineInterval> _intervalMap = new()
     {
-        { Interval.OneMinute.ToExchangeInterval(), KlineInterval.OneMinute },
-        { Interval.ThreeMinutes.ToExchangeInterval(), KlineInterval.ThreeMinutes },
-        { Interval.FiveMinutes.ToExchangeInterval(), KlineInterval.FiveMinutes },
-        { Interval.FifteenMinutes.ToExchangeInterval(), KlineInterval.FifteenMinutes },
-        { Interval.ThirtyMinutes.ToExchangeInterval(), KlineInterval.ThirtyMinutes },
-        { Interval.OneHour.ToExchangeInterval(), KlineInterval.OneHour },
-        { Interval.TwoHours.ToExchangeInterval(), KlineInterval.TwoHours },
-        { Interval.FourHours.ToExchangeInterval(), KlineInterval.FourHours },
-        { Interval.SixHours.ToExchangeInterval(), KlineInterval.SixHours },
-        { Interval.EightHours.ToExchangeInterval(), KlineInterval.EightHours },
-        { Interval.TwelveHours.ToExchangeInterval(), KlineInterval.TwelveHours },
-        { Interval.OneDay.ToExchangeInterval(), KlineInterval.OneDay },
-        { Interval.ThreeDays.ToExchangeInterval(), KlineInterval.ThreeDays },
-        { Interval.OneWeek.ToExchangeInterval(), KlineInterval.OneWeek },
-        { Interval.OneMonth.ToExchangeInterval(), KlineInterval.OneMonth }
+        { ChartTimeIntervals.OneMinute, KlineInterval.OneMinute },
+        { ChartTimeIntervals.ThreeMinutes, KlineInterval.ThreeMinutes },
+        { ChartTimeIntervals.FiveMinutes, KlineInterval.FiveMinutes },
+        { ChartTimeIntervals.FifteenMinutes, KlineInterval.FifteenMinutes },
+        { ChartTimeIntervals.ThirtyMinutes, KlineInterval.ThirtyMinutes },
+        { ChartTimeIntervals.OneHour, KlineInterval.OneHour },
+        { ChartTimeIntervals.TwoHours, KlineInterval.TwoHours },
+        { ChartTimeIntervals.FourHours, KlineInterval.FourHours },
+        { ChartTimeIntervals.SixHours, KlineInterval.SixHours },
+        { ChartTimeIntervals.EightHours, KlineInterval.EightHours },
+        { ChartTimeIntervals.TwelveHours, KlineInterval.TwelveHours },
+        { ChartTimeIntervals.OneDay, KlineInterval.OneDay },
+        { JalbeDex.ApplicationCore.Primitives.Models.KlineInterval.ThreeDay, KlineInterval.ThreeDays },
+        { ChartTimeIntervals.OneWeek, KlineInterval.OneWeek },
+        { ChartTimeIntervals.OneMonth, KlineInterval.OneMonth }
     };
 
     /// <summary>

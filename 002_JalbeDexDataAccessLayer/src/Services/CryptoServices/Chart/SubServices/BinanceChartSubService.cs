@@ -7,15 +7,12 @@ using Binance.Net.Interfaces.Clients;
 using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Exceptions;
-using JalbeDex.ApplicationCore.Primitives.Extensions;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.ApplicationCore.Utilities.Logging;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeGateway;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
-using JalbeDex.DataAccessLayer.Utilities.CryptoUtilities.ChartInterval;
 using CallResult = CryptoExchange.Net.Objects.CallResult<CryptoExchange.Net.Objects.Sockets.UpdateSubscription>;
 
 #endregion
@@ -79,7 +76,7 @@ public sealed class BinanceChartSubService : ExchangeChartAggTradeSubServiceBase
         var binanceInterval = _intervalMap.GetValueOrDefault(serviceParams.Interval, KlineInterval.OneMinute);
 
         return new RetryCallSpec<IBinanceRestClient, RetryCallResult<List<Kline>>>(
-            runner: async (client, ct) =>
+            Call: async (client, ct) =>
             {
                 // Only spot and USD futures are routed; any other market type throws here, inside
                 // the retry runner, so it surfaces through the retry handling rather than at spec
@@ -121,8 +118,8 @@ public sealed class BinanceChartSubService : ExchangeChartAggTradeSubServiceBase
                         ))
                         ?? []).ToList());
             },
-            isSuccess: static x => x.IsSuccess,
-            error: static x => x.Error
+            IsSuccess: static x => x.IsSuccess,
+            FailureReason: static x => x.Error
         );
     }
 

@@ -110,13 +110,13 @@ public class BingXChartSubService(
                                 x.ClosePrice,
                                 DateTime.SpecifyKind(x.OpenTime, DateTimeKind.Utc),
                                 serviceParams.IntervalTimeSpan,
-                                Volume: ExchangeUtils.GetQuantityWithMultiplier(x.Volume, serviceParams.CurrencyPair),
-                                QuoteVolume: ExchangeUtils.GetQuantityWithMultiplier(x.QuoteVolume,
+                                volume: ExchangeUtils.GetQuantityWithMultiplier(x.Volume, serviceParams.CurrencyPair),
+                                quoteVolume: ExchangeUtils.GetQuantityWithMultiplier(x.QuoteVolume,
                                     serviceParams.CurrencyPair)))
                             .ToList();
 
                         return RetryCallResult<List<Kline>>.Success(candles1 ?? []);
-                    case MarketType.PerpetualFutures:
+                    case MarketType.Futures:
                         var futuresResult =
                             await restClient.PerpetualFuturesApi.ExchangeData.GetKlinesAsync(
                                     serviceParams.CurrencyPair.Symbol,
@@ -141,7 +141,7 @@ public class BingXChartSubService(
                                 x.ClosePrice,
                                 DateTime.SpecifyKind(x.Timestamp, DateTimeKind.Utc),
                                 serviceParams.IntervalTimeSpan,
-                                Volume: ExchangeUtils.GetQuantityWithMultiplier(x.Volume, serviceParams.CurrencyPair)))
+                                volume: ExchangeUtils.GetQuantityWithMultiplier(x.Volume, serviceParams.CurrencyPair)))
                             .ToList();
 
                         return RetryCallResult<List<Kline>>.Success(candles2 ?? []);
@@ -187,7 +187,7 @@ public class BingXChartSubService(
 
                                 onKlineUpdate(ohlcv);
                             });
-                    case MarketType.PerpetualFutures:
+                    case MarketType.Futures:
                         return socketClient.PerpetualFuturesApi.SubscribeToKlineUpdatesAsync(
                             serviceParams.CurrencyPair.Symbol,
                             interval,

@@ -24,26 +24,31 @@ public class BlofinChartSubService:
     {
     }
 
+    private static class Error
+    {
+        public const string NotSupportedMarketType = "BloFin charts cover futures markets only";
+    }
+
     /// <summary>
     /// The keys of this map are the only intervals reported as supported, and each one is mapped to
     /// its BloFin kline interval.
     /// </summary>
     private static readonly Dictionary<string, KlineInterval> IntervalMap = new () {
-        { Interval.Min1, KlineInterval.OneMinute },
-        { Interval.Min3, KlineInterval.ThreeMinutes },
-        { Interval.Min5, KlineInterval.FiveMinutes },
-        { Interval.Min15, KlineInterval.FifteenMinutes },
-        { Interval.Min30, KlineInterval.ThirtyMinutes },
-        { Interval.Hour1, KlineInterval.OneHour },
-        { Interval.Hour2, KlineInterval.TwoHours },
-        { Interval.Hour4, KlineInterval.FourHours },
-        { Interval.Hour6, KlineInterval.SixHours },
-        { Interval.Hour8, KlineInterval.EightHours },
-        { Interval.Hour12, KlineInterval.TwelveHours },
-        { Interval.Day1, KlineInterval.OneDay },
-        { Interval.Day3, KlineInterval.ThreeDays },
-        { Interval.Week1, KlineInterval.OneWeek },
-        { Interval.Mon1, KlineInterval.OneMonth }
+        { ChartTimeIntervals.OneMinute, KlineInterval.OneMinute },
+        { ChartTimeIntervals.ThreeMinutes, KlineInterval.ThreeMinutes },
+        { ChartTimeIntervals.FiveMinutes, KlineInterval.FiveMinutes },
+        { ChartTimeIntervals.FifteenMinutes, KlineInterval.FifteenMinutes },
+        { ChartTimeIntervals.ThirtyMinutes, KlineInterval.ThirtyMinutes },
+        { ChartTimeIntervals.OneHour, KlineInterval.OneHour },
+        { ChartTimeIntervals.TwoHours, KlineInterval.TwoHours },
+        { ChartTimeIntervals.FourHours, KlineInterval.FourHours },
+        { ChartTimeIntervals.SixHours, KlineInterval.SixHours },
+        { ChartTimeIntervals.EightHours, KlineInterval.EightHours },
+        { ChartTimeIntervals.TwelveHours, KlineInterval.TwelveHours },
+        { ChartTimeIntervals.OneDay, KlineInterval.OneDay },
+        { JalbeDex.ApplicationCore.Primitives.Models.KlineInterval.ThreeDay, KlineInterval.ThreeDays },
+        { ChartTimeIntervals.OneWeek, KlineInterval.OneWeek },
+        { ChartTimeIntervals.OneMonth, KlineInterval.OneMonth }
     };
     /// <summary>
     /// At most 500 candles are requested in a single call.

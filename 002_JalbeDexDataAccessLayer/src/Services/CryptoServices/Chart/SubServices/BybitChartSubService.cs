@@ -25,19 +25,19 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
     /// </summary>
     private readonly Dictionary<string, KlineInterval> _intervals = new Dictionary<string, KlineInterval>
     {
-        { Timeframe.M1.GetBinanceEnum(), KlineInterval.OneMinute },
-        { Timeframe.M3.GetBinanceEnum(), KlineInterval.ThreeMinutes },
-        { Timeframe.M5.GetBinanceEnum(), KlineInterval.FiveMinutes },
-        { Timeframe.M15.GetBinanceEnum(), KlineInterval.FifteenMinutes },
-        { Timeframe.M30.GetBinanceEnum(), KlineInterval.ThirtyMinutes },
-        { Timeframe.H1.GetBinanceEnum(), KlineInterval.OneHour },
-        { Timeframe.H2.GetBinanceEnum(), KlineInterval.TwoHours },
-        { Timeframe.H4.GetBinanceEnum(), KlineInterval.FourHours },
-        { Timeframe.H6.GetBinanceEnum(), KlineInterval.SixHours },
-        { Timeframe.H12.GetBinanceEnum(), KlineInterval.TwelveHours },
-        { Timeframe.D1.GetBinanceEnum(), KlineInterval.OneDay },
-        { Timeframe.W1.GetBinanceEnum(), KlineInterval.OneWeek },
-        { Timeframe.MO1.GetBinanceEnum(), KlineInterval.OneMonth }
+        { ChartTimeIntervals.OneMinute, KlineInterval.OneMinute },
+        { ChartTimeIntervals.ThreeMinutes, KlineInterval.ThreeMinutes },
+        { ChartTimeIntervals.FiveMinutes, KlineInterval.FiveMinutes },
+        { ChartTimeIntervals.FifteenMinutes, KlineInterval.FifteenMinutes },
+        { ChartTimeIntervals.ThirtyMinutes, KlineInterval.ThirtyMinutes },
+        { ChartTimeIntervals.OneHour, KlineInterval.OneHour },
+        { ChartTimeIntervals.TwoHours, KlineInterval.TwoHours },
+        { ChartTimeIntervals.FourHours, KlineInterval.FourHours },
+        { ChartTimeIntervals.SixHours, KlineInterval.SixHours },
+        { ChartTimeIntervals.TwelveHours, KlineInterval.TwelveHours },
+        { ChartTimeIntervals.OneDay, KlineInterval.OneDay },
+        { ChartTimeIntervals.OneWeek, KlineInterval.OneWeek },
+        { ChartTimeIntervals.OneMonth, KlineInterval.OneMonth }
     };
 
     public BybitChartSubService(IExchangeGateway<IBybitRestClient, IBybitSocketClient> gateway, AggTradeClient aggTradeClient, ILogger<IExchangeChartSubService> logger) : base(gateway, aggTradeClient, logger)
@@ -66,7 +66,7 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
         // before a request is built.
         var category = serviceParams.CurrencyPair.MarketType switch
         {
-            MarketType.Linear => Category.Linear,
+            MarketType.Futures => Category.Linear,
             MarketType.Spot => Category.Spot,
             _ => throw new ArgumentOutOfRangeException()
         };
@@ -101,8 +101,8 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
                     high: b.HighPrice,
                     low: b.LowPrice,
                     close: b.ClosePrice,
-                    openTime: b.StartTime,
-                    intervalTimeSpan: serviceParams.IntervalTimeSpan,
+                    start: b.StartTime,
+                    span: serviceParams.IntervalTimeSpan,
                     volume: b.Volume.GetQuantityWithMultiplier(serviceParams.CurrencyPair),
                     baseVolume: b.QuoteVolume.GetQuantityWithMultiplier(serviceParams.CurrencyPair)
                 )).ToList();
@@ -110,8 +110,8 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
                 // A missing candle list also becomes an empty successful result.
                 return RetryCallResult<List<Kline>>.Success(klines ?? new List<Kline>());
             },
-            isSuccess: b => b.IsSuccess,
-            getError: b => b.Error);
+            IsSuccess: b => b.IsSuccess,
+            FailureReason: b => b.Error);
     }
     
     protected override SubscriptionSpec<IBybitSocketClient, Action<VolumedOHLC>> BuildKlineSubscriptionSpec(ChartServiceParams serviceParams)
@@ -135,14 +135,14 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
                             high: (double)update.HighPrice,
                             low: (double)update.LowPrice,
                             close: (double)update.ClosePrice,
-                            openTime: update.StartTime,
-                            intervalTimeSpan: serviceParams.IntervalTimeSpan,
+                            start: update.StartTime,
+                            span: serviceParams.IntervalTimeSpan,
                             volume: (double)update.Volume.GetQuantityWithMultiplier(serviceParams.CurrencyPair)
                         );
                         
                         onData(klineItem);
                     }),
-                MarketType.Linear => socket.V5LinearApi.SubscribeToKlineUpdatesAsync(
+                MarketType.Futures => socket.V5LinearApi.SubscribeToKlineUpdatesAsync(
                     serviceParams.CurrencyPair.Symbol,
                     interval,
                     data =>
@@ -155,8 +155,8 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
                             high: (double)update.HighPrice,
                             low: (double)update.LowPrice,
                             close: (double)update.ClosePrice,
-                            openTime: update.StartTime,
-                            intervalTimeSpan: serviceParams.IntervalTimeSpan,
+                            start: update.StartTime,
+                            span: serviceParams.IntervalTimeSpan,
                             volume: (double)update.Volume.GetQuantityWithMultiplier(serviceParams.CurrencyPair)
                         );
                         
@@ -208,7 +208,7 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
                             });
                         }
                     }),
-                MarketType.Linear => socket.V5LinearApi.SubscribeToTradeUpdatesAsync(
+                MarketType.Futures => socket.V5LinearApi.SubscribeToTradeUpdatesAsync(
                     serviceParams.CurrencyPair.Symbol,
                     data =>
                     {

@@ -2,7 +2,6 @@ using Coinbase.Net.Enums;
 using KlineInterval = Coinbase.Net.Enums.KlineInterval;
 using Coinbase.Net.Interfaces.Clients;
 using Microsoft.Extensions.Logging;
-using JalbeDex.ApplicationCore.Primitives.Extensions;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.ApplicationCore.Utilities;
@@ -17,14 +16,14 @@ public class CoinbaseChartSubService(IExchangeGateway<ICoinbaseRestClient, ICoin
 {
     private static readonly Dictionary<string, KlineInterval> IntervalMap = new()
     {
-        { CandlestickInterval.OneMinute.GetStringValue(), KlineInterval.OneMinute },
-        { CandlestickInterval.FiveMinutes.GetStringValue(), KlineInterval.FiveMinutes },
-        { CandlestickInterval.FifteenMinutes.GetStringValue(), KlineInterval.FifteenMinutes },
-        { CandlestickInterval.ThirtyMinutes.GetStringValue(), KlineInterval.ThirtyMinutes },
-        { CandlestickInterval.OneHour.GetStringValue(), KlineInterval.OneHour },
-        { CandlestickInterval.TwoHours.GetStringValue(), KlineInterval.TwoHour },
-        { CandlestickInterval.SixHours.GetStringValue(), KlineInterval.SixHour },
-        { CandlestickInterval.OneDay.GetStringValue(), KlineInterval.OneDay },
+        { ChartTimeIntervals.OneMinute, KlineInterval.OneMinute },
+        { ChartTimeIntervals.FiveMinutes, KlineInterval.FiveMinutes },
+        { ChartTimeIntervals.FifteenMinutes, KlineInterval.FifteenMinutes },
+        { ChartTimeIntervals.ThirtyMinutes, KlineInterval.ThirtyMinutes },
+        { ChartTimeIntervals.OneHour, KlineInterval.OneHour },
+        { ChartTimeIntervals.TwoHours, KlineInterval.TwoHour },
+        { ChartTimeIntervals.SixHours, KlineInterval.SixHour },
+        { ChartTimeIntervals.OneDay, KlineInterval.OneDay },
     };
 
     /// <summary>

@@ -3,7 +3,6 @@ using CryptoCom.Net.Enums;
 using KlineInterval = CryptoCom.Net.Enums.KlineInterval;
 using CryptoCom.Net.Interfaces.Clients;
 using Microsoft.Extensions.Logging;
-using JalbeDex.ApplicationCore.Interfaces.Accounts;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.ApplicationCore.Utilities;
@@ -103,7 +102,7 @@ public class CryptoComChartSubService : ExchangeChartSubServiceBase<ICryptoComRe
                 return RetryCallResult<List<Kline>>.Success(klines);
             },
             IsSuccess: b => b.IsSuccess,
-            GetErrorMessage: b => b.Error);
+            FailureReason: b => b.Error);
     }
 
     protected override SubscriptionSpec<ICryptoComSocketClient, Action<VolumedOHLC>> BuildKlineSubscriptionSpec(
@@ -112,7 +111,7 @@ public class CryptoComChartSubService : ExchangeChartSubServiceBase<ICryptoComRe
         var interval = CryptoIntervalMap.GetValueOrDefault(serviceParams.Interval, KlineInterval.OneMinute);
 
         return new SubscriptionSpec<ICryptoComSocketClient, Action<VolumedOHLC>>(
-            Subscribe: async (client, onUpdate) =>
+            Call: async (client, onUpdate) =>
             {
                 return await client.ExchangeApi.SubscribeToKlineUpdatesAsync(
                     serviceParams.CurrencyPair.Symbol,

@@ -119,7 +119,7 @@ public class GateChartSubService(
                                     DateTime.SpecifyKind(k.OpenTime, DateTimeKind.Utc),
                                     serviceParams.IntervalTimeSpan,
                                     ExchangeUtils.GetQuantityWithMultiplier(k.Volume, serviceParams.CurrencyPair),
-                                    ExchangeUtils.GetQuantityWithMultiplier(k.QuoteVolume, serviceParams.CurrencyPair)
+                                    ExchangeUtils.GetQuantityWithMultiplier(k.QuoteVolume ?? 0, serviceParams.CurrencyPair)
                                 )
                             ).ToList()
                             ?? new();

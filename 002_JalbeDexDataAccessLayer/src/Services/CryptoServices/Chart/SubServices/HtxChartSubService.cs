@@ -162,7 +162,7 @@ public class HtxChartSubService
                     {
                         return RetryCallResult<List<Kline>>.Fail(
                             spotKlinesApiCall.Error?.ToString(),
-                            fallback: []
+                            data: []
                         );
                     }
 
@@ -181,15 +181,15 @@ public class HtxChartSubService
                             // as UTC without converting its value, so the exchange time is taken
                             // to be UTC already.
                             return new Kline(
-                                openPrice: klinesApiData.OpenPrice ?? default,
-                                highPrice: klinesApiData.HighPrice ?? default,
-                                lowPrice: klinesApiData.LowPrice ?? default,
-                                closePrice: klinesApiData.ClosePrice ?? default,
-                                openTime: DateTime.SpecifyKind(
+                                open: klinesApiData.OpenPrice ?? default,
+                                high: klinesApiData.HighPrice ?? default,
+                                low: klinesApiData.LowPrice ?? default,
+                                close: klinesApiData.ClosePrice ?? default,
+                                start: DateTime.SpecifyKind(
                                     klinesApiData.OpenTime,
                                     DateTimeKind.Utc
                                 ),
-                                interval: serviceParams.IntervalTimeSpan,
+                                span: serviceParams.IntervalTimeSpan,
                                 volume: klinesApiData.Volume ?? default,
                                 quoteVolume: null
                             );
@@ -228,7 +228,7 @@ public class HtxChartSubService
                     {
                         return RetryCallResult<List<Kline>>.Fail(
                             foresKlinesApiCall.Error?.ToString(),
-                            fallback: []
+                            data: []
                         );
                     }
 
@@ -242,15 +242,15 @@ public class HtxChartSubService
                         .Select((HTXKline klinesApiData) =>
                         {
                             return new Kline(
-                                openPrice: klinesApiData.OpenPrice ?? default,
-                                highPrice: klinesApiData.HighPrice ?? default,
-                                lowPrice: klinesApiData.LowPrice ?? default,
-                                closePrice: klinesApiData.ClosePrice ?? default,
-                                openTime: DateTime.SpecifyKind(
+                                open: klinesApiData.OpenPrice ?? default,
+                                high: klinesApiData.HighPrice ?? default,
+                                low: klinesApiData.LowPrice ?? default,
+                                close: klinesApiData.ClosePrice ?? default,
+                                start: DateTime.SpecifyKind(
                                     klinesApiData.OpenTime,
                                     DateTimeKind.Utc
                                 ),
-                                interval: serviceParams.IntervalTimeSpan,
+                                span: serviceParams.IntervalTimeSpan,
                                 volume: klinesApiData.Volume ?? default,
                                 quoteVolume: null
                             );
@@ -274,8 +274,8 @@ public class HtxChartSubService
         // result's Error text.
         var spec = new RetryCallSpec<IHTXRestClient, RetryCallResult<List<Kline>>>(
             KlinesCall,
-            isRotatable: static klines => klines.IsSuccess,
-            mapError: static klines => klines.Error
+            IsSuccess: static klines => klines.IsSuccess,
+            FailureReason: static klines => klines.Error
         );
 
         return spec;
@@ -324,8 +324,8 @@ public class HtxChartSubService
                                 high: (double?)data.HighPrice ?? (double?)data.OpenPrice ?? default,
                                 low: (double?)data.LowPrice ?? (double?)data.OpenPrice ?? default,
                                 close: (double?)data.ClosePrice ?? (double?)data.OpenPrice ?? default,
-                                openTime: data.OpenTime,
-                                interval: serviceParams.IntervalTimeSpan,
+                                start: data.OpenTime,
+                                span: serviceParams.IntervalTimeSpan,
                                 volume: (double?)data.Volume ?? default
                             );
 
@@ -348,8 +348,8 @@ public class HtxChartSubService
                                 high: (double?)data.HighPrice ?? (double?)data.OpenPrice ?? default,
                                 low: (double?)data.LowPrice ?? (double?)data.OpenPrice ?? default,
                                 close: (double?)data.ClosePrice ?? (double?)data.OpenPrice ?? default,
-                                openTime: data.OpenTime,
-                                interval: serviceParams.IntervalTimeSpan,
+                                start: data.OpenTime,
+                                span: serviceParams.IntervalTimeSpan,
                                 volume: (double?)data.Volume ?? default
                             );
 
@@ -370,7 +370,7 @@ public class HtxChartSubService
             <
             IHTXSocketClient,
             Action<VolumedOHLC>
-        >(subscribe: Subscribe);
+        >(Call: Subscribe);
 
         return spec;
     }

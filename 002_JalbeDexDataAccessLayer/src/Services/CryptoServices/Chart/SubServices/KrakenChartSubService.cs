@@ -84,7 +84,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices
             var utcStartTime = utcEndTime - totalDuration;
 
             return new RetryCallSpec<IKrakenRestClient, RetryCallResult<List<Kline>>>(
-                callAsync: async (client, ct) =>
+                Call: async (client, ct) =>
                 {
                     switch (serviceParams.CurrencyPair.MarketType)
                     {
@@ -145,8 +145,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices
                             throw new ArgumentOutOfRangeException(nameof(serviceParams.CurrencyPair.MarketType));
                     }
                 },
-                isSuccess: r => r.IsSuccess,
-                errorSelector: r => r.Error
+                IsSuccess: r => r.IsSuccess,
+                FailureReason: r => r.Error
             );
         }
 
@@ -154,7 +154,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices
             ChartServiceParams serviceParams)
         {
             return new SubscriptionSpec<IKrakenSocketClient, Action<VolumedOHLC>>(
-                subscribeAsync: (client, onUpdate) =>
+                Call: (client, onUpdate) =>
                 {
                     switch (serviceParams.CurrencyPair.MarketType)
                     {
@@ -224,7 +224,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices
                     // Asks for the two newest candles. That way the just-closed candle's final
                     // values are pushed along with the one still forming, so a candle that closes
                     // between polls is not left with stale values.
-                    var recentKlines = await GetKlinesAsync(DateTimeOffset.UtcNow, limit: 2, token).ConfigureAwait(false);
+                    var recentKlines = await GetKlinesAsync(DateTimeOffset.UtcNow, klinesLimit: 2, token).ConfigureAwait(false);
 
                     if (recentKlines != null && recentKlines.Count > 0)
                     {

@@ -81,7 +81,7 @@ public class KucoinChartSubService : ExchangeChartAggTradeSubServiceBase<IKucoin
         var utcFrom = utcEndTime - klinesLimit * serviceParams.IntervalTimeSpan;
 
         return new RetryCallSpec<IKucoinRestClient, RetryCallResult<List<Kline>>>(
-            call: async (client, ct) =>
+            Call: async (client, ct) =>
             {
                 switch (serviceParams.CurrencyPair.MarketType)
                 {
@@ -139,8 +139,8 @@ public class KucoinChartSubService : ExchangeChartAggTradeSubServiceBase<IKucoin
                         throw new ArgumentOutOfRangeException();
                 }
             },
-            success: r => r.IsSuccess,
-            errorExtractor: r => r.Error);
+            IsSuccess: r => r.IsSuccess,
+            FailureReason: r => r.Error);
     }
 
     protected override SubscriptionSpec<IKucoinSocketClient, Action<VolumedOHLC>> BuildKlineSubscriptionSpec(ChartServiceParams serviceParams)

@@ -18,12 +18,10 @@ using ApplicationCore.Utilities;
 
 using SocketObjects = CryptoExchange.Net.Objects.Sockets;
 
-using ExchangeGateway.Interfaces;
 
 using Base;
-using Base.Codecs;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeGateway;
 
-using var = Primitives.Variables;
 
 using JalbeDexServices.AggTradeService;
 
@@ -35,24 +33,24 @@ public class MexcChartSubService(
 {
     private readonly Dictionary<string, KlineInterval> _spotIntervalMap = new()
     {
-        [var._1MIN] = KlineInterval.OneMinute,
-        [var._5MIN] = KlineInterval.FiveMinutes,
-        [var._15MIN] = KlineInterval.FifteenMinutes,
-        [var._30MIN] = KlineInterval.ThirtyMinutes,
-        [var._1H] = KlineInterval.OneHour,
-        [var._4H] = KlineInterval.FourHour,
-        [var._1D] = KlineInterval.OneDay,
+        [ChartTimeIntervals.OneMinute] = KlineInterval.OneMinute,
+        [ChartTimeIntervals.FiveMinutes] = KlineInterval.FiveMinutes,
+        [ChartTimeIntervals.FifteenMinutes] = KlineInterval.FifteenMinutes,
+        [ChartTimeIntervals.ThirtyMinutes] = KlineInterval.ThirtyMinutes,
+        [ChartTimeIntervals.OneHour] = KlineInterval.OneHour,
+        [ChartTimeIntervals.FourHours] = KlineInterval.FourHour,
+        [ChartTimeIntervals.OneDay] = KlineInterval.OneDay,
     };
 
     private readonly Dictionary<string, FuturesKlineInterval> _futuresIntervalMap = new()
     {
-        [var._1MIN] = FuturesKlineInterval.OneMinute,
-        [var._5MIN] = FuturesKlineInterval.FiveMinutes,
-        [var._15MIN] = FuturesKlineInterval.FifteenMinutes,
-        [var._30MIN] = FuturesKlineInterval.ThirtyMinutes,
-        [var._1H] = FuturesKlineInterval.OneHour,
-        [var._4H] = FuturesKlineInterval.FourHours,
-        [var._1D] = FuturesKlineInterval.OneDay,
+        [ChartTimeIntervals.OneMinute] = FuturesKlineInterval.OneMinute,
+        [ChartTimeIntervals.FiveMinutes] = FuturesKlineInterval.FiveMinutes,
+        [ChartTimeIntervals.FifteenMinutes] = FuturesKlineInterval.FifteenMinutes,
+        [ChartTimeIntervals.ThirtyMinutes] = FuturesKlineInterval.ThirtyMinutes,
+        [ChartTimeIntervals.OneHour] = FuturesKlineInterval.OneHour,
+        [ChartTimeIntervals.FourHours] = FuturesKlineInterval.FourHours,
+        [ChartTimeIntervals.OneDay] = FuturesKlineInterval.OneDay,
     };
 
     /// <summary>
@@ -168,7 +166,7 @@ public class MexcChartSubService(
                 default:
                     // Market types other than Spot and Futures throw inside the call itself and
                     // are never sent to the exchange.
-                    throw new ArgumentOutOfRangeException(var.UnkwonCurrencyPairMarketType);
+                    throw new ArgumentOutOfRangeException(nameof(CurrencyPair.MarketType));
             }
         };
 
@@ -176,8 +174,8 @@ public class MexcChartSubService(
             IMexcRestClient,
             RetryCallResult<List<Kline>>>(
             call,
-            isSuccess: callResult => callResult.IsSuccess,
-            requestError: callResult => callResult.Error);
+            IsSuccess: callResult => callResult.IsSuccess,
+            FailureReason: callResult => callResult.Error);
     }
 
     protected override SubscriptionSpec<IMexcSocketClient, Action<VolumedOHLC>> BuildKlineSubscriptionSpec(
@@ -243,7 +241,7 @@ public class MexcChartSubService(
                         });
 
                 default:
-                    throw new ArgumentOutOfRangeException(var.UnkwonCurrencyPairMarketType);
+                    throw new ArgumentOutOfRangeException(nameof(CurrencyPair.MarketType));
             }
         }
 
@@ -316,7 +314,7 @@ public class MexcChartSubService(
                         });
 
                 default:
-                    throw new ArgumentOutOfRangeException(var.UnkwonCurrencyPairMarketType);
+                    throw new ArgumentOutOfRangeException(nameof(CurrencyPair.MarketType));
             }
         }
 
@@ -327,5 +325,8 @@ public class MexcChartSubService(
     /// <summary>
     /// Only the trade stream is used for trade-based candles, with no fallback source.
     /// </summary>
+    protected override RetryCallSpec<IMexcRestClient, RetryCallResult<AggTradeCandle[]>> BuildFallbackAggTradeCandlesSpec(DateTimeOffset from, DateTimeOffset to, ChartServiceParams serviceParams) =>
+        throw new NotSupportedException();
+
     protected override bool IsFallbackAggTradeImplemented(ChartServiceParams serviceParams) => false;    
 }

@@ -59,7 +59,7 @@ public class OkxChartSubService(
         var internalInterval = _intervals.GetValueOrDefault(serviceParams.Interval, KlineInterval.OneMinute);
 
         return new(
-            RestCall: async (client, ct) =>
+            Call: async (client, ct) =>
             {
                 CallResult<OKXKline[]> result;
 
@@ -102,8 +102,8 @@ public class OkxChartSubService(
 
                 return RetryCallResult<List<Kline>>.Success(mappedData);
             },
-            ShouldRetry: result => result.IsSuccess,
-            ErrorExtractor: result => result.Error
+            IsSuccess: result => result.IsSuccess,
+            FailureReason: result => result.Error
         );
     }
 
@@ -112,7 +112,7 @@ public class OkxChartSubService(
         var internalInterval = _intervals.GetValueOrDefault(serviceParams.Interval, KlineInterval.OneMinute);
 
         return new(
-            Subscription: (client, handler) =>
+            Call: (client, handler) =>
             {
                 Task<CallResult<UpdateSubscription>> task;
 
@@ -155,7 +155,7 @@ public class OkxChartSubService(
         var skippedFirstEmpty = false;
 
         return new(
-            Subscription: (client, handler) =>
+            Call: (client, handler) =>
             {
                 Task<CallResult<UpdateSubscription>> task;
 

@@ -80,7 +80,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices
 			this.subscription = this.client.SubscribeKlines(
 				currencyPair.Symbol,
 				this.interval,
-				currencyPair.MarketType == MarketType.Perpetual,
+				currencyPair.MarketType == MarketType.Futures,
 				candle =>
 				{
 					// Candles can still arrive after disposal begins; this flag drops them so the
@@ -126,7 +126,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices
 			IReadOnlyList<PhemexCandle> candles;
 			try
 			{
-				if (currencyPair.MarketType == MarketType.Perpetual)
+				if (currencyPair.MarketType == MarketType.Futures)
 					candles = await this.client.GetPerpetualCandlesAsync(
 						currencyPair.Symbol,
 						this.interval,

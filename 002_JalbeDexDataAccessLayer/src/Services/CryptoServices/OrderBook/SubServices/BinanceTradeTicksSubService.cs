@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeSocketServices;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
 using System.Linq;
 

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.DataAccessLayer.Services.CryptoServices.Utilities;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices;
 

@@ -1,3 +1,4 @@
+using Coinbase.Net.Interfaces.Clients;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;
 

@@ -1,3 +1,5 @@
+using CryptoCom.Net.Interfaces.Clients;
+using CryptoCom.Net.Objects.Models;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;
 

@@ -45,7 +45,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
         {
             switch (currencyPair.MarketType)
             {
-                case ApplicationCore.Primitives.Enums.Trade.MarketType.Margin:
+                case ApplicationCore.Primitives.Enums.Trade.MarketType.Spot:
                     // Timestamps become Unix milliseconds, so 1970-01-01 00:00:01 UTC becomes
                     // 1000. The bool argument is true only for sell-side trades.
                     var usdtContinuousSubscription = await socketClient.SpotApi.SubscribeToTradeUpdatesAsync(currencyPair.Symbol, data =>
@@ -82,7 +82,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
                     // the live subscription object.
                     await SupreviseSubscription(usdtContinuousSubscription.Data, currencyPair, token, logger);
                     break;
-                case ApplicationCore.Primitives.Enums.Trade.MarketType.UsdtFutures:
+                case ApplicationCore.Primitives.Enums.Trade.MarketType.Futures:
                     var usdtFuturesSubscription = await socketClient.UsdtFuturesApi.SubscribeToTradeUpdatesAsync(currencyPair.Symbol, data =>
                     {
                         try
@@ -118,7 +118,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
         {
             switch (currencyPair.MarketType)
             {
-                case ApplicationCore.Primitives.Enums.Trade.MarketType.Margin:
+                case ApplicationCore.Primitives.Enums.Trade.MarketType.Spot:
                     // Asks for up to 2000 recent trades. A failed request returns null instead of
                     // throwing, unlike a failed subscription.
                     var spotTradeHistory = await restClient.SpotApi.ExchangeData.GetTradeHistoryAsync(currencyPair.Symbol, 2000, cancellationToken);
@@ -142,7 +142,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
                     {
                         cacheLock.Release();
                     }
-                case ApplicationCore.Primitives.Enums.Trade.MarketType.UsdtFutures:
+                case ApplicationCore.Primitives.Enums.Trade.MarketType.Futures:
                     var recentTradeHistory = await restClient.UsdtFuturesApi.ExchangeData.GetRecentTradesAsync(currencyPair.Symbol, 2000, cancellationToken);
 
                     if (!recentTradeHistory.Success)

@@ -11,7 +11,6 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;
 using JalbeDex.ApplicationCore.Utilities;
-using JalbeDex.DataAccessLayer.Helpers;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices;

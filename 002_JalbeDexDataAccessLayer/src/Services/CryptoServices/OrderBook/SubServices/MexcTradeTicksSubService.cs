@@ -10,8 +10,6 @@ using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
-using IExchangeRestClient = JalbeDex.ApplicationCore.Interfaces.Services.CryptoServices.IExchangeRestClient;
-using IExchangeSocketClient = JalbeDex.ApplicationCore.Interfaces.Services.CryptoServices.IExchangeSocketClient;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices;
 
