@@ -35,7 +35,7 @@ public class WindowsFontsAdder : ISystemFontsAdder
 
             fontFamilyModels.Add(new FontFamilyConfigurationModel
             {
-                FontType = FontType.System,
+                FontType = FontType.WindowsFontFamily,
                 FontFamilyName = familyName
             });
         }

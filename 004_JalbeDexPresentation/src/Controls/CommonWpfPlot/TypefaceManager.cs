@@ -29,7 +29,7 @@ namespace JalbeDex.Presentation.Controls.CommonWpfPlot
                 TryCreateTypeFaceFromResource(ref BoldTypeFaceField, LatoBoldResourcePath);
                 TryCreateTypeFaceFromResource(ref DisplayTypeFaceField, WixMadeforTextResourcePath);
             }
-            else if (configurationModel.FontType == FontType.System)
+            else if (configurationModel.FontType == FontType.WindowsFontFamily)
             {
                 CreateTypeFaceFromFamilyName(ref GenericTypeFaceField, configurationModel.FontFamilyName, SKFontStyleWeight.Normal);
                 CreateTypeFaceFromFamilyName(ref BoldTypeFaceField, configurationModel.FontFamilyName, SKFontStyleWeight.Bold);

@@ -1680,7 +1680,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     }
     public void ApplyFonts()
     {
-        string fontName = chartAdapter.FontFamilyConfiguration.ChartFontFamilyConfigurationModel.FontType == ApplicationCore.Primitives.Enums.Configuration.FontType.Selected ?
+        string fontName = chartAdapter.FontFamilyConfiguration.ChartFontFamilyConfigurationModel.FontType == ApplicationCore.Primitives.Enums.Configuration.FontType.WindowsFontFamily ?
             chartAdapter.FontFamilyConfiguration.ChartFontFamilyConfigurationModel.FontFamilyName
             : Fonts.Default;
         Plot.Axes.Right.TickLabelStyle.FontName = fontName;
