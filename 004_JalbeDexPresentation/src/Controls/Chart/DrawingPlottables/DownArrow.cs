@@ -1,3 +1,10 @@
+using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
+using JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.Extensions;
+using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
+using ScottPlot;
+using SkiaSharp;
+
 namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 
 /// <summary>
@@ -29,7 +36,7 @@ public class DownArrow : AbstractDrawingPlottable
     {
         Points = new() { new(position) };
         // The arrow is completed at creation, because one click places it.
-        DrawingState = DrawingState.Completed;
+        DrawingState = DrawingState.DrawingEnded;
         Id = guid;
         DrawingElementType = DrawElementType.DownArrow;
     }
@@ -91,16 +98,16 @@ public class DownArrow : AbstractDrawingPlottable
         }
 
         // Every render sets the state back to Completed.
-        DrawingState = DrawingState.Completed;
+        DrawingState = DrawingState.DrawingEnded;
     }
 
     /// <inheritdoc/>
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[0].Coordinates = coordinate;
-            DrawingState = DrawingState.Completed;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;

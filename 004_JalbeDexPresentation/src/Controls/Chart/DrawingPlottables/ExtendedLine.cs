@@ -1,3 +1,10 @@
+using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
+using JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.Extensions;
+using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
+using ScottPlot;
+using SkiaSharp;
+
 namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 
 /// <summary>
@@ -23,7 +30,7 @@ public class ExtendedLine : AbstractDrawingPlottable
         Points.Add(new(startCoordinate));
         Points.Add(new(startCoordinate));
         Id = guid;
-        DrawingElementType = DrawElementType.Line;
+        DrawingElementType = DrawElementType.ExtendedLine;
     }
 
     /// <summary>
@@ -70,10 +77,10 @@ public class ExtendedLine : AbstractDrawingPlottable
     public override DrawingState AddCoordinate(Coordinates coordinate)
     {
         // Only the click that ends Process sets point 1.
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
-            DrawingState = DrawingState.Completed;
+            DrawingState = DrawingState.DrawingEnded;
         }
 
         return DrawingState;
@@ -82,7 +89,7 @@ public class ExtendedLine : AbstractDrawingPlottable
     /// <inheritdoc/>
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Process)
+        if (DrawingState == DrawingState.Drawing)
         {
             Points[1].Coordinates = coordinate;
         }

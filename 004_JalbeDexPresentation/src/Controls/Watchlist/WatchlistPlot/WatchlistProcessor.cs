@@ -158,7 +158,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
             {
                 switch (eventType)
                 {
-                    case CollectionEventType.Change:
+                    case CollectionEventType.Modified:
                         foreach (var currencyPair in currencyPairs)
                             if (_allBoundRows.TryGetValue(currencyPair, out var row))
                                 WatchlistSpreadsheetFactory.UpdateRow(row, _rowSetters);
@@ -166,7 +166,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
 
                     // Pairs that are already bound are updated in place rather than duplicated. A
                     // new row is shown only if it matches the current search.
-                    case CollectionEventType.Add:
+                    case CollectionEventType.Added:
                         foreach (var currencyPair in currencyPairs)
                         {
                             if (!_allBoundRows.TryGetValue(currencyPair, out var row))
@@ -192,7 +192,7 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
                         SetCachedRows(_displayedRows.ToArray());
                         break;
 
-                    case CollectionEventType.Remove:
+                    case CollectionEventType.Removed:
                         foreach (var currencyPair in currencyPairs)
                         {
                             // Funding is unsubscribed only for pairs that were actually bound, so

@@ -14,6 +14,11 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateS
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions;
 using Microsoft.Extensions.Logging;
 using CurrencyPair = JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair;
+using GateOrderStatus = GateIo.Net.Enums.OrderStatus;
+using GateTimeInForce = GateIo.Net.Enums.TimeInForce;
+using GateTriggerOrderStatus = GateIo.Net.Enums.FuturesTriggerOrderStatus;
+using PositionModeV4 = GateIo.Net.Enums.PositionMode;
+using PriceComparison = GateIo.Net.Enums.TriggerType;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
 
@@ -35,19 +40,18 @@ public partial class GateTradeSubService(
         exchangeWarmUpService, connectionsConfigurationService, tradeSubServiceOperationsHelper, notificationManager,
         logger)
 {
-    private readonly ExchangeEnvironment _gateEnvironment;
+    private readonly ExchangeEnvironment? _gateEnvironment;
 
     protected override CommonExchangeType ExchangeType => CommonExchangeType.Gate;
 
-    protected override ExchangeEnvironment SpecialEnvironment => _gateEnvironment;
+    protected override ExchangeEnvironment? SpecialEnvironment => _gateEnvironment;
 
     private IGateIoRestClient? _restClient;
     private IGateIoSocketClient? _socketClient;
 
     protected override async Task InitializeService(CancellationToken ct)
     {
-        _restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
-        _socketClient = _ecc.GetClient<IGateIoSocketClient>(_gateEnvironment);
+        (_restClient, _socketClient) = ECC.Gate(ExchangeClientVariant.ApiKey, _gateEnvironment);
         // Assets, orders and positions load one after another, so the container is filled in that
         // order during start-up.
         await UpdateAssets(ct);
@@ -230,7 +234,7 @@ public partial class GateTradeSubService(
 
     public override async Task CancelOrders(CurrencyPair currencyPair, List<Order> orders)
     {
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
 
         // Orders sharing an OrderId are handled once, using the first order in the group.
         var orderGroup = orders
@@ -268,7 +272,7 @@ public partial class GateTradeSubService(
                 var orderCancelResult = await restClient.UnifiedApi.Trading.CancelLoanOrderAsync(orderId);
                 if (!orderCancelResult.Success)
                 {
-                    _logger.LogError(
+                    Logger.LogError(
                         $"[GATE][{order.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
             }
@@ -277,7 +281,7 @@ public partial class GateTradeSubService(
                 var orderCancelResult = await restClient.UnifiedApi.Trading.CancelOrderAsync(orderId);
                 if (!orderCancelResult.Success)
                 {
-                    _logger.LogError(
+                    Logger.LogError(
                         $"[GATE][{order.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
             }
@@ -286,7 +290,7 @@ public partial class GateTradeSubService(
 
     public override async Task CancelOrders(CurrencyPair currencyPair)
     {
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
         // An underscore is inserted before the stable coin suffix. With a stable coin X, "ABCX"
         // becomes "ABC_X". Replace changes every occurrence, not only the suffix.
         var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
@@ -298,14 +302,14 @@ public partial class GateTradeSubService(
         // produces an error entry.
         if (!orderCancelResult.Success || orderCancelResult.Data.Cancelled.Count() == 0)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE][{currencyPair}] Orders cancelling failed : {orderCancelResult.Error?.Message}");
         }
     }
 
     public override async Task CancelAllOrders()
     {
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
 
         var orderCancelResult =
             await restClient.UnifiedApi.Trading.CancelAllOrdersAsync();
@@ -313,7 +317,7 @@ public partial class GateTradeSubService(
         // An empty result is logged as a failure too, even when the call itself succeeded.
         if (!orderCancelResult.Success || orderCancelResult.Data.Count() == 0)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE] Orders cancelling failed : {orderCancelResult.Error?.Message}");
         }
     }
@@ -331,7 +335,7 @@ public partial class GateTradeSubService(
             return;
         }
 
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
 
         // A positive quantity is a long and is closed with a sell. Anything else, zero included,
         // goes to the buy branch with the absolute quantity.
@@ -391,7 +395,7 @@ public partial class GateTradeSubService(
 
     public override async Task ChangeLeverage(CurrencyPair currencyPair, int leverage)
     {
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
         var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
 
         // Leverage is always set for USDT futures with the DualLong position mode, whatever the
@@ -403,7 +407,7 @@ public partial class GateTradeSubService(
                 leverage);
         if (!changeLeverageResult.Success)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE][{currencyPair}] Leverage change failed : {changeLeverageResult.Error}");
             return;
         }
@@ -416,7 +420,7 @@ public partial class GateTradeSubService(
         // Both prices are computed before the position lookup, so the calculation runs even when
         // no position exists.
         var (stopLoss, takeProfit) =
-            _tradeSubServiceOperationsHelper.CalculateTpSlPrice(
+            TradeSubServiceOperationsHelper.CalculateTpSlPrice(
                 currencyPair, targetPrice, shouldReopen);
 
         var position = TradingInformationContainer.Positions.Values
@@ -455,14 +459,14 @@ public partial class GateTradeSubService(
         decimal orderPrice,
         bool shouldReopen = false)
     {
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
 
         var cancelResult =
             await restClient.UnifiedApi.Trading.CancelOrderAsync(
                 GateExchangeConverter.ConvertContractTypeReverse(position.ContractType), order.OrderId);
         if (!cancelResult.Success)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE][{currencyPair}] Failed to modify tp price : {cancelResult.Error}");
             return;
         }
@@ -479,7 +483,7 @@ public partial class GateTradeSubService(
 
         if (!placeOrderResult.Success)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE][{currencyPair}] Failed to modify tp price : {placeOrderResult.Error}");
             return;
         }
@@ -529,7 +533,7 @@ public partial class GateTradeSubService(
     private async Task PlaceOrderInternal(CurrencyPair currencyPair, decimal orderQuantity, OrderSide side,
         bool? reduceOnly = null, decimal? orderPrice = null)
     {
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
 
         // Every order here is immediate-or-cancel on USDT futures, so any part that does not fill
         // at once does not rest on the book.
@@ -540,7 +544,7 @@ public partial class GateTradeSubService(
 
         if (!orderResult.Success)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE][{currencyPair}] Order placement failed : {orderResult.Error}");
             return;
         }
@@ -581,7 +585,7 @@ public partial class GateTradeSubService(
         decimal orderPrice)
     {
         var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
 
         // A long stop entry buys once the price is less than or equal to stopPrice. The
         // bestBidPrice argument is not used in the request.
@@ -599,7 +603,7 @@ public partial class GateTradeSubService(
 
         if (!placeOrderResult.Success)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE][{currencyPair}] Failed to fix stop order : {placeOrderResult.Error}");
             return;
         }
@@ -610,7 +614,7 @@ public partial class GateTradeSubService(
         decimal orderPrice)
     {
         var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
-        var restClient = _ecc.GetClient<IGateIoRestClient>(_gateEnvironment);
+        var restClient = _restClient!;
 
         // A short stop entry sells once the price is greater than or equal to stopPrice.
         var placeOrderResult =
@@ -627,7 +631,7 @@ public partial class GateTradeSubService(
 
         if (!placeOrderResult.Success)
         {
-            _logger.LogError(
+            Logger.LogError(
                 $"[GATE][{currencyPair}] Failed to stop order : {placeOrderResult.Error}");
             return;
         }
