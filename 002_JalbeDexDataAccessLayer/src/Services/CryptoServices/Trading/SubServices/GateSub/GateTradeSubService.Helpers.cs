@@ -27,7 +27,7 @@ public partial class GateTradeSubService
     /// </summary>
     private sealed record GateOpenOrders(
         GateIoOrder[] OrderOrders,
-        GateIoTriggerOrderUpdate[] TriggerOrders,
+        GateIoTriggerOrder[] TriggerOrders,
         GateIoPerpOrder[] PerpOrders,
         GateIoPerpTriggerOrder[] PerpTriggerOrders,
         Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> SpotOrders,
@@ -35,6 +35,10 @@ public partial class GateTradeSubService
         Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> FuturesStopOrders);
 
     private sealed record GatePositions(Dictionary<CurrencyPair, EnhancedObservableCollection<Position>> FuturesPositions);
+
+    private CurrencyPair GetSpotPair(string symbol) =>
+        ExchangeInfoService.GetCurrencyPair(symbol, ExchangeType, MarketType.Spot)
+        ?? throw new InvalidOperationException($"{ExchangeType} spot pair {symbol} is not in the exchange info cache");
 
     private CurrencyPair GetFuturesPair(string contract) =>
         ExchangeInfoService.GetCurrencyPair(contract, ExchangeType, MarketType.Futures)
@@ -115,5 +119,43 @@ public partial class GateTradeSubService
         var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, TradingOperationType.Sell, unitType, orderQuantity, orderPrice,
             marketPrice, forceMarketOrder);
         await PlaceOrderInternal(currencyPair, quantity, OrderSide.Sell, reduceOnly, forceMarketOrder ? 0 : orderPrice);
+    }
+
+    /// <summary>
+    /// The loaded balances join the shared asset collection.
+    /// </summary>
+    private void UpdateAssets(Dictionary<AssetKey, Asset> assets)
+    {
+        foreach (var (key, asset) in assets)
+        {
+            Assets.Add(key, asset);
+        }
+    }
+
+    /// <summary>
+    /// The loaded orders join the shared order collection, pair by pair.
+    /// </summary>
+    private void UpdateOrders(Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> orders)
+    {
+        foreach (var pairOrders in orders.Values)
+        {
+            Orders.AddRange(pairOrders);
+        }
+    }
+
+    /// <summary>
+    /// Stop orders are kept in the same order collection as the other orders.
+    /// </summary>
+    private void UpdateStopOrders(Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> stopOrders) => UpdateOrders(stopOrders);
+
+    /// <summary>
+    /// The loaded positions join the shared position collection, pair by pair.
+    /// </summary>
+    private void UpdatePositions(Dictionary<CurrencyPair, EnhancedObservableCollection<Position>> positions)
+    {
+        foreach (var pairPositions in positions.Values)
+        {
+            Positions.AddRange(pairPositions);
+        }
     }
 }

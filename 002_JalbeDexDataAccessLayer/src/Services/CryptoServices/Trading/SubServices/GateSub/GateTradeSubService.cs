@@ -6,6 +6,7 @@ using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
@@ -105,7 +106,7 @@ public partial class GateTradeSubService(
 
         // ToDictionary throws on a duplicate key. Spot and futures entries differ by account type,
         // but two balances with the same asset name in one account would throw here.
-        TradingInformationContainer.UpdateAssets(assets.ToDictionary(
+        UpdateAssets(assets.ToDictionary(
             a => new AssetKey(a.ExchangeType, a.AccountType, a.AssetName),
             _ => _));
     }
@@ -120,25 +121,13 @@ public partial class GateTradeSubService(
         var gateOrders = await GetOrders();
 
         // Orders are grouped by currency pair, and each group becomes one observable collection.
-        // The ! on Id assumes every returned order carries an id.
         var entryOrders =
             gateOrders.OrderOrders
-                .GroupBy(o => o.CurrencyPair)
+                .GroupBy(o => GetSpotPair(o.Symbol))
                 .ToDictionary(
                     g => g.Key,
                     g => new EnhancedObservableCollection<Order>(
-                        g.Select(o => new Order
-                        {
-                            ExchangeType = CommonExchangeType.Gate,
-                            Symbol = o.CurrencyPair.Name,
-                            OrderType = TradingOperationType.Entry,
-                            OrderId = o.Id!,
-                            OrderPrice = o.Price ?? 0,
-                            OrderQuantity = o.Amount ?? 0,
-                            ReduceOnly = o.IsReduceOnly,
-                            Status = o.Status == GateOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
-                            CreationTime = o.CreationTime
-                        })
+                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
                     )
                 );
 
@@ -146,80 +135,47 @@ public partial class GateTradeSubService(
         // price, and it falls back to 0 when the trigger is absent.
         var stopEntryOrders =
             gateOrders.TriggerOrders
-                .GroupBy(o => o.CurrencyPair)
+                .GroupBy(o => GetSpotPair(o.Order.Symbol))
                 .ToDictionary(
                     g => g.Key,
                     g => new EnhancedObservableCollection<Order>(
-                        g.Select(o => new Order
-                        {
-                            ExchangeType = CommonExchangeType.Gate,
-                            Symbol = o.CurrencyPair.Name,
-                            OrderType = TradingOperationType.StopEntry,
-                            OrderId = o.Id!,
-                            OrderPrice = o.Trigger?.Price ?? 0,
-                            OrderQuantity = o.OrderDetails?.Amount ?? 0,
-                            ReduceOnly = o.OrderDetails?.IsReduceOnly ?? false,
-                            Status = o.Status == GateTriggerOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
-                            CreationTime = o.CreationTime
-                        })
+                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
                     ));
 
         var entryOrderOrders =
             gateOrders.PerpOrders
-                .GroupBy(o => o.CurrencyPair)
+                .GroupBy(o => GetFuturesPair(o.Contract))
                 .ToDictionary(
                     g => g.Key,
                     g => new EnhancedObservableCollection<Order>(
-                        g.Select(o => new Order
-                        {
-                            ExchangeType = CommonExchangeType.Gate,
-                            Symbol = o.CurrencyPair.Name,
-                            OrderType = TradingOperationType.Entry,
-                            OrderId = o.Id!,
-                            OrderPrice = o.Price ?? 0,
-                            OrderQuantity = Math.Abs(o.Quantity ?? 0),
-                            ReduceOnly = o.IsReduceOnly,
-                            Status = o.Status == GateOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
-                            CreationTime = o.CreationTime
-                        })
+                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
                     )
                 );
 
         var stopEntryOrderOrders =
             gateOrders.PerpTriggerOrders
-                .GroupBy(o => o.CurrencyPair)
+                .GroupBy(o => GetFuturesPair(o.Order.Contract))
                 .ToDictionary(
                     g => g.Key,
                     g => new EnhancedObservableCollection<Order>(
-                        g.Select(o => new Order
-                        {
-                            ExchangeType = CommonExchangeType.Gate,
-                            Symbol = o.CurrencyPair.Name,
-                            OrderType = TradingOperationType.StopEntry,
-                            OrderId = o.Id!,
-                            OrderPrice = o.Trigger?.Price ?? 0,
-                            OrderQuantity = Math.Abs(o.Initial?.Quantity ?? 0),
-                            ReduceOnly = o.Initial?.IsReduceOnly ?? false,
-                            Status = o.Status == GateTriggerOrderStatus.Open ? OrderStatus.Open : OrderStatus.Done,
-                            CreationTime = o.CreationTime
-                        })
+                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
                     )
                 );
 
         // Only Spot-account entries are taken from SpotOrders before merging. ToDictionary throws
         // if a key appears in both sources.
-        TradingInformationContainer.UpdateOrders(
-            gateOrders.SpotOrders.Where(k => k.Key.AccountType == CommonAccountType.Spot).Concat(entryOrders)
+        UpdateOrders(
+            gateOrders.SpotOrders.Where(k => k.Key.MarketType == MarketType.Spot).Concat(entryOrders)
                 .ToDictionary(k => k.Key, v => v.Value));
 
-        TradingInformationContainer.UpdateOrders(
-            gateOrders.FuturesOrders.Where(k => k.Key.AccountType == CommonAccountType.Futures).Concat(entryOrderOrders)
+        UpdateOrders(
+            gateOrders.FuturesOrders.Where(k => k.Key.MarketType == MarketType.Futures).Concat(entryOrderOrders)
                 .ToDictionary(k => k.Key, v => v.Value));
 
         // Futures stop orders, spot trigger orders and perpetual trigger orders all merge into one
         // stop-order map, so a key repeated across them throws.
-        TradingInformationContainer.UpdateStopOrders(
-            gateOrders.FuturesStopOrders.Where(k => k.Key.AccountType == CommonAccountType.Futures)
+        UpdateStopOrders(
+            gateOrders.FuturesStopOrders.Where(k => k.Key.MarketType == MarketType.Futures)
                 .Concat(stopEntryOrders)
                 .Concat(stopEntryOrderOrders)
                 .ToDictionary(k => k.Key, v => v.Value));
@@ -228,7 +184,7 @@ public partial class GateTradeSubService(
     private async Task UpdatePositions()
     {
         var gatePositions = await GetPositions();
-        TradingInformationContainer.UpdatePositions(
+        UpdatePositions(
             gatePositions.FuturesPositions.ToDictionary(k => k.Key, v => v.Value));
     }
 
@@ -236,44 +192,43 @@ public partial class GateTradeSubService(
     {
         var restClient = _restClient!;
 
-        // Orders sharing an OrderId are handled once, using the first order in the group.
+        // Orders sharing an Id are handled once, using the first order in the group.
         var orderGroup = orders
-            .GroupBy(o => o.OrderId)
+            .GroupBy(o => o.Id)
             .ToList();
 
         foreach (var group in orderGroup)
         {
             var order = group.First();
-            var orderId = order.OrderId;
+            var orderId = order.Id;
 
             // A zero quantity is filled in from the exchange before the status check. This changes
             // the caller's Order object, even for orders that are then skipped.
-            if (order.OrderQuantity == 0)
+            if (order.Quantity == 0)
             {
                 var orderInfoResult = await restClient.UnifiedApi.Trading.GetLoanOrderAsync(orderId);
                 if (orderInfoResult.Success)
                 {
-                    order.OrderQuantity = orderInfoResult.Data.Quantity;
+                    order.Quantity = orderInfoResult.Data.Quantity;
                 }
             }
 
-            // Only orders that are Open, Queuing or Confirmed are sent for cancellation. Every
-            // other status is skipped.
-            if (order.Status is not OrderStatus.Open and not OrderStatus.Queuing and not OrderStatus.Confirmed)
+            // Only orders that are active, created (queuing) or waiting for their trigger are sent
+            // for cancellation. Every other status is skipped.
+            if (order.OrderStatus is not CommonOrderStatus.Active and not CommonOrderStatus.Created and not CommonOrderStatus.Untriggered)
             {
                 continue;
             }
 
             // Plain spot orders go to the loan-order cancel call. Spot stop orders and all
             // non-spot orders go to the general cancel call.
-            if (order.ContractType == ContractType.Spot &&
-                order.OrderType is not TradingOperationType.StopEntry and not TradingOperationType.StopLoss)
+            if (order.CurrencyPair.MarketType == MarketType.Spot && !order.IsStopOrder())
             {
                 var orderCancelResult = await restClient.UnifiedApi.Trading.CancelLoanOrderAsync(orderId);
                 if (!orderCancelResult.Success)
                 {
                     Logger.LogError(
-                        $"[GATE][{order.Symbol}] Order cancel failed : {orderCancelResult.Error}");
+                        $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
             }
             else
@@ -282,7 +237,7 @@ public partial class GateTradeSubService(
                 if (!orderCancelResult.Success)
                 {
                     Logger.LogError(
-                        $"[GATE][{order.Symbol}] Order cancel failed : {orderCancelResult.Error}");
+                        $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
             }
         }
@@ -291,9 +246,8 @@ public partial class GateTradeSubService(
     public override async Task CancelOrders(CurrencyPair currencyPair)
     {
         var restClient = _restClient!;
-        // An underscore is inserted before the stable coin suffix. With a stable coin X, "ABCX"
-        // becomes "ABC_X". Replace changes every occurrence, not only the suffix.
-        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
+        // The pair's symbol is Gate's own name ("ABC_USDT").
+        var symbol = currencyPair.Symbol;
 
         var orderCancelResult =
             await restClient.UnifiedApi.Trading.CancelOrdersAsync(symbol);
@@ -326,9 +280,7 @@ public partial class GateTradeSubService(
     {
         // Only UsdTMargin positions of this exchange are considered. They are matched by the
         // pair's string form.
-        var position = TradingInformationContainer.Positions.Values
-            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin).FirstOrDefault(
-                p => p.Symbol == currencyPair.ToString());
+        var position = Positions.GetFirst(currencyPair);
 
         if (position is null)
         {
@@ -342,8 +294,8 @@ public partial class GateTradeSubService(
         if (position.Quantity > 0)
         {
             _ = await restClient.UnifiedApi.Trading.CreateOrderAsync(
-                contractType: GateExchangeConverter.ConvertContractTypeReverse(position.ContractType),
-                symbol: currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin),
+                contractType: GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol: currencyPair.Symbol,
                 side: OrderSide.Sell,
                 type: FuturesOrderType.Limit,
                  quantity: position.Quantity,
@@ -354,8 +306,8 @@ public partial class GateTradeSubService(
             var absoluteQuantity = Math.Abs(position.Quantity);
 
             _ = await restClient.UnifiedApi.Trading.CreateOrderAsync(
-                contractType: GateExchangeConverter.ConvertContractTypeReverse(position.ContractType),
-                symbol: currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin),
+                contractType: GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol: currencyPair.Symbol,
                 side: OrderSide.Buy,
                 type: FuturesOrderType.Limit,
                 quantity: absoluteQuantity,
@@ -365,20 +317,17 @@ public partial class GateTradeSubService(
 
     public override async Task ReversePosition(CurrencyPair currencyPair)
     {
-        var position = TradingInformationContainer.Positions.Values
-            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin).FirstOrDefault(
-                p => p.Symbol == currencyPair.ToString());
+        var position = Positions.GetFirst(currencyPair);
 
         if (position is null)
         {
             return;
         }
 
-        // The position's own leverage is applied again before reversing. A null or zero value is
-        // skipped, which also avoids casting null to int.
-        if (position.SelectedLeverage != null && position.SelectedLeverage != 0)
+        // The position's own leverage is applied again before reversing. A zero value is skipped.
+        if (position.Leverage != 0)
         {
-            await ChangeLeverage(currencyPair, (int)position.SelectedLeverage);
+            await ChangeLeverage(currencyPair, (int)position.Leverage);
         }
 
         if (position.Quantity > 0)
@@ -396,7 +345,7 @@ public partial class GateTradeSubService(
     public override async Task ChangeLeverage(CurrencyPair currencyPair, int leverage)
     {
         var restClient = _restClient!;
-        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
+        var symbol = currencyPair.Symbol;
 
         // Leverage is always set for USDT futures with the DualLong position mode, whatever the
         // position's side.
@@ -423,29 +372,23 @@ public partial class GateTradeSubService(
             TradeSubServiceOperationsHelper.CalculateTpSlPrice(
                 currencyPair, targetPrice, shouldReopen);
 
-        var position = TradingInformationContainer.Positions.Values
-            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin).FirstOrDefault(
-                p => p.Symbol == currencyPair.ToString());
+        var position = Positions.GetFirst(currencyPair);
 
         if (position is null)
         {
             return;
         }
 
-        // Every order is taken from any stop-order group that holds at least one order for this
-        // symbol.
-        var orders = TradingInformationContainer.StopOrders.Values
-            .Where(p => p.ExchangeType == ExchangeType && p.ContractType == ContractType.UsdTMargin)
-            .Where(p => p.Orders.Any(o => o.Symbol == currencyPair.ToString()))
-            .SelectMany(p => p.Orders).ToList();
+        // Every stop order of this pair is taken.
+        var orders = Orders.GetItems(currencyPair, o => o.IsStopOrder());
 
         // Stop-loss orders are modified concurrently. Take-profit orders start only after all
         // stop-loss tasks have finished.
-        await Task.WhenAll(orders.Where(o => o.OrderType is TradingOperationType.StopLoss)
+        await Task.WhenAll(orders.Where(o => o.Type is CommonOrderType.StopLossMarket or CommonOrderType.StopLossLimit)
             .Select(async order => await ModifyPositionOrder(currencyPair, order, position, stopLoss,
                 shouldReopen)));
 
-        await Task.WhenAll(orders.Where(o => o.OrderType is TradingOperationType.TakeProfit)
+        await Task.WhenAll(orders.Where(o => o.Type is CommonOrderType.TakeProfitMarket or CommonOrderType.TakeProfitLimit)
             .Select(async order => await ModifyPositionOrder(currencyPair, order, position, takeProfit,
                 shouldReopen)));
     }
@@ -463,7 +406,7 @@ public partial class GateTradeSubService(
 
         var cancelResult =
             await restClient.UnifiedApi.Trading.CancelOrderAsync(
-                GateExchangeConverter.ConvertContractTypeReverse(position.ContractType), order.OrderId);
+                GateIo.Net.Enums.ContractType.UsdtFutures, order.Id);
         if (!cancelResult.Success)
         {
             Logger.LogError(
@@ -477,9 +420,9 @@ public partial class GateTradeSubService(
 
         var placeOrderResult =
             await restClient.UnifiedApi.Trading.CreateOrderAsync(
-                GateExchangeConverter.ConvertContractTypeReverse(position.ContractType),
-                currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin), side,
-                FuturesOrderType.Limit, order.OrderQuantity, orderPrice);
+                GateIo.Net.Enums.ContractType.UsdtFutures,
+                currencyPair.Symbol, side,
+                FuturesOrderType.Limit, order.Quantity, orderPrice);
 
         if (!placeOrderResult.Success)
         {
@@ -496,10 +439,11 @@ public partial class GateTradeSubService(
     {
         OrderSide side;
 
-        // Entries default reduceOnly to false. Exits pass it on as given, possibly null.
-        if (operationType is TradingOperationType.Entry)
+        // An entry is any order not marked reduce-only; it defaults reduceOnly to false. Exits
+        // pass it on as given.
+        if (reduceOnly is not true)
         {
-            if (unitType == TradingUnitType.Long)
+            if (operationType == TradingOperationType.Buy)
             {
                 await PlaceLongOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
                     forceMarketOrder);
@@ -514,9 +458,9 @@ public partial class GateTradeSubService(
         }
         else
         {
-            // An exit trades against the unit's direction: a long closes with a sell, a short with
-            // a buy.
-            if (unitType == TradingUnitType.Long)
+            // An exit trades on the side it is given: a long closes with a sell, a short with a
+            // buy.
+            if (operationType == TradingOperationType.Sell)
             {
                 side = OrderSide.Sell;
             }
@@ -538,7 +482,7 @@ public partial class GateTradeSubService(
         // Every order here is immediate-or-cancel on USDT futures, so any part that does not fill
         // at once does not rest on the book.
         var orderResult = await restClient.UnifiedApi.Trading.CreateOrderAsync(
-            GateIo.Net.Enums.ContractType.UsdtFutures, currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin), side,
+            GateIo.Net.Enums.ContractType.UsdtFutures, currencyPair.Symbol, side,
             FuturesOrderType.Limit, orderQuantity, orderPrice,
             reduceOnly: reduceOnly, timeInForce: GateTimeInForce.ImmediateOrCancel);
 
@@ -554,14 +498,7 @@ public partial class GateTradeSubService(
         TradingOperationType operationType,
         decimal orderQuantity, decimal stopPrice, decimal marketPrice, bool isLimit, decimal percentRange)
     {
-        // Only StopEntry is handled. Any other operation type returns without placing anything or
-        // logging.
-        if (operationType is not TradingOperationType.StopEntry)
-        {
-            return;
-        }
-
-        if (unitType is TradingUnitType.Long)
+        if (operationType is TradingOperationType.Buy)
         {
             // percentRange is a fraction of the stop price. A stop of 100 with 0.01 gives a long
             // limit price of 101. Without isLimit, the limit price equals the stop price.
@@ -570,7 +507,7 @@ public partial class GateTradeSubService(
             await PlaceStopLongOrder(currencyPair, unitType, operationType, orderQuantity, stopPrice, marketPrice,
                 orderPrice);
         }
-        else if (unitType is TradingUnitType.Short)
+        else if (operationType is TradingOperationType.Sell)
         {
             // For a short the offset goes down. A stop of 100 with 0.01 gives a limit price of 99.
             var orderPrice = isLimit ? stopPrice * (1 - percentRange) : stopPrice;
@@ -584,7 +521,7 @@ public partial class GateTradeSubService(
         TradingOperationType operationType, decimal orderQuantity, decimal stopPrice, decimal bestBidPrice,
         decimal orderPrice)
     {
-        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
+        var symbol = currencyPair.Symbol;
         var restClient = _restClient!;
 
         // A long stop entry buys once the price is less than or equal to stopPrice. The
@@ -613,7 +550,7 @@ public partial class GateTradeSubService(
         TradingOperationType operationType, decimal orderQuantity, decimal stopPrice,
         decimal orderPrice)
     {
-        var symbol = currencyPair.ToString().Replace(Global.StableCoin, "_" + Global.StableCoin);
+        var symbol = currencyPair.Symbol;
         var restClient = _restClient!;
 
         // A short stop entry sells once the price is greater than or equal to stopPrice.
