@@ -18,6 +18,7 @@ namespace GateIo.Net.Objects.Models
     public class GateIoTriggerOrder
     {
         public long Id { get; set; }
+        public string Symbol { get; set; } = string.Empty;
         public TriggerOrderStatus? Status { get; set; }
         public GateIoTriggerInfo Trigger { get; set; } = new();
         public GateIoTriggerOrderDetails Order { get; set; } = new();
