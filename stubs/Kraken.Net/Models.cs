@@ -85,7 +85,7 @@ namespace Kraken.Net.Objects.Models.Futures
     {
         public long TradeId { get; set; }
         public decimal Price { get; set; }
-        public decimal Quantity { get; set; }
+        public decimal? Quantity { get; set; }
         public OrderSide Side { get; set; }
         public DateTime? Timestamp { get; set; }
     }

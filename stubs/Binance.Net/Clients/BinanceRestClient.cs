@@ -273,6 +273,7 @@ namespace Binance.Net.Clients
                         MarginAsset = i.QuoteAsset,
                         PricePrecision = i.PricePrecision,
                         QuantityPrecision = i.QuantityPrecision,
+                        BaseAssetPrecision = i.QuantityPrecision,
                         PriceFilter = PriceFilter(i),
                         LotSizeFilter = LotSizeFilter(i),
                         MarketLotSizeFilter = MarketLotSizeFilter(i),

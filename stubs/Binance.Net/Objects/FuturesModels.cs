@@ -24,6 +24,7 @@ namespace Binance.Net.Objects.Models.Futures
         public string MarginAsset { get; set; } = string.Empty;
         public int PricePrecision { get; set; }
         public int QuantityPrecision { get; set; }
+        public int BaseAssetPrecision { get; set; }
         public BinanceSymbolPriceFilter? PriceFilter { get; set; }
         public BinanceSymbolLotSizeFilter? LotSizeFilter { get; set; }
         public BinanceSymbolMarketLotSizeFilter? MarketLotSizeFilter { get; set; }

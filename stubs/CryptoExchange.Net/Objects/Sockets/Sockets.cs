@@ -54,6 +54,7 @@ namespace CryptoExchange.Net.Objects.Sockets
                 part.ConnectionClosed += () => combined.CloseAsync();
                 part.ConnectionRestored += downtime => combined.ConnectionRestored?.Invoke(downtime);
                 part.cancellationRequested += downtime => combined.cancellationRequested?.Invoke(downtime);
+                part.Exception += ex => combined.Exception?.Invoke(ex);
             }
             return combined;
         }
@@ -63,6 +64,9 @@ namespace CryptoExchange.Net.Objects.Sockets
 
         /// <summary>The subscription was closed and gets no more updates.</summary>
         public event Action? ConnectionClosed;
+
+        /// <summary>Processing an update failed; the stand-in exchange's feed raises none of its own.</summary>
+        public event Action<Exception>? Exception;
 
         /// <summary>The connection came back after the given downtime.</summary>
         public event Action<TimeSpan>? ConnectionRestored;

@@ -48,7 +48,7 @@ public sealed class BinanceInfoSubService
         // The lifecycle holds the subscription factory, so it can be started again by calling the
         // same method.
         _symbolUpdateV2 = new(
-            SubscribeSymbolUpdateV2Async);
+            SubscribeSymbolUpdateV2Async, null);
     }
 
     protected override ExchangeInfoInitializationTasks<BinanceExchangeInfo, BinanceFuturesUsdtExchangeInfo>
@@ -86,13 +86,13 @@ public sealed class BinanceInfoSubService
             MinLotFilter = s.MarketLotSizeFilter?.MinQuantity ?? 0m,
             MaxLotFilter = s.MarketLotSizeFilter?.MaxQuantity ?? 0m,
             LotQuantityPrecision =
-                s.LotSizeFilter?.StepSize is > 0 ? s.LotSizeFilter.StepSize.GetEffectiveDecimalPlaces()
+                s.LotSizeFilter?.StepSize is > 0 ? TradeUtilities.GetEffectiveDecimalPlaces(s.LotSizeFilter.StepSize)
                 : s.BaseAssetPrecision,
 
             MarketMaxLotFilter = s.MarketLotSizeFilter?.MaxQuantity ?? 0m,
             MarketMinLotFilter = s.MarketLotSizeFilter?.MinQuantity ?? 0m,
             MinNotional = s.MinNotionalFilter?.MinNotional ?? 0m,
-            TickSize = s.PriceFilter?.TickSize ?? TradeUtilities.DefaultMinQuantity,
+            TickSize = s.PriceFilter?.TickSize ?? TradeUtilities.MinPrecision,
             LotQuantityStep = s.LotSizeFilter?.StepSize
         }).ToList();
 
@@ -102,7 +102,7 @@ public sealed class BinanceInfoSubService
     /// </summary>
     protected override List<CurrencyPair> MapFutures(List<BinanceFuturesUsdtExchangeInfo> data)
         => data.SelectMany(f => f.Symbols)
-            .Where(f => f.ContractType is ContractType.Perpetual or ContractType.Unknown)
+            .Where(f => f.ContractType is Binance.Net.Enums.ContractType.Perpetual or Binance.Net.Enums.ContractType.Unknown)
             .Select(f => new CurrencyPair
             {
                 Symbol = f.Name,
@@ -114,12 +114,12 @@ public sealed class BinanceInfoSubService
                 MinLotFilter = f.LotSizeFilter?.MinQuantity ?? 0m,
                 MaxLotFilter = f.LotSizeFilter?.MaxQuantity ?? 0m,
                 LotQuantityPrecision =
-                    f.LotSizeFilter?.StepSize is > 0 ? f.LotSizeFilter.StepSize.GetEffectiveDecimalPlaces()
+                    f.LotSizeFilter?.StepSize is > 0 ? TradeUtilities.GetEffectiveDecimalPlaces(f.LotSizeFilter.StepSize)
                     : f.BaseAssetPrecision,
                 MarketMaxLotFilter = f.MarketLotSizeFilter?.MaxQuantity ?? 0m,
                 MarketMinLotFilter = f.MarketLotSizeFilter?.MinQuantity ?? 0m,
                 MinNotional = f.MinNotionalFilter?.MinNotional ?? 0m,
-                TickSize = f.PriceFilter?.TickSize ?? TradeUtilities.DefaultMinQuantity,
+                TickSize = f.PriceFilter?.TickSize ?? TradeUtilities.MinPrecision,
                 LotQuantityStep = f.LotSizeFilter?.StepSize
             }).ToList();
 

@@ -1,5 +1,6 @@
 using BingX.Net.Interfaces.Clients;
 using BingX.Net.Objects.Models;
+using CryptoExchange.Net.Objects;
 using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;

@@ -24,7 +24,7 @@ public sealed class BybitInfoSubService(
     ILogger<BybitInfoSubService> logger
 ) : ExchangeInfoSubServiceBase<BybitResponse<BybitSpotSymbol>, BybitResponse<BybitLinearInverseSymbol>>(availability, logger)
 {
-    private readonly IBybitRestClient _restClient = ecc.Bybit(ExchangeClientVariant.ExchangeInfo).RestClient;
+    private readonly IBybitRestClient _restClient = ecc.Bybit(ExchangeClientVariant.ExchangeInfo).Rest;
 
     public override CommonExchangeType ExchangeType => CommonExchangeType.Bybit;
 

@@ -24,8 +24,9 @@ public sealed class CoinbaseInfoSubService(
     ILogger<CoinbaseInfoSubService> logger) : InitializableService, Common.IExchangeInfoService
 {
     private readonly ExchangeAvailabilityService _availability = availability;
-    private readonly Coinbase.Net.Clients.CoinbaseRestClient _client = ecc.Coinbase(ExchangeClientVariant.ExchangeInfo).restClient;
+    private readonly Coinbase.Net.Clients.CoinbaseRestClient _client = ecc.Coinbase(ExchangeClientVariant.ExchangeInfo).Rest;
     private readonly List<CurrencyPair> _currencyPairs = [];
+    private const string Usdc = "USDC";
     private readonly ILogger<CoinbaseInfoSubService> _logger = logger;
 
     private Action<SymbolUpdate>? _symbolUpdated;
@@ -123,17 +124,17 @@ public sealed class CoinbaseInfoSubService(
     {
         if (tradingDisabled)
         {
-            return CommonSymbolStatus.Disabled;
+            return CommonSymbolStatus.NotTrading;
         }
 
         return status switch
         {
-            SymbolStatus.Online => CommonSymbolStatus.Ready,
-            SymbolStatus.Disabled => CommonSymbolStatus.Disabled,
-            SymbolStatus.Delisted => CommonSymbolStatus.Delisted,
-            SymbolStatus.Offline => CommonSymbolStatus.Disabled,
-            SymbolStatus.Internal => CommonSymbolStatus.Disabled,
-            _ => CommonSymbolStatus.Ready
+            SymbolStatus.Online => CommonSymbolStatus.Trading,
+            SymbolStatus.Disabled => CommonSymbolStatus.NotTrading,
+            SymbolStatus.Delisted => CommonSymbolStatus.NotTrading,
+            SymbolStatus.Offline => CommonSymbolStatus.NotTrading,
+            SymbolStatus.Internal => CommonSymbolStatus.NotTrading,
+            _ => CommonSymbolStatus.Trading
         };
     }
 

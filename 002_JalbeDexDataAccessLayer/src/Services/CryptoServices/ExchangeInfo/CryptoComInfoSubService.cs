@@ -24,8 +24,10 @@ public sealed class CryptoComInfoSubService(
     ILogger<CryptoComInfoSubService> logger) : InitializableService, Common.IExchangeInfoService
 {
     private readonly ExchangeAvailabilityService _availability = availability;
-    private readonly CryptoCom.Net.Clients.CryptoComRestClient _client = ecc.CryptoCom(ExchangeClientVariant.ExchangeInfo).restClient;
+    private readonly CryptoCom.Net.Clients.CryptoComRestClient _client = ecc.CryptoCom(ExchangeClientVariant.ExchangeInfo).Rest;
     private readonly List<CurrencyPair> _currencyPairs = [];
+    private const string Usdc = "USDC";
+    private const string Cro = "CRO";
     private readonly ILogger<CryptoComInfoSubService> _logger = logger;
 
     private Action<SymbolUpdate>? _symbolUpdated;
@@ -133,7 +135,7 @@ public sealed class CryptoComInfoSubService(
 
         return new CurrencyPair
         {
-            Status = info.Tradable ? CommonSymbolStatus.Ready : CommonSymbolStatus.Disabled,
+            Status = info.Tradable ? CommonSymbolStatus.Trading : CommonSymbolStatus.NotTrading,
             Symbol = info.Symbol,
             BaseAsset = info.BaseAsset,
             QuoteAsset = info.QuoteAsset,

@@ -14,7 +14,7 @@ public sealed class HyperLiquidInfoSubService(ExchangeAvailabilityService availa
     ILogger<HyperLiquidInfoSubService> logger) : ExchangeInfoSubServiceBase<HyperLiquidExchangeInfoAndTickers,
     HyperLiquidFuturesExchangeInfoAndTickers>(availability, logger)
 {
-    private readonly IHyperLiquidRestClient _restClient = ecc.HyperLiquid(ExchangeClientVariant.ExchangeInfo).RestClient;
+    private readonly IHyperLiquidRestClient _restClient = ecc.HyperLiquid(ExchangeClientVariant.ExchangeInfo).Rest;
 
     public override CommonExchangeType ExchangeType => CommonExchangeType.HyperLiquid;
 
@@ -161,7 +161,7 @@ public sealed class HyperLiquidInfoSubService(ExchangeAvailabilityService availa
             LotQuantityPrecision = symbol.QuantityDecimals,
             LotQuantityStep = lotStep,
             TickSize = TradeUtilities.GetTickSizeByPrecision(TradeUtilities.GetEffectiveDecimalPlaces(ticker.MarkPrice)),
-            Status = symbol.IsDelisted ? CommonSymbolStatus.Halt : CommonSymbolStatus.Trading,
+            Status = symbol.IsDelisted ? CommonSymbolStatus.NotTrading : CommonSymbolStatus.Trading,
         };
     }
 }

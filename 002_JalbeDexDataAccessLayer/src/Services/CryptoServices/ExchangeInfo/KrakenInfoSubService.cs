@@ -62,7 +62,7 @@ public sealed class KrakenInfoSubService : ExchangeInfoSubServiceBase<Dictionary
 			var c = new CurrencyPair
 			{
 				Symbol = symbol,
-				Status = pair.Status.ToCommon(),
+				Status = TradeMapper.ToCommon(pair.Status),
 				BaseAsset = pair.BaseAsset,
 				QuoteAsset = pair.QuoteAsset,
 				ExchangeType = ExchangeType,
@@ -95,7 +95,7 @@ public sealed class KrakenInfoSubService : ExchangeInfoSubServiceBase<Dictionary
 				var c = new CurrencyPair
 				{
 					Symbol = fut.Symbol,
-					Status = fut.Tradeable ? CommonSymbolStatus.Trading : CommonSymbolStatus.Break,
+					Status = fut.Tradeable ? CommonSymbolStatus.Trading : CommonSymbolStatus.NotTrading,
 					BaseAsset = fut.BaseAsset,
 					QuoteAsset = fut.QuoteAsset,
 					ExchangeType = ExchangeType,

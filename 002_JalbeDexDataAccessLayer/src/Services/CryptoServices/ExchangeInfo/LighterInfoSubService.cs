@@ -99,7 +99,7 @@ public sealed class LighterInfoSubService : InitializableService, IExchangeInfoS
             DisplaySymbol = displaySymbol,
             Status = string.Equals(descriptor.Status, "active", StringComparison.OrdinalIgnoreCase)
                 ? CommonSymbolStatus.Trading
-                : CommonSymbolStatus.Other,
+                : CommonSymbolStatus.NotTrading,
             MinLotFilter = descriptor.MinBaseAmount,
             MaxLotFilter = decimal.MaxValue,
             MarketMinLotFilter = descriptor.MinBaseAmount,

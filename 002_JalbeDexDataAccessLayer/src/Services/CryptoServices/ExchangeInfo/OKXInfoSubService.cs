@@ -38,7 +38,7 @@ public sealed class OKXInfoSubService : ExchangeInfoSubServiceBase<OKXInstrument
             // a dead subscription.
             ExchangeException.ThrowIfNotSuccess(result);
             return new RenewableSubscription(result.Data, null);
-        });
+        }, null);
     }
 
     /// <summary>

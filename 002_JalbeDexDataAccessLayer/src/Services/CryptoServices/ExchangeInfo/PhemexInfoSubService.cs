@@ -149,10 +149,10 @@ public sealed class PhemexInfoSubService : InitializableService, IExchangeInfoSe
     private static CommonSymbolStatus MapStatus(string? status) => status switch
     {
         "Trading" => CommonSymbolStatus.Trading,
-        "Pending" => CommonSymbolStatus.Other,
-        "Suspended" => CommonSymbolStatus.Halt,
-        "Delisted" => CommonSymbolStatus.Break,
-        _ => CommonSymbolStatus.Other,
+        "Pending" => CommonSymbolStatus.PendingTrading,
+        "Suspended" => CommonSymbolStatus.NotTrading,
+        "Delisted" => CommonSymbolStatus.NotTrading,
+        _ => CommonSymbolStatus.NotTrading,
     };
 
     /// <summary>

@@ -11,7 +11,6 @@ using Polly;
 using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
-using JalbeDex.ApplicationCore.Primitives.Extensions.Collection;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Initialization;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
@@ -21,6 +20,7 @@ using JalbeDex.DataAccessLayer.HttpUtilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using System.Collections.Frozen;
+using Primitives = JalbeDex.ApplicationCore.Primitives;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Indicators;
 
@@ -72,7 +72,7 @@ public class BinanceBTCUSDTCorrelationService : InitializableService, IDisposabl
         this.exchangeAvailabilityService = exchangeAvailabilityService;
         this.handlingNotificationManager = handlingNotificationManager;
         this.logger = logger;
-        subLifecycle = new SubscriptionLifecycle(SubscribeAsync);
+        subLifecycle = new SubscriptionLifecycle(SubscribeAsync, null);
         // Keys come from intervalsTimeSpans, so both dictionaries always cover the same intervals
         // and the indexers in the handlers cannot miss.
         ohlcsCollection = intervalsTimeSpans.Keys.Select((interval) => new KeyValuePair<KlineInterval, (List<VolumedOHLC>, SemaphoreSlim)>(interval, ([], new SemaphoreSlim(1)))).ToFrozenDictionary();
@@ -128,14 +128,14 @@ public class BinanceBTCUSDTCorrelationService : InitializableService, IDisposabl
             // History is loaded before the stream starts, so live updates land after the loaded
             // candles and the same-open-time check can merge with the last historical candle.
             await InitializeOHLCData();
-            await subLifecycle.StartAsync(autoRenew: false);
+            await subLifecycle.StartAsync(withRestart: false);
         }).ContinueWith((t) =>
         {
             // The continuation runs whether the pipeline succeeded or faulted; it only reports
             // success after earlier failures.
             if (attempt > 0)
             {
-                handlingNotificationManager.ShowNotification(Primitives.Resources.Errors.ReinitializationIteration, Primitives.Resources.Errors.ReinitializationSuccessful, NotificationType.Info);
+                handlingNotificationManager.ShowNotification(Primitives.Resources.Errors.ReinitializationIteration, Primitives.Resources.Errors.ReinitializationSuccessful, NotificationType.Information);
             }
 
             return Task.CompletedTask;

@@ -41,16 +41,16 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest
             CancellationToken cancellationToken = default)
         {
             interval = OpenInterestIntervals.Normalize(interval);
-            if (!OpenInterestIntervals.IsSupported(interval))
+            if (!OpenInterestIntervals.SupportsBinancePeriod(interval))
                 return [];
 
-            var period = OpenInterestIntervals.ToPeriodInterval(interval);
-            var bucketRange = OpenInterestIntervals.ToTimeSpan(interval);
+            var period = OpenInterestIntervals.ToBinancePeriod(interval);
+            var bucketRange = OpenInterestIntervals.GetDuration(interval);
             var now = DateTime.UtcNow;
             // Starts one bucket inside the 30-day availability limit so the first request never
             // asks for data older than the exchange keeps.
             var earliest = now - BinanceOpenInterestHistoryAvailability + bucketRange;
-            var cursor = OpenInterestIntervals.AlignBucketStart(earliest, interval);
+            var cursor = OpenInterestIntervals.FloorToInterval(earliest, interval);
 
             // Aligning can round down to before the earliest allowed time, so move forward one
             // bucket to stay inside the window.
@@ -89,7 +89,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest
                     // A point without a timestamp is placed in the bucket of the request start.
                     var timestamp = item.Timestamp?.ToUniversalTime() ?? cursor;
                     var point = new OpenInterestPoint(
-                        OpenInterestIntervals.AlignBucketStart(timestamp, interval),
+                        OpenInterestIntervals.FloorToInterval(timestamp, interval),
                         timestamp,
                         item.SumOpenInterest,
                         item.SumOpenInterestValue,
@@ -130,7 +130,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest
             var timestamp = (result.Data.Timestamp ?? DateTime.UtcNow).ToUniversalTime();
 
             return new OpenInterestPoint(
-                OpenInterestIntervals.AlignBucketStart(timestamp, OpenInterestIntervals.Min1),
+                OpenInterestIntervals.FloorToInterval(timestamp, OpenInterestIntervals.Min1),
                 timestamp,
                 result.Data.OpenInterest);
         }

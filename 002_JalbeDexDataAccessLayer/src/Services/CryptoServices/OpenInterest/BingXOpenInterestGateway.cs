@@ -60,7 +60,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest
             var timestamp = result.Data.Timestamp.ToUniversalTime();
 
             return new OpenInterestPoint(
-                OpenInterestIntervals.AlignBucketStart(timestamp, OpenInterestIntervals.Min1),
+                OpenInterestIntervals.FloorToInterval(timestamp, OpenInterestIntervals.Min1),
                 timestamp,
                 result.Data.OpenInterest);
         }

@@ -65,7 +65,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest
             var timestamp = DateTime.UtcNow;
 
             return new OpenInterestPoint(
-                OpenInterestIntervals.AlignBucketStart(timestamp, OpenInterestIntervals.Min1),
+                OpenInterestIntervals.FloorToInterval(timestamp, OpenInterestIntervals.Min1),
                 timestamp,
                 currentOpenInterest);
         }

@@ -8,6 +8,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest;
 /// </summary>
 static class OpenInterestIntervals
 {
+    public const string Min1 = "1m";
+
     public static string Normalize(string interval)
     {
         if (string.IsNullOrWhiteSpace(interval))

@@ -95,7 +95,7 @@ public sealed class OpenInterestService : IOpenInterestService
         {
             // The cached latest value is stored in this interval's series but not pushed to
             // subscribers (isLive is false). The caller reads it through the subscription instead.
-            intervalState.PublishUpdate(OpenInterestIntervals.EnsureInterval(initialPoint, interval), false);
+            intervalState.PublishUpdate(OpenInterestIntervals.WithBucket(initialPoint, interval), false);
         }
 
         if (shouldStartPolling)
@@ -225,7 +225,7 @@ public sealed class OpenInterestService : IOpenInterestService
 
             foreach (var intervalState in intervalStates)
             {
-                var intervalPoint = OpenInterestIntervals.EnsureInterval(current, intervalState.Interval);
+                var intervalPoint = OpenInterestIntervals.WithBucket(current, intervalState.Interval);
                 intervalState.PublishUpdate(intervalPoint, true);
             }
         }
@@ -261,7 +261,7 @@ public sealed class OpenInterestService : IOpenInterestService
 
             // Intervals without history are marked seeded with an empty series, so they only
             // collect live points.
-            if (!OpenInterestIntervals.SupportsHistory(intervalState.Interval))
+            if (!OpenInterestIntervals.SupportsBinancePeriod(intervalState.Interval))
             {
                 intervalState.MarkSeeded();
                 return;

@@ -109,7 +109,7 @@ public sealed class LighterSymbolOrderBook : ISymbolOrderBook
         // Updates are delivered through ApplyUpdate. They can arrive on the client's thread, which
         // is why all book state is guarded by _sync.
         _subscription = _client.SubscribeOrderBook(_marketId, ApplyUpdate);
-        return Task.FromResult<CallResult<bool>>(null!);
+        return Task.FromResult(new CallResult<bool>(true));
     }
 
     public Task StopAsync()
@@ -125,7 +125,7 @@ public sealed class LighterSymbolOrderBook : ISymbolOrderBook
     public CallResult<decimal> CalculateAverageFillPrice(decimal quantity, OrderBookEntryType entryType)
     {
         if (quantity <= 0)
-            return null!;
+            return new CallResult<decimal>(new ArgumentError("Quantity must be above zero"));
 
         var entries = entryType == OrderBookEntryType.Ask ? Asks : Bids;
         var remaining = quantity;
@@ -139,13 +139,15 @@ public sealed class LighterSymbolOrderBook : ISymbolOrderBook
             remaining -= filled;
         }
 
-        return remaining > 0 ? null! : null!;
+        return remaining > 0
+            ? new CallResult<decimal>(new ArgumentError("Not enough liquidity in the book"))
+            : new CallResult<decimal>(cost / quantity);
     }
 
     public CallResult<decimal> CalculateTradableAmount(decimal amount, OrderBookEntryType entryType)
     {
         if (amount <= 0)
-            return null!;
+            return new CallResult<decimal>(new ArgumentError("Amount must be above zero"));
 
         var entries = entryType == OrderBookEntryType.Ask ? Asks : Bids;
         var remainingQuote = amount;
@@ -162,7 +164,7 @@ public sealed class LighterSymbolOrderBook : ISymbolOrderBook
             remainingQuote -= filled * entry.Price;
         }
 
-        return null!;
+        return new CallResult<decimal>(filledBase);
     }
 
     public string ToString(int maxEntries)

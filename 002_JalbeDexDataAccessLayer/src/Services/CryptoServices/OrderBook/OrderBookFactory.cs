@@ -944,7 +944,7 @@ public class OrderBookFactory
 
             // The handler discards the resync task on purpose, so the event raiser never waits on
             // the network call. Failures are logged inside ResyncOrderBookAsync.
-            Action<TimeSpan> handler = _ => _ = ResyncOrderBookAsync(orderBook, currencyPair);
+            Action<TimeSpan> handler = downtime => _ = ResyncOrderBookAsync(orderBook, currencyPair);
             CancellationEvent.AddEventHandler(subscription, handler);
         }
         catch (Exception ex)

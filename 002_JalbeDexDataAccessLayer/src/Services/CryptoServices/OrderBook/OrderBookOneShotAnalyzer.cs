@@ -30,8 +30,8 @@ public class OrderBookOneShotAnalyzer
             TaskCompletionSource<ISymbolOrderBook> tsc = new(TaskCreationOptions.RunContinuationsAsynchronously);
     
             orderBook = _orderBookFactory.GetAndIncrementOrAdd(currencyPair, this, new OrderBookActions(
-                onStatusChange: s => tsc.TrySetResult(s),
-                onBestOffersChange: b => { }
+                AfterOrderBookSyncedAction: s => tsc.TrySetResult(s),
+                AfterOrderBookReleasedAction: b => { }
             ));
             
             // A book already synced, disconnected or disposed may raise no further status change,

@@ -124,7 +124,7 @@ public sealed class PhemexSymbolOrderBook : ISymbolOrderBook
             _isLinear,
             OnSnapshot);
 
-        return Task.FromResult<CallResult<bool>>(null!);
+        return Task.FromResult(new CallResult<bool>(true));
     }
 
     public Task StopAsync()

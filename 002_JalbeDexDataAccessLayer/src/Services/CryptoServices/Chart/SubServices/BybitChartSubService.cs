@@ -104,7 +104,7 @@ public class BybitChartSubService : ExchangeChartAggTradeSubServiceBase<IBybitRe
                     start: b.StartTime,
                     span: serviceParams.IntervalTimeSpan,
                     volume: b.Volume.GetQuantityWithMultiplier(serviceParams.CurrencyPair),
-                    baseVolume: b.QuoteVolume.GetQuantityWithMultiplier(serviceParams.CurrencyPair)
+                    quoteVolume: b.QuoteVolume.GetQuantityWithMultiplier(serviceParams.CurrencyPair)
                 )).ToList();
                 
                 // A missing candle list also becomes an empty successful result.

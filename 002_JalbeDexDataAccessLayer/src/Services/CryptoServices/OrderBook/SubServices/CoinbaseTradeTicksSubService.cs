@@ -1,3 +1,6 @@
+using CryptoExchange.Net.Objects;
+using CryptoExchange.Net.Objects.Sockets;
+using JalbeDex.ApplicationCore.Utilities;
 using Coinbase.Net.Interfaces.Clients;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;

@@ -1,3 +1,6 @@
+using CryptoExchange.Net.Objects;
+using CryptoExchange.Net.Objects.Sockets;
+using JalbeDex.ApplicationCore.Utilities;
 using CryptoCom.Net.Interfaces.Clients;
 using CryptoCom.Net.Objects.Models;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;

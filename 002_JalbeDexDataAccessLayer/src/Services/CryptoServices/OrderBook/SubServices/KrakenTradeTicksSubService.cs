@@ -141,10 +141,10 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
                                 // Where runs first, so Timestamp.Value is known to be set here. A
                                 // missing quantity becomes 0 before scaling.
                                 return new GenericTradeResponse(
-                                    timestamp: new DateTimeOffset(t.Timestamp.Value).ToUnixTimeMilliseconds(),
-                                    isBuyerMaker: t.Side.Equals(OrderSide.Sell),
-                                    price: t.Price,
-                                    quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity.GetValueOrDefault(), currencyPair));
+                                    EventTime: new DateTimeOffset(t.Timestamp.Value).ToUnixTimeMilliseconds(),
+                                    IsMarketMaker: t.Side.Equals(OrderSide.Sell),
+                                    Price: t.Price,
+                                    Quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity.GetValueOrDefault(), currencyPair));
                             })
                     ]; ;
                 }
@@ -172,10 +172,10 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
                         .. spotTrades.Data.Data
                         .Where(t => _seenTradeTicksSpot.Add(new DateTimeOffset(t.Timestamp).Ticks))
                         .Select(t => new GenericTradeResponse(
-                                timestamp: new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
-                                isBuyerMaker: t.Side.Equals(OrderSide.Sell),
-                                price: t.Price,
-                                quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity, currencyPair)))
+                                EventTime: new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
+                                IsMarketMaker: t.Side.Equals(OrderSide.Sell),
+                                Price: t.Price,
+                                Quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity, currencyPair)))
                     ]; ;
                 }
                 finally
@@ -216,10 +216,10 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
         CurrencyPair currencyPair)
     {
         var trades = tradeUpdates.Select(t => new GenericTradeResponse(
-                        timestamp: new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
-                        isBuyerMaker: t.Side.Equals(OrderSide.Sell),
-                        price: t.Price,
-                        quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity, currencyPair)))
+                        EventTime: new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
+                        IsMarketMaker: t.Side.Equals(OrderSide.Sell),
+                        Price: t.Price,
+                        Quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity, currencyPair)))
                     .ToList();
 
         refreshTradeTicks(trades);
@@ -231,10 +231,10 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
         CurrencyPair currencyPair)
     {
         var trades = tradeUpdates.Select(t => new GenericTradeResponse(
-                        timestamp: new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
-                        isBuyerMaker: t.Side.Equals(OrderSide.Sell),
-                        price: t.Price,
-                        quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity, currencyPair)))
+                        EventTime: new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
+                        IsMarketMaker: t.Side.Equals(OrderSide.Sell),
+                        Price: t.Price,
+                        Quantity: ExchangeUtils.GetQuantityWithMultiplier(t.Quantity, currencyPair)))
                     .ToList();
 
         refreshTradeTicks(trades);

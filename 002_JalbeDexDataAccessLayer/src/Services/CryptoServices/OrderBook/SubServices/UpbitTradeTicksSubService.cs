@@ -53,7 +53,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
         {
             // The market type is checked before subscribing, so no socket subscription is opened
             // for a non-spot pair.
-            if (currencyPair.MarketType != ApplicationCore.Primitives.Enums.MarketType.Spot)
+            if (currencyPair.MarketType != ApplicationCore.Primitives.Enums.Trade.MarketType.Spot)
             {
                 throw new NotImplementedException(
                     $"Upbit does not provide a futures/perpetual trade stream. Requested market type: {currencyPair.MarketType}. " +
@@ -80,7 +80,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
         {
             var response = currencyPair.MarketType switch
             {
-                ApplicationCore.Primitives.Enums.MarketType.Spot => await _upbitRestClient.SpotApi.ExchangeData
+                ApplicationCore.Primitives.Enums.Trade.MarketType.Spot => await _upbitRestClient.SpotApi.ExchangeData
                     .GetTradeHistoryAsync(currencyPair.Symbol, limit: 500,
                         ct: cancellationToken),
                 _ => throw new NotImplementedException(
