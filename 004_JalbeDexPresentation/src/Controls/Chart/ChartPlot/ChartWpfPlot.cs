@@ -1425,7 +1425,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
         for (int i = Plot.PlottableList.Count - 1; i >= 0; i--)
         {
             if (Plot.PlottableList[i] is not AbstractDrawingPlottable drawingPlottable
-                || drawingPlottable.DrawingState != DrawingState.Drawn
+                || drawingPlottable.DrawingState != DrawingState.DrawingEnded
                 || !drawingPlottable.IsPointNear(pt, out int pointIndex))
                 continue;
 
@@ -1681,7 +1681,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     }
     public void ApplyFonts()
     {
-        string fontName = chartAdapter.FontFamilyConfiguration.ChartFontFamilyConfigurationModel.FontType == ApplicationCore.Primitives.Enums.Configuration.FontType.Selected ?
+        string fontName = chartAdapter.FontFamilyConfiguration.ChartFontFamilyConfigurationModel.FontType == ApplicationCore.Primitives.Enums.Configuration.FontType.WindowsFontFamily ?
             chartAdapter.FontFamilyConfiguration.ChartFontFamilyConfigurationModel.FontFamilyName
             : Fonts.Default;
         Plot.Axes.Right.TickLabelStyle.FontName = fontName;

@@ -19,26 +19,37 @@ public partial class GateTradeSubService
     /// <summary>The futures the service trades are USDT-settled.</summary>
     private const string SettlementAsset = ETC.CROSSED_POSITION_HOLD_MODE;
 
-    private sealed record GateOpenOrders(GateIoPerpOrder[] PerpOrders, GateIoPerpTriggerOrder[] PerpTriggerOrders);
+    private sealed record GateSpotInfo(GateIoBalance[] Balances);
+
+    /// <summary>
+    /// Open orders of the unified account: spot (loan) orders and spot trigger orders, futures orders and futures trigger
+    /// orders, and the orders already kept per pair for the spot and futures accounts and the futures stop orders.
+    /// </summary>
+    private sealed record GateOpenOrders(
+        GateIoOrder[] OrderOrders,
+        GateIoTriggerOrder[] TriggerOrders,
+        GateIoPerpOrder[] PerpOrders,
+        GateIoPerpTriggerOrder[] PerpTriggerOrders,
+        Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> SpotOrders,
+        Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> FuturesOrders,
+        Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> FuturesStopOrders);
 
     private sealed record GatePositions(Dictionary<CurrencyPair, EnhancedObservableCollection<Position>> FuturesPositions);
+
+    private CurrencyPair GetSpotPair(string symbol) =>
+        ExchangeInfoService.GetCurrencyPair(symbol, ExchangeType, MarketType.Spot)
+        ?? throw new InvalidOperationException($"{ExchangeType} spot pair {symbol} is not in the exchange info cache");
 
     private CurrencyPair GetFuturesPair(string contract) =>
         ExchangeInfoService.GetCurrencyPair(contract, ExchangeType, MarketType.Futures)
         ?? throw new InvalidOperationException($"{ExchangeType} futures pair {contract} is not in the exchange info cache");
 
     /// <summary>
-    /// Base quantity in whole contracts of the pair, rounded down.
-    /// </summary>
-    private static int ToContracts(CurrencyPair currencyPair, decimal quantity) =>
-        (int)Math.Floor(currencyPair.ContractMultiplier > 0 ? quantity / currencyPair.ContractMultiplier : quantity);
-
-    /// <summary>
     /// Spot balances and the USDT- and BTC-settled futures accounts. A part that fails to load is
     /// returned as null and logged. Both futures accounts are handed to the subscription manager,
     /// whose account streams are opened with their user ids.
     /// </summary>
-    private async Task<(GateIoBalance[]? Spot, GateIoFuturesAccount[]? Futures)> GetInitialInfo(CancellationToken ct)
+    private async Task<(GateSpotInfo? Spot, GateIoFuturesAccount[]? Futures)> GetInitialInfo(CancellationToken ct)
     {
         var restClient = _restClient!;
         var spotTask = restClient.SpotApi.Account.GetBalancesAsync(ct: ct);
@@ -55,11 +66,11 @@ public partial class GateTradeSubService
         ExchangeException.ThrowIfNotSuccess(btcTask.Result);
         SubscriptionManager.SetAdditionalInformation(new GateSubscriptionManagerParams(usdtTask.Result.Data, btcTask.Result.Data));
 
-        return (spotTask.Result.Success ? spotTask.Result.Data : null, [usdtTask.Result.Data, btcTask.Result.Data]);
+        return (spotTask.Result.Success ? new GateSpotInfo(spotTask.Result.Data) : null, [usdtTask.Result.Data, btcTask.Result.Data]);
     }
 
     /// <summary>
-    /// Open futures orders and open futures trigger orders.
+    /// Open futures orders and open futures trigger orders; the spot parts and the already-kept orders start empty.
     /// </summary>
     private async Task<GateOpenOrders> GetOrders()
     {
@@ -70,7 +81,7 @@ public partial class GateTradeSubService
         ExchangeException.ThrowIfNotSuccess(ordersTask.Result);
         ExchangeException.ThrowIfNotSuccess(triggerOrdersTask.Result);
 
-        return new GateOpenOrders(ordersTask.Result.Data, triggerOrdersTask.Result.Data);
+        return new GateOpenOrders([], [], ordersTask.Result.Data, triggerOrdersTask.Result.Data, [], [], []);
     }
 
     /// <summary>
@@ -108,5 +119,43 @@ public partial class GateTradeSubService
         var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, TradingOperationType.Sell, unitType, orderQuantity, orderPrice,
             marketPrice, forceMarketOrder);
         await PlaceOrderInternal(currencyPair, quantity, OrderSide.Sell, reduceOnly, forceMarketOrder ? 0 : orderPrice);
+    }
+
+    /// <summary>
+    /// The loaded balances join the shared asset collection.
+    /// </summary>
+    private void UpdateAssets(Dictionary<AssetKey, Asset> assets)
+    {
+        foreach (var (key, asset) in assets)
+        {
+            Assets.Add(key, asset);
+        }
+    }
+
+    /// <summary>
+    /// The loaded orders join the shared order collection, pair by pair.
+    /// </summary>
+    private void UpdateOrders(Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> orders)
+    {
+        foreach (var pairOrders in orders.Values)
+        {
+            Orders.AddRange(pairOrders);
+        }
+    }
+
+    /// <summary>
+    /// Stop orders are kept in the same order collection as the other orders.
+    /// </summary>
+    private void UpdateStopOrders(Dictionary<CurrencyPair, EnhancedObservableCollection<Order>> stopOrders) => UpdateOrders(stopOrders);
+
+    /// <summary>
+    /// The loaded positions join the shared position collection, pair by pair.
+    /// </summary>
+    private void UpdatePositions(Dictionary<CurrencyPair, EnhancedObservableCollection<Position>> positions)
+    {
+        foreach (var pairPositions in positions.Values)
+        {
+            Positions.AddRange(pairPositions);
+        }
     }
 }

@@ -1,8 +1,6 @@
 using GateIo.Net.Enums;
 using GateIo.Net.Interfaces.Clients;
 using GateIo.Net.Objects.Models;
-using JalbeDex.ApplicationCore.Exceptions;
-using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
@@ -17,6 +15,11 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateS
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SpotPositions;
 using Microsoft.Extensions.Logging;
 using CurrencyPair = JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair;
+using GateOrderStatus = GateIo.Net.Enums.OrderStatus;
+using GateTimeInForce = GateIo.Net.Enums.TimeInForce;
+using GateTriggerOrderStatus = GateIo.Net.Enums.FuturesTriggerOrderStatus;
+using PositionModeV4 = GateIo.Net.Enums.PositionMode;
+using PriceComparison = GateIo.Net.Enums.TriggerType;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
 
@@ -38,32 +41,23 @@ public partial class GateTradeSubService(
         exchangeWarmUpService, connectionsConfigurationService, tradeSubServiceOperationsHelper, notificationManager,
         logger)
 {
-    private readonly ExchangeEnvironment _gateEnvironment;
+    private readonly ExchangeEnvironment? _gateEnvironment;
 
     protected override CommonExchangeType ExchangeType => CommonExchangeType.Gate;
 
-    protected override ExchangeEnvironment SpecialEnvironment => _gateEnvironment;
+    protected override ExchangeEnvironment? SpecialEnvironment => _gateEnvironment;
 
     private IGateIoRestClient? _restClient;
     private IGateIoSocketClient? _socketClient;
 
     protected override async Task InitializeService(CancellationToken ct)
     {
-        // Clearing first lets a repeated initialize start from an empty state. With no active
-        // key the service stays in this cleared state.
-        await CleanAsync();
-
-        var keyConfig = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(ExchangeType);
-        if (keyConfig is null) return;
-
-        (_restClient, _socketClient) = ECC.Gate(ExchangeClientVariant.ApiKey, keyConfig.Environment);
+        (_restClient, _socketClient) = ECC.Gate(ExchangeClientVariant.ApiKey, _gateEnvironment);
         // Assets, orders and positions load one after another, so the container is filled in that
-        // order during start-up. The account streams start after that.
+        // order during start-up.
         await UpdateAssets(ct);
         await UpdateOrders();
         await UpdatePositions();
-
-        await SubscriptionManager.StartSubscriptionsAsync(keyConfig.Environment);
     }
 
     private async Task UpdateAssets(CancellationToken ct)
@@ -76,7 +70,7 @@ public partial class GateTradeSubService(
             // The stable coin and the native currency are kept even at zero balance, so they
             // always get an entry. Every other spot asset is kept only if it has an available or
             // locked amount.
-            assets.AddRange(spotInfoResult
+            assets.AddRange(spotInfoResult.Balances
                 .Where(b => Str.Equals(b.Asset, Global.StableCoin) || Str.Equals(b.Asset, Global.NativeCurrency) ||
                             b.Available != 0 ||
                             b.Locked != 0)
@@ -112,12 +106,9 @@ public partial class GateTradeSubService(
 
         // ToDictionary throws on a duplicate key. Spot and futures entries differ by account type,
         // but two balances with the same asset name in one account would throw here.
-        foreach (var (key, asset) in assets.ToDictionary(
+        UpdateAssets(assets.ToDictionary(
             a => new AssetKey(a.ExchangeType, a.AccountType, a.AssetName),
-            _ => _))
-        {
-            Assets.Add(key, asset);
-        }
+            _ => _));
     }
 
     private async Task UpdateOrders()
@@ -130,6 +121,27 @@ public partial class GateTradeSubService(
         var gateOrders = await GetOrders();
 
         // Orders are grouped by currency pair, and each group becomes one observable collection.
+        var entryOrders =
+            gateOrders.OrderOrders
+                .GroupBy(o => GetSpotPair(o.Symbol))
+                .ToDictionary(
+                    g => g.Key,
+                    g => new EnhancedObservableCollection<Order>(
+                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
+                    )
+                );
+
+        // Trigger orders are stored as StopEntry. Their price is the trigger price, not the limit
+        // price, and it falls back to 0 when the trigger is absent.
+        var stopEntryOrders =
+            gateOrders.TriggerOrders
+                .GroupBy(o => GetSpotPair(o.Order.Symbol))
+                .ToDictionary(
+                    g => g.Key,
+                    g => new EnhancedObservableCollection<Order>(
+                        g.Select(o => TradeMapper.ToCommon(g.Key, o))
+                    ));
+
         var entryOrderOrders =
             gateOrders.PerpOrders
                 .GroupBy(o => GetFuturesPair(o.Contract))
@@ -140,7 +152,6 @@ public partial class GateTradeSubService(
                     )
                 );
 
-        // Trigger orders keep their trigger price as the order price.
         var stopEntryOrderOrders =
             gateOrders.PerpTriggerOrders
                 .GroupBy(o => GetFuturesPair(o.Order.Contract))
@@ -151,26 +162,37 @@ public partial class GateTradeSubService(
                     )
                 );
 
-        foreach (var orders in entryOrderOrders.Values.Concat(stopEntryOrderOrders.Values))
-        {
-            Orders.AddRange(orders);
-        }
+        // Only Spot-account entries are taken from SpotOrders before merging. ToDictionary throws
+        // if a key appears in both sources.
+        UpdateOrders(
+            gateOrders.SpotOrders.Where(k => k.Key.MarketType == MarketType.Spot).Concat(entryOrders)
+                .ToDictionary(k => k.Key, v => v.Value));
+
+        UpdateOrders(
+            gateOrders.FuturesOrders.Where(k => k.Key.MarketType == MarketType.Futures).Concat(entryOrderOrders)
+                .ToDictionary(k => k.Key, v => v.Value));
+
+        // Futures stop orders, spot trigger orders and perpetual trigger orders all merge into one
+        // stop-order map, so a key repeated across them throws.
+        UpdateStopOrders(
+            gateOrders.FuturesStopOrders.Where(k => k.Key.MarketType == MarketType.Futures)
+                .Concat(stopEntryOrders)
+                .Concat(stopEntryOrderOrders)
+                .ToDictionary(k => k.Key, v => v.Value));
     }
 
     private async Task UpdatePositions()
     {
         var gatePositions = await GetPositions();
-        foreach (var positions in gatePositions.FuturesPositions.Values)
-        {
-            Positions.AddRange(positions);
-        }
+        UpdatePositions(
+            gatePositions.FuturesPositions.ToDictionary(k => k.Key, v => v.Value));
     }
 
     public override async Task CancelOrders(CurrencyPair currencyPair, List<Order> orders)
     {
         var restClient = _restClient!;
 
-        // Orders sharing an id are handled once, using the first order in the group.
+        // Orders sharing an Id are handled once, using the first order in the group.
         var orderGroup = orders
             .GroupBy(o => o.Id)
             .ToList();
@@ -178,66 +200,86 @@ public partial class GateTradeSubService(
         foreach (var group in orderGroup)
         {
             var order = group.First();
+            var orderId = order.Id;
 
-            // Only orders still open on the exchange are cancelled.
-            if (order.OrderStatus is not (CommonOrderStatus.Active or CommonOrderStatus.Created or CommonOrderStatus.Untriggered)
-                || !long.TryParse(order.Id, out var orderId))
+            // A zero quantity is filled in from the exchange before the status check. This changes
+            // the caller's Order object, even for orders that are then skipped.
+            if (order.Quantity == 0)
+            {
+                var orderInfoResult = await restClient.UnifiedApi.Trading.GetLoanOrderAsync(orderId);
+                if (orderInfoResult.Success)
+                {
+                    order.Quantity = orderInfoResult.Data.Quantity;
+                }
+            }
+
+            // Only orders that are active, created (queuing) or waiting for their trigger are sent
+            // for cancellation. Every other status is skipped.
+            if (order.OrderStatus is not CommonOrderStatus.Active and not CommonOrderStatus.Created and not CommonOrderStatus.Untriggered)
             {
                 continue;
             }
 
-            // Spot orders are cancelled through the spot API. Futures trigger (stop) orders and
-            // plain futures orders each have their own cancel call.
-            if (order.CurrencyPair.MarketType == MarketType.Spot)
+            // Plain spot orders go to the loan-order cancel call. Spot stop orders and all
+            // non-spot orders go to the general cancel call.
+            if (order.CurrencyPair.MarketType == MarketType.Spot && !order.IsStopOrder())
             {
-                var orderCancelResult = await restClient.SpotApi.Trading.CancelOrderAsync(order.CurrencyPair.Symbol, orderId);
+                var orderCancelResult = await restClient.UnifiedApi.Trading.CancelLoanOrderAsync(orderId);
                 if (!orderCancelResult.Success)
                 {
                     Logger.LogError(
                         $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
-                TradeSubServiceOperationsHelper.TryRemoveOrderIfSuccess(order, currencyPair, orderCancelResult);
-            }
-            else if (order.IsStopOrder())
-            {
-                var orderCancelResult = await restClient.PerpetualFuturesApi.Trading.CancelTriggerOrderAsync(SettlementAsset, orderId);
-                if (!orderCancelResult.Success)
-                {
-                    Logger.LogError(
-                        $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
-                }
-                TradeSubServiceOperationsHelper.TryRemoveOrderIfSuccess(order, currencyPair, orderCancelResult);
             }
             else
             {
-                var orderCancelResult = await restClient.PerpetualFuturesApi.Trading.CancelOrderAsync(SettlementAsset, orderId);
+                var orderCancelResult = await restClient.UnifiedApi.Trading.CancelOrderAsync(orderId);
                 if (!orderCancelResult.Success)
                 {
                     Logger.LogError(
                         $"[GATE][{order.CurrencyPair.Symbol}] Order cancel failed : {orderCancelResult.Error}");
                 }
-                TradeSubServiceOperationsHelper.TryRemoveOrderIfSuccess(order, currencyPair, orderCancelResult);
             }
         }
     }
 
     public override async Task CancelOrders(CurrencyPair currencyPair)
     {
-        // Every order known for the pair is cancelled.
-        await CancelOrders(currencyPair, Orders.GetItems(currencyPair));
+        var restClient = _restClient!;
+        // The pair's symbol is Gate's own name ("ABC_USDT").
+        var symbol = currencyPair.Symbol;
+
+        var orderCancelResult =
+            await restClient.UnifiedApi.Trading.CancelOrdersAsync(symbol);
+
+        // An empty cancelled list is also logged as a failure, so a pair with no open orders
+        // produces an error entry.
+        if (!orderCancelResult.Success || orderCancelResult.Data.Cancelled.Count() == 0)
+        {
+            Logger.LogError(
+                $"[GATE][{currencyPair}] Orders cancelling failed : {orderCancelResult.Error?.Message}");
+        }
     }
 
     public override async Task CancelAllOrders()
     {
-        // Every Gate order known locally is cancelled, pair by pair.
-        foreach (var currencyPair in Orders.GetCurrencyPairs(p => p.Key.ExchangeType == ExchangeType))
+        var restClient = _restClient!;
+
+        var orderCancelResult =
+            await restClient.UnifiedApi.Trading.CancelAllOrdersAsync();
+
+        // An empty result is logged as a failure too, even when the call itself succeeded.
+        if (!orderCancelResult.Success || orderCancelResult.Data.Count() == 0)
         {
-            await CancelOrders(currencyPair);
+            Logger.LogError(
+                $"[GATE] Orders cancelling failed : {orderCancelResult.Error?.Message}");
         }
     }
 
     public override async Task ClosePosition(CurrencyPair currencyPair)
     {
+        // Only UsdTMargin positions of this exchange are considered. They are matched by the
+        // pair's string form.
         var position = Positions.GetFirst(currencyPair);
 
         if (position is null)
@@ -245,16 +287,31 @@ public partial class GateTradeSubService(
             return;
         }
 
-        // A reduce-only market order (IOC at price 0) against the position closes it.
+        var restClient = _restClient!;
+
+        // A positive quantity is a long and is closed with a sell. Anything else, zero included,
+        // goes to the buy branch with the absolute quantity.
         if (position.Quantity > 0)
         {
-            await PlaceOrderInternal(currencyPair, position.Quantity, OrderSide.Sell, true, 0);
+            _ = await restClient.UnifiedApi.Trading.CreateOrderAsync(
+                contractType: GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol: currencyPair.Symbol,
+                side: OrderSide.Sell,
+                type: FuturesOrderType.Limit,
+                 quantity: position.Quantity,
+                closePosition: true);
         }
         else
         {
             var absoluteQuantity = Math.Abs(position.Quantity);
 
-            await PlaceOrderInternal(currencyPair, absoluteQuantity, OrderSide.Buy, true, 0);
+            _ = await restClient.UnifiedApi.Trading.CreateOrderAsync(
+                contractType: GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol: currencyPair.Symbol,
+                side: OrderSide.Buy,
+                type: FuturesOrderType.Limit,
+                quantity: absoluteQuantity,
+                closePosition: true);
         }
     }
 
@@ -267,29 +324,35 @@ public partial class GateTradeSubService(
             return;
         }
 
+        // The position's own leverage is applied again before reversing. A zero value is skipped.
         if (position.Leverage != 0)
         {
             await ChangeLeverage(currencyPair, (int)position.Leverage);
         }
 
-        // Twice the position size on the other side closes it and opens the same size the other way.
         if (position.Quantity > 0)
         {
-            await PlaceOrderInternal(currencyPair, position.Quantity * 2, OrderSide.Sell, orderPrice: 0);
+            // Doubling the quantity closes the position and opens the same size the other way. For
+            // example, a long of 3 sells 6 and ends as a short of 3.
+            await PlaceOrderInternal(currencyPair, position.Quantity * 2, OrderSide.Sell);
         }
         else
         {
-            await PlaceOrderInternal(currencyPair, Math.Abs(position.Quantity) * 2, OrderSide.Buy, orderPrice: 0);
+            await PlaceOrderInternal(currencyPair, Math.Abs(position.Quantity) * 2, OrderSide.Buy);
         }
     }
 
     public override async Task ChangeLeverage(CurrencyPair currencyPair, int leverage)
     {
         var restClient = _restClient!;
+        var symbol = currencyPair.Symbol;
 
+        // Leverage is always set for USDT futures with the DualLong position mode, whatever the
+        // position's side.
         var changeLeverageResult =
-            await restClient.PerpetualFuturesApi.Trading.UpdatePositionLeverageAsync(SettlementAsset,
-                currencyPair.Symbol,
+            await restClient.UnifiedApi.Trading.SetLeverageAsync(GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol,
+                PositionModeV4.DualLong,
                 leverage);
         if (!changeLeverageResult.Success)
         {
@@ -297,14 +360,18 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Leverage change failed : {changeLeverageResult.Error}");
             return;
         }
-
-        currencyPair.Leverage = leverage;
     }
 
     public override async Task PlaceStopLossTakeProfit(CurrencyPair currencyPair, decimal targetPrice,
         decimal bestBidPrice,
         decimal bestAskPrice, bool shouldReopen = false)
     {
+        // Both prices are computed before the position lookup, so the calculation runs even when
+        // no position exists.
+        var (stopLoss, takeProfit) =
+            TradeSubServiceOperationsHelper.CalculateTpSlPrice(
+                currencyPair, targetPrice, shouldReopen);
+
         var position = Positions.GetFirst(currencyPair);
 
         if (position is null)
@@ -312,53 +379,34 @@ public partial class GateTradeSubService(
             return;
         }
 
-        // Above the ask a long takes profit and a short stops its loss; below the bid the other
-        // way round. A target inside the spread is refused.
-        var isLong = position.Quantity > 0;
-        bool isTakeProfit;
-        if (targetPrice > bestAskPrice)
-        {
-            isTakeProfit = isLong;
-        }
-        else if (targetPrice < bestBidPrice)
-        {
-            isTakeProfit = !isLong;
-        }
-        else
-        {
-            NotificationManager.ShowNotification(TradingConstants.PositionStrings.StopLossTakeProfitErrorDefaultTitle,
-                TradingConstants.PositionStrings.PriceEqualToMarketUseTrailingStopLoss, NotificationType.Warning);
-            return;
-        }
+        // Every stop order of this pair is taken.
+        var orders = Orders.GetItems(currencyPair, o => o.IsStopOrder());
 
-        var orderType = isTakeProfit ? CommonOrderType.TakeProfitMarket : CommonOrderType.StopLossMarket;
-        var orders = Orders.GetItems(currencyPair, o => o.Type == orderType);
-
-        // With reopen set, the existing order of the kind is moved to the new price; otherwise a
-        // new one is added next to it.
-        if (shouldReopen && orders.Count > 0)
-        {
-            await Task.WhenAll(orders.Select(async order => await ModifyPositionOrder(currencyPair, order, position, targetPrice,
+        // Stop-loss orders are modified concurrently. Take-profit orders start only after all
+        // stop-loss tasks have finished.
+        await Task.WhenAll(orders.Where(o => o.Type is CommonOrderType.StopLossMarket or CommonOrderType.StopLossLimit)
+            .Select(async order => await ModifyPositionOrder(currencyPair, order, position, stopLoss,
                 shouldReopen)));
-            return;
-        }
 
-        await PlacePositionTriggerOrder(currencyPair, position, targetPrice);
+        await Task.WhenAll(orders.Where(o => o.Type is CommonOrderType.TakeProfitMarket or CommonOrderType.TakeProfitLimit)
+            .Select(async order => await ModifyPositionOrder(currencyPair, order, position, takeProfit,
+                shouldReopen)));
     }
 
+    /// <summary>
+    /// The existing order is cancelled first and then recreated at the new price. A failed cancel
+    /// leaves the old order in place. A failed placement after a successful cancel leaves no order
+    /// at all.
+    /// </summary>
     private async Task ModifyPositionOrder(CurrencyPair currencyPair, Order order, Position position,
         decimal orderPrice,
         bool shouldReopen = false)
     {
         var restClient = _restClient!;
 
-        if (!long.TryParse(order.Id, out var orderId))
-        {
-            return;
-        }
-
         var cancelResult =
-            await restClient.PerpetualFuturesApi.Trading.CancelTriggerOrderAsync(SettlementAsset, orderId);
+            await restClient.UnifiedApi.Trading.CancelOrderAsync(
+                GateIo.Net.Enums.ContractType.UsdtFutures, order.Id);
         if (!cancelResult.Success)
         {
             Logger.LogError(
@@ -366,27 +414,15 @@ public partial class GateTradeSubService(
             return;
         }
 
-        TradeSubServiceOperationsHelper.TryRemoveOrder(order, currencyPair);
-
-        await PlacePositionTriggerOrder(currencyPair, position, orderPrice);
-    }
-
-    /// <summary>
-    /// A trigger order that closes the whole position at market once the price crosses the
-    /// target: upwards for a target above the market, downwards for one below.
-    /// </summary>
-    private async Task PlacePositionTriggerOrder(CurrencyPair currencyPair, Position position, decimal orderPrice)
-    {
-        var restClient = _restClient!;
+        // The replacement order sits on the side opposite the position: a sell for a long, a buy
+        // for a short or zero quantity.
         var side = position.Quantity > 0 ? OrderSide.Sell : OrderSide.Buy;
-        var triggerType = orderPrice >= currencyPair.MarketPrice ? TriggerType.GreaterThanOrEqual : TriggerType.LessThanOrEqual;
 
         var placeOrderResult =
-            await restClient.PerpetualFuturesApi.Trading.PlaceTriggerOrderAsync(
-                SettlementAsset,
-                currencyPair.Symbol, side, 0,
-                triggerType, orderPrice, 0, closePosition: true,
-                priceType: PriceType.MarkPrice, timeInForce: TimeInForce.ImmediateOrCancel);
+            await restClient.UnifiedApi.Trading.CreateOrderAsync(
+                GateIo.Net.Enums.ContractType.UsdtFutures,
+                currencyPair.Symbol, side,
+                FuturesOrderType.Limit, order.Quantity, orderPrice);
 
         if (!placeOrderResult.Success)
         {
@@ -394,8 +430,6 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Failed to modify tp price : {placeOrderResult.Error}");
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(placeOrderResult, currencyPair);
     }
 
     public override async Task PlaceOrder(CurrencyPair currencyPair, TradingUnitType unitType,
@@ -403,17 +437,40 @@ public partial class GateTradeSubService(
         decimal orderQuantity, decimal orderPrice, decimal marketPrice, bool? reduceOnly = null,
         bool forceMarketOrder = false)
     {
-        // Buys go through the long entry and sells through the short entry; an exit is a
-        // reduce-only order on the same side.
-        if (operationType is TradingOperationType.Buy)
+        OrderSide side;
+
+        // An entry is any order not marked reduce-only; it defaults reduceOnly to false. Exits
+        // pass it on as given.
+        if (reduceOnly is not true)
         {
-            await PlaceLongOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
-                forceMarketOrder);
+            if (operationType == TradingOperationType.Buy)
+            {
+                await PlaceLongOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
+                    forceMarketOrder);
+                return;
+            }
+            else
+            {
+                await PlaceShortOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
+                    forceMarketOrder);
+                return;
+            }
         }
         else
         {
-            await PlaceShortOrder(currencyPair, unitType, orderPrice, marketPrice, orderQuantity, reduceOnly ?? false,
-                forceMarketOrder);
+            // An exit trades on the side it is given: a long closes with a sell, a short with a
+            // buy.
+            if (operationType == TradingOperationType.Sell)
+            {
+                side = OrderSide.Sell;
+            }
+            else
+            {
+                side = OrderSide.Buy;
+            }
+
+            // forceMarketOrder sends a price of 0. Otherwise the price is left null.
+            await PlaceOrderInternal(currencyPair, orderQuantity, side, reduceOnly, forceMarketOrder ? 0 : null);
         }
     }
 
@@ -422,46 +479,40 @@ public partial class GateTradeSubService(
     {
         var restClient = _restClient!;
 
-        // Futures sizes are whole contracts. A price of 0 is a market order, sent IOC; a limit
-        // order rests until cancelled.
-        var orderResult = await restClient.PerpetualFuturesApi.Trading.PlaceOrderAsync(
-            SettlementAsset, currencyPair.Symbol, side,
-            ToContracts(currencyPair, orderQuantity), orderPrice,
-            reduceOnly: reduceOnly,
-            timeInForce: orderPrice is 0 ? TimeInForce.ImmediateOrCancel : TimeInForce.GoodTillCancel);
+        // Every order here is immediate-or-cancel on USDT futures, so any part that does not fill
+        // at once does not rest on the book.
+        var orderResult = await restClient.UnifiedApi.Trading.CreateOrderAsync(
+            GateIo.Net.Enums.ContractType.UsdtFutures, currencyPair.Symbol, side,
+            FuturesOrderType.Limit, orderQuantity, orderPrice,
+            reduceOnly: reduceOnly, timeInForce: GateTimeInForce.ImmediateOrCancel);
 
         if (!orderResult.Success)
         {
             Logger.LogError(
                 $"[GATE][{currencyPair}] Order placement failed : {orderResult.Error}");
-            NotificationManager.ShowNotification(orderResult.Error);
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(orderResult, currencyPair);
     }
 
     public override async Task PlaceStopOrder(CurrencyPair currencyPair, TradingUnitType unitType,
         TradingOperationType operationType,
         decimal orderQuantity, decimal stopPrice, decimal marketPrice, bool isLimit, decimal percentRange)
     {
-        var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, operationType, unitType, orderQuantity, stopPrice,
-            marketPrice, !isLimit);
-
-        // A limit stop rests percentRange beyond its trigger, above it for a buy and below it for
-        // a sell; a market stop has no limit price.
         if (operationType is TradingOperationType.Buy)
         {
-            var orderPrice = isLimit ? stopPrice * (1 + percentRange / 100) : 0;
+            // percentRange is a fraction of the stop price. A stop of 100 with 0.01 gives a long
+            // limit price of 101. Without isLimit, the limit price equals the stop price.
+            var orderPrice = isLimit ? stopPrice * (1 + percentRange) : stopPrice;
 
-            await PlaceStopLongOrder(currencyPair, unitType, operationType, quantity, stopPrice, marketPrice,
+            await PlaceStopLongOrder(currencyPair, unitType, operationType, orderQuantity, stopPrice, marketPrice,
                 orderPrice);
         }
-        else
+        else if (operationType is TradingOperationType.Sell)
         {
-            var orderPrice = isLimit ? stopPrice * (1 - percentRange / 100) : 0;
+            // For a short the offset goes down. A stop of 100 with 0.01 gives a limit price of 99.
+            var orderPrice = isLimit ? stopPrice * (1 - percentRange) : stopPrice;
 
-            await PlaceStopShortOrder(currencyPair, unitType, operationType, quantity, stopPrice,
+            await PlaceStopShortOrder(currencyPair, unitType, operationType, orderQuantity, stopPrice,
                 orderPrice);
         }
     }
@@ -470,17 +521,19 @@ public partial class GateTradeSubService(
         TradingOperationType operationType, decimal orderQuantity, decimal stopPrice, decimal bestBidPrice,
         decimal orderPrice)
     {
+        var symbol = currencyPair.Symbol;
         var restClient = _restClient!;
 
-        // A buy stop fires when the price rises to the stop, or falls to it when the stop lies
-        // below the market.
+        // A long stop entry buys once the price is less than or equal to stopPrice. The
+        // bestBidPrice argument is not used in the request.
         var placeOrderResult =
-            await restClient.PerpetualFuturesApi.Trading.PlaceTriggerOrderAsync(
-                SettlementAsset,
-                currencyPair.Symbol,
+            await restClient.UnifiedApi.Trading.CreatePriceTriggeredOrderAsync(
+                GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol,
                 OrderSide.Buy,
-                ToContracts(currencyPair, orderQuantity),
-                stopPrice >= bestBidPrice ? TriggerType.GreaterThanOrEqual : TriggerType.LessThanOrEqual,
+                orderQuantity,
+                FuturesOrderType.Limit,
+                PriceComparison.LessThanOrEqual,
                 stopPrice,
                 orderPrice
             );
@@ -491,23 +544,24 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Failed to fix stop order : {placeOrderResult.Error}");
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(placeOrderResult, currencyPair);
     }
 
     private async Task PlaceStopShortOrder(CurrencyPair currencyPair, TradingUnitType unitType,
         TradingOperationType operationType, decimal orderQuantity, decimal stopPrice,
         decimal orderPrice)
     {
+        var symbol = currencyPair.Symbol;
         var restClient = _restClient!;
 
+        // A short stop entry sells once the price is greater than or equal to stopPrice.
         var placeOrderResult =
-            await restClient.PerpetualFuturesApi.Trading.PlaceTriggerOrderAsync(
-                SettlementAsset,
-                currencyPair.Symbol,
+            await restClient.UnifiedApi.Trading.CreatePriceTriggeredOrderAsync(
+                GateIo.Net.Enums.ContractType.UsdtFutures,
+                symbol,
                 OrderSide.Sell,
-                ToContracts(currencyPair, orderQuantity),
-                TriggerType.LessThanOrEqual,
+                orderQuantity,
+                FuturesOrderType.Limit,
+                PriceComparison.GreaterThanOrEqual,
                 stopPrice,
                 orderPrice
             );
@@ -518,7 +572,5 @@ public partial class GateTradeSubService(
                 $"[GATE][{currencyPair}] Failed to stop order : {placeOrderResult.Error}");
             return;
         }
-
-        TradeSubServiceOperationsHelper.TryGetOrAddOrder(placeOrderResult, currencyPair);
     }
 }
