@@ -1,0 +1,56 @@
+using JalbeDex.ApplicationCore.Primitives.Enums.Spreadsheet;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
+using Xunit;
+
+namespace JalbeDex.Tests.DataAccessLayer;
+
+public class WatchlistNotifierTests
+{
+    private static readonly CurrencyPair Pair = new()
+    {
+        Status = CommonSymbolStatus.Trading,
+        Symbol = "ETHUSDT",
+        BaseAsset = "ETH",
+        QuoteAsset = "USDT",
+        ExchangeType = CommonExchangeType.Bybit,
+        MarketType = MarketType.Spot,
+        TickSize = 0.01m
+    };
+
+    [Fact]
+    public async Task PriceChangesReachEverySubscriberOfThePairUntilItUnsubscribes()
+    {
+        var notifier = new WatchlistNotifier();
+        var first = new RecordingRefresh();
+        var second = new RecordingRefresh();
+
+        await notifier.Subscribe(Pair, first);
+        await notifier.Subscribe(Pair, first);
+        await notifier.Subscribe(Pair, second);
+        await notifier.Modified(Pair);
+        await notifier.Unsubscribe(Pair, first);
+        await notifier.Modified(Pair);
+
+        Assert.Equal([CollectionEventType.Added, CollectionEventType.Modified, CollectionEventType.Removed], first.Events);
+        Assert.Equal([CollectionEventType.Added, CollectionEventType.Modified, CollectionEventType.Modified], second.Events);
+    }
+
+    private sealed class RecordingRefresh : IWatchlistRefreshService
+    {
+        public List<CollectionEventType> Events { get; } = [];
+        public void Refresh(IReadOnlyList<CurrencyPair> currencyPairs, CollectionEventType eventType) => Events.Add(eventType);
+        public void RefreshFiltered(IReadOnlyList<CurrencyPair> currencyPairs) { }
+        public void RefreshColumns(IReadOnlyList<WatchlistColumn> watchlistColumns) { }
+        public void RefreshSearchFilter(string searchFilter) { }
+        public void Sort(Comparison<CurrencyPair> comparison, WatchlistColumn watchlistColumn, SpreadsheetSortMode sortMode) { }
+        public void Sort() { }
+        public void SortByFlag(bool enabled) { }
+        public void ApplyLocalizationChanged() { }
+        public CurrencyPair GetSelectedCurrencyPair() => Pair;
+        public CurrencyPair? ForceSelectedCurrencyPair() => null;
+    }
+}
