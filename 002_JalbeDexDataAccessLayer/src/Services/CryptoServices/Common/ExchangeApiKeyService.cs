@@ -92,7 +92,7 @@ public class ExchangeApiKeyService
                 CommonExchangeType.Bybit => await CheckBybitApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.OKX => await CheckOkxApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Kucoin => await CheckKucoinApiKeyValidity(apiKeyConfigurationModel),
-                CommonExchangeType.Asterdex => await CheckAsterApiKeyValidity(apiKeyConfigurationModel),
+                CommonExchangeType.Aster => await CheckAsterApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Gate => await CheckGateApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Bitget => await CheckBitgetApiKeyValidity(apiKeyConfigurationModel),
                 CommonExchangeType.Mexc => await CheckMexcApiKeyValidity(apiKeyConfigurationModel),

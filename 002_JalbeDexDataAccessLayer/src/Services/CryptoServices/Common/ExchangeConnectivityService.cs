@@ -103,6 +103,54 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
         MeasureOutgoingConnectivityFor(currencyPair, responseTime);
     }
 
+    private static readonly TimeSpan MeasuringInterval = TimeSpan.FromSeconds(5);
+
+    /// <summary>
+    /// Measures in the background until the token is cancelled: each round times one call, stores
+    /// half the round trip as the delay (the same rule as MeasureOutgoingConnectivityFor), and marks
+    /// the entity unreachable when the call fails.
+    /// </summary>
+    public void MeasureOutgoingConnectivity<TResult>(ConnectivityEntity connectivity, Func<Task<TResult>> call,
+        CancellationToken ct)
+        => _ = MeasureAsync(null, connectivity, call, ct);
+
+    private void Ping<TResult>(CommonExchangeType exchangeType, ConnectivityEntity connectivity, Func<Task<TResult>> call,
+        CancellationToken ct)
+        => _ = MeasureAsync(exchangeType, connectivity, call, ct);
+
+    private async Task MeasureAsync<TResult>(CommonExchangeType? exchangeType, ConnectivityEntity connectivity,
+        Func<Task<TResult>> call, CancellationToken ct)
+    {
+        while (!ct.IsCancellationRequested)
+        {
+            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+            try
+            {
+                var result = await call();
+                connectivity.Delay = stopwatch.ElapsedMilliseconds / 2;
+                connectivity.IsReachable = result is not CallResult { Success: false };
+            }
+            catch (Exception ex) when (!ct.IsCancellationRequested)
+            {
+                connectivity.IsReachable = false;
+                logger.LogDebug(ex, "Connectivity measurement for {Exchange} failed", exchangeType);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+
+            try
+            {
+                await Task.Delay(MeasuringInterval, ct);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+        }
+    }
+
     public void MeasureOutgoingConnectivityFor(CurrencyPair currencyPair, TimeSpan responseTime)
     {
         // The default entity is built on every call even when the pair already exists; only the
@@ -212,7 +260,7 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
                             connectivity, () => binanceRestClient.SpotApi.ExchangeData.PingAsync(tokenSource.Token),
                             tokenSource.Token);
                         break;
-                    case MarketType.Derivatives:
+                    case MarketType.Futures:
                         Ping(CommonExchangeType.Binance,
                             connectivity, () => binanceRestClient.UsdFuturesApi.ExchangeData.PingAsync(tokenSource.Token),
                             tokenSource.Token);
@@ -240,7 +288,7 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
                             connectivity, () => kucoinRestClient.SpotApi.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
                         break;
-                    case MarketType.Derivatives:
+                    case MarketType.Futures:
                         Ping(CommonExchangeType.Kucoin,
                             connectivity, () => kucoinRestClient.FuturesApi.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
@@ -255,7 +303,7 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
                             connectivity, () => gateRestClient.SpotApi.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
                         break;
-                    case MarketType.Derivatives:
+                    case MarketType.Futures:
                         Ping(CommonExchangeType.Gate,
                             connectivity, () => gateRestClient.PerpetualFuturesApi.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
@@ -270,7 +318,7 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
                             connectivity, () => bitgetRestClient.SpotApiV2.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
                         break;
-                    case MarketType.Derivatives:
+                    case MarketType.Futures:
                         Ping(CommonExchangeType.Bitget,
                             connectivity, () => bitgetRestClient.FuturesApiV2.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
@@ -285,7 +333,7 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
                             connectivity, () => mexcRestClient.SpotApi.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
                         break;
-                    case MarketType.Derivatives:
+                    case MarketType.Futures:
                         Ping(CommonExchangeType.Mexc,
                             connectivity, () => mexcRestClient.FuturesApi.ExchangeData.GetServerTimeAsync(tokenSource.Token),
                             tokenSource.Token);
@@ -300,7 +348,7 @@ public partial class ExchangeConnectivityService : InitializableService, IDispos
                             connectivity, () => hyperliquidRestClient.SpotApi.ExchangeData.GetKlinesAsync("BTCUSDC", KlineInterval.OneDay, DateTime.Now.AddDays(-1), DateTime.Now, tokenSource.Token),
                             tokenSource.Token);
                         break;
-                    case MarketType.Derivatives:
+                    case MarketType.Futures:
                         Ping(CommonExchangeType.HyperLiquid,
                             connectivity, () => hyperliquidRestClient.FuturesApi.ExchangeData.GetKlinesAsync("BTCUSD", KlineInterval.OneDay, DateTime.Now.AddDays(-1), DateTime.Now, tokenSource.Token),
                             tokenSource.Token);

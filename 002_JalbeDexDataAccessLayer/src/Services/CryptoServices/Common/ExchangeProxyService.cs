@@ -35,18 +35,18 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 // measurement. It is never cancelled or disposed in this class.
                 var cts = new CancellationTokenSource();
 
-                // Crypto_000 maps to two validators: the TigerX endpoint when the environment
+                // Bybit maps to two validators: the TigerX endpoint when the environment
                 // equals ExchangeEnvironment.TigerX, otherwise Bybit. The guarded arm must stay
                 // first or it is never matched. A null environment falls through to Bybit.
                 Task<OneOf.OneOf<bool, string>> task = exchangeType switch
                 {
-                    CommonExchangeType.Crypto_000 when ExchangeEnvironment.TigerX.Equals(exchangeEnvironment) => ValidateTigerXProxy(proxyConfigurationModel, cts),
-                    CommonExchangeType.Crypto_000 => ValidateByBitProxy(proxyConfigurationModel, cts),
-                    CommonExchangeType.Crypto_001 => ValidateBinanceProxy(proxyConfigurationModel, cts),
-                    CommonExchangeType.Crypto_002 => ValidateOkxProxy(proxyConfigurationModel, cts),
-                    CommonExchangeType.Crypto_003 => ValidateKuCoinProxy(proxyConfigurationModel, cts),
-                    CommonExchangeType.Crypto_004 => ValidateGateProxy(proxyConfigurationModel, cts),
-                    CommonExchangeType.Crypto_005 => ValidateBitGetProxy(proxyConfigurationModel, cts),
+                    CommonExchangeType.Bybit when ExchangeEnvironment.TigerX.Equals(exchangeEnvironment) => ValidateTigerXProxy(proxyConfigurationModel, cts),
+                    CommonExchangeType.Bybit => ValidateByBitProxy(proxyConfigurationModel, cts),
+                    CommonExchangeType.Binance => ValidateBinanceProxy(proxyConfigurationModel, cts),
+                    CommonExchangeType.OKX => ValidateOkxProxy(proxyConfigurationModel, cts),
+                    CommonExchangeType.Kucoin => ValidateKuCoinProxy(proxyConfigurationModel, cts),
+                    CommonExchangeType.Gate => ValidateGateProxy(proxyConfigurationModel, cts),
+                    CommonExchangeType.Bitget => ValidateBitGetProxy(proxyConfigurationModel, cts),
                     _ => null
                 };
 
