@@ -1,0 +1,69 @@
+using CryptoExchange.Net.StandIn;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace JalbeDex.Tests.MarketData;
+
+/// <summary>
+/// ExchangeInfoService over the exchanges' info sub-services, as the program starts it: each exchange's instruments, read from the
+/// stand-in exchange, become the pairs the terminal lists, searches and links across exchanges.
+/// </summary>
+public class ExchangeInfoTests
+{
+    [Fact]
+    public async Task Instruments_of_each_exchange_are_listed_per_exchange_and_market()
+    {
+        StandInExchange.Get("Binance").Market("Spot").AddInstrument(new StandInInstrument { Symbol = "INFOAUSDT", BaseAsset = "INFOA", QuoteAsset = "USDT", TickSize = 0.01m, StepSize = 0.001m });
+        StandInExchange.Get("Binance").Market("UsdFutures").AddInstrument(new StandInInstrument { Symbol = "INFOAUSDT", BaseAsset = "INFOA", QuoteAsset = "USDT", TickSize = 0.1m, StepSize = 0.01m });
+        StandInExchange.Get("Bybit").Market("Spot").AddInstrument(new StandInInstrument { Symbol = "INFOBUSDT", BaseAsset = "INFOB", QuoteAsset = "USDT", TickSize = 0.01m, StepSize = 0.1m });
+        StandInExchange.Get("Bybit").Market("Linear").AddInstrument(new StandInInstrument { Symbol = "INFOBUSDT", BaseAsset = "INFOB", QuoteAsset = "USDT", TickSize = 0.5m, StepSize = 1m });
+
+        var service = await StartAsync();
+
+        var binance = service.GetAllCurrencyPairs(CommonExchangeType.Binance);
+        var bybit = service.GetAllCurrencyPairs(CommonExchangeType.Bybit);
+        Assert.Contains(binance, p => p is { Symbol: "INFOAUSDT", MarketType: MarketType.Spot, TickSize: 0.01m });
+        Assert.Contains(binance, p => p is { Symbol: "INFOAUSDT", MarketType: MarketType.Futures, TickSize: 0.1m });
+        Assert.Contains(bybit, p => p is { Symbol: "INFOBUSDT", MarketType: MarketType.Spot });
+        Assert.Contains(bybit, p => p is { Symbol: "INFOBUSDT", MarketType: MarketType.Futures, TickSize: 0.5m });
+        Assert.DoesNotContain(binance, p => p.Symbol == "INFOBUSDT");
+        Assert.Equal("INFOAUSDT", service.GetCurrencyPair("infoausdt", CommonExchangeType.Binance, MarketType.Futures)?.Symbol);
+    }
+
+    [Fact]
+    public async Task A_pair_links_to_the_same_coin_on_other_exchanges_and_is_found_by_a_search_typed_on_the_russian_layout()
+    {
+        StandInExchange.Get("Binance").Market("Spot").AddInstrument(new StandInInstrument { Symbol = "LINKXUSDT", BaseAsset = "LINKX", QuoteAsset = "USDT" });
+        StandInExchange.Get("Bybit").Market("Spot").AddInstrument(new StandInInstrument { Symbol = "LINKXUSDC", BaseAsset = "LINKX", QuoteAsset = "USDC" });
+        StandInExchange.Get("Bybit").Market("Linear").AddInstrument(new StandInInstrument { Symbol = "1000LINKXUSDT", BaseAsset = "1000LINKX", QuoteAsset = "USDT" });
+
+        var service = await StartAsync();
+        var binancePair = service.GetCurrencyPair("LINKXUSDT", CommonExchangeType.Binance, MarketType.Spot)!;
+
+        // Bybit has the coin only under another quote (spot) and with a multiplier prefix (futures): both still link.
+        var linked = service.GetAllExchangesByCurrencyPair(binancePair);
+        Assert.Contains(linked, l => l.Item1 is { ExchangeType: CommonExchangeType.Bybit, Symbol: "LINKXUSDC" } && l.Item2);
+        // "LINKX" typed with the Russian layout on: д-ш-т-л-ч.
+        var found = service.GetSearchedCurrencyPairs("дштлч", [CommonExchangeType.Binance], [MarketType.Spot]);
+        Assert.Contains(found, p => p.Symbol == "LINKXUSDT");
+    }
+
+    private static async Task<ExchangeInfoService> StartAsync()
+    {
+        var configuration = MarketDataHost.Configuration();
+        var ecc = MarketDataHost.Ecc();
+        var availability = MarketDataHost.Availability(ecc);
+        IExchangeInfoService[] subServices =
+        [
+            new BinanceInfoSubService(availability, ecc, NullLogger<BinanceInfoSubService>.Instance),
+            new BybitInfoSubService(availability, ecc, NullLogger<BybitInfoSubService>.Instance),
+        ];
+        var service = new ExchangeInfoService(configuration, availability, subServices, NullLogger<ExchangeInfoService>.Instance);
+        await service.Initialize();
+        return service;
+    }
+}
