@@ -250,6 +250,7 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<DrawingDataService>();
             services.AddSingleton<McpLocalServerHost>();
             services.AddSingleton<IIntegrationWorkspaceOpener, IntegrationWorkspaceOpener>();
+            services.AddSingleton<JalbeDex.DataAccessLayer.SystemServices.ApplinkService.LocalIntegrationServer>();
             services.AddSingleton<ApplicationStateSaveModel>();
             services.AddSingleton<ApplicationStateService>();
             services.AddSingleton<WindowInteractionService>();

@@ -14,6 +14,16 @@ namespace JalbeDex.Presentation.Controls.Configuration;
 public partial class ProfileFrame : UserControl
 {
     /// <summary>
+    /// Avatar shown while the profile has no picture of its own (a blank placeholder image).
+    /// </summary>
+    private const string ProfilePictureDefault = "pack://application:,,,/Assets/Images/ProfilePictureDefault.png";
+
+    /// <summary>
+    /// The avatar picker offers PNG and JPEG files.
+    /// </summary>
+    private const string AvatarImagesFilter = "Images (*.png;*.jpg;*.jpeg)|*.png;*.jpg;*.jpeg";
+
+    /// <summary>
     /// Set only in OnLoaded, and only when the DataContext is a ProfileViewModel; every other
     /// member must tolerate it being null.
     /// </summary>
