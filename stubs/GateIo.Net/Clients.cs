@@ -20,7 +20,7 @@ using Microsoft.Extensions.Options;
 
 namespace GateIo.Net.Interfaces.Clients
 {
-    public interface IGateIoRestClient : IDisposable
+    public interface IGateIoRestClient : CryptoExchange.Net.Interfaces.Clients.IRestClient
     {
         GateIoRestClientSpotApi SpotApi { get; }
         GateIoRestClientPerpetualFuturesApi PerpetualFuturesApi { get; }
@@ -28,7 +28,7 @@ namespace GateIo.Net.Interfaces.Clients
         void SetApiCredentials(ApiCredentials credentials);
     }
 
-    public interface IGateIoSocketClient : IDisposable
+    public interface IGateIoSocketClient : CryptoExchange.Net.Interfaces.Clients.ISocketClient
     {
         GateIoSocketClientSpotApi SpotApi { get; }
         GateIoSocketClientPerpetualFuturesApi PerpetualFuturesApi { get; }

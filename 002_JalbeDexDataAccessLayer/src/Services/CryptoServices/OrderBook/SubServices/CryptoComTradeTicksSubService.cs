@@ -1,3 +1,8 @@
+using CryptoExchange.Net.Objects;
+using CryptoExchange.Net.Objects.Sockets;
+using JalbeDex.ApplicationCore.Utilities;
+using CryptoCom.Net.Interfaces.Clients;
+using CryptoCom.Net.Objects.Models;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Responses;
 
