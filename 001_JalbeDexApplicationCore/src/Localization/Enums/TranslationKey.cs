@@ -3040,5 +3040,14 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         KAbbreviation,
         [DefaultEnglishText("...")]
         NAbbreviatition,
+        // Trade notification texts.
+        [DefaultEnglishText("No positions found")]
+        NoPositionsFound,
+        [DefaultEnglishText("Nope")]
+        Nope,
+        [DefaultEnglishText(" ")]
+        TriStrConcat,
+        [DefaultEnglishText("Trailing stop placed with price {0}")]
+        TrailingStopPlacedWithPrice,
     }
 }

@@ -343,7 +343,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         }
         else
         {
-            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], 
                 L.Instance[TranslationKey.NoPositionsFound]);
         }
     }
@@ -371,7 +371,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         }
         else
         {
-            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], 
                 L.Instance[TranslationKey.NoPositionsFound]);
         }
     }
@@ -408,7 +408,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         
         if (position == null)
         {
-            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], 
                 L.Instance[TranslationKey.NoPositionsFound]);
             return;
         }
@@ -426,7 +426,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
                 }
                 else
                 {
-                    NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                    NotificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], 
                         L.Instance[TranslationKey.Nope], NotificationType.Warning);    
                 }    
                 break;
@@ -443,14 +443,14 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
                 }
                 else
                 {
-                    NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                    NotificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], 
                         L.Instance[TranslationKey.Nope], NotificationType.Warning);    
                 }
                 
                 break;
             }
             default:
-                NotificationManager.ShowNotification(L.Instance[TranslationKey.Error], 
+                NotificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], 
                     L.Instance[TranslationKey.Nope], NotificationType.Warning);
                 break;
         }    
@@ -812,7 +812,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         var position = Positions.GetFirst(currencyPair);
         if (position is null)
         {
-            NotificationManager.ShowNotification(L.Instance[TranslationKey.Error],
+            NotificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes],
                 L.Instance[TranslationKey.NoPositionsFound]);
             return;
         }

@@ -135,7 +135,7 @@ public partial class GateTradeSubService(
         // price, and it falls back to 0 when the trigger is absent.
         var stopEntryOrders =
             gateOrders.TriggerOrders
-                .GroupBy(o => GetSpotPair(o.Order.Symbol))
+                .GroupBy(o => GetSpotPair(o.Symbol))
                 .ToDictionary(
                     g => g.Key,
                     g => new EnhancedObservableCollection<Order>(

@@ -1,0 +1,90 @@
+using GateIo.Net.Enums;
+using GateIo.Net.Objects.Models;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Utilities.Mappings;
+using Xunit;
+
+namespace JalbeDex.Tests.Trading;
+
+/// <summary>
+/// The Gate trade sub-service loads its open orders through these mappings.
+/// </summary>
+public class GateOrderMappingTests
+{
+    private static readonly CurrencyPair SpotPair = new()
+    {
+        Status = CommonSymbolStatus.Trading,
+        Symbol = "BTC_USDT",
+        BaseAsset = "BTC",
+        QuoteAsset = "USDT",
+        ExchangeType = CommonExchangeType.Gate,
+        MarketType = MarketType.Spot,
+        TickSize = 0.1m
+    };
+
+    private static readonly CurrencyPair FuturesPair = new()
+    {
+        Status = CommonSymbolStatus.Trading,
+        Symbol = "BTC_USDT",
+        BaseAsset = "BTC",
+        QuoteAsset = "USDT",
+        ExchangeType = CommonExchangeType.Gate,
+        MarketType = MarketType.Futures,
+        TickSize = 0.1m,
+        ContractMultiplier = 0.001m
+    };
+
+    [Fact]
+    public void A_spot_trigger_order_takes_its_kind_from_the_trigger_direction_and_its_status_from_the_fired_order()
+    {
+        var takeProfit = TradeMapper.ToCommon(SpotPair, new GateIoTriggerOrder
+        {
+            Id = 11,
+            Trigger = new GateIoTriggerInfo { TriggerType = TriggerType.GreaterThanOrEqual, Price = 110m },
+            Order = new GateIoTriggerOrderDetails { Side = OrderSide.Sell, Type = NewOrderType.Market, Quantity = 2m }
+        });
+
+        Assert.Equal(CommonOrderType.TakeProfitMarket, takeProfit.Type);
+        // A market trigger has no order price: the trigger price stands in.
+        Assert.Equal(110m, takeProfit.Price);
+        Assert.Equal(CommonOrderStatus.Active, takeProfit.OrderStatus);
+        Assert.Equal(TradingOperationType.Sell, takeProfit.Side);
+
+        var stopLoss = TradeMapper.ToCommon(SpotPair, new GateIoTriggerOrder
+        {
+            Id = 12,
+            TriggeredOrderId = 99,
+            Trigger = new GateIoTriggerInfo { TriggerType = TriggerType.LessThanOrEqual, Price = 90m },
+            Order = new GateIoTriggerOrderDetails { Side = OrderSide.Sell, Type = NewOrderType.Limit, Price = 89m, Quantity = 2m }
+        });
+
+        Assert.Equal(CommonOrderType.StopLossLimit, stopLoss.Type);
+        Assert.Equal(89m, stopLoss.Price);
+        Assert.Equal(CommonOrderStatus.Filled, stopLoss.OrderStatus);
+    }
+
+    [Fact]
+    public void A_futures_order_counts_contracts_in_base_units_and_is_a_market_order_only_at_price_zero_and_ioc()
+    {
+        var market = TradeMapper.ToCommon(FuturesPair, new GateIoPerpOrder
+        {
+            Id = 21, Contract = "BTC_USDT", Quantity = 5m, QuantityRemaining = 2m, Price = 0m,
+            TimeInForce = GateIo.Net.Enums.TimeInForce.ImmediateOrCancel, Status = GateIo.Net.Enums.OrderStatus.Open
+        });
+
+        Assert.Equal(CommonOrderType.Market, market.Type);
+        Assert.Equal(0.005m, market.Quantity);
+        Assert.Equal(0.003m, market.QuantityFilled);
+        Assert.Equal(TradingOperationType.Buy, market.Side);
+
+        var limit = TradeMapper.ToCommon(FuturesPair, new GateIoPerpOrder
+        {
+            Id = 22, Contract = "BTC_USDT", Quantity = -5m, Price = 100m,
+            TimeInForce = GateIo.Net.Enums.TimeInForce.GoodTillCancel, Status = GateIo.Net.Enums.OrderStatus.Open
+        });
+
+        Assert.Equal(CommonOrderType.Limit, limit.Type);
+        Assert.Equal(TradingOperationType.Sell, limit.Side);
+    }
+}
