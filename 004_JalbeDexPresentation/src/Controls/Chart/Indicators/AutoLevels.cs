@@ -101,7 +101,7 @@ public class AutoLevels : AbstractIndicator, IDisposable
     /// <param name="cfg">Конфигурация</param>
     /// <param name="autoLevelsService">Сервис синхронизации авто-уровней</param>
     public AutoLevels(AppConfiguration cfg, AutoLevelsService autoLevelsService)
-        : base(TranslationKey.AutoLevels, IndicatorType.AutoLevels)
+        : base(TranslationKey.AutoLevelsIndicator, IndicatorType.AutoLevels)
     {
         _cfg = cfg;
         _autoLevelsService = autoLevelsService;

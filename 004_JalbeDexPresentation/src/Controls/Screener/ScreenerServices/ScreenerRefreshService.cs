@@ -65,7 +65,7 @@ public class ScreenerRefreshService : IScreenerRefreshService
             });
     }
 
-    public void RefreshUpdate((IEnumerable<ScreenerUpdate> added, IEnumerable<ScreenerUpdate> removed) update)
+    public void RefreshUpdate((IEnumerable<ScreenerUpdate> forceList, IEnumerable<ScreenerUpdate> normalList) update)
     {
         _screenerProcessorsManager.ScreenerMapProcessor.EnqueueApplyScreenerUpdate(
             update,

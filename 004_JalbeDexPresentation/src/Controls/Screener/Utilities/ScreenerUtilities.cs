@@ -75,7 +75,7 @@ public class ScreenerUtilities
 
     /// <summary>
     /// Both thresholds are exclusive upper bounds: a volume equal to mediumThreshHold is Medium,
-    /// and one equal to hugeThreshHold is Big.
+    /// and one equal to hugeThreshHold is Huge.
     /// </summary>
     public static DensitySizeType GetDensitySizeType(decimal volume, decimal mediumThreshHold, decimal hugeThreshHold)
     {
