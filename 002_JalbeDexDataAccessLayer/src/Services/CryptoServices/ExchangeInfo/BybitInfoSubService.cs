@@ -9,7 +9,6 @@ using JalbeDex.ApplicationCore.Utilities.Mappings;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Base;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
-using static Dto.Messages.Action.Crypto.ExchangeInfo.Types;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
@@ -25,7 +24,7 @@ public sealed class BybitInfoSubService(
     ILogger<BybitInfoSubService> logger
 ) : ExchangeInfoSubServiceBase<BybitResponse<BybitSpotSymbol>, BybitResponse<BybitLinearInverseSymbol>>(availability, logger)
 {
-    private readonly IBybitRestClient _restClient = ecc.Bybit(ExchangeClientVariant.ExchangeInfo).RestClient;
+    private readonly IBybitRestClient _restClient = ecc.Bybit(ExchangeClientVariant.ExchangeInfo).Rest;
 
     public override CommonExchangeType ExchangeType => CommonExchangeType.Bybit;
 

@@ -91,7 +91,7 @@ public sealed class PhemexInfoSubService : InitializableService, IExchangeInfoSe
                 // perpetual.
                 var marketType = string.Equals(product.Type, "Spot", StringComparison.OrdinalIgnoreCase)
                     ? MarketType.Spot
-                    : MarketType.Perpetual;
+                    : MarketType.Futures;
 
                 // A blank base currency falls back to the raw symbol; both assets are lower-cased
                 // so later comparisons need no case handling.
@@ -149,10 +149,10 @@ public sealed class PhemexInfoSubService : InitializableService, IExchangeInfoSe
     private static CommonSymbolStatus MapStatus(string? status) => status switch
     {
         "Trading" => CommonSymbolStatus.Trading,
-        "Pending" => CommonSymbolStatus.Other,
-        "Suspended" => CommonSymbolStatus.Halt,
-        "Delisted" => CommonSymbolStatus.Break,
-        _ => CommonSymbolStatus.Other,
+        "Pending" => CommonSymbolStatus.PendingTrading,
+        "Suspended" => CommonSymbolStatus.NotTrading,
+        "Delisted" => CommonSymbolStatus.NotTrading,
+        _ => CommonSymbolStatus.NotTrading,
     };
 
     /// <summary>

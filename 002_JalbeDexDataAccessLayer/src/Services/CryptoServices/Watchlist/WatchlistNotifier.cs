@@ -20,17 +20,17 @@ public class WatchlistNotifier
 
     public async Task Subscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
-        if (Subscribe(currencyPair, subscriber))
+        if (TryAddSubscriber(currencyPair, subscriber))
         {
-            Refresh(currencyPair, subscriber, CollectionEventType.Add);
+            Refresh(currencyPair, subscriber, CollectionEventType.Added);
         }
     }
     
     public async Task Unsubscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
-        if (Unsubscribe(currencyPair, subscriber))
+        if (TryRemoveSubscriber(currencyPair, subscriber))
         {
-            Refresh(currencyPair, subscriber, CollectionEventType.Remove);
+            Refresh(currencyPair, subscriber, CollectionEventType.Removed);
         }
     }
     
@@ -39,14 +39,14 @@ public class WatchlistNotifier
         var newlyAdded = new List<CurrencyPair>();
         foreach (var currencyPair in currencyPairs)
         {
-            if (Subscribe(currencyPair, subscriber))
+            if (TryAddSubscriber(currencyPair, subscriber))
             {
                 newlyAdded.Add(currencyPair);
             }
         }
         
         // Called even when newlyAdded is empty, so the subscriber may be refreshed with no pairs.
-        Refresh(newlyAdded, subscriber, CollectionEventType.Add);
+        Refresh(newlyAdded, subscriber, CollectionEventType.Added);
     }
 
     public async Task Unsubscribe(IReadOnlyList<CurrencyPair> currencyPairs, IWatchlistRefreshService subscriber)
@@ -54,13 +54,13 @@ public class WatchlistNotifier
         var newlyAdded = new List<CurrencyPair>();
         foreach (var currencyPair in currencyPairs)
         {
-            if (Unsubscribe(currencyPair, subscriber))
+            if (TryRemoveSubscriber(currencyPair, subscriber))
             {
                 newlyAdded.Add(currencyPair);
             }
         }
         
-        Refresh(newlyAdded, subscriber, CollectionEventType.Remove);
+        Refresh(newlyAdded, subscriber, CollectionEventType.Removed);
     }
     
     /// <summary>
@@ -76,12 +76,12 @@ public class WatchlistNotifier
             {
                 foreach (var m in multi)
                 {
-                    Refresh(currencyPair, m, CollectionEventType.Modify);
+                    Refresh(currencyPair, m, CollectionEventType.Modified);
                 }
             }
             else if (_single.TryGetValue(currencyPair, out var single))
             {
-                Refresh(currencyPair, single, CollectionEventType.Modify);
+                Refresh(currencyPair, single, CollectionEventType.Modified);
             }
         }
     }
@@ -90,7 +90,7 @@ public class WatchlistNotifier
     /// Returns true only when the subscriber was not already on the pair, so callers notify just
     /// once per real addition.
     /// </summary>
-    bool Subscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
+    bool TryAddSubscriber(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
         // Lock only this specific pair instead of entire notifier
         lock (_pairLocks.GetOrAdd(currencyPair, _ => new Lock()))
@@ -130,7 +130,7 @@ public class WatchlistNotifier
     /// Returns false when the subscriber was not on the pair; a pair emptied from _multi is removed
     /// from it rather than moved back to _single.
     /// </summary>
-    bool Unsubscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
+    bool TryRemoveSubscriber(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
         // Lock only this specific pair instead of entire notifier
         lock (_pairLocks.GetOrAdd(currencyPair, _ => new Lock()))
