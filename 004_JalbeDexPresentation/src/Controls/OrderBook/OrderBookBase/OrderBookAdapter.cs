@@ -1302,7 +1302,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
         // price at coarser steps.
         return OrderBookUtilities.CustomFloor(monitoredObject.TargetPrice, Precision, Fraction)
                == OrderBookUtilities.TranslateCoordinatesToPrice(HighlightedYCoordinate!.Value, Precision)
-               && monitoredObject.Type == MonitoredObjectType.Signal;
+               && monitoredObject.Type == MonitoredObjectType.OnDensityChangeSignal;
     }
 
     private string GetDensityMonitoringMessage(decimal densityPrice, decimal densityQuantity)
@@ -1762,7 +1762,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
             {
                 List<OrderBookMonitoredObject> selectedObjects = monitoredObjects
                     .Where(monitoredObject => OrderBookUtilities.CustomFloor(monitoredObject.TargetPrice, Precision, Fraction) == highlightedPrice
-                                              && monitoredObject.Type == MonitoredObjectType.MarketOrder)
+                                              && monitoredObject.Type == MonitoredObjectType.OnDensityChangePlaceMarketOrder)
                     .ToList();
 
                 if (selectedObjects.Count != 0)
@@ -2152,13 +2152,13 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
     private void RemoveAllLevelsSafe()
     {
         drawingDataService.RemoveAllLevels(currentCurrencyPair!);
-        analyticsService.StopMonitoringAllOrderBookMonitors(currentCurrencyPair!, MonitoredObjectType.Signal);
+        analyticsService.StopMonitoringAllOrderBookMonitors(currentCurrencyPair!, MonitoredObjectType.OnDensityChangeSignal);
     }
 
     private void CancelAllOrders()
     {
         tradeService.CancelOrders(currentCurrencyPair!);
-        analyticsService.StopMonitoringAllOrderBookMonitors(currentCurrencyPair!, MonitoredObjectType.MarketOrder);
+        analyticsService.StopMonitoringAllOrderBookMonitors(currentCurrencyPair!, MonitoredObjectType.OnDensityChangePlaceMarketOrder);
     }
 
     private void ClosePosition()

@@ -24,11 +24,11 @@ public class DisplayedAnalyticsObject
         {
             _quantity = value;
             // Text is rebuilt only when Quantity is set, so Type must be set first; a Type other
-            // than Level or Cluster throws here.
+            // than the two monitor types throws here.
             Text = Type switch
             {
-                MonitoredObjectType.Level => LocalizationAdapter.LevelText,
-                MonitoredObjectType.Cluster => string.Join(
+                MonitoredObjectType.OnDensityChangeSignal => LocalizationAdapter.LevelText,
+                MonitoredObjectType.OnDensityChangePlaceMarketOrder => string.Join(
                     LanguageAdapter.SeparatorText,
                     LanguageAdapter.CoinsText,
                     _quantity),

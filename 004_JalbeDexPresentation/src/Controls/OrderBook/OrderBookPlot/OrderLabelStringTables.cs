@@ -36,3 +36,19 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
         public static string 겫 => string.Empty;
     }
 }
+
+namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
+{
+    // Localization tables the analytics labels read; no file holds their texts, so the members are
+    // declared with no text behind them.
+    internal static class LocalizationAdapter
+    {
+        public static string LevelText => string.Empty;
+    }
+
+    internal static class LanguageAdapter
+    {
+        public static string SeparatorText => string.Empty;
+        public static string CoinsText => string.Empty;
+    }
+}
