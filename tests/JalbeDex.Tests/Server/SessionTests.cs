@@ -3,10 +3,14 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using JalbeDex.ApplicationCore.Entities;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Protection;
+using JalbeDex.ApplicationCore.Services;
+using JalbeDex.DataAccessLayer.HttpUtilities;
+using JalbeDex.DataAccessLayer.Services.ConfigurationServices;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.ProfileServices;
 using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
 using JalbeDex.Presentation.State.Authenticators;
 using ProductServerFixture = JalbeDex.Tests.DataAccessLayer.ProductServerFixture;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -14,7 +18,7 @@ namespace JalbeDex.Tests.Server;
 
 /// <summary>
 /// The app's sign-in chain as 004 joins it (Authenticator over ServerAuthenticationService over
-/// ServerHttpClient) against the server stand-in.
+/// ServerHttpClient, the Paywall reading the tokens it gets) against the server stand-in.
 /// </summary>
 public class SessionTests(ProductServerFixture server) : IClassFixture<ProductServerFixture>
 {
@@ -76,5 +80,29 @@ public class SessionTests(ProductServerFixture server) : IClassFixture<ProductSe
         Assert.Equal(HttpStatusCode.Unauthorized, (await NewAuthenticator(server).Login(email, "secret-1")).StatusCode);
         Assert.True((await NewAuthenticator(server).Login(email, "secret-2")).IsSuccess());
         Assert.False((await session.Refresh()).IsSuccess());
+    }
+
+    [Fact]
+    public async Task The_paywall_stays_locked_without_a_licence_and_opens_once_the_account_has_one()
+    {
+        const string email = "paywall@example.test";
+        var authenticator = await SignedIn(server, email);
+        var logger = new JalbeDex.Tests.DataAccessLayer.RecordingLogger<IPaywall>();
+        // The configuration is read only when access is denied to a user (AccessDeniedAction), not by the licence check.
+        var paywall = new Paywall(authenticator.User, logger, null!, new GeoLocationService(new HttpClient(), NullLogger<GeoLocationService>.Instance));
+        var opened = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        paywall.PermissionChanged += access => opened.TrySetResult(access);
+
+        await paywall.Initialize();
+        for (var waited = 0; !logger.Entries.ToArray().Any(e => e.Level == LogLevel.Critical) && waited < 100; waited++)
+            await Task.Delay(50);
+        Assert.Contains(logger.Entries.ToArray(), e => e.Level == LogLevel.Critical);
+        Assert.False(paywall.HasAccess);
+
+        (await server.Client("").PostAsJsonAsync("test/licence", new { email, licence = "pro" })).EnsureSuccessStatusCode();
+        Assert.True((await authenticator.Refresh()).IsSuccess());
+
+        Assert.True(await opened.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.True(paywall.HasAccess);
     }
 }
