@@ -1,0 +1,57 @@
+using System.Collections.Concurrent;
+using Binance.Net.Clients;
+using Binance.Net.Enums;
+using CryptoExchange.Net.StandIn;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.OpenInterest;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace JalbeDex.Tests.MarketData;
+
+/// <summary>OpenInterestService over the Binance gateway: the open positions the stand-in exchange holds are the open interest.</summary>
+public class OpenInterestTests
+{
+    [Fact]
+    public async Task A_subscription_has_the_current_open_interest_at_once_and_polls_its_changes_until_disposed()
+    {
+        var futures = StandInExchange.Get("Binance").Market("UsdFutures");
+        futures.AddInstrument(new StandInInstrument { Symbol = "OIUSDT", BaseAsset = "OI", QuoteAsset = "USDT" });
+        futures.SetLastPrice("OIUSDT", 5m);
+        var rest = new BinanceRestClient();
+        await rest.UsdFuturesApi.Trading.PlaceOrderAsync("OIUSDT", OrderSide.Buy, FuturesOrderType.Market, 3m);
+        var service = new OpenInterestService([new BinanceOpenInterestGateway(MarketDataHost.Ecc())], NullLogger<OpenInterestService>.Instance, TimeSpan.FromMilliseconds(20));
+        var updates = new ConcurrentQueue<OpenInterestPoint>();
+
+        var subscription = await service.SubscribeAsync(Pair("OIUSDT", MarketType.Futures), "5m", updates.Enqueue);
+        var first = subscription.Current?.OpenInterest;
+        await rest.UsdFuturesApi.Trading.PlaceOrderAsync("OIUSDT", OrderSide.Buy, FuturesOrderType.Market, 2m);
+        for (var i = 0; i < 200 && !updates.Any(u => u.OpenInterest == 5m); i++)
+            await Task.Delay(10);
+        await subscription.DisposeAsync();
+
+        Assert.Equal(3m, first);
+        var latest = Assert.Single(updates, u => u.OpenInterest == 5m && u == updates.Last());
+        Assert.Equal(0, latest.BucketTimestampUtc.Ticks % TimeSpan.FromMinutes(5).Ticks);
+        Assert.InRange(latest.TimestampUtc - latest.BucketTimestampUtc, TimeSpan.Zero, TimeSpan.FromMinutes(5));
+        Assert.Null(service.GetCurrent(Pair("OIUSDT", MarketType.Futures)));
+    }
+
+    [Fact]
+    public async Task Spot_pairs_and_unknown_intervals_are_refused_and_one_minute_has_no_history()
+    {
+        var service = new OpenInterestService([new BinanceOpenInterestGateway(MarketDataHost.Ecc())], NullLogger<OpenInterestService>.Instance);
+
+        await Assert.ThrowsAsync<NotSupportedException>(() => service.GetHistoryAsync(Pair("OIUSDT", MarketType.Spot), "5m"));
+        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => service.GetHistoryAsync(Pair("OIUSDT", MarketType.Futures), "3m"));
+        Assert.Empty(await service.GetHistoryAsync(Pair("OIUSDT", MarketType.Futures), "1m"));
+    }
+
+    private static CurrencyPair Pair(string symbol, MarketType marketType) => new()
+    {
+        Symbol = symbol, BaseAsset = symbol[..^4], QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Binance, MarketType = marketType,
+        Status = CommonSymbolStatus.Trading,
+    };
+}
