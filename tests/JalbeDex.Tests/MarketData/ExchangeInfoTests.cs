@@ -22,7 +22,7 @@ public class ExchangeInfoTests
         StandInExchange.Get("Bybit").Market("Spot").AddInstrument(new StandInInstrument { Symbol = "INFOBUSDT", BaseAsset = "INFOB", QuoteAsset = "USDT", TickSize = 0.01m, StepSize = 0.1m });
         StandInExchange.Get("Bybit").Market("Linear").AddInstrument(new StandInInstrument { Symbol = "INFOBUSDT", BaseAsset = "INFOB", QuoteAsset = "USDT", TickSize = 0.5m, StepSize = 1m });
 
-        var service = await StartAsync();
+        var service = await MarketDataHost.ExchangeInfoAsync();
 
         var binance = service.GetAllCurrencyPairs(CommonExchangeType.Binance);
         var bybit = service.GetAllCurrencyPairs(CommonExchangeType.Bybit);
@@ -41,7 +41,7 @@ public class ExchangeInfoTests
         StandInExchange.Get("Bybit").Market("Spot").AddInstrument(new StandInInstrument { Symbol = "LINKXUSDC", BaseAsset = "LINKX", QuoteAsset = "USDC" });
         StandInExchange.Get("Bybit").Market("Linear").AddInstrument(new StandInInstrument { Symbol = "1000LINKXUSDT", BaseAsset = "1000LINKX", QuoteAsset = "USDT" });
 
-        var service = await StartAsync();
+        var service = await MarketDataHost.ExchangeInfoAsync();
         var binancePair = service.GetCurrencyPair("LINKXUSDT", CommonExchangeType.Binance, MarketType.Spot)!;
 
         // Bybit has the coin only under another quote (spot) and with a multiplier prefix (futures): both still link.
@@ -50,20 +50,5 @@ public class ExchangeInfoTests
         // "LINKX" typed with the Russian layout on: д-ш-т-л-ч.
         var found = service.GetSearchedCurrencyPairs("дштлч", [CommonExchangeType.Binance], [MarketType.Spot]);
         Assert.Contains(found, p => p.Symbol == "LINKXUSDT");
-    }
-
-    private static async Task<ExchangeInfoService> StartAsync()
-    {
-        var configuration = MarketDataHost.Configuration();
-        var ecc = MarketDataHost.Ecc();
-        var availability = MarketDataHost.Availability(ecc);
-        IExchangeInfoService[] subServices =
-        [
-            new BinanceInfoSubService(availability, ecc, NullLogger<BinanceInfoSubService>.Instance),
-            new BybitInfoSubService(availability, ecc, NullLogger<BybitInfoSubService>.Instance),
-        ];
-        var service = new ExchangeInfoService(configuration, availability, subServices, NullLogger<ExchangeInfoService>.Instance);
-        await service.Initialize();
-        return service;
     }
 }

@@ -6,6 +6,8 @@ using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.ExchangeAvailability;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -39,6 +41,21 @@ internal static class MarketDataHost
         Set(availability, nameof(ExchangeAvailabilityService.ExchangeAvailabilityModels),
             new EnhancedObservableCollection<ExchangeAvailabilityModel>(Enum.GetValues<CommonExchangeType>().Select(e => new ExchangeAvailabilityModel(e, true))));
         return availability;
+    }
+
+    /// <summary>ExchangeInfoService over the Binance and Bybit info sub-services, started as the program starts it.</summary>
+    public static async Task<ExchangeInfoService> ExchangeInfoAsync(ECC? ecc = null)
+    {
+        ecc ??= Ecc();
+        var availability = Availability(ecc);
+        IExchangeInfoService[] subServices =
+        [
+            new BinanceInfoSubService(availability, ecc, NullLogger<BinanceInfoSubService>.Instance),
+            new BybitInfoSubService(availability, ecc, NullLogger<BybitInfoSubService>.Instance),
+        ];
+        var service = new ExchangeInfoService(Configuration(), availability, subServices, NullLogger<ExchangeInfoService>.Instance);
+        await service.Initialize();
+        return service;
     }
 
     private static void Set(object target, string field, object value)
