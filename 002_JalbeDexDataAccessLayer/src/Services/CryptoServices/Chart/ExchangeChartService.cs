@@ -3,7 +3,7 @@ using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
 
-public class ExchangeChartService : IDisposable
+public class ExchangeChartService : IDisposable, IAsyncDisposable
 {
     private readonly IExchangeChartApiCore core;
     private readonly Func<ValueTask> refreshAsync;
