@@ -19,6 +19,27 @@ public static partial class ExchangeUtils
     private static readonly string[] NumericPrefixes = ["1000", "10000", "100000", "1000000", "1M"];
 
     /// <summary>
+    /// True when the text holds a letter of the Cyrillic block (U+0400-U+04FF), i.e. it was typed on the Russian layout.
+    /// </summary>
+    public static bool ContainsCyrillicChar(string? text)
+    {
+        if (string.IsNullOrEmpty(text))
+        {
+            return false;
+        }
+
+        foreach (var c in text)
+        {
+            if (c is >= '\u0400' and <= '\u04FF')
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    /// <summary>
     /// What the same keys give on the Russian layout: "BTCUSDT" becomes "ИЕСГЫВЕ", so a search typed
     /// without switching the layout still finds the pair. Keys with no letter there stay as they are.
     /// </summary>
