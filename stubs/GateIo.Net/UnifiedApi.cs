@@ -1,6 +1,7 @@
 // Stand-in for GateIo.Net (not served here): the unified-account REST API. One account trades spot (its orders are the unified
 // account's loan orders) and USDT-settled futures; the spot side answers from the stand-in exchange "GateIo" market "Spot", the
-// futures side from market "PerpetualUSDT" (quantities in contracts, as in the perpetual-futures API). No price (or 0) is a market order.
+// futures side from market "PerpetualUSDT". Quantities are in base units, as its callers hold them; a futures quantity is sent to the
+// stand-in exchange as whole contracts of the instrument's contract size. No price (or 0) is a market order.
 using CryptoExchange.Net.Clients;
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.StandIn;
@@ -47,6 +48,16 @@ namespace GateIo.Net.Clients.UnifiedApi
         private StandInMarket Futures => GateMap.Perpetual(_exchange, FuturesSettlementAsset);
 
         private StandInMarket Market(ContractType contractType) => contractType == ContractType.Spot ? Spot : Futures;
+
+        /// <summary>A base-unit quantity in the market's own units: whole contracts for futures, as is for spot.</summary>
+        private decimal ToMarketQuantity(ContractType contractType, string symbol, decimal quantity)
+        {
+            quantity = Math.Abs(quantity);
+            if (contractType == ContractType.Spot)
+                return quantity;
+            var contractSize = Futures.Instrument(symbol)?.ContractSize ?? 1m;
+            return Math.Floor(contractSize > 0 ? quantity / contractSize : quantity);
+        }
 
         /// <summary>A spot order of the unified account, open or finished.</summary>
         public Task<WebCallResult<GateIoOrder>> GetLoanOrderAsync(string orderId, CancellationToken ct = default)
@@ -95,7 +106,7 @@ namespace GateIo.Net.Clients.UnifiedApi
             var market = Market(contractType);
             var isMarket = type == FuturesOrderType.Market || price is null or 0;
             var result = market.PlaceOrder(symbol, side == OrderSide.Sell ? StandInSide.Sell : StandInSide.Buy,
-                isMarket ? StandInOrderType.Market : StandInOrderType.Limit, Math.Abs(quantity), isMarket ? null : price, null,
+                isMarket ? StandInOrderType.Market : StandInOrderType.Limit, ToMarketQuantity(contractType, symbol, quantity), isMarket ? null : price, null,
                 GateMap.TimeInForce(isMarket ? TimeInForce.ImmediateOrCancel : timeInForce), reduceOnly ?? closePosition ?? false,
                 closePosition ?? false);
             return StandInCall.From(market, "api/v4/unified/orders", result, GateMap.SpotOrder);
@@ -118,7 +129,7 @@ namespace GateIo.Net.Clients.UnifiedApi
         {
             var limitPrice = type == FuturesOrderType.Market ? null : orderPrice;
             if (contractType != ContractType.Spot)
-                return _futures.PlaceTriggerOrderAsync(FuturesSettlementAsset, symbol, side, (int)Math.Abs(quantity), comparison, triggerPrice,
+                return _futures.PlaceTriggerOrderAsync(FuturesSettlementAsset, symbol, side, (int)ToMarketQuantity(contractType, symbol, quantity), comparison, triggerPrice,
                     limitPrice, ct: ct);
 
             // A spot trigger is a stop when it fires against the order's side (a buy on a rise), else a take-profit.
