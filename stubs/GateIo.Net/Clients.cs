@@ -209,6 +209,10 @@ namespace GateIo.Net.Clients.SpotApi
         public Task<WebCallResult<GateIoOrder>> CancelOrderAsync(string symbol, long orderId, CancellationToken ct = default)
             => StandInCall.From(_market, "api/v4/spot/orders", _market.CancelOrder(symbol, orderId), GateMap.SpotOrder, HttpMethod.Delete);
 
+        /// <summary>Open spot orders of every symbol (trigger orders waiting for their price are not orders yet).</summary>
+        public Task<WebCallResult<GateIoOrder[]>> GetOpenOrdersAsync(CancellationToken ct = default)
+            => StandInCall.Ok(_market, "api/v4/spot/open_orders", _market.OpenOrders().Where(o => !GateMap.IsPendingTrigger(o)).Select(GateMap.SpotOrder).ToArray());
+
         public Task<WebCallResult<GateIoUserTrade[]>> GetUserTradesAsync(string? symbol = null, long? orderId = null, DateTime? startTime = null,
             DateTime? endTime = null, int? limit = null, CancellationToken ct = default)
         {

@@ -70,18 +70,21 @@ public partial class GateTradeSubService
     }
 
     /// <summary>
-    /// Open futures orders and open futures trigger orders; the spot parts and the already-kept orders start empty.
+    /// Open spot orders, open futures orders and open futures trigger orders; the spot trigger orders and the
+    /// already-kept orders start empty.
     /// </summary>
     private async Task<GateOpenOrders> GetOrders()
     {
         var restClient = _restClient!;
         var ordersTask = restClient.PerpetualFuturesApi.Trading.GetOrdersAsync(SettlementAsset, OrderStatus.Open);
         var triggerOrdersTask = restClient.PerpetualFuturesApi.Trading.GetTriggerOrdersAsync(SettlementAsset, true);
-        await Task.WhenAll(ordersTask, triggerOrdersTask);
+        var spotOrdersTask = restClient.SpotApi.Trading.GetOpenOrdersAsync();
+        await Task.WhenAll(ordersTask, triggerOrdersTask, spotOrdersTask);
         ExchangeException.ThrowIfNotSuccess(ordersTask.Result);
         ExchangeException.ThrowIfNotSuccess(triggerOrdersTask.Result);
+        ExchangeException.ThrowIfNotSuccess(spotOrdersTask.Result);
 
-        return new GateOpenOrders([], [], ordersTask.Result.Data, triggerOrdersTask.Result.Data, [], [], []);
+        return new GateOpenOrders(spotOrdersTask.Result.Data, [], ordersTask.Result.Data, triggerOrdersTask.Result.Data, [], [], []);
     }
 
     /// <summary>
