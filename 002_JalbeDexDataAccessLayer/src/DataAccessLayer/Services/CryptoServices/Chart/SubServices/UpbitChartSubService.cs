@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using Upbit.Net.Enums;
 using KlineInterval = Upbit.Net.Enums.KlineInterval;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Sockets;
@@ -22,6 +23,11 @@ public class UpbitChartSubService(
     ILogger<IExchangeChartSubService> logger)
     : ExchangeChartSubServiceBase<IUpbitRestClient, IUpbitSocketClient>(gateway, logger)
 {
+    private static class KlineErrors
+    {
+        public const string FetchingNotSupportedForMarketType = "Upbit candles cover spot markets only";
+    }
+
     /// <summary>
     /// Keys are the chart's interval names; the supported-interval list is built from these keys,
     /// so adding an entry here both exposes and maps a new interval.
@@ -67,7 +73,7 @@ public class UpbitChartSubService(
         // failing, yet the candles are still stamped with the requested IntervalTimeSpan.
         var interval = _intervals.GetValueOrDefault(serviceParams.Interval, KlineInterval.OneMinute);
         return new RetryCallSpec<IUpbitRestClient, RetryCallResult<List<Kline>>>(
-            call: async (client, ct) =>
+            Call: async (client, ct) =>
             {
                 var marketType = serviceParams.CurrencyPair.MarketType;
 
@@ -100,8 +106,8 @@ public class UpbitChartSubService(
                         high: k.HighPrice,
                         low: k.LowPrice,
                         close: k.ClosePrice,
-                        openTime: DateTime.SpecifyKind(k.OpenTime, DateTimeKind.Utc),
-                        interval: serviceParams.IntervalTimeSpan,
+                        start: DateTime.SpecifyKind(k.OpenTime, DateTimeKind.Utc),
+                        span: serviceParams.IntervalTimeSpan,
                         volume: k.Volume.GetQuantityWithMultiplier(serviceParams.CurrencyPair),
                         quoteVolume: k.QuoteVolume.GetQuantityWithMultiplier(serviceParams.CurrencyPair)))
                     .ToList();
@@ -109,8 +115,8 @@ public class UpbitChartSubService(
                 // Null data still counts as success, giving an empty list rather than a failure.
                 return RetryCallResult<List<Kline>>.Success(klines ?? new List<Kline>());
             },
-            isSuccess: r => r.IsSuccess,
-            error: r => r.Error);
+            IsSuccess: r => r.IsSuccess,
+            FailureReason: r => r.Error);
     }
 
     protected override SubscriptionSpec<IUpbitSocketClient, Action<VolumedOHLC>> BuildKlineSubscriptionSpec(
@@ -120,7 +126,7 @@ public class UpbitChartSubService(
         // unknown names.
         var interval = _intervals.GetValueOrDefault(serviceParams.Interval, KlineInterval.OneMinute);
         return new SubscriptionSpec<IUpbitSocketClient, Action<VolumedOHLC>>(
-            subscribe: (socket, onUpdate) =>
+            Call: (socket, onUpdate) =>
             {
                 var marketType = serviceParams.CurrencyPair.MarketType;
 
@@ -141,8 +147,8 @@ public class UpbitChartSubService(
                                     high: (double)update.HighPrice,
                                     low: (double)update.LowPrice,
                                     close: (double)update.ClosePrice,
-                                    openTime: update.OpenTime,
-                                    interval: serviceParams.IntervalTimeSpan,
+                                    start: update.OpenTime,
+                                    span: serviceParams.IntervalTimeSpan,
                                     volume: (double)update.Volume.GetQuantityWithMultiplier(serviceParams.CurrencyPair)
                                 );
                                 onUpdate(candle);
