@@ -1,5 +1,4 @@
 using JalbeDex.ApplicationCore.Exceptions;
-using JalbeDex.ApplicationCore.Primitives.Enums.Exchange;
 using JalbeDex.ApplicationCore.Primitives.Enums.Notification;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
