@@ -58,6 +58,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 			(this.hyperLiquidRestClient, this.hyperLiquidSocketClient) = ecc.HyperLiquid(ExchangeClientVariant.PriceUpdater);
 			(this.upbitRestClient, this.upbitSocketClient) = ecc.Upbit(ExchangeClientVariant.PriceUpdater);
 			(this.bingXRestClient, this.bingXSocketClient) = ecc.BingX(ExchangeClientVariant.PriceUpdater);
+			(_, this.asterSocketClient) = ecc.Aster(ExchangeClientVariant.PriceUpdater);
 
 			// Starts every exchange and market key with an empty batch list, so later code can
 			// index any key without checking first. Each entry pairs a set of pairs with the

@@ -18,7 +18,7 @@ public partial class PriceUpdater : IDisposable
     /// started and survived the recheck in StartSubscription, and removed in StopSubscriptionAsync
     /// before the stream is closed.
     /// </summary>
-    private readonly Dictionary<CurrencyPair, RenewableSubscription> _pairSubscriptions = new();
+    private readonly Dictionary<CurrencyPair, SubscriptionLifecycle<CurrencyPair>> _pairSubscriptions = new();
 
     /// <summary>
     /// Pairs are handled one after another and each start is awaited. A failing exchange stops the
@@ -44,7 +44,7 @@ public partial class PriceUpdater : IDisposable
 
     /// <summary>
     /// The first request for a pair opens the stream with a count of one. Later requests only raise
-    /// the count and set ShouldRenew.TryCancel on the shared params. The check looks at
+    /// the count on the shared params. The check looks at
     /// _pairSubscriptions and not subscriptionParams, so a pair whose stream is still being opened also goes to
     /// StartSubscription, where the failed TryAdd makes it return without counting.
     /// </summary>
@@ -56,16 +56,14 @@ public partial class PriceUpdater : IDisposable
             return;
         }
 
-        // AddOrUpdate mutates the existing params object in place, so the RenewableSubscription
-        // created with the same ShouldRenew instance sees the change.
+        // AddOrUpdate mutates the existing params object in place.
         var subscriptionsParams = subscriptionParams
-            .AddOrUpdate(currencyPair, _ => new MarketPriceSubscriptionParams { SubscriptionCount = 1 },
+            .AddOrUpdate(currencyPair, _ => new MarketPriceSubscriptionParams(1),
                 (key, oldValue) =>
                 {
                     oldValue.SubscriptionCount++;
                     return oldValue;
                 });
-        subscriptionsParams.ShouldRenew.TryCancel = true;
     }
 
     /// <summary>
@@ -114,7 +112,7 @@ public partial class PriceUpdater : IDisposable
     /// </summary>
     private async Task StartSubscription(CurrencyPair currencyPair)
     {
-        var pairSubscriptionParams = new MarketPriceSubscriptionParams { SubscriptionCount = 1 };
+        var pairSubscriptionParams = new MarketPriceSubscriptionParams(1);
 
         // The params must be in subscriptionParams before the starter runs, because every Start...Async method
         // reads them and throws InvalidOperationException if they are missing. A failed TryAdd
@@ -122,82 +120,18 @@ public partial class PriceUpdater : IDisposable
         bool added = subscriptionParams.TryAdd(currencyPair, pairSubscriptionParams);
         if (!added) return;
 
-        // Every supported CommonExchangeType needs a case here. A new enum value that is not
-        // mapped falls to the default case.
-        Func<CurrencyPair, CancellationToken, Task<RenewableSubscription>> subscriptionStarter;
-        switch (currencyPair.ExchangeType)
-        {
-            case CommonExchangeType.Gate:
-                subscriptionStarter = StartGateIoTickerWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Bybit:
-                subscriptionStarter = StartBybitWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Binance:
-                subscriptionStarter = StartBinanceWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Blofin:
-                subscriptionStarter = StartBloFinWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.CoinEx:
-                subscriptionStarter = StartCoinEXWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Deribit:
-                subscriptionStarter = StartDeribitWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.DigiFinex:
-                subscriptionStarter = StartDigifinexWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.HTX:
-                subscriptionStarter = StartHtxWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Kucoin:
-                subscriptionStarter = StartKucoinWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.OKX:
-                subscriptionStarter = StartOkxWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.BingX:
-                subscriptionStarter = StartBingxWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Bitget:
-                subscriptionStarter = StartBitgetWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Bitmart:
-                subscriptionStarter = StartBitMartWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Bitmex:
-                subscriptionStarter = StartBitmexWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Coinbase:
-                subscriptionStarter = StartCoinbaseWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.CryptoCom:
-                subscriptionStarter = StartCryptoComWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Mexc:
-                subscriptionStarter = StartMexcWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Toobit:
-                subscriptionStarter = StartToobitWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Upbit:
-                subscriptionStarter = StartUpbitWebSocketSubscriptionAsync;
-                break;
-            case CommonExchangeType.Weex:
-                subscriptionStarter = StartWeexWebSocketSubscriptionAsync;
-                break;
-            default:
-                // The subscriptionParams entry added above is not removed on this path, so a pair with an
-                // unmapped exchange keeps a count of one and no stream.
-                throw new ArgumentException("Invalid exchange type");
-        }
-        RenewableSubscription subscription;
+        // Every supported exchange and market needs a factory in subscriptionFactories. A pair whose
+        // key is not mapped throws here.
+        if (!subscriptionFactories.TryGetValue(new(currencyPair.ExchangeType, currencyPair.MarketType), out var subscriptionFactory))
+            // The subscriptionParams entry added above is not removed on this path, so a pair with an
+            // unmapped exchange keeps a count of one and no stream.
+            throw new ArgumentException("Invalid exchange type");
+        var subscription = subscriptionFactory();
         try
         {
             // No cancellation token is passed, so the start can only end by completing or
             // throwing.
-            subscription = await subscriptionStarter(currencyPair, default);
+            await subscription.StartAsync(currencyPair);
         }
         catch
         {
@@ -212,7 +146,7 @@ public partial class PriceUpdater : IDisposable
         {
             // if received cancel command while awaiting the Subscription payload, then
             // unsubscribe and remove query immediately.
-            await subscription.CloseAsync();
+            await subscription.StopAsync();
             subscriptionParams.TryRemove(currencyPair, out _);
             return;
         }
@@ -223,565 +157,6 @@ public partial class PriceUpdater : IDisposable
         _pairSubscriptions.TryAdd(currencyPair, subscription);
     }
 
-    /// <summary>
-    /// Each starter follows the same pattern. It reads the params registered by StartSubscription,
-    /// opens the ticker stream, and wraps it in a RenewableSubscription. That wrapper restarts
-    /// through StartSubscription, shares the ShouldRenew object, and closes by unsubscribing.
-    /// </summary>
-    private async Task<RenewableSubscription> StartGateIoTickerWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.GateIoClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    // Updates with no tickers are dropped, and only the first ticker in a batch is
-                    // used.
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartBinanceWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.BinanceClient>()
-            .SubscribeToTickerStreamAsync(currencyPair.PairName,
-                data =>
-                {
-                    // A typed payload is used directly. Otherwise the update is converted into a
-                    // WatchedTicker for the pair's name and its fields are used.
-                    if (data.Data != null)
-                    {
-                        watchlistNotifier.Modified(currencyPair);
-                        SetCipFields(currencyPair, data.Data.LastPrice, data.Data.Volume,
-                            data.Data.PriceChangePercent);
-                        return;
-                    }
-
-                    var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartBloFinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.BloFinClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    // The handler reads data.Data without a null check, so every update is
-                    // expected to carry a ticker.
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, data.Data.LastPrice, data.Data.Volume24H,
-                        data.Data.PriceChangePercent24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartBybitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.BybitClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartCoinEXWebSocketSubscriptionAsync(
-        CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.CoinEXClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    // The update is read through the WatchedTicker conversion, with the symbol
-                    // taken from the pair and not from the payload.
-                    var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartDeribitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.DeribitClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    watchlistNotifier.Modified(currencyPair);
-
-                    SetCipFields(currencyPair, data.Data.LastPrice, data.Data.Volume24h,
-                        data.Data.PriceChange24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartDigifinexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.DigifinexClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartHtxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.HtxClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    
-                    // Missing values become zero, so a missing price is stored as a market price
-                    // of 0.
-                    SetCipFields(currencyPair, pair.LastPrice ?? 0, pair.Volume ?? 0,
-                        pair.PriceChangePercent ?? 0);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartKucoinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.KucoinClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartOkxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager.GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.OKXClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartBingxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.OKXClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartBitgetWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.BitgetClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartBitMartWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.BitMartClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    // BitMart reports the change as FluctuationRate, which is passed on without
-                    // scaling because BitMart is not listed in CalculateCip.
-                    SetCipFields(currencyPair, pair.LastPrice, pair.BaseVolume, pair.FluctuationRate);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartBitmexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.BitmexClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChange24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartCoinbaseWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.CoinbaseClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartCryptoComWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.CryptoComClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartMexcWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.MexcClient>()
-            .SubscribeToTickerUpdatesAsync(
-                currencyPair.PairName,
-                data =>
-                {
-                    var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartToobitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.ToobitClient>()
-            .SubscribeToTickerUpdatesAsync(
-                currencyPair.PairName,
-                data =>
-                {
-                    var pair = data.As(new WatchedTicker { Symbol = currencyPair.PairName });
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartUpbitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.UpbitClient>()
-            .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
-                data =>
-                {
-                    if (data.Data == null || !data.Data.Any()) return;
-
-                    var pair = data.Data.First();
-                    watchlistNotifier.Modified(currencyPair);
-                    // LastPrice is unwrapped with Value, so an update without a last price throws
-                    // inside the handler. A missing volume or change becomes zero.
-                    SetCipFields(currencyPair, pair.LastPrice!.Value, pair.Volume ?? 0,
-                        pair.PriceChangePercent ?? 0);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
-
-    private async Task<RenewableSubscription> StartWeexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
-        CancellationToken cancellationToken)
-    {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
-            throw new InvalidOperationException("Internal subscription params were not initialized");
-
-        using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.WeexClient>()
-            .SubscribeToTickerUpdatesAsync(
-                currencyPair.PairName,
-                data =>
-                {
-                    // The pattern covers a null update, null data and an empty list in one check,
-                    // and then binds the first ticker.
-                    if (data?.Data?.FirstOrDefault() is not { } d) return;
-                   
-                    watchlistNotifier.Modified(currencyPair);
-                    SetCipFields(currencyPair, d.LastPrice, d.Volume24H, d.PriceChangePercent24H);
-                }, cancellationToken);
-
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
-        {
-            Close = async sub => await sub.UnsubscribeAsync()
-        };
-
-        return renewableSubscription;
-    }
 
     /// <summary>
     /// All exchange handlers write through here. The price is stored unrounded, while volume and
@@ -826,7 +201,6 @@ public partial class PriceUpdater : IDisposable
         return exchangeType switch
         {
             CommonExchangeType.Bybit => priceChange24H * 100,
-            CommonExchangeType.Deribit => priceChange24H * 100,
             CommonExchangeType.Upbit => priceChange24H * 100,
             CommonExchangeType.HTX => priceChange24H * 100,
             _ => priceChange24H
@@ -846,7 +220,7 @@ public partial class PriceUpdater : IDisposable
                 var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                 cancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(10));
 
-                await subscription.Value.CloseAsync(cancellationTokenSource.Token);
+                await subscription.Value.StopAsync().WaitAsync(cancellationTokenSource.Token);
                 // The subscriptionParams entry is removed only after a successful close. If the close throws, the
                 // entry stays.
                 subscriptionParams.TryRemove(subscription.Key, out var _);
@@ -889,7 +263,7 @@ public partial class PriceUpdater : IDisposable
         var cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(10));
         try
         {
-            await subscription.CloseAsync(cancellationTokenSource.Token);
+            await subscription.StopAsync().WaitAsync(cancellationTokenSource.Token);
         }
         catch
         {
