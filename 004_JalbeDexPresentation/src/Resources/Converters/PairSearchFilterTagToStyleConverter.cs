@@ -42,14 +42,14 @@ public class PairSearchFilterTagToStyleConverter : IValueConverter
                 PairSearchFilterTag.Hyperliquid or
                 PairSearchFilterTag.Upbit or
                 PairSearchFilterTag.Bingx or
-                PairSearchFilterTag.ExchangeAster or
-                PairSearchFilterTag.ExchangeLighter or
-                PairSearchFilterTag.ExchangeBitmart or
-                PairSearchFilterTag.ExchangeCryptoCom or
-                PairSearchFilterTag.ExchangeCoinbase or
-                PairSearchFilterTag.ExchangeKraken or
-                PairSearchFilterTag.ExchangeBlofin or
-                PairSearchFilterTag.ExchangePhemex =>
+                PairSearchFilterTag.Aster or
+                PairSearchFilterTag.Lighter or
+                PairSearchFilterTag.Bitmart or
+                PairSearchFilterTag.CryptoCom or
+                PairSearchFilterTag.Coinbase or
+                PairSearchFilterTag.Kraken or
+                PairSearchFilterTag.Blofin or
+                PairSearchFilterTag.Phemex =>
                 Application.Current.FindResource("MiscFilterTagExchangeTypeButton") as Style ?? throw new InvalidOperationException(),
 
             _ => Application.Current.FindResource("MiscNoFilterTagButton") as Style ?? throw new InvalidOperationException()

@@ -305,7 +305,7 @@ public class DrawingPanelViewModel : ViewModelBase
     /// </summary>
     private void MainWindowOnKeyDown(object sender, KeyEventArgs e)
     {
-        if (e.Key == Key.Escape && ChartAdapter.CurrentDrawElement != DrawElementType.NullShape)
+        if (e.Key == Key.Escape && ChartAdapter.CurrentDrawElement != DrawElementType.None)
             ChartAdapter.CancelDrawing();
     }
 
@@ -354,8 +354,8 @@ public class DrawnFigure : DynamicLocalizedNotifyPropertyChangedBase
     }
 
     public DrawnFigure(Action<object> onClick, TranslationKey nameTranslationKey, ButtonIcons icon,
-        TranslationKey groupNameTranslationKey = TranslationKey.Empty,
-        DrawElementType drawElementType = DrawElementType.NullShape) 
+        TranslationKey groupNameTranslationKey = TranslationKey.None,
+        DrawElementType drawElementType = DrawElementType.None) 
         : this(nameTranslationKey, groupNameTranslationKey)
     {
         NameTranslationKey = nameTranslationKey;

@@ -38,5 +38,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Chart
         SignalLine,
         HorizontalVolumeProfile,
         SignalTrendLine,
+        SupportLine,
+        SignalTrend,
+        HorizontalVolumeByPrice,
     }
 }

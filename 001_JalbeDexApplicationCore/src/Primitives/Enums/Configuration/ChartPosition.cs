@@ -6,6 +6,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Configuration
     public enum ChartPosition
     {
         Bottom,
-        Top
+        Top,
+        Right,
+        Left
     }
 }

@@ -8,4 +8,6 @@ public enum OverlayClockVoiceMode
     Tts = 0,
 
     Custom = 1,
+
+    Windows = 2,
 }

@@ -12,5 +12,11 @@ public enum NotificationType
     Error,
     Notification,
     Screener,
-    Signal
+    Signal,
+    Alert,
+    Speach,
+    HalProtocol,
+    DcPosition,
+    DcTrigger,
+    DcNewsTrigger
 }

@@ -333,7 +333,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
             FilteringModes.Add(model);
         }
 
-        foreach (var exchangeType in ExchangeUtils.WatchlistStreamingMultiAdderExchanges)
+        foreach (var exchangeType in ExchangeUtils.JalbeDexWatchlistSupportedExchanges)
         {
             var model = new WatchlistMultiAdderModel(exchangeType);
             MultiAdders.Add(model);

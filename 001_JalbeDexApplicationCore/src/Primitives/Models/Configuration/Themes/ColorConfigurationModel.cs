@@ -5,6 +5,7 @@ using Localization.Enums;
 using Localization.Notifications;
 using Utilities;
 using Configurations.Themes;
+using System.Windows.Media;
 
 /// <summary>
 /// Editable colour bound to one entry of a shared ToolsTheme; the theme, not this model, stores the
@@ -37,6 +38,19 @@ public class ColorConfigurationModel : NotifyPropertyChangedBase
         }
     }
 
+    /// <summary>
+    /// The colour picker's view of HexCode; setting it writes the picked colour through HexCode.
+    /// </summary>
+    public Color SelectedColor
+    {
+        get => (Color)ColorConverter.ConvertFromString(HexCode);
+        set
+        {
+            HexCode = value.ToString();
+            OnPropertyChanged(nameof(SelectedColor));
+        }
+    }
+
     public ColorConfigurationModel(ThemeColorType type, ThemeAreaType areaType, TranslationKey nameTranslationKey, ToolsTheme toolsTheme)
     {
         ToolsTheme = toolsTheme;
@@ -51,5 +65,6 @@ public class ColorConfigurationModel : NotifyPropertyChangedBase
     public void NotifyThemeChanged()
     {
         OnPropertyChanged(nameof(HexCode));
+        OnPropertyChanged(nameof(SelectedColor));
     }
 }
