@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
+
+namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+
+/// <summary>
+/// The members WatchlistManager calls: a watchlist's displayed pairs are followed through the
+/// counted per-pair subscriptions, after a delay that a newer call or a cancel replaces.
+/// </summary>
+public partial class PriceUpdater
+{
+    // Pending delayed update of each watchlist.
+    private readonly ConcurrentDictionary<WatchlistModel, CancellationTokenSource> refreshCancellations = new();
+
+    // Pairs each watchlist holds a subscription count on.
+    private readonly ConcurrentDictionary<WatchlistModel, HashSet<CurrencyPair>> watchlistUpdatedPairs = new();
+
+    public CancellationTokenSource GetRefreshCancellationToken(WatchlistModel watchlistModel)
+        => refreshCancellations.GetOrAdd(watchlistModel, _ => new CancellationTokenSource());
+
+    public async Task RespectWorkflowLock(SemaphoreSlim sem, Func<Task> workflow)
+    {
+        await sem.WaitAsync();
+        try
+        {
+            await workflow();
+        }
+        finally
+        {
+            sem.Release();
+        }
+    }
+
+    public async Task PerformDelayedManualPriceUpdate(WatchlistModel watchlistModel, int delayMilliseconds)
+    {
+        var cancellation = new CancellationTokenSource();
+        if (refreshCancellations.TryGetValue(watchlistModel, out var pending))
+            pending.Cancel();
+        refreshCancellations[watchlistModel] = cancellation;
+
+        try
+        {
+            await Task.Delay(delayMilliseconds, cancellation.Token);
+        }
+        catch (OperationCanceledException)
+        {
+            return;
+        }
+
+        await subscriptionLock.WaitAsync();
+        try
+        {
+            var displayed = watchlistModel.DisplayedCurrencyPairs.ToHashSet();
+            var previous = watchlistUpdatedPairs.GetOrAdd(watchlistModel, _ => []);
+            var toSubscribeTo = displayed.Except(previous).ToList();
+            var toUnsubscribeFrom = previous.Except(displayed).ToList();
+            watchlistUpdatedPairs[watchlistModel] = displayed;
+
+            await ChangeUpdatingAsync(toSubscribeTo, toUnsubscribeFrom);
+        }
+        finally
+        {
+            subscriptionLock.Release();
+        }
+    }
+}
