@@ -2178,7 +2178,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
         tradeService.ClosePosition(currentCurrencyPair!);
     }
 
-    private bool TryGetTrueContractQuantity(out decimal trueContractQuantity)
+    internal bool TryGetTrueContractQuantity(out decimal trueContractQuantity)
     {
         // Missing or non-positive quantity shows a notice and blocks the action.
         if (CurrentQuantity is not { } quantity || quantity <= 0)

@@ -441,7 +441,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
     {
         switch (e.PropertyName)
         {
-            case nameof(OrderBookAdapter.Preview):
+            case nameof(OrderBookAdapter.HighlightedYCoordinate):
                 // Preview orders take priority. When they are filled, the Diff ruler branch is
                 // skipped.
                 if (_actionNotificationManager.HasPreviewOrders)
