@@ -45,6 +45,9 @@ namespace CryptoExchange.Net.Clients
         protected BaseRestClient(ILoggerFactory? loggerFactory, string exchange) : base(loggerFactory, exchange)
         {
         }
+
+        /// <summary>The options in force: the proxy last set through SetOptions.</summary>
+        ExchangeOptions IRestClient.ClientOptions => new RestExchangeOptions { Proxy = Proxy };
     }
 
     public abstract class BaseSocketClient : BaseClient, ISocketClient
@@ -76,6 +79,7 @@ namespace CryptoExchange.Net.Interfaces.Clients
     public interface IRestClient : IDisposable
     {
         string Exchange { get; }
+        CryptoExchange.Net.Objects.Options.ExchangeOptions ClientOptions { get; }
     }
 
     public interface ISocketClient : IDisposable

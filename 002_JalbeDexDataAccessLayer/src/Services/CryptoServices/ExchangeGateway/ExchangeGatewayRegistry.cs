@@ -200,5 +200,17 @@ public sealed partial class ExchangeGatewayRegistry : IExchangeGatewayRegistry
         // return the same instance.
         return typed.Value;
     }
+
+    /// <summary>
+    /// Adds the lazily built gateway of one exchange; the gateway reads its clients through the
+    /// given selectors and takes the proxy only in the modes proxyModeAllowed accepts.
+    /// </summary>
+    private void Register<TRestClient, TSocketClient>(CommonExchangeType exchangeType, Func<TRestClient> createRest,
+        Func<TSocketClient> createSocket, Func<ProxyMode, bool> proxyModeAllowed)
+        where TRestClient : class, IRestClient, IDisposable
+        where TSocketClient : class, ISocketClient, IDisposable
+        => _gateways[exchangeType] = new TypedExchangeGatewayEntry<TRestClient, TSocketClient>(
+            () => new ExchangeGateway<TRestClient, TSocketClient>(_connections, exchangeType, createRest, createSocket,
+                proxyModeAllowed));
     #endregion
 }

@@ -1,3 +1,4 @@
+using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Sockets;
 using JalbeDex.ApplicationCore.Helpers;
 using System.Collections.Concurrent;
@@ -157,6 +158,69 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeGateway
             }
 
             throw new Exception($"{message}" + " failed: no attempts left", lastException);
+        }
+
+        private const int RetryCount = 3;
+
+        /// <summary>
+        /// Runs a REST call through the retry loop; each attempt asks createRest for the client, so
+        /// a refreshed client is picked up on the next attempt.
+        /// </summary>
+        protected Task<T> CallWithRetryAsync<TClient, T>(
+            Func<TClient> createRest,
+            Func<TClient, CancellationToken, Task<T>> call,
+            string retryPrefix,
+            Action<string, Exception?>? log,
+            CancellationToken ct,
+            Func<T, bool>? isSuccess,
+            Func<T, string>? failureReason)
+            => SubscribeWithReconnect(retryPrefix, createRest, call, isSuccess, failureReason, RetryCount, log, null, null, ct);
+
+        /// <summary>
+        /// Subscribes through the retry loop and keeps the subscription under guid: when the
+        /// exchange closes it, it is subscribed again with a client from createSocket, until
+        /// StopSubscriptionsAsync cancels the guid.
+        /// </summary>
+        protected async Task SuperviseSubscriptionAsync<TSocket>(
+            Func<TSocket> createSocket,
+            Func<TSocket, Task<CallResult<UpdateSubscription>>> call,
+            Guid guid,
+            Action<string, Exception?>? log)
+        {
+            var cancel = _cancels.GetOrAdd(guid, _ => new SimpleCancellation()).Next();
+
+            async Task<UpdateSubscription?> SubscribeOnce()
+            {
+                var result = await SubscribeWithReconnect($"Subscription {guid}", createSocket, (client, _) => call(client),
+                    r => r.Success, r => r.Error?.ToString() ?? "Unknown error", RetryCount, log, null, null,
+                    CancellationToken.None).ConfigureAwait(false);
+                if (cancel.IsCanceled)
+                {
+                    await result.Data.CloseAsync().ConfigureAwait(false);
+                    return null;
+                }
+
+                _subscriptions.GetOrAdd(guid, _ => new ConcurrentBag<UpdateSubscription>()).Add(result.Data);
+                return result.Data;
+            }
+
+            async Task Supervise(UpdateSubscription? subscription)
+            {
+                while (subscription != null)
+                {
+                    var closed = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+                    subscription.ConnectionClosed += () => closed.TrySetResult();
+                    await closed.Task.ConfigureAwait(false);
+                    if (cancel.IsCanceled)
+                        return;
+
+                    log?.Invoke($"Subscription {guid}: closed by the exchange, subscribing again", null);
+                    subscription = await SubscribeOnce().ConfigureAwait(false);
+                }
+            }
+
+            var first = await SubscribeOnce().ConfigureAwait(false);
+            _subscriptionTasks[guid] = Supervise(first);
         }
 
         private sealed class WSCloseException : Exception
