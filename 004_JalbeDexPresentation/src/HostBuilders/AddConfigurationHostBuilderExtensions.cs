@@ -3,6 +3,7 @@ using JalbeDex.ApplicationCore.Configurations.Themes;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Themes;
 using JalbeDex.ApplicationCore.Services.Save;
+using System.Net.Http;
 using JalbeDex.DataAccessLayer.Managers;
 using JalbeDex.Presentation.SystemSpecific;
 using Microsoft.Extensions.DependencyInjection;

@@ -52,24 +52,24 @@ namespace JalbeDex.Presentation.SystemSpecific
         /// </summary>
         private readonly Dictionary<ThemeColorType, string> _dynamicThemeMap = new()
         {
-            { ThemeColorType.OrderBookPnlProfitColor, "DynamicBrushOrderBookPnlProfit" },
-            { ThemeColorType.OrderBookPnlLossColor, "DynamicBrushOrderBookPnlLoss" },
-            { ThemeColorType.OrderBookPnlTextColor, "DynamicBrushOrderBookPnlText" },
+            { ThemeColorType.AppOrderBookPnlProfit, "DynamicBrushOrderBookPnlProfit" },
+            { ThemeColorType.AppOrderBookPnlLoss, "DynamicBrushOrderBookPnlLoss" },
+            { ThemeColorType.AppOrderBookPnlText, "DynamicBrushOrderBookPnlText" },
 
-            { ThemeColorType.OrderBookPnlPanelTextColor, "DynamicBrushOrderBookPnlPanelText" },
-            { ThemeColorType.OrderBookPnlPanelBackgroundColor, "DynamicBrushOrderBookPnlPanelBackground" },
-            { ThemeColorType.OrderBookPnlPanelBorderColor, "DynamicBrushOrderBookPnlPanelBorder" },
+            { ThemeColorType.AppOrderBookPnlPanelText, "DynamicBrushOrderBookPnlPanelText" },
+            { ThemeColorType.AppOrderBookPnlPanelBackground, "DynamicBrushOrderBookPnlPanelBackground" },
+            { ThemeColorType.AppOrderBookPnlPanelBorder, "DynamicBrushOrderBookPnlPanelBorder" },
 
-            { ThemeColorType.OrderBookTradePanelBackgroundColor, "DynamicBrushOrderBookTradePanelBackground" },
-            { ThemeColorType.OrderBookTradePanelBorderColor, "DynamicBrushOrderBookTradePanelBorder" },
-            { ThemeColorType.OrderBookTradePanelTextColor, "DynamicBrushOrderBookTradePanelText" },
-            { ThemeColorType.OrderBookTradePanelHighlightColor, "DynamicBrushOrderBookTradePanelHighlight" },
+            { ThemeColorType.AppOrderBookTradePanelBackground, "DynamicBrushOrderBookTradePanelBackground" },
+            { ThemeColorType.AppOrderBookTradePanelBorder, "DynamicBrushOrderBookTradePanelBorder" },
+            { ThemeColorType.AppOrderBookTradePanelText, "DynamicBrushOrderBookTradePanelText" },
+            { ThemeColorType.AppOrderBookTradePanelHighlight, "DynamicBrushOrderBookTradePanelHighlight" },
 
-            { ThemeColorType.LevelTriggeredBorderInstrument, "DynamicBrushLevelTriggeredBorderInstrument" },
-            { ThemeColorType.LevelTriggeredBorderTab, "DynamicBrushLevelTriggeredBorderTab" },
+            { ThemeColorType.AppLevelTriggeredBorderInstrument, "DynamicBrushLevelTriggeredBorderInstrument" },
+            { ThemeColorType.AppLevelTriggeredBorderTab, "DynamicBrushLevelTriggeredBorderTab" },
 
-            { ThemeColorType.OverlayClockTimeText, "DynamicBrushOverlayClockTimeText" },
-            { ThemeColorType.OverlayClockPairText, "DynamicBrushOverlayClockPairText" }
+            { ThemeColorType.AppOverlayClockTimeText, "DynamicBrushOverlayClockTimeText" },
+            { ThemeColorType.AppOverlayClockPairText, "DynamicBrushOverlayClockPairText" }
         };
 
         

@@ -3049,5 +3049,9 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         TriStrConcat,
         [DefaultEnglishText("Trailing stop placed with price {0}")]
         TrailingStopPlacedWithPrice,
+        [DefaultEnglishText("Applications")]
+        Applications,
+        [DefaultEnglishText("JalbeDex")]
+        JalbeDex,
     }
 }
