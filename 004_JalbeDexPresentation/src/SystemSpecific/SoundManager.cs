@@ -95,14 +95,14 @@ namespace JalbeDex.Presentation.SystemSpecific
         public EnhancedObservableCollection<SoundConfigurationModel> SoundModels { get; } = new();
 
         /// <summary>
-        /// Session sounds have no default file, so in SourceFile mode they stay silent until a
+        /// Session sounds have no default file, so in Custom mode they stay silent until a
         /// custom path is set.
         /// </summary>
         private static List<SoundConfigurationModel> GetDefaultSounds(ISoundManager soundManager) =>
         [
             new SoundConfigurationModel(soundManager)
             {
-                SoundType = SoundType.Signal1,
+                SoundType = SoundType.SignalLevel,
                 DefaultSoundPath = Path.Combine("Sounds", "signal_level.mp3"),
                 Volume = 80
             },
@@ -114,7 +114,7 @@ namespace JalbeDex.Presentation.SystemSpecific
             },
             new SoundConfigurationModel(soundManager)
             {
-                SoundType = SoundType.NotificationWarning,
+                SoundType = SoundType.Notification,
                 DefaultSoundPath = Path.Combine("Sounds", "notification.mp3"),
                 Volume = 50
             },
@@ -142,22 +142,22 @@ namespace JalbeDex.Presentation.SystemSpecific
             },
             new SoundConfigurationModel(soundManager)
             {
-                SoundType = SoundType.LondonSessionOpen,
+                SoundType = SoundType.EuropeanSessionOpen,
                 Volume = 50
             },
             new SoundConfigurationModel(soundManager)
             {
-                SoundType = SoundType.LondonSessionClose,
+                SoundType = SoundType.EuropeanSessionClose,
                 Volume = 50
             },
             new SoundConfigurationModel(soundManager)
             {
-                SoundType = SoundType.USSessionOpen,
+                SoundType = SoundType.AmericanSessionOpen,
                 Volume = 50
             },
             new SoundConfigurationModel(soundManager)
             {
-                SoundType = SoundType.USSessionClose,
+                SoundType = SoundType.AmericanSessionClose,
                 Volume = 50
             }
         ];
@@ -305,7 +305,7 @@ namespace JalbeDex.Presentation.SystemSpecific
                 // Reset sets volume 80 for every sound, unlike the defaults where most types start
                 // at 50.
                 soundModel.Volume = 80;
-                soundModel.VoiceMode = OverlayClockVoiceMode.SourceFile;
+                soundModel.VoiceMode = OverlayClockVoiceMode.Custom;
                 soundModel.TtsText = string.Empty;
             }
 

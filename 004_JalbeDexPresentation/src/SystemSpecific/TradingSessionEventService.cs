@@ -14,10 +14,10 @@ public sealed class TradingSessionEventService : IDisposable
     [
         (0,  SoundType.AsianSessionOpen),
         (9,  SoundType.AsianSessionClose),
-        (7,  SoundType.LondonSessionOpen),
-        (16, SoundType.LondonSessionClose),
-        (13, SoundType.USSessionOpen),
-        (22, SoundType.USSessionClose)
+        (7,  SoundType.EuropeanSessionOpen),
+        (16, SoundType.EuropeanSessionClose),
+        (13, SoundType.AmericanSessionOpen),
+        (22, SoundType.AmericanSessionClose)
     ];
 
     private readonly IHandlingNotificationManager _notificationManager;

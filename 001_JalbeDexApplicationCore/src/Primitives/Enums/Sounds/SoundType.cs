@@ -17,6 +17,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Sounds
         AmericanSessionOpen,
         AsianSessionClose,
         EuropeanSessionClose,
-        AmericanSessionClose
+        AmericanSessionClose,
+        NotificationError,
+        NotificationSuccess
     }
 }
