@@ -78,7 +78,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
     /// type other than FUTURES is labelled SPOT.
     /// </summary>
     private static string FormatScreenerNotificationTitle(CurrencyPair currencyPair) =>
-        $"{currencyPair.BaseAsset.ToUpper()} {currencyPair.QuoteAsset.ToUpper()} {currencyPair.ExchangeType} {(currencyPair.MarketType == ApplicationCore.Primitives.Enums.Trade.MarketType.FUTURES ? "(FUTURES)" : "(SPOT)")}";
+        $"{currencyPair.BaseAsset.ToUpper()} {currencyPair.QuoteAsset.ToUpper()} {currencyPair.ExchangeType} {(currencyPair.MarketType == ApplicationCore.Primitives.Enums.Trade.MarketType.Futures ? "(FUTURES)" : "(SPOT)")}";
 
 
     public void ShowNotification(string title, string message,
@@ -106,7 +106,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
         // notificationType ignored.
         if (error == null)
         {
-            ShowNotification(title, "Unhandled error", NotificationType.Information);
+            ShowNotification(title, "Unhandled error", NotificationType.Information, NotificationTypeMap[NotificationType.Information]);
             return;
         }
 
@@ -116,7 +116,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
         
         if (addExchangeErrorMessage)
         {
-            ShowNotification(title, $"Error Code: {errorCode} - {error.Message}", notificationType);
+            ShowNotification(title, $"Error Code: {errorCode} - {error.Message}", notificationType, NotificationTypeMap[notificationType]);
             return;
         }
         
@@ -125,7 +125,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
         // ErrorDescription to the ErrorType name.
         title = string.Join(" ", [title, "Error Code:", errorCode]);
         var message = error.Message ?? error.ErrorDescription ?? error.ErrorType.ToString();
-        ShowNotification(title, message, notificationType);
+        ShowNotification(title, message, notificationType, NotificationTypeMap[notificationType]);
     }
 
 
@@ -151,7 +151,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
         
         // Speach toasts play the voice cue. Every other type, including Error, plays the generic
         // notify sound.
-        _soundManager.Value.PlaySound(notificationType == Notification.Wpf.NotificationType.Speach ? SoundType.VOICE_NOTICE : SoundType.NOTIFY);
+        _soundManager.Value.PlaySound(notificationType == Notification.Wpf.NotificationType.Speach ? SoundType.VoiceNotice : SoundType.Notification);
         
         AddAlert(content.Title, content.Message, localNotificationType);
     }
@@ -189,7 +189,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
             ? TimeSpan.MaxValue : DefaultToastVisibleDuration;
 
         base.Show(content, "", expirationTime, null, null, content.CloseOnClick, true);
-        _soundManager.Value.PlaySound(notificationType == Notification.Wpf.NotificationType.Speach ? SoundType.VOICE_NOTICE : SoundType.NOTIFY);
+        _soundManager.Value.PlaySound(notificationType == Notification.Wpf.NotificationType.Speach ? SoundType.VoiceNotice : SoundType.Notification);
     }
 
     private void ShowNotification(string title, string message, CurrencyPair currencyPair, NotificationType localNotificationType,

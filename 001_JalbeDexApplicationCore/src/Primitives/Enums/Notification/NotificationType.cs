@@ -12,5 +12,8 @@ public enum NotificationType
     Error,
     Notification,
     Screener,
-    Signal
+    Signal,
+    Alert,
+    Speach,
+    HalProtocol
 }

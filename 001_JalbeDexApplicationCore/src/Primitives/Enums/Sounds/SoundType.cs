@@ -19,6 +19,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Sounds
         EuropeanSessionClose,
         AmericanSessionClose,
         NotificationError,
-        NotificationSuccess
+        NotificationSuccess,
+        VoiceNotice
     }
 }
