@@ -12,6 +12,16 @@ using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
 using JalbeDex.ServerStandIn;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using JalbeDex.ApplicationCore.Configurations;
+using JalbeDex.ApplicationCore.Configurations.Screener;
+using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
+using JalbeDex.ApplicationCore.Services.Save;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
+using JalbeDex.DataAccessLayer.Managers;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.Tests.MarketData;
 
 namespace JalbeDex.Tests.DataAccessLayer;
 
@@ -138,5 +148,27 @@ public class ProductServerTests(ProductServerFixture server) : IClassFixture<Pro
 
         Assert.Equal(3000m, Assert.Single(first.AsT0.Records).Price);
         Assert.Equal(3100m, Assert.Single(second.AsT0.Records).Price);
+    }
+    [Fact]
+    public async Task Screener_settings_pushed_by_the_configuration_manager_come_back_from_the_server()
+    {
+        var client = server.Client("cs/");
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await RegisteredToken("settings@example.test"));
+        // AppConfiguration fills its areas through the WPF dispatcher: made without its constructor, with the screener area only.
+        var configuration = MarketDataHost.Configuration();
+        typeof(AppConfiguration).GetField("_screenerGenericConfiguration", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .SetValue(configuration, new ScreenerGenericConfiguration { FontSize = 17 });
+        var ecc = MarketDataHost.Ecc();
+        var manager = new AppConfigurationManager(await MarketDataHost.ExchangeInfoAsync(ecc), MarketDataHost.Availability(ecc),
+            (RemoteEncryptionService)RuntimeHelpers.GetUninitializedObject(typeof(RemoteEncryptionService)), Inert<IConfigurationServiceProvider>.Create(),
+            client, configuration, Inert<ISystemFontsAdder>.Create(), new RecordingLogger<AppConfigurationManager>());
+
+        await manager.PushScreenerConfigurationToServerAsync();
+
+        var stored = JsonSerializer.Deserialize<ConfigurationDTO>(await client.GetStringAsync("Configuration/Get"))!;
+        var restored = new ScreenerGenericConfiguration();
+        restored.Load(stored.ScreenerConfiguration!);
+        Assert.Equal(17, restored.FontSize);
+        Assert.Null(stored.ThemeConfiguration);
     }
 }
