@@ -532,6 +532,21 @@ public sealed class TradeSubServiceOperationsHelper
     }
 
     /// <summary>
+    /// Stop-loss and take-profit prices around a target price at the configured auto SL/TP
+    /// percents: below/above the target for a long (or no position), mirrored for a short.
+    /// </summary>
+    public (decimal StopLoss, decimal TakeProfit) CalculateTpSlPrice(CurrencyPair currencyPair, decimal targetPrice, bool shouldReopen)
+    {
+        var configModel = _config.OrderBookGenericConfiguration;
+        var slOffset = configModel.AutoSlRangePercent * targetPrice / 100;
+        var tpOffset = configModel.AutoTpRangePercent * targetPrice / 100;
+
+        return _positions.GetFirst(currencyPair)?.RealPositionSide == RealPositionSide.Short
+            ? (targetPrice + slOffset, targetPrice - tpOffset)
+            : (targetPrice - slOffset, targetPrice + tpOffset);
+    }
+
+    /// <summary>
     /// Computes and places auto SL/TP for a position. Percent mode: Long entry 100 with 2% TP and
     /// 1% SL gives TP 102 and SL 99; Short mirrors this. Dollar SL mode takes precedence over
     /// percent SL when it yields a value. Existing TP/SL orders on the profitable/protective side
