@@ -17,6 +17,9 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Sounds
         AmericanSessionOpen,
         AsianSessionClose,
         EuropeanSessionClose,
-        AmericanSessionClose
+        AmericanSessionClose,
+        NotificationError,
+        NotificationSuccess,
+        VoiceNotice
     }
 }
