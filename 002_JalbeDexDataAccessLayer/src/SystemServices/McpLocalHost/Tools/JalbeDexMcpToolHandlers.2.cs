@@ -153,23 +153,6 @@ public sealed partial class JalbeDexMcpToolHandlers
     // ── Tools ─────────────────────────────────────────────────────────────
 
     /// <summary>
-    /// Project a native <see cref="OpenInterestPoint"/> to the MCP wire format: keeps
-    /// <c>open_interest</c>, <c>open_interest_value</c> and <c>circulating_supply</c> verbatim
-    /// and marks both timestamps as UTC.
-    /// </summary>
-    private static OpenInterestPointDto ToWireFormat(OpenInterestPoint p)
-    {
-        return new OpenInterestPointDto
-        {
-            BucketTimeUtc         = DateTime.SpecifyKind(p.BucketTimestampUtc, DateTimeKind.Utc),
-            SampleTimeUtc         = DateTime.SpecifyKind(p.TimestampUtc, DateTimeKind.Utc),
-            OpenInterest          = p.OpenInterest,
-            OpenInterestValue     = p.OpenInterestValue,
-            CirculatingSupply     = p.CirculatingSupply
-        };
-    }
-
-    /// <summary>
     /// Auto-levels snapshot for a pair — same data the chart's <c>AutoLevelsIndicator</c> renders.
     /// Default behaviour: return the cache (errors if a chart for this pair isn't open). When the
     /// cache is empty AND an <c>interval</c> is provided, fall back to a headless compute over

@@ -189,4 +189,21 @@ public sealed partial class JalbeDexMcpToolHandlers
 
         return JsonSerializer.Serialize(dto, Json);
     }
+
+    /// <summary>
+    /// Project a native <see cref="OpenInterestPoint"/> to the MCP wire format: keeps
+    /// <c>open_interest</c>, <c>open_interest_value</c> and <c>circulating_supply</c> verbatim
+    /// and marks both timestamps as UTC.
+    /// </summary>
+    private static OpenInterestPointDto ToWireFormat(OpenInterestPoint p)
+    {
+        return new OpenInterestPointDto
+        {
+            BucketTimeUtc         = DateTime.SpecifyKind(p.BucketTimestampUtc, DateTimeKind.Utc),
+            SampleTimeUtc         = DateTime.SpecifyKind(p.TimestampUtc, DateTimeKind.Utc),
+            OpenInterest          = p.OpenInterest,
+            OpenInterestValue     = p.OpenInterestValue,
+            CirculatingSupply     = p.CirculatingSupply
+        };
+    }
 }
