@@ -3053,5 +3053,9 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         Applications,
         [DefaultEnglishText("JalbeDex")]
         JalbeDex,
+        [DefaultEnglishText("Windows")]
+        VoiceWindowsSystemName,
+        [DefaultEnglishText("WebSpeech")]
+        VoiceWebSpeechSystemName,
     }
 }

@@ -15,5 +15,8 @@ public enum NotificationType
     Signal,
     Alert,
     Speach,
-    HalProtocol
+    HalProtocol,
+    DcPosition,
+    DcTrigger,
+    DcNewsTrigger
 }
