@@ -31,8 +31,8 @@ public class OverlayClocksConfigurationViewModel : BaseConfigurationAreaViewMode
     /// </summary>
     public static IReadOnlyList<OverlayClockVoiceMode> VoiceModes { get; } =
     [
-        OverlayClockVoiceMode.Phrase,
-        OverlayClockVoiceMode.Sound
+        OverlayClockVoiceMode.Tts,
+        OverlayClockVoiceMode.Custom
     ];
 
     /// <summary>
@@ -306,13 +306,13 @@ public class OverlayClocksConfigurationViewModel : BaseConfigurationAreaViewMode
                 GenericConfiguration.VoiceModeFiveMinBeforeFunding,
             OverlayClockEventType.FifteenMinBeforeFunding =>
                 GenericConfiguration.VoiceModeFifteenMinBeforeFunding,
-            _ => OverlayClockVoiceMode.Phrase
+            _ => OverlayClockVoiceMode.Tts
         };
 
     private static string GetVoiceModeDisplayString(OverlayClockVoiceMode mode) =>
         mode switch
         {
-            OverlayClockVoiceMode.Phrase => L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.TtsPhrase],
+            OverlayClockVoiceMode.Tts => L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.TtsPhrase],
             _ => L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.SoundFile]
         };
 
@@ -321,10 +321,10 @@ public class OverlayClocksConfigurationViewModel : BaseConfigurationAreaViewMode
     /// the mode is either Phrase or Sound.
     /// </summary>
     private bool IsTtsVisible(OverlayClockEventType eventType) =>
-        GetVoiceMode(eventType) == OverlayClockVoiceMode.Phrase;
+        GetVoiceMode(eventType) == OverlayClockVoiceMode.Tts;
 
     private bool IsCustomSoundVisible(OverlayClockEventType eventType) =>
-        GetVoiceMode(eventType) == OverlayClockVoiceMode.Sound;
+        GetVoiceMode(eventType) == OverlayClockVoiceMode.Custom;
 
     /// <summary>
     /// The label is looked up each time it is read, so it follows the current UI language when it
