@@ -131,7 +131,7 @@ namespace HTX.Net.Clients
                     ContractCode = i.Symbol,
                     ContractSize = i.ContractSize,
                     PriceTick = i.TickSize,
-                    Status = i.Trading ? ContractStatus.Listed : ContractStatus.Suspension
+                    Status = i.Trading ? ContractStatus.Listing : ContractStatus.Suspension
                 }).ToArray());
 
         public Task<WebCallResult<HTXKline[]>> GetKlinesAsync(string symbol, KlineInterval interval, DateTime? startTime = null, DateTime? endTime = null,

@@ -24,8 +24,7 @@ public class ExchangeInfoOtherExchangesTests
     [InlineData(CommonExchangeType.Aster, "Aster", "Futures", MarketType.Futures, "OASFU", "USDT", "OASFUUSDT")]
     [InlineData(CommonExchangeType.Upbit, "Upbit", "Spot", MarketType.Spot, "OUPSP", "KRW", "KRW-OUPSP")]
     [InlineData(CommonExchangeType.HTX, "HTX", "Spot", MarketType.Spot, "OHXSP", "USDT", "ohxspusdt")]
-    // HTX futures left out: the HTX.Net stand-in answers a live contract as ContractStatus.Listed, which TradeMapper's HTX
-    // contract table (Listing = trading) does not hold, so the whole HTX list fails to map.
+    [InlineData(CommonExchangeType.HTX, "HTX", "UsdtFutures", MarketType.Futures, "OHXFU", "USDT", "OHXFU-USDT")]
     [InlineData(CommonExchangeType.Bitmart, "BitMart", "Spot", MarketType.Spot, "OBMSP", "USDT", "OBMSP_USDT")]
     [InlineData(CommonExchangeType.Bitmart, "BitMart", "UsdFutures", MarketType.Futures, "OBMFU", "USDT", "OBMFUUSDT")]
     [InlineData(CommonExchangeType.BingX, "BingX", "Spot", MarketType.Spot, "OBXSP", "USDT", "OBXSP-USDT")]
