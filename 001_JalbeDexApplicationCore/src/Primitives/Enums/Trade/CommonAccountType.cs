@@ -14,6 +14,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
         Fund,
         Unified,
         Trading,
-        Contract
+        Contract,
+        Unknown
     }
 }

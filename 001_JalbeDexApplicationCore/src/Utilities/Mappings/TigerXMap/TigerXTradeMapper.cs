@@ -43,7 +43,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 return [ToCommon(currencyPair, src)];
             }
 
-            var side = src.Side == OrderSide.BUY ? TradingOperationType.Buy : TradingOperationType.Sell;
+            var side = src.Side == OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell;
             var status = MapOrderStatus(src.OrderState);
             var qty = src.OrderQty;
             var filled = src.ExecutedQty;
@@ -94,7 +94,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 return [ToCommon(currencyPair, src)];
             }
 
-            var side = src.Side == OrderSide.BUY ? TradingOperationType.Buy : TradingOperationType.Sell;
+            var side = src.Side == OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell;
             var status = MapOrderStatus(src.OrderState);
             var qty = src.OrderQty;
             var filled = src.ExecutedQty ?? 0m;
@@ -179,7 +179,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
 
         public static Order ToCommon(CurrencyPair currencyPair, AlgoOrderData src)
         {
-            var side = src.Side == OrderSide.BUY ? TradingOperationType.Buy : TradingOperationType.Sell;
+            var side = src.Side == OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell;
             var legType = MapAlgoOrderType(src);
             var status = MapOrderStatus(src.OrderState);
 
@@ -220,7 +220,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
 
             // The OCO check comes before the TP-and-SL check. An OCO order that has both triggers
             // is reported as an OCO type, never as TpSl.
-            if (o.ConditionType == ConditionType.OCO && (hasTp || hasSl))
+            if (o.ConditionType == ConditionType.Oco && (hasTp || hasSl))
             {
                 // The order counts as market only when none of the three limit prices is positive.
                 var isOcoLike = !(o.TpPrice.IsPositive() || o.SlPrice.IsPositive() || o.ConditionalPrice.IsPositive());
@@ -238,7 +238,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
                 var isMarket = o.TpPrice.IsNullOrZero();
                 // Partial close only changes the label. The market/limit choice still comes from
                 // TpPrice alone.
-                if (o.ConditionType == ConditionType.PARTIAL_CLOSE_POSITION)
+                if (o.ConditionType == ConditionType.PartialClosePosition)
                 {
                     return isMarket
                         ? CommonOrderType.PartialTakeProfitMarket
@@ -253,7 +253,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
             if (hasSl)
             {
                 var isMarket = o.SlPrice.IsNullOrZero();
-                if (o.ConditionType == ConditionType.PARTIAL_CLOSE_POSITION)
+                if (o.ConditionType == ConditionType.PartialClosePosition)
                 {
                     return isMarket
                         ? CommonOrderType.PartialStopLossMarket
@@ -316,7 +316,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
 
         public static Order ToCommon(CurrencyPair cp, OpenAlgoOrderItem src)
         {
-            var side = src.Side == OrderSide.BUY ? TradingOperationType.Buy : TradingOperationType.Sell;
+            var side = src.Side == OrderSide.Buy ? TradingOperationType.Buy : TradingOperationType.Sell;
             var legType = MapAlgoOrderType(src);
             var status = MapOrderStatus(src.OrderState);
 
@@ -356,7 +356,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
             var hasSl = o.SlTriggerPrice is > 0m;
             var hasCond = o.ConditionalTriggerPrice is > 0m;
 
-            if (o.ConditionType == ConditionType.OCO && (hasTp || hasSl))
+            if (o.ConditionType == ConditionType.Oco && (hasTp || hasSl))
             {
                 var isOcoLike = !(o.TpPrice.IsAboveZero() || o.SlPrice.IsAboveZero() || o.ConditionalPrice.IsAboveZero());
                 return isOcoLike ? CommonOrderType.OcoOrderMarket : CommonOrderType.OcoOrderLimit;
@@ -371,7 +371,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
             if (hasTp)
             {
                 var isMarket = o.TpPrice.IsUnsetOrZero();
-                if (o.ConditionType == ConditionType.PARTIAL_CLOSE_POSITION)
+                if (o.ConditionType == ConditionType.PartialClosePosition)
                 {
                     return isMarket
                         ? CommonOrderType.PartialTakeProfitMarket
@@ -386,7 +386,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
             if (hasSl)
             {
                 var isMarket = o.SlPrice.IsUnsetOrZero();
-                if (o.ConditionType == ConditionType.PARTIAL_CLOSE_POSITION)
+                if (o.ConditionType == ConditionType.PartialClosePosition)
                 {
                     return isMarket
                         ? CommonOrderType.PartialStopLossMarket
@@ -453,10 +453,10 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
         /// </summary>
         public static CommonPositionSide ToCommon(PositionSide side) => side switch
         {
-            PositionSide.LONG => CommonPositionSide.Long,
-            PositionSide.SHORT => CommonPositionSide.Short,
-            PositionSide.NET => CommonPositionSide.Both,
-            PositionSide.NONE => CommonPositionSide.Both
+            PositionSide.Long => CommonPositionSide.Long,
+            PositionSide.Short => CommonPositionSide.Short,
+            PositionSide.Net => CommonPositionSide.Both,
+            PositionSide.None => CommonPositionSide.Both
         };
 
         /// <summary>
@@ -464,13 +464,13 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
         /// </summary>
         public static CommonOrderStatus MapOrderStatus(OrderState state) => state switch
         {
-            OrderState.NEW => CommonOrderStatus.Active,
-            OrderState.OPEN => CommonOrderStatus.Active,
-            OrderState.CANCELLED => CommonOrderStatus.Cancelled,
-            OrderState.FILLED => CommonOrderStatus.Filled,
-            OrderState.PARTIALLY_FILLED => CommonOrderStatus.PartiallyFilled,
-            OrderState.REJECT => CommonOrderStatus.Rejected,
-            OrderState.FAIL => CommonOrderStatus.Failed,
+            OrderState.New => CommonOrderStatus.Active,
+            OrderState.Open => CommonOrderStatus.Active,
+            OrderState.Cancelled => CommonOrderStatus.Cancelled,
+            OrderState.Filled => CommonOrderStatus.Filled,
+            OrderState.PartiallyFilled => CommonOrderStatus.PartiallyFilled,
+            OrderState.Reject => CommonOrderStatus.Rejected,
+            OrderState.Fail => CommonOrderStatus.Failed,
             _ => CommonOrderStatus.Done
         };
 
@@ -480,13 +480,13 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
         /// </summary>
         public static CommonOrderStatus MapOrderStatus(AlgoOrderState state) => state switch
         {
-            AlgoOrderState.PENDING_NEW => CommonOrderStatus.Created,
-            AlgoOrderState.NEW => CommonOrderStatus.Active,
-            AlgoOrderState.PROCESSING => CommonOrderStatus.Triggered,
-            AlgoOrderState.PENDING_CANCEL => CommonOrderStatus.Cancelled,
-            AlgoOrderState.CANCELLED => CommonOrderStatus.Cancelled,
-            AlgoOrderState.COMPLETED => CommonOrderStatus.Triggered,
-            AlgoOrderState.FAILED => CommonOrderStatus.Failed,
+            AlgoOrderState.PendingNew => CommonOrderStatus.Created,
+            AlgoOrderState.New => CommonOrderStatus.Active,
+            AlgoOrderState.Processing => CommonOrderStatus.Triggered,
+            AlgoOrderState.PendingCancel => CommonOrderStatus.Cancelled,
+            AlgoOrderState.Cancelled => CommonOrderStatus.Cancelled,
+            AlgoOrderState.Completed => CommonOrderStatus.Triggered,
+            AlgoOrderState.Failed => CommonOrderStatus.Failed,
             _ => CommonOrderStatus.Failed
         };
 
@@ -496,8 +496,8 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
         /// </summary>
         private static TradingOperationType ToCommon(OrderSide a) => a switch
         {
-            OrderSide.BUY => TradingOperationType.Buy,
-            OrderSide.SELL => TradingOperationType.Sell
+            OrderSide.Buy => TradingOperationType.Buy,
+            OrderSide.Sell => TradingOperationType.Sell
         };
 
         /// <summary>
@@ -505,8 +505,8 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings.TigerXMap
         /// </summary>
         private static CommonOrderType ToCommon(OrderType a) => a switch
         {
-            OrderType.LIMIT => CommonOrderType.Limit,
-            OrderType.MARKET => CommonOrderType.Market,
+            OrderType.Limit => CommonOrderType.Limit,
+            OrderType.Market => CommonOrderType.Market,
             _ => CommonOrderType.Limit
         };
 

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 
 public enum AlgoOrderState
@@ -5,11 +7,20 @@ public enum AlgoOrderState
     /// <summary>
     /// The order of members sets their numeric values.
     /// </summary>
-    PENDING_NEW,
-    NEW,
-    PROCESSING,
-    PENDING_CANCEL,
-    CANCELLED,
-    COMPLETED,
-    FAILED
+    [JsonStringEnumMemberName("PENDING_NEW")]
+    PendingNew,
+    [JsonStringEnumMemberName("NEW")]
+    New,
+    [JsonStringEnumMemberName("PROCESSING")]
+    Processing,
+    [JsonStringEnumMemberName("PENDING_CANCEL")]
+    PendingCancel,
+    [JsonStringEnumMemberName("CANCELLED")]
+    Cancelled,
+    [JsonStringEnumMemberName("COMPLETED")]
+    Completed,
+    [JsonStringEnumMemberName("FAILED")]
+    Failed,
+    [JsonStringEnumMemberName("EXPIRED")]
+    Expired
 }

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 
 public enum AlgoOrderType
@@ -5,6 +7,10 @@ public enum AlgoOrderType
     /// <summary>
     /// ATTACHED_TPSL must add extend_order, as stated in ConditionType.
     /// </summary>
-    TPSL,
-    ATTACHED_TPSL
+    [JsonStringEnumMemberName("TPSL")]
+    Tpsl,
+    [JsonStringEnumMemberName("ATTACHED_TPSL")]
+    AttachedTpsl,
+    [JsonStringEnumMemberName("CONDITIONAL")]
+    Conditional
 }

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 
 //	REQUIRED	CONDITIONAL/OCO: CONDITIONAL; Trading Strategy: TPSL
@@ -20,8 +22,12 @@ public enum ConditionType
     /// <summary>
     /// The status lists above say which push states each condition type can receive.
     /// </summary>
-    CONDITIONAL,
-    OCO,
-    ENTIRE_CLOSE_POSITION, // тип условного ордера на полное закрытие
-    PARTIAL_CLOSE_POSITION // тип условного ордера на частичное закрытие
+    [JsonStringEnumMemberName("CONDITIONAL")]
+    Conditional,
+    [JsonStringEnumMemberName("OCO")]
+    Oco,
+    [JsonStringEnumMemberName("ENTIRE_CLOSE_POSITION")]
+    EntireClosePosition, // тип условного ордера на полное закрытие
+    [JsonStringEnumMemberName("PARTIAL_CLOSE_POSITION")]
+    PartialClosePosition // тип условного ордера на частичное закрытие
 }

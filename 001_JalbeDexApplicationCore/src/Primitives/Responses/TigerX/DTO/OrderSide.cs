@@ -1,7 +1,11 @@
+using System.Text.Json.Serialization;
+
 namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 
 public enum OrderSide
 {
-    BUY,
-    SELL
+    [JsonStringEnumMemberName("BUY")]
+    Buy,
+    [JsonStringEnumMemberName("SELL")]
+    Sell
 }

@@ -1,7 +1,11 @@
+using System.Text.Json.Serialization;
+
 namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 
 public enum OrderType
 {
-    LIMIT,
-    MARKET
+    [JsonStringEnumMemberName("LIMIT")]
+    Limit,
+    [JsonStringEnumMemberName("MARKET")]
+    Market
 }

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 
 public enum PositionSide
@@ -5,8 +7,12 @@ public enum PositionSide
     /// <summary>
     /// NONE comes first, so it is the default value.
     /// </summary>
-    NONE,
-    LONG,
-    SHORT,
-    NET
+    [JsonStringEnumMemberName("NONE")]
+    None,
+    [JsonStringEnumMemberName("LONG")]
+    Long,
+    [JsonStringEnumMemberName("SHORT")]
+    Short,
+    [JsonStringEnumMemberName("NET")]
+    Net
 }

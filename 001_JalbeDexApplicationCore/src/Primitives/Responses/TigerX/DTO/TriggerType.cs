@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO;
 
 public enum TriggerType
@@ -5,6 +7,8 @@ public enum TriggerType
     /// <summary>
     /// This sets which price triggers the order.
     /// </summary>
-    LAST_PRICE,
-    MARK_PRICE
+    [JsonStringEnumMemberName("LAST_PRICE")]
+    LastPrice,
+    [JsonStringEnumMemberName("MARK_PRICE")]
+    MarkPrice
 }

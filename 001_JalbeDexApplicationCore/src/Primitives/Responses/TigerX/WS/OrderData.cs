@@ -35,6 +35,12 @@ public sealed class OrderData
     [JsonPropertyName("executedQty")]
     public decimal ExecutedQty { get; set; }
 
+    [JsonPropertyName("executedAmount")]
+    public decimal ExecutedAmount { get; set; }
+
+    [JsonPropertyName("reason")]
+    public string Reason { get; set; } = string.Empty;
+
     [JsonPropertyName("executedAvgPrice")]
     public decimal ExecutedAvgPrice { get; set; }
 

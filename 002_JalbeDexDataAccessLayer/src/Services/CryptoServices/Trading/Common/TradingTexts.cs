@@ -157,6 +157,28 @@ public static partial class Strings
     public const string Not_supported = "Not supported";
     public const string CurrencyPairNotFoundInCache = "The currency pair was not found in the cache";
     public const string HTX_ = "HTX";
+    public const string UpdateEventDataIsNull = "The update event has no data: {UpdateEvent}";
+    public const string CurrencyPairIsNotFoundInTheDatabase = "The currency pair {Symbol} is not found in the database";
+    public const string SubscriptionManager_IsWebsocketReconnection = "The websocket is reconnecting";
+    public const string NotificationError = "Error";
+    public static string TigerX_OnRestoreConnectionsAsync_TimeoutExceed() => "TigerX: the websocket login timed out";
+    public static string TigerX_OnRestoreConnectionsAsync_LoginError() => "TigerX: the websocket login failed";
+    public static string TigerX_ExceptionErrorDescriptionCheckLogs() => "See the logs for details";
+    public static string TigerX_PairIsNotFoundInsideTheDatabaseSubManager() => "TigerX: the pair of the update is not found in the database";
+}
+
+public static class TigerXTexts
+{
+    public const string WarningTitle = "TigerX";
+    public const string FailedCancelAllOrders = "The orders could not be cancelled";
+    public const string IsNotFoundPosition = "Position not found";
+    public const string IsNotFoundPositionOrPair = "No position or pair was found";
+    public const string SlAndTpSupportedOnFuturesOnly = "Stop loss and take profit are supported on futures only";
+}
+
+public static class StopLossTakeProfitText
+{
+    public const string Warning2 = "The price is inside the spread, so it is neither a stop loss nor a take profit";
 }
 
 /// <summary>Settlement currencies of Kucoin futures accounts (USDT is reported under two names).</summary>

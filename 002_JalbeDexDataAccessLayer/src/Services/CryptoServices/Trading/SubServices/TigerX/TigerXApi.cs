@@ -232,23 +232,23 @@ public sealed partial class TigerXApi : IDisposable
         AddQueryParameter(queryParameters, Constants.vk.ClientOrderId, request.ClientOrderId);
         // AlgoOrderType and ConditionType are always sent, whereas the optional enum fields are
         // added only when they have a value.
-        AddQueryParameter(queryParameters, Constants.vk.AlgoOrderType, request.AlgoOrderType.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.AlgoOrderType, request.AlgoOrderType.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.Sym, request.Sym);
-        AddQueryParameter(queryParameters, Constants.vk.Side, request.Side?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.Side, request.Side?.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.LimitPrice, request.LimitPrice);
         AddQueryParameter(queryParameters, Constants.vk.OrderQty, request.OrderQty);
-        AddQueryParameter(queryParameters, Constants.vk.PositionSide, request.PositionSide?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.PositionSide, request.PositionSide?.ToWireName());
         // Booleans are sent as the configured true/false constants, not as .NET's "True"/"False".
         AddQueryParameter(queryParameters, Constants.vk.ReduceOnly, request.ReduceOnly.HasValue ? (request.ReduceOnly.Value ? Constants.vk.True : Constants.vk.False) : null);
-        AddQueryParameter(queryParameters, Constants.vk.ConditionType, request.ConditionType.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.ConditionType, request.ConditionType.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.ConditionalTriggerPrice, request.ConditionalTriggerPrice);
-        AddQueryParameter(queryParameters, Constants.vk.ConditionalTriggerType, request.ConditionalTriggerType?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.ConditionalTriggerType, request.ConditionalTriggerType?.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.ConditionalPrice, request.ConditionalPrice);
         AddQueryParameter(queryParameters, Constants.vk.TpTriggerPrice, request.TpTriggerPrice);
-        AddQueryParameter(queryParameters, Constants.vk.TpTriggerType, request.TpTriggerType?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.TpTriggerType, request.TpTriggerType?.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.TpPrice, request.TpPrice);
         AddQueryParameter(queryParameters, Constants.vk.SlTriggerPrice, request.SlTriggerPrice);
-        AddQueryParameter(queryParameters, Constants.vk.SlTriggerType, request.SlTriggerType?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.SlTriggerType, request.SlTriggerType?.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.SlPrice, request.SlPrice);
 
         string requestUri = _serverUrl + Constants.vk.TigerXEndpointAlgoOrder;
@@ -282,19 +282,19 @@ public sealed partial class TigerXApi : IDisposable
         Dictionary<string, string?> queryParameters = new();
         AddQueryParameter(queryParameters, Constants.vk.ClientOrderId, request.ClientOrderId);
         AddQueryParameter(queryParameters, Constants.vk.Sym, request.Sym);
-        AddQueryParameter(queryParameters, Constants.vk.Side, request.Side.ToString());
-        AddQueryParameter(queryParameters, Constants.vk.OrderType, request.OrderType.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.Side, request.Side.ToWireName());
+        AddQueryParameter(queryParameters, Constants.vk.OrderType, request.OrderType.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.TimeInForce, request.TimeInForce?.ToString());
         AddQueryParameter(queryParameters, Constants.vk.OrderQty, request.OrderQty?.ToString(CultureInfo.InvariantCulture));
         AddQueryParameter(queryParameters, Constants.vk.LimitPrice, request.LimitPrice?.ToString(CultureInfo.InvariantCulture));
         AddQueryParameter(queryParameters, Constants.vk.QuoteOrderQty, request.QuoteOrderQty?.ToString(CultureInfo.InvariantCulture));
         AddQueryParameter(queryParameters, Constants.vk.ReduceOnly, request.ReduceOnly.HasValue ? (request.ReduceOnly.Value ? Constants.vk.True : Constants.vk.False) : null);
-        AddQueryParameter(queryParameters, Constants.vk.PositionSide, request.PositionSide?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.PositionSide, request.PositionSide?.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.TpTriggerPrice, request.TpTriggerPrice?.ToString(CultureInfo.InvariantCulture));
-        AddQueryParameter(queryParameters, Constants.vk.TpTriggerType, request.TpTriggerType?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.TpTriggerType, request.TpTriggerType?.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.TpPrice, request.TpPrice?.ToString(CultureInfo.InvariantCulture));
         AddQueryParameter(queryParameters, Constants.vk.SlTriggerPrice, request.SlTriggerPrice?.ToString(CultureInfo.InvariantCulture));
-        AddQueryParameter(queryParameters, Constants.vk.SlTriggerType, request.SlTriggerType?.ToString());
+        AddQueryParameter(queryParameters, Constants.vk.SlTriggerType, request.SlTriggerType?.ToWireName());
         AddQueryParameter(queryParameters, Constants.vk.SlPrice, request.SlPrice?.ToString(CultureInfo.InvariantCulture));
 
         string requestUri = _serverUrl + Constants.vk.TigerXEndpointOrder;

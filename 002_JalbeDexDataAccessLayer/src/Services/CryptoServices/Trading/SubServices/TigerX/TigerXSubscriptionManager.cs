@@ -340,7 +340,7 @@ public class TigerXSubscriptionManager : SubscriptionManagerBase
                 Orders.UpdateItem(orderData);
 
                 break;
-            case OrderState.Rejected:
+            case OrderState.Reject:
 
                 _notificationManager.ShowNotification(Strings.NotificationError, updateData.Reason,
                     NotificationType.Error);
@@ -411,8 +411,8 @@ public class TigerXSubscriptionManager : SubscriptionManagerBase
         {
             // Once triggered, whether or not the resulting order was placed, the conditional
             // orders are stamped with fill data and then removed as a group.
-            case AlgoOrderState.TriggeredEntrustFailed:
-            case AlgoOrderState.TriggeredEntrustSuccessful:
+            case AlgoOrderState.Failed:
+            case AlgoOrderState.Completed:
                 var dateTime = DateTimeOffset.FromUnixTimeMilliseconds(updateData.UpdateAt).DateTime;
 
                 foreach (var orderData in ordersOfState)

@@ -141,7 +141,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
                 var quantity = Math.Abs(position.Quantity);
                 quantity = Math.Round(quantity, currencyPair.LotQuantityPrecision);
 
-                var isTakeProfit = stopLossOrder.Type == CommonOrderType.TakeProfit
+                var isTakeProfit = stopLossOrder.Type == CommonOrderType.TakeProfitMarket
                                    || stopLossOrder.Type == CommonOrderType.TakeProfitMarket;
                 // The closing side is the opposite of the position. If the position has no real
                 // side, the side comes from the cancelled order's operation type.
@@ -149,7 +149,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
                 {
                     RealPositionSide.Long => OrderSide.Sell,
                     RealPositionSide.Short => OrderSide.Buy,
-                    _ => order.Side == TradingOperationType.Long ? OrderSide.Buy : OrderSide.Sell,
+                    _ => order.Side == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell,
                 };
 
                 var errorRequest = new PlaceAlgoOrderRequest()
@@ -160,7 +160,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
                     OrderQty = quantity,
                     PositionSide = null,
                     ReduceOnly = true,
-                    ConditionType = ConditionType.ClosePosition,
+                    ConditionType = ConditionType.EntireClosePosition,
                     TpTriggerPrice = isTakeProfit ? stopLossOrder.Price : null,
                     TpTriggerType = isTakeProfit ? TriggerType.MarkPrice : null,
                     TpPrice = isTakeProfit ? decimal.Zero : null,
@@ -466,7 +466,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
             match = items?.FirstOrDefault(x =>
                 x.Sym == currencyPair.TigerXSymbol &&
                 x.AlgoOrderType == AlgoOrderType.Conditional &&
-                x.ConditionType == ConditionType.ClosePosition);
+                x.ConditionType == ConditionType.EntireClosePosition);
             existingAlgoId = match?.AlgoOrderId;
         }
 
@@ -487,9 +487,9 @@ public class TigerXTradeSubService : TradeSubServiceBase
             OrderQty = quantity,
             PositionSide = position.Side == CommonPositionSide.Long
                 ? PositionSide.Long
-                : (position.Side == CommonPositionSide.Short ? PositionSide.Short : PositionSide.Both),
+                : (position.Side == CommonPositionSide.Short ? PositionSide.Short : PositionSide.Net),
             ReduceOnly = true,
-            ConditionType = ConditionType.ClosePosition,
+            ConditionType = ConditionType.EntireClosePosition,
             TpTriggerPrice = tpTrigger,
             TpTriggerType = tpTrigger == null ? null : TriggerType.MarkPrice,
             TpPrice = tpTrigger == null ? null : decimal.Zero,
@@ -562,7 +562,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
             var match = items?.FirstOrDefault(x =>
                 x.Sym == currencyPair.TigerXSymbol &&
                 x.AlgoOrderType == AlgoOrderType.Conditional &&
-                x.ConditionType == ConditionType.ClosePosition);
+                x.ConditionType == ConditionType.EntireClosePosition);
             existingAlgoId = match?.AlgoOrderId;
         }
 
@@ -588,9 +588,9 @@ public class TigerXTradeSubService : TradeSubServiceBase
             OrderQty = quantity,
             PositionSide = position.Side == CommonPositionSide.Long
                 ? PositionSide.Long
-                : (position.Side == CommonPositionSide.Short ? PositionSide.Short : PositionSide.Both),
+                : (position.Side == CommonPositionSide.Short ? PositionSide.Short : PositionSide.Net),
             ReduceOnly = true,
-            ConditionType = ConditionType.ClosePosition,
+            ConditionType = ConditionType.EntireClosePosition,
             TpTriggerPrice = takeProfitPrice,
             TpTriggerType = TriggerType.MarkPrice,
             TpPrice = decimal.Zero,
@@ -610,7 +610,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
     {
         // Only a spot market buy needs a quote-currency amount. All other cases are turned into a
         // lot quantity.
-        if (forceMarketOrder && currencyPair.MarketType == MarketType.Spot && operationType == TradingOperationType.Long)
+        if (forceMarketOrder && currencyPair.MarketType == MarketType.Spot && operationType == TradingOperationType.Buy)
         {
             orderQuantity = ExchangeUtils.GetUsdtOrderQuantity(currencyPair, operationType, unitType, orderQuantity, orderPrice,
                 marketPrice, forceMarketOrder);
@@ -621,7 +621,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
                 marketPrice, forceMarketOrder);
         }
 
-        var side = operationType == TradingOperationType.Long ? OrderSide.Buy : OrderSide.Sell;
+        var side = operationType == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
 
         if (forceMarketOrder)
         {
@@ -658,7 +658,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
         var isBuy = currencyPair.MarketType == MarketType.Spot && side == OrderSide.Buy;
         
         quantity = ExchangeUtils.TryFloorToPrecision(quantity,
-            isBuy ? currencyPair.QuoteQuantityPrecision : currencyPair.LotQuantityPrecision);
+            isBuy ? currencyPair.QuoteQuantityPrecision ?? currencyPair.PricePrecision : currencyPair.LotQuantityPrecision);
 
         var r = await tigerXApi.PlaceOrderAsync(new PlaceOrderRequest()
         {
@@ -688,7 +688,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
         // A quantity that rounds to zero places no order and shows no message.
         if (orderQuantity > decimal.Zero)
         {
-            var side = operationType == TradingOperationType.Long ? OrderSide.Buy : OrderSide.Sell;
+            var side = operationType == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
             var orderPrice = decimal.Zero;
             if (isLimit)
             {
@@ -697,7 +697,7 @@ public class TigerXTradeSubService : TradeSubServiceBase
                 // a buy limit of 198 and a sell limit of 202. A market stop keeps a price of zero.
                 var offset = stopPrice * percentRange / 100m;
                 orderPrice = ExchangeUtils.TryFloorToPrecision(
-                    stopPrice + (operationType == TradingOperationType.Long ? -offset : offset),
+                    stopPrice + (operationType == TradingOperationType.Buy ? -offset : offset),
                     currencyPair.TickSize);
             }
 
@@ -707,8 +707,8 @@ public class TigerXTradeSubService : TradeSubServiceBase
                 Sym = currencyPair.TigerXSymbol,
                 Side = side,
                 OrderQty = orderQuantity,
-                PositionSide = PositionSide.Both,
-                ConditionType = ConditionType.NormalOrder,
+                PositionSide = PositionSide.Net,
+                ConditionType = ConditionType.Conditional,
                 ConditionalTriggerPrice = stopPrice,
                 ConditionalTriggerType = TriggerType.MarkPrice,
                 ConditionalPrice = orderPrice,
