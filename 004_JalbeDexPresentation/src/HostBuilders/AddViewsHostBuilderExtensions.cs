@@ -8,6 +8,7 @@ using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
 using JalbeDex.Presentation.SystemSpecific;
 using JalbeDex.Presentation.SystemSpecific.StateServices;
 using JalbeDex.Presentation.ViewModels.Authentication;
+using JalbeDex.Presentation.ViewModels.Base;
 using JalbeDex.Presentation.ViewModels.Main;
 using JalbeDex.Presentation.Windows;
 using JalbeDex.DataAccessLayer.Managers;

@@ -49,7 +49,7 @@ namespace JalbeDex.Presentation.SystemServices
 			if (currencyPair is null)
 			{
 				return IntegrationWorkspaceResult.Error(
-					IntegrationApiErrorCode.InstrumentNotFound,
+					IntegrationApiErrorCode.UnknownSymbolOrMarket,
 					"Instrument was not found for the requested exchange and market.");
 			}
 
@@ -72,7 +72,7 @@ namespace JalbeDex.Presentation.SystemServices
 			if (currencyPair is null)
 			{
 				return IntegrationWorkspaceResult.Error(
-					IntegrationApiErrorCode.InstrumentNotFound,
+					IntegrationApiErrorCode.UnknownSymbolOrMarket,
 					"Instrument was not found for the requested exchange and market.");
 			}
 
@@ -82,7 +82,7 @@ namespace JalbeDex.Presentation.SystemServices
 			if (exchanges.Count == 0)
 			{
 				return IntegrationWorkspaceResult.Error(
-					IntegrationApiErrorCode.NoExchangesForInstrument,
+					IntegrationApiErrorCode.NoExchangesForPair,
 					"No supported exchanges were found for the instrument.");
 			}
 
@@ -92,15 +92,15 @@ namespace JalbeDex.Presentation.SystemServices
 		}
 
 		/// <summary>
-		/// A null or NewLink request takes an available link; NoLink opens unlinked; any other type
+		/// A null or LinkAuto request takes an available link; None opens unlinked; any other type
 		/// reuses the existing model of that type, or null if none exists.
 		/// </summary>
 		private LinkedModel? ResolveLinkedModel(LinkType? linkingType)
 		{
-			if (linkingType is null or LinkType.NewLink)
+			if (linkingType is null or LinkType.LinkAuto)
 				return _linkingService.GetAvailableLinkedModel(null);
 
-			if (linkingType == LinkType.NoLink)
+			if (linkingType == LinkType.None)
 				return null;
 
 			return _linkingService.LinkedModels.FirstOrDefault(model => model.LinkType == linkingType);
@@ -112,7 +112,7 @@ namespace JalbeDex.Presentation.SystemServices
 			if (workspaceManagerViewModel is null)
 			{
 				return IntegrationWorkspaceResult.Error(
-					IntegrationApiErrorCode.WorkspaceUnavailable,
+					IntegrationApiErrorCode.NoWorkspaceWindow,
 					"JalbeDex workspace window is not available.");
 			}
 
@@ -128,7 +128,7 @@ namespace JalbeDex.Presentation.SystemServices
 			if (result is null)
 			{
 				return IntegrationWorkspaceResult.Error(
-					IntegrationApiErrorCode.WorkspaceOpenFailed,
+					IntegrationApiErrorCode.InstrumentSetCreationFailed,
 					"Failed to open the instrument workspace.");
 			}
 
@@ -148,7 +148,7 @@ namespace JalbeDex.Presentation.SystemServices
 			if (workspaceManagerViewModel is null)
 			{
 				return IntegrationWorkspaceResult.Error(
-					IntegrationApiErrorCode.WorkspaceUnavailable,
+					IntegrationApiErrorCode.NoWorkspaceWindow,
 					"JalbeDex workspace window is not available.");
 			}
 
@@ -187,13 +187,13 @@ namespace JalbeDex.Presentation.SystemServices
 
 			// FirstOrDefault on a tuple yields a default tuple, so a null view model here means no
 			// active window matched.
-			if (activeWindow.viewModel is not null)
-				return activeWindow.viewModel;
+			if (activeWindow.model is not null)
+				return activeWindow.model;
 
 			if (_applicationStateService.MainWindow?.DataContext is WorkspaceManagerViewModel mainDataContext)
 				return mainDataContext;
 
-			return windows.Count > 0 ? windows[0].viewModel : null;
+			return windows.Count > 0 ? windows[0].model : null;
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace JalbeDex.Presentation.SystemSpecific
 
             // The sequence is materialised once, because it is scanned again both for the active
             // window and for the filtered ordering.
-            var candidates = _applicationStateService.GetWorkspaceWindows().ToList();
+            List<(Window Window, WorkspaceManagerViewModel Manager)> candidates = _applicationStateService.GetWorkspaceWindows().ToList();
 
             // The elements are value tuples, so when no window is active FirstOrDefault yields a
             // default tuple whose Window is null rather than a null result.

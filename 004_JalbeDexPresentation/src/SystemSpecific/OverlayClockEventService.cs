@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Threading;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.OverlayClocks;
@@ -5,6 +6,7 @@ using JalbeDex.ApplicationCore.Localization.Enums;
 using JalbeDex.ApplicationCore.Localization.Services;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.SystemServices;

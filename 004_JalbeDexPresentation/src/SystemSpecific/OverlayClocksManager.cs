@@ -1,3 +1,4 @@
+using System.Windows;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.OverlayClocks;
 using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
@@ -174,7 +175,7 @@ public class OverlayClocksManager(
                 var centerPoint = new Point(window.ActualWidth / 2, window.ActualHeight / 2);
                 var screenPoint = window.PointToScreen(centerPoint);
 
-                var pair = instrumentUnderPointService.GetCurrencyPairUnderScreenPoint(screenPoint.X, screenPoint.Y, pairCanBeNull: false);
+                var pair = instrumentUnderPointService.GetCurrencyPairUnderScreenPoint(screenPoint.X, screenPoint.Y, allowFallbackToWorkspace: true);
 
                 vm.PairDisplayText = pair?.DisplaySymbol ?? string.Empty;
             }
@@ -192,6 +193,6 @@ public class OverlayClocksManager(
         var centerPoint = new Point(window.ActualWidth / 2.0, window.ActualHeight / 2.0);
         var screenPoint = window.PointToScreen(centerPoint);
 
-        return instrumentUnderPointService.GetCurrencyPairUnderScreenPoint(screenPoint.X, screenPoint.Y, pairCanBeNull: false);
+        return instrumentUnderPointService.GetCurrencyPairUnderScreenPoint(screenPoint.X, screenPoint.Y, allowFallbackToWorkspace: true);
     }
 }

@@ -3057,5 +3057,12 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         VoiceWindowsSystemName,
         [DefaultEnglishText("WebSpeech")]
         VoiceWebSpeechSystemName,
+        // Default titles of workspace tabs and their chart and order book tabs.
+        [DefaultEnglishText("Workspace")]
+        Workspace,
+        [DefaultEnglishText("Chart")]
+        Chart,
+        [DefaultEnglishText("Order book")]
+        Orderbook,
     }
 }

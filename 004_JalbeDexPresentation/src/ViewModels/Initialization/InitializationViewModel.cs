@@ -1,5 +1,6 @@
 using JalbeDex.ApplicationCore.Primitives.Enums.Initialization;
 using JalbeDex.DataAccessLayer.Managers;
+using JalbeDex.Presentation.SystemSpecific;
 using JalbeDex.Presentation.SystemSpecific.StateServices;
 using JalbeDex.Presentation.ViewModels.Base;
 

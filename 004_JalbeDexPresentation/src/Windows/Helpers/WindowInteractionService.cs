@@ -51,7 +51,7 @@ public class WindowInteractionService : UnifiedInteractionBase
     {
         switch (action)
         {
-            case HotkeyAction.ClosePositionAndCancelAll:
+            case HotkeyAction.CloseAllPositions:
                 // Positions are closed first; orders are cancelled only when the configuration
                 // ties order cancelling to the close-position button.
                 _tradeService.CloseAllPositions();
@@ -63,7 +63,7 @@ public class WindowInteractionService : UnifiedInteractionBase
                 _sharedOrderBookAdapter.OnCenteringOrderBook?.Invoke();
                 break;
 
-            case HotkeyAction.AlignOrderBooksByWidth:
+            case HotkeyAction.ExpandOrderBooksByLayout:
                 // Needs an active tab and a registered dock manager for its Guid; otherwise the
                 // hotkey is ignored.
                 if (WorkspaceManagerViewModel?.ActiveWorkspaceTab is ITabViewModel activeWs
@@ -72,22 +72,22 @@ public class WindowInteractionService : UnifiedInteractionBase
                     AvalonDockLayoutUtils.AlignOrderBooksByWidth(dm);
                 break;
 
-            case HotkeyAction.ToggleBottomPanel:
+            case HotkeyAction.ToggleBottomPanelVisibility:
                 _appConfiguration.WorkspaceGenericConfiguration.IsBottomPanelHidden =
                     !_appConfiguration.WorkspaceGenericConfiguration.IsBottomPanelHidden;
                 break;
 
-            case HotkeyAction.ToggleTitleBar:
+            case HotkeyAction.ToggleTitleBarVisibility:
                 _appConfiguration.WorkspaceGenericConfiguration.IsTitleBarHidden =
                     !_appConfiguration.WorkspaceGenericConfiguration.IsTitleBarHidden;
                 break;
 
-            case HotkeyAction.ToggleAllPlotTopPanels:
+            case HotkeyAction.ToggleAllChartsTopPanelVisibility:
                 _appConfiguration.WorkspaceGenericConfiguration.IsChartTopPanelGloballyHidden =
                     !_appConfiguration.WorkspaceGenericConfiguration.IsChartTopPanelGloballyHidden;
                 break;
 
-            case HotkeyAction.CloseActiveTab:
+            case HotkeyAction.CloseHoveredWorkspace:
                 // Closes the tab under the mouse, not the selected one; nothing happens when the
                 // pointer is not over a workspace tab.
                 if (FindHoveredWorkspaceTab() is WorkspaceTabViewModel hoveredWorkspaceTab)
@@ -95,15 +95,15 @@ public class WindowInteractionService : UnifiedInteractionBase
 
                 break;
 
-            case HotkeyAction.SwitchNextTab:
+            case HotkeyAction.SwitchToNextWorkspace:
                 SwitchActiveWorkspace(direction: 1);
                 break;
 
-            case HotkeyAction.SwitchPreviousTab:
+            case HotkeyAction.SwitchToPreviousWorkspace:
                 SwitchActiveWorkspace(direction: -1);
                 break;
 
-            case HotkeyAction.ApplySetOrderBookCompression:
+            case HotkeyAction.ApplyOrderBookCompressionToWorkspace:
                 ApplyOrderBookCompressionToActiveWorkspace();
                 break;
 
@@ -133,7 +133,7 @@ public class WindowInteractionService : UnifiedInteractionBase
     {
 
         // Hold action: forced centering stays on while the key is held and turns off on release.
-        holdActions[HotkeyAction.ToggleForcedOrderBookCentering] = state =>
+        holdActions[HotkeyAction.ForceCenteringOrderBooks] = state =>
         {
             _sharedOrderBookAdapter.IsForcedCentering = state;
         };

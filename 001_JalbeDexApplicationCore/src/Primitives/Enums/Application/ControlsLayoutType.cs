@@ -6,6 +6,20 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
     public enum ControlsLayoutType
     {
         TopTopBottom,
-        TopBottom
+        TopBottom,
+        /// <summary>
+        /// Set kinds asked for when instruments are opened (two order books and a chart, or one of
+        /// each; a form with a chart; one per aggregated pair) and the row/column arrangements the
+        /// dock layout places them in.
+        /// </summary>
+        PreferOrderBook,
+        PreferChart,
+        FormAndChart,
+        Chart,
+        OrderBook,
+        Row,
+        Column,
+        Horizontal,
+        Vertical
     }
 }

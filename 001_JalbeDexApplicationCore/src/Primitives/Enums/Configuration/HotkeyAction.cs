@@ -145,6 +145,10 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Configuration
         NextRow,
         LinkPairPrevTimeframe,
         LinkPairSameTimeframe,
-        LinkPairNextTimeframe
+        LinkPairNextTimeframe,
+        /// <summary>Forwarded by the window to the spreadsheet last interacted with.</summary>
+        IncreaseQuickOrderSize,
+        DecreaseQuickOrderSize,
+        ChaseOrderWithSmartStep
     }
 }

@@ -105,9 +105,9 @@ public class SessionStatusViewModel : ViewModelBase
 
     private void HandleSessionStatusMode()
     {
-        // When the mode is Off, all handlers are removed so that hidden state does not keep
+        // When the mode is Disabled, all handlers are removed so that hidden state does not keep
         // recalculating.
-        if (_appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.Off)
+        if (_appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.Disabled)
         {
             L.LocalizationChanged -= LOnLocalizationChanged;
             _cumulativeAsset.PropertyChanged -= CumulativeAssetOnPropertyChanged;
@@ -151,7 +151,7 @@ public class SessionStatusViewModel : ViewModelBase
         // Positions and orders are added into a single count.
         var totalOrders = (_positions.Count + _orders.Count).ToString();
 
-        TotalOrdersText = _appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.Compact
+        TotalOrdersText = _appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.NumbersOnly
             ? totalOrders
             : $"{L.PositionsText[0]}/{L.OrdersText[0]} {totalOrders}";
     }
@@ -164,7 +164,7 @@ public class SessionStatusViewModel : ViewModelBase
         // zero shows "PNL: 0$".
         if (totalProfit == 0)
         {
-            TotalProfitText = _appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.Compact
+            TotalProfitText = _appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.NumbersOnly
                 ? "0$"
                 : initial
                     ? "PNL"
@@ -195,7 +195,7 @@ public class SessionStatusViewModel : ViewModelBase
             ? $"{Math.Round(totalProfit / 1_000m, 1).ToString(CultureInfo.InvariantCulture)}K"
             : totalProfit.ToString(CultureInfo.InvariantCulture);
 
-        TotalProfitText = _appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.Compact
+        TotalProfitText = _appearanceGenericConfiguration.CurrentSessionStatusMode.Mode == SessionStatusMode.NumbersOnly
             ? $"{formatted}$"
             : $"PNL {formatted}$";
     }
