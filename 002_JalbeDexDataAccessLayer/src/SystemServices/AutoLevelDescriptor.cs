@@ -15,4 +15,10 @@ public sealed record AutoLevelDescriptor(
     DateTime FirstTouchUtc,
     DateTime LastTouchUtc,
     int ClosePasses,
-    double SumVolume);
+    double SumVolume)
+{
+    public decimal? AzThreshold { get; init; }
+    public decimal? DzThreshold { get; init; }
+    public string Route { get; init; } = string.Empty;
+    public string? Color { get; init; }
+}

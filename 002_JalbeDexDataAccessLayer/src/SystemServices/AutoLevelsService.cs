@@ -296,6 +296,7 @@ public class AutoLevelsService
 							Price = c.Price,
 							Side = c.Side,
 							Type = c.Type,
+							Strength = c.Strength,
 							IsTriggered = false,
 							FigureId = Guid.NewGuid()
 						};

@@ -28,4 +28,15 @@ public class GenericLevel
     public float? CustomStrokeWidth { get; set; }
     public DateTime? TimeStamp2 { get; set;}
     public decimal? Price2 { get; set; }
+    /// <summary>
+    /// Strength of the auto-level candidate the level was made from.
+    /// </summary>
+    public double Strength { get; set; }
+    public decimal? AzThreshold { get; set; }
+    public decimal? DzThreshold { get; set; }
+    public string Route { get; set; } = string.Empty;
+    /// <summary>
+    /// The level's colour: its custom stroke colour.
+    /// </summary>
+    public string? Color => CustomStrokeColorHex;
 }

@@ -45,6 +45,7 @@ public sealed partial class JalbeDexMcpToolHandlers
     private readonly AutoLevelsService _autoLevelsService;
     private readonly AutoLevelsService _brainSnapshotService;
     private readonly AutoLevelsCalculator _brainService;
+    private readonly AutoLevelsAnalysisService _analysisService;
 
     // Screener and settings.
     private readonly ScreenerService screenerClient;
@@ -83,6 +84,7 @@ public sealed partial class JalbeDexMcpToolHandlers
         _autoLevelsService = autoLevelsService;
         _brainSnapshotService = autoLevelsService;
         _brainService = autoLevelsCalculator;
+        _analysisService = new AutoLevelsAnalysisService(exchangeChartServiceFactory, autoLevelsCalculator);
         screenerClient = screenerService;
         applicationSettingsService = appConfiguration;
         screenerConfigurationService = appConfigurationManager;
