@@ -95,6 +95,18 @@ public class DensityList
     /// </summary>
     [JsonPropertyName("next_after_id")]
     public decimal NextAfterPrice { get; set; }
+
+    /// <summary>
+    /// The records, as the MCP heatmap snapshot reads them.
+    /// </summary>
+    [JsonIgnore]
+    public IReadOnlyList<DensityRecord> Elements => Records;
+
+    [JsonPropertyName("coarse_density")]
+    public decimal? CoarseDensity { get; set; }
+
+    [JsonPropertyName("server_timestamp")]
+    public DateTime? ServerTimestamp { get; set; }
 }
 
 /// <summary>
@@ -137,4 +149,13 @@ public class DensityRecord
     /// </summary>
     [JsonPropertyName("end_time")]
     public DateTime? EndTime { get; set; }
+
+    /// <summary>
+    /// The side, as the MCP heatmap snapshot reads it.
+    /// </summary>
+    [JsonIgnore]
+    public string Type => Side;
+
+    [JsonPropertyName("comment")]
+    public string? Comment { get; set; }
 }

@@ -1,5 +1,4 @@
-// The get_heatmap_snapshot tool, moved here from JalbeDexMcpToolHandlers.5.cs: it reads DensityList.Elements/CoarseDensity/ServerTimestamp, which the
-// core's DensityList does not hold (it has Records), so it stays out of the build until they exist.
+// The get_heatmap_snapshot tool, moved here from JalbeDexMcpToolHandlers.5.cs.
 using System.ComponentModel;
 using System.Threading;
 using System.Text.Json;

@@ -41,3 +41,23 @@ public static class JalbeDexMcpToolResultErrors
     public const string ScreenerMarketConfigMissing = "The screener has no configuration for this market.";
     public const string ScreenerDensityLevelInvalid = "Level must be newbids, newasks or droppedbids.";
 }
+
+/// <summary>
+/// Error texts of the heatmap snapshot tool.
+/// </summary>
+public static class ApiErrorMessages
+{
+    public const string HeatmapMcpStartEndTandemErrorMessage = "Pass both startTime and endTime, or neither (to use lookbackHours).";
+    public const string HeatmapMcpEndTimeMustExceedStartTimeErrorMessage = "endTime must be after startTime.";
+    public const string HeatmapMcpInvalidSubscribeModeErrorMessage = "subscribeMode must be supportLevels, supportLevelsHeatmap or heatmap.";
+}
+
+/// <summary>
+/// Subscribe modes get_heatmap_snapshot accepts, in the lower case it compares them in.
+/// </summary>
+public static class HeatmapSubscribeModes
+{
+    public const string SupportLevels = "supportlevels";
+    public const string SupportLevelsHeatmap = "supportlevelsheatmap";
+    public const string Heatmap = "heatmap";
+}
