@@ -4,30 +4,53 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.Json;
+using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.McpLocal;
+using JalbeDex.ApplicationCore.Primitives.Interfaces;
+using JalbeDex.DataAccessLayer.Factories;
+using JalbeDex.DataAccessLayer.Managers;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Funding;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Watchlist;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Phemex;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
+using JalbeDex.DataAccessLayer.SystemServices;
 using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Hosting;
+using JalbeDex.Tests.MarketData;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using ModelContextProtocol.Client;
+using ModelContextProtocol.Protocol;
 using Xunit;
 
 namespace JalbeDex.Tests.Mcp;
 
 /// <summary>
 /// The MCP local host as the program starts it: turning EnableMcpLocalServer on serves the tools on the configured
-/// loopback port, behind the bearer token.
+/// loopback port, behind the bearer token, and the tools answer from the application's services.
 /// </summary>
 public class McpLocalServerHostTests
 {
     [Fact]
-    public async Task Enabled_host_lists_its_tools_to_a_client_with_the_token_and_refuses_calls_without_it()
+    public async Task Enabled_host_serves_its_tools_from_the_services_to_a_client_with_the_token_and_refuses_calls_without_it()
     {
+        var spot = StandInExchange.Get("Binance").Market("Spot");
+        spot.AddInstrument(new StandInInstrument { Symbol = "MCPBUSDT", BaseAsset = "MCPB", QuoteAsset = "USDT" });
+        spot.SetBook("MCPBUSDT", [(100m, 2m), (99m, 1m)], [(101m, 3m)]);
+        var futures = StandInExchange.Get("Binance").Market("UsdFutures");
+        futures.AddInstrument(new StandInInstrument { Symbol = "MCPFUSDT", BaseAsset = "MCPF", QuoteAsset = "USDT" });
         var port = FreeLoopbackPort();
         var appConfiguration = AppConfigurationWithMcpSettingsOnly();
         appConfiguration.McpLocalConfiguration.McpLocalPort = port;
         appConfiguration.McpLocalConfiguration.McpLocalBearerToken = "mcp-test-token";
-        var root = new ServiceCollection().AddSingleton(appConfiguration).BuildServiceProvider();
+        var root = await ApplicationServicesAsync(appConfiguration);
         await using var host = new McpLocalServerHost(NullLogger<McpLocalServerHost>.Instance, root, appConfiguration);
         appConfiguration.McpLocalConfiguration.EnableMcpLocalServer = true;
         var endpoint = new Uri($"http://127.0.0.1:{port}/mcp");
@@ -42,14 +65,66 @@ public class McpLocalServerHostTests
             AdditionalHeaders = new Dictionary<string, string> { ["Authorization"] = "Bearer mcp-test-token" },
         }));
         var tools = (await client.ListToolsAsync()).Select(t => t.Name).ToList();
+        var book = await CallAsync(client, "get_order_book", new() { ["exchange"] = "Binance", ["marketType"] = "Spot", ["displaySymbol"] = "MCPBUSDT" });
+        // The funding stream reports the mark price while the tool's one-shot subscription waits for it.
+        using var feeding = new CancellationTokenSource();
+        var feed = Task.Run(async () =>
+        {
+            while (!feeding.IsCancellationRequested)
+            {
+                futures.SetLastPrice("MCPFUSDT", 7m);
+                await Task.Delay(20);
+            }
+        });
+        var funding = await CallAsync(client, "get_funding", new() { ["exchange"] = "Binance", ["displaySymbol"] = "MCPFUSDT" });
+        feeding.Cancel();
+        await feed;
 
         Assert.Equal(HttpStatusCode.Unauthorized, withoutToken);
         Assert.Equal(HttpStatusCode.Unauthorized, wrongToken);
-        Assert.Contains("get_order_book", tools);
-        Assert.Contains("get_open_interest", tools);
-        Assert.Contains("get_funding", tools);
-        Assert.Equal(tools.Count, tools.Distinct().Count());
+        Assert.Equal(
+            ["get_auto_levels", "get_funding", "get_heatmap_snapshot", "get_open_interest", "get_order_book", "get_quote_snapshot",
+             "get_screener_densities_snapshot", "read_price_rsi_snapshot", "reading_autolevel"],
+            tools.Order());
+        Assert.Equal([100m, 99m], book.GetProperty("bids").EnumerateArray().Select(l => l.GetProperty("price").GetDecimal()));
+        Assert.Equal(3m, book.GetProperty("asks")[0].GetProperty("quantity").GetDecimal());
+        Assert.Equal(7m, funding.GetProperty("mark_price").GetDecimal());
     }
+
+    private static async Task<JsonElement> CallAsync(McpClient client, string tool, Dictionary<string, object?> arguments)
+    {
+        var result = await client.CallToolAsync(tool, arguments);
+        return JsonDocument.Parse(result.Content.OfType<TextContentBlock>().Single().Text).RootElement;
+    }
+
+    // The services the tools read, as the program has them: exchange info, funding and order books over the stand-in
+    // exchange; the services these two tools do not read are made without their constructors.
+    private static async Task<ServiceProvider> ApplicationServicesAsync(AppConfiguration appConfiguration)
+    {
+        var ecc = MarketDataHost.Ecc();
+        var availability = MarketDataHost.Availability(ecc);
+        var exchangeInfo = await MarketDataHost.ExchangeInfoAsync(ecc);
+        return new ServiceCollection()
+            .AddSingleton(appConfiguration)
+            .AddSingleton(exchangeInfo)
+            .AddSingleton<IFundingService>(new FundingService(ecc, exchangeInfo, new WatchlistNotifier(), NullLogger<FundingService>.Instance))
+            .AddSingleton(new OrderBookFactory(
+                Uninitialized<ConnectionsConfigurationService>(), NullLoggerFactory.Instance, ecc,
+                new LighterMarketDataClient(NullLogger<LighterMarketDataClient>.Instance, availability, ecc),
+                new PhemexMarketDataClient(NullLogger<PhemexMarketDataClient>.Instance, availability, ecc)))
+            .AddSingleton(Inert<IExchangeChartServiceFactory>.Create())
+            .AddSingleton(Inert<IHeatmapServiceFactory>.Create())
+            .AddSingleton(Inert<IOpenInterestService>.Create())
+            .AddSingleton(Uninitialized<AppConfigurationManager>())
+            .AddSingleton(Uninitialized<WatchlistFiltersService>())
+            .AddSingleton(Uninitialized<PriceUpdater>())
+            .AddSingleton(Uninitialized<ScreenerService>())
+            .AddSingleton(Uninitialized<AutoLevelsService>())
+            .AddSingleton(Uninitialized<AutoLevelsCalculator>())
+            .BuildServiceProvider();
+    }
+
+    private static T Uninitialized<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
 
     private static int FreeLoopbackPort()
     {
