@@ -83,8 +83,9 @@ public class McpLocalServerHostTests
         Assert.Equal(HttpStatusCode.Unauthorized, withoutToken);
         Assert.Equal(HttpStatusCode.Unauthorized, wrongToken);
         Assert.Equal(
-            ["get_auto_levels", "get_funding", "get_heatmap_snapshot", "get_open_interest", "get_order_book", "get_quote_snapshot",
-             "get_screener_densities_snapshot", "read_price_rsi_snapshot", "reading_autolevel"],
+            ["get_auto_levels", "get_candles", "get_funding", "get_heatmap_densities", "get_heatmap_snapshot", "get_open_interest",
+             "get_order_book", "get_quote_snapshot", "get_screener_densities", "get_screener_densities_snapshot", "read_price_rsi_snapshot",
+             "reading_autolevel"],
             tools.Order());
         Assert.Equal([100m, 99m], book.GetProperty("bids").EnumerateArray().Select(l => l.GetProperty("price").GetDecimal()));
         Assert.Equal(3m, book.GetProperty("asks")[0].GetProperty("quantity").GetDecimal());

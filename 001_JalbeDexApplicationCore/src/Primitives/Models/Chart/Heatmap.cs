@@ -156,6 +156,12 @@ public class DensityRecord
     [JsonIgnore]
     public string Type => Side;
 
+    /// <summary>
+    /// How long the density stood; null while it still stands.
+    /// </summary>
+    [JsonIgnore]
+    public TimeSpan? Duration => EndTime - StartTime;
+
     [JsonPropertyName("comment")]
     public string? Comment { get; set; }
 }

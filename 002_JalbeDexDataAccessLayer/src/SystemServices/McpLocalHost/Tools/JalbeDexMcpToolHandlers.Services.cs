@@ -1,4 +1,8 @@
+using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Configurations;
+using JalbeDex.ApplicationCore.Configurations.Screener;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.DataAccessLayer.Factories;
 using JalbeDex.DataAccessLayer.Managers;
@@ -52,6 +56,8 @@ public sealed partial class JalbeDexMcpToolHandlers
     private readonly AppConfiguration applicationSettingsService;
     private readonly AppConfigurationManager screenerConfigurationService;
 
+    private readonly ILogger<JalbeDexMcpToolHandlers> _logger;
+
     public JalbeDexMcpToolHandlers(
         ExchangeInfoService exchangeInfoService,
         PriceUpdater priceUpdater,
@@ -65,7 +71,8 @@ public sealed partial class JalbeDexMcpToolHandlers
         AutoLevelsCalculator autoLevelsCalculator,
         ScreenerService screenerService,
         AppConfiguration appConfiguration,
-        AppConfigurationManager appConfigurationManager)
+        AppConfigurationManager appConfigurationManager,
+        ILogger<JalbeDexMcpToolHandlers> logger)
     {
         _coinListService = exchangeInfoService;
         _tradingServices = exchangeInfoService;
@@ -88,5 +95,22 @@ public sealed partial class JalbeDexMcpToolHandlers
         screenerClient = screenerService;
         applicationSettingsService = appConfiguration;
         screenerConfigurationService = appConfigurationManager;
+        _logger = logger;
+    }
+
+    /// <summary>
+    /// Turns the screener market on in the settings; false when the screener does not serve the exchange or has no
+    /// configuration for the market. The caller pushes the settings to the server.
+    /// </summary>
+    private bool EnableScreenerMarket(CommonExchangeType exchange, MarketType marketType)
+    {
+        if (!ExchangeUtils.JalbeDexScreenerSupportedExchanges.Contains(exchange))
+            return false;
+        ScreenerMarketConfiguration? scope =
+            applicationSettingsService.ScreenerGenericConfiguration.GetMarketConfiguration(exchange, marketType);
+        if (scope is null)
+            return false;
+        scope.IsEnabled = true;
+        return true;
     }
 }

@@ -6,17 +6,14 @@ using System.Threading.Tasks;
 using System.Text.Json;
 using System.Linq;
 using CryptoExchange.Net.Interfaces;
-using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using ModelContextProtocol.Server;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Screener;
-using JalbeDex.ApplicationCore.Abstract.Services.Chart;
-using JalbeDex.ApplicationCore.Abstract.Repositories.Chart;
 using JalbeDex.ApplicationCore.UseCases.Chart.ChartGetHistoricalCurrencyPairBySymbol;
 using JalbeDex.ApplicationCore.UseCases.Heatmap.HeatmapGetDensitiesSnapshot;
-using JalbeDex.ApplicationCore.Primitives.Models.Heatmap;
 using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Dto;
 
 namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools;
@@ -42,9 +39,13 @@ public sealed partial class JalbeDexMcpToolHandlers
 
         // The trimmed symbol is used both as the symbol and as the display symbol, because only
         // one name is available here.
-        var pair = new CurrencyPair(symbol.Trim(), symbol.Trim(), ex, mk);
+        var pair = new CurrencyPair
+        {
+            Symbol = symbol.Trim(), DisplaySymbol = symbol.Trim(), BaseAsset = string.Empty, QuoteAsset = string.Empty,
+            ExchangeType = ex, MarketType = mk, Status = CommonSymbolStatus.Trading,
+        };
         var tf = EnumParsing.ParseKlineInterval(interval);
-        var adapter = App.Services.GetRequiredService<IExchangeRestAdapter>();
+        var adapter = _chartCandles;
         // The limit is clamped to 1–1000. The exchange may still return fewer bars, and
         // bars_returned reports the actual count.
         limit = Math.Clamp(limit, 1, 1000);
@@ -175,9 +176,6 @@ public sealed partial class JalbeDexMcpToolHandlers
             mk = parsedMk;
         }
 
-        var grid = App.MainWindow;
-        var uc = App.Services.GetRequiredService<JalbeDex.ApplicationCore.UseCases.Screener.ScreenerUpdateAsync.ScreenerUpdateAsyncUseCase>();
-        var appLogger = App.Services.GetRequiredService<JalbeDex.ApplicationCore.Abstract.Services.ApplicationEvents.IApplicationLoggerService>();
         bool synced;
         // While MockOff is false, the enable/push step is skipped entirely and the snapshot is
         // reported as synced.
@@ -185,20 +183,14 @@ public sealed partial class JalbeDexMcpToolHandlers
         {
             synced = true;
         }
-        else if (ex != null && mk != null && grid?.ScreenerUpdateViewModel != null)
+        else if (ex != null && mk != null)
         {
-            // ConfigureAwait(true) resumes on the captured context, which the following work on
-            // the window's view model and screener config may rely on.
-            synced = await grid.ScreenerUpdateViewModel
-                .EnableMarketAsync(ex.Value, mk.Value)
-                .ConfigureAwait(true);
+            synced = EnableScreenerMarket(ex.Value, mk.Value);
             // One retry follows a failed enable. If the second attempt also fails, synced stays
             // false and the snapshot is still read and returned.
             if (!synced)
             {
-                synced = await grid.ScreenerUpdateViewModel
-                    .EnableMarketAsync(ex.Value, mk.Value)
-                    .ConfigureAwait(true);
+                synced = EnableScreenerMarket(ex.Value, mk.Value);
             }
             if (synced)
             {
@@ -206,16 +198,13 @@ public sealed partial class JalbeDexMcpToolHandlers
                 // tool still reads back whatever snapshot the screener holds.
                 try
                 {
-                    string scopePayload = uc.BuildScreenerScopePayloadCrossJson();
-                    await JalbeDex.Transport.WebSocket.Tpc.Implement.ConfigMessagingImpl.Instance
-                        .RefreshScreenerForConfigAsync(scopePayload);
+                    await screenerConfigurationService.PushScreenerConfigurationToServerAsync(cancellationToken);
+                    await screenerClient.EnsureActiveSessionAfterRemoteConfigAsync(cancellationToken);
                 }
                 catch (Exception ex2)
                 {
-                    await appLogger.LogAsync(
-                        "McpGetScreenerDensities",
-                        $"RefreshScreenerForConfigAsync failed (continuing read-back): {ex2.Message}",
-                        JalbeDex.ApplicationCore.Primitives.Enums.ApplicationEvents.ApplicationEventType.Warn);
+                    _logger.LogWarning(
+                        "McpGetScreenerDensities: screener config push failed (continuing read-back): {Message}", ex2.Message);
                 }
             }
         }
@@ -226,7 +215,8 @@ public sealed partial class JalbeDexMcpToolHandlers
             synced = true;
         }
 
-        var list = await uc.CollectScreenerUpdateAsyncUseCase();
+        var (bids, asks) = screenerClient.ScreenerBook.GetSnapshot();
+        var list = bids.Concat(asks).ToList();
         // Filters run before the per-side split, so bids_total and asks_total count rows that
         // survived filtering.
         list = ApplyScreenerFilters(list, ex, mk, displaySymbol, minPriceLevelVolume, minBaseVolume, minPrice, maxPrice);
@@ -240,11 +230,10 @@ public sealed partial class JalbeDexMcpToolHandlers
         var bidsKept = new List<ScreenerUpdate>();
         var asksKept = new List<ScreenerUpdate>();
         int bidsTotal = 0, asksTotal = 0;
-        // Every row that is not a Bid is counted as an ask, so any other DensityType value lands
-        // on the ask side.
+        // Every row that is not a buyer's (bid) is counted as an ask.
         foreach (var d in list)
         {
-            if (d.Type == DensityType.Bid)
+            if (d.IsBuyer)
             {
                 bidsTotal++;
                 if (sideNorm != McpDensitySide.Ask) bidsKept.Add(d);
@@ -400,8 +389,12 @@ public sealed partial class JalbeDexMcpToolHandlers
         // pass it to the snapshot input.
         pageSize = Math.Clamp(pageSize, 1, 2000);
 
-        var pair = new CurrencyPair(symbol.Trim(), symbol.Trim(), ex, mk);
-        var src = App.Services.GetRequiredService<IHeatmapClientDataSource>();
+        var pair = new CurrencyPair
+        {
+            Symbol = symbol.Trim(), DisplaySymbol = symbol.Trim(), BaseAsset = string.Empty, QuoteAsset = string.Empty,
+            ExchangeType = ex, MarketType = mk, Status = CommonSymbolStatus.Trading,
+        };
+        var src = _heatmapServiceFactory;
 
         DensityList snapshot;
         DateTime windowStart;
