@@ -45,9 +45,9 @@ public partial class GateTradeSubService
         ?? throw new InvalidOperationException($"{ExchangeType} futures pair {contract} is not in the exchange info cache");
 
     /// <summary>
-    /// Spot balances and the USDT- and BTC-settled futures accounts. A part that fails to load is
-    /// returned as null and logged. Both futures accounts are handed to the subscription manager,
-    /// whose account streams are opened with their user ids.
+    /// Spot balances and the USDT- and BTC-settled futures accounts. Spot balances that fail to load
+    /// are returned as null and logged; a futures account that fails throws. Both futures accounts
+    /// are handed to the subscription manager, whose account streams are then opened with their user ids.
     /// </summary>
     private async Task<(GateSpotInfo? Spot, GateIoFuturesAccount[]? Futures)> GetInitialInfo(CancellationToken ct)
     {
@@ -65,6 +65,12 @@ public partial class GateTradeSubService
         ExchangeException.ThrowIfNotSuccess(usdtTask.Result);
         ExchangeException.ThrowIfNotSuccess(btcTask.Result);
         SubscriptionManager.SetAdditionalInformation(new GateSubscriptionManagerParams(usdtTask.Result.Data, btcTask.Result.Data));
+        // The streams open in the active key's environment, as the other exchanges' sub-services start theirs.
+        var apiKey = ConnectionsConfigurationService.GetActiveApiKeyByExchangeType(ExchangeType);
+        if (apiKey is not null)
+        {
+            await SubscriptionManager.StartSubscriptionsAsync(apiKey.Environment);
+        }
 
         return (spotTask.Result.Success ? new GateSpotInfo(spotTask.Result.Data) : null, [usdtTask.Result.Data, btcTask.Result.Data]);
     }
