@@ -2,13 +2,14 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.TigerX;
 using JalbeDex.ServerStandIn;
 using Microsoft.AspNetCore.Builder;
 
 namespace JalbeDex.Tests.Exchanges;
 
 /// <summary>
-/// One server stand-in for the whole test run, serving Phemex's and Lighter's routes on a free loopback port. Their clients read
+/// One server stand-in for the whole test run, serving Phemex's, Lighter's and TigerX's routes on a free loopback port. Their clients read
 /// their address settings once per process, so the settings are pointed at that port before any test runs (also sparing the
 /// other tests that make these clients a call to the real exchanges); the stand-in starts when a test first feeds it.
 /// </summary>
@@ -28,6 +29,7 @@ internal static class ExchangeStandIn
         Environment.SetEnvironmentVariable("JALBEDEX_PHEMEX_WS_URL", $"ws://127.0.0.1:{_port}/");
         Environment.SetEnvironmentVariable("JALBEDEX_LIGHTER_REST_URL", $"http://127.0.0.1:{_port}");
         Environment.SetEnvironmentVariable("JALBEDEX_LIGHTER_WS_URL", $"ws://127.0.0.1:{_port}/stream");
+        Environment.SetEnvironmentVariable(TigerXApiBaseAddress.Setting, $"http://127.0.0.1:{_port}/tigerx");
     }
 
     private static async Task<HttpClient> StartAsync()
@@ -37,7 +39,7 @@ internal static class ExchangeStandIn
         return new HttpClient { BaseAddress = new Uri(server.Urls.First() + "/") };
     }
 
-    /// <summary>Feeds the exchange's market through the stand-in's test routes (markets, book, trades).</summary>
+    /// <summary>Feeds the exchange through the stand-in's test routes (markets, book, trades; TigerX's keys).</summary>
     public static async Task Feed(string exchange, string what, object body) =>
         (await (await Started.Value).PostAsJsonAsync($"test/exchanges/{exchange}/{what}", body)).EnsureSuccessStatusCode();
 }

@@ -1,46 +1,47 @@
-using System.Net.Http.Json;
-using System.Text.Json;
+using JalbeDex.ApplicationCore.Exceptions;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.ApiKey;
+using JalbeDex.ApplicationCore.Primitives.Models.ExchangeInfo;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.TigerX;
-using JalbeDex.ServerStandIn;
-using Microsoft.AspNetCore.Builder;
+using JalbeDex.Tests.MarketData;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace JalbeDex.Tests.Exchanges;
 
 /// <summary>
-/// TigerX's private websocket client against the server stand-in on a free loopback port, reached through
-/// the TigerX address setting (read once per process, so it is set before TigerX's addresses are first read).
+/// TigerX's trading streams as TigerXSubscriptionManager opens them: its private and private-algo websockets log in to the
+/// server stand-in, reached through the TigerX address setting. TigerX's REST calls (placing and reading orders) can't be
+/// served: their paths and fields are in the hidden table Constants.vk, which holds no text.
 /// </summary>
-public sealed class TigerXWebsocketApiTests : IAsyncLifetime
+public sealed class TigerXWebsocketApiTests
 {
-    private WebApplication? _server;
-
-    public async Task InitializeAsync()
+    /// <summary>Both streams keyed as the trade sub-service keys them; the order, position and asset handlers aren't reached by a login.</summary>
+    private static TigerXSubscriptionManager Streams(string secret)
     {
-        _server = StandInServer.Build(["--urls", "http://127.0.0.1:0"], withTestRoutes: true);
-        await _server.StartAsync();
-        Environment.SetEnvironmentVariable(TigerXApiBaseAddress.Setting, _server.Urls.First() + "/tigerx");
-        using var http = new HttpClient { BaseAddress = new Uri(_server.Urls.First()) };
-        (await http.PostAsJsonAsync("test/exchanges/tigerx/keys", new { key = "key-1", secret = "secret-1" })).EnsureSuccessStatusCode();
+        TigerXWebsocketApi Socket(bool algo)
+        {
+            var socket = new TigerXWebsocketApi(new Uri("ws://unused"), NullLogger<TigerXWebsocketApi>.Instance);
+            socket.SetApiKey(new ApiKeyConfigurationModel { Key = "tigerx-key", Secret = secret }, algo);
+            return socket;
+        }
+        return new TigerXSubscriptionManager(Socket(algo: false), Socket(algo: true), null!, NullLogger<TigerXSubscriptionManager>.Instance,
+            Inert<IHandlingNotificationManager>.Create(), MarketDataHost.Ecc(), null!, null!, null!, new TradingInformationContainer(null!, null!, null!, null!, null!));
     }
 
-    public async Task DisposeAsync() => await _server!.DisposeAsync();
-
     [Fact]
-    public async Task Login_is_signed_with_the_secret_and_accepted_by_the_server()
+    public async Task Both_streams_open_with_a_signed_login_and_a_wrong_secret_is_refused()
     {
-        var api = new TigerXWebsocketApi(new Uri("ws://unused"), NullLogger<TigerXWebsocketApi>.Instance);
-        api.SetApiKey(new ApiKeyConfigurationModel { Key = "key-1", Secret = "secret-1" }, algo: false);
-        var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-        api.MessageReceived += message => answer.TrySetResult(message);
+        await ExchangeStandIn.Feed("tigerx", "keys", new { key = "tigerx-key", secret = "tigerx-secret" });
 
-        await api.StartAsync();
-        var login = JsonDocument.Parse(await answer.Task.WaitAsync(TimeSpan.FromSeconds(10))).RootElement;
-        await api.StopAsync();
+        var streams = Streams("tigerx-secret");
+        await streams.StartSubscriptionsAsync(ExchangeEnvironment.TigerX);
+        await streams.StopSubscriptionsAsync();
 
-        Assert.Equal("login", login.GetProperty("code").GetString());
-        Assert.Equal(0, login.GetProperty("data").GetInt32());
+        var wrong = Streams("other-secret");
+        var refused = await Assert.ThrowsAsync<ExchangeException>(() => wrong.StartSubscriptionsAsync(ExchangeEnvironment.TigerX));
+        await wrong.StopSubscriptionsAsync();
+        Assert.Equal("401", refused.Error.ErrorCode);
     }
 }
