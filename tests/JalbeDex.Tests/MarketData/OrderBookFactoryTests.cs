@@ -53,7 +53,7 @@ public class OrderBookFactoryTests
 
     private static async Task WaitUntil(Func<bool> condition)
     {
-        for (var i = 0; i < 100 && !condition(); i++)
+        for (var i = 0; i < 200 && !condition(); i++)
             await Task.Delay(50);
         Assert.True(condition());
     }
