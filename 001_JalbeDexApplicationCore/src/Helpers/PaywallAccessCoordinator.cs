@@ -74,6 +74,11 @@ namespace JalbeDex.ApplicationCore.Helpers
 		}
 
 		/// <summary>
+		/// Hands the paywall's current access to the aware object, as a permission change does.
+		/// </summary>
+		public Task HandleAccessChangedAsync() => UpdateAccessAsync(paywall.HasAccess);
+
+		/// <summary>
 		/// Disposing neither disposes the gate nor waits for an update that is already running.
 		/// </summary>
 		public void Dispose()

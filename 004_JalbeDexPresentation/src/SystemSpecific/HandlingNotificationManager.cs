@@ -21,6 +21,7 @@ using JalbeDex.ApplicationCore.Primitives.Models.Screener;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Notifications;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using NotificationType = JalbeDex.ApplicationCore.Primitives.Enums.Notification.NotificationType;
 
 
@@ -217,6 +218,13 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
 
     /// <inheritdoc/>
     public void PlaySound(SoundType soundType) => _soundManager.Value.PlaySound(soundType);
+
+    private Func<IReadOnlyList<ExchangeAndMarketTypeKey>, System.Threading.Tasks.Task>? _exchangeSelectorSelectionChanged;
+
+    public IReadOnlyList<ExchangeAndMarketTypeKey> ChangedExchangeTypeSelector { get; private set; } = [];
+
+    public void SubscribeToChangedExchangeSelectorSelection(Func<IReadOnlyList<ExchangeAndMarketTypeKey>, System.Threading.Tasks.Task> handler)
+        => _exchangeSelectorSelectionChanged += handler;
 
 
     #region AddAlert

@@ -3,6 +3,7 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
 using Xunit;
 
@@ -52,5 +53,7 @@ public class WatchlistNotifierTests
         public void ApplyLocalizationChanged() { }
         public CurrencyPair GetSelectedCurrencyPair() => Pair;
         public CurrencyPair? ForceSelectedCurrencyPair() => null;
+        public void SubscribeToDataUpdate(Func<(WatchlistModel WatchlistModel, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed), Task> handler) { }
+        public void UnsubscribeToDataUpdate(Func<(WatchlistModel WatchlistModel, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed), Task> handler) { }
     }
 }

@@ -164,6 +164,11 @@ namespace JalbeDex.ApplicationCore.Configurations.Watchlist
         /// </summary>
         public bool CopyTickerOnClick { get; set => SetProperty(ref field, value); } = true;
 
+        /// <summary>
+        /// Delay before a watchlist's prices follow its shown pairs after a change.
+        /// </summary>
+        public int TimerIntervalSeconds { get; set => SetProperty(ref field, value); } = 5;
+
         public ConfigurationEnums.SavableConfigurationType ConfigurationAreaType { get; } = ConfigurationEnums.SavableConfigurationType.WatchlistGeneric;
         private EventHandler<ConfigurationEnums.SavableConfigurationType> _configurationAreaChanged;
         public event EventHandler<ConfigurationEnums.SavableConfigurationType> ConfigurationAreaChanged

@@ -41,10 +41,23 @@ public class WatchlistModelsConfiguration : IWatchlistPresetsConfigurationSavabl
         var values = Enum.GetValues<WatchlistGroupType>();
         foreach (var value in values)
         {
-            WatchlistGroupModels.Add(new WatchlistGroupModel{Type = value});
+            WatchlistGroupModels.Add(new WatchlistGroupModel{Type = value, Watchlist = this});
         }
     }
     
+    /// <summary>
+    /// Takes the pair out of every group, so it can then sit in one group only.
+    /// </summary>
+    public Task RemoveCurrencyPairFromGroup(CurrencyPair currencyPair)
+    {
+        foreach (var group in WatchlistGroupModels)
+        {
+            group.Remove(currencyPair);
+        }
+
+        return Task.CompletedTask;
+    }
+
     #region Configuration Area Info
     private readonly SavableConfigurationType _configurationAreaType = SavableConfigurationType.WatchlistPresets;
     public SavableConfigurationType ConfigurationAreaType => _configurationAreaType;

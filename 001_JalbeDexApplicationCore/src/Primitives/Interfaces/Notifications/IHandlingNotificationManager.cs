@@ -39,5 +39,10 @@ namespace JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications
         /// Plays the sound set for the event type.
         /// </summary>
         void PlaySound(SoundType soundType);
+        /// <summary>
+        /// The markets last chosen in the exchange selector; the handler hears each new choice.
+        /// </summary>
+        IReadOnlyList<JalbeDex.ApplicationCore.Primitives.Models.Watchlist.ExchangeAndMarketTypeKey> ChangedExchangeTypeSelector { get; }
+        void SubscribeToChangedExchangeSelectorSelection(Func<IReadOnlyList<JalbeDex.ApplicationCore.Primitives.Models.Watchlist.ExchangeAndMarketTypeKey>, System.Threading.Tasks.Task> handler);
     }
 }

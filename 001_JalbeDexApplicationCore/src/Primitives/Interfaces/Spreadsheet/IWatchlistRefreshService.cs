@@ -3,6 +3,7 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
 
@@ -29,4 +30,9 @@ public interface IWatchlistRefreshService
     /// </summary>
     CurrencyPair GetSelectedCurrencyPair();
     CurrencyPair? ForceSelectedCurrencyPair();
+    /// <summary>
+    /// The handler hears which pairs of the shown watchlist were added and removed.
+    /// </summary>
+    void SubscribeToDataUpdate(Func<(JalbeDex.ApplicationCore.Primitives.Models.Watchlist.WatchlistModel WatchlistModel, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed), Task> handler);
+    void UnsubscribeToDataUpdate(Func<(JalbeDex.ApplicationCore.Primitives.Models.Watchlist.WatchlistModel WatchlistModel, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed), Task> handler);
 }

@@ -9,4 +9,9 @@ public record struct ExchangeAndMarketTypeKey(CommonExchangeType ExchangeType, M
 {
     public CommonExchangeType ExchangeType { get; set; } = ExchangeType;
     public MarketType MarketType { get; set; } = MarketType;
+
+    /// <summary>
+    /// Both values name a declared exchange and market type.
+    /// </summary>
+    public readonly bool IsValid => System.Enum.IsDefined(ExchangeType) && System.Enum.IsDefined(MarketType);
 }

@@ -16,6 +16,21 @@ public class WatchlistGroupModel : NotifyPropertyChangedBase
     }
 
     public IReadOnlySet<CurrencyPair> CurrencyPairs => currencyPairs;
+
+    /// <summary>
+    /// The watchlist configuration that holds this group beside the others.
+    /// </summary>
+    public JalbeDex.ApplicationCore.Configurations.Watchlist.WatchlistModelsConfiguration Watchlist { get; set; } = null!;
+
+    /// <summary>
+    /// Adds the pair and tags it with this group's type.
+    /// </summary>
+    public Task AddFilterCurrencyPair(CurrencyPair currencyPair)
+    {
+        Add(currencyPair);
+        currencyPair.WatchlistGroup = Type;
+        return Task.CompletedTask;
+    }
     /// <summary>
     /// Stays null until a caller assigns it; reading it before that returns null.
     /// </summary>

@@ -61,6 +61,63 @@ public class WatchlistModel
 	public HashSet<CommonExchangeType> UnavailableExchanges => unavailableExchanges;
 
 	public List<CurrencyPairKey> LoadedBannedCurrencyPairs { get; set; } = null!;
+
+	/// <summary>
+	/// True while the filters service rebuilds this watchlist's filtered pairs; data updates that
+	/// arrive meanwhile are left to the rebuild.
+	/// </summary>
+	public bool IsFiltering
+	{
+		get => isFiltering;
+		set => SetProperty(ref isFiltering, value);
+	}
+	private bool isFiltering;
+
+	/// <summary>
+	/// The filtering markets that are not enabled.
+	/// </summary>
+	public IReadOnlySet<ExchangeAndMarketTypeKey> DisabledMarketTypeKeys =>
+		FilteringExchangeAndMarketTypeKeys.Except(EnabledExchangeAndMarketTypeKeys).ToHashSet();
+
+	/// <summary>
+	/// A banned pair leaves the shown lists and stays out until it is unbanned.
+	/// </summary>
+	public Task AddBannedCurrencyPair(Chart::CurrencyPair currencyPair)
+	{
+		if (!BannedCurrencyPairs.Contains(currencyPair))
+		{
+			BannedCurrencyPairs.Add(currencyPair);
+		}
+
+		StaticCurrencyPairs.Remove(currencyPair);
+		FilteredCurrencyPairs.Remove(currencyPair);
+		DisplayedCurrencyPairs.Remove(currencyPair);
+		OnPropertyChanged(nameof(BannedCurrencyPairs));
+		return Task.CompletedTask;
+	}
+
+	public Task RemoveBannedCurrencyPair(Chart::CurrencyPair currencyPair)
+	{
+		if (BannedCurrencyPairs.Remove(currencyPair))
+		{
+			OnPropertyChanged(nameof(BannedCurrencyPairs));
+		}
+
+		return Task.CompletedTask;
+	}
+
+	/// <summary>
+	/// Empties the shown pairs and switches every market off; bans are kept.
+	/// </summary>
+	public Task ClearWatchlist()
+	{
+		StaticCurrencyPairs.Clear();
+		FilteredCurrencyPairs.Clear();
+		DisplayedCurrencyPairs.Clear();
+		EnabledExchangeAndMarketTypeKeys.Clear();
+		OnPropertyChanged(nameof(EnabledExchangeAndMarketTypeKeys));
+		return Task.CompletedTask;
+	}
 	public List<WatchlistColumn> Columns { get; private set; } = null!;
 	public bool IsSortByFlagEnabled { get; set; } = false;
 

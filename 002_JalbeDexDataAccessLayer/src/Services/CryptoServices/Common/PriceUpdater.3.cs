@@ -138,6 +138,7 @@ public partial class PriceUpdater : IDisposable
             // Undo the registration so a later BeginUpdatingAsync can try again. The exception
             // still reaches the caller.
             subscriptionParams.TryRemove(currencyPair, out _);
+            requireRefreshFromCurrentCrypto?.Invoke(currencyPair);
             throw;
         }
 

@@ -21,6 +21,12 @@ public partial class PriceUpdater
     // Pairs each watchlist holds a subscription count on.
     private readonly ConcurrentDictionary<WatchlistModel, HashSet<CurrencyPair>> watchlistUpdatedPairs = new();
 
+    // Told about a pair whose stream failed to open, so the watchlists showing it refresh.
+    private event Action<CurrencyPair>? requireRefreshFromCurrentCrypto;
+
+    public void SubscribeToRequireRefreshFromCurrentCrypto(Action<CurrencyPair> handler)
+        => requireRefreshFromCurrentCrypto += handler;
+
     public CancellationTokenSource GetRefreshCancellationToken(WatchlistModel watchlistModel)
         => refreshCancellations.GetOrAdd(watchlistModel, _ => new CancellationTokenSource());
 

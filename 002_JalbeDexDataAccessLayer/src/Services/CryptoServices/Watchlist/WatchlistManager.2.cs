@@ -176,7 +176,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         }
 
         // In these modes a pair is shown only when it was just put back into the static list.
-        if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.ApiSettings or WatchlistFilteringMode.FilterThenApiSettings)
+        if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.Disabled or WatchlistFilteringMode.Combined)
         {
             if (staticCurrencyPairsChanged && !watchlist.DisplayedCurrencyPairs.Contains(currencyPair))
             {
@@ -184,18 +184,18 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
                 displayedCurrencyPairsChanged = true;
             }
         }
-        else if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.FilterOnly)
+        else if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.Active)
         {
             // In filter-only mode a pair that belongs to a watchlist group is kept regardless of
             // whether its exchange/market is enabled.
-            if (currencyPair.WatchlistGroup != WatchlistGroupType.Unspecified && !watchlist.StaticCurrencyPairs.Contains(currencyPair))
+            if (currencyPair.WatchlistGroup != WatchlistGroupType.None && !watchlist.StaticCurrencyPairs.Contains(currencyPair))
             {
                 watchlist.StaticCurrencyPairs.Add(currencyPair);
                 staticCurrencyPairsChanged = true;
             }
 
             // Shown again if the last filter run matched it or it belongs to a group.
-            if ((watchlist.FilteredCurrencyPairs.Contains(currencyPair) || currencyPair.WatchlistGroup != WatchlistGroupType.Unspecified)
+            if ((watchlist.FilteredCurrencyPairs.Contains(currencyPair) || currencyPair.WatchlistGroup != WatchlistGroupType.None)
                 && !watchlist.DisplayedCurrencyPairs.Contains(currencyPair))
             {
                 watchlist.DisplayedCurrencyPairs.Add(currencyPair);
@@ -244,11 +244,11 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
         switch (watchlist.WatchlistFilteringMode)
         {
-            case WatchlistFilteringMode.ApiSettings:
+            case WatchlistFilteringMode.Disabled:
                 watchlist.FilteredCurrencyPairs.Clear();
                 watchlist.DisplayedCurrencyPairs.AddRange(watchlist.StaticCurrencyPairs);
                 break;
-            case WatchlistFilteringMode.FilterThenApiSettings:
+            case WatchlistFilteringMode.Combined:
                 if (snapshot is not null)
                     watchlist.FilteredCurrencyPairs.AddRange(snapshot);
 
@@ -257,7 +257,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
                 // to avoid showing a pair twice.
                 watchlist.DisplayedCurrencyPairs.AddRange(watchlist.FilteredCurrencyPairs.Except(watchlist.StaticCurrencyPairs));
                 break;
-            case WatchlistFilteringMode.FilterOnly:
+            case WatchlistFilteringMode.Active:
                 if (snapshot is not null)
                     watchlist.FilteredCurrencyPairs.AddRange(snapshot);
 
@@ -279,8 +279,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         if (!watchlist.IsFilteringEnabled)
             return filteringResultChanged;
 
-        if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.FilterThenApiSettings 
-                                             or WatchlistFilteringMode.FilterOnly)
+        if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.Combined 
+                                             or WatchlistFilteringMode.Active)
         {
             addedCurrencyPairs = filteredCurrencyPairs.Except(watchlist.FilteredCurrencyPairs).ToList();
 
@@ -310,7 +310,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         var filteringResultChanged = false;
         removedCurrencyPairs = null;
 
-        if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.FilterThenApiSettings)
+        if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.Combined)
         {
             var pairsToRemove = watchlist.FilteredCurrencyPairs.Intersect(filteredCurrencyPairs).ToList();
 
@@ -324,7 +324,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
             filteringResultChanged = removedCurrencyPairs.Count > 0;
         }
-        else if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.FilterOnly)
+        else if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.Active)
         {
             var pairsToRemove = watchlist.FilteredCurrencyPairs.Intersect(filteredCurrencyPairs).ToList();
 

@@ -230,14 +230,14 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         }
 
         await Task.Run(async () => await StartRefreshServices());
-        await SubscriptionOperation(bbe, LoadWatchlist);
+        await SubscriptionOperation(loadingLock, LoadWatchlist);
     }
 
     // Loading
 
-    async Task ReloadWatchlistModels()
+    async Task ReloadWatchlistModels(ExchangeAvailabilityModel exchangeAvailabilityModel)
     {
-        await SubscriptionOperation(bbe, async () =>
+        await SubscriptionOperation(loadingLock, async () =>
         {
             await LoadSubscriptionOfPreviousSession();
             // This call is not awaited, so ReloadWatchlistModels can return before the models have
@@ -253,7 +253,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             // Groups with no saved pairs are left unchanged.
             if (watchlistGroupModel.LoadedCurrencyPairs is null) continue;
 
-            watchlistGroupModel.Add(currencyPairTranslationHelper.FromSaved(watchlistGroupModel.LoadedCurrencyPairs, out var unavailablePairs));
+            watchlistGroupModel.Add(exchangeInfoService.FromSaved(watchlistGroupModel.LoadedCurrencyPairs, out var unavailablePairs));
             // Pairs that could not be restored are kept in UnavailableCurrencyPairs.
             watchlistGroupModel.UnavailableCurrencyPairs = unavailablePairs;
 

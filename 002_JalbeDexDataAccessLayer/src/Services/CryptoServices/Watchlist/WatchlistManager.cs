@@ -148,8 +148,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         await paywallAccessCoordinator.HandleAccessChangedAsync();
         // Removing the handler before adding it means a second initialization does not attach it
         // twice.
-        exchangeAvailabilityService.TradingPairsChanged -= HandleTradingPairsUpdate;
-        exchangeAvailabilityService.TradingPairsChanged += HandleTradingPairsUpdate;
+        exchangeAvailabilityService.ExchangeReloadFinished -= HandleTradingPairsUpdate;
+        exchangeAvailabilityService.ExchangeReloadFinished += HandleTradingPairsUpdate;
         
         watchlistNotifier.SubscribeToInstanceSelected(OnDefaultWatchlistSelected);
         watchlistNotifier.SubscribeToInstanceSelected(OnWatchlistModelSelected);
@@ -227,7 +227,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     public async Task BeginUpdatingWatchlistIfNeeded(WatchlistModel newWatchlistModel, WatchlistModel? previousWatchlistModel, IWatchlistRefreshService refreshService)
     {
         // Mustn't wait for this, because the paywall acceptance is part of the same workflow that leads to this method call.
-        _ = updatingLock.RunOnceAtATime(_ =>
+        _ = updatingLock.RunOnceAtATime(ct =>
         {
             refreshService.SubscribeToDataUpdate(OnDataUpdated);
             

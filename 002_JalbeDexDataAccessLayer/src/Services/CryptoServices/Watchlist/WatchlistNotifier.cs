@@ -3,6 +3,7 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Chart;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
 
@@ -17,6 +18,15 @@ public class WatchlistNotifier
 
     // Per-pair lock objects - allows independent pair locking
     private readonly ConcurrentDictionary<CurrencyPair, Lock> _pairLocks = new(ReferenceEqualityComparer.Instance);
+
+    private event Action<WatchlistModel>? instanceSelected;
+
+    public void SubscribeToInstanceSelected(Action<WatchlistModel> handler) => instanceSelected += handler;
+
+    /// <summary>
+    /// Tells every subscriber which watchlist is now the selected one.
+    /// </summary>
+    public void SelectWatchlistModel(WatchlistModel watchlistModel) => instanceSelected?.Invoke(watchlistModel);
 
     public async Task Subscribe(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using System.Windows;
 
 using JalbeDex.ApplicationCore.Primitives.Enums.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.Presentation.Controls.Spreadsheet;
 using JalbeDex.Presentation.Controls.Spreadsheet.SpreadsheetBase;
 using JalbeDex.Presentation.Controls.Spreadsheet.SpreadsheetServices;
@@ -149,6 +151,14 @@ public class WatchlistRefreshService(BaseWpfSpreadsheetControl parent,
 
                 return currencyPair;
         }
+
+        private Func<(WatchlistModel WatchlistModel, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed), Task>? _dataUpdated;
+
+        public void SubscribeToDataUpdate(Func<(WatchlistModel WatchlistModel, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed), Task> handler)
+                => _dataUpdated += handler;
+
+        public void UnsubscribeToDataUpdate(Func<(WatchlistModel WatchlistModel, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed), Task> handler)
+                => _dataUpdated -= handler;
 
         /// <summary>
         /// Only the vertical DPI scale is used. Renderers are invalidated because their pixel

@@ -156,6 +156,91 @@ public class WatchlistFilteredBook(
         }
     }
 
+    public PropertyChangedSignal PropertyChanged { get; } = new();
+
+    /// <summary>
+    /// True while a watchlist's filtered pairs are being rebuilt.
+    /// </summary>
+    public bool IsFiltering
+    {
+        get => isFiltering;
+        set
+        {
+            isFiltering = value;
+            PropertyChanged.Raise(nameof(IsFiltering), settled: !value);
+        }
+    }
+    private bool isFiltering;
+
+    /// <summary>
+    /// Markets added to the watchlist's own ones by the side-panel adders.
+    /// </summary>
+    public List<ExchangeAndMarketTypeKey> AdditionalCryptoExchangeAndMarketKeys { get; } = [];
+
+    /// <summary>
+    /// Added pairs join the watchlist's filtered pairs once, removed pairs leave them.
+    /// </summary>
+    public async Task UpdateFilteredBook(WatchlistModel watchlistModel, IReadOnlyList<CurrencyPair>? added, IReadOnlyList<CurrencyPair>? removed)
+    {
+        await UpdateLock.WaitAsync();
+        try
+        {
+            foreach (var cp in added ?? [])
+            {
+                if (!watchlistModel.FilteredCurrencyPairs.Contains(cp))
+                    watchlistModel.FilteredCurrencyPairs.Add(cp);
+            }
+
+            if (removed is { Count: > 0 })
+                watchlistModel.FilteredCurrencyPairs.RemoveAll(removed.Contains);
+        }
+        finally
+        {
+            UpdateLock.Release();
+        }
+    }
+
+    /// <summary>
+    /// True when the book holds a pair of the group's exchange on one of its enabled markets; the
+    /// first such pair is handed out.
+    /// </summary>
+    public bool DoesGroupHaveAtLeastOneCryptoCurrencyPair(IGrouping<CommonExchangeType, ExchangeAndMarketTypeKey> group,
+        HashSet<ExchangeAndMarketTypeKey> enabledKeys, out CurrencyPair? currencyPair)
+    {
+        UpdateLock.Wait();
+        try
+        {
+            currencyPair = modifiedCurrencyPair.FirstOrDefault(cp =>
+            {
+                var key = new ExchangeAndMarketTypeKey(cp.ExchangeType, cp.MarketType);
+                return cp.ExchangeType == group.Key && group.Contains(key) && enabledKeys.Contains(key);
+            });
+            return currencyPair != null;
+        }
+        finally
+        {
+            UpdateLock.Release();
+        }
+    }
+
+    /// <summary>
+    /// When a watchlist's markets change, its filtered pairs are rebuilt from the book and cut to
+    /// the markets still enabled.
+    /// </summary>
+    public async Task WatchlistModel_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (sender is not WatchlistModel watchlistModel
+            || e.PropertyName is not (nameof(WatchlistModel.DisabledMarketTypeKeys) or nameof(WatchlistModel.EnabledExchangeAndMarketTypeKeys)))
+        {
+            return;
+        }
+
+        var snapshot = await SubscribeAndGetSnapshot(watchlistModel);
+        watchlistModel.FilteredCurrencyPairs = snapshot
+            .Where(cp => watchlistModel.EnabledExchangeAndMarketTypeKeys.Contains(new ExchangeAndMarketTypeKey(cp.ExchangeType, cp.MarketType)))
+            .ToList();
+    }
+
     public async Task<List<CurrencyPair>> SubscribeAndGetSnapshot(WatchlistModel subscriber)
     {
         await UpdateLock.WaitAsync();

@@ -94,6 +94,48 @@ public class WatchlistFiltersService : InitializableService, IPaywallAware
         _paywallAccessCoordinator = createPaywallAccessCoordinator(this, _paywallGate);
     }
 
+    /// <summary>
+    /// The watchlist last handed to Filter.
+    /// </summary>
+    public WatchlistModel WatchlistModel { get; private set; } = null!;
+
+    /// <summary>
+    /// Makes the watchlist the filtered one: its enabled markets and the adders' markets go to the
+    /// socket, then its filtered pairs are rebuilt from the book. IsFiltering stays set meanwhile.
+    /// </summary>
+    public void Filter(WatchlistModel watchlistModel)
+    {
+        WatchlistModel = watchlistModel;
+        watchlistModel.IsFiltering = true;
+        _watchlistFilteredBook.IsFiltering = true;
+
+        _ = Task.Run(async () =>
+        {
+            try
+            {
+                var keys = watchlistModel.EnabledExchangeAndMarketTypeKeys
+                    .Union(_watchlistFilteredBook.AdditionalCryptoExchangeAndMarketKeys)
+                    .ToList();
+                await SyncMarketSubscriptionsAsync(keys);
+                watchlistModel.FilteredCurrencyPairs = await _watchlistFilteredBook.SubscribeAndGetSnapshot(watchlistModel);
+            }
+            finally
+            {
+                watchlistModel.IsFiltering = false;
+                _watchlistFilteredBook.IsFiltering = false;
+            }
+        });
+    }
+
+    /// <summary>
+    /// Filters the current watchlist again, e.g. after the adders changed.
+    /// </summary>
+    public void NotifyFiltered()
+    {
+        if (WatchlistModel != null)
+            Filter(WatchlistModel);
+    }
+
     public async Task SyncMarketSubscriptionsAsync(
         IReadOnlyList<ExchangeAndMarketTypeKey> subscriptions,
         CancellationToken ct = default)
