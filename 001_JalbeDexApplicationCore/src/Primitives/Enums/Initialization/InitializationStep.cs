@@ -9,5 +9,9 @@ public enum InitializationStep
     Windows,
     Services,
     Other,
+    BuildingCache,
+    CheckingInternetAvailability,
+    SettingUpTradingConfiguration,
+    Complete,
     Finished
 }
