@@ -1,6 +1,8 @@
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -15,11 +17,32 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
 /// </summary>
 public sealed class ExchangeChartServiceFactory : IExchangeChartServiceFactory {
     private readonly IExchangeChartSubServiceBuilder exchangeChartSubServiceBuilder;
+    private readonly ExchangeInfoService exchangeInfoService;
     private readonly SemaphoreSlim gate = new(1, 1);
     private readonly Dictionary<SharedInstanceKey, SharedSubServiceState> sharedInstances = [];
 
-    public ExchangeChartServiceFactory(IExchangeChartSubServiceBuilder exchangeChartSubServiceBuilder) {
+    public ExchangeChartServiceFactory(IExchangeChartSubServiceBuilder exchangeChartSubServiceBuilder,
+        ExchangeInfoService exchangeInfoService) {
         this.exchangeChartSubServiceBuilder = exchangeChartSubServiceBuilder;
+        this.exchangeInfoService = exchangeInfoService;
+    }
+
+    /// <summary>
+    /// The reference exchange's futures pair with the same display symbol is charted; where that
+    /// exchange does not list it, the pair's own chart is used.
+    /// </summary>
+    public Task<ExchangeChartService> CreateAsync(
+        CurrencyPair currencyPair,
+        WellKnownChartExchangeType chartExchangeType,
+        CancellationToken cancellationToken = default) {
+        var exchangeType = chartExchangeType switch {
+            WellKnownChartExchangeType.BybitLinear => CommonExchangeType.Bybit,
+            _ => CommonExchangeType.Mexc
+        };
+        var chartPair = exchangeInfoService.GetCurrencyPairByDisplaySymbol(currencyPair.DisplaySymbol, exchangeType, MarketType.Futures)
+            ?? currencyPair;
+
+        return CreateAsync(chartPair, "1m", cancellationToken);
     }
 
     /// <summary>

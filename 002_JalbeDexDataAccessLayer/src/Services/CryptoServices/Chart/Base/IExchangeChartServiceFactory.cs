@@ -9,4 +9,10 @@ public interface IExchangeChartServiceFactory
     /// </summary>
     Task<ExchangeChartService> CreateAsync(CurrencyPair currencyPair, string interval,
         CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// Builds a one-minute chart service for the pair's base and quote on a reference chart.
+    /// </summary>
+    Task<ExchangeChartService> CreateAsync(CurrencyPair currencyPair, WellKnownChartExchangeType chartExchangeType,
+        CancellationToken cancellationToken = default);
 }
