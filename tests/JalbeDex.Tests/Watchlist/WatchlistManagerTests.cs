@@ -1,0 +1,83 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using CryptoExchange.Net.StandIn;
+using JalbeDex.ApplicationCore.Configurations;
+using JalbeDex.ApplicationCore.Configurations.Watchlist;
+using JalbeDex.ApplicationCore.Helpers;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
+using JalbeDex.ApplicationCore.Services;
+using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Watchlist;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
+using JalbeDex.Tests.MarketData;
+using Xunit;
+
+namespace JalbeDex.Tests.Watchlist;
+
+/// <summary>WatchlistManager's own jobs over the stand-in exchange: banning a shown pair and moving a pair between groups.</summary>
+public class WatchlistManagerTests
+{
+    private static readonly CreatePaywallAccessCoordinator CreateCoordinator =
+        (aware, gate) => new PaywallAccessCoordinator(Inert<IPaywall>.Create(), aware, gate);
+
+    [Fact]
+    public async Task A_banned_pair_leaves_the_shown_pairs_and_its_price_stream_closes()
+    {
+        StandInExchange.Get("Binance").Market("Spot")
+            .AddInstrument(new StandInInstrument { Symbol = "BANUSDT", BaseAsset = "BAN", QuoteAsset = "USDT" });
+        var ecc = MarketDataHost.Ecc();
+        var exchangeInfo = await MarketDataHost.ExchangeInfoAsync(ecc);
+        var pair = exchangeInfo.GetCurrencyPair("BANUSDT", CommonExchangeType.Binance, MarketType.Spot)!;
+        var priceUpdater = new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);
+        var generic = new WatchlistGenericConfiguration { TimerIntervalSeconds = 0 };
+        var configuration = MarketDataHost.Configuration();
+        Set(configuration, "_watchlistGenericConfiguration", generic);
+        var manager = new WatchlistManager(configuration, new WatchlistNotifier(),
+            (WatchlistFiltersService)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistFiltersService)),
+            CreateCoordinator, priceUpdater, Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc));
+        var watchlist = new WatchlistModel(generic, WatchlistFilteringMode.Disabled, null, CreateCoordinator)
+        {
+            Title = "w", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = []
+        };
+        watchlist.DisplayedCurrencyPairs.Add(pair);
+        await priceUpdater.PerformDelayedManualPriceUpdate(watchlist, 0);
+        Assert.True(priceUpdater.HasActivePriceSubscription(pair));
+
+        manager.BanCurrencyPair(watchlist, null!, pair);
+        for (var i = 0; i < 200 && priceUpdater.HasActivePriceSubscription(pair); i++)
+            await Task.Delay(10);
+
+        Assert.Contains(pair, watchlist.BannedCurrencyPairs);
+        Assert.DoesNotContain(pair, watchlist.DisplayedCurrencyPairs);
+        Assert.False(priceUpdater.HasActivePriceSubscription(pair));
+    }
+
+    [Fact]
+    public async Task A_pair_added_to_a_group_leaves_the_group_it_was_in()
+    {
+        var groupsConfiguration = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
+        var first = new WatchlistGroupModel { Type = WatchlistGroupType.Group1, Watchlist = groupsConfiguration };
+        var second = new WatchlistGroupModel { Type = WatchlistGroupType.Group2, Watchlist = groupsConfiguration };
+        Set(groupsConfiguration, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>([first, second]));
+        var pair = new JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair
+        {
+            Symbol = "GRPUSDT", BaseAsset = "GRP", QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Binance, MarketType = MarketType.Spot,
+            Status = JalbeDex.ApplicationCore.Primitives.Enums.Trade.CommonSymbolStatus.Trading
+        };
+        first.Add(pair);
+        var manager = (WatchlistManager)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistManager));
+
+        await manager.AddCurrencyPairToGroup(pair, second);
+
+        Assert.Empty(first.CurrencyPairs);
+        Assert.Contains(pair, second.CurrencyPairs);
+        Assert.Equal(WatchlistGroupType.Group2, pair.WatchlistGroup);
+    }
+
+    private static void Set(object target, string field, object value)
+        => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(target, value);
+}
