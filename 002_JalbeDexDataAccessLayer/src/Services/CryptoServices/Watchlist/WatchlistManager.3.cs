@@ -235,7 +235,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
     // Loading
 
-    async Task ReloadWatchlistModels(ExchangeAvailabilityModel exchangeAvailabilityModel)
+    async Task ReloadWatchlistModels(ExchangeAvailabilityModel? exchangeAvailabilityModel = null)
     {
         await SubscriptionOperation(loadingLock, async () =>
         {

@@ -150,6 +150,9 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         // twice.
         exchangeAvailabilityService.ExchangeReloadFinished -= HandleTradingPairsUpdate;
         exchangeAvailabilityService.ExchangeReloadFinished += HandleTradingPairsUpdate;
+        // Dispose detaches this one; an exchange reload loads the saved groups and subscriptions again.
+        exchangeAvailabilityService.ExchangeReloadFinished -= ReloadWatchlistModels;
+        exchangeAvailabilityService.ExchangeReloadFinished += ReloadWatchlistModels;
         
         watchlistNotifier.SubscribeToInstanceSelected(OnDefaultWatchlistSelected);
         watchlistNotifier.SubscribeToInstanceSelected(OnWatchlistModelSelected);
@@ -168,6 +171,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         priceUpdater.SubscribeToRequireRefreshFromCurrentCrypto(OnRequireRefreshFromCurrentCrypto);
         
         watchlistNotifier.SelectWatchlistModel(firstWatchlistModel);
+        // The saved groups and the previous session's subscriptions are loaded once at start.
+        await ReloadWatchlistModels();
 
         // Runs before the first exchange selector refresh, so updatingLock is settled before any
         // refresh is started.
