@@ -148,8 +148,11 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         await paywallAccessCoordinator.HandleAccessChangedAsync();
         // Removing the handler before adding it means a second initialization does not attach it
         // twice.
-        exchangeAvailabilityService.TradingPairsChanged -= HandleTradingPairsUpdate;
-        exchangeAvailabilityService.TradingPairsChanged += HandleTradingPairsUpdate;
+        exchangeAvailabilityService.ExchangeReloadFinished -= HandleTradingPairsUpdate;
+        exchangeAvailabilityService.ExchangeReloadFinished += HandleTradingPairsUpdate;
+        // Dispose detaches this one; an exchange reload loads the saved groups and subscriptions again.
+        exchangeAvailabilityService.ExchangeReloadFinished -= ReloadWatchlistModels;
+        exchangeAvailabilityService.ExchangeReloadFinished += ReloadWatchlistModels;
         
         watchlistNotifier.SubscribeToInstanceSelected(OnDefaultWatchlistSelected);
         watchlistNotifier.SubscribeToInstanceSelected(OnWatchlistModelSelected);
@@ -168,6 +171,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         priceUpdater.SubscribeToRequireRefreshFromCurrentCrypto(OnRequireRefreshFromCurrentCrypto);
         
         watchlistNotifier.SelectWatchlistModel(firstWatchlistModel);
+        // The saved groups and the previous session's subscriptions are loaded once at start.
+        await ReloadWatchlistModels();
 
         // Runs before the first exchange selector refresh, so updatingLock is settled before any
         // refresh is started.
@@ -227,7 +232,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     public async Task BeginUpdatingWatchlistIfNeeded(WatchlistModel newWatchlistModel, WatchlistModel? previousWatchlistModel, IWatchlistRefreshService refreshService)
     {
         // Mustn't wait for this, because the paywall acceptance is part of the same workflow that leads to this method call.
-        _ = updatingLock.RunOnceAtATime(_ =>
+        _ = updatingLock.RunOnceAtATime(ct =>
         {
             refreshService.SubscribeToDataUpdate(OnDataUpdated);
             
