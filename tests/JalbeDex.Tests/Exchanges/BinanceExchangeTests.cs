@@ -12,6 +12,7 @@ namespace JalbeDex.Tests.Exchanges;
 /// The project's exchange plumbing (SubscriptionLifecycle, Retry) driving the Binance clients, which answer from the stand-in exchange.
 /// One class, so its tests never run at the same time on the shared "Binance" stand-in exchange.
 /// </summary>
+[Collection(ConnectionDropTests.Name)]
 public class BinanceExchangeTests
 {
     [Fact]

@@ -14,6 +14,7 @@ namespace JalbeDex.Tests.Exchanges;
 /// The project's SubscriptionLifecycle, built as BitgetSubscriptionManager builds its USDT futures order stream,
 /// driving the Bitget clients, which answer from the "Bitget" stand-in exchange.
 /// </summary>
+[Collection(ConnectionDropTests.Name)]
 public class BitgetExchangeTests
 {
     [Fact]

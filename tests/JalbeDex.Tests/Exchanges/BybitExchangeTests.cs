@@ -14,6 +14,7 @@ namespace JalbeDex.Tests.Exchanges;
 /// The project's SubscriptionLifecycle, built as BybitSubscriptionManager builds its order stream, driving the
 /// Bybit clients, which answer from the "Bybit" stand-in exchange.
 /// </summary>
+[Collection(ConnectionDropTests.Name)]
 public class BybitExchangeTests
 {
     [Fact]

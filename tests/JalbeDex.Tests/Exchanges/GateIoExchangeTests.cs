@@ -14,6 +14,7 @@ namespace JalbeDex.Tests.Exchanges;
 /// The project's SubscriptionLifecycle&lt;GateIoFuturesAccount&gt;, built as GateSubscriptionManager builds its USDT
 /// perpetual order stream, driving the GateIo clients, which answer from the "GateIo" stand-in exchange.
 /// </summary>
+[Collection(ConnectionDropTests.Name)]
 public class GateIoExchangeTests
 {
     [Fact]

@@ -13,6 +13,7 @@ namespace JalbeDex.Tests.Exchanges;
 /// The project's SubscriptionLifecycle, built as KucoinSubscriptionManager builds its futures order stream (all
 /// symbols), driving the Kucoin clients, which answer from the "Kucoin" stand-in exchange.
 /// </summary>
+[Collection(ConnectionDropTests.Name)]
 public class KucoinExchangeTests
 {
     [Fact]

@@ -14,6 +14,7 @@ namespace JalbeDex.Tests.Exchanges;
 /// The project's SubscriptionLifecycle, built as MexcSubscriptionManager builds its spot order stream (a listen key
 /// of its own per stream), driving the Mexc clients, which answer from the "Mexc" stand-in exchange.
 /// </summary>
+[Collection(ConnectionDropTests.Name)]
 public class MexcExchangeTests
 {
     [Fact]

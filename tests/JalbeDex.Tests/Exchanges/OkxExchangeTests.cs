@@ -13,6 +13,7 @@ namespace JalbeDex.Tests.Exchanges;
 /// The project's SubscriptionLifecycle, built as OkxSubscriptionManager builds its swap order stream, driving the
 /// OKX clients, which answer from the "OKX" stand-in exchange.
 /// </summary>
+[Collection(ConnectionDropTests.Name)]
 public class OkxExchangeTests
 {
     [Fact]
