@@ -3057,5 +3057,16 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         VoiceWindowsSystemName,
         [DefaultEnglishText("WebSpeech")]
         VoiceWebSpeechSystemName,
+        // Order book texts.
+        [DefaultEnglishText("Select currency pair")]
+        SelectCurrencyPair,
+        [DefaultEnglishText("Invalid value")]
+        InvalidValue,
+        [DefaultEnglishText("No quantity has been chosen")]
+        NoQuantityHasBeenChosen,
+        [DefaultEnglishText("No other order book with this instrument can trade")]
+        SharedOrderBookAdaptersInactiveMessage,
+        [DefaultEnglishText("Monitoring has started: a market order is placed when the density changes")]
+        MonitoringHasStartedMarketPlacementMessage,
     }
 }

@@ -233,7 +233,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook
             if (!IsLoaded || !IsVisible)
                 return;
 
-            bool isPnlHorizontal = _orderBookAdapter.GenericConfiguration.OrderBookPnlStyle == OrderBookPnlStyle.Horizontal;
+            bool isPnlHorizontal = _orderBookAdapter.GenericConfiguration.OrderBookPnlStyle == OrderBookPnlStyle.Line;
             bool shouldPushPricePanelForTopAndBottomPanels = isPnlHorizontal && _orderBookAdapter.GenericConfiguration.OrderBookPnlPosition == OrderBookTradePanelPosition.Top;
 
             // Stays 0 when neither panel grid is visible, which reserves no height for the profit
@@ -305,9 +305,8 @@ namespace JalbeDex.Presentation.Controls.OrderBook
 
                 _plotSynchronizationService.InitializePlotSynchronization();
 
-                // ignoreSameMode lets the current mode be applied even though the adapter already
-                // reports it.
-                ModeManager.ChangeMode(_orderBookAdapter.OrderBookMode, ignoreSameMode: true);
+                // The current mode is applied even though the adapter already reports it.
+                ModeManager.ChangeMode(_orderBookAdapter.OrderBookMode);
 
                 if (_savedState?.OrderBookMode != null)
                 {
@@ -335,7 +334,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook
                 if (!IsVisible)
                     return;
 
-                Dispatcher.InvokeAsync(() => ModeManager.ChangeMode(_orderBookAdapter.OrderBookMode, ignoreSameMode: true));
+                Dispatcher.InvokeAsync(() => ModeManager.ChangeMode(_orderBookAdapter.OrderBookMode));
             }, DispatcherPriority.Loaded);
         }
 
@@ -364,7 +363,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook
             DpiScale dpiScale = VisualTreeHelper.GetDpi(this);
             _orderBookRefreshService.ApplyDpiChanged(dpiScale);
 
-            viewModel.InitializePlot(this, enableSwitch: false);
+            viewModel.InitializePlot(this);
 
             ScheduleOrderBookChromeLayoutUpdate();
         }

@@ -94,7 +94,7 @@ public abstract class InstrumentViewModelBase : DynamicLocalizedViewModelBase, I
                 {
                     // CanExecute is re-queried on the UI thread because this setter can run from
                     // the exchange reload callback.
-                    _ = Executor.UseMainThread(() => SymbolSearchHelper.RemoveCurrencyPairCommand.NotifyCanExecuteChanged());
+                    Executor.UseMainThread(() => SymbolSearchHelper.RemoveCurrencyPairCommand.NotifyCanExecuteChanged());
                 }
             });
         }
@@ -359,7 +359,7 @@ public abstract class InstrumentViewModelBase : DynamicLocalizedViewModelBase, I
     public void TrySwapMarketType()
     {
         // 未找到时仍将展示按钮
-        LockedMarketType = MarketType == MarketType.Spot ? MarketType.FuturesLinear : MarketType.Spot;
+        LockedMarketType = MarketType == MarketType.Spot ? MarketType.Futures : MarketType.Spot;
 
         // With no pair selected, nothing else refreshes the title, so it is updated here.
         if (_selectedCurrencyPair == CurrencyPairDefaults.Instance) //其他展示在别处要处理
@@ -421,7 +421,7 @@ public abstract class InstrumentViewModelBase : DynamicLocalizedViewModelBase, I
         marketType switch
         {
             MarketType.Spot => symbol.Replace("1000", ""),
-            MarketType.FuturesLinear => "1000" + symbol,
+            MarketType.Futures => "1000" + symbol,
             _ => symbol
         };
 

@@ -747,7 +747,7 @@ public class OrderBookViewModel : InstrumentViewModelBase, ISavableViewModel, IP
         state.PairSearchState = SymbolSearchHelper.GetState();
         // A content Guid is stored only for presets loaded from a file. Generated presets are
         // rebuilt from the pair when loading.
-        state.ContentRelatedGuid = PresetConfiguration?.Type == OrderBookPresetType.FromFile
+        state.ContentRelatedGuid = PresetConfiguration?.Type == OrderBookPresetType.Custom
             ? PresetConfiguration.Guid
             : null;
 

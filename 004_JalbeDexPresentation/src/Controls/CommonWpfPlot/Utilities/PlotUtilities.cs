@@ -347,7 +347,7 @@ public static class RendererUtilities
     public static void RenderOrderBookBoldText(this SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
     => RenderText(canvas, paint, xPixelPosition, yPixelPosition, text, alignment, OrderBookBoldCache);
 
-    public static void RenderTradeTicksBoldText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)
+    public static void RenderTradeTicksBoldText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment = Alignment.MiddleCenter)
     => RenderText(canvas, paint, xPixelPosition, yPixelPosition, text, alignment, TradeTicksBoldCache);
 
     public static void RenderWatchlistText(SKCanvas canvas, SKPaint paint, float xPixelPosition, float yPixelPosition, string text, Alignment alignment)

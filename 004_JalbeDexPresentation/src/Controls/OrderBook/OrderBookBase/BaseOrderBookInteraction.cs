@@ -60,7 +60,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
 		{
 			// A plain left click (no keys held and no action bound to the left button) fires
 			// auto-link; any modifier or bound action takes priority over it.
-			if (e.ChangedButton == MouseButton.Left && HotkeysGroup.PressedKeys.Count == 0 && HotkeysGroup.GetHotkeyAction(MouseKeyType.LeftButton) == HotkeyAction.None)
+			if (e.ChangedButton == MouseButton.Left && HotkeysGroup.PressedKeys.Count == 0 && HotkeysGroup.GetHotkeyAction(MouseKeyType.LeftClick) == HotkeyAction.None)
 			{
 				// The command may be null, and then the click does nothing.
 				Adapter.TriggerAutoLinkCommand?.Execute(null);
@@ -75,18 +75,18 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
 		/// </summary>
 		protected override void RegisterInternalActions(Dictionary<HotkeyAction, System.Action> actions)
 		{
-			actions[HotkeyAction.IncreaseDecimalRoundingThreshold] = Adapter.IncreasePrecision;
+			actions[HotkeyAction.IncreasePrecision] = Adapter.IncreasePrecision;
 
-			actions[HotkeyAction.DecreaseDecimalRoundingThreshold] = Adapter.DecreasePrecision;
+			actions[HotkeyAction.DecreasePrecision] = Adapter.DecreasePrecision;
 
-			actions[HotkeyAction.IncreaseDynamicDecimalRoundingThreshold] = Adapter.IncreaseDynamicPrecision;
+			actions[HotkeyAction.IncreaseDynamicPrecision] = Adapter.IncreaseDynamicPrecision;
 
-			actions[HotkeyAction.DecreaseDynamicDecimalRoundingThreshold] = Adapter.DecreaseDynamicPrecision;
-			actions[HotkeyAction.SyncDynamicDecimalRoundingThreshold] = Adapter.SyncDynamicPrecision;
+			actions[HotkeyAction.DecreaseDynamicPrecision] = Adapter.DecreaseDynamicPrecision;
+			actions[HotkeyAction.SyncDynamicPrecision] = Adapter.SyncDynamicPrecision;
 
-			actions[HotkeyAction.IncreaseGroupTimeInterval] = Adapter.IncreaseTimeInterval;
+			actions[HotkeyAction.IncreaseClusterInterval] = Adapter.IncreaseTimeInterval;
 
-			actions[HotkeyAction.DecreaseGroupTimeInterval] = Adapter.DecreaseTimeInterval;
+			actions[HotkeyAction.DecreaseClusterInterval] = Adapter.DecreaseTimeInterval;
 
 			// The lambda reads the delegate at call time, not at registration, so a value assigned
 			// to the adapter member later is still used.
@@ -102,13 +102,13 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
 
 			actions[HotkeyAction.DecreaseTrailingStopCallbackRate] = () => Adapter.DecreaseTrailingStopCallbackRate.Invoke();
 
-			actions[HotkeyAction.IncreaseTakeProfitRange] = () => Adapter.IncreaseAutoTakeProfitRange.Invoke();
+			actions[HotkeyAction.IncreaseAutoTakeProfitRange] = () => Adapter.IncreaseAutoTakeProfitRange.Invoke();
 
-			actions[HotkeyAction.DecreaseTakeProfitRange] = () => Adapter.DecreaseAutoTakeProfitRange.Invoke();
+			actions[HotkeyAction.DecreaseAutoTakeProfitRange] = () => Adapter.DecreaseAutoTakeProfitRange.Invoke();
 
-			actions[HotkeyAction.IncreaseStopLossRange] = () => Adapter.IncreaseAutoStopLossRange.Invoke();
+			actions[HotkeyAction.IncreaseAutoStopLossRange] = () => Adapter.IncreaseAutoStopLossRange.Invoke();
 
-			actions[HotkeyAction.DecreaseStopLossRange] = () => Adapter.DecreaseAutoStopLossRange.Invoke();
+			actions[HotkeyAction.DecreaseAutoStopLossRange] = () => Adapter.DecreaseAutoStopLossRange.Invoke();
 		}
 
 	}

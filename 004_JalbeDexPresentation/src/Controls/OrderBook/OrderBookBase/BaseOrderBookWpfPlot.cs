@@ -76,7 +76,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
 			base.CheckKeyboardFocus();
 		}
 
-		protected void ApplyGridInterval(int yInterval)
+		protected void ApplyGridInterval(int yInterval = 10)
 		{
 			if (!OrderBookAdapter.ShowGrid)
 			{

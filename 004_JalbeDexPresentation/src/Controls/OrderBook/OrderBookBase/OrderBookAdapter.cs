@@ -984,7 +984,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
     public void ChangeMode(OrderBookMode mode)
     {
         // Choosing the active mode again toggles it back to Normal.
-        OrderBookMode = OrderBookMode == mode ? OrderBookMode.Normal : mode;
+        OrderBookMode = OrderBookMode == mode ? OrderBookMode.Default : mode;
     }
 
     public void ApplyAction(HotkeyAction action)
@@ -994,97 +994,97 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
             case HotkeyAction.None:
                 return;
 
-            case HotkeyAction.LimitBuy:
+            case HotkeyAction.Buy:
                 if (!IsTradeEnabled) return;
                 PlaceLimitOrderViaKeySafe(TradingOperationType.Buy);
                 break;
 
-            case HotkeyAction.LimitSell:
+            case HotkeyAction.Sell:
                 if (!IsTradeEnabled) return;
                 PlaceLimitOrderViaKeySafe(TradingOperationType.Sell);
                 break;
 
-            case HotkeyAction.PostOnlyBuy:
+            case HotkeyAction.PlaceDeferredBuyOrder:
                 if (!IsTradeEnabled) return;
                 PlaceLimitOrderViaKeySafe(TradingOperationType.Buy, true);
                 break;
 
-            case HotkeyAction.PostOnlySell:
+            case HotkeyAction.PlaceDeferredSellOrder:
                 if (!IsTradeEnabled) return;
                 PlaceLimitOrderViaKeySafe(TradingOperationType.Sell, true);
                 break;
 
-            case HotkeyAction.BestLimitBuy:
+            case HotkeyAction.PlaceLimitOrderBestPriceBuy:
                 if (!IsTradeEnabled) return;
                 PlaceBestPriceOrderViaKeySafe(TradingOperationType.Buy);
                 break;
 
-            case HotkeyAction.BestLimitSell:
+            case HotkeyAction.PlaceLimitOrderBestPriceSell:
                 if (!IsTradeEnabled) return;
                 PlaceBestPriceOrderViaKeySafe(TradingOperationType.Sell);
                 break;
 
-            case HotkeyAction.MarketBuy:
+            case HotkeyAction.BuyMarketOrder:
                 if (!IsTradeEnabled) return;
                 PlaceMarketOrderViaKeySafe(TradingOperationType.Buy);
                 break;
 
-            case HotkeyAction.MarketSell:
+            case HotkeyAction.SellMarketOrder:
                 if (!IsTradeEnabled) return;
                 PlaceMarketOrderViaKeySafe(TradingOperationType.Sell);
                 break;
 
-            case HotkeyAction.MarketBuyOnDensityChange:
+            case HotkeyAction.DensityStopMarketBuy:
                 if (!IsTradeEnabled) return;
                 BeginMarketOrderOnDensityChangeViaKeySafe(TradingOperationType.Buy);
                 break;
 
-            case HotkeyAction.MarketSellOnDensityChange:
+            case HotkeyAction.DensityStopMarketSell:
                 if (!IsTradeEnabled) return;
                 BeginMarketOrderOnDensityChangeViaKeySafe(TradingOperationType.Sell);
                 break;
 
-            case HotkeyAction.AggregatedBuy:
+            case HotkeyAction.BuyMarketOrderAllExchanges:
                 if (!IsTradeEnabled) return;
                 PlaceAggregatedOrdersViaKeySafe(TradingOperationType.Buy);
                 break;
 
-            case HotkeyAction.AggregatedSell:
+            case HotkeyAction.SellMarketOrderAllExchanges:
                 if (!IsTradeEnabled) return;
                 PlaceAggregatedOrdersViaKeySafe(TradingOperationType.Sell);
                 break;
 
-            case HotkeyAction.TakeProfitBuy:
+            case HotkeyAction.PlaceBuyStopLimitOrder:
                 if (!IsTradeEnabled) return;
                 PlaceStopOrderViaKeySafe(TradingOperationType.Buy, true);
                 break;
 
-            case HotkeyAction.StopBuy:
+            case HotkeyAction.PlaceBuyStopMarketOrder:
                 if (!IsTradeEnabled) return;
                 PlaceStopOrderViaKeySafe(TradingOperationType.Buy, false);
                 break;
 
-            case HotkeyAction.TakeProfitSell:
+            case HotkeyAction.PlaceSellStopLimitOrder:
                 if (!IsTradeEnabled) return;
                 PlaceStopOrderViaKeySafe(TradingOperationType.Sell, true);
                 break;
 
-            case HotkeyAction.StopSell:
+            case HotkeyAction.PlaceSellStopMarketOrder:
                 if (!IsTradeEnabled) return;
                 PlaceStopOrderViaKeySafe(TradingOperationType.Sell, false);
                 break;
 
-            case HotkeyAction.StopLossTakeProfit:
+            case HotkeyAction.SetStopLossTakeProfit:
                 if (!IsTradeEnabled) return;
                 PlaceStopLossTakeProfitViaKeySafe();
                 break;
 
-            case HotkeyAction.BreakEvenStop:
+            case HotkeyAction.PlaceBreakEvenStopOrder:
                 if (!IsTradeEnabled) return;
                 PlaceBreakEvenStopOrderViaKeySafe();
                 break;
 
-            case HotkeyAction.TrailingStopAtCursor:
+            case HotkeyAction.PlaceTrailingStopOrder:
                 if (!IsTradeEnabled) return;
                 decimal? activationPrice = HighlightedYCoordinate.HasValue
                     ? OrderBookUtilities.TranslateCoordinatesToPrice(HighlightedYCoordinate.Value, Precision)
@@ -1092,39 +1092,39 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 PlaceTrailingStopOrderViaKeySafe(activationPrice);
                 break;
 
-            case HotkeyAction.TrailingStop:
+            case HotkeyAction.PlaceTrailingStopOrderAtCurrentPrice:
                 if (!IsTradeEnabled) return;
                 PlaceTrailingStopOrderViaKeySafe();
                 break;
 
-            case HotkeyAction.CloseLimitBuy:
+            case HotkeyAction.BuyByPositionQuantity:
                 if (!IsTradeEnabled) return;
                 ClosePositionByLimitViaKeySafe(TradingOperationType.Buy);
                 break;
 
-            case HotkeyAction.CloseLimitSell:
+            case HotkeyAction.SellByPositionQuantity:
                 if (!IsTradeEnabled) return;
                 ClosePositionByLimitViaKeySafe(TradingOperationType.Sell);
                 break;
 
-            case HotkeyAction.CancelOrder:
+            case HotkeyAction.RemoveHoveredLimit:
                 if (!IsTradeEnabled) return;
                 CancelOrdersViaKeySafe();
                 break;
 
-            case HotkeyAction.CancelAllOrders:
+            case HotkeyAction.RemoveAllLimitsLocal:
                 if (!IsTradeEnabled) return;
                 CancelAllOrders();
                 break;
 
-            case HotkeyAction.CancelLimitOrders:
+            case HotkeyAction.RemoveAllLimitsLocalWithoutStops:
                 if (!IsTradeEnabled) return;
                 // These branches assume a current pair is set; currentCurrencyPair is dereferenced
                 // with the null-forgiving operator.
                 tradeService.CancelLimitOrders(currentCurrencyPair!);
                 break;
 
-            case HotkeyAction.ClosePosition:
+            case HotkeyAction.RemoveAllPositionsLocal:
                 if (!IsTradeEnabled) return;
                 ClosePosition();
                 break;
@@ -1134,23 +1134,23 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 tradeService.ReversePosition(currentCurrencyPair!);
                 break;
 
-            case HotkeyAction.PlaceHorizontalRuler:
-                PlaceGenericLevelViaKeySafe(GenericLevelType.HorizontalRuler);
+            case HotkeyAction.SetSignalLevel:
+                PlaceGenericLevelViaKeySafe(GenericLevelType.Signal);
                 break;
 
-            case HotkeyAction.PlaceHorizontalRay:
-                PlaceGenericLevelViaKeySafe(GenericLevelType.HorizontalRay);
+            case HotkeyAction.SetHorizontalRay:
+                PlaceGenericLevelViaKeySafe(GenericLevelType.Ray);
                 break;
 
-            case HotkeyAction.PlaceHorizontalLine:
-                PlaceGenericLevelViaKeySafe(GenericLevelType.HorizontalLine);
+            case HotkeyAction.SetLevel:
+                PlaceGenericLevelViaKeySafe(GenericLevelType.Level);
                 break;
 
             case HotkeyAction.RemoveAllLevels:
                 RemoveAllLevelsSafe();
                 break;
 
-            case HotkeyAction.ToggleDensitySignal:
+            case HotkeyAction.DensitySignal:
                 TriggerDensitySignal();
                 break;
 
@@ -1159,12 +1159,12 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 PlaceCascadeOrdersViaKeySafe();
                 break;
 
-            case HotkeyAction.CascadeStopOrders:
+            case HotkeyAction.CascadeBuyStopMarketOrders:
                 if (!IsTradeEnabled) return;
                 PlaceCascadeStopMarketOrdersViaKeySafe(TradingOperationType.Buy);
                 break;
 
-            case HotkeyAction.ReverseCascadeStopOrders:
+            case HotkeyAction.CascadeSellStopMarketOrders:
                 if (!IsTradeEnabled) return;
                 PlaceCascadeStopMarketOrdersViaKeySafe(TradingOperationType.Sell);
                 break;
@@ -1177,31 +1177,31 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 ToggleSymbolSearchCommand?.Execute(null);
                 break;
 
-            case HotkeyAction.ChangeTradeQuantityFa:
+            case HotkeyAction.TradingQuantity1:
                 ChangeTradeQuantityCommand?.Execute(0);
                 break;
 
-            case HotkeyAction.ChangeTradeQuantityFb:
+            case HotkeyAction.TradingQuantity2:
                 ChangeTradeQuantityCommand?.Execute(1);
                 break;
 
-            case HotkeyAction.ChangeTradeQuantityFc:
+            case HotkeyAction.TradingQuantity3:
                 ChangeTradeQuantityCommand?.Execute(2);
                 break;
 
-            case HotkeyAction.ChangeTradeQuantityFd:
+            case HotkeyAction.TradingQuantity4:
                 ChangeTradeQuantityCommand?.Execute(3);
                 break;
 
-            case HotkeyAction.ChangeTradeQuantityFe:
+            case HotkeyAction.TradingQuantity5:
                 ChangeTradeQuantityCommand?.Execute(4);
                 break;
 
-            case HotkeyAction.ToggleTradingUnitType:
+            case HotkeyAction.ToggleTradingUnit:
                 ToggleTradingUnitTypeCommand?.Execute(null);
                 break;
 
-            case HotkeyAction.ChangeBaseValueModifier:
+            case HotkeyAction.ResetDynamicPrecision:
                 // Clearing the saved percent keeps a later snapshot sync from restoring it over
                 // the base value being applied here.
                 if (currentSaveModel is not null && currentSaveModel.DynamicPrecisionStep is not null)
@@ -1215,11 +1215,11 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 SwitchUseAutoCascadeOrders();
                 break;
 
-            case HotkeyAction.ToggleAutoTp:
+            case HotkeyAction.ToggleAutoTakeProfit:
                 SwitchUseAutoTp();
                 break;
 
-            case HotkeyAction.ToggleAutoSl:
+            case HotkeyAction.ToggleAutoStopLoss:
                 SwitchUseAutoSl();
                 break;
 
@@ -1235,21 +1235,21 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
     private void SwitchUseAutoCascadeOrders()
     {
         GenericConfiguration.UseAutoCascadeOrders = !GenericConfiguration.UseAutoCascadeOrders;
-        TranslationKey translationKey = GenericConfiguration.UseAutoCascadeOrders ? TranslationKey.AutoCascadeOrdersActive : TranslationKey.AutoCascadeOrdersInactive;
+        TranslationKey translationKey = GenericConfiguration.UseAutoCascadeOrders ? TranslationKey.AutoCascadeOrdersEnabledNotification : TranslationKey.AutoCascadeOrdersDisabledNotification;
         CursorNotificationManager.ShowTransientMessage(L.Instance[translationKey]);
     }
 
     private void SwitchUseAutoTp()
     {
         GenericConfiguration.UseAutoTp = !GenericConfiguration.UseAutoTp;
-        TranslationKey translationKey = GenericConfiguration.UseAutoTp ? TranslationKey.TakeProfitActive : TranslationKey.TakeProfitInactive;
+        TranslationKey translationKey = GenericConfiguration.UseAutoTp ? TranslationKey.AutoTakeProfitEnabledNotification : TranslationKey.AutoTakeProfitDisabledNotification;
         CursorNotificationManager.ShowTransientMessage(L.Instance[translationKey]);
     }
 
     private void SwitchUseAutoSl()
     {
         GenericConfiguration.UseAutoSl = !GenericConfiguration.UseAutoSl;
-        TranslationKey translationKey = GenericConfiguration.UseAutoSl ? TranslationKey.StopLossActive : TranslationKey.StopLossInactive;
+        TranslationKey translationKey = GenericConfiguration.UseAutoSl ? TranslationKey.AutoStopLossEnabledNotification : TranslationKey.AutoStopLossDisabledNotification;
         CursorNotificationManager.ShowTransientMessage(L.Instance[translationKey]);
     }
 
@@ -1407,7 +1407,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
             {
                 // Only active orders are moved. Each is cancelled first and then placed again at
                 // the target coordinate.
-                List<Order> ordersForMoving = orders.Where(i => i.State == LocalOrderState.Active).ToList();
+                List<Order> ordersForMoving = orders.Where(i => i.State == LocalOrderState.Default).ToList();
                 await tradeService.CancelOrders(currentCurrencyPair!, ordersForMoving);
                 
                 foreach (Order order in ordersForMoving)
@@ -1418,9 +1418,8 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                             MoveLimitOrder(order, highlightedPriceCoordinate);
                             break;
     
-                        case CommonOrderType.TPsl:
+                        case CommonOrderType.TpSlOrder:
                         case CommonOrderType.Stop:
-                        case CommonOrderType.PositionTpSl:
                             PlaceStopLossTakeProfitViaKeySafe(highlightedPriceCoordinate);
                             break;
     
@@ -1432,7 +1431,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                             MoveStopOrder(order, highlightedPriceCoordinate, false);
                             break;
     
-                        case CommonOrderType.TrailingStop:
+                        case CommonOrderType.TrailingStopLimit:
                         case CommonOrderType.TrailingStopMarket:
                             PlaceTrailingStopOrderViaKeySafe(OrderBookUtilities.TranslateCoordinatesToPrice(highlightedPriceCoordinate, Precision));
                             break;
@@ -1459,7 +1458,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
 
                 foreach (var item in ordersToMove)
                 {
-                    var activeOrders = item.Orders.Where(i => i.State == LocalOrderState.Active).ToList();
+                    var activeOrders = item.Orders.Where(i => i.State == LocalOrderState.Default).ToList();
                     ordersForMoving.AddRange(activeOrders);
 
                     if (activeOrders.Count > 0)
@@ -1477,7 +1476,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 // stop loss / take profit call at the new price instead.
                 await tradeService.CancelOrders(
                     currentCurrencyPair!,
-                    ordersForMoving.Where(order => order.Type != CommonOrderType.TPsl && order.Type != CommonOrderType.Stop).ToList());
+                    ordersForMoving.Where(order => order.Type != CommonOrderType.TpSlOrder && order.Type != CommonOrderType.Stop).ToList());
 
                 double? tpSlRedirectionPrice = null;
                 double? slRedirectionPrice = null;
@@ -1492,14 +1491,14 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                                 MoveLimitOrder(order, highlightedPriceCoordinate);
                                 break;
 
-                            case CommonOrderType.TPsl:
+                            case CommonOrderType.TpSlOrder:
                             case CommonOrderType.Stop:
                                 // On Phemex the targets are gathered across all orders so that TP
                                 // and SL can be placed again together in a single request after
                                 // the loop.
                                 if (currentCurrencyPair?.ExchangeType == CommonExchangeType.Phemex)
                                 {
-                                    if (order.Type == CommonOrderType.TPsl)
+                                    if (order.Type == CommonOrderType.TpSlOrder)
                                     {
                                         tpSlRedirectionPrice = highlightedPriceCoordinate;
                                     }
@@ -1522,7 +1521,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                                 MoveStopOrder(order, highlightedPriceCoordinate, false);
                                 break;
 
-                            case CommonOrderType.TrailingStop:
+                            case CommonOrderType.TrailingStopLimit:
                             case CommonOrderType.TrailingStopMarket:
                                 PlaceTrailingStopOrderViaKeySafe(OrderBookUtilities.TranslateCoordinatesToPrice(highlightedPriceCoordinate, Precision));
                                 break;
@@ -1650,7 +1649,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                 break;
 
             default:
-                notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.InvalidValue], NotificationType.Error);
+                notificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], L.Instance[TranslationKey.InvalidValue], NotificationType.Error);
                 return;
         }
 
@@ -1689,7 +1688,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
                     break;
 
                 default:
-                    notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.InvalidValue], NotificationType.Error);
+                    notificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], L.Instance[TranslationKey.InvalidValue], NotificationType.Error);
                     return;
             }
         }
@@ -1849,7 +1848,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
 
             if (position is null)
             {
-                notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.NoPosition], NotificationType.Information);
+                notificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], L.Instance[TranslationKey.NoPositionsFound], NotificationType.Information);
                 return;
             }
 
@@ -1950,7 +1949,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
 
         if (orders.Count == 0)
         {
-            notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.SharedOrderBookAdaptersInactiveMessage], NotificationType.Information);
+            notificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], L.Instance[TranslationKey.SharedOrderBookAdaptersInactiveMessage], NotificationType.Information);
             return;
         }
 
@@ -2184,7 +2183,7 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
         if (CurrentQuantity is not { } quantity || quantity <= 0)
         {
             trueContractQuantity = default;
-            notificationManager.ShowNotification(L.Instance[TranslationKey.Error], L.Instance[TranslationKey.NoQuantityHasBeenChosen], NotificationType.Information);
+            notificationManager.ShowNotification(L.Instance[TranslationKey.ErrorNotificationTypes], L.Instance[TranslationKey.NoQuantityHasBeenChosen], NotificationType.Information);
             return false;
         }
         

@@ -63,15 +63,15 @@ public class LevelsRenderer : IPlottable
         // The Max case takes its absolute value, so a row 10 px tall draws a 10 px line.
         float alturaPixelFila = Axes.GetPixelY(limitesPrecio.Item1 + PlotUtilities.RowSize) - Axes.GetPixelY(limitesPrecio.Item1);
         OrderBookLevelThickness thickness = _adapter.GenericConfiguration.LevelThickness;
-        bool esMaximo = thickness == OrderBookLevelThickness.Max;
+        bool esMaximo = thickness == OrderBookLevelThickness.FullRow;
         float grosor = thickness switch
         {
-            OrderBookLevelThickness.Thin => 1f,
-            OrderBookLevelThickness.Normal => 2f,
-            OrderBookLevelThickness.Medium => 3f,
-            OrderBookLevelThickness.Thick => 4f,
-            OrderBookLevelThickness.ExtraThick => 5f,
-            OrderBookLevelThickness.Max => Math.Abs(alturaPixelFila),
+            OrderBookLevelThickness.Pixel1 => 1f,
+            OrderBookLevelThickness.Pixel2 => 2f,
+            OrderBookLevelThickness.Pixel3 => 3f,
+            OrderBookLevelThickness.Pixel4 => 4f,
+            OrderBookLevelThickness.Pixel5 => 5f,
+            OrderBookLevelThickness.FullRow => Math.Abs(alturaPixelFila),
             _ => 1f
         };
 
@@ -95,14 +95,14 @@ public class LevelsRenderer : IPlottable
             var paint = level.Type switch
             {
                 GenericLevelType.Signal => level.IsTriggered ? _палитра.SignalLevelPaintTriggeredStroke : _палитра.SignalLevelPaintStroke,
-                GenericLevelType.AutoRoundLevel => level.IsTriggered ? _палитра.AutoLevelPaintTriggeredStroke : _палитра.AutoLevelPaintTriggeredStroke,
+                GenericLevelType.AutoLevel => level.IsTriggered ? _палитра.AutoLevelPaintTriggeredStroke : _палитра.AutoLevelPaintTriggeredStroke,
                 _ => level.IsTriggered ? _палитра.LevelPaintTriggeredStroke : _палитра.LevelPaintStroke
             };
 
             RendererUtilities.RenderHorizontalLine(rp.Canvas, paint, inicioX, finX, Axes.GetPixelY(level.PriceCoordinate));
 
             // The age label uses the funding text paint and sits just above the line.
-            if (level.Type == GenericLevelType.Tray && _adapter.GenericConfiguration.ShowRayTimeAgeLabel)
+            if (level.Type == GenericLevelType.Ray && _adapter.GenericConfiguration.ShowRayTimeAgeLabel)
             {
                 string edad = FormatoEdad(DateTime.UtcNow - level.TimeStump);
                 RendererUtilities.RenderOrderBookText(rp.Canvas, _палитра.FundingLevelTextPaint, izquierda + 6, Axes.GetPixelY(level.PriceCoordinate) - 2, edad, Alignment.LowerLeft);
@@ -112,7 +112,7 @@ public class LevelsRenderer : IPlottable
         // Only density objects are drawn here, and every other monitored type is skipped.
         foreach (DisplayedAnalyticsObject level in displayedAnalyticsObjects)
         {
-            if (level.Type != MonitoredObjectType.Density)
+            if (level.Type != MonitoredObjectType.OnDensityChangeSignal)
                 continue;
             var paint = level.IsTriggered ? _палитра.DensityLevelPaintTriggeredStroke : _палитра.DensityLevelPaintStroke;
             RendererUtilities.RenderHorizontalLine(rp.Canvas, paint, inicioX, finX, Axes.GetPixelY(level.PriceCoordinate));

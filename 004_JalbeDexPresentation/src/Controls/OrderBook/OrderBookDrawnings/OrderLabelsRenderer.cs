@@ -150,7 +150,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
                 // The position tag ends RulerWidth short of the right edge, and its text is
                 // right-aligned to that same point.
                 RendererUtilities.RenderRoundRow(rp.Canvas, rectanglePaint, right - maxOrderWidth - RulerWidth, right,
-                    rowSize, Axes.GetPixelY(displayedPositionOnUi.PriceCoordinate), centerStroke: 0, outerStroke: 0);
+                    rowSize, Axes.GetPixelY(displayedPositionOnUi.PriceCoordinate), xPixelLeftOffset: 0, xPixelRightOffset: 0);
                 RendererUtilities.RenderOrderBookText(rp.Canvas, textPaint, right - RulerWidth,
                     Axes.GetPixelY(displayedPositionOnUi.PriceCoordinate), displayedPositionOnUi.QuantityText,
                     Alignment.MiddleRight);
@@ -256,7 +256,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
                         Axes.GetPixelY(order.PriceCoordinate);
 
                     RendererUtilities.RenderRoundRow(rp.Canvas, rectanglePaint, left, tRight, rowSize, draggableY,
-                        centerStroke: 0, outerStroke: 0);
+                        xPixelLeftOffset: 0, xPixelRightOffset: 0);
                     RendererUtilities.RenderOrderBookText(rp.Canvas, textPaint, tRight - 6, draggableY,
                         order.QuantityText, Alignment.MiddleRight);
                 }
@@ -266,7 +266,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
                     draggedOrderOnUi.MeasuredWidth.HasValue)
                     maxHoveredWidth = Math.Max(draggedOrderOnUi.MeasuredWidth.Value, maxHoveredWidth);
             }
-            else if (draggedOrderOnUi is { DraggableX.HasValue: true, DraggableY.HasValue: true } &&
+            else if (draggedOrderOnUi is { DraggableX: not null, DraggableY: not null } &&
                      _adapter.HighlightedYCoordinate.HasValue)
             {
                 var rectanglePaint = draggedOrderOnUi.Side switch
@@ -299,7 +299,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
                     : draggedOrderOnUi.DraggableY.Value;
 
                 RendererUtilities.RenderRoundRow(rp.Canvas, rectanglePaint, left, tRight, rowSize, draggableY,
-                    centerStroke: 0, outerStroke: 0);
+                    xPixelLeftOffset: 0, xPixelRightOffset: 0);
                 RendererUtilities.RenderOrderBookText(rp.Canvas, textPaint, tRight - 6, draggableY,
                     draggedOrderOnUi.QuantityText, Alignment.MiddleRight);
             }
@@ -327,7 +327,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
 
             // The trailing ruler takes precedence over the plain ruler. Both show only when the
             // cursor is strictly inside the visible Y range.
-            if (_adapter is { HasTrailingRuler: true, RulerStyle: OrderBookRulerStyle.Price } &&
+            if (_adapter is { HasTrailingRuler: true, RulerStyle: OrderBookRulerStyle.RulerAboveTicks } &&
                 _adapter.HighlightedYCoordinate.HasValue &&
                 _adapter.TrailingRulerPriceCoordinate.HasValue &&
                 _adapter.HighlightedYCoordinate.Value > Axes.YAxis.Min &&
@@ -348,7 +348,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
                     textWidth, rulerText, rulerTextPaintFont, rulerTextBoldPaintFont, _adapter.BoldRulerFont,
                     _orderBookPalette.RulerPaintFill, _orderBookPalette.RulerPaintStroke);
             }
-            else if (_adapter is { ShowRuler: true, RulerStyle: OrderBookRulerStyle.Price } &&
+            else if (_adapter is { ShowRuler: true, RulerStyle: OrderBookRulerStyle.RulerAboveTicks } &&
                 _adapter.HighlightedYCoordinate.HasValue &&
                 _adapter.HighlightedYCoordinate.Value > Axes.YAxis.Min &&
                 _adapter.HighlightedYCoordinate.Value < Axes.YAxis.Max)
@@ -452,7 +452,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
                 : fillPaint;
 
             RendererUtilities.RenderRoundRow(rp.Canvas, badgeFill, badgeLeft, badgeRight, rowSize, cy,
-                centerStroke: 0, outerStroke: 0);
+                xPixelLeftOffset: 0, xPixelRightOffset: 0);
             RendererUtilities.RenderOrderBookText(rp.Canvas, textPaint, badgeRight - 6, cy, badgeText,
                 Alignment.MiddleRight);
 
@@ -480,7 +480,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
             }
 
             RendererUtilities.RenderRoundRow(rp.Canvas, rectanglePaint, right - measuredWidth, right, rowSize,
-                Axes.GetPixelY(priceCoordinate), centerStroke: 0, outerStroke: 0);
+                Axes.GetPixelY(priceCoordinate), xPixelLeftOffset: 0, xPixelRightOffset: 0);
 
             // Draws a second row over the first using the reduce-only paint, which was passed in
             // as isHighlighted.
@@ -493,8 +493,8 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings
                     right,
                     rowSize,
                     Axes.GetPixelY(priceCoordinate),
-                    centerStroke: 0,
-                    outerStroke: 0
+                    xPixelLeftOffset: 0,
+                    xPixelRightOffset: 0
                 );
             }
 

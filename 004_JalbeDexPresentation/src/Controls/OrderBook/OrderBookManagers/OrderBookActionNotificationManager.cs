@@ -76,8 +76,8 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
             {
                 var side = action switch
                 {
-                    HotkeyAction.LimitBuy or HotkeyAction.PostOnlyBuy => TradingOperationType.Buy,
-                    HotkeyAction.LimitSell or HotkeyAction.PostOnlySell => TradingOperationType.Sell,
+                    HotkeyAction.Buy or HotkeyAction.PlaceDeferredBuyOrder => TradingOperationType.Buy,
+                    HotkeyAction.Sell or HotkeyAction.PlaceDeferredSellOrder => TradingOperationType.Sell,
                     _ => (TradingOperationType?)null
                 };
 

@@ -58,40 +58,40 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
             {
                 // The three-plot layout places panels on the right-hand border; the two
                 // single-book layouts below use the left-hand border and the row underlay instead.
-                case OrderBookMode.BigOrderBookWithTradeTicksAndTicksCluster:
-                    if (pnlstyle == OrderBookPnlStyle.Standard)
+                case OrderBookMode.Default:
+                    if (pnlstyle == OrderBookPnlStyle.Line)
                     {
                         positionPanelBorder = _parent.PositionPanelBorderRight;
                     }
 
                     // In Standard style the invisible separator reserves space equal to the
                     // position panel's height, so header items line up beside the floating border.
-                    if (pnlp == OrderBookTradePanelPosition.Header && pnlstyle == OrderBookPnlStyle.Standard)
+                    if (pnlp == OrderBookTradePanelPosition.Top && pnlstyle == OrderBookPnlStyle.Line)
                     {
                         items.Add((_parent.PositionPanelHeaderRight, GetSeparator(_parent.PositionPanelBorderRight)));
                     }
 
-                    if (tqp == OrderBookTradePanelPosition.Header)
+                    if (tqp == OrderBookTradePanelPosition.Top)
                     {
                         items.Add((_parent.PositionPanelHeaderRight, _parent.WpfQuantityPickerControl));
                     }
 
-                    if (pnlp == OrderBookTradePanelPosition.Header && pnlstyle == OrderBookPnlStyle.Simple)
+                    if (pnlp == OrderBookTradePanelPosition.Top && pnlstyle == OrderBookPnlStyle.Panel)
                     {
                         items.Add((_parent.PositionPanelHeaderRight, _parent.WpfPositionProfitTableControl));
                     }
 
-                    if (pnlp == OrderBookTradePanelPosition.Underlay && pnlstyle == OrderBookPnlStyle.Simple)
+                    if (pnlp == OrderBookTradePanelPosition.Bottom && pnlstyle == OrderBookPnlStyle.Panel)
                     {
                         items.Add((_parent.GreatPositionPanelsUnderlayPanel, _parent.WpfPositionProfitTableControl));
                     }
 
-                    if (tqp == OrderBookTradePanelPosition.Underlay)
+                    if (tqp == OrderBookTradePanelPosition.Bottom)
                     {
                         items.Add((_parent.GreatPositionPanelsUnderlayPanel, _parent.WpfQuantityPickerControl));
                     }
 
-                    if (pnlp == OrderBookTradePanelPosition.Underlay && pnlstyle == OrderBookPnlStyle.Standard)
+                    if (pnlp == OrderBookTradePanelPosition.Bottom && pnlstyle == OrderBookPnlStyle.Line)
                     {
                         items.Add((_parent.GreatPositionPanelsUnderlayPanel, GetSeparator(_parent.PositionPanelBorderRight)));
                     }
@@ -99,39 +99,39 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
                     break;
                 // Both single-book layouts share one arrangement, so a change here applies to
                 // both.
-                case OrderBookMode.OnlyOrderBookAndTicksCluster:
-                case OrderBookMode.OnlyOrderBookAndTradeTicks:
-                    if (pnlstyle == OrderBookPnlStyle.Standard)
+                case OrderBookMode.TicksHidden:
+                case OrderBookMode.ClustersHidden:
+                    if (pnlstyle == OrderBookPnlStyle.Line)
                     {
                         positionPanelBorder = _parent.PositionPanelBorderLeft;
                     }
 
-                    if (pnlp == OrderBookTradePanelPosition.Header && pnlstyle == OrderBookPnlStyle.Standard)
+                    if (pnlp == OrderBookTradePanelPosition.Top && pnlstyle == OrderBookPnlStyle.Line)
                     {
                         items.Add((_parent.PositionPanelHeaderLeft, GetSeparator(_parent.PositionPanelBorderLeft)));
                     }
 
-                    if (tqp == OrderBookTradePanelPosition.Header)
+                    if (tqp == OrderBookTradePanelPosition.Top)
                     {
                         items.Add((_parent.PositionPanelHeaderLeft, _parent.WpfQuantityPickerControl));
                     }
 
-                    if (pnlp == OrderBookTradePanelPosition.Header && pnlstyle == OrderBookPnlStyle.Simple)
+                    if (pnlp == OrderBookTradePanelPosition.Top && pnlstyle == OrderBookPnlStyle.Panel)
                     {
                         items.Add((_parent.PositionPanelHeaderLeft, _parent.WpfPositionProfitTableControl));
                     }
 
-                    if (pnlp == OrderBookTradePanelPosition.Underlay && pnlstyle == OrderBookPnlStyle.Simple)
+                    if (pnlp == OrderBookTradePanelPosition.Bottom && pnlstyle == OrderBookPnlStyle.Panel)
                     {
                         items.Add((_parent.RowUnderlayPanel, _parent.WpfPositionProfitTableControl));
                     }
 
-                    if (tqp == OrderBookTradePanelPosition.Underlay)
+                    if (tqp == OrderBookTradePanelPosition.Bottom)
                     {
                         items.Add((_parent.RowUnderlayPanel, _parent.WpfQuantityPickerControl));
                     }
 
-                    if (pnlp == OrderBookTradePanelPosition.Underlay && pnlstyle == OrderBookPnlStyle.Standard)
+                    if (pnlp == OrderBookTradePanelPosition.Bottom && pnlstyle == OrderBookPnlStyle.Line)
                     {
                         items.Add((_parent.RowUnderlayPanel, GetSeparator(_parent.PositionPanelBorderLeft))); 
                     }
@@ -151,7 +151,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
             {
                 // Pins the border to the edge where the profit panel was placed, top for Header,
                 // bottom for Underlay.
-                positionPanelBorder.VerticalAlignment = pnlp == OrderBookTradePanelPosition.Header ? VerticalAlignment.Top : VerticalAlignment.Bottom;
+                positionPanelBorder.VerticalAlignment = pnlp == OrderBookTradePanelPosition.Top ? VerticalAlignment.Top : VerticalAlignment.Bottom;
                 positionPanelBorder.Child = _parent.WpfPositionProfitPanelControl;
             }
 
@@ -203,7 +203,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
 
             switch (mode)
             {
-                case OrderBookMode.BigOrderBookWithTradeTicksAndTicksCluster:
+                case OrderBookMode.Default:
                     _parent.SibarPlotsGridWithScale.Visibility = Visibility.Visible;
                     _parent.TopPlotHostingControl.Child = _parent.TicksClusterWpfPlot;
                     _parent.BottomPlotHostingControl.Child = _parent.TradeTicksWpfPlot;
@@ -220,7 +220,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
                     _parent.TradeTicksWpfPlot.BaseOrderBookInteraction.InsertPlotHandler(_orderBookRenderersManager.OrderBookDraggablePlotHandler);
                     _parent.TicksClusterWpfPlot.BaseOrderBookInteraction.RemovePlotHandler();
                     break;
-                case OrderBookMode.OnlyOrderBookAndTicksCluster:
+                case OrderBookMode.TicksHidden:
                     _parent.NoSideBarPlotGridWithScale.Visibility = Visibility.Visible;
                     _parent.HostingControl.Child = _parent.TicksClusterWpfPlot;
                     _parent.SingleHostingControl.Child = _parent.OrderBookWpfPlot;
@@ -233,7 +233,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
                     _parent.TradeTicksWpfPlot.BaseOrderBookInteraction.RemovePlotHandler();
 
                     break;
-                case OrderBookMode.OnlyOrderBookAndTradeTicks:
+                case OrderBookMode.ClustersHidden:
                     _parent.NoSideBarPlotGridWithScale.Visibility = Visibility.Visible;
                     _parent.HostingControl.Child = _parent.TradeTicksWpfPlot;
                     _parent.SingleHostingControl.Child = _parent.OrderBookWpfPlot;
@@ -253,7 +253,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
                 return;
             }
 
-            if (mode == OrderBookMode.BigOrderBookWithTradeTicksAndTicksCluster)
+            if (mode == OrderBookMode.Default)
             {
                 // Converts the two-column split into three columns: the plot width is divided in
                 // the old first/second ratio. Example: columns 2 and 1, plot width 3 give
@@ -288,7 +288,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
 
             // The saved width fields mean different columns depending on the saved mode, matching
             // how Save writes them.
-            if (saveModel.OrderBookMode.Value == OrderBookMode.BigOrderBookWithTradeTicksAndTicksCluster)
+            if (saveModel.OrderBookMode.Value == OrderBookMode.Default)
             {
                 if (saveModel.FirstControlColumnWidth.HasValue)
                 {
@@ -328,7 +328,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers
         /// </summary>
         public void Save(OrderBookStateSaveModel saveModel)
         {
-            if (_adapter.OrderBookMode == OrderBookMode.BigOrderBookWithTradeTicksAndTicksCluster)
+            if (_adapter.OrderBookMode == OrderBookMode.Default)
             {
                 saveModel.FirstControlColumnWidth = _parent.FirstControlColumn.Width.Value;
                 saveModel.SecondControlColumnWidth = _parent.SecondControlColumn.Width.Value;

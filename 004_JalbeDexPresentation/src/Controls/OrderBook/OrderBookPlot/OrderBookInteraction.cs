@@ -37,7 +37,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
         {
             // The adapter setting picks press or release as the trigger, so a click runs its
             // action once, not on both events.
-            if (Adapter.MouseResponseType == MouseResponseType.Down)
+            if (Adapter.MouseResponseType == MouseResponseType.OnPress)
                 HandleMouseClick(e.ChangedButton);
 
             // The base handler runs after the hotkey action, so dragging and other default
@@ -47,7 +47,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
 
         public override void MouseUp(DpiMousePosition dpiMousePosition, MouseButtonEventArgs e)
         {
-            if (Adapter.MouseResponseType == MouseResponseType.Up)
+            if (Adapter.MouseResponseType == MouseResponseType.OnRelease)
                 HandleMouseClick(e.ChangedButton);
 
             base.MouseUp(dpiMousePosition, e);

@@ -839,12 +839,12 @@ public class OrderBookProcessor : IDisposable
 
 			if (row.YCoordinate == bestBidCoord)
 			{
-				row.Type = OrderType.BestBid;
+				row.Type = OrderType.ExtremeBid;
 
 				// Both sides on the same tick: a larger ask quantity turns the row into an overlap.
 				if (bestBidCoord == bestAskCoord && groupedOrderBook.asks.TryGetValue(row.YCoordinate, out bidEntry) && row.Quantity < bidEntry.SumOfQuantity)
 				{
-					row.Type = OrderType.Overlap;
+					row.Type = OrderType.ExtremeAsk;
 					row.QuantityText = bidEntry.QuantityText;
 					row.Quantity = bidEntry.SumOfQuantity;
 				}
@@ -860,7 +860,7 @@ public class OrderBookProcessor : IDisposable
 			// Best-ask rows are given the Overlap type whenever the two extremes differ.
 			if (row.YCoordinate == bestAskCoord && bestBidCoord != bestAskCoord)
 			{
-				row.Type = OrderType.Overlap;
+				row.Type = OrderType.ExtremeAsk;
 			}
 		}
 		else
@@ -1278,7 +1278,7 @@ public class OrderBookProcessor : IDisposable
 							Side = subGrouping.Key.Side,
 							Type = subGrouping.Key.Type,
 							State = subGrouping.Key.State,
-							IsNotExecuted = subGrouping.Key.State != LocalOrderState.Actual,
+							IsNotExecuted = subGrouping.Key.State != LocalOrderState.Default,
 							ReduceOnly = reduceOnly,
 							Price = firstOrder?.Price ?? 0,
 							AbsoluteQuantity = Math.Abs(remainingQuantity),

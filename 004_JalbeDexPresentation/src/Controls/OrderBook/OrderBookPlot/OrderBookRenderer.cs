@@ -24,7 +24,7 @@ public class OrderBookRenderer : IPlottable
     private const float _compactPnlBarWidth = 6f;
     private const float _betweenOrdersSpace = 3f;
     public IEnumerable<LegendItem> LegendItems => LegendItem.None;
-    private float _pnlBarWidth => _orderBookAdapter.GenericConfiguration.PnlBarStyle == OrderBookPnlBarStyle.Compact
+    private float _pnlBarWidth => _orderBookAdapter.GenericConfiguration.PnlBarStyle == OrderBookPnlBarStyle.OverPrice
         ? _compactPnlBarWidth
         : _defaultPnlBarWidth;
 
@@ -82,7 +82,7 @@ public class OrderBookRenderer : IPlottable
         bestTextWidth += 6f;
         // Other code reads this value to keep space free for a detached ruler. It is zero for
         // every other ruler style.
-        _orderBookAdapter.ReservedRulerZoneWidth = _orderBookAdapter.RulerStyle == OrderBookRulerStyle.Detached
+        _orderBookAdapter.ReservedRulerZoneWidth = _orderBookAdapter.RulerStyle == OrderBookRulerStyle.RulerAbovePrice
             ? _pnlBarWidth + _betweenOrdersSpace + bestTextWidth + 6f
             : 0f;
 
@@ -124,7 +124,7 @@ public class OrderBookRenderer : IPlottable
             float pixelCenterY;
             // In compact style there is no wick. The bar spans from the left edge of the price
             // column to the left edge of the PnL strip.
-            if (_orderBookAdapter.GenericConfiguration.PnlBarStyle == OrderBookPnlBarStyle.Compact)
+            if (_orderBookAdapter.GenericConfiguration.PnlBarStyle == OrderBookPnlBarStyle.OverPrice)
             {
                 pixelCenterY = pixelXBorder - _pnlBarWidth;
                 pixelLeft = pixelCenterY - bestTextWidth;
@@ -155,7 +155,7 @@ public class OrderBookRenderer : IPlottable
                 GenericLevelType.Signal => !level.IsTriggered
                     ? _orderBookPalette.SignalLevelPaintStroke
                     : _orderBookPalette.SignalLevelPaintTriggeredStroke,
-                GenericLevelType.Auto => !level.IsTriggered
+                GenericLevelType.AutoLevel => !level.IsTriggered
                     ? _orderBookPalette.AutoLevelPaintTriggeredStroke
                     : _orderBookPalette.AutoLevelPaintTriggeredStroke,
                 _ => !level.IsTriggered
@@ -167,7 +167,7 @@ public class OrderBookRenderer : IPlottable
 
         foreach (var analyticsObject in analyticsObjects)
         {
-            if (analyticsObject.Type == MonitoredObjectType.Density)
+            if (analyticsObject.Type == MonitoredObjectType.OnDensityChangeSignal)
             {
                 var strokePaint = !analyticsObject.IsTriggered
                     ? _orderBookPalette.DensityLevelPaintStroke
@@ -206,7 +206,7 @@ public class OrderBookRenderer : IPlottable
                 // left side sits 6 px inside.
                 OrderBookRendererUtilitites.RenderRuler(rp.Canvas, yTradingPair, pixelXZero + 6f + width / 2f, pixelRowHeight, width, quantityText, regularPaint, boldPaint, _orderBookAdapter.BoldRulerFont, _orderBookPalette.RulerPaintFill, _orderBookPalette.RulerPaintStroke);
 
-                if (_orderBookAdapter is { RulerStyle: OrderBookRulerStyle.Detached })
+                if (_orderBookAdapter is { RulerStyle: OrderBookRulerStyle.RulerAbovePrice })
                 {
                     // This is the centre of the price column, so the detached ruler lines up with
                     // the price text drawn by RenderRowOnUi.
@@ -217,7 +217,7 @@ public class OrderBookRenderer : IPlottable
                         regularPaint, boldPaint, _orderBookAdapter.BoldRulerFont, _orderBookPalette.RulerPaintFill, _orderBookPalette.RulerPaintStroke);
                 }
             }
-            else if (_orderBookAdapter is { ShowRuler: true, RulerStyle: OrderBookRulerStyle.Detached } && _orderBookAdapter.HighlightedYCoordinate is not null &&
+            else if (_orderBookAdapter is { ShowRuler: true, RulerStyle: OrderBookRulerStyle.RulerAbovePrice } && _orderBookAdapter.HighlightedYCoordinate is not null &&
                 _orderBookAdapter.HighlightedYCoordinate > Axes.YAxis.Min && _orderBookAdapter.HighlightedYCoordinate < Axes.YAxis.Max)
             {
                 float yTradingPair = Axes.GetPixelY(_orderBookAdapter.HighlightedYCoordinate.Value);
@@ -396,8 +396,8 @@ public class OrderBookRenderer : IPlottable
         {
             OrderType.Bid => _orderBookPalette.OrderBookPaintBidFill,
             OrderType.Ask => _orderBookPalette.OrderBookPaintAskFill,
-            OrderType.BestBid => _orderBookPalette.OrderBookPaintBestBidFill,
-            OrderType.BestAsk => _orderBookPalette.OrderBookPaintBestAskFill,
+            OrderType.ExtremeBid => _orderBookPalette.OrderBookPaintBestBidFill,
+            OrderType.ExtremeAsk => _orderBookPalette.OrderBookPaintBestAskFill,
             _ => _orderBookPalette.OrderBookPaintBidFill,
         };
 
@@ -414,11 +414,11 @@ public class OrderBookRenderer : IPlottable
                 x1 = pixelXBorder - _pnlBarWidth;
 
                 break;
-            case OrderType.BestBid:
+            case OrderType.ExtremeBid:
                 x1 = pixelXBorder;
 
                 break;
-            case OrderType.BestAsk:
+            case OrderType.ExtremeAsk:
                 x1 = pixelXBorder;
 
                 break;
@@ -449,7 +449,7 @@ public class OrderBookRenderer : IPlottable
 
             var (paint, bold) = volumeLimitType switch
             {
-                VolumeLimitType.Default => (_orderBookPalette.VolumeTextPaint, false),
+                VolumeLimitType.Regular => (_orderBookPalette.VolumeTextPaint, false),
                 VolumeLimitType.Large when _orderBookAdapter.BoldLargeVolumeFont => (_orderBookPalette.LargeVolumeTextBoldPaint, true),
                 VolumeLimitType.Large => (_orderBookPalette.LargeVolumeTextPaint, false),
                 VolumeLimitType.ExtraLarge when _orderBookAdapter.BoldExtraLargeVolumeFont => (_orderBookPalette.ExtraLargeVolumeTextBoldPaint, true),
@@ -459,18 +459,18 @@ public class OrderBookRenderer : IPlottable
 
             SKPaint fillPaint = (row.Type, volumeLimitType) switch
             {
-                (OrderType.Bid, VolumeLimitType.Default) => _orderBookPalette.OrderBookPaintBidVolumeFill,
-                (OrderType.Ask, VolumeLimitType.Default) => _orderBookPalette.OrderBookPaintAskVolumeFill,
-                (OrderType.BestBid, VolumeLimitType.Default) => _orderBookPalette.OrderBookPaintBestBidVolumeFill,
-                (OrderType.BestAsk, VolumeLimitType.Default) => _orderBookPalette.OrderBookPaintBestAskVolumeFill,
+                (OrderType.Bid, VolumeLimitType.Regular) => _orderBookPalette.OrderBookPaintBidVolumeFill,
+                (OrderType.Ask, VolumeLimitType.Regular) => _orderBookPalette.OrderBookPaintAskVolumeFill,
+                (OrderType.ExtremeBid, VolumeLimitType.Regular) => _orderBookPalette.OrderBookPaintBestBidVolumeFill,
+                (OrderType.ExtremeAsk, VolumeLimitType.Regular) => _orderBookPalette.OrderBookPaintBestAskVolumeFill,
                 (OrderType.Bid, VolumeLimitType.Large) => _orderBookPalette.OrderBookPaintLargeVolumeFill,
                 (OrderType.Ask, VolumeLimitType.Large) => _orderBookPalette.OrderBookPaintLargeVolumeFill,
-                (OrderType.BestBid, VolumeLimitType.Large) => _orderBookPalette.OrderBookPaintLargeVolumeFill,
-                (OrderType.BestAsk, VolumeLimitType.Large) => _orderBookPalette.OrderBookPaintLargeVolumeFill,
+                (OrderType.ExtremeBid, VolumeLimitType.Large) => _orderBookPalette.OrderBookPaintLargeVolumeFill,
+                (OrderType.ExtremeAsk, VolumeLimitType.Large) => _orderBookPalette.OrderBookPaintLargeVolumeFill,
                 (OrderType.Bid, VolumeLimitType.ExtraLarge) => _orderBookPalette.OrderBookPaintExtraLargeVolumeFill,
                 (OrderType.Ask, VolumeLimitType.ExtraLarge) => _orderBookPalette.OrderBookPaintExtraLargeVolumeFill,
-                (OrderType.BestBid, VolumeLimitType.ExtraLarge) => _orderBookPalette.OrderBookPaintExtraLargeVolumeFill,
-                (OrderType.BestAsk, VolumeLimitType.ExtraLarge) => _orderBookPalette.OrderBookPaintExtraLargeVolumeFill,
+                (OrderType.ExtremeBid, VolumeLimitType.ExtraLarge) => _orderBookPalette.OrderBookPaintExtraLargeVolumeFill,
+                (OrderType.ExtremeAsk, VolumeLimitType.ExtraLarge) => _orderBookPalette.OrderBookPaintExtraLargeVolumeFill,
                 _ => _orderBookPalette.OrderBookPaintBidVolumeFill,
             };
 
@@ -509,7 +509,7 @@ public class OrderBookRenderer : IPlottable
         // ExtraLarge is only reached once the value is at or above both limits.
         VolumeLimitType volumeLimitType = usdLimit switch
         {
-            _ when usdLimit < (double)_orderBookAdapter.LargeVolumeLimit => VolumeLimitType.Default,
+            _ when usdLimit < (double)_orderBookAdapter.LargeVolumeLimit => VolumeLimitType.Regular,
             _ when usdLimit < (double)_orderBookAdapter.ExtraLargeVolumeLimit => VolumeLimitType.Large,
             _ => VolumeLimitType.ExtraLarge,
         };

@@ -141,7 +141,7 @@ public class OrderBookControlInteractionService : UnifiedInteractionBase, IDispo
     
     protected override void RegisterInternalHoldActions(Dictionary<HotkeyAction, Action<bool>> holdActions)
     {
-        holdActions[HotkeyAction.OrderBook_ToggleTrailingRuler] = OrderBook_ToggleTrailingRuler;
+        holdActions[HotkeyAction.TrailingRuler] = OrderBook_ToggleTrailingRuler;
     }
 
     public void OnMouseEnter() => MouseEnter();

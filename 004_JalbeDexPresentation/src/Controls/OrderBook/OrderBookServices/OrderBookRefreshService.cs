@@ -348,8 +348,8 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
     {
         switch (e.PropertyName)
         {
-            case nameof(OrderBookAdapter.UpDirectionColor):
-            case nameof(OrderBookAdapter.DownDirectionColor):
+            case nameof(OrderBookAdapter.GenericConfiguration.IsThousandsReductionEnabled):
+            case nameof(OrderBookAdapter.GenericConfiguration.ZerosReductionEnabled):
                 _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
                     ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
@@ -364,8 +364,8 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                     ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
                 });
                 break;
-            case nameof(OrderBookAdapter.CenterDiffRange):
-            case nameof(OrderBookAdapter.PnlBarStyle):
+            case nameof(OrderBookAdapter.GenericConfiguration.OrderBookPnlStyle):
+            case nameof(OrderBookAdapter.GenericConfiguration.PnlBarStyle):
                 ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
                 ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
                 ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
@@ -373,14 +373,14 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                 // are re-measured.
                 RenderTimeSep();
                 break;
-            case nameof(OrderBookAdapter.ShowPnlBar):
-            case nameof(OrderBookAdapter.ShowDiffBar):
+            case nameof(OrderBookAdapter.GenericConfiguration.ShowSlTpPnlBadge):
+            case nameof(OrderBookAdapter.GenericConfiguration.SlTpPnlBadgeDisplayMode):
                 ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
                 ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
                 ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
                 break;
-            case nameof(OrderBookAdapter.MinQuantityFilterToTick):
-            case nameof(OrderBookAdapter.MinValueQuantityToTick):
+            case nameof(OrderBookAdapter.GenericConfiguration.VisibleTickVolumePercent):
+            case nameof(OrderBookAdapter.GenericConfiguration.FilteredTickVolumePercent):
                 _parent.OrderBookWpfPlot.ApplyPrecision();
                 _parent.TradeTicksWpfPlot.ApplyPrecision();
                 _parent.TicksClusterWpfPlot.ApplyTimeInterval();
@@ -388,22 +388,21 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                 ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
                 ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
                 break;
-            case nameof(OrderBookAdapter.ClusterQuantityDigits):
+            case nameof(OrderBookAdapter.GenericConfiguration.BaseDynamicPrecision):
                 _adapter.SyncDynamicPrecision();
                 break;
-            case nameof(OrderBookAdapter.PriceDigits):
+            case nameof(OrderBookAdapter.GenericConfiguration.UseDynamicPrecision):
                 _adapter.SyncDynamicPrecision();
                 _processorsManager.TradeTicksProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
                     ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
                 });
                 break;
-            case nameof(OrderBookAdapter.MainBarWidth):
+            case nameof(OrderBookAdapter.GenericConfiguration.TradeTickSpacingPercent):
                 ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
                 RenderTimeSep();
                 break;
-            case nameof(OrderBookAdapter.TimeInterval):
-            case nameof(OrderBookAdapter.TimeZone):
+            case nameof(OrderBookAdapter.GenericConfiguration.ClusterTimeIntervalMinutes):
                 // Sub controls are rebuilt only while the control is visible. The cluster plot is
                 // refreshed either way.
                 if (_parent.IsVisible)
@@ -413,18 +412,18 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
                 ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
                 break;
-            case nameof(OrderBookAdapter.TrailingStopCallbackRate):
+            case nameof(OrderBookAdapter.GenericConfiguration.TrailingStopCallbackRatePercent):
                 _adapter.UpdateDisplayTrailingStopCallbackRate();
                 break;
-            case nameof(OrderBookAdapter.AutoTakeProfitMaxCandles):
-            case nameof(OrderBookAdapter.AutoTakeProfitMinRangeCoefficient):
+            case nameof(OrderBookAdapter.GenericConfiguration.AutoTpRangePercent):
+            case nameof(OrderBookAdapter.GenericConfiguration.UseAutoTp):
                 _adapter.UpdateDisplayAutoTakeProfitRange();
                 break;
-            case nameof(OrderBookAdapter.AutoStopLossMaxCandles):
-            case nameof(OrderBookAdapter.AutoStopLossMinCandles):
+            case nameof(OrderBookAdapter.GenericConfiguration.AutoSlRangePercent):
+            case nameof(OrderBookAdapter.GenericConfiguration.UseAutoSl):
                 _adapter.UpdateDisplayAutoStopLossRange();
                 break;
-            case nameof(OrderBookAdapter.DisableFundingLevel):
+            case nameof(OrderBookAdapter.GenericConfiguration.FundingLevelShowWithinMinutes):
                 _processorsManager.OrderBookProcessor.EnqueueHandleFundingLevel(false, delegate()
                 {
                     ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
@@ -454,7 +453,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                     return;
                 }
 
-                if (_adapter.RulerStyle == OrderBookRulerStyle.Diff)
+                if (_adapter.RulerStyle == OrderBookRulerStyle.RulerAbovePrice)
                 {
                     ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
                     ApplyPreviewOrdersChangesForOhlcPriceLabel();
@@ -464,7 +463,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
                 ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
                 break;
-            case nameof(OrderBookAdapter.ClusterQuantityPrecision):
+            case nameof(OrderBookAdapter.Precision):
                 // Cluster and tape precision are applied synchronously, while the order book waits
                 // for its processor so the displayed orders are rebuilt against the new precision.
                 _parent.TicksClusterWpfPlot.ApplyPrecision();
@@ -484,11 +483,11 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                 {
                 });
                 break;
-            case nameof(OrderBookAdapter.TimeInterval):
+            case nameof(OrderBookAdapter.ClusterTimeInterval):
                 _parent.TicksClusterWpfPlot.ApplyTimeInterval();
                 ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
                 break;
-            case nameof(OrderBookAdapter.TimeZone):
+            case nameof(OrderBookAdapter.UtcTimeZoneOffset):
                 _parent.TicksClusterWpfPlot.ApplyTimeInterval();
                 _processorsManager.TickClusterProcessor.ApplyTimeIntervalOnUi(delegate()
                 {
@@ -496,19 +495,19 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                     ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
                 });
                 break;
-            case nameof(OrderBookAdapter.TradeTickQuantityDigits):
+            case nameof(OrderBookAdapter.ClusterVisibleLimit):
                 _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
                     ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
                 });
                 break;
-            case nameof(OrderBookAdapter.TradeTickFilterQuantityDigits):
+            case nameof(OrderBookAdapter.FilteredTickVolume):
                 _processorsManager.TradeTicksProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
                     ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
                 });
                 break;
-            case nameof(OrderBookAdapter.UIUpdateInterval):
+            case nameof(OrderBookAdapter.UseDollarMode):
                 _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
                     ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
@@ -695,7 +694,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
         // Example: Percent style, right text 40 px and left text 30 px gives 6 + 12 + 40 + 30 = 88
         // px minimum width.
-        var width = _adapter.GenericConfiguration.PnlBarStyle == OrderBookPnlBarStyle.Percent ? 6 : 24;
+        var width = _adapter.GenericConfiguration.PnlBarStyle == OrderBookPnlBarStyle.OverPrice ? 6 : 24;
         // The paint is captured here, so measurement in the callback uses the palette at request
         // time.
         var paint = _adapter.OrderBookPalette.TextPaintGeneric;
@@ -723,7 +722,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
     private void ApplyPreviewOrdersChangesForOhlcPriceLabel()
     {
-        if (_adapter.OrderBookMode == OrderBookMode.TickCluster)
+        if (_adapter.OrderBookMode == OrderBookMode.TicksHidden)
         {
             ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
         }

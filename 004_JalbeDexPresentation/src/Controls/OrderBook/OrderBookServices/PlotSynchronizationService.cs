@@ -40,8 +40,8 @@ public class PlotSynchronizationService
         // The active type must be set before the SynchronizePlot calls, because SynchronizePlot
         // only proceeds while it matches the plot that started the pass.
         _activePlotType = plotType;
-        SynchronizePlot(sender, _parent.OrderBookWpfPlot, PlotType.Order, plotType);
-        SynchronizePlot(sender, _parent.TradeTicksWpfPlot, PlotType.TradeTicks, plotType);
+        SynchronizePlot(sender, _parent.OrderBookWpfPlot, PlotType.OrderBook, plotType);
+        SynchronizePlot(sender, _parent.TradeTicksWpfPlot, PlotType.Tick, plotType);
         SynchronizePlot(sender, _parent.TicksClusterWpfPlot, PlotType.TickCluster, plotType);
         sender.UpdateHighlightedPrice();
         // Reset last so the next user change on any plot can start a new pass.
@@ -71,12 +71,12 @@ public class PlotSynchronizationService
 
     private void OnOrderBookAxisLimitsChanged(object? sender, RenderDetails e)
     {
-        OnAxisLimitsChanged(_parent.OrderBookWpfPlot, PlotType.Order, e);
+        OnAxisLimitsChanged(_parent.OrderBookWpfPlot, PlotType.OrderBook, e);
     }
 
     private void OnTradeTicksAxisLimitsChanged(object? sender, RenderDetails e)
     {
-        OnAxisLimitsChanged(_parent.TradeTicksWpfPlot, PlotType.TradeTicks, e);
+        OnAxisLimitsChanged(_parent.TradeTicksWpfPlot, PlotType.Tick, e);
     }
 
     private void OnTicksClusterAxisLimitsChanged(object? sender, RenderDetails e)

@@ -424,8 +424,8 @@ public class TickClusterProcessor(OrderBookAdapter config) : IDisposable {
 
 		// A tie counts as BID, both for the column and for each row.
 		parentColumn.Type = parentColumn.SumOfBidValues >= parentColumn.SumOfAskValues
-			? OrderType.BID
-			: OrderType.ASK;
+			? OrderType.Bid
+			: OrderType.Ask;
 
 		parentColumn.SumOfAllValuesText = PlotUtilities.GetQuantityText(parentColumn.SumOfBidValues + parentColumn.SumOfAskValues, isThousandsReductionEnabled, 4);
 
@@ -451,8 +451,8 @@ public class TickClusterProcessor(OrderBookAdapter config) : IDisposable {
 		tickClusterRow.BidQuantity += (isMarketBuyer ? 0 : quantity);
 
 		tickClusterRow.Type = tickClusterRow.BidQuantity >= tickClusterRow.AskQuantity
-			? OrderType.BID
-			: OrderType.ASK;
+			? OrderType.Bid
+			: OrderType.Ask;
 
 		// The fraction |bid - ask| / total is floored at 0.25 and rounded to two places, so a
 		// balanced row still gets a visible delta. Example: bid 30, ask 10 gives 0.5; bid 11, ask
@@ -467,7 +467,7 @@ public class TickClusterProcessor(OrderBookAdapter config) : IDisposable {
 		// capped at 1. Example: dominant side 37 with limit 100 gives 0.37, then 3.7, then 4, then
 		// 0.4. A limit of zero or less leaves the row unfilled instead of dividing by zero.
 		tickClusterRow.FillPercentage = fillLimit > 0
-			? Math.Min(1, Math.Ceiling((tickClusterRow.Type == OrderType.BID
+			? Math.Min(1, Math.Ceiling((tickClusterRow.Type == OrderType.Bid
 				? tickClusterRow.BidQuantity
 				: tickClusterRow.AskQuantity) /
 			                           fillLimit * 10m) / 10)

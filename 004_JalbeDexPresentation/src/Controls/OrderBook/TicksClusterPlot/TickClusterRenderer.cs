@@ -61,7 +61,7 @@ public class TickClusterRenderer: IPlottable
         
         var yPriceRowSize = rp.DataRect.Bottom;
         
-        var hasPnlLine = _orderBookAdapter.GenericConfiguration.OrderBookPnlStyle == OrderBookTradePanelStyle.LineEndPoint &&
+        var hasPnlLine = _orderBookAdapter.GenericConfiguration.OrderBookPnlStyle == OrderBookPnlStyle.Line &&
                          _orderBookAdapter.GenericConfiguration.OrderBookPnlPosition == OrderBookTradePanelPosition.Bottom &&
                          _orderBookAdapter.HasPosition;
         
@@ -147,7 +147,7 @@ public class TickClusterRenderer: IPlottable
             {
                 // Relative mode always draws full-width rows and shows volume through colour
                 // intensity from DeltaAbs.
-                case TickClusterRenderType.Relative:
+                case TickClusterRenderType.Opacity:
                 {
                     rowPaint = _orderBookPalette.GetPaintClusterRow(cell.Type, cell.DeltaAbs);
                     
@@ -155,7 +155,7 @@ public class TickClusterRenderer: IPlottable
 
                     break;
                 }
-                case TickClusterRenderType.Absolute:
+                case TickClusterRenderType.Fill:
                 {
                     rowPaint = cell.Type switch
                     {
@@ -237,7 +237,7 @@ public class TickClusterRenderer: IPlottable
 
         switch (_orderBookAdapter.GenericConfiguration.ClusterHighlightBorderStyle)
         {
-            case ClusterHighlightBorderStyle.LatestRow:
+            case ClusterHighlightBorderStyle.HighlightLatestTick:
             {
                 RendererUtilities.RenderRoundRow(
                     rp.Canvas,
@@ -251,7 +251,7 @@ public class TickClusterRenderer: IPlottable
                 
                 break;
             }
-            case ClusterHighlightBorderStyle.MaxVolumeRow:
+            case ClusterHighlightBorderStyle.HighlightLargestVolume:
             {
                 // MaxBy returns null when a column has no rows, so the border is drawn only when
                 // some row exists.

@@ -25,7 +25,7 @@ public class TicksClusterInteraction : BaseOrderBookInteraction
     {
         if (e.ChangedButton == MouseButton.Left)
         {
-            Adapter.ChangeMode(OrderBookMode.BigNumbers);
+            Adapter.ChangeMode(OrderBookMode.TicksHidden);
         }
     }
 

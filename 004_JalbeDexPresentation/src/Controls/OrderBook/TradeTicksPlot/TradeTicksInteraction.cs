@@ -26,7 +26,7 @@ public class TradeTicksInteraction : BaseOrderBookInteraction
 	/// </summary>
 	public override void MouseDoubleClick(DpiMousePosition dpiMousePosition, MouseButtonEventArgs e)
 	{
-		if (e.ChangedButton == MouseButton.Left) Adapter.ChangeMode(OrderBookMode.MouseMode);
+		if (e.ChangedButton == MouseButton.Left) Adapter.ChangeMode(OrderBookMode.ClustersHidden);
 	}
 
 	public override void OnMouseMove(DpiMousePosition dpiMousePosition, MouseEventArgs e)

@@ -148,7 +148,7 @@ public class TradeTicksRenderer( OrderBookAdapter adapter, TradeTicksProcessor t
 
 		try
 		{
-			if( _adapter.TradeTickRenderType == TradeTickRenderType.Default )
+			if( _adapter.TradeTickRenderType == TradeTickRenderType.Ellipse )
 			{
 				// Drawn in reverse of layout order, so the oldest (leftmost) tick is painted first
 				// and the newest ends up on top where they overlap.

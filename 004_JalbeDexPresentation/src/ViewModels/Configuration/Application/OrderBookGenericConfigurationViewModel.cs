@@ -506,7 +506,7 @@ namespace JalbeDex.Presentation.ViewModels.Configuration.Application
             {
                 _generatedPresetMathConfigurationModel = GeneratedPresetMathConfigurationModels
                     .FirstOrDefault(m => m.Type == GenericConfiguration.GeneratedPresetMathType)
-                                                       ?? new GeneratedPresetMathConfigurationModel(GeneratedPresetMathType.Exponential);
+                                                       ?? new GeneratedPresetMathConfigurationModel(GeneratedPresetMathType.Median);
             
                 OnPropertyChanged(nameof(GeneratedPresetMathConfigurationModel));
             }

@@ -29,8 +29,8 @@ namespace JalbeDex.Presentation.ViewModels.Configuration.OrderBook
             // An unknown area or no selection leaves no active page.
             ActiveViewModel = area?.Type switch
             {
-                ConfigurationAreaType.OrderBookPresetTradingSettings => _orderBookPresetConfigurationViewModel,
-                ConfigurationAreaType.OrderBookGenericTradingSettings => _orderBookGenericConfigurationViewModel,
+                ConfigurationAreaType.OrderBookPreset => _orderBookPresetConfigurationViewModel,
+                ConfigurationAreaType.OrderBookGeneric => _orderBookGenericConfigurationViewModel,
                 _ => null
             };
         }
@@ -41,7 +41,7 @@ namespace JalbeDex.Presentation.ViewModels.Configuration.OrderBook
             IHandlingNotificationManager notificationManager
             ) : base(appConfiguration, ConfigurationAreasMapper.OrderBookConfigurationAreas)
         {
-            Logger = logger;
+            _logger = logger;
             // The preset page is given this view model as a reference back to its owner.
             _orderBookPresetConfigurationViewModel = new OrderBookPresetConfigurationViewModel(appConfiguration, this, orderBookViewModel, notificationManager);
             _orderBookGenericConfigurationViewModel = new OrderBookGenericConfigurationViewModel(appConfiguration, notificationManager);
@@ -66,7 +66,7 @@ namespace JalbeDex.Presentation.ViewModels.Configuration.OrderBook
         public bool IsGlobal => ExchangeType is null;
 
         [LocalizedProperty]
-        public string DisplayName => IsGlobal ? L[TranslationKey.OrderBookDefaultsScopeGlobal] : ExchangeType!.Value.ToString();
+        public string DisplayName => IsGlobal ? L[TranslationKey.OrderBookDefaultsGlobalScopeText] : ExchangeType!.Value.ToString();
 
         /// <summary>
         /// Returns DisplayName so controls that render items with ToString show the same text.

@@ -180,7 +180,7 @@ public class OrderBookPresetConfigurationViewModel : BaseConfigurationAreaViewMo
 
             targetIndex = targetIndex > 0 ? targetIndex : 0;
             CurrentPresetConfiguration = PresetModels[targetIndex];
-        }, _ => CurrentPresetConfiguration.Type != OrderBookPresetType.Common);
+        }, _ => CurrentPresetConfiguration.Type != OrderBookPresetType.Default);
 
         ApplyGeneratedFieldCommand = new RelayCommand<OrderBookPresetField?>(
             parameter =>
@@ -412,8 +412,8 @@ public class OrderBookPresetConfigurationViewModel : BaseConfigurationAreaViewMo
                 presetSettings,
                 marketSettings,
                 globalSettings,
-                notifyStateChanged: null,
-                getBaseValueOrNull: () => CurrentPresetConfiguration.BaseValue
+                onUpdated: null,
+                getPercentBaseValue: () => CurrentPresetConfiguration.BaseValue
                     * CurrentPresetConfiguration.BaseValueMultiplierPercent
                     / 100);
             row.SetClusterFillHidden(hideClusterFill);
@@ -476,10 +476,10 @@ internal static class OrderBookVolumeThresholdRowUiHelper
         // percent.
         var next = effective.InputMode switch
         {
-            OrderBookVolumeInputMode.PercentageBaseValue => OrderBookVolumeInputMode.FiatBaseValue,
-            OrderBookVolumeInputMode.FiatBaseValue => OrderBookVolumeInputMode.Lot,
-            OrderBookVolumeInputMode.Lot => OrderBookVolumeInputMode.PercentageBaseValue,
-            _ => OrderBookVolumeInputMode.PercentageBaseValue
+            OrderBookVolumeInputMode.PercentOfBase => OrderBookVolumeInputMode.Dollar,
+            OrderBookVolumeInputMode.Dollar => OrderBookVolumeInputMode.Lot,
+            OrderBookVolumeInputMode.Lot => OrderBookVolumeInputMode.PercentOfBase,
+            _ => OrderBookVolumeInputMode.PercentOfBase
         };
 
         // A mode equal to the inherited one is stored as null so the setting keeps following the
@@ -492,7 +492,7 @@ internal static class OrderBookVolumeThresholdRowUiHelper
     /// </summary>
     internal static string GetModeToggleText(OrderBookVolumeInputMode mode) => mode switch
     {
-        OrderBookVolumeInputMode.FiatBaseValue => "$",
+        OrderBookVolumeInputMode.Dollar => "$",
         OrderBookVolumeInputMode.Lot => "Lot",
         _ => "%"
     };

@@ -195,7 +195,7 @@ public sealed class OrderBookVolumeThresholdRowViewModel : DynamicLocalizedNotif
     private decimal? LotTextValue => _setting.Lot ?? (_scope == OrderBookVolumeThresholdRowScope.GlobalDefaults ? Effective.Lot : null);
     public string LotReadableText => FormatCompactLot(LotTextValue ?? Effective.Lot);
 
-    public bool IsVisible => Field != OrderBookVolumeThresholdField.ClusterFill || !_hideClusterFill;
+    public bool IsVisible => Field != OrderBookVolumeThresholdField.ClusterFillLimit || !_hideClusterFill;
 
     public void SetClusterFillHidden(bool hidden)
     {
@@ -209,7 +209,7 @@ public sealed class OrderBookVolumeThresholdRowViewModel : DynamicLocalizedNotif
 
     public bool IsDollarMode => Effective.InputMode is OrderBookVolumeInputMode.Dollar;
 
-    public bool IsPercentMode => Effective.InputMode is OrderBookVolumeInputMode.Percent;
+    public bool IsPercentMode => Effective.InputMode is OrderBookVolumeInputMode.PercentOfBase;
 
     public bool IsLotMode => Effective.InputMode is OrderBookVolumeInputMode.Lot;
 
@@ -276,7 +276,7 @@ public sealed class OrderBookVolumeThresholdRowViewModel : DynamicLocalizedNotif
     public ResolvedVolumeThreshold BaseEffective => _scope switch
     {
         OrderBookVolumeThresholdRowScope.GlobalDefaults => new(
-            OrderBookVolumeInputMode.Percent,
+            OrderBookVolumeInputMode.PercentOfBase,
             OrderBookVolumeDefaults.GetPercent(Field),
             OrderBookVolumeDefaults.GetDollar(Field),
             OrderBookVolumeDefaults.GetLot(Field)),
