@@ -1,0 +1,41 @@
+using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
+using JalbeDex.Presentation.Controls.OrderBook.Utilities;
+using Xunit;
+
+namespace JalbeDex.Tests.Presentation.OrderBook;
+
+public class OrderBookTextAndGridTests
+{
+    [Theory]
+    [InlineData(5000, 100, false, false, "50")]     // coin mode: quantity over price, 4 decimals
+    [InlineData(5000, 100, true, true, "5K")]       // dollar mode with thousands reduction
+    [InlineData(1234.5678, 100, true, false, "1234.57")] // dollar mode keeps 2 decimals
+    [InlineData(5000, 0, false, false, "0")]        // coin mode with no price shows zero
+    public void Row_quantity_text_follows_dollar_mode_and_reduction(decimal quantity, decimal price, bool dollarMode, bool reduced, string expected)
+    {
+        Assert.Equal(expected, PlotUtilities.GetQuantityText(quantity, reduced, price, dollarMode));
+    }
+
+    [Theory]
+    [InlineData(0.0000123, true, 3, "0.0{4}123")] // leading fractional zeros collapsed
+    [InlineData(0.00012, true, 4, "0.00012")]     // fewer zeros than the threshold stay
+    [InlineData(0.0000123, false, 3, "0.0000123")]
+    [InlineData(0.5, true, 1, "0.5")]             // prices from 0.001 up are never reduced
+    public void Price_text_collapses_small_price_zeros(decimal price, bool reduce, int from, string expected)
+    {
+        Assert.Equal(expected, PlotUtilities.GetPriceText(price, reduce, from));
+    }
+
+    [Fact]
+    public void Best_prices_become_rows_and_rows_become_prices()
+    {
+        var resolution = OrderBookExtremesResolver.Resolve(100.25m, 100.30m, 0.05m);
+
+        Assert.True(resolution.ResolvedFromSdk);
+        Assert.Equal(2005d, resolution.BestBidCoord);
+        Assert.Equal(2006d, resolution.BestAskCoord);
+        Assert.Equal(100.25m, OrderBookUtilities.TranslateCoordinatesToPrice(resolution.BestBidCoord, 0.05m));
+        // A crossed book is not resolved.
+        Assert.False(OrderBookExtremesResolver.Resolve(100.30m, 100.25m, 0.05m).ResolvedFromSdk);
+    }
+}
