@@ -57,20 +57,4 @@ namespace JalbeDex.Presentation.ViewModels.Configuration.OrderBook
             base.Dispose();
         }
     }
-    /// <summary>
-    /// Entry in the order book defaults scope list: a null exchange means the global defaults.
-    /// </summary>
-    public sealed class OrderBookDefaultsScopeSelectionItem : DynamicLocalizedNotifyPropertyChangedBase
-    {
-        public CommonExchangeType? ExchangeType { get; init; }
-        public bool IsGlobal => ExchangeType is null;
-
-        [LocalizedProperty]
-        public string DisplayName => IsGlobal ? L[TranslationKey.OrderBookDefaultsGlobalScopeText] : ExchangeType!.Value.ToString();
-
-        /// <summary>
-        /// Returns DisplayName so controls that render items with ToString show the same text.
-        /// </summary>
-        public override string ToString() => DisplayName;
-    }
 }
