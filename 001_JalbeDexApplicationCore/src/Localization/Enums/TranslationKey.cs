@@ -3057,5 +3057,38 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         VoiceWindowsSystemName,
         [DefaultEnglishText("WebSpeech")]
         VoiceWebSpeechSystemName,
+        // Chart drawing lock panel, status line and NATR board texts.
+        [DefaultEnglishText("Dragging")]
+        UIChart_DrawingLockDragging,
+        [DefaultEnglishText("Not dragging")]
+        UIChart_DrawingLockNotDragging,
+        [DefaultEnglishText("Reset colour")]
+        UIChart_DrawingLockColorResetTooltip,
+        [DefaultEnglishText("Next candle closing")]
+        HeadlineNextCandleClosing,
+        [DefaultEnglishText("BTCUSDT")]
+        BTCUSDT,
+        [DefaultEnglishText("Day vol")]
+        INDICATOR_NATR_DAYVOL_LABEL,
+        [DefaultEnglishText("Avg vol")]
+        INDICATOR_NATR_AVGVOL_LABEL,
+        [DefaultEnglishText("Corr")]
+        INDICATOR_NATR_CORR_LABEL,
+        [DefaultEnglishText("Mark")]
+        INDICATOR_NATR_MARK_PRICE_LABEL,
+        [DefaultEnglishText("Index")]
+        INDICATOR_NATR_INDEX_PRICE_LABEL,
+        [DefaultEnglishText("Fund")]
+        INDICATOR_NATR_FUND_LABEL,
+        [DefaultEnglishText("Now")]
+        INDICATOR_NATR_FUND_NOW,
+        [DefaultEnglishText(":")]
+        INDICATOR_NATR_FUND_COLON,
+        [DefaultEnglishText("No")]
+        NO,
+        [DefaultEnglishText("%")]
+        PERCENT,
+        [DefaultEnglishText("Unsupported candle interval: ")]
+        NATR_INDICATOR_INVALID_INTERVAL,
     }
 }

@@ -447,7 +447,7 @@ public partial class DrawingLockFloatingPanel : UserControl, IDisposable
 
     private static ThemeColorType ResolveThemeColorType(AbstractDrawingPlottable? drawing)
     {
-        if (drawing == null) return ThemeColorType.DrawingLevelPlottableFillCore;
+        if (drawing == null) return ThemeColorType.ChartLevel;
 
         // Price alerts use a separate colour for the triggered state, so the default colour
         // depends on IsTriggered at the time of the call.
@@ -455,10 +455,10 @@ public partial class DrawingLockFloatingPanel : UserControl, IDisposable
         {
             DrawElementType.LevelDashed => ThemeColorType.DrawingLevelPlottableFillDashed,
             DrawElementType.LevelDotted => ThemeColorType.DrawingLevelPlottableFillBranch,
-            DrawElementType.PriceAlertLevel => drawing.IsTriggered ? ThemeColorType.DrawingAlertPriceLevelLabelTriggered : ThemeColorType.DrawingAlertPriceLevelLabel,
-            DrawElementType.PriceAlertZone => drawing.IsTriggered ? ThemeColorType.DrawingAlertPriceAreaLabelTriggered : ThemeColorType.DrawingAlertPriceAreaLabel,
+            DrawElementType.SignalLine => drawing.IsTriggered ? ThemeColorType.ChartTriggeredSignalLine : ThemeColorType.ChartSignalLine,
+            DrawElementType.SignalTrendLine => drawing.IsTriggered ? ThemeColorType.ChartTriggeredSignalTrendLine : ThemeColorType.ChartSignalTrendLine,
             DrawElementType.Bookmark => ThemeColorType.DrawingBookmarkTipCoreDefaultFill,
-            _ => ThemeColorType.DrawingLevelPlottableFillCore
+            _ => ThemeColorType.ChartLevel
         };
     }
 

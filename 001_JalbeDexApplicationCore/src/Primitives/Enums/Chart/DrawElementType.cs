@@ -41,5 +41,10 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Chart
         SupportLine,
         SignalTrend,
         HorizontalVolumeByPrice,
+        Annotation,
+        VerticalMasterAnchoredRange,
+        LevelDashed,
+        LevelDotted,
+        Bookmark,
     }
 }

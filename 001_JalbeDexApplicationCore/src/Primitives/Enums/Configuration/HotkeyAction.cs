@@ -145,6 +145,11 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Configuration
         NextRow,
         LinkPairPrevTimeframe,
         LinkPairSameTimeframe,
-        LinkPairNextTimeframe
+        LinkPairNextTimeframe,
+        /// <summary>Chart pan mode while held and the chart's draw hotkeys with no member above.</summary>
+        PanMode,
+        DrawVerticalLine,
+        DrawFreehand,
+        DrawText
     }
 }

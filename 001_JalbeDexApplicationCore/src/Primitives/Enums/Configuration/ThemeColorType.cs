@@ -263,5 +263,9 @@ public enum ThemeColorType
     TextOption,
     /// <summary>NATR pane table backgrounds.</summary>
     ChartNatrPrimaryTable,
-    ChartNatrSecondaryTable
+    ChartNatrSecondaryTable,
+    /// <summary>Default colours of the chart's dashed and dotted levels and bookmarks.</summary>
+    DrawingLevelPlottableFillDashed,
+    DrawingLevelPlottableFillBranch,
+    DrawingBookmarkTipCoreDefaultFill
 }

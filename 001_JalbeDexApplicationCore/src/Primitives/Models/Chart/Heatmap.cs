@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 
 namespace JalbeDex.ApplicationCore.Primitives.Models.Chart;
 
@@ -137,4 +138,13 @@ public class DensityRecord
     /// </summary>
     [JsonPropertyName("end_time")]
     public DateTime? EndTime { get; set; }
+
+    /// <summary>
+    /// The side as a trading side: a "bid" (or "buy") density is a buy, any other a sell.
+    /// </summary>
+    [JsonIgnore]
+    public TradingOperationType OrderSide =>
+        Side.Equals("bid", StringComparison.OrdinalIgnoreCase) || Side.Equals("buy", StringComparison.OrdinalIgnoreCase)
+            ? TradingOperationType.Buy
+            : TradingOperationType.Sell;
 }

@@ -681,12 +681,12 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 		_startCoordinate = null;
 		CurrentDrawElement = DrawElementType.None;
 
-		if (_drawingPlottable?.DrawingElementType is DrawElementType.HorizontalLine or DrawElementType.HorizontalRay or DrawElementType.SignalVerticalLine or DrawElementType.SignalTrendLine) {
+		if (_drawingPlottable?.DrawingElementType is DrawElementType.HorizontalLine or DrawElementType.HorizontalRay or DrawElementType.SignalLine or DrawElementType.SignalTrendLine) {
 			var levelType = _drawingPlottable.DrawingElementType switch {
-				DrawElementType.HorizontalLine => GenericLevelType.Horizontal,
-				DrawElementType.HorizontalRay => GenericLevelType.HorizontalRay,
+				DrawElementType.HorizontalLine => GenericLevelType.Level,
+				DrawElementType.HorizontalRay => GenericLevelType.Ray,
 				DrawElementType.SignalTrendLine => GenericLevelType.SignalTrend,
-				_ => GenericLevelType.Trigger
+				_ => GenericLevelType.Signal
 			};
 
 			var levelPlottable = (AbstractDrawingPlottable)_drawingPlottable;
@@ -863,9 +863,9 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			}
 
 			foreach (var level in levelsList) {
-				if (level.Type == GenericLevelType.Trigger || level.Type == GenericLevelType.SignalTrend) {
+				if (level.Type == GenericLevelType.Signal || level.Type == GenericLevelType.SignalTrend) {
 					var alreadyProcessed = _levelPlottableCache.TryGetValue(level, out var existingCached);
-					if (alreadyProcessed && existingCached is { Level: not null } && existingCached.DrawingElementType is DrawElementType.SignalVerticalLine or DrawElementType.SignalTrendLine) {
+					if (alreadyProcessed && existingCached is { Level: not null } && existingCached.DrawingElementType is DrawElementType.SignalLine or DrawElementType.SignalTrendLine) {
 						existingCached.IsTriggered = level.IsTriggered;
 					}
 				}
@@ -947,7 +947,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			return;
 		}
 
-		if (plottable.DrawingElementType == DrawElementType.SignalVerticalLine) {
+		if (plottable.DrawingElementType == DrawElementType.SignalLine) {
 			_draggedSignalVertical = plottable;
 		}
 
@@ -991,7 +991,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			return;
 		}
 
-		if (_draggedSignalVertical.DrawingElementType == DrawElementType.SignalVerticalLine) {
+		if (_draggedSignalVertical.DrawingElementType == DrawElementType.SignalLine) {
 			_drawingDataService.ReRegisterSignalLevelInCerberus(_currentCurrencyPair!, _draggedSignalVertical.Level);
 		}
 
@@ -1119,7 +1119,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			return;
 		}
 
-		if (action == HotkeyAction.MeasureModeSwitch && _isRulerMode) {
+		if (action == HotkeyAction.DrawRuler && _isRulerMode) {
 			DeactivateRulerMode();
 		}
 	}
@@ -1171,7 +1171,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 				_drawingPlottable.DrawingState = DrawingState.DrawingEnded;
 				CancelDrawing();
 				break;
-			case HotkeyAction.Undo:
+			case HotkeyAction.UndoDrawingAction:
 				// While a polyline or trajectory is being drawn, Undo removes its last point and
 				// never its first. Otherwise it undoes the last chart action.
 				if (_drawingPlottable is PolyLine or Trajectory && _drawingPlottable.DrawingState != DrawingState.DrawingEnded) {
@@ -1186,10 +1186,10 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 				}
 
 				break;
-			case HotkeyAction.Redo:
+			case HotkeyAction.RedoDrawingAction:
 				applyUnappliedAction();
 				break;
-			case HotkeyAction.DeleteDrawingOrLevel:
+			case HotkeyAction.DeleteDrawing:
 				// Index 0 is excluded along with out-of-range indexes.
 				if (_chartWpfPlot.MouseOverPlottableIndex <= 0 || _chartWpfPlot.Plot.PlottableList.Count <= _chartWpfPlot.MouseOverPlottableIndex) {
 					break;
@@ -1213,9 +1213,9 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 
 				SavePlottables();
 				break;
-			case HotkeyAction.MeasureModeSwitch when _isRulerMode:
+			case HotkeyAction.DrawRuler when _isRulerMode:
 				break;
-			case HotkeyAction.MeasureModeSwitch:
+			case HotkeyAction.DrawRuler:
 				ActivateRulerMode();
 				break;
 			case HotkeyAction.ToggleFullScreenMode:
@@ -1224,11 +1224,11 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			case HotkeyAction.ToggleSymbolSearch:
 				ToggleSymbolSearchCommand?.Execute(null);
 				break;
-			case HotkeyAction.SnapSwitch:
+			case HotkeyAction.ToggleMagnet:
 				EnableSnap();
 				MagnetEnabled?.Invoke();
 				break;
-			case HotkeyAction.QuickDrawRay:
+			case HotkeyAction.DrawRay:
 				if (IsDrawing) {
 					break;
 				}
@@ -1236,54 +1236,54 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 				IsDrawing = true;
 				StartDraw(DrawElementType.Ray);
 				break;
-			case HotkeyAction.QuickDrawTrend:
+			case HotkeyAction.DrawTrendLine:
 				if (IsDrawing) {
 					break;
 				}
 
 				IsDrawing = true;
-				StartDraw(DrawElementType.Trend);
+				StartDraw(DrawElementType.TrendLine);
 				break;
-			case HotkeyAction.ClearAllDrawings:
+			case HotkeyAction.ClearChartPlottables:
 				ClearPlottableList();
 				break;
-			case HotkeyAction.ToggleFilledOrders:
+			case HotkeyAction.HideOrderMarkers:
 				toggleFilledOrders();
 				break;
-			case HotkeyAction.ToggleMatchedPositions:
+			case HotkeyAction.HidePositionsHistory:
 				togglePositionsHistory();
 				break;
-			case HotkeyAction.ClearFilledOrders:
+			case HotkeyAction.ClearOrderMarkers:
 				clearFilledOrders();
 				break;
-			case HotkeyAction.ClearMatchedPositions:
+			case HotkeyAction.ClearPositionsHistory:
 				clearPositionsHistory();
 				break;
-			case HotkeyAction.PrevInterval:
+			case HotkeyAction.DecreaseTimeframe:
 				ChangeIntervalCommand?.Execute(true);
 				break;
-			case HotkeyAction.NextInterval:
+			case HotkeyAction.IncreaseTimeframe:
 				ChangeIntervalCommand?.Execute(false);
 				break;
-			case HotkeyAction.ToggleLeftSideBarVisibility:
+			case HotkeyAction.SetScreenerLevelsVisibility:
 				ChangeScreenerVisibilityCommand?.Execute(null);
 				break;
-			case HotkeyAction.TogglePanelIndicatorsVisible:
+			case HotkeyAction.HideLocalIndicator:
 				handlePanelIndicatorVisible(!IsIndicatorsVisibleLocally);
 				break;
-			case HotkeyAction.MarkerVisibility:
+			case HotkeyAction.HideLocalVolumes:
 				handleMarker(!IsVolumesVisibleLocally);
 				break;
-			case HotkeyAction.IncreaseHeatmapVolumeScalingFactorPercentage:
+			case HotkeyAction.IncreaseHeatmapBaseValueMultiplier:
 				increaseVolumeMultiplier();
 				break;
-			case HotkeyAction.DecreaseHeatmapVolumeScalingFactorPercentage:
+			case HotkeyAction.DecreaseHeatmapBaseValueMultiplier:
 				decreaseVolumeMultiplier();
 				break;
-			case HotkeyAction.ToggleSetOfAggregatedExchanges:
+			case HotkeyAction.SetOfAggregatedExchanges:
 				SetOfAggregatedExchangesCommand?.Execute(null);
 				break;
-			case HotkeyAction.ToggleTopPanelVisibility:
+			case HotkeyAction.ToggleChartTopPanelVisibility:
 				ToggleTopPanelVisibilityCommand?.Execute(null);
 				break;
 		}
@@ -1447,7 +1447,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			using (DispatcherGuard()) {
 				var plottables = _chartWpfPlot.Plot.PlottableList
 					.OfType<AbstractDrawingPlottable>()
-					.Where(p => p.DrawingElementType is not (DrawElementType.HorizontalLine or DrawElementType.HorizontalRay or DrawElementType.SignalVerticalLine or DrawElementType.SignalTrendLine))
+					.Where(p => p.DrawingElementType is not (DrawElementType.HorizontalLine or DrawElementType.HorizontalRay or DrawElementType.SignalLine or DrawElementType.SignalTrendLine))
 					.ToList();
 
 				if (plottables.Count > 0) {

@@ -107,7 +107,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
             UpdateHotkeyNotification();
             // Sends a key release with no mouse button, so actions that depend on the released key
             // can end.
-            ExecuteActionByMouseKey(MouseKeyType.Unknown);
+            ExecuteActionByMouseKey(MouseKeyType.None);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
             // Auto-linking fires only on a plain left click: no keys are held and the left button
             // has no hotkey action of its own. A click that ends a pan or a hotkey action does not
             // trigger it.
-            if (e.ChangedButton == MouseButton.Left && HotkeysGroup.PressedKeys.Count == 0 && HotkeysGroup.GetHotkeyAction(MouseKeyType.LeftButton) == HotkeyAction.None)
+            if (e.ChangedButton == MouseButton.Left && HotkeysGroup.PressedKeys.Count == 0 && HotkeysGroup.GetHotkeyAction(MouseKeyType.LeftClick) == HotkeyAction.None)
             {
                 // The command may be unset, and then the click does nothing.
                 plotAdapter.TriggerAutoLinkCommand?.Execute(null);
@@ -141,7 +141,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
         {
             MouseWheelVertical(e.Delta);
             HotkeyAction action = HotkeysGroup.GetHotkeyAction(DeviceHelper.GetMouseKey(e.Delta));
-            if (action is HotkeyAction.ZoomIn or HotkeyAction.ZoomOut)
+            if (action is HotkeyAction.IncreaseHeatmapBaseValueMultiplier or HotkeyAction.DecreaseHeatmapBaseValueMultiplier)
             {
                 e.Handled = true;
             }
@@ -169,7 +169,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
             // A wheel notch counts as a mouse key. Only a notch mapped to ZoomIn or ZoomOut is
             // handled here, and every other notch falls through to the base handler.
             HotkeyAction action = HotkeysGroup.GetHotkeyAction(DeviceHelper.GetMouseKey(delta));
-            if (action is HotkeyAction.ZoomIn or HotkeyAction.ZoomOut)
+            if (action is HotkeyAction.IncreaseHeatmapBaseValueMultiplier or HotkeyAction.DecreaseHeatmapBaseValueMultiplier)
             {
                 // ScottPlot's processor is off while the mapped zoom runs, so the notch is not
                 // also applied as a built-in zoom. It is turned back on right after.
@@ -232,7 +232,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
             // The multiplier is shown only while keys are held and at least one notified entry
             // maps to zoom. In every other case the message is hidden.
             if (notificationState.PressedKeysCount > 0 &&
-                notificationState.Entries.Any(e => e.Action is HotkeyAction.ZoomIn or HotkeyAction.ZoomOut))
+                notificationState.Entries.Any(e => e.Action is HotkeyAction.IncreaseHeatmapBaseValueMultiplier or HotkeyAction.DecreaseHeatmapBaseValueMultiplier))
             {
                 cursorNotificationManager.NotificationMessage = plotAdapter.DisplayHeatmapBaseValueMultiplier;
                 cursorNotificationManager.HasMessage = true;
@@ -251,11 +251,11 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
         private static readonly Dictionary<HotkeyAction, (DrawElementType elementType, bool applyDirectly)> drawHoldActions = new()
         {
             [HotkeyAction.DrawVerticalLine] = (DrawElementType.VerticalLine, true),
-            [HotkeyAction.DrawHorizontalLine] = (DrawElementType.HorizontalLine, true),
+            [HotkeyAction.DrawLevel] = (DrawElementType.HorizontalLine, true),
             [HotkeyAction.DrawRectangle] = (DrawElementType.Rectangle, true),
-            [HotkeyAction.DrawFreehand] = (DrawElementType.Freehand, false),
-            [HotkeyAction.DrawLine] = (DrawElementType.Line, false),
-            [HotkeyAction.DrawText] = (DrawElementType.Text, false),
+            [HotkeyAction.DrawFreehand] = (DrawElementType.LongLine, false),
+            [HotkeyAction.DrawTrendLine] = (DrawElementType.TrendLine, false),
+            [HotkeyAction.DrawText] = (DrawElementType.Annotation, false),
         };
 
         /// <summary>

@@ -1380,7 +1380,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
             }
         }
     }
-    private void PlottablesUpdated(AggregatedCurrencyPairKey? aggregatedCurrencyPair)
+    private void PlottablesUpdated(AggregatedCurrencyPairKey aggregatedCurrencyPair)
     {
         // Reloads only for this chart's pair, and not while this chart is saving its own
         // plottables, which would otherwise echo back.
@@ -1660,23 +1660,23 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     }
     private void ApplyColors(ChartPalette chartPalette)
     {
-        Plot.FigureBackground.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.WindowBackground].ConvertToPlotColor();
-        Plot.Axes.DefaultGrid.MajorLineColor = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGridLine].ConvertToPlotColor();
-        Plot.Axes.Bottom.FrameLineStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGridLine].ConvertToPlotColor();
-        Plot.Axes.Bottom.MinorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGridLine].ConvertToPlotColor();
-        Plot.Axes.Bottom.MajorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGridLine].ConvertToPlotColor();
-        Plot.Axes.Bottom.TickLabelStyle.ForeColor = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartAxisTickLabel].ConvertToPlotColor();
-        Plot.Axes.Right.FrameLineStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGridLine].ConvertToPlotColor();
-        Plot.Axes.Right.MinorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGridLine].ConvertToPlotColor();
-        Plot.Axes.Right.MajorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGridLine].ConvertToPlotColor();
-        Plot.Axes.Right.TickLabelStyle.ForeColor = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartAxisLabel].ConvertToPlotColor();
+        Plot.FigureBackground.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartBackground].ConvertToPlotColor();
+        Plot.Axes.DefaultGrid.MajorLineColor = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGrid].ConvertToPlotColor();
+        Plot.Axes.Bottom.FrameLineStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGrid].ConvertToPlotColor();
+        Plot.Axes.Bottom.MinorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGrid].ConvertToPlotColor();
+        Plot.Axes.Bottom.MajorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGrid].ConvertToPlotColor();
+        Plot.Axes.Bottom.TickLabelStyle.ForeColor = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartAxisXText].ConvertToPlotColor();
+        Plot.Axes.Right.FrameLineStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGrid].ConvertToPlotColor();
+        Plot.Axes.Right.MinorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGrid].ConvertToPlotColor();
+        Plot.Axes.Right.MajorTickStyle.Color = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartGrid].ConvertToPlotColor();
+        Plot.Axes.Right.TickLabelStyle.ForeColor = chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartAxisYText].ConvertToPlotColor();
         UpdateBackgroundTextColor();
         if (chartAdapter.ChartGenericConfiguration.ShowBackgroundSymbolText)
             ShowBackgroundText();
-        Crosshair.LineColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartCrossLine].ConvertToPlotColor();
-        Crosshair.HorizontalLine.LabelFontColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.PaneBackground].ConvertToPlotColor();
-        Crosshair.VerticalLine.LabelFontColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.PaneBackground].ConvertToPlotColor();
-        Crosshair.TextBackgroundColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartCrossLine].ConvertToPlotColor();
+        Crosshair.LineColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartCrosshairLine].ConvertToPlotColor();
+        Crosshair.HorizontalLine.LabelFontColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartBackground].ConvertToPlotColor();
+        Crosshair.VerticalLine.LabelFontColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartBackground].ConvertToPlotColor();
+        Crosshair.TextBackgroundColor = this.chartPalette.GetToolsTheme.HexDictionary[ApplicationCore.Primitives.Enums.Configuration.ThemeColorType.ChartCrosshairLine].ConvertToPlotColor();
         ApplyFonts();
     }
     public void ApplyFonts()
@@ -1715,9 +1715,9 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     }
     protected override void OnKeyDown(KeyEventArgs e)
     {
-        // Escape finishes a brush stroke. For VerticalMasterAnchoredRange any key finishes the
+        // Escape finishes a polyline. For VerticalMasterAnchoredRange any key finishes the
         // drawing.
-        if ((e.Key == Key.Escape && chartAdapter.CurrentDrawElement == DrawElementType.BrushStroke) || chartAdapter.CurrentDrawElement == DrawElementType.VerticalMasterAnchoredRange)
+        if ((e.Key == Key.Escape && chartAdapter.CurrentDrawElement == DrawElementType.LongLine) || chartAdapter.CurrentDrawElement == DrawElementType.VerticalMasterAnchoredRange)
             chartAdapter.FinishDrawing();
         if (e.Key == Key.Delete)
         {
@@ -1762,7 +1762,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
             return;
         }
 
-        if (chartAdapter.ChartGenericConfiguration.MouseWheelZoomModeConfigurationModel.Type == ChartZoomMode.MouseOverParameter
+        if (chartAdapter.ChartGenericConfiguration.MouseWheelZoomModeConfigurationModel.Type == ChartZoomMode.XAxisOnly
             && IsPointerOverDrawableArea(e))
         {
             e.Handled = true;

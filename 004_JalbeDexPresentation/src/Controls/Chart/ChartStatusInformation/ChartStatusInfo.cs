@@ -308,7 +308,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartStatusInformation
             var currencyPair = _adapter.CurrentCurrencyPair;
             // Mark and index prices continue on the same flowing line as the status entries, and
             // only for futures markets.
-            if (currencyPair.MarketType == MarketType.CryptoFutures)
+            if (currencyPair.MarketType == MarketType.Futures)
             {
                 SKPaint priceLabelPaint = _palette.PaintStatusLabelText;
 

@@ -225,7 +225,7 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
                 var lineX = axes.GetPixelX(line.StartTime.ToOADate());
                 var lineY = axes.GetPixelY((double)line.Price);
                 var labelText = $"{line.Price}{I18nHelper.Currency(CultureInfo.InvariantCulture.NumberFormat.CurrencySymbol)}{FormatCompactVolume(line.Volume)}";
-                var labelPaint = line.Side == ApplicationCore.Primitives.Enums.Chart.OrderSide.Buy ? palette.PaintHeatmapBuyDensityText : palette.PaintHeatmapSellDensityText;
+                var labelPaint = line.OrderSide == TradingOperationType.Buy ? palette.PaintHeatmapBuyDensityText : palette.PaintHeatmapSellDensityText;
                 var textWidth = labelPaint.MeasureText(labelText);
                 var lineHeight = labelPaint.TextSize;
                 var padX = 6f;
@@ -234,13 +234,13 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
                 var boxH = lineHeight + padY * 2;
                 // Buy labels sit below their line and sell labels above it, each 6 pixels away
                 // from the price.
-                var boxY = line.Side == ApplicationCore.Primitives.Enums.Chart.OrderSide.Buy ? lineY + 6 : lineY - boxH - 6;
+                var boxY = line.OrderSide == TradingOperationType.Buy ? lineY + 6 : lineY - boxH - 6;
                 // When the line starts left of the visible area, the label is pinned just inside
                 // the left edge so it stays on screen.
                 var boxX = left > lineX ? left + padX : lineX;
-                var boxPaint = line.Side == ApplicationCore.Primitives.Enums.Chart.OrderSide.Buy ? palette.PaintHeatmapBuyDensityBackground : palette.PaintHeatmapSellDensityBackground;
+                var boxPaint = line.OrderSide == TradingOperationType.Buy ? palette.PaintHeatmapBuyDensityBackground : palette.PaintHeatmapSellDensityBackground;
                 rp.Canvas.DrawRoundRect(boxX, boxY, boxW, boxH, 2, 2, boxPaint);
-                var borderPaint = line.Side == ApplicationCore.Primitives.Enums.Chart.OrderSide.Buy ? palette.PaintScreenerBuyLevel : palette.PaintScreenerSellLevel;
+                var borderPaint = line.OrderSide == TradingOperationType.Buy ? palette.PaintScreenerBuyLevel : palette.PaintScreenerSellLevel;
                 rp.Canvas.DrawRoundRect(boxX, boxY, boxW, boxH, 2, 2, borderPaint);
                 var overlayTextX = boxX + padX;
                 // The baseline is raised 2 pixels from the box bottom minus padding so descenders
@@ -581,7 +581,7 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
                     x0: x0,
                     x1: d.EndTime?.ToOADate() ?? to.ToOADate(),
                     y0: (double)d.Price,
-                    longOrShort: d.Side == ApplicationCore.Primitives.Enums.Chart.OrderSide.Buy,
+                    longOrShort: d.OrderSide == TradingOperationType.Buy,
                     thickness: GetHeatmapWeightByM5(d.Volume, avg240Base, averageRatio));
 
                 lineRects.Add(record);

@@ -59,7 +59,7 @@ public class NatrIndicator : AbstractIndicator
         BinanceBTCUSDTCorrelationService correlationService,
         AppConfiguration localConfigurationModel,
         IFundingService? fundingService = null)
-        : base(INDICATOR_NATR, IndicatorType.ScalpBoard)
+        : base(NATR, IndicatorType.ScalpBoard)
     {
         IndicatorType = IndicatorType.ScalpBoard;
         _correlationService = correlationService;
@@ -139,16 +139,16 @@ public class NatrIndicator : AbstractIndicator
             List<double> relevantRanges = trueRanges.TakeLast(NatrLength).ToList();
             switch (AverageType)
             {
-                case NatrAverageType.Simple:
+                case NatrAverageType.Sma:
                     averageTrueRange = relevantRanges.Average();
                     break;
-                case NatrAverageType.Smoothed:
+                case NatrAverageType.Rma:
                     averageTrueRange = CalculateSmoothedMA(relevantRanges);
                     break;
-                case NatrAverageType.Weighted:
+                case NatrAverageType.Wma:
                     averageTrueRange = CalculateWeightedMA(relevantRanges);
                     break;
-                case NatrAverageType.Exponential:
+                case NatrAverageType.Ema:
                 default:
                     averageTrueRange = CalculateEMA(relevantRanges);
                     break;
@@ -195,7 +195,7 @@ public class NatrIndicator : AbstractIndicator
 
         string dayVolLbl = NatrShowTitles ? Translator.GetTranslationT(INDICATOR_NATR_DAYVOL_LABEL) : "";
         string avgVolLbl = NatrShowTitles ? Translator.GetTranslationT(INDICATOR_NATR_AVGVOL_LABEL) : "";
-        string natrLbl = NatrShowTitles ? Translator.GetTranslationT(INDICATOR_NATR_LABEL) : "";
+        string natrLbl = NatrShowTitles ? Translator.GetTranslationT(NATR) : "";
         string corrLbl = NatrShowTitles ? Translator.GetTranslationT(INDICATOR_NATR_CORR_LABEL) : "";
 
         SKPaint volPaint = palette.PaintPrimaryNatrTable;
@@ -337,7 +337,7 @@ public class NatrIndicator : AbstractIndicator
                     priceValue = Math.Round((decimal)currentPrice, currencyPair.PricePrecision).ToString(CultureInfo.InvariantCulture);
                 }
 
-                priceTableData.Add((Translator.GetTranslationT(INDICATOR_NATR_PRICE_LABEL), priceValue));
+                priceTableData.Add((Translator.GetTranslationT(Price), priceValue));
             }
         }
 
@@ -430,7 +430,7 @@ public class NatrIndicator : AbstractIndicator
             {
                 new[] { Translator.GetTranslationT(INDICATOR_NATR_FUND_LABEL) },
             };
-            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, fundingRow, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, new List<(SKPaint, SKPaint)> { (palette.PaintSecondaryNatrTable, palette.PaintText) }, boxBorderPaint, new float[] { maxWidth }, 2, roundedRadius: 0);
+            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, fundingRow, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, new List<(SKPaint, SKPaint)> { (palette.PaintSecondaryNatrTable, palette.PaintText) }, boxBorderPaint, new float[] { maxWidth }, 2, valueColumnSidePadding: 0);
             // Each DrawTableWithText call draws at pos, so pos.Y must be advanced by the height of
             // what was just drawn before drawing the next table.
             pos.Y += blockHeight;
@@ -439,7 +439,7 @@ public class NatrIndicator : AbstractIndicator
             {
                 new[] { fundingValue, fundingTimeValue },
             };
-            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, timeRow, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, new List<(SKPaint, SKPaint)> { (palette.PaintPrimaryNatrTable, palette.PaintText), (palette.PaintPrimaryNatrTable, palette.PaintText) }, boxBorderPaint, new float[] { halfMaxWidth, halfMaxWidth }, 2, roundedRadius: 1);
+            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, timeRow, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, new List<(SKPaint, SKPaint)> { (palette.PaintPrimaryNatrTable, palette.PaintText), (palette.PaintPrimaryNatrTable, palette.PaintText) }, boxBorderPaint, new float[] { halfMaxWidth, halfMaxWidth }, 2, valueColumnSidePadding: 1);
             pos.Y += blockHeight + 4;
         }
 
@@ -456,7 +456,7 @@ public class NatrIndicator : AbstractIndicator
                 priceColors.Add((palette.PaintPrimaryNatrTable, palette.PaintText));
             }
 
-            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, priceRows, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, priceColors, boxBorderPaint, new float[] { halfMaxWidth, halfMaxWidth }, 2, roundedRadius: 1);
+            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, priceRows, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, priceColors, boxBorderPaint, new float[] { halfMaxWidth, halfMaxWidth }, 2, valueColumnSidePadding: 1);
             pos.Y += priceTableData.Count * blockHeight + 4;
         }
 
@@ -473,7 +473,7 @@ public class NatrIndicator : AbstractIndicator
                 volumeColors.Add((item.ValuePaint, item.ValueTextPaint));
             }
 
-            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, volumeRows, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, volumeColors, boxBorderPaint, new float[] { halfMaxWidth, halfMaxWidth }, 2, roundedRadius: 1);
+            DrawingUtilities.DrawTableWithText(rp, pos, palette.PaintText, palette.PaintSecondaryNatrTable, volumeRows, SKTextAlign.Center, palette.PaintFalling, paddings, blockHeight, null, palette.PaintBorder, volumeColors, boxBorderPaint, new float[] { halfMaxWidth, halfMaxWidth }, 2, valueColumnSidePadding: 1);
         }
     }
 
@@ -646,17 +646,17 @@ public class NatrIndicator : AbstractIndicator
         // divided by 1,000,000, formatted as 2.5 with the price format, and given the M suffix.
         if (absValue >= 1_000_000_000)
         {
-            return (value / 1_000_000_000).ToString(TradeNumericConstants.FormatToPrice, CultureInfo.InvariantCulture) + Translator.GetTranslationT(INDICATOR_NATR_VALUE_SUFFIX_B);
+            return (value / 1_000_000_000).ToString(TradeNumericConstants.FormatToPrice, CultureInfo.InvariantCulture) + Translator.GetTranslationT(BAbbreviation);
         }
 
         if (absValue >= 1_000_000)
         {
-            return (value / 1_000_000).ToString(TradeNumericConstants.FormatToPrice, CultureInfo.InvariantCulture) + Translator.GetTranslationT(INDICATOR_NATR_VALUE_SUFFIX_M);
+            return (value / 1_000_000).ToString(TradeNumericConstants.FormatToPrice, CultureInfo.InvariantCulture) + Translator.GetTranslationT(MAbbreviation);
         }
 
         if (absValue >= 1_000)
         {
-            return (value / 1_000).ToString(TradeNumericConstants.FormatToPrice, CultureInfo.InvariantCulture) + Translator.GetTranslationT(INDICATOR_NATR_VALUE_SUFFIX_K);
+            return (value / 1_000).ToString(TradeNumericConstants.FormatToPrice, CultureInfo.InvariantCulture) + Translator.GetTranslationT(KAbbreviation);
         }
 
         return value.ToString(TradeNumericConstants.FormatToPrice, CultureInfo.InvariantCulture);
@@ -676,23 +676,23 @@ public class NatrIndicator : AbstractIndicator
         // enum value leaves the board at (10, 10) in the render target's coordinates.
         switch (pos)
         {
-            case NatrBoardPosition.RightTop:
+            case JalbeDex.ApplicationCore.Primitives.Enums.Chart.NatrBoardPosition.TopRight:
                 x = rp.DataRect.Right - totalWidth - PaddingBoardLeftTopAngles;
                 y = rp.DataRect.Top + PaddingBoardLastPriceLeft;
                 break;
-            case NatrBoardPosition.RightBottom:
+            case JalbeDex.ApplicationCore.Primitives.Enums.Chart.NatrBoardPosition.BottomRight:
                 x = rp.DataRect.Right - totalWidth - PaddingBoardRight;
                 y = lowerY;
                 break;
-            case NatrBoardPosition.Middle:
+            case JalbeDex.ApplicationCore.Primitives.Enums.Chart.NatrBoardPosition.CenterBottom:
                 x = (rp.DataRect.Left + rp.DataRect.Right) / 2f - (totalWidth / 2f);
                 y = lowerY;
                 break;
-            case NatrBoardPosition.LeftBottom:
+            case JalbeDex.ApplicationCore.Primitives.Enums.Chart.NatrBoardPosition.LeftBottom:
                 x = rp.DataRect.Left + PaddingBoardRight;
                 y = lowerY;
                 break;
-            case NatrBoardPosition.LeftTop:
+            case JalbeDex.ApplicationCore.Primitives.Enums.Chart.NatrBoardPosition.LeftTop:
                 x = rp.DataRect.Left + PaddingBoardLeftTopAngles;
                 y = rp.DataRect.Top + PaddingBoardLastPriceLeft;
                 break;

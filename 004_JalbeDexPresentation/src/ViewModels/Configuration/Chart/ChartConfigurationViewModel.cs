@@ -22,7 +22,7 @@ public sealed class ChartConfigurationViewModel : BaseConfigurationViewModel
     protected override void ChangeActiveViewModel(ConfigurationAreaModel? area)
     {
         // Any area that is not a chart clears the active view instead of keeping the previous one.
-        ActiveViewModel = area?.Type == ConfigurationAreaType.Chart
+        ActiveViewModel = area?.Type == ConfigurationAreaType.ChartGeneric
             ? _chartGenericConfigurationViewModel
             : null;
     }
