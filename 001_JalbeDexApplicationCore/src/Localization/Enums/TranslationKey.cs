@@ -3090,5 +3090,28 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         PERCENT,
         [DefaultEnglishText("Unsupported candle interval: ")]
         NATR_INDICATOR_INVALID_INTERVAL,
+        // Chart drawing panel tools and groups.
+        [DefaultEnglishText("Cursor")]
+        Cursor,
+        [DefaultEnglishText("Crosshair")]
+        Crosshair,
+        [DefaultEnglishText("Draggable crosshair")]
+        DraggableCrosshair,
+        [DefaultEnglishText("Annotation")]
+        Annotation,
+        [DefaultEnglishText("Ruler")]
+        Ruler,
+        [DefaultEnglishText("Filled rectangle")]
+        FilledRectangle,
+        [DefaultEnglishText("Filled cube")]
+        FilledCube,
+        [DefaultEnglishText("Maui")]
+        Maui,
+        [DefaultEnglishText("Median")]
+        Median,
+        [DefaultEnglishText("Other")]
+        Other,
+        [DefaultEnglishText("Vector")]
+        Vector,
     }
 }

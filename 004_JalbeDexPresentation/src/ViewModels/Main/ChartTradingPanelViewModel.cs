@@ -222,8 +222,8 @@ namespace JalbeDex.Presentation.ViewModels.Main
                 return;
             IsPickingPrice = true;
             _chartViewModel.ChartAdapter.StartPickingPrice(
-                onPricePicked: price => Executor.UseMainThread(() => OnPricePickedFromChart(price)),
-                onCancelled: () => Executor.UseMainThread(() => IsPickingPrice = false));
+                onPicked: price => Executor.UseMainThread(() => OnPricePickedFromChart(price)),
+                onCancel: () => Executor.UseMainThread(() => IsPickingPrice = false));
         }
 
         private void StartPickingTriggerPriceFromChart()
@@ -232,8 +232,8 @@ namespace JalbeDex.Presentation.ViewModels.Main
                 return;
             IsPickingTriggerPrice = true;
             _chartViewModel.ChartAdapter.StartPickingPrice(
-                onPricePicked: price => Executor.UseMainThread(() => OnTriggerPricePickedFromChart(price)),
-                onCancelled: () => Executor.UseMainThread(() => IsPickingTriggerPrice = false));
+                onPicked: price => Executor.UseMainThread(() => OnTriggerPricePickedFromChart(price)),
+                onCancel: () => Executor.UseMainThread(() => IsPickingTriggerPrice = false));
         }
 
         private void StartPickingTakeProfitFromChart()
@@ -242,8 +242,8 @@ namespace JalbeDex.Presentation.ViewModels.Main
                 return;
             IsPickingTakeProfitPrice = true;
             _chartViewModel.ChartAdapter.StartPickingPrice(
-                onPricePicked: price => Executor.UseMainThread(() => OnTakeProfitPickedFromChart(price)),
-                onCancelled: () => Executor.UseMainThread(() => IsPickingTakeProfitPrice = false));
+                onPicked: price => Executor.UseMainThread(() => OnTakeProfitPickedFromChart(price)),
+                onCancel: () => Executor.UseMainThread(() => IsPickingTakeProfitPrice = false));
         }
 
         private void StartPickingStopLossFromChart()
@@ -252,8 +252,8 @@ namespace JalbeDex.Presentation.ViewModels.Main
                 return;
             IsPickingStopLossPrice = true;
             _chartViewModel.ChartAdapter.StartPickingPrice(
-                onPricePicked: price => Executor.UseMainThread(() => OnStopLossPickedFromChart(price)),
-                onCancelled: () => Executor.UseMainThread(() => IsPickingStopLossPrice = false));
+                onPicked: price => Executor.UseMainThread(() => OnStopLossPickedFromChart(price)),
+                onCancel: () => Executor.UseMainThread(() => IsPickingStopLossPrice = false));
         }
 
         private bool _isTpSlEnabled;
@@ -598,19 +598,19 @@ namespace JalbeDex.Presentation.ViewModels.Main
 
         private ToolsTheme ToolsTheme => _appConfiguration.ThemesConfiguration.ToolsTheme;
 
-        public string PanelBackgroundHex => GetThemeHex(ThemeColorType.ToolPanelBackgroundTheme);
-        public string PanelBorderHex => GetThemeHex(ThemeColorType.ToolPanelBorderTheme);
-        public string BuyButtonHex => GetThemeHex(ThemeColorType.ToolPanelBuyButtonTheme);
-        public string SellButtonHex => GetThemeHex(ThemeColorType.ToolPanelSellButtonTheme);
-        public string LeverageButtonHex => GetThemeHex(ThemeColorType.ToolPanelLeverageButtonTheme);
-        public string InSpreadHex => GetThemeHex(ThemeColorType.ToolPanelInSpreadButtonTheme);
-        public string SeparatorHex => GetThemeHex(ThemeColorType.ToolPanelSeparatorTheme);
-        public string TextHex => GetThemeHex(ThemeColorType.ToolPanelTextTheme);
-        public string HighlightedTextHex => GetThemeHex(ThemeColorType.ToolPanelHighlightedTextTheme);
-        public string CheckBoxBorderHex => GetThemeHex(ThemeColorType.ToolPanelCheckBoxBorderTheme);
-        public string CheckBoxTickHex => GetThemeHex(ThemeColorType.ToolPanelCheckBoxTickTheme);
-        public string ButtonAccentHex => GetThemeHex(ThemeColorType.ToolPanelButtonAccentTheme);
-        public string ButtonSelectedBackgroundHex => GetThemeHex(ThemeColorType.ToolPanelButtonSelectedBackgroundTheme);
+        public string PanelBackgroundHex => GetThemeHex(ThemeColorType.ChartTradingPanelBackground);
+        public string PanelBorderHex => GetThemeHex(ThemeColorType.ChartTradingPanelBorder);
+        public string BuyButtonHex => GetThemeHex(ThemeColorType.ChartTradingPanelBuyButton);
+        public string SellButtonHex => GetThemeHex(ThemeColorType.ChartTradingPanelSellButton);
+        public string LeverageButtonHex => GetThemeHex(ThemeColorType.ChartTradingPanelLeverageBackground);
+        public string InSpreadHex => GetThemeHex(ThemeColorType.ChartTradingPanelInSpreadBackground);
+        public string SeparatorHex => GetThemeHex(ThemeColorType.ChartTradingPanelSeparator);
+        public string TextHex => GetThemeHex(ThemeColorType.ChartTradingPanelText);
+        public string HighlightedTextHex => GetThemeHex(ThemeColorType.ChartTradingPanelHighlightedText);
+        public string CheckBoxBorderHex => GetThemeHex(ThemeColorType.ChartTradingPanelCheckBoxBorder);
+        public string CheckBoxTickHex => GetThemeHex(ThemeColorType.ChartTradingPanelCheckBoxTick);
+        public string ButtonAccentHex => GetThemeHex(ThemeColorType.ChartTradingPanelButtonAccent);
+        public string ButtonSelectedBackgroundHex => GetThemeHex(ThemeColorType.ChartTradingPanelButtonSelectedBackground);
 
         public bool IsExchangeConnected
         {
@@ -906,7 +906,7 @@ namespace JalbeDex.Presentation.ViewModels.Main
             });
 
             _chartViewModel.PropertyChanged += OnChartViewModelPropertyChanged;
-            _tradeService.Assets.ReadonlyMainObservableCollection.CollectionChanged += OnAssetsCollectionChanged;
+            ((INotifyCollectionChanged)_tradeService.Assets.ReadonlyMainObservableCollection).CollectionChanged += OnAssetsCollectionChanged;
             ToolsTheme.ChartThemeChanged += OnPanelThemeChanged;
             _connectionsConfigurationService.ActiveApiKeyChanged += OnActiveApiKeyChanged;
 
@@ -1282,7 +1282,7 @@ namespace JalbeDex.Presentation.ViewModels.Main
         {
             PropertyChanged -= OnSelfPropertyChangedForPersist;
             _chartViewModel.PropertyChanged -= OnChartViewModelPropertyChanged;
-            _tradeService.Assets.ReadonlyMainObservableCollection.CollectionChanged -= OnAssetsCollectionChanged;
+            ((INotifyCollectionChanged)_tradeService.Assets.ReadonlyMainObservableCollection).CollectionChanged -= OnAssetsCollectionChanged;
             ToolsTheme.ChartThemeChanged -= OnPanelThemeChanged;
             _connectionsConfigurationService.ActiveApiKeyChanged -= OnActiveApiKeyChanged;
             UnsubscribeWatchedAssets();
@@ -1415,7 +1415,7 @@ namespace JalbeDex.Presentation.ViewModels.Main
             _ = Executor.AvoidMainThread(async () =>
             {
                 await _tradeService.PlaceOrder(pair, unit, operationType, qty, orderPrice, marketPrice,
-                    reduceOnly: reduceOnly, forceMarket: forceMarket);
+                    reduceOnly: reduceOnly, forceMarketOrder: forceMarket);
                 if (shouldPlaceTpSl)
                     await TryPlaceTpSl(pair, marketPrice, tpPrice, slPrice);
             });

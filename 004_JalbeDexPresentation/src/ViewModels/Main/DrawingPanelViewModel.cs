@@ -109,20 +109,20 @@ public class DrawingPanelViewModel : ViewModelBase
             BuildFigure(TranslationKey.DraggableCrosshair, TranslationKey.Other, DrawElementType.DraggableCrosshair, ButtonIcons.DraggableCrosshairIcon),
             BuildFigure(TranslationKey.Annotation, TranslationKey.Other, DrawElementType.Annotation, ButtonIcons.AnnotationIcon),
             BuildFigure(TranslationKey.Ruler, TranslationKey.Other, DrawElementType.Ruler, ButtonIcons.Measure),
-            BuildFigure(TranslationKey.MeasureTool, TranslationKey.Other, DrawElementType.MeasureTool, ButtonIcons.Measure),
-            BuildFigure(TranslationKey.ArrowedLineSingle, TranslationKey.Other, DrawElementType.ArrowedLineSingle, ButtonIcons.ArrowedLineSingle),
-            BuildFigure(TranslationKey.HorizontalLine, TranslationKey.Other, DrawElementType.HorizontalLine, ButtonIcons.HorizontalLineIcon),
-            BuildFigure(TranslationKey.VerticalLine, TranslationKey.Other, DrawElementType.VerticalLine, ButtonIcons.VerticalLineIcon),
-            BuildFigure(TranslationKey.LineSegment, TranslationKey.Lines, DrawElementType.LineSegment, ButtonIcons.LineSegmentIcon),
-            BuildFigure(TranslationKey.HorizontalSpan, TranslationKey.Rectangles, DrawElementType.HorizontalSpan, ButtonIcons.HorizontalSpanIcon),
-            BuildFigure(TranslationKey.VerticalSpan, TranslationKey.Rectangles, DrawElementType.VerticalSpan, ButtonIcons.VerticalSpanIcon),
-            BuildFigure(TranslationKey.FilledRectangle, TranslationKey.Rectangles, DrawElementType.FilledRectangle, ButtonIcons.FilledRectangleIcon),
-            BuildFigure(TranslationKey.FilledCube, TranslationKey.Rectangles, DrawElementType.FilledCube, ButtonIcons.FilledCubeIcon),
-            BuildFigure(TranslationKey.Rectangle, TranslationKey.Rectangles, DrawElementType.Rectangle, ButtonIcons.RectangleIcon),
+            BuildFigure(TranslationKey.DateAndPriceRange, TranslationKey.Other, DrawElementType.DatePriceRange, ButtonIcons.Measure),
+            BuildFigure(TranslationKey.Arrow, TranslationKey.Other, DrawElementType.Arrow, ButtonIcons.Arrow),
+            BuildFigure(TranslationKey.HorizontalLine, TranslationKey.Other, DrawElementType.HorizontalLine, ButtonIcons.HorizontalLine),
+            BuildFigure(TranslationKey.VerticalLine, TranslationKey.Other, DrawElementType.VerticalLine, ButtonIcons.VerticalLine),
+            BuildFigure(TranslationKey.TrendLine, TranslationKey.LinesGroupName, DrawElementType.TrendLine, ButtonIcons.TrendLine),
+            BuildFigure(TranslationKey.PriceRange, TranslationKey.ShapesGroupName, DrawElementType.PriceRange, ButtonIcons.PriceRange),
+            BuildFigure(TranslationKey.DateRange, TranslationKey.ShapesGroupName, DrawElementType.DateRange, ButtonIcons.DateRange),
+            BuildFigure(TranslationKey.FilledRectangle, TranslationKey.ShapesGroupName, DrawElementType.FilledRectangle, ButtonIcons.FilledRectangleIcon),
+            BuildFigure(TranslationKey.FilledCube, TranslationKey.ShapesGroupName, DrawElementType.FilledCube, ButtonIcons.FilledCubeIcon),
+            BuildFigure(TranslationKey.Rectangle, TranslationKey.ShapesGroupName, DrawElementType.Rectangle, ButtonIcons.Rectangle),
             BuildFigure(TranslationKey.Maui, TranslationKey.Vector, DrawElementType.Maui, ButtonIcons.MauiIcon),
             BuildFigure(TranslationKey.Median, TranslationKey.Vector, DrawElementType.Median, ButtonIcons.MedianIcon),
-            BuildFigure(TranslationKey.FibRetraces, TranslationKey.Vector, DrawElementType.FibRetraces, ButtonIcons.FibonacciRetracesIcon),
-            BuildFigure(TranslationKey.FibTimeZones, TranslationKey.Vector, DrawElementType.FibTimeZones, ButtonIcons.FibonacciTimeZonesIcon)
+            BuildFigure(TranslationKey.FibRetracement, TranslationKey.Vector, DrawElementType.FibRetracement, ButtonIcons.FibonacciRetracement),
+            BuildFigure(TranslationKey.CyclicLines, TranslationKey.Vector, DrawElementType.CyclicLines, ButtonIcons.CyclicLines)
         };
 
         Figures.InitializeRange(drawnFigures);

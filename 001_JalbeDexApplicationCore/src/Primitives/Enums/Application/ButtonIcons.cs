@@ -53,6 +53,15 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         CyclicLines,
         IndicatorFunction,
         HorizontalVolumeProfile,
-        SignalTrendLine
+        SignalTrendLine,
+        CursorIcon,
+        CrosshairIcon,
+        DraggableCrosshairIcon,
+        AnnotationIcon,
+        Measure,
+        FilledRectangleIcon,
+        FilledCubeIcon,
+        MauiIcon,
+        MedianIcon
     }
 }

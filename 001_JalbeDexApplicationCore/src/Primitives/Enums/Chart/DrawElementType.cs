@@ -46,5 +46,13 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Chart
         LevelDashed,
         LevelDotted,
         Bookmark,
+        Cursor,
+        Crosshair,
+        DraggableCrosshair,
+        Ruler,
+        FilledRectangle,
+        FilledCube,
+        Maui,
+        Median,
     }
 }

@@ -15,6 +15,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
         Unified,
         Trading,
         Contract,
-        Unknown
+        Unknown,
+        Margin
     }
 }
