@@ -3113,5 +3113,38 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         Other,
         [DefaultEnglishText("Vector")]
         Vector,
+        // Symbol states shown by the pair overlay.
+        [DefaultEnglishText("Unknown")]
+        CommonSymbolStatusUnknown,
+        [DefaultEnglishText("Active")]
+        CommonSymbolStatusActive,
+        [DefaultEnglishText("Inactive")]
+        CommonSymbolStatusInactive,
+        [DefaultEnglishText("Upcoming")]
+        CommonSymbolStatusUpcoming,
+        [DefaultEnglishText("Trading")]
+        CommonSymbolStatusTrading,
+        [DefaultEnglishText("Suspended")]
+        CommonSymbolStatusSuspended,
+        [DefaultEnglishText("Break")]
+        CommonSymbolStatusBreak,
+        [DefaultEnglishText("Pre-trading")]
+        CommonSymbolStatusPreTrading,
+        [DefaultEnglishText("Listed")]
+        CommonSymbolStatusListed,
+        [DefaultEnglishText("Delisted")]
+        CommonSymbolStatusDelisted,
+        [DefaultEnglishText("Force close")]
+        CommonSymbolStatusForceClose,
+        [DefaultEnglishText("Margin trade")]
+        CommonSymbolStatusMarginTrade,
+        [DefaultEnglishText("Not online")]
+        CommonSymbolStatusNotOnline,
+        [DefaultEnglishText("Pre-open")]
+        CommonSymbolStatusPreOpen,
+        [DefaultEnglishText("Pre-settlement")]
+        CommonSymbolStatusPreSettlement,
+        [DefaultEnglishText("Post only")]
+        CommonSymbolStatusPostOnly,
     }
 }

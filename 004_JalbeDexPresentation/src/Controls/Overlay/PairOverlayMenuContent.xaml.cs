@@ -36,8 +36,8 @@ public partial class PairOverlayMenuContent : UserControl
         {
             { CommonSymbolStatus.Unknown, TranslationKey.CommonSymbolStatusUnknown },
             { CommonSymbolStatus.Active, TranslationKey.CommonSymbolStatusActive },
-            { CommonSymbolStatus.Inactive, TranslationKey.CommonSymbolStatusInactive },
-            { CommonSymbolStatus.Upcoming, TranslationKey.CommonSymbolStatusUpcoming },
+            { CommonSymbolStatus.NotTrading, TranslationKey.CommonSymbolStatusInactive },
+            { CommonSymbolStatus.PreLaunch, TranslationKey.CommonSymbolStatusUpcoming },
             { CommonSymbolStatus.Trading, TranslationKey.CommonSymbolStatusTrading },
             { CommonSymbolStatus.Suspended, TranslationKey.CommonSymbolStatusSuspended },
             { CommonSymbolStatus.Break, TranslationKey.CommonSymbolStatusBreak },
@@ -48,7 +48,7 @@ public partial class PairOverlayMenuContent : UserControl
             { CommonSymbolStatus.MarginTrade, TranslationKey.CommonSymbolStatusMarginTrade },
             { CommonSymbolStatus.NotOnline, TranslationKey.CommonSymbolStatusNotOnline },
             { CommonSymbolStatus.PreOpen, TranslationKey.CommonSymbolStatusPreOpen },
-            { CommonSymbolStatus.PreSettlement, TranslationKey.CommonSymbolStatusPreSettlement },
+            { CommonSymbolStatus.PreSettle, TranslationKey.CommonSymbolStatusPreSettlement },
             { CommonSymbolStatus.PostOnly, TranslationKey.CommonSymbolStatusPostOnly },
         };
 

@@ -21,5 +21,16 @@ public enum CommonSymbolStatus
     Sellable,
     Gray,
     Limited,
-    RestrictedApi
+    RestrictedApi,
+    /// <summary>States the pair overlay names that no exchange mapping above gives.</summary>
+    Unknown,
+    Active,
+    Suspended,
+    Break,
+    Listed,
+    Delisted,
+    ForceClose,
+    MarginTrade,
+    NotOnline,
+    PostOnly
 }
