@@ -3068,5 +3068,94 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         SharedOrderBookAdaptersInactiveMessage,
         [DefaultEnglishText("Monitoring has started: a market order is placed when the density changes")]
         MonitoringHasStartedMarketPlacementMessage,
+        // Chart drawing lock panel, status line and NATR board texts.
+        [DefaultEnglishText("Dragging")]
+        UIChart_DrawingLockDragging,
+        [DefaultEnglishText("Not dragging")]
+        UIChart_DrawingLockNotDragging,
+        [DefaultEnglishText("Reset colour")]
+        UIChart_DrawingLockColorResetTooltip,
+        [DefaultEnglishText("Next candle closing")]
+        HeadlineNextCandleClosing,
+        [DefaultEnglishText("BTCUSDT")]
+        BTCUSDT,
+        [DefaultEnglishText("Day vol")]
+        INDICATOR_NATR_DAYVOL_LABEL,
+        [DefaultEnglishText("Avg vol")]
+        INDICATOR_NATR_AVGVOL_LABEL,
+        [DefaultEnglishText("Corr")]
+        INDICATOR_NATR_CORR_LABEL,
+        [DefaultEnglishText("Mark")]
+        INDICATOR_NATR_MARK_PRICE_LABEL,
+        [DefaultEnglishText("Index")]
+        INDICATOR_NATR_INDEX_PRICE_LABEL,
+        [DefaultEnglishText("Fund")]
+        INDICATOR_NATR_FUND_LABEL,
+        [DefaultEnglishText("Now")]
+        INDICATOR_NATR_FUND_NOW,
+        [DefaultEnglishText(":")]
+        INDICATOR_NATR_FUND_COLON,
+        [DefaultEnglishText("No")]
+        NO,
+        [DefaultEnglishText("%")]
+        PERCENT,
+        [DefaultEnglishText("Unsupported candle interval: ")]
+        NATR_INDICATOR_INVALID_INTERVAL,
+        // Chart drawing panel tools and groups.
+        [DefaultEnglishText("Cursor")]
+        Cursor,
+        [DefaultEnglishText("Crosshair")]
+        Crosshair,
+        [DefaultEnglishText("Draggable crosshair")]
+        DraggableCrosshair,
+        [DefaultEnglishText("Annotation")]
+        Annotation,
+        [DefaultEnglishText("Ruler")]
+        Ruler,
+        [DefaultEnglishText("Filled rectangle")]
+        FilledRectangle,
+        [DefaultEnglishText("Filled cube")]
+        FilledCube,
+        [DefaultEnglishText("Maui")]
+        Maui,
+        [DefaultEnglishText("Median")]
+        Median,
+        [DefaultEnglishText("Other")]
+        Other,
+        [DefaultEnglishText("Vector")]
+        Vector,
+        // Symbol states shown by the pair overlay.
+        [DefaultEnglishText("Unknown")]
+        CommonSymbolStatusUnknown,
+        [DefaultEnglishText("Active")]
+        CommonSymbolStatusActive,
+        [DefaultEnglishText("Inactive")]
+        CommonSymbolStatusInactive,
+        [DefaultEnglishText("Upcoming")]
+        CommonSymbolStatusUpcoming,
+        [DefaultEnglishText("Trading")]
+        CommonSymbolStatusTrading,
+        [DefaultEnglishText("Suspended")]
+        CommonSymbolStatusSuspended,
+        [DefaultEnglishText("Break")]
+        CommonSymbolStatusBreak,
+        [DefaultEnglishText("Pre-trading")]
+        CommonSymbolStatusPreTrading,
+        [DefaultEnglishText("Listed")]
+        CommonSymbolStatusListed,
+        [DefaultEnglishText("Delisted")]
+        CommonSymbolStatusDelisted,
+        [DefaultEnglishText("Force close")]
+        CommonSymbolStatusForceClose,
+        [DefaultEnglishText("Margin trade")]
+        CommonSymbolStatusMarginTrade,
+        [DefaultEnglishText("Not online")]
+        CommonSymbolStatusNotOnline,
+        [DefaultEnglishText("Pre-open")]
+        CommonSymbolStatusPreOpen,
+        [DefaultEnglishText("Pre-settlement")]
+        CommonSymbolStatusPreSettlement,
+        [DefaultEnglishText("Post only")]
+        CommonSymbolStatusPostOnly,
     }
 }
