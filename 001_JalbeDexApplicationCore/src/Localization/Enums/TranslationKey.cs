@@ -3057,5 +3057,9 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         VoiceWindowsSystemName,
         [DefaultEnglishText("WebSpeech")]
         VoiceWebSpeechSystemName,
+        [DefaultEnglishText("Common chart hotkeys")]
+        CommonChart,
+        [DefaultEnglishText("Personal screener")]
+        ScreenerPersonal,
     }
 }

@@ -29,17 +29,17 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
     {
         { PairSearchFilterTag.Binance, CommonExchangeType.Binance },
         { PairSearchFilterTag.Bybit, CommonExchangeType.Bybit },
-        { PairSearchFilterTag.OKX, CommonExchangeType.OKX },
-        { PairSearchFilterTag.Kucoin, CommonExchangeType.KuCoin },
-        { PairSearchFilterTag.Gate, CommonExchangeType.GateIo },
+        { PairSearchFilterTag.Okx, CommonExchangeType.OKX },
+        { PairSearchFilterTag.Kucoin, CommonExchangeType.Kucoin },
+        { PairSearchFilterTag.Gate, CommonExchangeType.Gate },
         { PairSearchFilterTag.Bitget, CommonExchangeType.Bitget },
-        { PairSearchFilterTag.Mexc, CommonExchangeType.MEXC },
+        { PairSearchFilterTag.Mexc, CommonExchangeType.Mexc },
         { PairSearchFilterTag.Htx, CommonExchangeType.HTX },
-        { PairSearchFilterTag.Hyperliquid, CommonExchangeType.Hyperliquid },
+        { PairSearchFilterTag.Hyperliquid, CommonExchangeType.HyperLiquid },
         { PairSearchFilterTag.Upbit, CommonExchangeType.Upbit },
-        { PairSearchFilterTag.BingX, CommonExchangeType.BingX },
-        { PairSearchFilterTag.BitMart, CommonExchangeType.BitMart },
-        { PairSearchFilterTag.BloFin, CommonExchangeType.BloFin },
+        { PairSearchFilterTag.Bingx, CommonExchangeType.BingX },
+        { PairSearchFilterTag.Bitmart, CommonExchangeType.Bitmart },
+        { PairSearchFilterTag.Blofin, CommonExchangeType.Blofin },
         { PairSearchFilterTag.CryptoCom, CommonExchangeType.CryptoCom },
         { PairSearchFilterTag.Coinbase, CommonExchangeType.Coinbase },
         { PairSearchFilterTag.Kraken, CommonExchangeType.Kraken },
@@ -103,7 +103,7 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
 
         AvailableFilters.InitializeRange(
             ((PairSearchFilterTag[])Enum.GetValues(typeof(PairSearchFilterTag))).Where(tag =>
-                tag != PairSearchFilterTag.AllExchanges && tag != PairSearchFilterTag.AllMarkets));
+                tag != PairSearchFilterTag.AllExchanges && tag != PairSearchFilterTag.AllMarketTypes));
 
         // An exchange that is locked can be removed only while another exchange filter stays
         // applied. requiredCount is the number of applied market tags plus one exchange tag. For
@@ -120,7 +120,7 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
                     int requiredCount = 1; // at least one must remain
                     requiredCount += AppliedFilters.Contains(PairSearchFilterTag.Futures) ? 1 : 0;
                     requiredCount += AppliedFilters.Contains(PairSearchFilterTag.Spot) ? 1 : 0;
-                    requiredCount += AppliedFilters.Contains(PairSearchFilterTag.AllMarkets) ? 1 : 0;
+                    requiredCount += AppliedFilters.Contains(PairSearchFilterTag.AllMarketTypes) ? 1 : 0;
 
                     if (AppliedFilters.Count == requiredCount)
                         return; // cannot remove
@@ -207,14 +207,14 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
         // Ensure the "AllMarkets"/"AllExchanges" flags remain accurate regardless of lock state
         if (hasMarketTypeFilter)
         {
-            if (AppliedFilters.Contains(PairSearchFilterTag.AllMarkets))
+            if (AppliedFilters.Contains(PairSearchFilterTag.AllMarketTypes))
             {
-                AppliedFilters.Remove(PairSearchFilterTag.AllMarkets);
+                AppliedFilters.Remove(PairSearchFilterTag.AllMarketTypes);
             }
         }
-        else if (!AppliedFilters.Contains(PairSearchFilterTag.AllMarkets))
+        else if (!AppliedFilters.Contains(PairSearchFilterTag.AllMarketTypes))
         {
-            AddEnumToCollectionSorted(PairSearchFilterTag.AllMarkets, AppliedFilters);
+            AddEnumToCollectionSorted(PairSearchFilterTag.AllMarketTypes, AppliedFilters);
         }
 
         if (hasExchangeTypeFilter)
@@ -328,7 +328,7 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
             // repopulate available filters from the enum
             foreach (PairSearchFilterTag tag in Enum.GetValues(typeof(PairSearchFilterTag)))
             {
-                if (tag == PairSearchFilterTag.AllExchanges || tag == PairSearchFilterTag.AllMarkets)
+                if (tag == PairSearchFilterTag.AllExchanges || tag == PairSearchFilterTag.AllMarketTypes)
                     continue;
                 AvailableFilters.Add(tag);
             }
@@ -547,7 +547,7 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
         var appliedFilters = state.AppliedFilters ?? [];
         foreach (var tag in appliedFilters)
         {
-            if (tag is PairSearchFilterTag.AllExchanges or PairSearchFilterTag.AllMarkets) continue;
+            if (tag is PairSearchFilterTag.AllExchanges or PairSearchFilterTag.AllMarketTypes) continue;
             if (!AvailableFilters.Contains(tag)) continue;
             AvailableFilters.Remove(tag);
             AddEnumToCollectionSorted(tag, AppliedFilters);
@@ -563,7 +563,7 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
     public PairSearchStateSaveModel GetState()
     {
         var appliedFilters = AppliedFilters
-            .Where(t => t != PairSearchFilterTag.AllExchanges && t != PairSearchFilterTag.AllMarkets)
+            .Where(t => t != PairSearchFilterTag.AllExchanges && t != PairSearchFilterTag.AllMarketTypes)
             .ToList();
         return new PairSearchStateSaveModel
         {

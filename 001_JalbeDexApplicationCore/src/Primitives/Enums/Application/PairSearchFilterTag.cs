@@ -33,6 +33,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         Phemex,
         Coinbase,
         CryptoCom,
-        Kraken
+        Kraken,
+        Bitunix,
+        CoinEx
     }
 }

@@ -26,6 +26,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
         CryptoCom,
         Coinbase,
         TigerX,
-        BingXAI
+        BingXAI,
+        Bitunix,
+        CoinEx
     }
 }

@@ -49,7 +49,7 @@ public class ConnectionsConfigurationViewModel : BaseConfigurationAreaViewModel
     public ObservableCollection<CommonExchangeType> ExchangeTypes { get; } = new()
     {
         CommonExchangeType.Binance,
-        CommonExchangeType.XRapid,
+        CommonExchangeType.TigerX,
         CommonExchangeType.Bybit,
         CommonExchangeType.Kucoin,
         CommonExchangeType.OKX,

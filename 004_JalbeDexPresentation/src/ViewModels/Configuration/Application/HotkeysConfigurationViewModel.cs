@@ -25,16 +25,16 @@ public class HotkeysConfigurationViewModel : BaseConfigurationAreaViewModel
     /// </summary>
     private static readonly IReadOnlyList<TranslationKey> SectionOrder =
     [
-        TranslationKey.Global,
-        TranslationKey.OrderBook,
-        TranslationKey.CommonOrderBook,
-        TranslationKey.TicksCluster,
-        TranslationKey.TradeTicks,
-        TranslationKey.Chart,
+        TranslationKey.GlobalHotkeys,
+        TranslationKey.OrderBookHotkeys,
+        TranslationKey.OrderBookControlHotkeys,
+        TranslationKey.TickerClusterHotkeys,
+        TranslationKey.TradeTicksHotkeys,
+        TranslationKey.ChartHotkeys,
         TranslationKey.CommonChart,
-        TranslationKey.ScreenerAll,
+        TranslationKey.Screener,
         TranslationKey.ScreenerPersonal,
-        TranslationKey.Watchlists
+        TranslationKey.Watchlist
     ];
 
     /// <summary>
@@ -64,10 +64,10 @@ public class HotkeysConfigurationViewModel : BaseConfigurationAreaViewModel
     /// </summary>
     private static TranslationKey GetCategoryKey(ConfigurationAreaType type) => type switch
     {
-        ConfigurationAreaType.ApplicationGeneralSettings => TranslationKey.GeneralSettings,
-        ConfigurationAreaType.ApplicationHotkeys => TranslationKey.Hotkeys,
-        ConfigurationAreaType.ApplicationLanguage => TranslationKey.Language,
-        _ => TranslationKey.GeneralSettings
+        ConfigurationAreaType.HotkeysGeneral => TranslationKey.HotkeysCategoryGeneral,
+        ConfigurationAreaType.HotkeysOrderBook => TranslationKey.HotkeysCategoryOrderBook,
+        ConfigurationAreaType.HotkeysCharts => TranslationKey.HotkeysCategoryCharts,
+        _ => TranslationKey.HotkeysCategoryGeneral
     };
 
     /// <summary>

@@ -312,8 +312,8 @@ public class OverlayClocksConfigurationViewModel : BaseConfigurationAreaViewMode
     private static string GetVoiceModeDisplayString(OverlayClockVoiceMode mode) =>
         mode switch
         {
-            OverlayClockVoiceMode.Tts => L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.TtsPhrase],
-            _ => L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.SoundFile]
+            OverlayClockVoiceMode.Tts => L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.OverlayClocksVoiceModeTts],
+            _ => L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.OverlayClocksVoiceModeCustom]
         };
 
     /// <summary>
@@ -555,7 +555,7 @@ public class OverlayClocksConfigurationViewModel : BaseConfigurationAreaViewMode
         {
             // Shown instead of speaking when the text to speak is blank.
             NotificationManager.ShowNotification("TTS",
-                L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.TtsExampleHint],
+                L.Instance[JalbeDex.ApplicationCore.Localization.Enums.TranslationKey.OverlayClocksTtsExampleEmpty],
                 NotificationType.Information);
             return;
         }

@@ -28,25 +28,25 @@ public class SoundsConfigurationViewModel : BaseConfigurationAreaViewModel
     /// </summary>
     private static readonly HashSet<SoundType> GeneralSoundTypes = new()
     {
-        SoundType.ErrorIfNotResult,
+        SoundType.NotificationError,
         SoundType.Notification
     };
 
     private static readonly HashSet<SoundType> TradingSoundTypes = new()
     {
-        SoundType.PositionOpenProfit,
-        SoundType.PositionOpenLoss,
-        SoundType.PositionClose
+        SoundType.PositionOpened,
+        SoundType.StopLossOrTakeProfitTriggered,
+        SoundType.PositionClosed
     };
 
     private static readonly HashSet<SoundType> SessionSoundTypes = new()
     {
-        SoundType.MarketOpenSoon,
-        SoundType.MarketOpen,
-        SoundType.MarketCloseSoon,
-        SoundType.MarketClose,
-        SoundType.AfterMarketOpenSoon,
-        SoundType.AfterMarketOpen
+        SoundType.AsianSessionOpen,
+        SoundType.AsianSessionClose,
+        SoundType.EuropeanSessionOpen,
+        SoundType.EuropeanSessionClose,
+        SoundType.AmericanSessionOpen,
+        SoundType.AmericanSessionClose
     };
 
     private readonly string _defaultTtsVoiceName;

@@ -3,6 +3,7 @@ using Edge_tts_sharp.Model;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.Font;
 using JalbeDex.ApplicationCore.Configurations.Screener;
+using JalbeDex.ApplicationCore.Configurations.OverlayClocks;
 using JalbeDex.Presentation.ViewModels.Base;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;

@@ -85,11 +85,11 @@ public sealed class TradingTradeQuantityDefaultRowViewModel : NotifyPropertyChan
 	private decimal GlobalResolvedTradeQuantityDefault
 		=> _quantityType switch
 		{
-			TradingQuantityType.MarketQuantity1 => _genericConfiguration.DefaultFiatQuantityModel1.Quantity,
-			TradingQuantityType.MarketQuantity2 => _genericConfiguration.DefaultFiatQuantityModel2.Quantity,
-			TradingQuantityType.MarketQuantity3 => _genericConfiguration.DefaultFiatQuantityModel3.Quantity,
-			TradingQuantityType.MarketQuantity4 => _genericConfiguration.DefaultFiatQuantityModel4.Quantity,
-			TradingQuantityType.MarketQuantity5 => _genericConfiguration.DefaultFiatQuantityModel5.Quantity,
+			TradingQuantityType.Quantity1 => _genericConfiguration.DefaultFiatQuantityModel1.Quantity,
+			TradingQuantityType.Quantity2 => _genericConfiguration.DefaultFiatQuantityModel2.Quantity,
+			TradingQuantityType.Quantity3 => _genericConfiguration.DefaultFiatQuantityModel3.Quantity,
+			TradingQuantityType.Quantity4 => _genericConfiguration.DefaultFiatQuantityModel4.Quantity,
+			TradingQuantityType.Quantity5 => _genericConfiguration.DefaultFiatQuantityModel5.Quantity,
 			_ => _genericConfiguration.DefaultFiatQuantityModel1.Quantity
 		};
 
