@@ -198,7 +198,7 @@ public abstract class BaseCommonWpfPlot : WpfPlot
     /// <summary>
     /// Replaces the whole list, so anything added elsewhere is dropped.
     /// </summary>
-    public void UpdatePlottables(IReadOnlyList<IPlottable> plottables)
+    public void UpdatePlottables(params IReadOnlyList<IPlottable> plottables)
     {
         Plot.PlottableList.Clear();
         Plot.PlottableList.AddRange(plottables);

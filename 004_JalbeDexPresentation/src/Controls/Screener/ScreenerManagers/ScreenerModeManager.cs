@@ -15,13 +15,13 @@ public class ScreenerModeManager(
 
     /// <summary>
     /// The container is emptied first so the control is never the child of two parents. A mode
-    /// other than Map leaves the container empty.
+    /// other than Default leaves the container empty.
     /// </summary>
     public void ChangeMode(ScreenerMode mode)
     {
         _parent.ScreenerModeContainer.Child = null;
 
-        if (mode is ScreenerMode.Map)
+        if (mode is ScreenerMode.Default)
         {
             _parent.ScreenerModeContainer.Child = _parent.ScreenerMapWpfPlot;
             // The drag handler is inserted before the renderer is attached, so hover state can be

@@ -60,29 +60,29 @@ public sealed class ApplicationConfigurationViewModel : BaseConfigurationViewMod
         // leaves nothing shown.
         BaseConfigurationAreaViewModel? newViewModel = area?.Type switch
         {
-            ConfigurationAreaType.ApplicationProfile => _profileViewModel.Value,
-            ConfigurationAreaType.ApplicationAppearanceApplication => _appearanceApplicationViewModel.Value,
-            ConfigurationAreaType.ApplicationAppearanceOrderBook => _appearanceOrderBookViewModel.Value,
-            ConfigurationAreaType.ApplicationAppearanceChart => _appearanceChartViewModel.Value,
-            ConfigurationAreaType.ApplicationAppearanceScreener => _appearanceScreenerViewModel.Value,
-            ConfigurationAreaType.ApplicationAppearanceWatchlist => _appearanceWatchlistViewModel.Value,
-            ConfigurationAreaType.ApplicationConnections => _connectionsConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationProxyConnections => _proxyConnectionsConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationHotkeysCharts or
-            ConfigurationAreaType.ApplicationHotkeysSpotTrading or
-            ConfigurationAreaType.ApplicationHotkeysFuturesTrading => _hotkeysConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericLanguage => _languageConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericSounds => _soundsConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericOrderBook => _orderBookGenericConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericCharts => _chartGenericConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericTrading => _tradingGenericConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericWatchlist => _watchlistGenericConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericScreener => _screenerGenericConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericExchangeAvailability => _exchangeAvailabilityConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericCerberus => _cerberusConnectionsViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericExternalIntegrations => _externalIntegrationsViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericTimeZone => _timeZoneConfigurationViewModel.Value,
-            ConfigurationAreaType.ApplicationGenericWorkspaces => _workspaceConfigurationViewModel.Value,
+            ConfigurationAreaType.Profile => _profileViewModel.Value,
+            ConfigurationAreaType.AppearanceApplication => _appearanceApplicationViewModel.Value,
+            ConfigurationAreaType.AppearanceOrderBook => _appearanceOrderBookViewModel.Value,
+            ConfigurationAreaType.AppearanceChart => _appearanceChartViewModel.Value,
+            ConfigurationAreaType.AppearanceScreener => _appearanceScreenerViewModel.Value,
+            ConfigurationAreaType.AppearanceWatchlist => _appearanceWatchlistViewModel.Value,
+            ConfigurationAreaType.Connections => _connectionsConfigurationViewModel.Value,
+            ConfigurationAreaType.ProxyConnections => _proxyConnectionsConfigurationViewModel.Value,
+            ConfigurationAreaType.HotkeysCharts or
+            ConfigurationAreaType.HotkeysGeneral or
+            ConfigurationAreaType.HotkeysOrderBook => _hotkeysConfigurationViewModel.Value,
+            ConfigurationAreaType.Language => _languageConfigurationViewModel.Value,
+            ConfigurationAreaType.Sounds => _soundsConfigurationViewModel.Value,
+            ConfigurationAreaType.OrderBookGeneric => _orderBookGenericConfigurationViewModel.Value,
+            ConfigurationAreaType.ChartGeneric => _chartGenericConfigurationViewModel.Value,
+            ConfigurationAreaType.TradingGeneric => _tradingGenericConfigurationViewModel.Value,
+            ConfigurationAreaType.WatchlistGeneric => _watchlistGenericConfigurationViewModel.Value,
+            ConfigurationAreaType.ScreenerGeneric => _screenerGenericConfigurationViewModel.Value,
+            ConfigurationAreaType.ExchangeAvailability => _exchangeAvailabilityConfigurationViewModel.Value,
+            ConfigurationAreaType.CerberusConnections => _cerberusConnectionsViewModel.Value,
+            ConfigurationAreaType.ExternalIntegrations => _externalIntegrationsViewModel.Value,
+            ConfigurationAreaType.TimeZone => _timeZoneConfigurationViewModel.Value,
+            ConfigurationAreaType.Workspace => _workspaceConfigurationViewModel.Value,
             _ => null
         };
 
@@ -90,9 +90,9 @@ public sealed class ApplicationConfigurationViewModel : BaseConfigurationViewMod
 
         // All three hotkey areas share one page instance, so the requested category has to be
         // pushed into it on every switch; otherwise it would keep showing the previous category.
-        if (area?.Type is ConfigurationAreaType.ApplicationHotkeysCharts
-            or ConfigurationAreaType.ApplicationHotkeysSpotTrading
-            or ConfigurationAreaType.ApplicationHotkeysFuturesTrading)
+        if (area?.Type is ConfigurationAreaType.HotkeysCharts
+            or ConfigurationAreaType.HotkeysGeneral
+            or ConfigurationAreaType.HotkeysOrderBook)
         {
             if (newViewModel is HotkeysConfigurationViewModel hk)
                 hk.SetActiveCategory(area.Type);

@@ -139,9 +139,9 @@ public class TradingGenericConfigurationViewModel : BaseConfigurationAreaViewMod
         AddCascadeCommand = new RelayCommand<CascadeOrderConfigurationModel>(model =>
         {
             if (model is null) return;
-            // New entries copy only the distance of the row clicked and always start with Preset1;
+            // New entries copy only the distance of the row clicked and always start with Quantity1;
             // the list is passed in so the entry knows its owning collection.
-            GenericConfiguration.CascadeOrderConfigurationModels.Add(new CascadeOrderConfigurationModel(TradingQuantityType.Preset1, GenericConfiguration.CascadeOrderConfigurationModels)
+            GenericConfiguration.CascadeOrderConfigurationModels.Add(new CascadeOrderConfigurationModel(TradingQuantityType.Quantity1, GenericConfiguration.CascadeOrderConfigurationModels)
             {
                 Distance = model.Distance
             });
@@ -176,7 +176,7 @@ public class TradingGenericConfigurationViewModel : BaseConfigurationAreaViewMod
         AddCascadeStopMarketCommand = new RelayCommand<CascadeOrderConfigurationModel>(model =>
         {
             if (model is null) return;
-            GenericConfiguration.CascadeStopMarketOrderConfigurationModels.Add(new CascadeOrderConfigurationModel(TradingQuantityType.Preset1, GenericConfiguration.CascadeStopMarketOrderConfigurationModels)
+            GenericConfiguration.CascadeStopMarketOrderConfigurationModels.Add(new CascadeOrderConfigurationModel(TradingQuantityType.Quantity1, GenericConfiguration.CascadeStopMarketOrderConfigurationModels)
             {
                 Distance = model.Distance
             });
@@ -230,14 +230,14 @@ public class TradingGenericConfigurationViewModel : BaseConfigurationAreaViewMod
         OrderBookGenericConfiguration generic,
         TradingQuantityType type)
     {
-        // Any type outside Preset1 to Preset5 falls back to the first preset model.
+        // Any type outside Quantity1 to Quantity5 falls back to the first preset model.
         return type switch
         {
-            TradingQuantityType.Preset1 => generic.DefaultFiatQuantityModel1,
-            TradingQuantityType.Preset2 => generic.DefaultFiatQuantityModel2,
-            TradingQuantityType.Preset3 => generic.DefaultFiatQuantityModel3,
-            TradingQuantityType.Preset4 => generic.DefaultFiatQuantityModel4,
-            TradingQuantityType.Preset5 => generic.DefaultFiatQuantityModel5,
+            TradingQuantityType.Quantity1 => generic.DefaultFiatQuantityModel1,
+            TradingQuantityType.Quantity2 => generic.DefaultFiatQuantityModel2,
+            TradingQuantityType.Quantity3 => generic.DefaultFiatQuantityModel3,
+            TradingQuantityType.Quantity4 => generic.DefaultFiatQuantityModel4,
+            TradingQuantityType.Quantity5 => generic.DefaultFiatQuantityModel5,
             _ => generic.DefaultFiatQuantityModel1
         };
     }

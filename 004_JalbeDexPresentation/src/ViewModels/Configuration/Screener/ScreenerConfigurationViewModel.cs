@@ -27,7 +27,7 @@ public sealed class ScreenerConfigurationViewModel : BaseConfigurationViewModel
 		// Areas without a page resolve to null, leaving nothing active.
 		ActiveViewModel = area?.Type switch
 		{
-			ConfigurationAreaType.ScreenerGeneral => _screenerGenericConfigurationViewModel,
+			ConfigurationAreaType.ScreenerGeneric => _screenerGenericConfigurationViewModel,
 			_ => null
 		};
 	}
