@@ -1,4 +1,8 @@
+using Microsoft.Extensions.Logging;
 using JalbeDex.ApplicationCore.Configurations;
+using JalbeDex.ApplicationCore.Configurations.Screener;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.DataAccessLayer.Factories;
 using JalbeDex.DataAccessLayer.Managers;
@@ -45,11 +49,14 @@ public sealed partial class JalbeDexMcpToolHandlers
     private readonly AutoLevelsService _autoLevelsService;
     private readonly AutoLevelsService _brainSnapshotService;
     private readonly AutoLevelsCalculator _brainService;
+    private readonly AutoLevelsAnalysisService _analysisService;
 
     // Screener and settings.
     private readonly ScreenerService screenerClient;
     private readonly AppConfiguration applicationSettingsService;
     private readonly AppConfigurationManager screenerConfigurationService;
+
+    private readonly ILogger<JalbeDexMcpToolHandlers> _logger;
 
     public JalbeDexMcpToolHandlers(
         ExchangeInfoService exchangeInfoService,
@@ -64,7 +71,8 @@ public sealed partial class JalbeDexMcpToolHandlers
         AutoLevelsCalculator autoLevelsCalculator,
         ScreenerService screenerService,
         AppConfiguration appConfiguration,
-        AppConfigurationManager appConfigurationManager)
+        AppConfigurationManager appConfigurationManager,
+        ILogger<JalbeDexMcpToolHandlers> logger)
     {
         _coinListService = exchangeInfoService;
         _tradingServices = exchangeInfoService;
@@ -83,8 +91,26 @@ public sealed partial class JalbeDexMcpToolHandlers
         _autoLevelsService = autoLevelsService;
         _brainSnapshotService = autoLevelsService;
         _brainService = autoLevelsCalculator;
+        _analysisService = new AutoLevelsAnalysisService(exchangeChartServiceFactory, autoLevelsCalculator);
         screenerClient = screenerService;
         applicationSettingsService = appConfiguration;
         screenerConfigurationService = appConfigurationManager;
+        _logger = logger;
+    }
+
+    /// <summary>
+    /// Turns the screener market on in the settings; false when the screener does not serve the exchange or has no
+    /// configuration for the market. The caller pushes the settings to the server.
+    /// </summary>
+    private bool EnableScreenerMarket(CommonExchangeType exchange, MarketType marketType)
+    {
+        if (!ExchangeUtils.JalbeDexScreenerSupportedExchanges.Contains(exchange))
+            return false;
+        ScreenerMarketConfiguration? scope =
+            applicationSettingsService.ScreenerGenericConfiguration.GetMarketConfiguration(exchange, marketType);
+        if (scope is null)
+            return false;
+        scope.IsEnabled = true;
+        return true;
     }
 }
