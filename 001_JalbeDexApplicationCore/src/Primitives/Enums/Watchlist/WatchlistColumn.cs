@@ -22,5 +22,6 @@ public enum WatchlistColumn
     Trades4h,
     Trades24h,
     VolumeExpand,
-    Funding
+    Funding,
+    Favorite
 }

@@ -70,7 +70,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
         {
             _activeWatchlistModel.ChangeFilteringMode(value.Type);
 
-            IsFilteringEnabled = _activeWatchlistModel.WatchlistFilteringMode != WatchlistFilteringMode.Off;
+            IsFilteringEnabled = _activeWatchlistModel.WatchlistFilteringMode != WatchlistFilteringMode.Disabled;
             IsActiveFilteringMode = _activeWatchlistModel.WatchlistFilteringMode == WatchlistFilteringMode.Active;
         });
     }
@@ -179,7 +179,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
             }
         }
 
-        IsFilteringEnabled = model.WatchlistFilteringMode != WatchlistFilteringMode.Off;
+        IsFilteringEnabled = model.WatchlistFilteringMode != WatchlistFilteringMode.Disabled;
         IsActiveFilteringMode = _activeWatchlistModel.WatchlistFilteringMode == WatchlistFilteringMode.Active;
 
         SyncMultiAdders(MultiAdders, model.EnabledExchangeAndMarketTypeKeys);
@@ -320,7 +320,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
         {
             var model = new WatchlistFilterModel(type, paywall)
             {
-                IsPaidFeature = type.IsPaidFeature()
+                IsPaidFeature = PaidFeaturesMapper.IsPaidFeature(type)
             };
             Filters.Add(model);
 
@@ -416,7 +416,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
         RemoveAllGroupsCommand = new RelayCommand(() =>
         {
             var currencyGroup = WatchlistGroupModels.FirstOrDefault(g => 
-                g.Type == WatchlistGroupType.Currency);
+                g.Type == WatchlistGroupType.None);
 
             if (currencyGroup is null)
             {
@@ -428,7 +428,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
             // currency group.
             foreach (var group in WatchlistGroupModels.ToList())
             {
-                if (group.Type != WatchlistGroupType.Currency)
+                if (group.Type != WatchlistGroupType.None)
                 {
                     foreach (var currencyPair in group.CurrencyPairs.ToList())
                     {
@@ -513,7 +513,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
         });
         AccessDeniedCommand = new AsyncRelayCommand(async () =>
         {
-            await paywall.TryAccessPaidFeatureAsync(PaidFeature.Watchlist);
+            paywall.AccessDeniedAction();
         });
 
         L.LocalizationChanged += LOnLocalizationChanged;
@@ -788,8 +788,8 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
   
     public void ChangeLinkedModel(CurrencyPair currencyPair)
     {
-        // With no link chosen, links go to LinkType.One.
-        var linkType = LinkedModel?.LinkType ?? LinkType.One;
+        // With no link chosen, links go to LinkType.Link1.
+        var linkType = LinkedModel?.LinkType ?? LinkType.Link1;
         _linkingService.ChangeLinkedModel(linkType, currencyPair);
     }
 }
