@@ -3157,5 +3157,9 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         CommonSymbolStatusPreSettlement,
         [DefaultEnglishText("Post only")]
         CommonSymbolStatusPostOnly,
+        [DefaultEnglishText("Common chart hotkeys")]
+        CommonChart,
+        [DefaultEnglishText("Personal screener")]
+        ScreenerPersonal,
     }
 }
