@@ -3161,5 +3161,12 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         CommonChart,
         [DefaultEnglishText("Personal screener")]
         ScreenerPersonal,
+        // Default titles of workspace tabs and their chart and order book tabs.
+        [DefaultEnglishText("Workspace")]
+        Workspace,
+        [DefaultEnglishText("Chart")]
+        Chart,
+        [DefaultEnglishText("Order book")]
+        Orderbook,
     }
 }
