@@ -9,8 +9,8 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         TopBottom,
         /// <summary>
         /// Set kinds asked for when instruments are opened (two order books and a chart, or one of
-        /// each; a form with a chart; one per aggregated pair) and the row/column arrangements the
-        /// dock layout places them in.
+        /// each; a form with a chart; one per aggregated pair; the watchlist's one-plus set) and the
+        /// row/column arrangements the dock layout places them in.
         /// </summary>
         PreferOrderBook,
         PreferChart,
@@ -20,6 +20,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         Row,
         Column,
         Horizontal,
-        Vertical
+        Vertical,
+        OnePlusSet
     }
 }

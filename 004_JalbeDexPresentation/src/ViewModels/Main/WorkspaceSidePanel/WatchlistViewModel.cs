@@ -506,7 +506,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
             
             await Task.Run(async () =>
             {
-                await _watchlistManager.SwapAdders(
+                await _watchlistManager.SwapFilteringAdders(
                     ActiveWatchlistModel, 
                     adders.ToList());
             });
