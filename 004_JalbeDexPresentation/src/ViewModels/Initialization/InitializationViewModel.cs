@@ -73,7 +73,7 @@ public class InitializationViewModel : ViewModelBase
 
     private void InitializationProgressed(InitializationStep initializationStep)
     {
-        if (initializationStep == InitializationStep.Completed)
+        if (initializationStep == InitializationStep.Complete)
         {
             LoadingText = "Forge the profit!";
             

@@ -442,7 +442,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
         {
             await Task.Run(() =>
             {
-                // Opening a chart set needs a selected pair. It uses the layout OnePlusSet and the
+                // Opening a chart set needs a selected pair. It uses the layout PreferOrderBook and the
                 // chart position from the workspace configuration.
                 var baseCurrencyPair = _watchlistControl?.RefreshService.GetSelectedCurrencyPair();
 
@@ -453,7 +453,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
 
                 var window = _parentViewModel.Parent;
 
-                window.CreateSetOfInstruments(ControlsLayoutType.OnePlusSet,
+                window.CreateSetOfInstruments(ControlsLayoutType.PreferOrderBook,
                     baseCurrencyPair, LinkedModel, null, true,
                     true, _parentViewModel.Parent.Parent.AppConfiguration
                                      .WorkspaceGenericConfiguration.ChartPosition);
