@@ -41,5 +41,18 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Chart
         SupportLine,
         SignalTrend,
         HorizontalVolumeByPrice,
+        Annotation,
+        VerticalMasterAnchoredRange,
+        LevelDashed,
+        LevelDotted,
+        Bookmark,
+        Cursor,
+        Crosshair,
+        DraggableCrosshair,
+        Ruler,
+        FilledRectangle,
+        FilledCube,
+        Maui,
+        Median,
     }
 }

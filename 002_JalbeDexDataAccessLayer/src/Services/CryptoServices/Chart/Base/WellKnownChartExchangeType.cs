@@ -1,11 +1,11 @@
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
 
 /// <summary>
-/// Chart sources named by the generated order book presets; each is passed to
-/// IExchangeChartServiceFactory.CreateAsync as text under its own name.
+/// Charts that serve as a reference for any pair: the same base and quote on the named
+/// exchange's linear (futures) market.
 /// </summary>
-public static class WellKnownChartExchangeType
+public enum WellKnownChartExchangeType
 {
-    public const string BybitLinear = nameof(BybitLinear);
-    public const string MexcLinear = nameof(MexcLinear);
+    BybitLinear,
+    MexcLinear
 }
