@@ -3057,6 +3057,17 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         VoiceWindowsSystemName,
         [DefaultEnglishText("WebSpeech")]
         VoiceWebSpeechSystemName,
+        // Order book texts.
+        [DefaultEnglishText("Select currency pair")]
+        SelectCurrencyPair,
+        [DefaultEnglishText("Invalid value")]
+        InvalidValue,
+        [DefaultEnglishText("No quantity has been chosen")]
+        NoQuantityHasBeenChosen,
+        [DefaultEnglishText("No other order book with this instrument can trade")]
+        SharedOrderBookAdaptersInactiveMessage,
+        [DefaultEnglishText("Monitoring has started: a market order is placed when the density changes")]
+        MonitoringHasStartedMarketPlacementMessage,
         // Chart drawing lock panel, status line and NATR board texts.
         [DefaultEnglishText("Dragging")]
         UIChart_DrawingLockDragging,
@@ -3146,5 +3157,16 @@ namespace JalbeDex.ApplicationCore.Localization.Enums
         CommonSymbolStatusPreSettlement,
         [DefaultEnglishText("Post only")]
         CommonSymbolStatusPostOnly,
+        [DefaultEnglishText("Common chart hotkeys")]
+        CommonChart,
+        [DefaultEnglishText("Personal screener")]
+        ScreenerPersonal,
+        // Default titles of workspace tabs and their chart and order book tabs.
+        [DefaultEnglishText("Workspace")]
+        Workspace,
+        [DefaultEnglishText("Chart")]
+        Chart,
+        [DefaultEnglishText("Order book")]
+        Orderbook,
     }
 }

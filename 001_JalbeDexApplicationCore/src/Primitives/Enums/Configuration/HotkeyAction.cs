@@ -150,6 +150,10 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Configuration
         PanMode,
         DrawVerticalLine,
         DrawFreehand,
-        DrawText
+        DrawText,
+        /// <summary>Forwarded by the window to the spreadsheet last interacted with.</summary>
+        IncreaseQuickOrderSize,
+        DecreaseQuickOrderSize,
+        ChaseOrderWithSmartStep
     }
 }

@@ -180,7 +180,7 @@ public class OrderBookPresetConfigurationViewModel : BaseConfigurationAreaViewMo
 
             targetIndex = targetIndex > 0 ? targetIndex : 0;
             CurrentPresetConfiguration = PresetModels[targetIndex];
-        }, _ => CurrentPresetConfiguration.Type != OrderBookPresetType.Common);
+        }, _ => CurrentPresetConfiguration.Type != OrderBookPresetType.Default);
 
         ApplyGeneratedFieldCommand = new RelayCommand<OrderBookPresetField?>(
             parameter =>
@@ -412,8 +412,8 @@ public class OrderBookPresetConfigurationViewModel : BaseConfigurationAreaViewMo
                 presetSettings,
                 marketSettings,
                 globalSettings,
-                notifyStateChanged: null,
-                getBaseValueOrNull: () => CurrentPresetConfiguration.BaseValue
+                onUpdated: null,
+                getPercentBaseValue: () => CurrentPresetConfiguration.BaseValue
                     * CurrentPresetConfiguration.BaseValueMultiplierPercent
                     / 100);
             row.SetClusterFillHidden(hideClusterFill);
@@ -463,37 +463,4 @@ public class OrderBookPresetConfigurationViewModel : BaseConfigurationAreaViewMo
         base.Dispose();
     }
     #endregion
-}
-
-internal static class OrderBookVolumeThresholdRowUiHelper
-{
-    internal static void ToggleInputMode(
-        OrderBookVolumeThresholdSetting setting,
-        ResolvedVolumeThreshold effective,
-        ResolvedVolumeThreshold baseEffective)
-    {
-        // Cycles percent, then dollar, then lot, then back to percent; an unknown mode restarts at
-        // percent.
-        var next = effective.InputMode switch
-        {
-            OrderBookVolumeInputMode.PercentageBaseValue => OrderBookVolumeInputMode.FiatBaseValue,
-            OrderBookVolumeInputMode.FiatBaseValue => OrderBookVolumeInputMode.Lot,
-            OrderBookVolumeInputMode.Lot => OrderBookVolumeInputMode.PercentageBaseValue,
-            _ => OrderBookVolumeInputMode.PercentageBaseValue
-        };
-
-        // A mode equal to the inherited one is stored as null so the setting keeps following the
-        // fallback instead of pinning a copy of it.
-        setting.InputMode = next == baseEffective.InputMode ? null : next;
-    }
-
-    /// <summary>
-    /// Any mode other than fiat or lot shows the percent sign.
-    /// </summary>
-    internal static string GetModeToggleText(OrderBookVolumeInputMode mode) => mode switch
-    {
-        OrderBookVolumeInputMode.FiatBaseValue => "$",
-        OrderBookVolumeInputMode.Lot => "Lot",
-        _ => "%"
-    };
 }
