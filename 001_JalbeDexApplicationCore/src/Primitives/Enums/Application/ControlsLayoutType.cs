@@ -20,7 +20,6 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         Row,
         Column,
         Horizontal,
-        Vertical,
-        OnePlusSet
+        Vertical
     }
 }
