@@ -176,12 +176,12 @@ public static class AddServicesHostBuilderExtensions
             // Keyed and transient, so each resolve with this key opens a new websocket object on
             // the private endpoint. The keys are the ones TigerXSubscriptionManager asks for.
             services.AddKeyedTransient<TigerXWebsocketApi>("ordinary", (provider, _) =>
-                new TigerXWebsocketApi(new Uri("wss://x-api.tiger.trade/wss/private"),
+                new TigerXWebsocketApi(new Uri(TigerXWsUrls.Mainnet.Private),
                     provider.GetRequiredService<ILogger<TigerXWebsocketApi>>()));
             // Same type under a second key, pointing at the algo-order endpoint. The key decides
             // which URI the caller gets.
             services.AddKeyedTransient<TigerXWebsocketApi>("algo", (provider, _) =>
-                new TigerXWebsocketApi(new Uri("wss://x-api.tiger.trade/wss/private-algo"),
+                new TigerXWebsocketApi(new Uri(TigerXWsUrls.Mainnet.AlgoPrivate),
                     provider.GetRequiredService<ILogger<TigerXWebsocketApi>>()));
 
             // Per-exchange trade and spot-position sub-services that TradeService and
