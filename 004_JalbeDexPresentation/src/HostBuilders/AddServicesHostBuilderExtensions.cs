@@ -54,6 +54,7 @@ using JalbeDex.ApplicationCore.Primitives.Interfaces.Protection;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.UserManager;
 using JalbeDex.ApplicationCore.Primitives.Models.SessionState;
+using JalbeDex.ApplicationCore.Primitives.Requests.AggTradeService;
 using JalbeDex.DataAccessLayer.Factories;
 using JalbeDex.DataAccessLayer.Services.ConfigurationServices;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
@@ -65,6 +66,7 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Funding;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Indicators;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Watchlist;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest;
@@ -78,6 +80,7 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.Bitge
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BlofinSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BybitSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.HtxSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.HyperLiquidSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.KuCoinSub;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.LighterSub;
@@ -198,6 +201,7 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<LighterTradeSubService>();
             services.AddSingleton<BlofinTradeSubService>();
             services.AddSingleton<TigerXTradeSubService>();
+            services.AddSingleton<HTXTradeSubService>();
             services.AddSingleton<BinanceSpotPositionsSubService>();
             services.AddSingleton<BybitSpotPositionsSubService>();
             services.AddSingleton<OkxSpotPositionsSubService>();
@@ -209,6 +213,22 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<HyperLiquidSpotPositionsSubService>();
             services.AddSingleton<LighterSpotPositionsSubService>();
             services.AddSingleton<BlofinSpotPositionsSubService>();
+            // Each trade sub-service follows its exchange's private streams through its own
+            // subscription manager.
+            services.AddSingleton<BinanceSubscriptionManager>();
+            services.AddSingleton<BybitSubscriptionManager>();
+            services.AddSingleton<OkxSubscriptionManager>();
+            services.AddSingleton<KucoinSubscriptionManager>();
+            services.AddSingleton<GateSubscriptionManager>();
+            services.AddSingleton<BitgetSubscriptionManager>();
+            services.AddSingleton<MexcSubscriptionManager>();
+            services.AddSingleton<AsterSubscriptionManager>();
+            services.AddSingleton<HyperLiquidSubscriptionManager>();
+            services.AddSingleton<LighterSubscriptionManager>();
+            services.AddSingleton<BlofinSubscriptionManager>();
+            services.AddSingleton<TigerXSubscriptionManager>();
+            services.AddSingleton<HTXSubscriptionManager>();
+            services.AddSingleton<TigerXApi>();
 
             // Services the views, the initialization and the trading services resolve.
             services.AddSingleton<IWindowManager>(s => s.GetRequiredService<WindowManager>());
@@ -229,9 +249,11 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<ECC>();
             services.AddSingleton<PhemexMarketDataClient>();
             services.AddSingleton<AggTradeClient>();
+            services.AddSingleton<AggTradeGrpcOptions>();
             services.AddSingleton<OrderBookFactory>();
             services.AddSingleton<ExchangeOrderBookServiceInitializationHelper>();
             services.AddSingleton<OrderBookGeneratedPresetService>();
+            services.AddSingleton<OrderBookOneShotAnalyzer>();
             services.AddSingleton<OrderHistoryService>();
             services.AddSingleton<PositionHistoryService>();
             services.AddSingleton<IFundingService, FundingService>();
@@ -248,6 +270,8 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<IExchangeChartSubServiceBuilder, ExchangeChartSubServiceBuilder>();
             services.AddSingleton<LinkingService>();
             services.AddSingleton<WatchlistManager>();
+            services.AddSingleton<WatchlistNotifier>();
+            services.AddSingleton<JalbeDexSharedWebsocketContainer>();
             services.AddSingleton<WatchlistFiltersService>();
             services.AddSingleton<ScreenerService>();
             services.AddSingleton<ScreenerServiceAdapter>();
@@ -274,6 +298,8 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<SpotPositionsService>();
 
             services.AddSingleton<TradeSubServiceOperationsHelper>();
+            services.AddSingleton<ExchangeWarmUpService>();
+            services.AddSingleton(s => new Lazy<TradeSubServiceOperationsHelper>(s.GetRequiredService<TradeSubServiceOperationsHelper>));
             services.AddSoundManager();
 
             // The registered delegate closes over the root provider. Each order book built through
@@ -284,6 +310,7 @@ public static class AddServicesHostBuilderExtensions
                     (currencyPair, control) => CreateExchangeOrderBookService(serviceCollection, currencyPair, control)));
 
             services.AddSingleton<TradeService>();
+            services.AddSingleton(s => new Lazy<TradeService>(s.GetRequiredService<TradeService>));
 
             services.AddEdgeTtsService();
             services.AddDiscordRpc();
