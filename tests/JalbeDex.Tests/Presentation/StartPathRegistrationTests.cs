@@ -1,7 +1,9 @@
 using System.IO;
 using JalbeDex.ApplicationCore.Entities;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
 using JalbeDex.Presentation.HostBuilders;
 using JalbeDex.Presentation.SystemSpecific;
+using JalbeDex.Presentation.ViewModels.Base;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Xunit;
@@ -11,9 +13,9 @@ namespace JalbeDex.Tests.Presentation;
 public class StartPathRegistrationTests
 {
     // The container App builds from its host builders, checked on build: each registered class must find every service its
-    // constructor takes. AddUtils/AddViewModels/AddViews/AddValidators load WPF types as soon as they run, so they stay out; App's
-    // own User and AddViews' dock service are registered as App and AddViews do. Registrations built on WPF types fail to load
-    // here; any other failure is a missing registration.
+    // constructor takes. AddUtils/AddViews/AddValidators load WPF types as soon as they run, so they stay out; App's own User,
+    // AddViews' dock service and AddUtils' search helpers are registered as App, AddViews and AddUtils do. Registrations built
+    // on WPF types fail to load here; any other failure is a missing registration.
     [Fact]
     public void HostBuildersRegisterEveryServiceTheConstructorsTake()
     {
@@ -22,11 +24,15 @@ public class StartPathRegistrationTests
             {
                 services.AddSingleton<User>();
                 services.AddSingleton(_ => DockManagerService.Instance);
+                services.AddSingleton<IDockManagerService>(_ => DockManagerService.Instance);
+                services.AddTransient<SymbolSearchHelper>();
+                services.AddTransient<TextSearchHelper>();
             })
             .AddConfiguration()
             .AddServices()
             .AddHttpUtilities()
             .AddStates()
+            .AddViewModels()
             .UseDefaultServiceProvider(options => options.ValidateOnBuild = true);
 
         Exception? failure = Record.Exception(() => builder.Build().Dispose());
