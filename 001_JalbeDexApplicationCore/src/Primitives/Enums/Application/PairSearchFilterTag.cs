@@ -33,8 +33,6 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         Phemex,
         Coinbase,
         CryptoCom,
-        Kraken,
-        Bitunix,
-        CoinEx
+        Kraken
     }
 }

@@ -26,8 +26,6 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Trade
         CryptoCom,
         Coinbase,
         TigerX,
-        BingXAI,
-        Bitunix,
-        CoinEx
+        BingXAI
     }
 }
