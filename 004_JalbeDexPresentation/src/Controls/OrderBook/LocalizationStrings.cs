@@ -1,31 +1,32 @@
 namespace JalbeDex.Presentation.Controls.OrderBook;
 
 /// <summary>
-/// String table of the order book renderers and processor. Its texts are held nowhere in the
-/// sources, so each member is declared with no text behind it.
+/// Texts and formats of the order book renderers and processor, written from their callers.
 /// </summary>
 internal static class LocalizationStrings
 {
-    public static string NRMP_TableEntry => string.Empty;
-    public static string CommonWpfPlot_TextPoorness => string.Empty;
-    public static string CommonWpfPlot_TextPercent => string.Empty;
+    /// <summary>Shown in place of the biggest quantity when no row holds one.</summary>
+    public static string NRMP_TableEntry => "-";
+    /// <summary>The ruler's text while a side of the book is not known yet.</summary>
+    public static string CommonWpfPlot_TextPoorness => "-";
+    public static string CommonWpfPlot_TextPercent => "%";
 
     internal static class Formats
     {
-        public static string FundingRateFormat => string.Empty;
+        public static string FundingRateFormat => "0.####";
     }
 
     internal static class Symbols
     {
-        public static string Percent => string.Empty;
+        public static string Percent => "%";
     }
 
     internal static class TimeParts
     {
-        public static string ClockNumberFormat => string.Empty;
-        public static string ClockSeparator => string.Empty;
-        public static string DayShort => string.Empty;
-        public static string HourShort => string.Empty;
-        public static string MinuteShort => string.Empty;
+        public static string ClockNumberFormat => "00";
+        public static string ClockSeparator => ":";
+        public static string DayShort => "d";
+        public static string HourShort => "h";
+        public static string MinuteShort => "m";
     }
 }

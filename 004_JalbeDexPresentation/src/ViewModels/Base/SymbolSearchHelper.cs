@@ -44,8 +44,6 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
         { PairSearchFilterTag.Coinbase, CommonExchangeType.Coinbase },
         { PairSearchFilterTag.Kraken, CommonExchangeType.Kraken },
         { PairSearchFilterTag.Aster, CommonExchangeType.Aster },
-        { PairSearchFilterTag.Bitunix, CommonExchangeType.Bitunix },
-        { PairSearchFilterTag.CoinEx, CommonExchangeType.CoinEx },
     };
 
     private readonly ExchangeInfoService _exchangeInfoService;
