@@ -104,6 +104,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         // been removed.
         await StopRefreshServices(watchlistModel);
         Executor.UseMainThread(() => WatchlistModels.Remove(watchlistModel));
+        WatchlistsRemoved?.Invoke(watchlistModel);
         await UnsubscribeSocket(watchlistModel);
         UnsubscribePreferenceChanged(watchlistModel);
 
