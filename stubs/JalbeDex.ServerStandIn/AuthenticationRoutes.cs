@@ -61,7 +61,7 @@ public static class AuthenticationRoutes
             if (account is null || body.Password is null || !AccountStore.CheckPassword(account, body.Password))
                 return Error(StatusCodes.Status401Unauthorized, "invalid email or password");
             if (!account.Verified)
-                return Error(StatusCodes.Status403Forbidden, "email not verified");
+                return Error(StatusCodes.Status403Forbidden, "user not active");
             return SignIn(account, tokens, response);
         });
 

@@ -8,7 +8,11 @@ using JalbeDex.DataAccessLayer.HttpUtilities;
 using JalbeDex.DataAccessLayer.Services.ConfigurationServices;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.ProfileServices;
 using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
+using JalbeDex.Presentation.Commands;
 using JalbeDex.Presentation.State.Authenticators;
+using JalbeDex.Presentation.State.Navigators;
+using JalbeDex.Presentation.Validation.Validators.Authentication;
+using JalbeDex.Presentation.ViewModels.Authentication;
 using ProductServerFixture = JalbeDex.Tests.DataAccessLayer.ProductServerFixture;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -80,6 +84,32 @@ public class SessionTests(ProductServerFixture server) : IClassFixture<ProductSe
         Assert.Equal(HttpStatusCode.Unauthorized, (await NewAuthenticator(server).Login(email, "secret-1")).StatusCode);
         Assert.True((await NewAuthenticator(server).Login(email, "secret-2")).IsSuccess());
         Assert.False((await session.Refresh()).IsSuccess());
+    }
+
+    private sealed class SignalRenavigator : JalbeDex.ApplicationCore.Services.State.IRenavigator
+    {
+        public readonly TaskCompletionSource Renavigated = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public void Renavigate() => Renavigated.TrySetResult();
+    }
+
+    [Fact]
+    public async Task Signing_in_before_verifying_mails_a_new_code_and_shows_the_verification_form()
+    {
+        const string email = "unverified@example.test";
+        var authenticator = NewAuthenticator(server);
+        Assert.True((await authenticator.Register(email, "trader", "secret-1")).IsSuccess());
+        SignalRenavigator verify = new(), back = new();
+        var navigator = new Navigator(NullLogger<Navigator>.Instance);
+        var login = new LoginViewModel(new LoginValidator(), navigator, new SignalRenavigator(),
+            authenticator, new SignalRenavigator(), verify, new SignalRenavigator(), new SignalRenavigator(),
+            NullLogger<LoginViewModel>.Instance, NullLogger<LoginCommand>.Instance, NullLogger<RenavigateCommand>.Instance)
+        { Email = email, Password = "secret-1" };
+        navigator.StateChanged += () => back.Renavigated.TrySetResult();
+
+        login.LoginCommand.Execute(null);
+
+        Assert.Same(verify.Renavigated.Task, await Task.WhenAny(verify.Renavigated.Task, back.Renavigated.Task).WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.True((await authenticator.VerifyUser(await MailedCode(server, email))).IsSuccess());
     }
 
     [Fact]
