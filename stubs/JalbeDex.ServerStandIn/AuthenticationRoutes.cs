@@ -19,7 +19,7 @@ public static class AuthenticationRoutes
 
             var account = accounts.Create(body.Email.Trim(), body.Username ?? string.Empty, body.Password);
             if (account is null)
-                return Error(StatusCodes.Status409Conflict, "email already registered");
+                return Error(StatusCodes.Status400BadRequest, "email already in use");
 
             lock (account.Lock)
                 account.VerificationCode = accounts.MailCode(account.Email, "verification");

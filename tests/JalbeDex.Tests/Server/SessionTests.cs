@@ -113,6 +113,22 @@ public class SessionTests(ProductServerFixture server) : IClassFixture<ProductSe
     }
 
     [Fact]
+    public async Task Signing_up_again_with_a_registered_email_is_told_back_on_the_form()
+    {
+        const string email = "taken@example.test";
+        Assert.True((await NewAuthenticator(server).Register(email, "trader", "secret-1")).IsSuccess());
+        var form = new RegistrationViewModel(new RegistrationValidator(), NewAuthenticator(server), new SignalRenavigator(),
+            NullLogger<RegistrationViewModel>.Instance, NullLogger<RegisterCommand>.Instance)
+        { Email = email, Username = "trader8", Password = "Secret12!", RepeatPassword = "Secret12!", IsPolicyAccepted = true };
+
+        form.RegisterCommand.Execute(null);
+        for (var i = 0; i < 250 && string.IsNullOrEmpty(form.ErrorStore.Message); i++)
+            await Task.Delay(20);
+
+        Assert.Equal("This email is already in use", form.ErrorStore.Message);
+    }
+
+    [Fact]
     public async Task The_paywall_stays_locked_without_a_licence_and_opens_once_the_account_has_one()
     {
         const string email = "paywall@example.test";
