@@ -9,18 +9,18 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         TopBottom,
         /// <summary>
         /// Set kinds asked for when instruments are opened (two order books and a chart, or one of
-        /// each; a form with a chart) and the row/column arrangements the dock layout places them in.
+        /// each) and the row/column arrangements the dock layout places them in.
         /// </summary>
         PreferOrderBook,
         PreferChart,
-        FormAndChart,
         /// <summary>
-        /// The aggregated-pair sets ask for these names; the set builder knows them as PreferChart
-        /// and PreferOrderBook.
+        /// The integration opener (an order book form with a chart) and the aggregated-pair sets ask
+        /// for these names; the set builder knows them as PreferChart and PreferOrderBook.
         /// </summary>
+        FormAndChart = PreferChart,
         Chart = PreferChart,
         OrderBook = PreferOrderBook,
-        Row = FormAndChart + 1,
+        Row = PreferChart + 1,
         Column,
         Horizontal,
         Vertical
