@@ -8,21 +8,23 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Application
         TopTopBottom,
         TopBottom,
         /// <summary>
-        /// Set kinds asked for when instruments are opened (two order books and a chart, or one of
-        /// each) and the row/column arrangements the dock layout places them in.
+        /// Set kinds asked for when instruments are opened: two order books and a chart, or one of
+        /// each.
         /// </summary>
         PreferOrderBook,
         PreferChart,
         /// <summary>
-        /// The integration opener (an order book form with a chart) and the aggregated-pair sets ask
-        /// for these names; the set builder knows them as PreferChart and PreferOrderBook.
+        /// Other names callers use for the same two sets: the integration opener (an order book
+        /// form with a chart) and the aggregated-pair sets ask for them, and the dock layout and
+        /// layout strategy arrange them, as a row (the two order books side by side, the chart below)
+        /// or a column (the chart below the order book).
         /// </summary>
         FormAndChart = PreferChart,
         Chart = PreferChart,
         OrderBook = PreferOrderBook,
-        Row = PreferChart + 1,
-        Column,
-        Horizontal,
-        Vertical
+        Row = PreferOrderBook,
+        Column = PreferChart,
+        Horizontal = PreferOrderBook,
+        Vertical = PreferChart
     }
 }
