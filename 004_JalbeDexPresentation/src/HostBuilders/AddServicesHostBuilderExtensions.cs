@@ -146,8 +146,6 @@ public static class AddServicesHostBuilderExtensions
 
             services.AddSingleton<ExchangeTradeTicksServiceFactory>();
 
-            services.AddSingleton<DomainManager>();
-
             // The channel address is read from DomainManager once, at first resolution. Because
             // the channel is a singleton, a later domain change does not move it.
             services.AddSingleton(sp =>

@@ -85,7 +85,6 @@ public static class AddViewModelsHostBuilderExtensions
             services.AddSingleton<CreateViewModel<ChangePasswordViewModel>>(services => () => CreateChangePasswordViewModel(services));
             services.AddSingleton<CreateViewModel<VerifyUserViewModel>>(services => () => CreateVerifyUserViewModel(services));
             services.AddSingleton<CreateViewModel<InitializationViewModel>>(services => () => CreatePreloadViewModel(services));
-            services.AddSingleton<CreateViewModel<ApplicationConfigurationViewModel>>(services => () => CreateConfigurationViewModel(services));
             services.AddSingleton<CreateViewModel<ChartConfigurationViewModel>>(services => () => CreateChartConfigurationViewModel(services));
             // A new paywall view model comes back on every call because the registration above is
             // transient. Each internal tab that shows the paywall therefore gets its own.
