@@ -5,7 +5,9 @@ using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.Watchlist;
 using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Enums.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.ApplicationCore.Services;
@@ -15,6 +17,7 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Watchlis
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
 using JalbeDex.Tests.MarketData;
 using Xunit;
+using Pair = JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair;
 
 namespace JalbeDex.Tests.Watchlist;
 
@@ -76,6 +79,63 @@ public class WatchlistManagerTests
         Assert.Empty(first.CurrencyPairs);
         Assert.Contains(pair, second.CurrencyPairs);
         Assert.Equal(WatchlistGroupType.Group2, pair.WatchlistGroup);
+    }
+
+    [Fact]
+    public async Task A_view_that_comes_back_to_a_watchlist_shows_its_pairs_again()
+    {
+        var ecc = MarketDataHost.Ecc();
+        var exchangeInfo = await MarketDataHost.ExchangeInfoAsync(ecc);
+        var generic = new WatchlistGenericConfiguration { TimerIntervalSeconds = 0 };
+        var configuration = MarketDataHost.Configuration();
+        var groups = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
+        Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>());
+        Set(configuration, "_watchlistModelsConfiguration", groups);
+        var manager = new WatchlistManager(configuration, new WatchlistNotifier(),
+            (WatchlistFiltersService)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistFiltersService)), CreateCoordinator,
+            new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc),
+            Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc));
+        WatchlistModel Watchlist(string symbol) => new(generic, WatchlistFilteringMode.Disabled, null, CreateCoordinator)
+        {
+            Title = symbol, EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [],
+            StaticCurrencyPairs = [new() { Symbol = symbol, BaseAsset = symbol[..3], QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Binance,
+                MarketType = MarketType.Spot, Status = CommonSymbolStatus.Trading }]
+        };
+        WatchlistModel first = Watchlist("AAAUSDT"), second = Watchlist("BBBUSDT");
+        first.DisplayedCurrencyPairs.AddRange(first.StaticCurrencyPairs);
+        var view = new AddedPairs();
+
+        foreach (var (shown, previous) in new[] { (first, (WatchlistModel?)null), (second, first), (first, second) })
+        {
+            var before = view.Added.Count;
+            await manager.BeginUpdatingWatchlistIfNeeded(shown, previous, view);
+            for (var i = 0; i < 200 && view.Added.Count == before; i++)
+                await Task.Delay(10);
+        }
+
+        Assert.Equal(first.StaticCurrencyPairs, view.Added[^1]);
+    }
+
+    /// <summary>A watchlist view that keeps the pairs each refresh adds.</summary>
+    private sealed class AddedPairs : IWatchlistRefreshService
+    {
+        public List<IReadOnlyList<Pair>> Added { get; } = [];
+        public void Refresh(IReadOnlyList<Pair> currencyPairs, CollectionEventType eventType)
+        {
+            if (eventType == CollectionEventType.Added)
+                Added.Add(currencyPairs);
+        }
+        public void RefreshFiltered(IReadOnlyList<Pair> currencyPairs) { }
+        public void RefreshColumns(IReadOnlyList<WatchlistColumn> watchlistColumns) { }
+        public void RefreshSearchFilter(string searchFilter) { }
+        public void Sort(Comparison<Pair> comparison, WatchlistColumn watchlistColumn, SpreadsheetSortMode sortMode) { }
+        public void Sort() { }
+        public void SortByFlag(bool enabled) { }
+        public void ApplyLocalizationChanged() { }
+        public Pair GetSelectedCurrencyPair() => null!;
+        public Pair? ForceSelectedCurrencyPair() => null;
+        public void SubscribeToDataUpdate(Func<(WatchlistModel WatchlistModel, IReadOnlyList<Pair> Added, IReadOnlyList<Pair> Removed), Task> handler) { }
+        public void UnsubscribeToDataUpdate(Func<(WatchlistModel WatchlistModel, IReadOnlyList<Pair> Added, IReadOnlyList<Pair> Removed), Task> handler) { }
     }
 
     private static void Set(object target, string field, object value)

@@ -234,6 +234,11 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         // Mustn't wait for this, because the paywall acceptance is part of the same workflow that leads to this method call.
         _ = updatingLock.RunOnceAtATime(ct =>
         {
+            // The view leaves the previous watchlist first, so its pairs are subscribed afresh when
+            // it comes back to it.
+            if (previousWatchlistModel != null)
+                MaintainRefreshService(previousWatchlistModel, refreshService, wantsToBeSubscribed: false);
+
             refreshService.SubscribeToDataUpdate(OnDataUpdated);
             
             MaintainRefreshService(newWatchlistModel, refreshService, wantsToBeSubscribed: true);
