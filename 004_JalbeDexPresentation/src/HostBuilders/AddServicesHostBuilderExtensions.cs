@@ -51,6 +51,7 @@ using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.LocalIntegrationServer;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Protection;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Proxy;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.SystemServices;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.UserManager;
 using JalbeDex.ApplicationCore.Primitives.Models.SessionState;
@@ -235,6 +236,7 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<IPaywall, Paywall>();
             services.AddSingleton<IProtectionService, ProtectionService>();
             services.AddSingleton<IServerAuthenticationService, ServerAuthenticationService>();
+            services.AddSingleton<CentralLogService>();
             services.AddSingleton<IUserProfileManager, UserProfileManager>();
             services.AddSingleton<DeviceControlService>();
             services.AddSingleton<InternetAvailabilityService>();
@@ -261,6 +263,7 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<ExchangeClientFactory>();
             services.AddSingleton<ExchangeApiKeyService>();
             services.AddSingleton<ExchangeProxyService>();
+            services.AddSingleton<IAccountProxyUtility, AccountProxyUtility>();
             services.AddSingleton(s => new Lazy<ExchangeConnectivityService>(s.GetRequiredService<ExchangeConnectivityService>));
             services.AddSingleton<ExchangeGatewayRegistry>();
             services.AddSingleton<IExchangeGatewayRegistry>(s => s.GetRequiredService<ExchangeGatewayRegistry>());

@@ -1,6 +1,7 @@
 // Stand-in for CryptoExchange.Net (not served here): the base of every exchange stand-in's REST and socket client. A client keeps
 // its credentials and options and names the stand-in exchange it answers from.
 using CryptoExchange.Net.Authentication;
+using CryptoExchange.Net.Interfaces;
 using CryptoExchange.Net.Interfaces.Clients;
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Options;
@@ -22,11 +23,14 @@ namespace CryptoExchange.Net.Clients
         protected ILogger Logger { get; }
         public ApiCredentials? ApiCredentials { get; private set; }
         public ApiProxy? Proxy { get; private set; }
+        public ICachedReverseResolverAdapter? ReverseResolver { get; private set; }
 
         /// <summary>The stand-in exchange this client answers from.</summary>
         public StandInExchange StandIn => StandInExchange.Get(Exchange);
 
         public void SetApiCredentials(ApiCredentials credentials) => ApiCredentials = credentials?.Copy();
+
+        public void SetReverseResolver(ICachedReverseResolverAdapter? reverseResolver) => ReverseResolver = reverseResolver;
 
         public void SetOptions<TCredentials>(UpdateOptions<TCredentials> options) where TCredentials : ApiCredentials
         {
