@@ -10,6 +10,10 @@ using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Spreadsheet;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist.Socket;
+using JalbeDex.ApplicationCore.Primitives.Interfaces;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Common;
 using JalbeDex.ApplicationCore.Services;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
@@ -91,10 +95,9 @@ public class WatchlistManagerTests
         var groups = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
         Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>());
         Set(configuration, "_watchlistModelsConfiguration", groups);
-        var manager = new WatchlistManager(configuration, new WatchlistNotifier(),
-            (WatchlistFiltersService)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistFiltersService)), CreateCoordinator,
-            new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc),
-            Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc));
+        var priceUpdater = new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);
+        var manager = new WatchlistManager(configuration, new WatchlistNotifier(), Filters(configuration, exchangeInfo, priceUpdater), CreateCoordinator,
+            priceUpdater, Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc));
         WatchlistModel Watchlist(string symbol) => new(generic, WatchlistFilteringMode.Disabled, null, CreateCoordinator)
         {
             Title = symbol, EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [],
@@ -116,20 +119,66 @@ public class WatchlistManagerTests
         Assert.Equal(first.StaticCurrencyPairs, view.Added[^1]);
     }
 
-    /// <summary>A watchlist view that keeps the pairs each refresh adds.</summary>
+    [Fact]
+    public async Task A_pair_the_server_filter_matches_reaches_the_view_of_a_filtering_watchlist()
+    {
+        StandInExchange.Get("Binance").Market("Spot")
+            .AddInstrument(new StandInInstrument { Symbol = "FLTUSDT", BaseAsset = "FLT", QuoteAsset = "USDT" });
+        var ecc = MarketDataHost.Ecc();
+        var exchangeInfo = await MarketDataHost.ExchangeInfoAsync(ecc);
+        var pair = exchangeInfo.GetCurrencyPair("FLTUSDT", CommonExchangeType.Binance, MarketType.Spot)!;
+        var generic = new WatchlistGenericConfiguration { TimerIntervalSeconds = 0 };
+        var configuration = MarketDataHost.Configuration();
+        var groups = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
+        Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>());
+        Set(configuration, "_watchlistModelsConfiguration", groups);
+        Set(configuration, "_watchlistGenericConfiguration", generic);
+        var priceUpdater = new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);
+        var filters = Filters(configuration, exchangeInfo, priceUpdater);
+        var manager = new WatchlistManager(configuration, new WatchlistNotifier(), filters, CreateCoordinator,
+            priceUpdater, Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc));
+        var watchlist = new WatchlistModel(generic, WatchlistFilteringMode.Active, null, CreateCoordinator)
+        {
+            Title = "f", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [], PriceThresholdEnabled = true
+        };
+        watchlist.SyncEnabledFilters();
+        var view = new AddedPairs();
+
+        await manager.BeginUpdatingWatchlistIfNeeded(watchlist, null, view);
+        for (var i = 0; i < 200 && (filters.WatchlistModel != watchlist || watchlist.IsFiltering); i++)
+            await Task.Delay(10);
+        await filters.WatchlistFilteredBook.ProcessWatchlistUpdate(
+            [new MappedWatchlistSocketInternalMessage(pair, new WatchlistSocketInternalMessage { Symbol = "FLTUSDT", LatestCandlePrice = 10 })]);
+
+        Assert.Contains(pair, watchlist.DisplayedCurrencyPairs);
+        Assert.Contains(pair, view.Added[^1]);
+        Assert.Contains(pair, view.Filtered[^1]);
+        Assert.True(view.Sorted);
+    }
+
+    /// <summary>The filters service over the paywall stand-in, which answers unpaid, so no socket is opened.</summary>
+    private static WatchlistFiltersService Filters(AppConfiguration configuration, ExchangeInfoService exchangeInfo, PriceUpdater priceUpdater)
+        => new(configuration, exchangeInfo,
+            (JalbeDexSharedWebsocketContainer)RuntimeHelpers.GetUninitializedObject(typeof(JalbeDexSharedWebsocketContainer)),
+            null!, Inert<IHandlingNotificationManager>.Create(), CreateCoordinator,
+            Inert<IFundingService>.Create(), new WatchlistNotifier(), priceUpdater);
+
+    /// <summary>A watchlist view that keeps the pairs each refresh adds, the filtered pairs it is given and whether it sorted.</summary>
     private sealed class AddedPairs : IWatchlistRefreshService
     {
         public List<IReadOnlyList<Pair>> Added { get; } = [];
+        public List<IReadOnlyList<Pair>> Filtered { get; } = [];
+        public bool Sorted { get; private set; }
         public void Refresh(IReadOnlyList<Pair> currencyPairs, CollectionEventType eventType)
         {
             if (eventType == CollectionEventType.Added)
                 Added.Add(currencyPairs);
         }
-        public void RefreshFiltered(IReadOnlyList<Pair> currencyPairs) { }
+        public void RefreshFiltered(IReadOnlyList<Pair> currencyPairs) => Filtered.Add(currencyPairs);
         public void RefreshColumns(IReadOnlyList<WatchlistColumn> watchlistColumns) { }
         public void RefreshSearchFilter(string searchFilter) { }
         public void Sort(Comparison<Pair> comparison, WatchlistColumn watchlistColumn, SpreadsheetSortMode sortMode) { }
-        public void Sort() { }
+        public void Sort() => Sorted = true;
         public void SortByFlag(bool enabled) { }
         public void ApplyLocalizationChanged() { }
         public Pair GetSelectedCurrencyPair() => null!;

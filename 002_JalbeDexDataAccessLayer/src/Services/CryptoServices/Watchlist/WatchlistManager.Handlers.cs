@@ -58,6 +58,32 @@ public partial class WatchlistManager
         await StartRefreshServices();
     }
 
+    /// <summary>
+    /// Pairs the filters newly match join the watchlist's shown pairs and unmatched ones leave them;
+    /// each view of the watchlist hears the change, gets the filtered pairs and sorts again.
+    /// </summary>
+    private Task OnFilteredBookUpdated((WatchlistModel Subscriber, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed) arg)
+    {
+        if (arg.Subscriber.IsFiltering || !refreshServices.TryGetValue(arg.Subscriber, out var services))
+            return Task.CompletedTask;
+
+        _invokeFiltering(arg.Subscriber, arg.Added ?? [], out var added);
+        _revokeFiltering(arg.Subscriber, arg.Removed ?? [], out var removed);
+
+        foreach (var refreshService in services.ToList())
+        {
+            if (added is { Count: > 0 })
+                _ = watchlistNotifier.Subscribe(added, refreshService);
+            if (removed is { Count: > 0 })
+                _ = watchlistNotifier.Unsubscribe(removed, refreshService);
+
+            refreshService.RefreshFiltered(arg.Subscriber.FilteredCurrencyPairs.ToList());
+            refreshService.Sort();
+        }
+
+        return priceUpdater.PerformDelayedManualPriceUpdate(arg.Subscriber, watchlistGenericConfiguration.TimerIntervalSeconds * 1000);
+    }
+
     private void CreateDefaultWatchlists()
     {
         CreateEmptyDefaultModel();

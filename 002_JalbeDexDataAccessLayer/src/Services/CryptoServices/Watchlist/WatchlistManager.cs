@@ -222,6 +222,9 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
                 MaintainRefreshService(previousWatchlistModel, refreshService, wantsToBeSubscribed: false);
                 return Task.CompletedTask;
             });
+
+            // The view leaves, so its filtering session on the server socket ends.
+            await watchlistFiltersService.StopAsync();
         }
     }
     
@@ -234,6 +237,15 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         // Mustn't wait for this, because the paywall acceptance is part of the same workflow that leads to this method call.
         _ = updatingLock.RunOnceAtATime(ct =>
         {
+            // A view's first watchlist opens its filtering session on the server socket, and the
+            // book's live filter hits reach the views; StopUpdatingWatchlistIfNeeded ends the session.
+            if (previousWatchlistModel == null)
+            {
+                WatchlistFilteredBook.OnUpdate -= OnFilteredBookUpdated;
+                WatchlistFilteredBook.OnUpdate += OnFilteredBookUpdated;
+                _ = watchlistFiltersService.Initialize();
+            }
+
             // The view leaves the previous watchlist first, so its pairs are subscribed afresh when
             // it comes back to it.
             if (previousWatchlistModel != null)
