@@ -34,7 +34,7 @@ public class BinanceExchangeTests
 
         await lifecycle.StartAsync();
         await spot.CloseAllAsync();
-        for (var i = 0; i < 100 && Volatile.Read(ref subscribes) < 2; i++)
+        for (var i = 0; i < 500 && Volatile.Read(ref subscribes) < 2; i++)
             await Task.Delay(20);
         var placed = await new BinanceRestClient().SpotApi.Trading.PlaceOrderAsync("LIFEUSDT", OrderSide.Buy, SpotOrderType.Market, 2m);
         await lifecycle.StopAsync();

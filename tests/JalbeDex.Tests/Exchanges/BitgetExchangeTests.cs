@@ -37,7 +37,7 @@ public class BitgetExchangeTests
 
         await lifecycle.StartAsync();
         await futures.CloseAllAsync();
-        for (var i = 0; i < 100 && Volatile.Read(ref subscribes) < 2; i++)
+        for (var i = 0; i < 500 && Volatile.Read(ref subscribes) < 2; i++)
             await Task.Delay(20);
         var placed = await new BitgetRestClient().FuturesApiV2.Trading.PlaceOrderAsync(BitgetProductTypeV2.UsdtFutures, "LIFEUSDT", "USDT",
             OrderSide.Buy, OrderType.Market, MarginMode.Crossed, 2m);

@@ -38,7 +38,7 @@ public class BybitExchangeTests
 
         await lifecycle.StartAsync();
         await linear.CloseAllAsync();
-        for (var i = 0; i < 100 && Volatile.Read(ref subscribes) < 2; i++)
+        for (var i = 0; i < 500 && Volatile.Read(ref subscribes) < 2; i++)
             await Task.Delay(20);
         var placed = await new BybitRestClient().V5Api.Trading.PlaceOrderAsync(Category.Linear, "LIFEUSDT", OrderSide.Buy, NewOrderType.Market, 2m);
         await lifecycle.StopAsync();

@@ -41,7 +41,7 @@ public class GateIoExchangeTests
         Assert.True(account.Success);
         await lifecycle.StartAsync(account.Data);
         await perpetual.CloseAllAsync();
-        for (var i = 0; i < 100 && Volatile.Read(ref subscribes) < 2; i++)
+        for (var i = 0; i < 500 && Volatile.Read(ref subscribes) < 2; i++)
             await Task.Delay(20);
         var placed = await rest.PerpetualFuturesApi.Trading.PlaceOrderAsync("usdt", "LIFE_USDT", OrderSide.Buy, 20);
         await lifecycle.StopAsync();

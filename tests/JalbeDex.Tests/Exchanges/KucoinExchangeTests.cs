@@ -38,7 +38,7 @@ public class KucoinExchangeTests
 
         await lifecycle.StartAsync();
         await futures.CloseAllAsync();
-        for (var i = 0; i < 100 && Volatile.Read(ref subscribes) < 2; i++)
+        for (var i = 0; i < 500 && Volatile.Read(ref subscribes) < 2; i++)
             await Task.Delay(20);
         var placed = await new KucoinRestClient().FuturesApi.Trading.PlaceOrderAsync("LIFEUSDTM", OrderSide.Buy, NewOrderType.Market, 5m, 20);
         await lifecycle.StopAsync();

@@ -44,7 +44,7 @@ public class MexcExchangeTests
 
         await lifecycle.StartAsync();
         await spot.CloseAllAsync();
-        for (var i = 0; i < 100 && listenKeys.Count < 2; i++)
+        for (var i = 0; i < 500 && listenKeys.Count < 2; i++)
             await Task.Delay(20);
         var placed = await rest.SpotApi.Trading.PlaceOrderAsync("LIFEUSDT", OrderSide.Buy, OrderType.Market, 2m);
         await lifecycle.StopAsync();

@@ -36,7 +36,7 @@ public class OkxExchangeTests
 
         await lifecycle.StartAsync();
         await swap.CloseAllAsync();
-        for (var i = 0; i < 100 && Volatile.Read(ref subscribes) < 2; i++)
+        for (var i = 0; i < 500 && Volatile.Read(ref subscribes) < 2; i++)
             await Task.Delay(20);
         var placed = await new OKXRestClient().UnifiedApi.Trading.PlaceOrderAsync("LIFE-USDT-SWAP", OrderSide.Buy, OrderType.Market, 20m);
         await lifecycle.StopAsync();

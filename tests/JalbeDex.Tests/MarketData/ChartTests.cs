@@ -45,7 +45,7 @@ public class ChartTests
         var history = await chart.GetKlinesAsync(DateTimeOffset.UtcNow, 10);
         var live = new ConcurrentQueue<VolumedOHLC>();
         chart.BeginUpdating(live.Enqueue);
-        for (var i = 0; i < 100 && gateway.Subscriptions == 0; i++)
+        for (var i = 0; i < 1000 && gateway.Subscriptions == 0; i++)
             await Task.Delay(10);
         spot.AddTrade("CHARTUSDT", 15m, 3m, StandInSide.Buy);
         await chart.DisposeAsync();

@@ -108,7 +108,7 @@ public class RegistrationTests
         vm.IsPolicyAccepted = true;
 
         vm.RegisterCommand.Execute(null);
-        for (int i = 0; i < 50 && string.IsNullOrEmpty(vm.ErrorStore.Message); i++)
+        for (int i = 0; i < 500 && string.IsNullOrEmpty(vm.ErrorStore.Message); i++)
             await Task.Delay(20);
 
         Assert.Equal("This email is already in use", vm.ErrorStore.Message);

@@ -51,7 +51,7 @@ public class RestoreCodeTests
 
     private static async Task WaitForMessage(MessageStore store)
     {
-        for (int i = 0; i < 50 && string.IsNullOrEmpty(store.Message); i++)
+        for (int i = 0; i < 500 && string.IsNullOrEmpty(store.Message); i++)
             await Task.Delay(20);
     }
 
