@@ -76,11 +76,12 @@ public static class AuthenticationRoutes
             return SignIn(account, tokens, response);
         });
 
+        // An unknown e-mail is a 400, which 004's SendRestoreCodeCommand reads as "e-mail not found".
         app.MapPost(Prefix + "SendRestoreCode", (AuthBody body, AccountStore accounts) =>
         {
             var account = accounts.Find(body.Email);
             if (account is null)
-                return Error(StatusCodes.Status404NotFound, "account not found");
+                return Error(StatusCodes.Status400BadRequest, "account not found");
             lock (account.Lock)
             {
                 account.RestoreCode = accounts.MailCode(account.Email, "restore");

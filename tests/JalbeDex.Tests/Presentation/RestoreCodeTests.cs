@@ -6,13 +6,15 @@ using JalbeDex.Presentation.Commands;
 using JalbeDex.Presentation.State;
 using JalbeDex.Presentation.Validation.Validators.Authentication;
 using JalbeDex.Presentation.ViewModels.Authentication;
+using JalbeDex.Tests.DataAccessLayer;
+using JalbeDex.Tests.Server;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Net;
 using Xunit;
 
 namespace JalbeDex.Tests.Presentation;
 
-public class RestoreCodeTests
+public class RestoreCodeTests(ProductServerFixture server) : IClassFixture<ProductServerFixture>
 {
     private sealed class ScriptedAuthenticator(HttpStatusCode status) : IAuthenticator
     {
@@ -73,13 +75,13 @@ public class RestoreCodeTests
     }
 
     [Fact]
-    public async Task An_unknown_email_is_told_back_and_the_form_stays()
+    public async Task An_unknown_email_is_told_back_by_the_server_and_the_form_stays()
     {
         var next = new SignalRenavigator();
-        var vm = new SendRestoreCodeViewModel(new SendRestoreCodeValidator(), new ScriptedAuthenticator(HttpStatusCode.BadRequest), next,
+        var vm = new SendRestoreCodeViewModel(new SendRestoreCodeValidator(), SessionTests.NewAuthenticator(server), next,
             NullLogger<SendRestoreCodeViewModel>.Instance, NullLogger<SendRestoreCodeCommand>.Instance)
         {
-            Email = "trader@example.com"
+            Email = "nobody@example.test"
         };
 
         vm.SendRestoreCodeCommand.Execute(null);
