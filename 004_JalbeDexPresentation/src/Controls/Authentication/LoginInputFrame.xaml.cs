@@ -74,4 +74,12 @@ public partial class LoginInputFrame
     {
         HintTextBlock.Visibility = Visibility.Visible;
     }
+
+    /// <summary>
+    /// Hands the typed password to Text, which the views bind to their view models.
+    /// </summary>
+    private void PasswordBox_PasswordChanged(object a, RoutedEventArgs b)
+    {
+        Text = PasswordBox.Password;
+    }
 }
