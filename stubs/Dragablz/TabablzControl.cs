@@ -1,6 +1,8 @@
 // Stand-in for Dragablz's TabablzControl (package not served): a TabControl whose tab headers can
 // be dragged. A drop inside the control reorders the tabs through HeaderItemsOrganiser; a drop
 // outside its window tears the tab off into a new host made by the InterTabController's client.
+// Its template (Themes/Generic.xaml) puts an add button after the headers, shown by
+// ShowDefaultAddButton, which adds an item made by NewItemFactory and selects it.
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,6 +12,7 @@ using System.Windows.Media;
 
 [assembly: XmlnsDefinition("http://dragablz.net/winfx/xaml/dragablz", "Dragablz")]
 [assembly: XmlnsPrefix("http://dragablz.net/winfx/xaml/dragablz", "dragablz")]
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 
 namespace Dragablz;
 
@@ -22,6 +25,17 @@ public class TabablzControl : TabControl
     public static readonly DependencyProperty InterTabControllerProperty =
         DependencyProperty.Register(nameof(InterTabController), typeof(InterTabController), typeof(TabablzControl),
             new PropertyMetadata(null, OnInterTabControllerChanged));
+
+    public static readonly DependencyProperty NewItemFactoryProperty =
+        DependencyProperty.Register(nameof(NewItemFactory), typeof(Func<object>), typeof(TabablzControl),
+            new PropertyMetadata(null));
+
+    public static readonly DependencyProperty ShowDefaultAddButtonProperty =
+        DependencyProperty.Register(nameof(ShowDefaultAddButton), typeof(bool), typeof(TabablzControl),
+            new PropertyMetadata(false));
+
+    /// <summary>Run by the template's add button.</summary>
+    public static readonly RoutedCommand AddItemCommand = new(nameof(AddItemCommand), typeof(TabablzControl));
 
     private DragablzItem? _dragItem;
     private Point _dragStart;
@@ -37,6 +51,36 @@ public class TabablzControl : TabControl
     {
         get => (InterTabController?)GetValue(InterTabControllerProperty);
         set => SetValue(InterTabControllerProperty, value);
+    }
+
+    public Func<object>? NewItemFactory
+    {
+        get => (Func<object>?)GetValue(NewItemFactoryProperty);
+        set => SetValue(NewItemFactoryProperty, value);
+    }
+
+    public bool ShowDefaultAddButton
+    {
+        get => (bool)GetValue(ShowDefaultAddButtonProperty);
+        set => SetValue(ShowDefaultAddButtonProperty, value);
+    }
+
+    static TabablzControl()
+    {
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(TabablzControl), new FrameworkPropertyMetadata(typeof(TabablzControl)));
+    }
+
+    public TabablzControl()
+    {
+        CommandBindings.Add(new CommandBinding(AddItemCommand, (_, _) => AddNewItem()));
+    }
+
+    private void AddNewItem()
+    {
+        if (NewItemFactory?.Invoke() is not { } item)
+            return;
+        AddItem(this, item);
+        SelectedItem = item;
     }
 
     protected override DependencyObject GetContainerForItemOverride() => new DragablzItem();
