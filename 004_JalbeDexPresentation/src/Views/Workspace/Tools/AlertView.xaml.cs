@@ -40,12 +40,6 @@ namespace JalbeDex.Presentation.Views.Workspace.Tools
       
         }
         
-        private void CloseButton_Click(object sender, RoutedEventArgs e)
-        {
-        	if (sender is FrameworkElement { DataContext: NotificationHistoryItem notification })
-        		_viewModel!.NotificationManager.RemoveAlert(notification);
-        }
-
         private void Alert_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // The flag marks that the press began on this alert, so a move that starts with the
