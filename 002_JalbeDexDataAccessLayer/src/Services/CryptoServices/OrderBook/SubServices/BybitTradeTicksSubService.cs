@@ -84,10 +84,11 @@ public class BybitTradeTicksSubService : ExchangeTradeTicksSubService
             // repeats within a batch and across live updates and backfill.
             data = data.Where(b => _explicitAggIds.Add(b.TradeId));
 
+            // Bybit's side is the taker's: a taker sell was made by the buyer (Binance's BuyerIsMaker).
             var results = data.Select(
                     b => new GenericTradeResponse(
                             new DateTimeOffset(b.Timestamp).ToUnixTimeMilliseconds(),
-                            b.Side == OrderSide.Buy,
+                            b.Side == OrderSide.Sell,
                             b.Price,
                             ExchangeUtils.GetQuantityWithMultiplier(b.Quantity, currencyPair)))
                 .ToList();
@@ -145,7 +146,7 @@ public class BybitTradeTicksSubService : ExchangeTradeTicksSubService
             return historyData.Data.List.Where(b => _explicitAggIds.Add(b.TradeId)).Select(
                         b => new GenericTradeResponse(
                             new DateTimeOffset(b.Timestamp).ToUnixTimeMilliseconds(),
-                            b.Side == OrderSide.Buy,
+                            b.Side == OrderSide.Sell,
                             b.Price,
                             ExchangeUtils.GetQuantityWithMultiplier(b.Quantity, currencyPair)))
                 .ToList();
