@@ -45,7 +45,8 @@ public class BinanceSpotPositionsSubService(
         // Kept in a field for ReconstructSpotPositionAsync, which assumes Inject has already run.
         _restClient = client;
         
-        var assetCodes = new HashSet<CommonAccountType> { CommonAccountType.Spot };
+        // The trade sub-service keeps spot and futures balances under one account type (Unified).
+        var assetCodes = new HashSet<CommonAccountType> { CommonAccountType.Unified };
         
         return await InjectSpotPositions(assetCodes, ct);
     }

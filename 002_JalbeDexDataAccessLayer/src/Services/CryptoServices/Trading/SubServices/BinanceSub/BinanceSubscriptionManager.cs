@@ -197,7 +197,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
 
         foreach (var assetUpdate in assetUpdates)
         {
-            AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Futures, assetUpdate.Asset);
+            AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Unified, assetUpdate.Asset);
             // Futures balances are absolute values from the stream, so each update replaces the
             // stored balance rather than adding to it.
             Assets.AddOrUpdate(

@@ -47,6 +47,12 @@ public sealed partial class BinanceTradeSubService
         ExchangeInfoService.GetCurrencyPair(symbol, ExchangeType, marketType)
         ?? throw new InvalidOperationException($"{ExchangeType} {marketType} pair {symbol} is not in the exchange info cache");
 
+    /// <summary>
+    /// Spot and futures balances share one entry per asset, under the account type
+    /// AssetCollection.GetByCurrencyPair reads them by.
+    /// </summary>
+    private CommonAccountType AssetAccountType => TradeMapper.MapCommon(MarketType.Futures, ExchangeType, environment);
+
     private Asset NewAsset(CommonAccountType accountType, string assetName, decimal walletBalance, decimal availableBalance) => new()
     {
         ExchangeType = ExchangeType,
