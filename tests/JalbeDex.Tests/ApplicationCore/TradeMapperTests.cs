@@ -78,4 +78,15 @@ public class TradeMapperTests
 
         Assert.Equal(19.5m, position.GetRealizedPnLFromFills());
     }
+
+    [Fact]
+    public void Bybit_assets_are_keyed_under_the_account_type_its_pairs_look_them_up_by()
+    {
+        // Bybit's trade sub-service and wallet stream key assets by the account they read (the unified one); a closing
+        // position or a fee finds its quote asset through MapCommon (AssetCollection.GetByCurrencyPair).
+        var written = TradeMapper.ToCommon(Bybit.Net.Enums.AccountType.Unified);
+
+        Assert.Equal(written, TradeMapper.MapCommon(MarketType.Spot, CommonExchangeType.Bybit));
+        Assert.Equal(written, TradeMapper.MapCommon(MarketType.Futures, CommonExchangeType.Bybit));
+    }
 }

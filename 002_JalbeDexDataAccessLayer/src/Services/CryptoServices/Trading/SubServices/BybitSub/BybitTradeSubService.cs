@@ -105,7 +105,8 @@ public class BybitTradeSubService : TradeSubServiceBase
 
         // The USDT and margin assets are always kept, even with a zero balance. Other assets are
         // kept only if they have a wallet balance or a withdrawable amount. Equity is stored as
-        // the available balance.
+        // the available balance. They are keyed by the account read, as the wallet stream keys them.
+        var accountType = TradeMapper.ToCommon(AccountType.Unified);
         foreach (var asset in walletResponse
                      .Data.List.First()
                      .Assets
@@ -114,12 +115,12 @@ public class BybitTradeSubService : TradeSubServiceBase
                      .ToDictionary(b => new AssetKey
                      (
                          CommonExchangeType.Bybit,
-                         CommonAccountType.Futures,
+                         accountType,
                          b.Asset
                      ), b => new Asset
                      {
                          ExchangeType = CommonExchangeType.Bybit,
-                         AccountType = CommonAccountType.Futures,
+                         AccountType = accountType,
                          AssetName = b.Asset,
                          AvailableBalance = b.Equity ?? 0,
                          UnrealizedPnl = b.UnrealizedPnl ?? 0,
