@@ -1167,13 +1167,13 @@ namespace JalbeDex.Presentation.ViewModels.Main
 
         private static bool IsAccountTypeForMarket(CommonAccountType accountType, MarketType marketType)
         {
-            // A unified account covers both markets. Otherwise futures use futures or margin
-            // accounts, and spot uses spot or fund accounts.
+            // A unified account covers both markets. Otherwise futures use futures, contract or
+            // margin accounts, and spot uses spot or fund accounts.
             if (accountType == CommonAccountType.Unified)
                 return true;
 
             return marketType == MarketType.Futures
-                ? accountType == CommonAccountType.Futures || accountType == CommonAccountType.Margin
+                ? accountType is CommonAccountType.Futures or CommonAccountType.Contract or CommonAccountType.Margin
                 : accountType == CommonAccountType.Spot || accountType == CommonAccountType.Fund;
         }
 

@@ -755,9 +755,9 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
         {
             foreach (var balance in data.Data)
             {
-                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Futures, balance.Asset.ToUpper());
+                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Contract, balance.Asset.ToUpper());
                 // Swap balances report one figure, so wallet and available balance are both set to
-                // it. Inverse and USDT balances share the Swap account key, so the same asset name
+                // it. Inverse and USDT balances share the Contract account key, so the same asset name
                 // from either stream overwrites the same entry.
                 Assets.AddOrUpdate(key, (AssetKey _) => new Asset
                 {
@@ -781,7 +781,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
         {
             foreach (var balance in data.Data)
             {
-                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Futures, balance.Asset.ToUpper());
+                var key = new AssetKey(CommonExchangeType.Gate, CommonAccountType.Contract, balance.Asset.ToUpper());
                 Assets.AddOrUpdate(key, (AssetKey _) => new Asset
                 {
                     ExchangeType = CommonExchangeType.Gate,

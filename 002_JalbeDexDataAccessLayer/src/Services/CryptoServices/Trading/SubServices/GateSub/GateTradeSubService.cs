@@ -96,7 +96,7 @@ public partial class GateTradeSubService(
                 .Select(b => new Asset
                 {
                     ExchangeType = ExchangeType,
-                    AccountType = CommonAccountType.Futures,
+                    AccountType = CommonAccountType.Contract,
                     AssetName = b.Asset,
                     AvailableBalance = b.Available,
                     UnrealizedPnl = b.UnrealisedPnl,
