@@ -350,6 +350,13 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
                 _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.CurrencyPair.Symbol, longOrderId);
                 await CancelStopOrder(order);
                 break;
+            // TP/SL and stop orders are conditional orders, cancelled through the stop-order cancel.
+            case CommonOrderType.StopLossMarket:
+            case CommonOrderType.TakeProfitMarket:
+            case CommonOrderType.StopMarket:
+            case CommonOrderType.StopLimit:
+                await CancelStopOrder(order);
+                break;
             case CommonOrderType.Market:
             case CommonOrderType.Limit:
                 _ = await restClient.UsdFuturesApi.Trading.CancelOrderAsync(order.CurrencyPair.Symbol, longOrderId);
