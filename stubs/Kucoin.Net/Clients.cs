@@ -862,7 +862,7 @@ namespace Kucoin.Net.Clients.FuturesApi
                 }, o.Symbol, SocketUpdateType.Update, o.UpdateTime));
             }));
 
-        /// <summary>Updates of the account's stop orders: placed, triggered (executed), cancelled.</summary>
+        /// <summary>Updates of the account's stop orders: open, triggered, cancelled.</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToStopOrderUpdatesAsync(Action<DataEvent<KucoinStreamFuturesStopOrderUpdate>> onData,
             CancellationToken ct = default)
         {
@@ -877,8 +877,8 @@ namespace Kucoin.Net.Clients.FuturesApi
                 {
                     if (fired && !executed.Add(o.Id))
                         return;
-                    type = fired ? StopOrderEvent.Execute
-                        : o.IsOpen ? StopOrderEvent.Placed
+                    type = fired ? StopOrderEvent.Triggered
+                        : o.IsOpen ? StopOrderEvent.Open
                         : o.Status == StandInOrderStatus.Rejected ? StopOrderEvent.TriggerFailed
                         : StopOrderEvent.Canceled;
                 }
