@@ -45,6 +45,7 @@ public sealed class HandlingNotificationManager : NotificationManager, IHandling
         { NotificationType.Alert,    Notification.Wpf.NotificationType.Alert   },
         { NotificationType.Speach,   Notification.Wpf.NotificationType.Speach  },
         { NotificationType.Screener, Notification.Wpf.NotificationType.Success },
+        { NotificationType.Signal,   Notification.Wpf.NotificationType.Success },
         { NotificationType.HalProtocol, Notification.Wpf.NotificationType.Success  },
     };
 
