@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Specialized;
 using System.ComponentModel;
 
@@ -32,10 +33,18 @@ public class EnhancedObservableCollection<T> : System.Collections.ObjectModel.Ob
         Helpers.Executor.UseMainThread(() => base.OnPropertyChanged(e));
     }
 
+    /// <summary>
+    /// Replaces the item's entry in place (a Replace notice for views bound to it); an item not in
+    /// the collection is added.
+    /// </summary>
     public void UpdateItem(T item)
     {
-        // This appends the item and does not replace any existing entry.
-        Helpers.Executor.UseMainThread(() => base.Add(item));
+        Helpers.Executor.UseMainThread(() =>
+        {
+            var index = IndexOf(item);
+            if (index < 0) base.Add(item);
+            else SetItem(index, item);
+        });
     }
 
     public void Prepend(T item)
@@ -43,21 +52,28 @@ public class EnhancedObservableCollection<T> : System.Collections.ObjectModel.Ob
         Insert(0, item);
     }
 
+    /// <summary>
+    /// Replaces the contents with the range under one Reset notice.
+    /// </summary>
     public void Reset(IEnumerable<T> range)
-    {
-        if (range is null) return;
-        // The range argument is only checked for null; its items are never added, and only a Reset
-        // notice is raised.
-        Helpers.Executor.UseMainThread(() => OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
-    }
-
-    public void SafeReset(IEnumerable<T> range)
     {
         if (range is null) return;
         Helpers.Executor.UseMainThread(() =>
         {
+            Items.Clear();
+            foreach (var item in range) Items.Add(item);
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         });
+    }
+
+    /// <summary>
+    /// Reset with the range read on the calling thread, for a range over a collection another
+    /// thread changes.
+    /// </summary>
+    public void SafeReset(IEnumerable<T> range)
+    {
+        if (range is null) return;
+        Reset(range.ToList());
     }
 
     public void Refresh()
