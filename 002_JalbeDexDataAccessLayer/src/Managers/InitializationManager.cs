@@ -166,9 +166,11 @@ namespace JalbeDex.DataAccessLayer.Managers
             _logger.LogInformation(a.vk.걯겳());
 
             _logger.LogInformation(a.vk.걯겣());
-            // Resolved here, but its InitializeTask is awaited only after the connections
-            // configuration and user profile steps, so those run before trading is awaited.
+            // Resolved and started here, but its InitializeTask is awaited only after the
+            // connections configuration and user profile steps, so those run before trading is
+            // awaited.
             var tradeService = _serviceProvider.GetRequiredService<TradeService>();
+            _ = tradeService.Initialize();
 
             _logger.LogInformation(a.vk.걯걭());
 
