@@ -202,6 +202,23 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             return Task.CompletedTask;
         });
     }
+
+    /// <summary>
+    /// The markets chosen in the watchlist's adders become its enabled markets: the pairs of markets
+    /// no longer chosen leave it, and the refresh adds the pairs of the chosen ones.
+    /// </summary>
+    public async Task SwapAdders(WatchlistModel watchlistModel, List<ExchangeAndMarketTypeKey> adders)
+    {
+        await UpdateMarketTypesWithAutoSave(GetRefreshLock(watchlistModel), () =>
+        {
+            foreach (var key in watchlistModel.EnabledExchangeAndMarketTypeKeys.Except(adders).ToList())
+                _removeDisplayedCurrencyPairs(key, watchlistModel, out _);
+
+            watchlistModel.EnabledExchangeAndMarketTypeKeys = adders.ToHashSet();
+            RefreshWatchlistModel(watchlistModel);
+            return Task.CompletedTask;
+        });
+    }
     
     /// <summary>
     /// This workflow just aggregates all of the exchanges in use between one and many watchlist models, for the purposes

@@ -506,7 +506,7 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
             
             await Task.Run(async () =>
             {
-                await _watchlistManager.SwapFilteringAdders(
+                await _watchlistManager.SwapAdders(
                     ActiveWatchlistModel, 
                     adders.ToList());
             });
