@@ -14,6 +14,7 @@ using JalbeDex.ApplicationCore.Primitives.Models.Watchlist.Socket;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.ApplicationCore.Services;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
@@ -25,7 +26,7 @@ using Pair = JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair;
 
 namespace JalbeDex.Tests.Watchlist;
 
-/// <summary>WatchlistManager's own jobs over the stand-in exchange: banning a shown pair and moving a pair between groups.</summary>
+/// <summary>WatchlistManager's own jobs over the stand-in exchange: banning a shown pair, moving a pair between groups and adding markets.</summary>
 public class WatchlistManagerTests
 {
     private static readonly CreatePaywallAccessCoordinator CreateCoordinator =
@@ -89,15 +90,7 @@ public class WatchlistManagerTests
     public async Task A_view_that_comes_back_to_a_watchlist_shows_its_pairs_again()
     {
         var ecc = MarketDataHost.Ecc();
-        var exchangeInfo = await MarketDataHost.ExchangeInfoAsync(ecc);
-        var generic = new WatchlistGenericConfiguration { TimerIntervalSeconds = 0 };
-        var configuration = MarketDataHost.Configuration();
-        var groups = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
-        Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>());
-        Set(configuration, "_watchlistModelsConfiguration", groups);
-        var priceUpdater = new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);
-        var manager = new WatchlistManager(configuration, new WatchlistNotifier(), Filters(configuration, exchangeInfo, priceUpdater), CreateCoordinator,
-            priceUpdater, Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc));
+        var (manager, _, generic) = Manager(ecc, await MarketDataHost.ExchangeInfoAsync(ecc));
         WatchlistModel Watchlist(string symbol) => new(generic, WatchlistFilteringMode.Disabled, null, CreateCoordinator)
         {
             Title = symbol, EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [],
@@ -122,21 +115,7 @@ public class WatchlistManagerTests
     [Fact]
     public async Task A_pair_the_server_filter_matches_reaches_the_view_of_a_filtering_watchlist()
     {
-        StandInExchange.Get("Binance").Market("Spot")
-            .AddInstrument(new StandInInstrument { Symbol = "FLTUSDT", BaseAsset = "FLT", QuoteAsset = "USDT" });
-        var ecc = MarketDataHost.Ecc();
-        var exchangeInfo = await MarketDataHost.ExchangeInfoAsync(ecc);
-        var pair = exchangeInfo.GetCurrencyPair("FLTUSDT", CommonExchangeType.Binance, MarketType.Spot)!;
-        var generic = new WatchlistGenericConfiguration { TimerIntervalSeconds = 0 };
-        var configuration = MarketDataHost.Configuration();
-        var groups = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
-        Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>());
-        Set(configuration, "_watchlistModelsConfiguration", groups);
-        Set(configuration, "_watchlistGenericConfiguration", generic);
-        var priceUpdater = new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);
-        var filters = Filters(configuration, exchangeInfo, priceUpdater);
-        var manager = new WatchlistManager(configuration, new WatchlistNotifier(), filters, CreateCoordinator,
-            priceUpdater, Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc));
+        var (manager, filters, generic, pair) = await ManagerWith("Spot", "FLT", MarketType.Spot);
         var watchlist = new WatchlistModel(generic, WatchlistFilteringMode.Active, null, CreateCoordinator)
         {
             Title = "f", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [], PriceThresholdEnabled = true
@@ -154,6 +133,53 @@ public class WatchlistManagerTests
         Assert.Contains(pair, view.Added[^1]);
         Assert.Contains(pair, view.Filtered[^1]);
         Assert.True(view.Sorted);
+    }
+
+    [Fact]
+    public async Task Markets_added_to_a_watchlist_fill_its_shown_pairs_and_its_view_hears_of_them()
+    {
+        var (manager, _, generic, pair) = await ManagerWith("UsdFutures", "ADD", MarketType.Futures);
+        var watchlist = new WatchlistModel(generic, WatchlistFilteringMode.Disabled, null, CreateCoordinator)
+        {
+            Title = "m", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = []
+        };
+        var view = new AddedPairs();
+        await manager.BeginUpdatingWatchlistIfNeeded(watchlist, null, view);
+        for (var i = 0; i < 1000 && view.Added.Count == 0; i++)
+            await Task.Delay(10);
+
+        await manager.SwapAdders(watchlist, [new(CommonExchangeType.Binance, MarketType.Futures)]);
+
+        Assert.Contains(pair, watchlist.DisplayedCurrencyPairs);
+        Assert.Contains(pair, view.Added[^1]);
+    }
+
+    /// <summary>The manager (see <see cref="Manager"/>) with a Binance pair of the asset fed to the stand-in exchange's market.</summary>
+    private static async Task<(WatchlistManager Manager, WatchlistFiltersService Filters, WatchlistGenericConfiguration Generic, Pair Pair)>
+        ManagerWith(string market, string asset, MarketType marketType)
+    {
+        StandInExchange.Get("Binance").Market(market)
+            .AddInstrument(new StandInInstrument { Symbol = asset + "USDT", BaseAsset = asset, QuoteAsset = "USDT" });
+        var ecc = MarketDataHost.Ecc();
+        var exchangeInfo = await MarketDataHost.ExchangeInfoAsync(ecc);
+        var (manager, filters, generic) = Manager(ecc, exchangeInfo);
+        return (manager, filters, generic, exchangeInfo.GetCurrencyPair(asset + "USDT", CommonExchangeType.Binance, marketType)!);
+    }
+
+    /// <summary>The manager as the program builds it, over a filters service of its own and no saved groups.</summary>
+    private static (WatchlistManager Manager, WatchlistFiltersService Filters, WatchlistGenericConfiguration Generic) Manager(
+        ECC ecc, ExchangeInfoService exchangeInfo)
+    {
+        var generic = new WatchlistGenericConfiguration { TimerIntervalSeconds = 0 };
+        var configuration = MarketDataHost.Configuration();
+        var groups = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
+        Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>());
+        Set(configuration, "_watchlistModelsConfiguration", groups);
+        Set(configuration, "_watchlistGenericConfiguration", generic);
+        var priceUpdater = new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);
+        var filters = Filters(configuration, exchangeInfo, priceUpdater);
+        return (new WatchlistManager(configuration, new WatchlistNotifier(), filters, CreateCoordinator,
+            priceUpdater, Inert<IHandlingNotificationManager>.Create(), exchangeInfo, MarketDataHost.Availability(ecc)), filters, generic);
     }
 
     /// <summary>The filters service over the paywall stand-in, which answers unpaid, so no socket is opened.</summary>

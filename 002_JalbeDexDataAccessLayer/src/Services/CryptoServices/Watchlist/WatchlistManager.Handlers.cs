@@ -64,24 +64,36 @@ public partial class WatchlistManager
     /// </summary>
     private Task OnFilteredBookUpdated((WatchlistModel Subscriber, IReadOnlyList<CurrencyPair> Added, IReadOnlyList<CurrencyPair> Removed) arg)
     {
-        if (arg.Subscriber.IsFiltering || !refreshServices.TryGetValue(arg.Subscriber, out var services))
+        if (arg.Subscriber.IsFiltering || !refreshServices.ContainsKey(arg.Subscriber))
             return Task.CompletedTask;
 
         _invokeFiltering(arg.Subscriber, arg.Added ?? [], out var added);
         _revokeFiltering(arg.Subscriber, arg.Removed ?? [], out var removed);
 
-        foreach (var refreshService in services.ToList())
+        foreach (var refreshService in TellViews(arg.Subscriber, added, removed))
         {
-            if (added is { Count: > 0 })
-                _ = watchlistNotifier.Subscribe(added, refreshService);
-            if (removed is { Count: > 0 })
-                _ = watchlistNotifier.Unsubscribe(removed, refreshService);
-
             refreshService.RefreshFiltered(arg.Subscriber.FilteredCurrencyPairs.ToList());
             refreshService.Sort();
         }
 
         return priceUpdater.PerformDelayedManualPriceUpdate(arg.Subscriber, watchlistGenericConfiguration.TimerIntervalSeconds * 1000);
+    }
+
+    /// <summary>
+    /// Each view of the watchlist hears of the pairs that joined and left its shown pairs; returns the views.
+    /// </summary>
+    private List<IWatchlistRefreshService> TellViews(WatchlistModel watchlistModel, IReadOnlyList<CurrencyPair>? added, IReadOnlyList<CurrencyPair>? removed)
+    {
+        var services = refreshServices.TryGetValue(watchlistModel, out var list) ? list.ToList() : [];
+        foreach (var refreshService in services)
+        {
+            if (added is { Count: > 0 })
+                _ = watchlistNotifier.Subscribe(added, refreshService);
+            if (removed is { Count: > 0 })
+                _ = watchlistNotifier.Unsubscribe(removed, refreshService);
+        }
+
+        return services;
     }
 
     private void CreateDefaultWatchlists()
@@ -122,11 +134,13 @@ public partial class WatchlistManager
     }
 
     /// <summary>
-    /// Static pairs follow the enabled markets, the shown pairs are rebuilt for the filtering mode,
-    /// the filters run again and the prices follow the shown pairs after the timer interval.
+    /// Static pairs follow the enabled markets, the shown pairs are rebuilt for the filtering mode
+    /// and the views hear of the change, the filters run again and the prices follow the shown
+    /// pairs after the timer interval.
     /// </summary>
     private void RefreshWatchlistModel(WatchlistModel watchlistModel)
     {
+        var shown = watchlistModel.DisplayedCurrencyPairs.ToList();
         foreach (var key in watchlistModel.EnabledExchangeAndMarketTypeKeys.ToList())
             _syncDisplayedCurrencyPairs(key, watchlistModel, out _, out _);
 
@@ -135,6 +149,8 @@ public partial class WatchlistManager
 
         _registerFilteringSetForWatchlist(watchlistModel, GetAllFilteringKeys(watchlistModel));
         _rebuildDisplayedCurrencyPairs(watchlistModel, watchlistModel.FilteredCurrencyPairs.ToList());
+        TellViews(watchlistModel, watchlistModel.DisplayedCurrencyPairs.Except(shown).ToList(),
+            shown.Except(watchlistModel.DisplayedCurrencyPairs).ToList());
 
         watchlistFiltersService.Filter(watchlistModel);
         _ = priceUpdater.PerformDelayedManualPriceUpdate(watchlistModel, watchlistGenericConfiguration.TimerIntervalSeconds * 1000);
