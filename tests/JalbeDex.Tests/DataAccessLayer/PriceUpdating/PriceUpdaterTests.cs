@@ -1,14 +1,20 @@
 using CryptoExchange.Net.StandIn;
+using JalbeDex.ApplicationCore.Configurations.Watchlist;
+using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
+using JalbeDex.ApplicationCore.Services;
+using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
 using JalbeDex.Tests.MarketData;
 using Xunit;
+using Pair = JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair;
 
 namespace JalbeDex.Tests.DataAccessLayer.PriceUpdating;
 
-/// <summary>PriceUpdater following a pair's price from the stand-in exchange's ticker stream.</summary>
+/// <summary>PriceUpdater following prices from the stand-in exchange's streams: a pair on its own, and a watchlist's shown pairs in batches.</summary>
 public class PriceUpdaterTests
 {
     [Fact]
@@ -36,5 +42,67 @@ public class PriceUpdaterTests
         Assert.Equal(12m, pair.MarketPrice);
         Assert.Equal(12m, announced);
         Assert.False(updater.HasActivePriceSubscription(pair));
+    }
+
+    [Fact]
+    public async Task A_watchlists_pairs_take_prices_through_batches_on_a_many_symbol_stream_and_on_a_one_symbol_stream()
+    {
+        var (updater, watchlist) = await WatchlistOf(Pair("WBAUSDT", CommonExchangeType.Binance, MarketType.Spot),
+            Pair("WBM_USDT", CommonExchangeType.Mexc, MarketType.Futures));
+
+        await updater.PerformDelayedManualPriceUpdate(watchlist, 0);
+
+        Assert.Equal(7m, await Feed(Spot, watchlist.DisplayedCurrencyPairs[0], 7m));
+        Assert.Equal(9m, await Feed(StandInExchange.Get("Mexc").Market("Futures"), watchlist.DisplayedCurrencyPairs[1], 9m));
+    }
+
+    [Fact]
+    public async Task A_pair_the_watchlist_no_longer_shows_leaves_its_batch_and_the_pairs_left_keep_taking_prices()
+    {
+        var (updater, watchlist) = await WatchlistOf(Pair("WLAUSDT", CommonExchangeType.Binance, MarketType.Spot),
+            Pair("WLBUSDT", CommonExchangeType.Binance, MarketType.Spot));
+        var (left, kept) = (watchlist.DisplayedCurrencyPairs[0], watchlist.DisplayedCurrencyPairs[1]);
+        await updater.PerformDelayedManualPriceUpdate(watchlist, 0);
+        await Feed(Spot, left, 1m);
+
+        watchlist.DisplayedCurrencyPairs.Remove(left);
+        await updater.PerformDelayedManualPriceUpdate(watchlist, 0);
+        Spot.SetLastPrice(left.Symbol, 2m);
+
+        Assert.Equal(2m, await Feed(Spot, kept, 2m));
+        Assert.Equal(1m, left.MarketPrice);
+    }
+
+    private static StandInMarket Spot => StandInExchange.Get("Binance").Market("Spot");
+
+    private static Pair Pair(string symbol, CommonExchangeType exchange, MarketType market) => new()
+    {
+        Symbol = symbol, BaseAsset = symbol[..3], QuoteAsset = "USDT", ExchangeType = exchange, MarketType = market, Status = CommonSymbolStatus.Trading
+    };
+
+    /// <summary>A price updater and a watchlist showing the pairs, which the stand-in exchange lists.</summary>
+    private static async Task<(PriceUpdater, WatchlistModel)> WatchlistOf(params Pair[] pairs)
+    {
+        foreach (var pair in pairs)
+            StandInExchange.Get(pair.ExchangeType.ToString()).Market(pair.MarketType == MarketType.Spot ? "Spot" : "Futures")
+                .AddInstrument(new StandInInstrument { Symbol = pair.Symbol, BaseAsset = pair.BaseAsset, QuoteAsset = pair.QuoteAsset });
+        var ecc = MarketDataHost.Ecc();
+        var updater = new PriceUpdater(await MarketDataHost.ExchangeInfoAsync(ecc), Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);
+        return (updater, new WatchlistModel(new WatchlistGenericConfiguration(), WatchlistFilteringMode.Disabled, null,
+            (aware, gate) => new PaywallAccessCoordinator(Inert<IPaywall>.Create(), aware, gate))
+        {
+            Title = "p", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [], DisplayedCurrencyPairs = [.. pairs]
+        });
+    }
+
+    /// <summary>Sets the pair's last price on the exchange until the pair takes it (or a loaded machine's 10 s pass); the pair's price.</summary>
+    private static async Task<decimal> Feed(StandInMarket market, Pair pair, decimal price)
+    {
+        for (var i = 0; i < 1000 && pair.MarketPrice != price; i++)
+        {
+            market.SetLastPrice(pair.Symbol, price);
+            await Task.Delay(10);
+        }
+        return pair.MarketPrice;
     }
 }

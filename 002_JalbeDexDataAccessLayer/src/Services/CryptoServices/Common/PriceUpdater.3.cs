@@ -31,15 +31,17 @@ public partial class PriceUpdater : IDisposable
     }
 
     /// <summary>
-    /// A pair counts as active only while its subscriptionParams entry exists with a count above zero.
+    /// A pair counts as active while its subscriptionParams entry exists with a count above zero, or
+    /// while a watchlist shows it (it is then followed in a watchlist batch).
     /// StopSubscription relies on this, so a pair with no entry or a zero count is never closed
     /// there.
     /// </summary>
     public bool HasActivePriceSubscription(
         CurrencyPair currencyPair)
     {
-        return subscriptionParams.TryGetValue(currencyPair, out var subscriptionsParam) &&
-               subscriptionsParam.SubscriptionCount > 0;
+        return (subscriptionParams.TryGetValue(currencyPair, out var subscriptionsParam) &&
+               subscriptionsParam.SubscriptionCount > 0) ||
+               watchlistUpdatedPairs.Values.Any(x => x.Contains(currencyPair));
     }
 
     /// <summary>

@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Frozen;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Sockets;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using PairStream = System.Func<JalbeDex.ApplicationCore.Primitives.Models.Chart.CurrencyPair, System.Threading.CancellationToken,
+    System.Threading.Tasks.Task<JalbeDex.ApplicationCore.Primitives.Models.Trading.RenewableSubscription>>;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 
@@ -14,20 +18,31 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 /// The subscription factories named in the constructor tables. Exchanges whose client has a ticker
 /// stream are followed by ticker; the others by their daily kline, whose open and close give the
 /// 24h change. A watchlist batch opens one stream for all its pairs where the client takes a list
-/// of symbols.
+/// of symbols, and holds one pair on that pair's own stream where the client takes one symbol.
 /// </summary>
 public partial class PriceUpdater
 {
     // Aster socket client, for the Aster factories below.
     private readonly Aster.Net.Interfaces.Clients.IAsterSocketClient asterSocketClient;
 
-    private Task Start(CancellationToken cancellationToken)
+    // Markets whose client takes one symbol a stream: each of their watchlist batches holds one pair.
+    private static readonly FrozenSet<ExchangeMarketKey> singleSymbolStreams =
+        new[] { CommonExchangeType.Kucoin, CommonExchangeType.Aster, CommonExchangeType.HTX, CommonExchangeType.HyperLiquid, CommonExchangeType.Upbit, CommonExchangeType.BingX }
+            .SelectMany(x => new ExchangeMarketKey[] { new(x, MarketType.Spot), new(x, MarketType.Futures) })
+            .Concat([new(CommonExchangeType.Gate, MarketType.Futures), new(CommonExchangeType.Bitget, MarketType.Futures), new(CommonExchangeType.Mexc, MarketType.Futures)])
+            .ToFrozenSet();
+
+    private Task Start(CancellationToken cancellationToken) => OpenBatches(watchlistSymbols).WaitAsync(cancellationToken);
+
+    /// <summary>
+    /// Opens batches for the pairs, cut to each market's size.
+    /// </summary>
+    private Task OpenBatches(IEnumerable<CurrencyPair> pairs)
     {
-        // Opens the batches for the symbols already on the watchlist, cut to each market's size.
         var tasks = new List<Task>();
-        foreach (var group in watchlistSymbols.GroupBy(x => new ExchangeMarketKey(x.ExchangeType, x.MarketType)))
+        foreach (var group in pairs.GroupBy(x => new ExchangeMarketKey(x.ExchangeType, x.MarketType)))
         {
-            foreach (var chunk in group.Chunk(maxSymbolsPerEndpoint[group.Key]))
+            foreach (var chunk in group.Chunk(singleSymbolStreams.Contains(group.Key) ? 1 : maxSymbolsPerEndpoint[group.Key]))
             {
                 var set = new HashSet<CurrencyPair>(chunk);
                 var lifecycle = watchlistSubscriptionFactories[group.Key]();
@@ -35,7 +50,33 @@ public partial class PriceUpdater
                 tasks.Add(lifecycle.StartAsync(set));
             }
         }
-        return Task.WhenAll(tasks).WaitAsync(cancellationToken);
+        return Task.WhenAll(tasks);
+    }
+
+    /// <summary>
+    /// The watchlists' shown pairs are the batch symbols: a batch that loses pairs reopens its
+    /// stream with the pairs left, or closes when none are left; new pairs open new batches.
+    /// Runs under subscriptionLock.
+    /// </summary>
+    private Task UpdateWatchlistBatchesAsync()
+    {
+        var symbols = watchlistUpdatedPairs.Values.SelectMany(x => x).ToHashSet();
+        var added = symbols.Except(watchlistSymbols).ToList();
+        var tasks = new List<Task>();
+        foreach (var batches in watchlistBatches.Values)
+        {
+            foreach (var (set, lifecycle) in batches)
+            {
+                if (set.RemoveWhere(x => !symbols.Contains(x)) > 0)
+                    tasks.Add(set.Count == 0 ? lifecycle.StopAsync() : lifecycle.StartAsync(set));
+            }
+            batches.RemoveAll(x => x.Item1.Count == 0);
+        }
+
+        watchlistSymbols.IntersectWith(symbols);
+        watchlistSymbols.UnionWith(added);
+        tasks.Add(OpenBatches(added));
+        return Task.WhenAll(tasks);
     }
 
     private static async Task<RenewableSubscription> OpenAsync(Task<CallResult<UpdateSubscription>> subscribing)
@@ -58,10 +99,15 @@ public partial class PriceUpdater
         MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
     }
 
+    private static PairStream OpenPair<TData>(
+        Func<string, Action<DataEvent<TData>>, CancellationToken, Task<CallResult<UpdateSubscription>>> subscribe,
+        Action<CurrencyPair, TData> update)
+        => (pair, ct) => OpenAsync(subscribe(pair.Symbol, e => update(pair, e.Data), ct));
+
     private static SubscriptionLifecycle<CurrencyPair> SubscribePair<TData>(
         Func<string, Action<DataEvent<TData>>, CancellationToken, Task<CallResult<UpdateSubscription>>> subscribe,
         Action<CurrencyPair, TData> update)
-        => new((pair, ct) => OpenAsync(subscribe(pair.Symbol, e => update(pair, e.Data), ct)), null!);
+        => new(OpenPair(subscribe, update), null!);
 
     private static SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeBatch<TData>(
         Func<IEnumerable<string>, Action<DataEvent<TData>>, CancellationToken, Task<CallResult<UpdateSubscription>>> subscribe,
@@ -77,9 +123,9 @@ public partial class PriceUpdater
             }, ct));
         }, null!);
 
-    // Clients with single-symbol streams only: a batch can't be carried by one stream.
-    private static SubscriptionLifecycle<HashSet<CurrencyPair>> NoBatchStream(string exchange)
-        => new((_, _) => throw new NotSupportedException(exchange + " has no multi-symbol price stream"), null!);
+    // Clients with single-symbol streams only: the batch holds one pair (singleSymbolStreams), on its own stream.
+    private static SubscriptionLifecycle<HashSet<CurrencyPair>> OnePairBatch(PairStream open)
+        => new((pairs, ct) => open(pairs.Single(), ct), null!);
 
     #region Binance
 
@@ -153,17 +199,21 @@ public partial class PriceUpdater
 
     #region Kucoin
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeKucoinSpot() => SubscribePair<Kucoin.Net.Objects.Models.Spot.Socket.KucoinStreamCandle>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeKucoinSpot() => new(KucoinSpotStream(), null!);
+
+    private PairStream KucoinSpotStream() => OpenPair<Kucoin.Net.Objects.Models.Spot.Socket.KucoinStreamCandle>(
         (s, h, ct) => kucoinSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, Kucoin.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.Candles.OpenPrice, k.Candles.ClosePrice, k.Candles.Volume));
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeKucoinFutures() => SubscribePair<Kucoin.Net.Objects.Models.Futures.Socket.KucoinStreamFuturesKline>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeKucoinFutures() => new(KucoinFuturesStream(), null!);
+
+    private PairStream KucoinFuturesStream() => OpenPair<Kucoin.Net.Objects.Models.Futures.Socket.KucoinStreamFuturesKline>(
         (s, h, ct) => kucoinSocketClient.FuturesApi.SubscribeToKlineUpdatesAsync(s, Kucoin.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeKucoinSpotWatchlist() => NoBatchStream("Kucoin");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeKucoinSpotWatchlist() => OnePairBatch(KucoinSpotStream());
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeKucoinFuturesWatchlist() => NoBatchStream("Kucoin");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeKucoinFuturesWatchlist() => OnePairBatch(KucoinFuturesStream());
 
     #endregion
 
@@ -173,7 +223,9 @@ public partial class PriceUpdater
         (s, h, ct) => gateIoSocketClient.SpotApi.SubscribeToTickerUpdatesAsync(s, h, ct),
         (p, t) => Apply(p, t.LastPrice, t.BaseVolume, t.ChangePercentage24h));
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeGateFutures() => SubscribePair<GateIo.Net.Objects.Models.GateIoPerpTickerUpdate[]>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeGateFutures() => new(GateFuturesStream(), null!);
+
+    private PairStream GateFuturesStream() => OpenPair<GateIo.Net.Objects.Models.GateIoPerpTickerUpdate[]>(
         (s, h, ct) => gateIoSocketClient.PerpetualFuturesApi.SubscribeToTickerUpdatesAsync("usdt", s, h, ct),
         (p, ts) =>
         {
@@ -185,23 +237,27 @@ public partial class PriceUpdater
         (s, h, ct) => gateIoSocketClient.SpotApi.SubscribeToTickerUpdatesAsync(s, h, ct), t => t.Symbol,
         (p, t) => Apply(p, t.LastPrice, t.BaseVolume, t.ChangePercentage24h));
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeGateFuturesWatchlist() => NoBatchStream("Gate futures");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeGateFuturesWatchlist() => OnePairBatch(GateFuturesStream());
 
     #endregion
 
     #region Aster
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeAsterSpot() => SubscribePair<Aster.Net.Objects.Models.AsterStreamKlineData>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeAsterSpot() => new(AsterSpotStream(), null!);
+
+    private PairStream AsterSpotStream() => OpenPair<Aster.Net.Objects.Models.AsterStreamKlineData>(
         (s, h, ct) => asterSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, Aster.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.Data.OpenPrice, k.Data.ClosePrice, k.Data.Volume));
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeAsterFutures() => SubscribePair<Aster.Net.Objects.Models.AsterStreamKlineData>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeAsterFutures() => new(AsterFuturesStream(), null!);
+
+    private PairStream AsterFuturesStream() => OpenPair<Aster.Net.Objects.Models.AsterStreamKlineData>(
         (s, h, ct) => asterSocketClient.FuturesApi.SubscribeToKlineUpdatesAsync(s, Aster.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.Data.OpenPrice, k.Data.ClosePrice, k.Data.Volume));
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeAsterSpotWatchlist() => NoBatchStream("Aster");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeAsterSpotWatchlist() => OnePairBatch(AsterSpotStream());
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeAsterFuturesWatchlist() => NoBatchStream("Aster");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeAsterFuturesWatchlist() => OnePairBatch(AsterFuturesStream());
 
     #endregion
 
@@ -215,7 +271,9 @@ public partial class PriceUpdater
                 Apply(p, t.LastPrice, t.BaseVolume, t.ChangePercentage);
         });
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeBitgetFutures() => SubscribePair<Bitget.Net.Objects.Models.V2.BitgetFuturesTickerUpdate[]>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeBitgetFutures() => new(BitgetFuturesStream(), null!);
+
+    private PairStream BitgetFuturesStream() => OpenPair<Bitget.Net.Objects.Models.V2.BitgetFuturesTickerUpdate[]>(
         (s, h, ct) => bitgetSocketClient.FuturesApiV2.SubscribeToTickerUpdatesAsync(Bitget.Net.Enums.BitgetProductTypeV2.UsdtFutures, s, h, ct),
         (p, ts) =>
         {
@@ -231,7 +289,7 @@ public partial class PriceUpdater
                 Apply(p, t.LastPrice, t.BaseVolume, t.ChangePercentage);
         });
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeBitgetFuturesWatchlist() => NoBatchStream("Bitget futures");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeBitgetFuturesWatchlist() => OnePairBatch(BitgetFuturesStream());
 
     #endregion
 
@@ -241,7 +299,9 @@ public partial class PriceUpdater
         (s, h, ct) => mexcSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, Mexc.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeMexcFutures() => SubscribePair<Mexc.Net.Objects.Models.Futures.MexcFuturesTickerUpdate>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeMexcFutures() => new(MexcFuturesStream(), null!);
+
+    private PairStream MexcFuturesStream() => OpenPair<Mexc.Net.Objects.Models.Futures.MexcFuturesTickerUpdate>(
         (s, h, ct) => mexcSocketClient.FuturesApi.SubscribeToTickerUpdatesAsync(s, h, ct),
         (p, t) => Apply(p, t.MarkPrice, t.Volume24h, t.ChangePercentage));
 
@@ -249,63 +309,77 @@ public partial class PriceUpdater
         (s, h, ct) => mexcSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, Mexc.Net.Enums.KlineInterval.OneDay, h, ct), k => k.Symbol,
         (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeMexcFuturesWatchlist() => NoBatchStream("Mexc futures");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeMexcFuturesWatchlist() => OnePairBatch(MexcFuturesStream());
 
     #endregion
 
     #region HTX
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeHtxSpot() => SubscribePair<HTX.Net.Objects.Models.HTXKline>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeHtxSpot() => new(HtxSpotStream(), null!);
+
+    private PairStream HtxSpotStream() => OpenPair<HTX.Net.Objects.Models.HTXKline>(
         (s, h, ct) => htxSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, HTX.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice ?? 0, k.ClosePrice ?? 0, k.Volume ?? 0));
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeHtxFutures() => SubscribePair<HTX.Net.Objects.Models.HTXKline>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeHtxFutures() => new(HtxFuturesStream(), null!);
+
+    private PairStream HtxFuturesStream() => OpenPair<HTX.Net.Objects.Models.HTXKline>(
         (s, h, ct) => htxSocketClient.UsdtFuturesApi.SubscribeToKlineUpdatesAsync(s, HTX.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice ?? 0, k.ClosePrice ?? 0, k.Volume ?? 0));
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHtxSpotWatchlist() => NoBatchStream("HTX");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHtxSpotWatchlist() => OnePairBatch(HtxSpotStream());
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHtxFuturesWatchlist() => NoBatchStream("HTX");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHtxFuturesWatchlist() => OnePairBatch(HtxFuturesStream());
 
     #endregion
 
     #region HyperLiquid
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeHyperLiquidSpot() => SubscribePair<HyperLiquid.Net.Objects.Models.HyperLiquidKline>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeHyperLiquidSpot() => new(HyperLiquidSpotStream(), null!);
+
+    private PairStream HyperLiquidSpotStream() => OpenPair<HyperLiquid.Net.Objects.Models.HyperLiquidKline>(
         (s, h, ct) => hyperLiquidSocketClient.SpotApi.ExchangeData.SubscribeToKlineUpdatesAsync(s, HyperLiquid.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeHyperLiquidFutures() => SubscribePair<HyperLiquid.Net.Objects.Models.HyperLiquidKline>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeHyperLiquidFutures() => new(HyperLiquidFuturesStream(), null!);
+
+    private PairStream HyperLiquidFuturesStream() => OpenPair<HyperLiquid.Net.Objects.Models.HyperLiquidKline>(
         (s, h, ct) => hyperLiquidSocketClient.FuturesApi.ExchangeData.SubscribeToKlineUpdatesAsync(s, HyperLiquid.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHyperLiquidSpotWatchlist() => NoBatchStream("HyperLiquid");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHyperLiquidSpotWatchlist() => OnePairBatch(HyperLiquidSpotStream());
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHyperLiquidFuturesWatchlist() => NoBatchStream("HyperLiquid");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHyperLiquidFuturesWatchlist() => OnePairBatch(HyperLiquidFuturesStream());
 
     #endregion
 
     #region Upbit
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeUpbitSpot() => SubscribePair<Upbit.Net.Objects.Models.UpbitKline>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeUpbitSpot() => new(UpbitSpotStream(), null!);
+
+    private PairStream UpbitSpotStream() => OpenPair<Upbit.Net.Objects.Models.UpbitKline>(
         (s, h, ct) => upbitSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, Upbit.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
 
     private SubscriptionLifecycle<CurrencyPair> SubscribeUpbitFutures() => SubscribeUpbitSpot();
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeUpbitSpotWatchlist() => NoBatchStream("Upbit");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeUpbitSpotWatchlist() => OnePairBatch(UpbitSpotStream());
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeUpbitFuturesWatchlist() => NoBatchStream("Upbit");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeUpbitFuturesWatchlist() => OnePairBatch(UpbitSpotStream());
 
     #endregion
 
     #region BingX
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeBingXSpot() => SubscribePair<BingX.Net.Objects.Models.BingXKlineUpdate>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeBingXSpot() => new(BingXSpotStream(), null!);
+
+    private PairStream BingXSpotStream() => OpenPair<BingX.Net.Objects.Models.BingXKlineUpdate>(
         (s, h, ct) => bingXSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, BingX.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.Kline.OpenPrice, k.Kline.ClosePrice, k.Kline.Volume));
 
-    private SubscriptionLifecycle<CurrencyPair> SubscribeBingXFutures() => SubscribePair<BingX.Net.Objects.Models.BingXFuturesKline[]>(
+    private SubscriptionLifecycle<CurrencyPair> SubscribeBingXFutures() => new(BingXFuturesStream(), null!);
+
+    private PairStream BingXFuturesStream() => OpenPair<BingX.Net.Objects.Models.BingXFuturesKline[]>(
         (s, h, ct) => bingXSocketClient.PerpetualFuturesApi.SubscribeToKlineUpdatesAsync(s, BingX.Net.Enums.KlineInterval.OneDay, h, ct),
         (p, ks) =>
         {
@@ -313,9 +387,9 @@ public partial class PriceUpdater
                 ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume);
         });
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeBingXSpotWatchlist() => NoBatchStream("BingX");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeBingXSpotWatchlist() => OnePairBatch(BingXSpotStream());
 
-    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeBingXFuturesWatchlist() => NoBatchStream("BingX");
+    private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeBingXFuturesWatchlist() => OnePairBatch(BingXFuturesStream());
 
     #endregion
 }

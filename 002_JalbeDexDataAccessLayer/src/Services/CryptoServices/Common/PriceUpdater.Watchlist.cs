@@ -11,14 +11,14 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 
 /// <summary>
 /// The members WatchlistManager calls: a watchlist's displayed pairs are followed through the
-/// counted per-pair subscriptions, after a delay that a newer call or a cancel replaces.
+/// watchlist batches, after a delay that a newer call or a cancel replaces.
 /// </summary>
 public partial class PriceUpdater
 {
     // Pending delayed update of each watchlist.
     private readonly ConcurrentDictionary<WatchlistModel, CancellationTokenSource> refreshCancellations = new();
 
-    // Pairs each watchlist holds a subscription count on.
+    // The displayed pairs of each watchlist as last followed; together they are the batch symbols.
     private readonly ConcurrentDictionary<WatchlistModel, HashSet<CurrencyPair>> watchlistUpdatedPairs = new();
 
     // Told about a pair whose stream failed to open, so the watchlists showing it refresh.
@@ -62,13 +62,8 @@ public partial class PriceUpdater
         await subscriptionLock.WaitAsync();
         try
         {
-            var displayed = watchlistModel.DisplayedCurrencyPairs.ToHashSet();
-            var previous = watchlistUpdatedPairs.GetOrAdd(watchlistModel, _ => []);
-            var toSubscribeTo = displayed.Except(previous).ToList();
-            var toUnsubscribeFrom = previous.Except(displayed).ToList();
-            watchlistUpdatedPairs[watchlistModel] = displayed;
-
-            await ChangeUpdatingAsync(toSubscribeTo, toUnsubscribeFrom);
+            watchlistUpdatedPairs[watchlistModel] = watchlistModel.DisplayedCurrencyPairs.ToHashSet();
+            await UpdateWatchlistBatchesAsync();
         }
         finally
         {
