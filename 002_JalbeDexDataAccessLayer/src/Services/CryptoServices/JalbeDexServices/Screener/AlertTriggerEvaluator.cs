@@ -23,15 +23,15 @@ public class AlertTriggerEvaluator
 			// Natr
 			{ $"{TriggeredType.Natr}", configuration.NatrThresholdEnabled && configuration.NatrThreshold > 0 && alert.Natr >= configuration.NatrThreshold },
 			// Correlation
-			{ $"{TriggeredType.BTCCorrelation}", configuration.BtcCorrelationThresholdEnabled && configuration.BtcCorrelationThreshold > 0 && (alert.BtcCorr >= configuration.BtcCorrelationThreshold  ||  alert.BtcCorr <= -configuration.BtcCorrelationThreshold) },
+			{ $"{TriggeredType.BtcCorr}", configuration.BtcCorrelationThresholdEnabled && configuration.BtcCorrelationThreshold > 0 && (alert.BtcCorr >= configuration.BtcCorrelationThreshold  ||  alert.BtcCorr <= -configuration.BtcCorrelationThreshold) },
 			//Volume
 			{ $"{TriggeredType.RelativeVolume}", configuration.RelativeVolumeThresholdEnabled && configuration.RelativeVolumeThreshold > 0 && alert.RelativeVolume >= configuration.RelativeVolumeThreshold },
 			// Change 1h
-			{ $"{TriggeredType.MinChangePercent1h}", configuration.MinChangePercent1hEnabled && configuration.MinChangePercent1h > 0 && Math.Abs(alert.ChangePercent1h) >= configuration.MinChangePercent1h },
+			{ $"{TriggeredType.ChangePercent1h}", configuration.MinChangePercent1hEnabled && configuration.MinChangePercent1h > 0 && Math.Abs(alert.ChangePercent1h) >= configuration.MinChangePercent1h },
 			// Change 4h
-			{ $"{TriggeredType.MinChangePercent4h}", configuration.MinChangePercent4hEnabled && configuration.MinChangePercent4h > 0 && Math.Abs(alert.ChangePercent4h) >= configuration.MinChangePercent4h },
+			{ $"{TriggeredType.ChangePercent4h}", configuration.MinChangePercent4hEnabled && configuration.MinChangePercent4h > 0 && Math.Abs(alert.ChangePercent4h) >= configuration.MinChangePercent4h },
 			// Change 24h
-			{ $"{TriggeredType.MinChangePercent24h}", configuration.MinChangePercent24hEnabled && configuration.MinChangePercent24h > 0 && Math.Abs(alert.ChangePercent24h) >= configuration.MinChangePercent24h },
+			{ $"{TriggeredType.ChangePercent24h}", configuration.MinChangePercent24hEnabled && configuration.MinChangePercent24h > 0 && Math.Abs(alert.ChangePercent24h) >= configuration.MinChangePercent24h },
 			// Volatility
 			{ $"{TriggeredType.Volatility}", configuration.VolatilityThresholdEnabled && configuration.VolatilityThreshold > 0 && alert.Volatility >= configuration.VolatilityThreshold },
 			// Volatility expand

@@ -1,16 +1,17 @@
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener;
 
 /// <summary>
-/// The screener alert triggers; their names are the keys of <see cref="AlertTriggerEvaluator.MapTriggeredAlerts"/>.
+/// The screener alert triggers; their names are the keys of <see cref="AlertTriggerEvaluator.MapTriggeredAlerts"/>, which
+/// HandlingNotificationManager reads to show each trigger's value.
 /// </summary>
 public enum TriggeredType
 {
     Natr,
-    BTCCorrelation,
+    BtcCorr,
     RelativeVolume,
-    MinChangePercent1h,
-    MinChangePercent4h,
-    MinChangePercent24h,
+    ChangePercent1h,
+    ChangePercent4h,
+    ChangePercent24h,
     Volatility,
     VolatilityExpand,
     ImpulsePercent,
