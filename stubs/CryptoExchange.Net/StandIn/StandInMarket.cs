@@ -1,6 +1,6 @@
 // Stand-in exchange (part of the CryptoExchange.Net stand-in; no exchange can be reached from here): one market of a stand-in
-// exchange. It holds the instruments, last prices, book levels and trades a caller feeds in, and one account (balances, positions,
-// orders, fills). Orders are kept until cancelled or filled at the last price; fills move positions and balances. Subscribers are
+// exchange. It holds the instruments, last prices, book levels, trades and funding rates a caller feeds in, and one account (balances,
+// positions, orders, fills); the open interest is recorded each time a fill changes a position. Orders are kept until cancelled or filled at the last price; fills move positions and balances. Subscribers are
 // called back when what they follow changes. A market nobody fed answers empty lists.
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Errors;
@@ -19,6 +19,8 @@ namespace CryptoExchange.Net.StandIn
         private readonly Dictionary<string, SortedDictionary<decimal, decimal>> _asks = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, long> _bookSequences = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, List<StandInTrade>> _trades = new(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, StandInFunding> _funding = new(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, List<StandInOpenInterest>> _openInterest = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, decimal> _balances = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<(string Symbol, string? Side), StandInPosition> _positions = new();
         private readonly Dictionary<string, int> _leverages = new(StringComparer.OrdinalIgnoreCase);
@@ -185,6 +187,42 @@ namespace CryptoExchange.Net.StandIn
             lock (_lock)
                 symbols = _lastPrices.Keys.ToList();
             return symbols.Select(Ticker).OfType<StandInTicker>().ToList();
+        }
+
+        /// <summary>Sets the funding rate of a symbol and the time it is next charged.</summary>
+        public void SetFunding(string symbol, decimal rate, DateTime nextFundingTime)
+        {
+            var funding = new StandInFunding(symbol, rate, nextFundingTime);
+            lock (_lock)
+                _funding[symbol] = funding;
+            Publish(Topic.Funding, symbol, () => funding);
+        }
+
+        /// <summary>The funding fed for a symbol; null when none was.</summary>
+        public StandInFunding? Funding(string symbol)
+        {
+            lock (_lock) return _funding.GetValueOrDefault(symbol);
+        }
+
+        /// <summary>
+        /// Open interest of a symbol by period, oldest first: from the period of its first change on, one entry a period (timed at the
+        /// period's open) with the open interest as it stood at the period's end, or as it stands now for the current period.
+        /// </summary>
+        public IReadOnlyList<StandInOpenInterest> OpenInterestHistory(string symbol, TimeSpan period, DateTime? startTime = null, DateTime? endTime = null,
+            int? limit = null)
+        {
+            lock (_lock)
+            {
+                if (!_openInterest.TryGetValue(symbol, out var changes))
+                    return [];
+                var history = new List<StandInOpenInterest>();
+                for (var open = OpenTimeOf(changes[0].Time, period); open <= (endTime ?? DateTime.UtcNow); open += period)
+                {
+                    if (startTime == null || open >= startTime)
+                        history.Add(changes.Last(c => c.Time < open + period) with { Time = open });
+                }
+                return limit is > 0 ? history.TakeLast(limit.Value).ToList() : history;
+            }
         }
 
         // ---------------------------------------------------------------- account
@@ -381,6 +419,9 @@ namespace CryptoExchange.Net.StandIn
                     onUpdate(kline);
             });
 
+        /// <summary>Each funding rate fed for the symbol (every symbol when null).</summary>
+        public UpdateSubscription OnFunding(string? symbol, Action<StandInFunding> onUpdate) => Subscribe(Topic.Funding, symbol, onUpdate);
+
         /// <summary>Each leverage change of the account.</summary>
         public UpdateSubscription OnLeverage(Action<StandInLeverage> onUpdate) => Subscribe(Topic.Leverage, null, onUpdate);
 
@@ -558,6 +599,10 @@ namespace CryptoExchange.Net.StandIn
                 position.UpdateTime = DateTime.UtcNow;
                 AddBalance(instrument.QuoteAsset, realized - fee, changedAssets);
                 changedPositions.Add(Refresh(position).Copy());
+                var openInterest = _positions.Values.Where(p => Same(p.Symbol, order.Symbol)).Sum(p => Math.Abs(p.Quantity));
+                if (!_openInterest.TryGetValue(order.Symbol, out var changes))
+                    _openInterest[order.Symbol] = changes = [];
+                changes.Add(new StandInOpenInterest(instrument.Symbol, openInterest, openInterest * price * instrument.ContractSize, DateTime.UtcNow));
             }
             else
             {
@@ -698,7 +743,8 @@ namespace CryptoExchange.Net.StandIn
             Position,
             Balance,
             Instrument,
-            Leverage
+            Leverage,
+            Funding
         }
 
         private sealed record Handler(Topic Topic, string? Symbol, Action<object> Callback, UpdateSubscription Subscription);

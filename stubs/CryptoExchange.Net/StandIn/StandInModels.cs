@@ -158,5 +158,11 @@ namespace CryptoExchange.Net.StandIn
 
     public sealed record StandInLeverage(string Symbol, int Leverage);
 
+    /// <summary>The funding rate a caller fed for a symbol and the time it is next charged.</summary>
+    public sealed record StandInFunding(string Symbol, decimal Rate, DateTime NextFundingTime);
+
+    /// <summary>Open interest of a symbol (the size of the open positions) and its quote value at <see cref="Time"/>.</summary>
+    public sealed record StandInOpenInterest(string Symbol, decimal OpenInterest, decimal Value, DateTime Time);
+
     public sealed record StandInBalance(string Asset, decimal Total, decimal Available, DateTime UpdateTime);
 }
