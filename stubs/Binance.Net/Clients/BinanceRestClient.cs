@@ -297,7 +297,8 @@ namespace Binance.Net.Clients
                         Symbol = symbol,
                         MarkPrice = price,
                         IndexPrice = price,
-                        NextFundingTime = NextFundingTime(),
+                        FundingRate = UsdFutures.Funding(symbol)?.Rate,
+                        NextFundingTime = UsdFutures.Funding(symbol)?.NextFundingTime ?? default,
                         Timestamp = DateTime.UtcNow
                     })
                     : StandInCall.Fail<BinanceFuturesMarkPrice>(UsdFutures, "fapi/v1/premiumIndex", InvalidSymbol(symbol));
@@ -411,12 +412,6 @@ namespace Binance.Net.Clients
         private static Task<WebCallResult<BinanceFuturesInitialLeverageChangeResult>> ChangeLeverage(string symbol, int leverage)
             => StandInCall.From(UsdFutures, "fapi/v1/leverage", UsdFutures.SetLeverage(symbol, leverage),
                 l => new BinanceFuturesInitialLeverageChangeResult { Symbol = symbol, Leverage = l });
-
-        private static DateTime NextFundingTime()
-        {
-            var now = DateTime.UtcNow;
-            return now.Date.AddHours((now.Hour / 8 + 1) * 8);
-        }
 
         private static Error InvalidSymbol(string? symbol)
             => new ServerError(-1121, new CryptoExchange.Net.Objects.Errors.ErrorInfo(CryptoExchange.Net.Objects.Errors.ErrorType.UnknownSymbol, false, $"Invalid symbol {symbol}"));

@@ -256,22 +256,25 @@ namespace Binance.Net.Clients
                 CancellationToken ct)
                 => Subscribed(UsdFutures, symbols.Select(s => UsdFutures.OnTicker(s, t => onMessage(Event<IBinance24HPrice>(t.Symbol, t.Time, Ticker(t))))).ToArray());
 
-            /// <summary>Mark prices (the last prices) of every symbol each time one of them changes.</summary>
+            /// <summary>Mark prices (the last prices) and funding of every symbol each time a price or a funding rate changes.</summary>
             public Task<CallResult<UpdateSubscription>> SubscribeToAllMarkPriceUpdatesAsync(int? updateInterval,
                 Action<DataEvent<BinanceFuturesUsdtStreamMarkPrice[]>> onMessage, CancellationToken ct)
-                => StandInCall.Subscribed(UsdFutures.OnTicker(null, _ =>
+            {
+                void Send()
                 {
                     var now = DateTime.UtcNow;
-                    var next = now.Date.AddHours((now.Hour / 8 + 1) * 8);
                     onMessage(Event(null, now, UsdFutures.Tickers().Select(t => new BinanceFuturesUsdtStreamMarkPrice
                     {
                         EventTime = now,
                         Symbol = t.Symbol,
                         MarkPrice = t.LastPrice,
                         IndexPrice = t.LastPrice,
-                        NextFundingTime = next
+                        FundingRate = UsdFutures.Funding(t.Symbol)?.Rate,
+                        NextFundingTime = UsdFutures.Funding(t.Symbol)?.NextFundingTime ?? default
                     }).ToArray()));
-                }));
+                }
+                return Subscribed(UsdFutures, UsdFutures.OnTicker(null, _ => Send()), UsdFutures.OnFunding(null, _ => Send()));
+            }
 
             public Task<CallResult<UpdateSubscription>> SubscribeToSymbolUpdatesAsync(Action<DataEvent<BinanceFuturesStreamSymbolUpdate>> onMessage,
                 CancellationToken ct)
