@@ -313,10 +313,16 @@ namespace Binance.Net.Clients
                         Timestamp = DateTime.UtcNow
                     });
 
-            // The stand-in exchange keeps no open interest history.
             public Task<WebCallResult<BinanceFuturesOpenInterestHistory[]>> GetOpenInterestHistoryAsync(string symbol, PeriodInterval period, int? limit,
                 DateTime? startTime, DateTime? endTime, CancellationToken ct)
-                => StandInCall.Ok(UsdFutures, "futures/data/openInterestHist", Array.Empty<BinanceFuturesOpenInterestHistory>());
+                => StandInCall.Ok(UsdFutures, "futures/data/openInterestHist", UsdFutures.OpenInterestHistory(symbol, TimeSpan.FromSeconds((int)period),
+                    startTime, endTime, limit).Select(o => new BinanceFuturesOpenInterestHistory
+                    {
+                        Symbol = o.Symbol,
+                        SumOpenInterest = o.OpenInterest,
+                        SumOpenInterestValue = o.Value,
+                        Timestamp = o.Time
+                    }).ToArray());
 
             public Task<WebCallResult<IBinance24HPrice>> GetTickerAsync(string symbol, CancellationToken ct)
                 => UsdFutures.Ticker(symbol) is { } ticker

@@ -11,23 +11,19 @@ using Xunit;
 
 namespace JalbeDex.Tests.MarketData;
 
-/// <summary>OpenInterestService over the Binance gateway: the open positions the stand-in exchange holds are the open interest.</summary>
+/// <summary>OpenInterestService over the Binance gateway: the open positions the stand-in exchange holds are the open interest, recorded as they change.</summary>
 public class OpenInterestTests
 {
     [Fact]
     public async Task A_subscription_has_the_current_open_interest_at_once_and_polls_its_changes_until_disposed()
     {
-        var futures = StandInExchange.Get("Binance").Market("UsdFutures");
-        futures.AddInstrument(new StandInInstrument { Symbol = "OIUSDT", BaseAsset = "OI", QuoteAsset = "USDT" });
-        futures.SetLastPrice("OIUSDT", 5m);
-        var rest = new BinanceRestClient();
-        await rest.UsdFuturesApi.Trading.PlaceOrderAsync("OIUSDT", OrderSide.Buy, FuturesOrderType.Market, 3m);
+        await TradeAsync("OIUSDT", 3m);
         var service = new OpenInterestService([new BinanceOpenInterestGateway(MarketDataHost.Ecc())], NullLogger<OpenInterestService>.Instance, TimeSpan.FromMilliseconds(20));
         var updates = new ConcurrentQueue<OpenInterestPoint>();
 
         var subscription = await service.SubscribeAsync(Pair("OIUSDT", MarketType.Futures), "5m", updates.Enqueue);
         var first = subscription.Current?.OpenInterest;
-        await rest.UsdFuturesApi.Trading.PlaceOrderAsync("OIUSDT", OrderSide.Buy, FuturesOrderType.Market, 2m);
+        await TradeAsync("OIUSDT", 2m);
         for (var i = 0; i < 200 && !updates.Any(u => u.OpenInterest == 5m); i++)
             await Task.Delay(10);
         await subscription.DisposeAsync();
@@ -40,6 +36,18 @@ public class OpenInterestTests
     }
 
     [Fact]
+    public async Task History_has_a_point_a_period_with_the_open_interest_and_its_value_as_the_period_ends()
+    {
+        await TradeAsync("OIHUSDT", 3m, -1m);
+        var service = new OpenInterestService([new BinanceOpenInterestGateway(MarketDataHost.Ecc())], NullLogger<OpenInterestService>.Instance);
+
+        var history = await service.GetHistoryAsync(Pair("OIHUSDT", MarketType.Futures), "1d");
+
+        var point = Assert.Single(history);
+        Assert.Equal((DateTime.UtcNow.Date, 2m, 10m), (point.BucketTimestampUtc, point.OpenInterest, point.OpenInterestValue));
+    }
+
+    [Fact]
     public async Task Spot_pairs_and_unknown_intervals_are_refused_and_one_minute_has_no_history()
     {
         var service = new OpenInterestService([new BinanceOpenInterestGateway(MarketDataHost.Ecc())], NullLogger<OpenInterestService>.Instance);
@@ -47,6 +55,17 @@ public class OpenInterestTests
         await Assert.ThrowsAsync<NotSupportedException>(() => service.GetHistoryAsync(Pair("OIUSDT", MarketType.Spot), "5m"));
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => service.GetHistoryAsync(Pair("OIUSDT", MarketType.Futures), "3m"));
         Assert.Empty(await service.GetHistoryAsync(Pair("OIUSDT", MarketType.Futures), "1m"));
+    }
+
+    /// <summary>Market orders of the stand-in account on a Binance futures symbol last traded at 5 (a negative quantity sells).</summary>
+    private static async Task TradeAsync(string symbol, params decimal[] quantities)
+    {
+        var futures = StandInExchange.Get("Binance").Market("UsdFutures");
+        futures.AddInstrument(new StandInInstrument { Symbol = symbol, BaseAsset = symbol[..^4], QuoteAsset = "USDT" });
+        futures.SetLastPrice(symbol, 5m);
+        foreach (var quantity in quantities)
+            await new BinanceRestClient().UsdFuturesApi.Trading.PlaceOrderAsync(symbol, quantity > 0 ? OrderSide.Buy : OrderSide.Sell, FuturesOrderType.Market,
+                Math.Abs(quantity));
     }
 
     private static CurrencyPair Pair(string symbol, MarketType marketType) => new()
