@@ -191,6 +191,8 @@ namespace Bybit.Net.Clients.V5
                     Symbol = t.Symbol,
                     LastPrice = t.LastPrice,
                     MarkPrice = t.LastPrice,
+                    FundingRate = market.Funding(t.Symbol)?.Rate,
+                    NextFundingTime = market.Funding(t.Symbol)?.NextFundingTime,
                     Volume24h = t.Volume,
                     Turnover24h = t.QuoteVolume,
                     PriceChangePercentage24h = t.PriceChangePercent
@@ -226,18 +228,15 @@ namespace Bybit.Net.Clients.V5
             return StandInCall.Ok(market, "v5/market/recent-trade", new BybitResponse<BybitTrade> { Category = category, List = list });
         }
 
-        /// <summary>Open interest of the stand-in account's positions in the symbol, as it stands now (one entry within the range).</summary>
+        /// <summary>Open interest of the stand-in account's positions in the symbol by interval within the range, newest first.</summary>
         public Task<WebCallResult<BybitResponse<BybitOpenInterest>>> GetOpenInterestAsync(Category category, string symbol, OpenInterestInterval interval,
             DateTime? startTime = null, DateTime? endTime = null, int? limit = null, string? cursor = null, CancellationToken ct = default)
         {
             var market = _exchange.Market(BybitMap.MarketName(category));
             if (market.Instrument(symbol) == null)
                 return StandInCall.Fail<BybitResponse<BybitOpenInterest>>(market, "v5/market/open-interest", BybitMap.UnknownSymbol(symbol));
-            var now = DateTime.UtcNow;
-            var timestamp = new DateTime(now.Ticks - now.Ticks % TimeSpan.FromSeconds((int)interval).Ticks, DateTimeKind.Utc);
-            var list = (startTime == null || timestamp >= startTime) && (endTime == null || timestamp <= endTime)
-                ? new[] { new BybitOpenInterest { OpenInterest = market.Positions(symbol).Sum(p => Math.Abs(p.Quantity)), Timestamp = timestamp } }
-                : [];
+            var list = market.OpenInterestHistory(symbol, TimeSpan.FromSeconds((int)interval), startTime, endTime, limit)
+                .Reverse().Select(o => new BybitOpenInterest { OpenInterest = o.OpenInterest, Timestamp = o.Time }).ToArray();
             return StandInCall.Ok(market, "v5/market/open-interest", new BybitResponse<BybitOpenInterest> { Category = category, List = list });
         }
 
