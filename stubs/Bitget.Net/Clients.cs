@@ -548,7 +548,7 @@ namespace Bitget.Net.Clients.FuturesApiV2
         public Task<WebCallResult<BitgetFuturesTicker[]>> GetTickersAsync(BitgetProductTypeV2 productType, CancellationToken ct = default)
         {
             var market = BitgetMap.Futures(_exchange, productType);
-            return StandInCall.Ok(market, "api/v2/mix/market/tickers", market.Tickers().Select(Ticker).ToArray());
+            return StandInCall.Ok(market, "api/v2/mix/market/tickers", market.Tickers().Select(t => Ticker(market, t)).ToArray());
         }
 
         public Task<WebCallResult<BitgetFuturesTicker>> GetTickerAsync(BitgetProductTypeV2 productType, string symbol, CancellationToken ct = default)
@@ -557,7 +557,7 @@ namespace Bitget.Net.Clients.FuturesApiV2
             var ticker = market.Ticker(symbol);
             return ticker == null
                 ? BitgetMap.Fail<BitgetFuturesTicker>(market, "api/v2/mix/market/ticker", $"Symbol {symbol} has no price", ErrorType.UnknownSymbol)
-                : StandInCall.Ok(market, "api/v2/mix/market/ticker", Ticker(ticker));
+                : StandInCall.Ok(market, "api/v2/mix/market/ticker", Ticker(market, ticker));
         }
 
         public Task<WebCallResult<BitgetFuturesKline[]>> GetKlinesAsync(BitgetProductTypeV2 productType, string symbol, BitgetFuturesKlineInterval interval,
@@ -589,12 +589,13 @@ namespace Bitget.Net.Clients.FuturesApiV2
                 });
         }
 
-        /// <summary>The stand-in exchange's mark price is its last price; it charges no funding (rate 0).</summary>
-        private static BitgetFuturesTicker Ticker(StandInTicker t)
+        /// <summary>The stand-in exchange's mark price is its last price; the funding is what was fed for the symbol.</summary>
+        private static BitgetFuturesTicker Ticker(StandInMarket market, StandInTicker t)
         {
             var ticker = BitgetMap.Ticker<BitgetFuturesTicker>(t);
             ticker.MarkPrice = t.LastPrice;
-            ticker.FundingRate = 0;
+            ticker.FundingRate = market.Funding(t.Symbol)?.Rate;
+            ticker.NextFundingTime = market.Funding(t.Symbol)?.NextFundingTime;
             return ticker;
         }
     }

@@ -423,7 +423,8 @@ namespace GateIo.Net.Clients.PerpetualFuturesApi
                 ChangePercentage = t.PriceChangePercent,
                 Volume24Hours = t.Volume,
                 BaseVolume = t.Volume,
-                QuoteVolume = t.QuoteVolume
+                QuoteVolume = t.QuoteVolume,
+                FundingRate = market.Funding(t.Symbol)?.Rate ?? 0
             }).ToArray());
         }
 

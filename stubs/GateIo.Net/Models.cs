@@ -71,7 +71,7 @@ namespace GateIo.Net.Objects.Models
         public decimal Volume24Hours { get; set; }
         public decimal BaseVolume { get; set; }
         public decimal QuoteVolume { get; set; }
-        /// <summary>The stand-in exchange charges no funding: 0.</summary>
+        /// <summary>The funding rate fed for the contract (0 when none was).</summary>
         public decimal FundingRate { get; set; }
     }
 

@@ -583,7 +583,7 @@ namespace Kucoin.Net.Clients.FuturesApi
                 Timestamp = t.Time
             }).ToArray());
 
-        /// <summary>The stand-in exchange's mark price is its last price; it charges no funding.</summary>
+        /// <summary>The stand-in exchange's mark price is its last price; the funding is what was fed for the contract.</summary>
         private KucoinContract Contract(StandInInstrument i)
         {
             var ticker = _market.Ticker(i.Symbol);
@@ -599,7 +599,9 @@ namespace Kucoin.Net.Clients.FuturesApi
                 MarkPrice = ticker?.LastPrice,
                 LastTradePrice = ticker?.LastPrice,
                 Volume24H = ticker?.Volume ?? 0,
-                PriceChangePercentage = ticker?.PriceChangePercent ?? 0
+                PriceChangePercentage = ticker?.PriceChangePercent ?? 0,
+                FundingFeeRate = _market.Funding(i.Symbol)?.Rate,
+                NextFundingRateTime = _market.Funding(i.Symbol)?.NextFundingTime
             };
         }
     }
@@ -790,11 +792,13 @@ namespace Kucoin.Net.Clients.FuturesApi
             }));
         }
 
-        /// <summary>Mark/index price updates (the stand-in exchange's last price; it has no index) and funding rate updates (none).</summary>
+        /// <summary>Mark/index price updates (the stand-in exchange's last price; it has no index) and the funding rates fed for the contract.</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToSymbolUpdatesAsync(string symbol, Action<DataEvent<KucoinStreamFuturesMarkIndexPrice>> onMarkIndexPriceUpdate,
             Action<DataEvent<KucoinStreamFuturesFundingRate>>? onFundingRateUpdate = null, CancellationToken ct = default)
-            => StandInCall.Subscribed(_market.OnTicker(symbol, t => onMarkIndexPriceUpdate(new DataEvent<KucoinStreamFuturesMarkIndexPrice>(
-                new KucoinStreamFuturesMarkIndexPrice { Symbol = t.Symbol, MarkPrice = t.LastPrice, Timestamp = t.Time }, t.Symbol, SocketUpdateType.Update, t.Time))));
+            => StandInCall.Subscribed(UpdateSubscription.Combine(_market.OnTicker(symbol, t => onMarkIndexPriceUpdate(new DataEvent<KucoinStreamFuturesMarkIndexPrice>(
+                new KucoinStreamFuturesMarkIndexPrice { Symbol = t.Symbol, MarkPrice = t.LastPrice, Timestamp = t.Time }, t.Symbol, SocketUpdateType.Update, t.Time))),
+                _market.OnFunding(symbol, f => onFundingRateUpdate?.Invoke(new DataEvent<KucoinStreamFuturesFundingRate>(
+                    new KucoinStreamFuturesFundingRate { Symbol = f.Symbol, FundingRate = f.Rate }, f.Symbol, SocketUpdateType.Update, DateTime.UtcNow)))));
 
         public Task<CallResult<UpdateSubscription>> SubscribeToTradeUpdatesAsync(string symbol, Action<DataEvent<KucoinStreamFuturesMatch>> onData,
             CancellationToken ct = default)

@@ -230,7 +230,7 @@ namespace Kucoin.Net.Objects.Models.Futures
         public decimal? LastTradePrice { get; set; }
         public decimal Volume24H { get; set; }
         public decimal PriceChangePercentage { get; set; }
-        /// <summary>The stand-in exchange charges no funding: null.</summary>
+        /// <summary>The funding rate fed for the contract (null when none was).</summary>
         public decimal? FundingFeeRate { get; set; }
         public DateTime? NextFundingRateTime { get; set; }
     }

@@ -604,7 +604,7 @@ namespace Mexc.Net.Clients.FuturesApi
                 ContractStatus = !i.Trading ? ContractStatus.Offline : i.ListedTime > DateTime.UtcNow ? ContractStatus.WaitingOpen : ContractStatus.Enabled
             }).ToArray());
 
-        /// <summary>The stand-in exchange charges no funding (rate 0).</summary>
+        /// <summary>Tickers with the funding rate fed for each contract (0 when none was).</summary>
         public Task<WebCallResult<MexcFuturesTicker[]>> GetTickersAsync(CancellationToken ct = default)
             => StandInCall.Ok(_market, "api/v1/contract/ticker", _market.Tickers().Select(t => new MexcFuturesTicker
             {
@@ -616,6 +616,7 @@ namespace Mexc.Net.Clients.FuturesApi
                 Amount24 = t.QuoteVolume,
                 RiseFallRate = t.PriceChangePercent / 100m,
                 ChangePercentage = t.PriceChangePercent,
+                FundingRate = _market.Funding(t.Symbol)?.Rate ?? 0,
                 Timestamp = t.Time
             }).ToArray());
 
@@ -641,11 +642,14 @@ namespace Mexc.Net.Clients.FuturesApi
                 Timestamp = t.Time
             }).ToArray());
 
-        /// <summary>The stand-in exchange charges no funding: rate 0, no settlement time.</summary>
+        /// <summary>The funding rate and settlement time fed for the contract (rate 0 and no time when none was).</summary>
         public Task<WebCallResult<MexcFundingRate>> GetFundingRateAsync(string symbol, CancellationToken ct = default)
             => _market.Instrument(symbol) == null
                 ? MexcMap.Fail<MexcFundingRate>(_market, "api/v1/contract/funding_rate", $"Contract {symbol} does not exist", ErrorType.UnknownSymbol)
-                : StandInCall.Ok(_market, "api/v1/contract/funding_rate", new MexcFundingRate { Symbol = symbol });
+                : StandInCall.Ok(_market, "api/v1/contract/funding_rate", new MexcFundingRate
+                {
+                    Symbol = symbol, FundingRate = _market.Funding(symbol)?.Rate ?? 0, NextSettleTime = _market.Funding(symbol)?.NextFundingTime
+                });
 
         /// <summary>The stand-in exchange keeps no index price: null.</summary>
         public Task<WebCallResult<MexcIndexPrice>> GetIndexPriceAsync(string symbol, CancellationToken ct = default)
@@ -929,7 +933,7 @@ namespace Mexc.Net.Clients.FuturesApi
             _market = market;
         }
 
-        /// <summary>The stand-in exchange's mark price is its last price; it charges no funding.</summary>
+        /// <summary>The stand-in exchange's mark price is its last price; the funding rate is the one fed for the contract.</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToTickersUpdatesAsync(Action<DataEvent<MexcFuturesTickerUpdate[]>> onData, CancellationToken ct = default)
             => StandInCall.Subscribed(_market.OnTicker(null, t => onData(new DataEvent<MexcFuturesTickerUpdate[]>([Ticker(t)], t.Symbol, SocketUpdateType.Update, t.Time))));
 
@@ -1006,13 +1010,14 @@ namespace Mexc.Net.Clients.FuturesApi
             return StandInCall.Subscribed(MexcMap.All([balances, orders, positions, leverages]));
         }
 
-        private static MexcFuturesTickerUpdate Ticker(StandInTicker t) => new()
+        private MexcFuturesTickerUpdate Ticker(StandInTicker t) => new()
         {
             Symbol = t.Symbol,
             LastPrice = t.LastPrice,
             MarkPrice = t.LastPrice,
             Volume24h = t.Volume,
             ChangePercentage = t.PriceChangePercent,
+            FundingRate = _market.Funding(t.Symbol)?.Rate ?? 0,
             Timestamp = t.Time
         };
     }

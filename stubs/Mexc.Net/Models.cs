@@ -196,7 +196,7 @@ namespace Mexc.Net.Objects.Models.Futures
         public decimal Amount24 { get; set; }
         public decimal RiseFallRate { get; set; }
         public decimal ChangePercentage { get; set; }
-        /// <summary>The stand-in exchange charges no funding: 0.</summary>
+        /// <summary>The funding rate fed for the contract (0 when none was).</summary>
         public decimal FundingRate { get; set; }
         public DateTime Timestamp { get; set; }
     }

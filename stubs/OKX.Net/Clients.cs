@@ -155,13 +155,15 @@ namespace OKX.Net.Clients.UnifiedApi
             return StandInCall.Ok(market, "api/v5/market/history-trades", trades.Select(t => OKXMap.Trade(t)).ToArray());
         }
 
-        /// <summary>The stand-in exchange keeps no funding; the list is empty (an unknown symbol fails).</summary>
+        /// <summary>The funding fed for the swap (every swap with funding when null; an unknown symbol fails).</summary>
         public Task<WebCallResult<OKXFundingRate[]>> GetFundingRatesAsync(string? symbol, CancellationToken ct = default)
         {
             var market = _exchange.Market("Swap");
             return symbol != null && market.Instrument(symbol) == null
                 ? StandInCall.Fail<OKXFundingRate[]>(market, "api/v5/public/funding-rate", OKXMap.UnknownSymbol(symbol))
-                : StandInCall.Ok(market, "api/v5/public/funding-rate", Array.Empty<OKXFundingRate>());
+                : StandInCall.Ok(market, "api/v5/public/funding-rate", market.Instruments.Where(i => symbol == null || OKXMap.Same(i.Symbol, symbol))
+                    .Select(i => market.Funding(i.Symbol)).OfType<StandInFunding>()
+                    .Select(f => new OKXFundingRate { Symbol = f.Symbol, FundingRate = f.Rate, NextFundingTime = f.NextFundingTime }).ToArray());
         }
 
         /// <summary>Open interest per instrument: the contracts the stand-in account holds in it.</summary>
