@@ -15,10 +15,10 @@ namespace HyperLiquid.Net
         public string Name { get; }
 
         /// <summary>
-        /// Base address of the REST API for calls made without the client. The stand-in exchange has no HTTP endpoint, so it points at
-        /// this machine (loopback).
+        /// Base address of the REST API for calls made without the client: JALBEDEX_HYPERLIQUID_URL when set (a server on this machine
+        /// standing in for HyperLiquid's), else HyperLiquid's own.
         /// </summary>
-        public string RestClientAddress { get; } = "http://127.0.0.1/";
+        public string RestClientAddress { get; } = Environment.GetEnvironmentVariable("JALBEDEX_HYPERLIQUID_URL") ?? "https://api.hyperliquid.xyz/";
 
         public static HyperLiquidEnvironment Live { get; } = new("live");
 
