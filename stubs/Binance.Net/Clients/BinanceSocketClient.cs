@@ -73,23 +73,34 @@ namespace Binance.Net.Clients
                     CreateTime = o.CreateTime,
                     UpdateTime = o.UpdateTime
                 })));
-                // A balance change is reported as the account position; one not caused by a fill also as a balance update with its delta.
+                // A fill's balance changes are reported as one account position holding both of its assets (at the first of them); any
+                // other balance change as the account position and as a balance update with its delta.
                 var known = Spot.Balances.ToDictionary(b => b.Asset, b => b.Total);
-                var fillsSeen = Spot.Fills().Count;
+                var lastFill = Spot.Fills().LastOrDefault()?.Id;
+                var fillAssets = new List<string>();
                 var balances = Spot.OnBalance(b =>
                 {
                     var now = b.UpdateTime;
+                    var changed = new List<StandInBalance> { b };
+                    var byTrade = fillAssets.Remove(b.Asset);
+                    if (Spot.Fills().LastOrDefault() is { } fill && fill.Id != lastFill && Spot.Instrument(fill.Symbol) is { } instrument)
+                    {
+                        lastFill = fill.Id;
+                        byTrade = true;
+                        fillAssets = new[] { instrument.BaseAsset, instrument.QuoteAsset }.Where(a => a != b.Asset).ToList();
+                        changed.AddRange(fillAssets.Select(Spot.Balance));
+                    }
+                    else if (byTrade)
+                        return;
                     onPositionUpdate?.Invoke(Event(null, now, new BinanceStreamPositionsUpdate
                     {
                         EventTime = now,
                         LastUpdateTime = now,
-                        Balances = [new BinanceStreamBalance { Asset = b.Asset, Available = b.Available, Locked = b.Total - b.Available }]
+                        Balances = changed.Select(c => new BinanceStreamBalance { Asset = c.Asset, Available = c.Available, Locked = c.Total - c.Available }).ToArray()
                     }));
                     var delta = b.Total - known.GetValueOrDefault(b.Asset);
-                    known[b.Asset] = b.Total;
-                    var fills = Spot.Fills().Count;
-                    var byTrade = fills != fillsSeen;
-                    fillsSeen = fills;
+                    foreach (var c in changed)
+                        known[c.Asset] = c.Total;
                     if (!byTrade && delta != 0)
                         onBalanceUpdate?.Invoke(Event(null, now, new BinanceStreamBalanceUpdate { EventTime = now, Asset = b.Asset, BalanceDelta = delta, ClearTime = now }));
                 });
