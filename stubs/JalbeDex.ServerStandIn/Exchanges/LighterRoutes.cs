@@ -3,8 +3,8 @@
 // nextNonce, sendTx, account and accountActiveOrders, and the /stream websocket's order_book/{id},
 // trade/{id} and account_all/{account} channels. Market data answers from the market a test feeds
 // (ExchangeMarketStore, exchange "lighter", markets by MarketId), accounts from the accounts a test feeds
-// (LighterAccounts); sent transactions are kept in order (the signed tx_info is opaque here, so it
-// changes no account), and the next nonce is the count of those kept. The account routes want the
+// (LighterAccounts); a sent transaction is applied to them (LighterTransactionApplier) and kept in order,
+// or refused, and the next nonce is the count of those kept. The account routes want the
 // auth token the client signs, which can't be checked here: any non-empty token passes.
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -29,6 +29,15 @@ public sealed class LighterTransactions
     }
 
     public IReadOnlyList<Sent> All => _sent.ToArray();
+
+    private long _lastOrderIndex;
+
+    /// <summary>An order index above <paramref name="above"/> and above every one given before.</summary>
+    public long NextOrderIndex(long above)
+    {
+        lock (_sent)
+            return _lastOrderIndex = Math.Max(_lastOrderIndex, above) + 1;
+    }
 }
 
 /// <summary>An account's state as a test feeds it; the routes answer it in Lighter's field names.</summary>
@@ -134,13 +143,15 @@ public static class LighterRoutes
         app.MapGet("api/v1/nextNonce", (long account_index, int api_key_index, LighterTransactions transactions) =>
             Results.Json(new JsonObject { ["code"] = 200, ["nonce"] = transactions.All.Count }));
 
-        app.MapPost("api/v1/sendTx", async (HttpRequest request, LighterTransactions transactions) =>
+        app.MapPost("api/v1/sendTx", async (HttpRequest request, LighterTransactions transactions, ExchangeMarketStore store, LighterAccounts accounts) =>
         {
             if (!request.HasFormContentType)
                 return Results.Json(new JsonObject { ["code"] = 21500, ["message"] = "form body expected" }, statusCode: StatusCodes.Status400BadRequest);
             var form = await request.ReadFormAsync();
             if (!int.TryParse(form["type"], NumberStyles.Integer, CultureInfo.InvariantCulture, out var type) || string.IsNullOrEmpty(form["tx_info"]))
                 return Results.Json(new JsonObject { ["code"] = 21500, ["message"] = "type and tx_info are required" }, statusCode: StatusCodes.Status400BadRequest);
+            if (LighterTransactionApplier.Apply(form["tx_info"]!, store, accounts, transactions) is { } refused)
+                return Results.Json(new JsonObject { ["code"] = 21500, ["message"] = refused }, statusCode: StatusCodes.Status400BadRequest);
             var sent = transactions.Add(type, form["tx_info"]!);
             return Results.Json(new JsonObject { ["code"] = 200, ["message"] = "", ["hash"] = sent.Hash });
         });
