@@ -297,7 +297,8 @@ namespace Binance.Net.Clients
                         Symbol = symbol,
                         MarkPrice = price,
                         IndexPrice = price,
-                        NextFundingTime = NextFundingTime(),
+                        FundingRate = UsdFutures.Funding(symbol)?.Rate,
+                        NextFundingTime = UsdFutures.Funding(symbol)?.NextFundingTime ?? default,
                         Timestamp = DateTime.UtcNow
                     })
                     : StandInCall.Fail<BinanceFuturesMarkPrice>(UsdFutures, "fapi/v1/premiumIndex", InvalidSymbol(symbol));
@@ -312,10 +313,16 @@ namespace Binance.Net.Clients
                         Timestamp = DateTime.UtcNow
                     });
 
-            // The stand-in exchange keeps no open interest history.
             public Task<WebCallResult<BinanceFuturesOpenInterestHistory[]>> GetOpenInterestHistoryAsync(string symbol, PeriodInterval period, int? limit,
                 DateTime? startTime, DateTime? endTime, CancellationToken ct)
-                => StandInCall.Ok(UsdFutures, "futures/data/openInterestHist", Array.Empty<BinanceFuturesOpenInterestHistory>());
+                => StandInCall.Ok(UsdFutures, "futures/data/openInterestHist", UsdFutures.OpenInterestHistory(symbol, TimeSpan.FromSeconds((int)period),
+                    startTime, endTime, limit).Select(o => new BinanceFuturesOpenInterestHistory
+                    {
+                        Symbol = o.Symbol,
+                        SumOpenInterest = o.OpenInterest,
+                        SumOpenInterestValue = o.Value,
+                        Timestamp = o.Time
+                    }).ToArray());
 
             public Task<WebCallResult<IBinance24HPrice>> GetTickerAsync(string symbol, CancellationToken ct)
                 => UsdFutures.Ticker(symbol) is { } ticker
@@ -411,12 +418,6 @@ namespace Binance.Net.Clients
         private static Task<WebCallResult<BinanceFuturesInitialLeverageChangeResult>> ChangeLeverage(string symbol, int leverage)
             => StandInCall.From(UsdFutures, "fapi/v1/leverage", UsdFutures.SetLeverage(symbol, leverage),
                 l => new BinanceFuturesInitialLeverageChangeResult { Symbol = symbol, Leverage = l });
-
-        private static DateTime NextFundingTime()
-        {
-            var now = DateTime.UtcNow;
-            return now.Date.AddHours((now.Hour / 8 + 1) * 8);
-        }
 
         private static Error InvalidSymbol(string? symbol)
             => new ServerError(-1121, new CryptoExchange.Net.Objects.Errors.ErrorInfo(CryptoExchange.Net.Objects.Errors.ErrorType.UnknownSymbol, false, $"Invalid symbol {symbol}"));

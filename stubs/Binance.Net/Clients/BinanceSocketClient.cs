@@ -73,23 +73,34 @@ namespace Binance.Net.Clients
                     CreateTime = o.CreateTime,
                     UpdateTime = o.UpdateTime
                 })));
-                // A balance change is reported as the account position; one not caused by a fill also as a balance update with its delta.
+                // A fill's balance changes are reported as one account position holding both of its assets (at the first of them); any
+                // other balance change as the account position and as a balance update with its delta.
                 var known = Spot.Balances.ToDictionary(b => b.Asset, b => b.Total);
-                var fillsSeen = Spot.Fills().Count;
+                var lastFill = Spot.Fills().LastOrDefault()?.Id;
+                var fillAssets = new List<string>();
                 var balances = Spot.OnBalance(b =>
                 {
                     var now = b.UpdateTime;
+                    var changed = new List<StandInBalance> { b };
+                    var byTrade = fillAssets.Remove(b.Asset);
+                    if (Spot.Fills().LastOrDefault() is { } fill && fill.Id != lastFill && Spot.Instrument(fill.Symbol) is { } instrument)
+                    {
+                        lastFill = fill.Id;
+                        byTrade = true;
+                        fillAssets = new[] { instrument.BaseAsset, instrument.QuoteAsset }.Where(a => a != b.Asset).ToList();
+                        changed.AddRange(fillAssets.Select(Spot.Balance));
+                    }
+                    else if (byTrade)
+                        return;
                     onPositionUpdate?.Invoke(Event(null, now, new BinanceStreamPositionsUpdate
                     {
                         EventTime = now,
                         LastUpdateTime = now,
-                        Balances = [new BinanceStreamBalance { Asset = b.Asset, Available = b.Available, Locked = b.Total - b.Available }]
+                        Balances = changed.Select(c => new BinanceStreamBalance { Asset = c.Asset, Available = c.Available, Locked = c.Total - c.Available }).ToArray()
                     }));
                     var delta = b.Total - known.GetValueOrDefault(b.Asset);
-                    known[b.Asset] = b.Total;
-                    var fills = Spot.Fills().Count;
-                    var byTrade = fills != fillsSeen;
-                    fillsSeen = fills;
+                    foreach (var c in changed)
+                        known[c.Asset] = c.Total;
                     if (!byTrade && delta != 0)
                         onBalanceUpdate?.Invoke(Event(null, now, new BinanceStreamBalanceUpdate { EventTime = now, Asset = b.Asset, BalanceDelta = delta, ClearTime = now }));
                 });
@@ -256,22 +267,25 @@ namespace Binance.Net.Clients
                 CancellationToken ct)
                 => Subscribed(UsdFutures, symbols.Select(s => UsdFutures.OnTicker(s, t => onMessage(Event<IBinance24HPrice>(t.Symbol, t.Time, Ticker(t))))).ToArray());
 
-            /// <summary>Mark prices (the last prices) of every symbol each time one of them changes.</summary>
+            /// <summary>Mark prices (the last prices) and funding of every symbol each time a price or a funding rate changes.</summary>
             public Task<CallResult<UpdateSubscription>> SubscribeToAllMarkPriceUpdatesAsync(int? updateInterval,
                 Action<DataEvent<BinanceFuturesUsdtStreamMarkPrice[]>> onMessage, CancellationToken ct)
-                => StandInCall.Subscribed(UsdFutures.OnTicker(null, _ =>
+            {
+                void Send()
                 {
                     var now = DateTime.UtcNow;
-                    var next = now.Date.AddHours((now.Hour / 8 + 1) * 8);
                     onMessage(Event(null, now, UsdFutures.Tickers().Select(t => new BinanceFuturesUsdtStreamMarkPrice
                     {
                         EventTime = now,
                         Symbol = t.Symbol,
                         MarkPrice = t.LastPrice,
                         IndexPrice = t.LastPrice,
-                        NextFundingTime = next
+                        FundingRate = UsdFutures.Funding(t.Symbol)?.Rate,
+                        NextFundingTime = UsdFutures.Funding(t.Symbol)?.NextFundingTime ?? default
                     }).ToArray()));
-                }));
+                }
+                return Subscribed(UsdFutures, UsdFutures.OnTicker(null, _ => Send()), UsdFutures.OnFunding(null, _ => Send()));
+            }
 
             public Task<CallResult<UpdateSubscription>> SubscribeToSymbolUpdatesAsync(Action<DataEvent<BinanceFuturesStreamSymbolUpdate>> onMessage,
                 CancellationToken ct)
