@@ -289,6 +289,7 @@ public class AppConfigurationManager : InitializableService
             localConfigurationDto.TimeConfiguration = areaTypes.Contains(SavableConfigurationType.Time) ? _appConfiguration.TimeConfiguration.Save() : null;
             localConfigurationDto.WorkspaceConfiguration = areaTypes.Contains(SavableConfigurationType.WorkspaceGeneric) ? _appConfiguration.WorkspaceGenericConfiguration.Save() : null;
             localConfigurationDto.OverlayClocksConfiguration = areaTypes.Contains(SavableConfigurationType.OverlayClocks) ? _appConfiguration.OverlayClocksConfiguration.Save() : null;
+            localConfigurationDto.McpLocalConfiguration = areaTypes.Contains(SavableConfigurationType.McpLocal) ? _appConfiguration.McpLocalConfiguration.Save() : null;
             localConfigurationDto.ChartHeatmapPairFiltersConfiguration = areaTypes.Contains(SavableConfigurationType.ChartHeatmapPairFilters) ? _appConfiguration.ChartHeatmapPairFiltersConfiguration.Save() : null;
             localConfigurationDto.ChartTradingPanelGenericConfiguration = areaTypes.Contains(SavableConfigurationType.ChartTradingPanelGeneric) ? _appConfiguration.ChartTradingPanelGenericConfiguration.Save() : null;
             localConfigurationDto.ChartTradingPanelThemeConfiguration = areaTypes.Contains(SavableConfigurationType.ChartTradingPanelTheme) ? _appConfiguration.ChartTradingPanelThemeConfiguration.Save() : null;
@@ -386,6 +387,7 @@ public class AppConfigurationManager : InitializableService
         _appConfiguration.WatchlistGenericConfiguration.ForceConfigurationAreaChanged += HandleForceConfigurationSavableEvent;
         _appConfiguration.WorkspaceGenericConfiguration.ConfigurationAreaChanged += HandleConfigurationSavableEvent;
         _appConfiguration.OverlayClocksConfiguration.ConfigurationAreaChanged += HandleConfigurationSavableEvent;
+        _appConfiguration.McpLocalConfiguration.ConfigurationAreaChanged += HandleConfigurationSavableEvent;
         _appConfiguration.ChartHeatmapPairFiltersConfiguration.ConfigurationAreaChanged += HandleConfigurationSavableEvent;
         _appConfiguration.ChartTradingPanelGenericConfiguration.ConfigurationAreaChanged += HandleConfigurationSavableEvent;
         _appConfiguration.ChartTradingPanelThemeConfiguration.ConfigurationAreaChanged += HandleConfigurationSavableEvent;

@@ -1,7 +1,11 @@
 using System.Net;
+using System.Text.Json;
 using JalbeDex.ApplicationCore.Entities;
+using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
+using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Responses.Launcher;
 using JalbeDex.ApplicationCore.Services;
+using JalbeDex.ApplicationCore.Services.Save;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeDex.Tests.DataAccessLayer;
@@ -53,4 +57,22 @@ internal sealed class Authenticator : IAuthenticator
     public Task<LauncherResponse> ChangePassword(string password) => throw new NotSupportedException();
     public Task<LauncherResponse> ResendRegistrationEmail() => throw new NotSupportedException();
     public Task<LauncherResponse> ResendRestoreCode() => throw new NotSupportedException();
+}
+
+/// <summary>Keeps the last saved settings as JSON, as the settings files hold them, and loads them back.</summary>
+internal sealed class StoredConfiguration : IConfigurationServiceProvider
+{
+    private string _json = "{}";
+
+    public void Save(AggregateConfigurationDTO dto) => _json = JsonSerializer.Serialize(dto);
+
+    public AggregateConfigurationDTO Load(out bool shouldMigrate, out HashSet<SavableConfigurationType> areasToMigrate)
+    {
+        (shouldMigrate, areasToMigrate) = (false, []);
+        return JsonSerializer.Deserialize<AggregateConfigurationDTO>(_json)!;
+    }
+
+    public void Export(AggregateConfigurationDTO dto, string filePath) => throw new NotSupportedException();
+    public AggregateConfigurationDTO Import(string filePath) => throw new NotSupportedException();
+    public string GetApplicationVersion() => string.Empty;
 }

@@ -160,7 +160,7 @@ public class McpLocalServerHostTests
     }
 
     // AppConfiguration's other areas (hotkeys, themes) need WPF, which can't load here; the host reads only McpLocalConfiguration.
-    private static AppConfiguration AppConfigurationWithMcpSettingsOnly()
+    internal static AppConfiguration AppConfigurationWithMcpSettingsOnly()
     {
         var appConfiguration = (AppConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(AppConfiguration));
         typeof(AppConfiguration).GetField("_mcpLocalConfiguration", BindingFlags.Instance | BindingFlags.NonPublic)!
