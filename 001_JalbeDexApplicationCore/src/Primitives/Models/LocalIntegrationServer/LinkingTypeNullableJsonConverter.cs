@@ -48,12 +48,14 @@ public sealed class LinkingTypeNullableJsonConverter : JsonConverter<LinkType?>
         if (string.IsNullOrWhiteSpace(raw))
             return null;
 
-        // Only non-negative numeric strings take this path; "-1" falls through to Enum.Parse,
+        // Only non-negative numeric strings take this path; "-1" falls through to Enum.TryParse,
         // which still accepts it as a number.
         if (int.TryParse(raw, out var asInt) && asInt >= 0)
             return (LinkType)asInt;
 
-        // Throws ArgumentException for unknown names, which is not wrapped as a JsonException.
-        return Enum.Parse<LinkType>(raw!, ignoreCase: true);
+        // An unknown name fails the deserialization with a JsonException, as other malformed input does.
+        if (!Enum.TryParse<LinkType>(raw, ignoreCase: true, out var linkType))
+            throw new JsonException($"Unknown linking type '{raw}'.");
+        return linkType;
     }
 }
