@@ -91,6 +91,8 @@ public class ProfileViewModel : BaseConfigurationAreaViewModel
 
     private void CancelEditBio(object bio)
     {
+        // The bio box reads the stored bio again, dropping the unsaved edit.
+        OnPropertyChanged(nameof(CurrentUserProfile));
     }
 
     /// <summary>
