@@ -30,5 +30,12 @@ namespace JalbeDex.Presentation.Controls.OrderBook
             if (e.Key == Key.Escape)
                 _orderBookQuantityPickerViewModel.IsEditing = false;
         }
+
+        // Leaving the quantity box ends editing, through the view model's command.
+        private void QuantityTextBox_LostFocus(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (DataContext is OrderBookQuantityPickerViewModel viewModel)
+                viewModel.LostFocusCommand.Execute(null);
+        }
     }
 }
