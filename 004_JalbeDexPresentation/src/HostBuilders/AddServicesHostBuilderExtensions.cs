@@ -258,6 +258,12 @@ public static class AddServicesHostBuilderExtensions
             services.AddSingleton<PositionHistoryService>();
             services.AddSingleton<IFundingService, FundingService>();
             services.AddSingleton<IOpenInterestService, OpenInterestService>();
+            // OpenInterestService takes every exchange's gateway; each answers for its own exchange.
+            services.AddSingleton<IExchangeOpenInterestGateway, BinanceOpenInterestGateway>();
+            services.AddSingleton<IExchangeOpenInterestGateway, BybitOpenInterestGateway>();
+            services.AddSingleton<IExchangeOpenInterestGateway, OkxOpenInterestGateway>();
+            services.AddSingleton<IExchangeOpenInterestGateway, BitgetOpenInterestGateway>();
+            services.AddSingleton<IExchangeOpenInterestGateway, BingXOpenInterestGateway>();
             services.AddSingleton<IHeatmapServiceFactory, HeatmapServiceFactory>();
             services.AddSingleton<IExchangeChartServiceFactory, ExchangeChartServiceFactory>();
             services.AddSingleton<ExchangeClientFactory>();

@@ -5,7 +5,11 @@ using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.OpenInterest;
+using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest;
+using JalbeDex.Presentation.HostBuilders;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -37,6 +41,21 @@ public class OpenInterestTests
         Assert.Equal(0, latest.BucketTimestampUtc.Ticks % TimeSpan.FromMinutes(5).Ticks);
         Assert.InRange(latest.TimestampUtc - latest.BucketTimestampUtc, TimeSpan.Zero, TimeSpan.FromMinutes(5));
         Assert.Null(service.GetCurrent(Pair("OIUSDT", MarketType.Futures)));
+    }
+
+    [Fact]
+    public async Task The_programs_container_gives_an_open_interest_service_that_answers_for_Binance()
+    {
+        var futures = StandInExchange.Get("Binance").Market("UsdFutures");
+        futures.AddInstrument(new StandInInstrument { Symbol = "OIAPPUSDT", BaseAsset = "OIAPP", QuoteAsset = "USDT" });
+        futures.SetLastPrice("OIAPPUSDT", 5m);
+        await new BinanceRestClient().UsdFuturesApi.Trading.PlaceOrderAsync("OIAPPUSDT", OrderSide.Buy, FuturesOrderType.Market, 4m);
+        using var host = Host.CreateDefaultBuilder().AddServices().Build();
+
+        var service = host.Services.GetRequiredService<IOpenInterestService>();
+        await using var subscription = await service.SubscribeAsync(Pair("OIAPPUSDT", MarketType.Futures), "5m");
+
+        Assert.Equal(4m, subscription.Current?.OpenInterest);
     }
 
     [Fact]
