@@ -5,15 +5,22 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
+using Binance.Net.Clients;
+using Binance.Net.Interfaces.Clients;
 using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.McpLocal;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Requests.AggTradeService;
 using JalbeDex.DataAccessLayer.Factories;
 using JalbeDex.DataAccessLayer.Managers;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.SubServices;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Funding;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Screener;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.Watchlist;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Lighter;
@@ -23,7 +30,9 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
 using JalbeDex.DataAccessLayer.SystemServices;
 using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Hosting;
+using JalbeDex.Tests.DataAccessLayer;
 using JalbeDex.Tests.MarketData;
+using Lorvinor.Aggtrades;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using ModelContextProtocol.Client;
@@ -44,6 +53,7 @@ public class McpLocalServerHostTests
         var spot = StandInExchange.Get("Binance").Market("Spot");
         spot.AddInstrument(new StandInInstrument { Symbol = "MCPBUSDT", BaseAsset = "MCPB", QuoteAsset = "USDT" });
         spot.SetBook("MCPBUSDT", [(100m, 2m), (99m, 1m)], [(101m, 3m)]);
+        spot.AddTrade("MCPBUSDT", 100m, 1m, StandInSide.Buy, DateTime.UtcNow.AddMinutes(-2));
         var futures = StandInExchange.Get("Binance").Market("UsdFutures");
         futures.AddInstrument(new StandInInstrument { Symbol = "MCPFUSDT", BaseAsset = "MCPF", QuoteAsset = "USDT" });
         var port = FreeLoopbackPort();
@@ -66,6 +76,9 @@ public class McpLocalServerHostTests
         }));
         var tools = (await client.ListToolsAsync()).Select(t => t.Name).ToList();
         var book = await CallAsync(client, "get_order_book", new() { ["exchange"] = "Binance", ["marketType"] = "Spot", ["displaySymbol"] = "MCPBUSDT" });
+        var candles = await CallAsync(client, "get_candles", new() { ["exchange"] = "Binance", ["market"] = "spot", ["symbol"] = "MCPBUSDT", ["interval"] = "1m" });
+        var unknownInterval = await client.CallToolAsync("get_candles",
+            new Dictionary<string, object?> { ["exchange"] = "Binance", ["market"] = "spot", ["symbol"] = "MCPBUSDT", ["interval"] = "7x" });
         // The funding stream reports the mark price while the tool's one-shot subscription waits for it.
         using var feeding = new CancellationTokenSource();
         var feed = Task.Run(async () =>
@@ -89,6 +102,9 @@ public class McpLocalServerHostTests
             tools.Order());
         Assert.Equal([100m, 99m], book.GetProperty("bids").EnumerateArray().Select(l => l.GetProperty("price").GetDecimal()));
         Assert.Equal(3m, book.GetProperty("asks")[0].GetProperty("quantity").GetDecimal());
+        Assert.Equal("1m", candles.GetProperty("interval").GetString());
+        Assert.Contains(candles.GetProperty("bars").EnumerateArray(), bar => bar.GetProperty("close").GetDecimal() == 100m);
+        Assert.True(unknownInterval.IsError);
         Assert.Equal(7m, funding.GetProperty("mark_price").GetDecimal());
     }
 
@@ -98,8 +114,8 @@ public class McpLocalServerHostTests
         return JsonDocument.Parse(result.Content.OfType<TextContentBlock>().Single().Text).RootElement;
     }
 
-    // The services the tools read, as the program has them: exchange info, funding and order books over the stand-in
-    // exchange; the services these two tools do not read are made without their constructors.
+    // The services the tools read, as the program has them: exchange info, funding, order books and Binance charts over the
+    // stand-in exchange; the services these tools do not read are made without their constructors.
     private static async Task<ServiceProvider> ApplicationServicesAsync(AppConfiguration appConfiguration)
     {
         var ecc = MarketDataHost.Ecc();
@@ -113,7 +129,7 @@ public class McpLocalServerHostTests
                 Uninitialized<ConnectionsConfigurationService>(), NullLoggerFactory.Instance, ecc,
                 new LighterMarketDataClient(NullLogger<LighterMarketDataClient>.Instance, availability, ecc),
                 new PhemexMarketDataClient(NullLogger<PhemexMarketDataClient>.Instance, availability, ecc)))
-            .AddSingleton(Inert<IExchangeChartServiceFactory>.Create())
+            .AddSingleton<IExchangeChartServiceFactory>(new ExchangeChartServiceFactory(new BinanceCharts(), exchangeInfo))
             .AddSingleton(Inert<IHeatmapServiceFactory>.Create())
             .AddSingleton(Inert<IOpenInterestService>.Create())
             .AddSingleton(Uninitialized<AppConfigurationManager>())
@@ -123,6 +139,15 @@ public class McpLocalServerHostTests
             .AddSingleton(Uninitialized<AutoLevelsService>())
             .AddSingleton(Uninitialized<AutoLevelsCalculator>())
             .BuildServiceProvider();
+    }
+
+    // The program's Binance chart sub-service, on the clients directly (see ChartTests).
+    private sealed class BinanceCharts : IExchangeChartSubServiceBuilder
+    {
+        public IExchangeChartSubService Create(CurrencyPair currencyPair, string interval) => new BinanceChartSubService(
+            new DirectGateway<IBinanceRestClient, IBinanceSocketClient>(new BinanceRestClient(), new BinanceSocketClient()),
+            new AggTradeClient(new AggTradeFeed.AggTradeFeedClient(new UnopenedChannel()), new AggTradeGrpcOptions(), new Authenticator()),
+            NullLogger<IExchangeChartSubService>.Instance);
     }
 
     private static T Uninitialized<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));

@@ -1,3 +1,5 @@
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+
 namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools;
 
 /// <summary>
@@ -29,6 +31,12 @@ public static class EnumParsing
 {
     /// <summary>
     /// The chart pipeline takes the interval as the chart's own text (1m, 5m, 1h, ...); case is kept, since 1M is a month.
+    /// A text that names none of the chart's intervals throws ArgumentException.
     /// </summary>
-    public static string ParseKlineInterval(string interval) => interval.Trim();
+    public static string ParseKlineInterval(string interval)
+    {
+        var text = interval.Trim();
+        return IntervalStorage.Common.Find(i => i.Value == text)?.Value
+            ?? throw new ArgumentException($"Unknown interval '{text}'.", nameof(interval));
+    }
 }
