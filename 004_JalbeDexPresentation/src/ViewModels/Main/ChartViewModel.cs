@@ -36,9 +36,9 @@ namespace JalbeDex.Presentation.ViewModels.Main;
 /// </summary>
 public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScreenerChartRefreshService
 {
-    private readonly ILogger _logger;
     private readonly IExchangeChartServiceFactory _exchangeChartServiceFactory;
     private readonly ScreenerServiceChartAdapter _screenerServiceChartAdapter;
+    private readonly AppConfiguration _appConfiguration;
     private readonly SemaphoreSlim _loadSemaphore = new(1);
     private IFullScreenModeManager FullScreenModeManager => Parent.FullScreenModeManager;
 
@@ -78,6 +78,7 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
         _logger = logger;
         _exchangeChartServiceFactory = exchangeChartServiceFactory;
         _screenerServiceChartAdapter = screenerServiceChartAdapter;
+        _appConfiguration = appConfiguration;
 
         ChartAdapter = new ChartAdapter(chartAdapterLogger, appConfiguration, drawnFiguresSingleton,
             new ChartPalette(appConfiguration.ThemesConfiguration.ToolsTheme, appConfiguration), drawingDataService,
@@ -95,6 +96,16 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
         ChartAdapter.ToggleSymbolSearchCommand = new RelayCommand(_ =>
         {
             SymbolSearchHelper.IsSymbolSearchOpened = true;
+        });
+        ChartAdapter.ToggleTopPanelVisibilityCommand = new RelayCommand(_ =>
+        {
+            ChartAdapter.IsTopPanelVisible = !ChartAdapter.IsTopPanelVisible;
+        });
+        // The setting is shared, so the screener levels are shown or hidden on every chart.
+        ChartAdapter.ChangeScreenerVisibilityCommand = new RelayCommand(_ =>
+        {
+            appConfiguration.ChartGenericConfiguration.ShowScreenerLevels = !appConfiguration.ChartGenericConfiguration.ShowScreenerLevels;
+            _chartWpfPlot?.Refresh();
         });
         ChartAdapter.TriggerAutoLinkCommand = new RelayCommand(_ =>
         {
@@ -159,6 +170,29 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
         }
     }
 
+    /// <summary>
+    /// The intervals the shown pair's exchange offers.
+    /// </summary>
+    public List<Interval> Intervals => GetIntervals();
+
+    /// <summary>
+    /// The heatmap's minimal volume for the shown pair; zero drops the pair's own value, so the
+    /// chart setting applies again.
+    /// </summary>
+    public decimal HeatmapMinimalVolume
+    {
+        get => _appConfiguration.ChartHeatmapPairFiltersConfiguration.GetMinimalVolumeOrDefault(
+            SelectedCurrencyPair.ToCurrencyPairKey, _appConfiguration.ChartGenericConfiguration.HeatmapMinimalVolume);
+        set
+        {
+            if (SelectedCurrencyPair == CurrencyPairDefaults.Instance)
+                return;
+
+            _appConfiguration.ChartHeatmapPairFiltersConfiguration.SetMinimalVolume(SelectedCurrencyPair.ToCurrencyPairKey, value);
+            OnPropertyChanged();
+        }
+    }
+
     public bool TryGetPlot(out ChartWpfPlot? chartWpfPlot)
     {
         chartWpfPlot = _chartWpfPlot;
@@ -193,6 +227,8 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
 
         UpdateTitle();
         OnPropertyChanged(nameof(SelectedCurrencyPairTitle));
+        OnPropertyChanged(nameof(Intervals));
+        OnPropertyChanged(nameof(HeatmapMinimalVolume));
         _ = LoadCandlesAsync();
     }
 
@@ -203,7 +239,8 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
 
     /// <summary>
     /// Replaces the chart service with one for the shown pair and interval, loads its candles into
-    /// the plot and streams the newest candle into it.
+    /// the plot with the pair's saved drawings, levels and selected indicators, and streams the
+    /// newest candle into it.
     /// </summary>
     private async Task LoadCandlesAsync()
     {
@@ -236,8 +273,17 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
 
             _exchangeChartService = service;
             var ohlcs = await service.GetVolumedOhlcAsync(DateTimeOffset.UtcNow, cancellationToken: cancellation.Token);
-            Executor.UseMainThread(() => plot.ChartInitialize(ohlcs));
+            // A new plot holds no drawings or indicators, so the pair's saved ones are put back.
+            Executor.UseMainThread(() =>
+            {
+                plot.ChartInitialize(ohlcs);
+                ChartAdapter.LoadSavedPlottables();
+                ChartAdapter.SyncIndicators();
+            });
             IsPlotInitializing = false;
+
+            // Levels drawn on the chart are kept by DrawingDataService and come back through RefreshLevels.
+            await DrawingDataService.SubscribeToUpdates(currencyPair, ChartAdapter);
 
             await _screenerServiceChartAdapter.BeginUpdating(currencyPair, this);
             await service.BeginUpdatingAsync(ohlc => Executor.UseMainThread(() => plot.ChartAppendOrUpdate(ohlc)));
@@ -264,6 +310,7 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
         if (service is not null)
             await service.DisposeAsync();
 
+        await DrawingDataService.UnsubscribeFromUpdates(ChartAdapter);
         await _screenerServiceChartAdapter.StopUpdating();
         Executor.UseMainThread(ChartAdapter.CleanScreenerLevels);
     }

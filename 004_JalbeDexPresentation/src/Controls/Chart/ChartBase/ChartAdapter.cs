@@ -141,6 +141,11 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 
 	public ICursorNotificationManager CursorNotificationManager => _cursorNotificationManager;
 
+	public bool IsTopPanelVisible {
+		get => _isTopPanelVisible;
+		set => SetProperty(ref _isTopPanelVisible, value);
+	}
+
 	public bool IsContextMenuVisible {
 		get => _isContextMenuVisible;
 		set => SetProperty(ref _isContextMenuVisible, value);

@@ -41,7 +41,7 @@ public class ScreenerLevelsPlottable : IPlottable
 
     public void Render(RenderPack rp)
     {
-        if (!IsVisible || Levels == null || Levels.Count == 0)
+        if (!IsVisible || !m_chartConfiguration.ShowScreenerLevels || Levels == null || Levels.Count == 0)
             return;
 
         foreach (var level in Levels)
