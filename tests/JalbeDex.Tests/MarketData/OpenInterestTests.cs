@@ -5,7 +5,11 @@ using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.OpenInterest;
+using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.OpenInterest;
+using JalbeDex.Presentation.HostBuilders;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -45,6 +49,18 @@ public class OpenInterestTests
 
         var point = Assert.Single(history);
         Assert.Equal((DateTime.UtcNow.Date, 2m, 10m), (point.BucketTimestampUtc, point.OpenInterest, point.OpenInterestValue));
+    }
+
+    [Fact]
+    public async Task The_programs_container_gives_an_open_interest_service_that_answers_for_Binance()
+    {
+        await TradeAsync("OIAPPUSDT", 4m);
+        using var host = Host.CreateDefaultBuilder().AddServices().Build();
+
+        var service = host.Services.GetRequiredService<IOpenInterestService>();
+        await using var subscription = await service.SubscribeAsync(Pair("OIAPPUSDT", MarketType.Futures), "5m");
+
+        Assert.Equal(4m, subscription.Current?.OpenInterest);
     }
 
     [Fact]
