@@ -1,7 +1,7 @@
 namespace a;
 
 /// <summary>
-/// Hidden string table the files read as a.vk.X(). Its text is not in the first commit: each member is declared with no text.
+/// Hidden string table the files read as a.vk.X(); each member is declared with no text.
 /// </summary>
 internal static class vk
 {

@@ -1,7 +1,6 @@
 namespace d {
     /// <summary>
-    /// The members of the string table that the code calls and no file holds. The table's data is not in the
-    /// repository, so they are declared with no text behind them.
+    /// The members of the hidden string table that the code calls, declared with no text behind them.
     /// </summary>
     internal partial class bs {
         private static readonly string?[] bxe = new string?[998];

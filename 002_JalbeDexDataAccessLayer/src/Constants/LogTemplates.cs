@@ -73,7 +73,7 @@ public static class Localized
 }
 
 /// <summary>
-/// Hidden string table read as ExchangeServiceErrorResource.X(). Its text is not in the first commit: each member is declared with no text.
+/// Hidden string table read as ExchangeServiceErrorResource.X(); each member is declared with no text.
 /// </summary>
 internal static class ExchangeServiceErrorResource
 {

@@ -1,8 +1,7 @@
 namespace f;
 
 /// <summary>
-/// Hidden string table that 004's files read and no file holds. Its members are declared so that
-/// the callers compile; no text stands behind them.
+/// Hidden string table that 004's files read; its members are declared with no text behind them.
 /// </summary>
 internal static class ua
 {

@@ -1,7 +1,7 @@
 namespace JalbeDex.Presentation.Controls.OrderBook;
 
 /// <summary>
-/// Texts and formats of the order book renderers and processor, written from their callers.
+/// Texts and formats of the order book renderers and processor.
 /// </summary>
 internal static class LocalizationStrings
 {

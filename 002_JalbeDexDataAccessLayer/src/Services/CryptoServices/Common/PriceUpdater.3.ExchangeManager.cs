@@ -1,4 +1,4 @@
-// Moved out of PriceUpdater.3.cs: the per-exchange starters built on ExchangeManager, which no file holds.
+// The per-exchange price starters built on ExchangeManager, which the built code lacks, so they stay out of the build.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

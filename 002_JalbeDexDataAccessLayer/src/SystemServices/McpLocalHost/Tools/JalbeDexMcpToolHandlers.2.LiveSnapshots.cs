@@ -1,6 +1,6 @@
-// A second way to take the bulk quote snapshot, moved here from JalbeDexMcpToolHandlers.2.cs: nothing calls it (get_quote_snapshot
-// takes its bulk snapshot through CollectQuoteSnapshotsAsync in JalbeDexMcpToolHandlers.3.cs), and it waits on CurrencyPair.UpdateData
-// and ServiceAction, which no file holds, so it stays out of the build.
+// A second way to take the bulk quote snapshot: nothing calls it (get_quote_snapshot takes its bulk snapshot through
+// CollectQuoteSnapshotsAsync in JalbeDexMcpToolHandlers.3.cs), and it calls CurrencyPair.UpdateData and ServiceAction, which the
+// built code lacks, so it stays out of the build.
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;
 using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Dto;

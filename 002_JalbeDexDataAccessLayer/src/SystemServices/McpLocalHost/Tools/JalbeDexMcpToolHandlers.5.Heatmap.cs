@@ -1,4 +1,4 @@
-// The get_heatmap_snapshot tool, moved here from JalbeDexMcpToolHandlers.5.cs.
+// The get_heatmap_snapshot tool.
 using System.ComponentModel;
 using System.Threading;
 using System.Text.Json;

@@ -1,5 +1,4 @@
-// The JSON options, error payload and exchange/market parsing every tool piece shares, moved here from
-// JalbeDexMcpToolHandlers.2.cs so the pieces that build can use them while that piece still waits for its gaps.
+// The JSON options, error payload and exchange/market parsing every tool piece shares.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;

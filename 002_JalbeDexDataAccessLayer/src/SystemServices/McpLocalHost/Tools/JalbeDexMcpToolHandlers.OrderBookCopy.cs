@@ -1,5 +1,5 @@
-// Second copy of the get_order_book tool (and its snapshot builder), moved here from JalbeDexMcpToolHandlers.cs; the build serves
-// the copy in JalbeDexMcpToolHandlers.5.cs. This one calls OrderBookFactory.GetMcpOrderBookAsync/MaxMcpOrderBookDepth, which no file holds.
+// Second copy of the get_order_book tool (and its snapshot builder); the build serves the copy in JalbeDexMcpToolHandlers.5.cs.
+// This one calls OrderBookFactory.GetMcpOrderBookAsync/MaxMcpOrderBookDepth, which OrderBookFactory lacks, so it stays out of the build.
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;

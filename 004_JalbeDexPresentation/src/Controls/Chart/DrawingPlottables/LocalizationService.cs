@@ -1,8 +1,7 @@
 namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 
 /// <summary>
-/// String-keyed texts of the measuring drawings ("Graph.Utils.*"). No file holds a table for these
-/// keys, so the lookup is declared with no text behind it.
+/// String-keyed texts of the measuring drawings ("Graph.Utils.*"), a hidden table: the lookup is declared with no text behind it.
 /// </summary>
 internal sealed class LocalizationService
 {

@@ -1,8 +1,7 @@
 namespace JalbeDex.Presentation.Controls.Chart.Indicators;
 
 /// <summary>
-/// Leftover of an obfuscated name helper that AbstractIndicatorConverter calls on its JSON property
-/// names; declared so the converter compiles, it hands the name back as it is.
+/// The name helper AbstractIndicatorConverter calls on its JSON property names: it hands the name back as it is.
 /// </summary>
 internal static class NameExtensions
 {

@@ -39,8 +39,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
 
 namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot
 {
-    // Localization tables the analytics labels read; no file holds their texts, so the members are
-    // declared with no text behind them.
+    // Hidden localization tables the analytics labels read; the members are declared with no text behind them.
     internal static class LocalizationAdapter
     {
         public static string LevelText => string.Empty;

@@ -1,8 +1,7 @@
 namespace JalbeDex.DataAccessLayer;
 
 /// <summary>
-/// Hidden string table HyperLiquidTradeSubService reads as GlobalConstants.vk.X. Its text is not in the first commit:
-/// each member is declared with no text.
+/// Hidden string table HyperLiquidTradeSubService reads as GlobalConstants.vk.X; each member is declared with no text.
 /// </summary>
 internal static class GlobalConstants
 {

@@ -4,7 +4,7 @@ namespace JalbeDex.DataAccessLayer
     {
         /// <summary>
         /// Hidden string table TigerXApi reads as Constants.vk.X (its REST paths, parameter names and
-        /// literals). Its text is not in the first commit: each member is declared with no text.
+        /// literals); each member is declared with no text.
         /// </summary>
         public static class vk
         {
