@@ -17,6 +17,7 @@ using Xunit;
 namespace JalbeDex.Tests.DataAccessLayer;
 
 /// <summary>The program's exchange gateway under a chart: it keeps the chart's stream while the chart runs.</summary>
+[Collection(Exchanges.ConnectionDropTests.Name)]
 public class ExchangeGatewayTests
 {
     [Fact]
