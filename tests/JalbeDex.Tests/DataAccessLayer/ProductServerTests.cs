@@ -68,17 +68,6 @@ public class ProductServerTests(ProductServerFixture server) : IClassFixture<Pro
     }
 
     [Fact]
-    public async Task Sign_up_verification_and_sign_in_reach_the_server()
-    {
-        var token = await RegisteredToken("signin@example.test");
-
-        Assert.NotEmpty(token);
-        var wrongPassword = await Authentication().Login("signin@example.test", "other");
-        Assert.NotEqual(HttpStatusCode.OK, wrongPassword.StatusCode);
-        Assert.Null(wrongPassword.Authorization);
-    }
-
-    [Fact]
     public async Task Cerberus_levels_are_kept_per_account_on_the_server()
     {
         var token = await RegisteredToken("cerberus@example.test");

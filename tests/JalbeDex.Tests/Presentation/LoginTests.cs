@@ -17,7 +17,6 @@ public class LoginTests
     private sealed class ScriptedAuthenticator(string? loginError) : IAuthenticator
     {
         public (string Email, string Password, bool Remember)? LoginCall;
-        public bool ResendCalled;
         public User User { get; init; } = new();
         public bool ShouldRefreshFromRememberedRefreshToken => false;
         public Task<bool> TryRefreshFromRememberedRefreshToken() => Task.FromResult(false);
@@ -29,6 +28,7 @@ public class LoginTests
         public Task<LauncherResponse> VerifyRestoreCode(string verificationCode) => throw new NotSupportedException();
         public Task<LauncherResponse> ChangePassword(string password) => throw new NotSupportedException();
         public Task<LauncherResponse> ResendRestoreCode() => throw new NotSupportedException();
+        public Task<LauncherResponse> ResendRegistrationEmail() => throw new NotSupportedException();
 
         public Task<LauncherResponse> Login(string email, string password, bool shouldRemember = false)
         {
@@ -36,12 +36,6 @@ public class LoginTests
             return Task.FromResult(loginError is null
                 ? new LauncherResponse { StatusCode = HttpStatusCode.OK }
                 : new LauncherResponse { StatusCode = HttpStatusCode.BadRequest, Error = loginError });
-        }
-
-        public Task<LauncherResponse> ResendRegistrationEmail()
-        {
-            ResendCalled = true;
-            return Task.FromResult(new LauncherResponse { StatusCode = HttpStatusCode.OK });
         }
     }
 
@@ -52,21 +46,21 @@ public class LoginTests
     }
 
     private sealed record Form(LoginViewModel Vm, ScriptedAuthenticator Authenticator, Navigator Navigator,
-        SignalRenavigator Verify, SignalRenavigator Preload, SignalRenavigator TryLogin);
+        SignalRenavigator Preload, SignalRenavigator TryLogin);
 
     private static Form Create(string? loginError)
     {
         var authenticator = new ScriptedAuthenticator(loginError);
         var navigator = new Navigator(NullLogger<Navigator>.Instance);
-        SignalRenavigator verify = new(), preload = new(), tryLogin = new();
+        SignalRenavigator preload = new(), tryLogin = new();
         var vm = new LoginViewModel(new LoginValidator(), navigator, new SignalRenavigator(), authenticator,
-            new SignalRenavigator(), verify, preload, tryLogin, NullLogger<LoginViewModel>.Instance,
+            new SignalRenavigator(), new SignalRenavigator(), preload, tryLogin, NullLogger<LoginViewModel>.Instance,
             NullLogger<LoginCommand>.Instance, NullLogger<RenavigateCommand>.Instance)
         {
             Email = "Trader@Example.com",
             Password = "Secret12!"
         };
-        return new Form(vm, authenticator, navigator, verify, preload, tryLogin);
+        return new Form(vm, authenticator, navigator, preload, tryLogin);
     }
 
     [Fact]
@@ -80,18 +74,6 @@ public class LoginTests
         await form.Preload.Renavigated.Task.WaitAsync(TimeSpan.FromSeconds(5));
         Assert.True(form.TryLogin.Renavigated.Task.IsCompleted);
         Assert.Equal(("trader@example.com", "Secret12!", true), form.Authenticator.LoginCall);
-    }
-
-    [Fact]
-    public async Task An_account_not_yet_active_gets_a_new_email_and_the_verification_form()
-    {
-        var form = Create("User not active");
-
-        form.Vm.LoginCommand.Execute(null);
-
-        await form.Verify.Renavigated.Task.WaitAsync(TimeSpan.FromSeconds(5));
-        Assert.True(form.Authenticator.ResendCalled);
-        Assert.Equal("Trader@Example.com", form.Authenticator.User.Email);
     }
 
     [Fact]

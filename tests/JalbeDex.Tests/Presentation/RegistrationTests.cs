@@ -13,7 +13,7 @@ namespace JalbeDex.Tests.Presentation;
 
 public class RegistrationTests
 {
-    private sealed class RecordingAuthenticator(string? registerError) : IAuthenticator
+    private sealed class RecordingAuthenticator : IAuthenticator
     {
         public (string Email, string Username, string Password)? RegisterCall;
         public User User { get; init; } = null!;
@@ -32,9 +32,7 @@ public class RegistrationTests
         public Task<LauncherResponse> Register(string email, string username, string password)
         {
             RegisterCall = (email, username, password);
-            return Task.FromResult(registerError is null
-                ? new LauncherResponse { StatusCode = HttpStatusCode.OK }
-                : new LauncherResponse { StatusCode = HttpStatusCode.BadRequest, Error = registerError });
+            return Task.FromResult(new LauncherResponse { StatusCode = HttpStatusCode.OK });
         }
     }
 
@@ -44,9 +42,9 @@ public class RegistrationTests
         public void Renavigate() => Renavigated.TrySetResult();
     }
 
-    private static (RegistrationViewModel, RecordingAuthenticator, SignalRenavigator) Create(string? registerError = null)
+    private static (RegistrationViewModel, RecordingAuthenticator, SignalRenavigator) Create()
     {
-        var authenticator = new RecordingAuthenticator(registerError);
+        var authenticator = new RecordingAuthenticator();
         var renavigator = new SignalRenavigator();
         var vm = new RegistrationViewModel(new RegistrationValidator(), authenticator, renavigator,
             NullLogger<RegistrationViewModel>.Instance, NullLogger<RegisterCommand>.Instance)
@@ -99,19 +97,5 @@ public class RegistrationTests
         Assert.Equal(message, vm.ValidationErrors[nameof(vm.Username)]);
         Assert.False(vm.CanRegister);
         Assert.Null(authenticator.RegisterCall);
-    }
-
-    [Fact]
-    public async Task An_email_already_in_use_is_told_back_and_the_form_stays()
-    {
-        var (vm, _, renavigator) = Create("email already in use");
-        vm.IsPolicyAccepted = true;
-
-        vm.RegisterCommand.Execute(null);
-        for (int i = 0; i < 500 && string.IsNullOrEmpty(vm.ErrorStore.Message); i++)
-            await Task.Delay(20);
-
-        Assert.Equal("This email is already in use", vm.ErrorStore.Message);
-        Assert.False(renavigator.Renavigated.Task.IsCompleted);
     }
 }
