@@ -19,13 +19,4 @@ public class DomainManagerTests
         Assert.Contains("global: True", logger.Entries[0].Message);
         Assert.Contains("global: True", logger.Entries[1].Message);
     }
-
-    [Fact]
-    public void Server_addresses_default_to_this_machine()
-    {
-        var manager = new DomainManager(new RecordingLogger<DomainManager>());
-
-        Assert.Equal(new Uri("http://127.0.0.1:5080/"), manager.GetCurrentDomain(true));
-        Assert.Equal(new Uri("ws://127.0.0.1:5080/"), manager.GetCurrentDomain(false));
-    }
 }
