@@ -11,6 +11,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Models
         public const string FiveSeconds = "5s";
         public const string FifteenSeconds = "15s";
         public const string ThirtySeconds = "30s";
+        public const string FourtyFiveSeconds = "45s";
         public const string OneMinute = "1m";
         public const string ThreeMinutes = "3m";
         public const string FifteenMinutes = "15m";

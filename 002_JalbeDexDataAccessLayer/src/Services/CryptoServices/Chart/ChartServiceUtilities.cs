@@ -1,4 +1,4 @@
-using JalbeDex.ApplicationCore.Primitives.IntervalConverter;
+using JalbeDex.ApplicationCore.Primitives.Models;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Base;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart;
