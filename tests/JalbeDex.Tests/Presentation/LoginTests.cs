@@ -39,12 +39,6 @@ public class LoginTests
         }
     }
 
-    private sealed class SignalRenavigator : IRenavigator
-    {
-        public readonly TaskCompletionSource Renavigated = new(TaskCreationOptions.RunContinuationsAsynchronously);
-        public void Renavigate() => Renavigated.TrySetResult();
-    }
-
     private sealed record Form(LoginViewModel Vm, ScriptedAuthenticator Authenticator, Navigator Navigator,
         SignalRenavigator Preload, SignalRenavigator TryLogin);
 

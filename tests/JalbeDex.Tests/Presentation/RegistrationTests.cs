@@ -36,12 +36,6 @@ public class RegistrationTests
         }
     }
 
-    private sealed class SignalRenavigator : IRenavigator
-    {
-        public readonly TaskCompletionSource Renavigated = new(TaskCreationOptions.RunContinuationsAsynchronously);
-        public void Renavigate() => Renavigated.TrySetResult();
-    }
-
     private static (RegistrationViewModel, RecordingAuthenticator, SignalRenavigator) Create()
     {
         var authenticator = new RecordingAuthenticator();

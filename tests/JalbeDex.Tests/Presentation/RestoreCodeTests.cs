@@ -45,12 +45,6 @@ public class RestoreCodeTests(ProductServerFixture server) : IClassFixture<Produ
         }
     }
 
-    private sealed class SignalRenavigator : IRenavigator
-    {
-        public readonly TaskCompletionSource Renavigated = new(TaskCreationOptions.RunContinuationsAsynchronously);
-        public void Renavigate() => Renavigated.TrySetResult();
-    }
-
     private static async Task WaitForMessage(MessageStore store)
     {
         for (int i = 0; i < 500 && string.IsNullOrEmpty(store.Message); i++)

@@ -13,6 +13,7 @@ using JalbeDex.Presentation.State.Authenticators;
 using JalbeDex.Presentation.State.Navigators;
 using JalbeDex.Presentation.Validation.Validators.Authentication;
 using JalbeDex.Presentation.ViewModels.Authentication;
+using JalbeDex.Tests.Presentation;
 using ProductServerFixture = JalbeDex.Tests.DataAccessLayer.ProductServerFixture;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -84,12 +85,6 @@ public class SessionTests(ProductServerFixture server) : IClassFixture<ProductSe
         Assert.Equal(HttpStatusCode.Unauthorized, (await NewAuthenticator(server).Login(email, "secret-1")).StatusCode);
         Assert.True((await NewAuthenticator(server).Login(email, "secret-2")).IsSuccess());
         Assert.False((await session.Refresh()).IsSuccess());
-    }
-
-    private sealed class SignalRenavigator : JalbeDex.ApplicationCore.Services.State.IRenavigator
-    {
-        public readonly TaskCompletionSource Renavigated = new(TaskCreationOptions.RunContinuationsAsynchronously);
-        public void Renavigate() => Renavigated.TrySetResult();
     }
 
     [Fact]
