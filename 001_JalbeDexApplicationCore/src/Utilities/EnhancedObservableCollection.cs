@@ -35,15 +35,14 @@ public class EnhancedObservableCollection<T> : System.Collections.ObjectModel.Ob
 
     /// <summary>
     /// Replaces the item's entry in place (a Replace notice for views bound to it); an item not in
-    /// the collection is added.
+    /// the collection is left alone.
     /// </summary>
     public void UpdateItem(T item)
     {
         Helpers.Executor.UseMainThread(() =>
         {
             var index = IndexOf(item);
-            if (index < 0) base.Add(item);
-            else SetItem(index, item);
+            if (index >= 0) SetItem(index, item);
         });
     }
 
