@@ -1,8 +1,13 @@
 using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
+using JalbeDex.Presentation.HostBuilders;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -50,5 +55,28 @@ public class ExchangeInfoTests
         // "LINKX" typed with the Russian layout on: д-ш-т-л-ч.
         var found = service.GetSearchedCurrencyPairs("дштлч", [CommonExchangeType.Binance], [MarketType.Spot]);
         Assert.Contains(found, p => p.Symbol == "LINKXUSDT");
+    }
+
+    // The container 004's host builders build, started as InitializationManager starts it. Its configuration and availability are
+    // MarketDataHost's (their own constructors fill collections through WPF); Phemex and Lighter, served over HTTP, are switched off.
+    [Fact]
+    public async Task The_programs_container_gives_an_exchange_info_service_that_finds_the_pairs_of_each_exchange()
+    {
+        StandInExchange.Get("Binance").Market("UsdFutures").AddInstrument(new StandInInstrument { Symbol = "CONTBUSDT", BaseAsset = "CONTB", QuoteAsset = "USDT" });
+        StandInExchange.Get("Kucoin").Market("Spot").AddInstrument(new StandInInstrument { Symbol = "CONTK-USDT", BaseAsset = "CONTK", QuoteAsset = "USDT" });
+        using var host = Host.CreateDefaultBuilder().AddServices()
+            .ConfigureServices(services => services.AddSingleton(MarketDataHost.Configuration())
+                .AddSingleton(s => MarketDataHost.Availability(s.GetRequiredService<ECC>())))
+            .Build();
+        foreach (var model in host.Services.GetRequiredService<ExchangeAvailabilityService>().ExchangeAvailabilityModels
+                     .Where(m => m.ExchangeType is CommonExchangeType.Phemex or CommonExchangeType.Lighter))
+            model.IsAvailable = false;
+
+        var service = host.Services.GetRequiredService<ExchangeInfoService>();
+        await service.Initialize();
+
+        Assert.Equal("CONTBUSDT", service.GetCurrencyPair("contbusdt", CommonExchangeType.Binance, MarketType.Futures)?.Symbol);
+        Assert.Equal("CONTK-USDT", service.GetCurrencyPair("contk-usdt", CommonExchangeType.Kucoin, MarketType.Spot)?.Symbol);
+        Assert.Null(service.GetCurrencyPair("nocontusdt", CommonExchangeType.Binance, MarketType.Futures));
     }
 }
