@@ -1433,12 +1433,12 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 
 	/// <summary>
 	/// Persists only changed free drawings. Level-type drawings (horizontal line, ray, signal
-	/// vertical and trend) are kept by DrawingDataService instead. Ruler mode, loading, and reentry
-	/// all return early. The flags are reset in finally, so a throw cannot leave
-	/// IsSelfSavingPlottables stuck true.
+	/// vertical and trend) are kept by DrawingDataService instead. Ruler mode, loading, reentry
+	/// and a plot never attached (no new drawings: the loaded ones stay) all return early. The
+	/// flags are reset in finally, so a throw cannot leave IsSelfSavingPlottables stuck true.
 	/// </summary>
 	public void SavePlottables() {
-		if (_isRulerMode || _isLoadingPlottables) {
+		if (_isRulerMode || _isLoadingPlottables || !IsChartInitialized) {
 			return;
 		}
 
