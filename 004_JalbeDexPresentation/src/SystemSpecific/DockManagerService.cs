@@ -351,7 +351,7 @@ namespace JalbeDex.Presentation.SystemSpecific
                         var setCopy = set;
                         BuildVerticalGroupXml(sb, () =>
                         {
-                            if (setCopy.ChartPosition == ChartPosition.Bottom)
+                            if (setCopy.ChartPosition == ChartPosition.Top)
                             {
                                 BuildHalfDocumentXml(sb, setCopy.ContentGuids[0]);
                                 BuildDocumentXml(sb, setCopy.ContentGuids[1]);
@@ -376,7 +376,7 @@ namespace JalbeDex.Presentation.SystemSpecific
                         var setCopy = set;
                         BuildVerticalGroupXml(sb, () =>
                         {
-                            if (setCopy.ChartPosition == ChartPosition.Bottom)
+                            if (setCopy.ChartPosition == ChartPosition.Top)
                             {
                                 BuildHalfDocumentXml(sb, setCopy.ContentGuids[0]);
                                 BuildHorizontalGroupXml(sb, () =>

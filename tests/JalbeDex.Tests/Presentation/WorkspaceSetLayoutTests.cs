@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using JalbeDex.ApplicationCore.Primitives.Enums.Application;
-using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.Presentation.SystemSpecific;
 using Xunit;
@@ -9,8 +8,8 @@ namespace JalbeDex.Tests.Presentation;
 
 public class WorkspaceSetLayoutTests
 {
-    // Sets as a workspace tab creates them (two order books and a chart; one of each) get every document placed in the
-    // layout built for the new workspace, the chart as the half-height pane below.
+    // Sets as a workspace tab creates them with the default chart position (two order books and a chart; one of each; the
+    // chart last) get every document placed in the layout built for the new workspace, the chart as the half-height pane below.
     [Fact]
     public void PrebuiltLayoutPlacesEveryDocumentOfTheSets()
     {
@@ -19,8 +18,8 @@ public class WorkspaceSetLayoutTests
 
         string xml = LayoutXmlBuilder.BuildColumnsLayoutXml(
             [
-                new InstrumentsLayoutSet(ControlsLayoutType.PreferOrderBook, orderBooksAndChart, ChartPosition.Right),
-                new InstrumentsLayoutSet(ControlsLayoutType.PreferChart, orderBookAndChart, ChartPosition.Right)
+                new InstrumentsLayoutSet(ControlsLayoutType.PreferOrderBook, orderBooksAndChart),
+                new InstrumentsLayoutSet(ControlsLayoutType.PreferChart, orderBookAndChart)
             ],
             includeChart: true);
 

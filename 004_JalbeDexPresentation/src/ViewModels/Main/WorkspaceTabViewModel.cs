@@ -291,7 +291,7 @@ public class WorkspaceTabViewModel : DynamicLocalizedViewModelBase, ITabViewMode
                                                         CommonExchangeType? lockedExchange = null,
                                                         bool includeChart = true,
                                                         bool includeOrderBook = true,
-                                                        ChartPosition chartPosition = ChartPosition.Right)
+                                                        ChartPosition chartPosition = ChartPosition.Bottom)
     {
         // Requesting neither control returns null before any save-model is created, so the session
         // state is left untouched.
@@ -617,7 +617,7 @@ public class WorkspaceTabViewModel : DynamicLocalizedViewModelBase, ITabViewMode
     public List<InternalTabViewModel> CreateMultipleDocuments(ControlsLayoutType controlsLayoutType,
                                                               bool includeChart = true,
                                                               bool includeOrderBook = true,
-                                                              ChartPosition chartPosition = ChartPosition.Right)
+                                                              ChartPosition chartPosition = ChartPosition.Bottom)
     {
         List<InternalTabSaveModel> newInternalTabSaveModels = BuildInstrumentSetSaveModels(controlsLayoutType,
                                                                                             includeChart,
@@ -667,30 +667,30 @@ public class WorkspaceTabViewModel : DynamicLocalizedViewModelBase, ITabViewMode
 
         List<InternalTabSaveModel> newInternalTabSaveModels = [];
 
-        // The list order fixes the on-screen order. The chart is placed first or last depending on
-        // chartPosition. PreferOrderBook adds two order books and PreferChart adds one. For
-        // example, PreferOrderBook with a right chart gives [OrderBook, OrderBook, Chart]. Any
-        // other layout type yields an empty list.
+        // The list order fixes the on-screen order. The chart is placed first (Top) or last
+        // (Bottom). PreferOrderBook adds two order books and PreferChart adds one. For example,
+        // PreferOrderBook with a bottom chart gives [OrderBook, OrderBook, Chart]. Any other
+        // layout type yields an empty list.
         switch (controlsLayoutType)
         {
             case ControlsLayoutType.PreferOrderBook:
-                if (includeChart && chartPosition == ChartPosition.Left)
+                if (includeChart && chartPosition == ChartPosition.Top)
                     newInternalTabSaveModels.Add(NewChartSaveModel());
                 if (includeOrderBook)
                 {
                     newInternalTabSaveModels.Add(NewOrderBookSaveModel());
                     newInternalTabSaveModels.Add(NewOrderBookSaveModel());
                 }
-                if (includeChart && chartPosition == ChartPosition.Right)
+                if (includeChart && chartPosition == ChartPosition.Bottom)
                     newInternalTabSaveModels.Add(NewChartSaveModel());
                 break;
 
             case ControlsLayoutType.PreferChart:
-                if (includeChart && chartPosition == ChartPosition.Left)
+                if (includeChart && chartPosition == ChartPosition.Top)
                     newInternalTabSaveModels.Add(NewChartSaveModel());
                 if (includeOrderBook)
                     newInternalTabSaveModels.Add(NewOrderBookSaveModel());
-                if (includeChart && chartPosition == ChartPosition.Right)
+                if (includeChart && chartPosition == ChartPosition.Bottom)
                     newInternalTabSaveModels.Add(NewChartSaveModel());
                 break;
         }

@@ -6,8 +6,6 @@ namespace JalbeDex.ApplicationCore.Primitives.Enums.Configuration
     public enum ChartPosition
     {
         Bottom,
-        Top,
-        Right,
-        Left
+        Top
     }
 }
