@@ -51,6 +51,11 @@ public class WorkspaceManagerViewModel : ViewModelBase, ISavableViewModel
     public ObservableCollection<ITabViewModel> WorkspaceTabs { get; set; } = new();
     public ObservableCollection<ITabViewModel> FavoriteTabs { get; set; } = new();
 
+    /// <summary>
+    /// Makes the favourite given as the parameter the active tab.
+    /// </summary>
+    public System.Windows.Input.ICommand OpenFavoriteTabCommand { get; }
+
     public WorkspaceManagerViewModel(
         AppConfiguration appConfiguration,
         IHandlingNotificationManager notificationManager,
@@ -63,6 +68,7 @@ public class WorkspaceManagerViewModel : ViewModelBase, ISavableViewModel
         SessionStatusViewModel = sessionStatusViewModel;
         DockManagerService = dockManagerService;
         _exchangeInfoService = exchangeInfoService;
+        OpenFavoriteTabCommand = new RelayCommand(tab => ActiveWorkspaceTab = (ITabViewModel)tab);
 
         WorkspaceTabs.CollectionChanged += WorkspaceTabsOnCollectionChanged;
     }
@@ -102,11 +108,13 @@ public class WorkspaceManagerViewModel : ViewModelBase, ISavableViewModel
         // The tab is disposed before removal, while it is still in the collection.
         workspaceTabViewModel.Dispose();
         WorkspaceTabs.Remove(workspaceTabViewModel);
+        FavoriteTabs.Remove(workspaceTabViewModel);
     }
 
     public void MakeWorkspaceFavorite(WorkspaceTabViewModel workspaceTabViewModel)
     {
-        FavoriteTabs.Add(workspaceTabViewModel);
+        if (!FavoriteTabs.Contains(workspaceTabViewModel))
+            FavoriteTabs.Add(workspaceTabViewModel);
     }
 
     public WorkspaceTabViewModel GetOrCreateActiveWorkspaceTabForIntegration()
