@@ -356,17 +356,18 @@ public class ChartViewModel : InstrumentViewModelBase, ISavableViewModel, IScree
         SetLockedExchangeField(state.LockedExchange);
         SymbolSearchHelper.LoadState(state.PairSearchState);
 
-        if (state.Interval is not null)
-        {
-            _selectedInterval = state.Interval;
-            ChartAdapter.Interval = state.Interval;
-        }
-
         // The field is set directly: the plot is loaded once the chart control attaches it.
         if (TryLoadCurrencyPair(state.CurrencyPair, out var currencyPair))
         {
             SetCurrencyPairField(currencyPair);
             ChartAdapter.CurrentCurrencyPair = currencyPair;
+        }
+
+        // The saved interval is a copy: the pair's entry of Intervals with its value is selected.
+        if (state.Interval is not null)
+        {
+            _selectedInterval = Intervals.FirstOrDefault(i => i.Value == state.Interval.Value) ?? state.Interval;
+            ChartAdapter.Interval = _selectedInterval;
         }
     }
 
