@@ -243,6 +243,7 @@ namespace JalbeDex.ApplicationCore.Configurations.Watchlist
                 // dictionary.
                 FontSize = Mappings::ConfigurationOptionsMapper.GetTypedValue(FontSize, ConfigurationEnums.OptionType.WatchlistFontSize, options);
                 CopyTickerOnClick = Mappings::ConfigurationOptionsMapper.GetTypedValue(CopyTickerOnClick, ConfigurationEnums.OptionType.WatchlistCopyTickerOnClick, options);
+                TimerIntervalSeconds = Mappings::ConfigurationOptionsMapper.GetTypedValue(TimerIntervalSeconds, ConfigurationEnums.OptionType.WatchlistTimerIntervalSeconds, options);
             }
             // Load raises no filters-changed or force-save notification on its own.
             LinkPropertyChange();
@@ -272,6 +273,7 @@ namespace JalbeDex.ApplicationCore.Configurations.Watchlist
             [
                 Mappings::ConfigurationOptionsMapper.CreateOption(FontSize, ConfigurationEnums.OptionType.WatchlistFontSize),
                 Mappings::ConfigurationOptionsMapper.CreateOption(CopyTickerOnClick, ConfigurationEnums.OptionType.WatchlistCopyTickerOnClick),
+                Mappings::ConfigurationOptionsMapper.CreateOption(TimerIntervalSeconds, ConfigurationEnums.OptionType.WatchlistTimerIntervalSeconds),
             ];
 
             return dto;

@@ -303,6 +303,7 @@ public enum OptionType
     /// </summary>
     WatchlistFontSize = 8000,
     WatchlistCopyTickerOnClick = 8001,
+    WatchlistTimerIntervalSeconds = 8002,
 
     /// <summary>
     /// Cerberus System Options
