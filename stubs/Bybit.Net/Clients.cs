@@ -174,7 +174,7 @@ namespace Bybit.Net.Clients.V5
                     LowPrice24h = t.LowPrice,
                     Volume24h = t.Volume,
                     Turnover24h = t.QuoteVolume,
-                    PriceChangePercentag24h = t.PriceChangePercent
+                    PriceChangePercentag24h = t.PriceChangePercent / 100m
                 })
                 .ToArray();
             return StandInCall.Ok(market, "v5/market/tickers", new BybitResponse<BybitSpotTicker> { Category = Category.Spot, List = list });
@@ -195,7 +195,7 @@ namespace Bybit.Net.Clients.V5
                     NextFundingTime = market.Funding(t.Symbol)?.NextFundingTime,
                     Volume24h = t.Volume,
                     Turnover24h = t.QuoteVolume,
-                    PriceChangePercentage24h = t.PriceChangePercent
+                    PriceChangePercentage24h = t.PriceChangePercent / 100m
                 })
                 .ToArray();
             return StandInCall.Ok(market, "v5/market/tickers", new BybitResponse<BybitLinearInverseTicker> { Category = category, List = list });
@@ -483,7 +483,7 @@ namespace Bybit.Net.Clients.V5
                 Symbol = t.Symbol,
                 LastPrice = t.LastPrice,
                 Volume24h = t.Volume,
-                PricePercentage24h = t.PriceChangePercent
+                PricePercentage24h = t.PriceChangePercent / 100m
             }, t.Symbol, SocketUpdateType.Update, t.Time)));
 
         public Task<CallResult<UpdateSubscription>> SubscribeToTradeUpdatesAsync(string symbol, Action<DataEvent<BybitTrade[]>> handler, CancellationToken ct = default)
@@ -515,7 +515,7 @@ namespace Bybit.Net.Clients.V5
                 LastPrice = t.LastPrice,
                 MarkPrice = t.LastPrice,
                 Volume24h = t.Volume,
-                PricePercentage24h = t.PriceChangePercent
+                PricePercentage24h = t.PriceChangePercent / 100m
             }, t.Symbol, SocketUpdateType.Update, t.Time)));
 
         public Task<CallResult<UpdateSubscription>> SubscribeToTradeUpdatesAsync(string symbol, Action<DataEvent<BybitTrade[]>> handler, CancellationToken ct = default)
