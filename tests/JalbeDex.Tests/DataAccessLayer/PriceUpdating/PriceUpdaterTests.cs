@@ -57,6 +57,18 @@ public class PriceUpdaterTests
     }
 
     [Fact]
+    public async Task A_watchlist_pair_of_an_exchange_with_no_batch_stream_is_left_out_and_the_other_exchanges_pairs_take_prices()
+    {
+        var (updater, watchlist) = await WatchlistOf(Pair("WNBUSDT", CommonExchangeType.Blofin, MarketType.Futures),
+            Pair("WNAUSDT", CommonExchangeType.Binance, MarketType.Futures));
+
+        await updater.PerformDelayedManualPriceUpdate(watchlist, 0);
+
+        Assert.Equal(4m, await Feed(StandInExchange.Get("Binance").Market("UsdFutures"), watchlist.DisplayedCurrencyPairs[1], 4m));
+        Assert.False(updater.HasActivePriceSubscription(watchlist.DisplayedCurrencyPairs[0]));
+    }
+
+    [Fact]
     public async Task A_pair_the_watchlist_no_longer_shows_leaves_its_batch_and_the_pairs_left_keep_taking_prices()
     {
         var (updater, watchlist) = await WatchlistOf(Pair("WLAUSDT", CommonExchangeType.Binance, MarketType.Spot),

@@ -62,7 +62,8 @@ public partial class PriceUpdater
         await subscriptionLock.WaitAsync();
         try
         {
-            watchlistUpdatedPairs[watchlistModel] = watchlistModel.DisplayedCurrencyPairs.ToHashSet();
+            // Pairs of a market with no batch stream are left out; the other markets' batches open.
+            watchlistUpdatedPairs[watchlistModel] = watchlistModel.DisplayedCurrencyPairs.Where(x => watchlistSubscriptionFactories.ContainsKey(new(x.ExchangeType, x.MarketType))).ToHashSet();
             await UpdateWatchlistBatchesAsync();
         }
         finally
