@@ -1,5 +1,6 @@
 // Stand-in for Binance.Net (not served here): the Binance REST client. Every call answers from the stand-in exchange "Binance"
-// (markets "Spot" and "UsdFutures"): market data as fed into it, orders kept, cancelled and filled there.
+// (markets "Spot" and "UsdFutures"): market data as fed into it, orders kept, cancelled and filled there; a ping with a proxy set
+// connects to the proxy's address.
 using Binance.Net.Enums;
 using Binance.Net.Interfaces;
 using Binance.Net.Interfaces.Clients;
@@ -13,6 +14,7 @@ using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.StandIn;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using System.Net.Sockets;
 using static Binance.Net.BinanceMap;
 
 namespace Binance.Net.Clients
@@ -28,18 +30,18 @@ namespace Binance.Net.Clients
             ClientOptions = options?.Value ?? new BinanceRestOptions();
             if (ClientOptions.ApiCredentials != null)
                 SetApiCredentials(ClientOptions.ApiCredentials);
-            SpotApi = new SpotApiClient();
-            UsdFuturesApi = new UsdFuturesApiClient();
+            SpotApi = new SpotApiClient(this);
+            UsdFuturesApi = new UsdFuturesApiClient(this);
         }
 
         public BinanceRestOptions ClientOptions { get; }
         public IBinanceRestClientSpotApi SpotApi { get; }
         public IBinanceRestClientUsdFuturesApi UsdFuturesApi { get; }
 
-        private sealed class SpotApiClient : IBinanceRestClientSpotApi
+        private sealed class SpotApiClient(BinanceRestClient client) : IBinanceRestClientSpotApi
         {
             public IBinanceRestClientSpotApiAccount Account { get; } = new SpotAccount();
-            public IBinanceRestClientSpotApiExchangeData ExchangeData { get; } = new SpotExchangeData();
+            public IBinanceRestClientSpotApiExchangeData ExchangeData { get; } = new SpotExchangeData(client);
             public IBinanceRestClientSpotApiTrading Trading { get; } = new SpotTrading();
             public IBinanceRestClientSpotApiCommon CommonSpotClient { get; } = new SpotCommon();
         }
@@ -68,9 +70,9 @@ namespace Binance.Net.Clients
                     .ToDictionary(a => a, _ => new BinanceAssetDetails { DepositStatus = true }));
         }
 
-        private sealed class SpotExchangeData : IBinanceRestClientSpotApiExchangeData
+        private sealed class SpotExchangeData(BinanceRestClient client) : IBinanceRestClientSpotApiExchangeData
         {
-            public Task<WebCallResult<long>> PingAsync(CancellationToken ct) => StandInCall.Ok(Spot, "api/v3/ping", 0L);
+            public Task<WebCallResult<long>> PingAsync(CancellationToken ct) => Ping(Spot, "api/v3/ping", client.Proxy, ct);
 
             public Task<WebCallResult<DateTime>> GetServerTimeAsync(CancellationToken ct) => StandInCall.Ok(Spot, "api/v3/time", DateTime.UtcNow);
 
@@ -178,10 +180,10 @@ namespace Binance.Net.Clients
             }
         }
 
-        private sealed class UsdFuturesApiClient : IBinanceRestClientUsdFuturesApi
+        private sealed class UsdFuturesApiClient(BinanceRestClient client) : IBinanceRestClientUsdFuturesApi
         {
             public IBinanceRestClientUsdFuturesApiAccount Account { get; } = new FuturesAccount();
-            public IBinanceRestClientUsdFuturesApiExchangeData ExchangeData { get; } = new FuturesExchangeData();
+            public IBinanceRestClientUsdFuturesApiExchangeData ExchangeData { get; } = new FuturesExchangeData(client);
             public IBinanceRestClientUsdFuturesApiTrading Trading { get; } = new FuturesTrading();
             public IBinanceRestClientUsdFuturesApiCommon CommonFuturesClient { get; } = new FuturesCommon();
         }
@@ -252,9 +254,9 @@ namespace Binance.Net.Clients
                     : StandInCall.Fail<PositionSide>(UsdFutures, "fapi/v2/positionRisk", NoPosition(symbol));
         }
 
-        private sealed class FuturesExchangeData : IBinanceRestClientUsdFuturesApiExchangeData
+        private sealed class FuturesExchangeData(BinanceRestClient client) : IBinanceRestClientUsdFuturesApiExchangeData
         {
-            public Task<WebCallResult<long>> PingAsync(CancellationToken ct) => StandInCall.Ok(UsdFutures, "fapi/v1/ping", 0L);
+            public Task<WebCallResult<long>> PingAsync(CancellationToken ct) => Ping(UsdFutures, "fapi/v1/ping", client.Proxy, ct);
 
             public Task<WebCallResult<BinanceFuturesUsdtExchangeInfo>> GetExchangeInfoAsync(CancellationToken ct)
                 => StandInCall.Ok(UsdFutures, "fapi/v1/exchangeInfo", new BinanceFuturesUsdtExchangeInfo
@@ -418,6 +420,24 @@ namespace Binance.Net.Clients
         private static Task<WebCallResult<BinanceFuturesInitialLeverageChangeResult>> ChangeLeverage(string symbol, int leverage)
             => StandInCall.From(UsdFutures, "fapi/v1/leverage", UsdFutures.SetLeverage(symbol, leverage),
                 l => new BinanceFuturesInitialLeverageChangeResult { Symbol = symbol, Leverage = l });
+
+        // With a proxy the ping goes through it: a connection to the proxy's address, and an error when none can be made.
+        private static async Task<WebCallResult<long>> Ping(StandInMarket market, string path, ApiProxy? proxy, CancellationToken ct)
+        {
+            if (proxy != null)
+            {
+                using var connection = new TcpClient();
+                try
+                {
+                    await connection.ConnectAsync(new Uri(proxy.Host).Host, proxy.Port, ct);
+                }
+                catch (SocketException e)
+                {
+                    return await StandInCall.Fail<long>(market, path, new WebError(e.Message, e));
+                }
+            }
+            return await StandInCall.Ok(market, path, 0L);
+        }
 
         private static Error InvalidSymbol(string? symbol)
             => new ServerError(-1121, new CryptoExchange.Net.Objects.Errors.ErrorInfo(CryptoExchange.Net.Objects.Errors.ErrorType.UnknownSymbol, false, $"Invalid symbol {symbol}"));

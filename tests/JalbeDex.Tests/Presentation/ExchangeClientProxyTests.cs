@@ -1,9 +1,12 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Binance.Net.Clients;
 using Binance.Net.Objects.Options;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.Credentials;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Proxy;
 using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Proxy;
 using JalbeDex.ApplicationCore.Primitives.Records;
@@ -11,6 +14,7 @@ using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
 using JalbeDex.Presentation.HostBuilders;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Xunit;
 
 namespace JalbeDex.Tests.Presentation;
@@ -36,6 +40,23 @@ public class ExchangeClientProxyTests
         using var provider = Services(withProxyUtility: false, "127.0.0.1").BuildServiceProvider();
 
         Assert.Null(provider.GetRequiredService<BinanceRestClient>().Proxy);
+    }
+
+    // The program's proxy check pings Binance through the proxy: against an address on this machine where nothing listens, the
+    // connection is refused.
+    [Fact]
+    public async Task AProxyCheckAgainstAnAddressWhereNothingListensFails()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        using var host = Host.CreateDefaultBuilder().AddServices().Build();
+
+        var result = await host.Services.GetRequiredService<ExchangeProxyService>()
+            .ValidateProxy(CommonExchangeType.Binance, new ProxyConfigurationModel { Host = "127.0.0.1", Port = port });
+
+        Assert.Equal(new SocketException((int)SocketError.ConnectionRefused).Message, result.Value);
     }
 
     private static ServiceCollection Services(bool withProxyUtility, params string[] hosts)
