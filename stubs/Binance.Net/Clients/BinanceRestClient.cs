@@ -96,7 +96,7 @@ namespace Binance.Net.Clients
 
             public Task<WebCallResult<BinanceKline[]>> GetKlinesAsync(string symbol, KlineInterval interval, DateTime? startTime, DateTime? endTime, int? limit,
                 CancellationToken ct)
-                => StandInCall.Ok(Spot, "api/v3/klines", Spot.Klines(symbol, Interval(interval), startTime, endTime, limit ?? 500).Select(Kline).ToArray());
+                => Klines(Spot, "api/v3/klines", symbol, interval, startTime, endTime, limit);
 
             public Task<WebCallResult<BinanceAggregatedTrade[]>> GetAggregatedTradeHistoryAsync(string symbol, long? fromId, DateTime? startTime,
                 DateTime? endTime, int? limit, CancellationToken ct)
@@ -285,7 +285,7 @@ namespace Binance.Net.Clients
 
             public Task<WebCallResult<BinanceKline[]>> GetKlinesAsync(string symbol, KlineInterval interval, DateTime? startTime, DateTime? endTime, int? limit,
                 CancellationToken ct)
-                => StandInCall.Ok(UsdFutures, "fapi/v1/klines", UsdFutures.Klines(symbol, Interval(interval), startTime, endTime, limit ?? 500).Select(Kline).ToArray());
+                => Klines(UsdFutures, "fapi/v1/klines", symbol, interval, startTime, endTime, limit);
 
             public Task<WebCallResult<BinanceAggregatedTrade[]>> GetAggregatedTradeHistoryAsync(string symbol, long? fromId, DateTime? startTime,
                 DateTime? endTime, int? limit, CancellationToken ct)
@@ -420,6 +420,13 @@ namespace Binance.Net.Clients
         private static Task<WebCallResult<BinanceFuturesInitialLeverageChangeResult>> ChangeLeverage(string symbol, int leverage)
             => StandInCall.From(UsdFutures, "fapi/v1/leverage", UsdFutures.SetLeverage(symbol, leverage),
                 l => new BinanceFuturesInitialLeverageChangeResult { Symbol = symbol, Leverage = l });
+
+        // A symbol the market doesn't list is refused, as the exchange does.
+        private static Task<WebCallResult<BinanceKline[]>> Klines(StandInMarket market, string path, string symbol, KlineInterval interval,
+            DateTime? startTime, DateTime? endTime, int? limit)
+            => market.Instrument(symbol) == null
+                ? StandInCall.Fail<BinanceKline[]>(market, path, InvalidSymbol(symbol))
+                : StandInCall.Ok(market, path, market.Klines(symbol, Interval(interval), startTime, endTime, limit ?? 500).Select(Kline).ToArray());
 
         // With a proxy the ping goes through it: a connection to the proxy's address, and an error when none can be made.
         private static async Task<WebCallResult<long>> Ping(StandInMarket market, string path, ApiProxy? proxy, CancellationToken ct)
