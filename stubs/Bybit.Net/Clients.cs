@@ -673,11 +673,17 @@ namespace Bybit.Net.Clients.V5
             UpdateTime = position.UpdateTime
         };
 
-        /// <summary>One asset of an account over its markets: wallet balance, what is free, and the open positions' profit in it.</summary>
+        /// <summary>
+        /// One asset of an account over its markets: wallet balance, what is free, the open positions' profit in it, and the margin its
+        /// open entry orders and positions hold (their value over the leverage; the stand-in exchange keeps no maintenance rate).
+        /// </summary>
         public static BybitAssetBalance Asset(IReadOnlyList<StandInMarket> markets, string asset)
         {
             var balances = markets.Select(m => m.Balance(asset)).ToList();
             var positions = markets.SelectMany(m => m.Positions()).Where(p => string.Equals(p.MarginAsset, asset, StringComparison.OrdinalIgnoreCase)).ToList();
+            var orderMargin = markets.Where(m => m.IsDerivatives).Sum(m => m.OpenOrders()
+                .Where(o => !o.ReduceOnly && o.StopPrice == null && string.Equals(m.Instrument(o.Symbol)?.QuoteAsset, asset, StringComparison.OrdinalIgnoreCase))
+                .Sum(o => (o.Quantity - o.QuantityFilled) * (o.Price ?? 0) / m.Leverage(o.Symbol)));
             var wallet = balances.Sum(b => b.Total);
             var unrealized = positions.Sum(p => p.UnrealizedPnl);
             var equity = wallet + unrealized;
@@ -691,6 +697,9 @@ namespace Bybit.Net.Clients.V5
                 Locked = wallet - balances.Sum(b => b.Available),
                 UnrealizedPnl = unrealized,
                 RealizedPnl = positions.Sum(p => p.RealizedPnl),
+                TotalOrderInitialMargin = orderMargin,
+                TotalPositionInitialMargin = positions.Sum(p => Math.Abs(p.Quantity) * p.MarkPrice / p.Leverage),
+                TotalPositionMaintenanceMargin = 0m,
                 Equity = equity,
                 UsdValue = usdPrice * equity
             };
