@@ -1,14 +1,20 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using CryptoExchange.Net.StandIn;
 using GateIo.Net.Enums;
 using GateIo.Net.Objects.Models;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.GateSub;
+using JalbeDex.Tests.MarketData;
 using Xunit;
 
 namespace JalbeDex.Tests.Trading;
 
 /// <summary>
-/// The Gate trade sub-service loads its open orders through these mappings.
+/// The Gate trade sub-service loads its open orders through these mappings, and places its entries on the stand-in exchange.
 /// </summary>
 public class GateOrderMappingTests
 {
@@ -34,6 +40,23 @@ public class GateOrderMappingTests
         TickSize = 0.1m,
         ContractMultiplier = 0.001m
     };
+
+    [Fact]
+    public async Task A_limit_entry_below_the_price_rests_on_the_book()
+    {
+        var market = StandInExchange.Get("GateIo").Market("PerpetualUSDT");
+        market.AddInstrument(new StandInInstrument { Symbol = "BTC_USDT", BaseAsset = "BTC", QuoteAsset = "USDT" });
+        market.SetLastPrice("BTC_USDT", 20m);
+        // Its start-up takes this client from ECC and then fills the WPF-bound asset list, which does not load here: only the
+        // client is given.
+        var gate = (GateTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(GateTradeSubService));
+        typeof(GateTradeSubService).GetField("_restClient", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
+
+        await gate.PlaceOrder(FuturesPair, TradingUnitType.Lot, TradingOperationType.Buy, 2m, 19m, 20m);
+
+        Assert.Equal(19m, Assert.Single(market.OpenOrders("BTC_USDT")).Price);
+    }
 
     [Fact]
     public void A_spot_trigger_order_takes_its_kind_from_the_trigger_direction_and_its_status_from_the_fired_order()

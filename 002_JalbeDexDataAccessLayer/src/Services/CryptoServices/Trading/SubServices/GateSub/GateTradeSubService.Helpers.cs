@@ -109,14 +109,15 @@ public partial class GateTradeSubService
 
     /// <summary>
     /// A buy: the quantity is sized by the shared lot rule and sent as a market order when forced
-    /// (price 0), else as a limit order at the order price.
+    /// (price 0, immediate-or-cancel), else as a limit order at the order price that rests until cancelled.
     /// </summary>
     private async Task PlaceLongOrder(CurrencyPair currencyPair, TradingUnitType unitType, decimal orderPrice, decimal marketPrice,
         decimal orderQuantity, bool reduceOnly, bool forceMarketOrder)
     {
         var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, TradingOperationType.Buy, unitType, orderQuantity, orderPrice,
             marketPrice, forceMarketOrder);
-        await PlaceOrderInternal(currencyPair, quantity, OrderSide.Buy, reduceOnly, forceMarketOrder ? 0 : orderPrice);
+        await PlaceOrderInternal(currencyPair, quantity, OrderSide.Buy, reduceOnly, forceMarketOrder ? 0 : orderPrice,
+            forceMarketOrder ? TimeInForce.ImmediateOrCancel : TimeInForce.GoodTillCancel);
     }
 
     /// <summary>
@@ -127,7 +128,8 @@ public partial class GateTradeSubService
     {
         var quantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, TradingOperationType.Sell, unitType, orderQuantity, orderPrice,
             marketPrice, forceMarketOrder);
-        await PlaceOrderInternal(currencyPair, quantity, OrderSide.Sell, reduceOnly, forceMarketOrder ? 0 : orderPrice);
+        await PlaceOrderInternal(currencyPair, quantity, OrderSide.Sell, reduceOnly, forceMarketOrder ? 0 : orderPrice,
+            forceMarketOrder ? TimeInForce.ImmediateOrCancel : TimeInForce.GoodTillCancel);
     }
 
     /// <summary>

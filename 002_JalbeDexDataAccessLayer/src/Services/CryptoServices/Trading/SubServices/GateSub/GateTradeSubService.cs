@@ -475,16 +475,16 @@ public partial class GateTradeSubService(
     }
 
     private async Task PlaceOrderInternal(CurrencyPair currencyPair, decimal orderQuantity, OrderSide side,
-        bool? reduceOnly = null, decimal? orderPrice = null)
+        bool? reduceOnly = null, decimal? orderPrice = null, GateTimeInForce timeInForce = GateTimeInForce.ImmediateOrCancel)
     {
         var restClient = _restClient!;
 
-        // Every order here is immediate-or-cancel on USDT futures, so any part that does not fill
-        // at once does not rest on the book.
+        // Orders here are immediate-or-cancel on USDT futures unless the caller lets a limit order
+        // rest, so by default any part that does not fill at once does not rest on the book.
         var orderResult = await restClient.UnifiedApi.Trading.CreateOrderAsync(
             GateIo.Net.Enums.ContractType.UsdtFutures, currencyPair.Symbol, side,
             FuturesOrderType.Limit, orderQuantity, orderPrice,
-            reduceOnly: reduceOnly, timeInForce: GateTimeInForce.ImmediateOrCancel);
+            reduceOnly: reduceOnly, timeInForce: timeInForce);
 
         if (!orderResult.Success)
         {
