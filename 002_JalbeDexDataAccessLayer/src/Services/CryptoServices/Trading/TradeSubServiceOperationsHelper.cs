@@ -1022,8 +1022,8 @@ public sealed class TradeSubServiceOperationsHelper
             return;
         }
 
-        // Evaluated before locking; Closed and Liquidated both count as completed.
-        var isOrderCompleted = localOrder.OrderStatus is CommonOrderStatus.Closed or CommonOrderStatus.Liquidation;
+        // Evaluated before locking; Filled, Closed and Liquidated all count as completed.
+        var isOrderCompleted = localOrder.OrderStatus is CommonOrderStatus.Filled or CommonOrderStatus.Closed or CommonOrderStatus.Liquidation;
 
         // locking is required to avoid one position overwrites the second position execution
         _operationLocks[currencyPair.ExchangeType].Wait();
