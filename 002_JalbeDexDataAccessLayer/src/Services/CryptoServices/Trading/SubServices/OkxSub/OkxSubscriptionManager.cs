@@ -505,9 +505,10 @@ public class OkxSubscriptionManager : SubscriptionManagerBase
 
         foreach (var symbol in balances.Details)
         {
-            // Every OKX balance is stored under the Unified account type, keyed by asset name.
+            // Every OKX balance is stored under the Futures account type, keyed by asset name, as the
+            // trade sub-service loads it and readers look it up.
             var assetKey = new AssetKey(CommonExchangeType.OKX,
-                CommonAccountType.Unified,
+                CommonAccountType.Futures,
                 symbol.Asset
             );
 
