@@ -91,6 +91,15 @@ public class TradeMapperTests
     }
 
     [Fact]
+    public void Binance_spot_and_futures_balances_are_looked_up_under_their_own_account_types()
+    {
+        // The trade sub-service and the account streams keep the spot and the futures wallet in a row each; a fill's fee or a
+        // closing position finds its market's row through MapCommon (AssetCollection.GetByCurrencyPair).
+        Assert.Equal(CommonAccountType.Spot, TradeMapper.MapCommon(MarketType.Spot, CommonExchangeType.Binance));
+        Assert.Equal(CommonAccountType.Futures, TradeMapper.MapCommon(MarketType.Futures, CommonExchangeType.Binance));
+    }
+
+    [Fact]
     public void A_close_position_conditional_order_reads_as_stop_loss_or_take_profit_at_its_trigger_price()
     {
         // Placed with closePosition: no quantity, no limit price.

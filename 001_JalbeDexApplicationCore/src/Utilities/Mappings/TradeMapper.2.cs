@@ -130,7 +130,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                         return CommonAccountType.Unified;
                     // The dictionary indexer throws KeyNotFoundException when a market type has no
                     // entry. This applies to every map lookup in this method.
-                    return BinanceAccountTypeMap[marketType];
+                    return MarketAccountTypeMap[marketType];
 
                 case CommonExchangeType.Bybit:
                     return BybitMarketAccountTypeMap[marketType];

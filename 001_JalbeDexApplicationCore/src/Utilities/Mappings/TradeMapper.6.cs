@@ -22,7 +22,6 @@ public static partial class TradeMapper
     private static readonly IReadOnlyDictionary<Bybit.Net.Enums.Category, MarketType> BybitCategoryMap;
     private static readonly IReadOnlyDictionary<(Bybit.Net.Enums.OrderType?, Bybit.Net.Enums.StopOrderType?), CommonOrderType> BybitOrderTypeMap;
     private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> MarketAccountTypeMap;
-    private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> BinanceAccountTypeMap;
     private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> BybitMarketAccountTypeMap;
     private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> AsterAccountTypeMap;
     private static readonly IReadOnlyDictionary<CommonPositionSide, RealPositionSide> RealPositionSideMap;
@@ -280,16 +279,9 @@ public static partial class TradeMapper
             { MarketType.Futures, CommonAccountType.Futures }
         };
 
-        // Binance resolves both Spot and Futures to Unified, so account type cannot tell the two
+        // Bybit resolves both Spot and Futures to Unified, so account type cannot tell the two
         // markets apart for this exchange. Compare MarketAccountTypeMap, which keeps them
         // separate.
-        BinanceAccountTypeMap = new Dictionary<MarketType, CommonAccountType>
-        {
-            { MarketType.Spot, CommonAccountType.Unified },
-            { MarketType.Futures, CommonAccountType.Unified }
-        };
-
-        // Same collapse as for Binance: both market types give Unified for Bybit.
         BybitMarketAccountTypeMap = new Dictionary<MarketType, CommonAccountType>
         {
             { MarketType.Spot, CommonAccountType.Unified },

@@ -45,8 +45,7 @@ public class BinanceSpotPositionsSubService(
         // Kept in a field for ReconstructSpotPositionAsync, which assumes Inject has already run.
         _restClient = client;
         
-        // The trade sub-service keeps spot and futures balances under one account type (Unified).
-        var assetCodes = new HashSet<CommonAccountType> { CommonAccountType.Unified };
+        var assetCodes = new HashSet<CommonAccountType> { CommonAccountType.Spot };
         
         return await InjectSpotPositions(assetCodes, ct);
     }

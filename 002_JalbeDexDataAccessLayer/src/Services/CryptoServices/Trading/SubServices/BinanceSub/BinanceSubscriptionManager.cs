@@ -197,7 +197,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
 
         foreach (var assetUpdate in assetUpdates)
         {
-            AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Unified, assetUpdate.Asset);
+            AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Futures, assetUpdate.Asset);
             // Futures balances are absolute values from the stream, so each update replaces the
             // stored balance rather than adding to it.
             Assets.AddOrUpdate(
@@ -503,9 +503,9 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
     {
         foreach (var balance in data.Data.Balances)
         {
-            // Spot balances are stored under the Unified account type, which is the same key the
+            // Spot balances are stored under the Spot account type, which is the same key the
             // balance delta handler updates.
-            AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Unified, balance.Asset);
+            AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Spot, balance.Asset);
             Assets.AddOrUpdate(
                 key: key,
                 addValueFactory: _ => new Asset() // Note: this has never been used but has been left for safety sake
@@ -528,7 +528,7 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
 
     private void HandleBalanceUpdate(DataEvent<BinanceStreamBalanceUpdate> data)
     {
-        AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Unified, data.Data.Asset);
+        AssetKey key = new(CommonExchangeType.Binance, CommonAccountType.Spot, data.Data.Asset);
         // Unlike the position update, this event carries a delta, so it is added to the available
         // balance. If no asset exists for the key, TryUpdate leaves the update unapplied.
         Assets.TryUpdate(key, asset => asset.AvailableBalance += data.Data.BalanceDelta);

@@ -48,10 +48,10 @@ public sealed partial class BinanceTradeSubService
         ?? throw new InvalidOperationException($"{ExchangeType} {marketType} pair {symbol} is not in the exchange info cache");
 
     /// <summary>
-    /// Spot and futures balances share one entry per asset, under the account type
-    /// AssetCollection.GetByCurrencyPair reads them by.
+    /// Spot and futures balances each keep their own entry per asset, under the account type
+    /// AssetCollection.GetByCurrencyPair reads that market's balances by.
     /// </summary>
-    private CommonAccountType AssetAccountType => TradeMapper.MapCommon(MarketType.Futures, ExchangeType, environment);
+    private CommonAccountType AssetAccountType(MarketType marketType) => TradeMapper.MapCommon(marketType, ExchangeType, environment);
 
     private Asset NewAsset(CommonAccountType accountType, string assetName, decimal walletBalance, decimal availableBalance) => new()
     {

@@ -173,8 +173,8 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             // logged, and no asset from this call is written.
             var assets = accountInfo.Assets
                 .Where(x => x.WalletBalance != 0)
-                .ToDictionary(x => new AssetKey(ExchangeType, AssetAccountType, x.Asset),
-                x => NewAsset(AssetAccountType, x.Asset, x.WalletBalance, x.AvailableBalance));
+                .ToDictionary(x => new AssetKey(ExchangeType, AssetAccountType(MarketType.Futures), x.Asset),
+                x => NewAsset(AssetAccountType(MarketType.Futures), x.Asset, x.WalletBalance, x.AvailableBalance));
 
             foreach (var asset in assets)
             {
@@ -199,7 +199,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
 
     /// <summary>
     /// Spot balances are free plus locked. They are only added for keys that are not already
-    /// present, so a futures balance written earlier for the same key is never replaced here.
+    /// present, so an entry written earlier for the same key is never replaced here.
     /// </summary>
     private async Task UpdateSpotAssetsAsync(BinanceAccountInfo accountInfo)
     {
@@ -212,8 +212,8 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             // A balance is kept when either its free or its locked part is non-zero.
             var assets = accountInfo.Balances
                 .Where(x => !x.Locked.Equals(0) || !x.Free.Equals(0))
-                .ToDictionary(x => new AssetKey(ExchangeType, AssetAccountType, x.Asset),
-                x => NewAsset(AssetAccountType, x.Asset, x.Free + x.Locked, x.Free));
+                .ToDictionary(x => new AssetKey(ExchangeType, AssetAccountType(MarketType.Spot), x.Asset),
+                x => NewAsset(AssetAccountType(MarketType.Spot), x.Asset, x.Free + x.Locked, x.Free));
 
             foreach (var asset in assets)
             {
@@ -236,8 +236,8 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         ExchangeException.ThrowIfNotSuccess(positionsResult);
         // Guarantees an entry for the service's own asset, with a zero balance, before positions
         // are published.
-        var marginAssetKey = new AssetKey(ExchangeType, AssetAccountType, MarginAsset);
-        Assets.AddOrUpdate(marginAssetKey, _ => NewAsset(AssetAccountType, MarginAsset, 0, 0), (_, existing) => existing);
+        var marginAssetKey = new AssetKey(ExchangeType, AssetAccountType(MarketType.Futures), MarginAsset);
+        Assets.AddOrUpdate(marginAssetKey, _ => NewAsset(AssetAccountType(MarketType.Futures), MarginAsset, 0, 0), (_, existing) => existing);
 
         // Only Binance pairs from the cache are passed as the key set for grouping positions.
         var binancePairs = ExchangeInfoService.GetAllCurrencyPairs(CommonExchangeType.Binance).ToArray();
@@ -279,8 +279,8 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             {
                 spotAssets = assetDetailsResult.Data
                     .Where(x => x.Value.MinWithdrawAmount == null && x.Value.WithdrawFee == null)
-                    .ToDictionary(x => new AssetKey(ExchangeType, AssetAccountType, x.Key), x =>
-                        NewAsset(AssetAccountType, x.Key, 0, 0));
+                    .ToDictionary(x => new AssetKey(ExchangeType, AssetAccountType(MarketType.Spot), x.Key), x =>
+                        NewAsset(AssetAccountType(MarketType.Spot), x.Key, 0, 0));
             }
 
             var futuresAssetsResult = await restClient.UsdFuturesApi.CommonFuturesClient.GetAssetsAsync();
@@ -293,14 +293,14 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             {
                 if (futuresAsset.MinWithdrawAmount == null &&
                     futuresAsset.WithdrawFee == null &&
-                    spotAssets.TryGetValue(new AssetKey(ExchangeType, AssetAccountType, futuresAsset.Asset), out var asset))
+                    spotAssets.TryGetValue(new AssetKey(ExchangeType, AssetAccountType(MarketType.Spot), futuresAsset.Asset), out var asset))
                 {
-                    tradableAssets.Add(new AssetKey(ExchangeType, AssetAccountType, futuresAsset.Asset), asset);
+                    tradableAssets.Add(new AssetKey(ExchangeType, AssetAccountType(MarketType.Spot), futuresAsset.Asset), asset);
                 }
             }
 
             var defaultAssets = new Dictionary<AssetKey, Asset>()
-            { { new AssetKey(ExchangeType, AssetAccountType, MarginAsset), NewAsset(AssetAccountType, MarginAsset, 0, 0) } };
+            { { new AssetKey(ExchangeType, AssetAccountType(MarketType.Futures), MarginAsset), NewAsset(AssetAccountType(MarketType.Futures), MarginAsset, 0, 0) } };
 
             // Assets is rebuilt from the tradable assets plus a zero-balance entry for the
             // service's own asset, before any balances are loaded.
