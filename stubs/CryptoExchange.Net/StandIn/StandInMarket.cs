@@ -634,6 +634,9 @@ namespace CryptoExchange.Net.StandIn
             var realized = 0m;
             if (position.Quantity == 0 || Math.Sign(position.Quantity) == Math.Sign(delta))
             {
+                // A position opened from flat starts its realised profit from zero; the flat one kept it for its close.
+                if (position.Quantity == 0)
+                    position.RealizedPnl = 0;
                 var total = position.Quantity + delta;
                 position.EntryPrice = (position.EntryPrice * Math.Abs(position.Quantity) + price * Math.Abs(delta)) / Math.Abs(total);
                 position.Quantity = total;
