@@ -57,6 +57,23 @@ public class PriceUpdaterTests
     }
 
     [Fact]
+    public async Task A_watchlist_pair_followed_by_its_daily_kline_shows_the_change_in_percent_where_the_ticker_sends_a_fraction()
+    {
+        var (updater, watchlist) = await WatchlistOf(Pair("WHXUSDT", CommonExchangeType.HTX, MarketType.Spot));
+        var (market, pair) = (StandInExchange.Get("HTX").Market("Spot"), watchlist.DisplayedCurrencyPairs[0]);
+        market.AddTrade(pair.Symbol, 95m, 1m, StandInSide.Buy);
+        await updater.PerformDelayedManualPriceUpdate(watchlist, 0);
+
+        for (var i = 0; i < 1000 && pair.MarketPrice != 100m; i++)
+        {
+            market.AddTrade(pair.Symbol, 100m, 1m, StandInSide.Buy);
+            await Task.Delay(10);
+        }
+
+        Assert.Equal(5.263m, pair.Change24H);
+    }
+
+    [Fact]
     public async Task A_watchlist_pair_of_an_exchange_with_no_batch_stream_is_left_out_and_the_other_exchanges_pairs_take_prices()
     {
         var (updater, watchlist) = await WatchlistOf(Pair("WNBUSDT", CommonExchangeType.Blofin, MarketType.Futures),

@@ -317,15 +317,16 @@ public partial class PriceUpdater
 
     private SubscriptionLifecycle<CurrencyPair> SubscribeHtxSpot() => new(HtxSpotStream(), null!);
 
+    // HTX's change goes as a fraction, as its ticker sends it and CalculateCip takes it.
     private PairStream HtxSpotStream() => OpenPair<HTX.Net.Objects.Models.HTXKline>(
         (s, h, ct) => htxSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, HTX.Net.Enums.KlineInterval.OneDay, h, ct),
-        (p, k) => ApplyKline(p, k.OpenPrice ?? 0, k.ClosePrice ?? 0, k.Volume ?? 0));
+        (p, k) => Apply(p, k.ClosePrice ?? 0, k.Volume ?? 0, CalculateCip(k.OpenPrice ?? 0, k.ClosePrice ?? 0) / 100));
 
     private SubscriptionLifecycle<CurrencyPair> SubscribeHtxFutures() => new(HtxFuturesStream(), null!);
 
     private PairStream HtxFuturesStream() => OpenPair<HTX.Net.Objects.Models.HTXKline>(
         (s, h, ct) => htxSocketClient.UsdtFuturesApi.SubscribeToKlineUpdatesAsync(s, HTX.Net.Enums.KlineInterval.OneDay, h, ct),
-        (p, k) => ApplyKline(p, k.OpenPrice ?? 0, k.ClosePrice ?? 0, k.Volume ?? 0));
+        (p, k) => Apply(p, k.ClosePrice ?? 0, k.Volume ?? 0, CalculateCip(k.OpenPrice ?? 0, k.ClosePrice ?? 0) / 100));
 
     private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeHtxSpotWatchlist() => OnePairBatch(HtxSpotStream());
 
@@ -357,9 +358,10 @@ public partial class PriceUpdater
 
     private SubscriptionLifecycle<CurrencyPair> SubscribeUpbitSpot() => new(UpbitSpotStream(), null!);
 
+    // Upbit's change goes as a fraction, as its ticker sends it and CalculateCip takes it.
     private PairStream UpbitSpotStream() => OpenPair<Upbit.Net.Objects.Models.UpbitKline>(
         (s, h, ct) => upbitSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(s, Upbit.Net.Enums.KlineInterval.OneDay, h, ct),
-        (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
+        (p, k) => Apply(p, k.ClosePrice, k.Volume, CalculateCip(k.OpenPrice, k.ClosePrice) / 100));
 
     private SubscriptionLifecycle<CurrencyPair> SubscribeUpbitFutures() => SubscribeUpbitSpot();
 
