@@ -298,6 +298,7 @@ namespace JalbeDex.ApplicationCore.Configurations.Watchlist
                 ImpulsePercentThreshold = w.ImpulsePercentThreshold;
                 FontSize = w.FontSize;
                 CopyTickerOnClick = w.CopyTickerOnClick;
+                TimerIntervalSeconds = w.TimerIntervalSeconds;
             }
             LinkPropertyChange();
             // This runs after relinking, so a reset produces one filters-changed notification and
