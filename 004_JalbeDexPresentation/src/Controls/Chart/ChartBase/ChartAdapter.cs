@@ -533,7 +533,9 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 	public void StartContiniousDraw(DrawElementType type, Coordinates startCoordinate) {
 		StartDraw(type, startCoordinate);
 
-		_chartWpfPlot.MouseLeftButtonDown += handleLeftMouseClick;
+		if (IsDrawingStarted) {
+			_chartWpfPlot.MouseLeftButtonDown += handleLeftMouseClick;
+		}
 	}
 
 	/// <summary>
@@ -563,6 +565,11 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 
 		_startCoordinate = startCoordinate;
 		_drawingPlottable = _chartWpfPlot.Plot.Add.DrawingPlottable(type, _startCoordinate.Value, ChartPalette, ChartGenericConfiguration, GetPriceDecimalPlaces(), false, Guid.NewGuid());
+		if (_drawingPlottable is null) {
+			CancelDrawing();
+			return;
+		}
+
 		_drawingPlottable.Axes = _chartWpfPlot.CandlestickPlot.Axes;
 		_drawingPlottable.Axes.YAxis = _chartWpfPlot.Plot.Axes.Right;
 		_drawingPlottable.Axes.XAxis = _chartWpfPlot.Plot.Axes.Bottom;
@@ -628,6 +635,11 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 
 			_startCoordinate = coordinate;
 			_drawingPlottable = _chartWpfPlot.Plot.Add.DrawingPlottable(CurrentDrawElement, _startCoordinate.Value, ChartPalette, ChartGenericConfiguration, GetPriceDecimalPlaces(), false, Guid.NewGuid());
+			if (_drawingPlottable is null) {
+				CancelDrawing();
+				return;
+			}
+
 			_drawingPlottable.Axes = _chartWpfPlot.CandlestickPlot.Axes;
 			_drawingPlottable.Axes.YAxis = _chartWpfPlot.Plot.Axes.Right;
 			_drawingPlottable.Axes.XAxis = _chartWpfPlot.Plot.Axes.Bottom;
