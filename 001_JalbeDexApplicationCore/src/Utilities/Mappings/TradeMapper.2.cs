@@ -153,7 +153,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
                 case CommonExchangeType.HyperLiquid:
                     return marketType == MarketType.Spot ? CommonAccountType.Spot : CommonAccountType.Futures;
                 case CommonExchangeType.Blofin:
-                    return CommonAccountType.Unified;
+                    return CommonAccountType.Futures;
 
                 default:
                     // An exchange with no case here fails loudly instead of getting a guessed
