@@ -270,12 +270,18 @@ namespace BloFin.Net.Clients.FuturesApi
                 _market.OnBalance(b => onMessage(new DataEvent<BloFinFuturesBalances>(BloFinMap.Balances(_market), null, SocketUpdateType.Update, b.UpdateTime))),
                 _market.OnPosition(p => onMessage(new DataEvent<BloFinFuturesBalances>(BloFinMap.Balances(_market), null, SocketUpdateType.Update, p.UpdateTime)))));
 
-        /// <summary>Changes of regular orders.</summary>
+        /// <summary>Changes of regular orders, and of the regular order a trigger or TP/SL order places when it triggers (new, then filled).</summary>
         public Task<CallResult<UpdateSubscription>> SubscribeToOrderUpdatesAsync(Action<DataEvent<BloFinOrder[]>> onMessage, CancellationToken ct = default)
             => StandInCall.Subscribed(_market.OnOrder(o =>
             {
                 if (!o.Algo)
                     onMessage(new DataEvent<BloFinOrder[]>([BloFinMap.Order(o)], o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                else if (o.QuantityFilled > 0 && _market.Fills(o.Symbol, o.Id)[0] is var first)
+                {
+                    if (first.Id == o.LastFill?.Id)
+                        onMessage(new DataEvent<BloFinOrder[]>([BloFinMap.Placed(o, first, live: true)], o.Symbol, SocketUpdateType.Update, first.Time));
+                    onMessage(new DataEvent<BloFinOrder[]>([BloFinMap.Placed(o, first)], o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                }
             }));
 
         /// <summary>Changes of trigger and TP/SL orders.</summary>

@@ -80,7 +80,7 @@ namespace BloFin.Net.Objects
 
         public static OrderType Type(StandInOrder order) => order.Type switch
         {
-            StandInOrderType.Market => OrderType.Market,
+            StandInOrderType.Market or StandInOrderType.StopMarket or StandInOrderType.TakeProfitMarket => OrderType.Market,
             _ => order.TimeInForce switch
             {
                 StandInTimeInForce.PostOnly => OrderType.PostOnly,
@@ -109,6 +109,18 @@ namespace BloFin.Net.Objects
             CreateTime = o.CreateTime,
             UpdateTime = o.UpdateTime
         };
+
+        /// <summary>The regular order a triggered trigger or TP/SL order placed, known by its first fill: new, or as it stands.</summary>
+        public static BloFinOrder Placed(StandInOrder o, StandInFill first, bool live = false)
+        {
+            var order = Order(o);
+            order.OrderId = first.Id.ToString();
+            order.ClientOrderId = null;
+            order.CreateTime = first.Time;
+            if (live)
+                (order.Status, order.QuantityFilled, order.AveragePrice, order.Fee, order.UpdateTime) = (OrderStatus.Live, 0, null, 0, first.Time);
+            return order;
+        }
 
         public static BloFinAlgoOrder AlgoOrder(StandInOrder o) => new()
         {
