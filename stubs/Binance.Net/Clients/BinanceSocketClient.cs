@@ -153,14 +153,30 @@ namespace Binance.Net.Clients
                     EventTime = DateTime.UtcNow,
                     LeverageUpdateData = new BinanceFuturesStreamLeverageUpdateData { Symbol = l.Symbol, Leverage = l.Leverage }
                 })));
+                void Algo(StandInOrder o, AlgoOrderStatus status)
+                    => onAlgoUpdate?.Invoke(Event(o.Symbol, o.UpdateTime, new BinanceAlgoOrderUpdate { EventTime = o.UpdateTime, Order = AlgoOrder(o, status) }));
                 var orders = UsdFutures.OnOrder(o =>
                 {
                     if (o.Algo)
                     {
-                        onAlgoUpdate?.Invoke(Event(o.Symbol, o.UpdateTime, new BinanceAlgoOrderUpdate { EventTime = o.UpdateTime, Order = AlgoOrder(o) }));
+                        // When a conditional order fires, the exchange reports it Triggered, places a regular order under an id of its own
+                        // (here the fill's, drawn from the order ids' counter) that the order stream reports new, then filled, and reports
+                        // it Finished.
+                        if (o.LastFill is { } fill)
+                        {
+                            Algo(o, AlgoOrderStatus.Triggered);
+                            var placed = o.Copy();
+                            (placed.Status, placed.Quantity, placed.QuantityFilled, placed.QuoteQuantityFilled, placed.LastFill) = (StandInOrderStatus.New, fill.Quantity, 0, 0, null);
+                            Order(placed, fill.Id);
+                            (placed.Status, placed.QuantityFilled, placed.QuoteQuantityFilled, placed.LastFill) = (StandInOrderStatus.Filled, fill.Quantity, fill.Quantity * fill.Price, fill);
+                            Order(placed, fill.Id);
+                        }
+                        Algo(o, AlgoStatus(o.Status));
                         return;
                     }
-                    onOrderUpdate?.Invoke(Event(o.Symbol, o.UpdateTime, new BinanceFuturesStreamOrderUpdate
+                    Order(o, o.Id);
+                });
+                void Order(StandInOrder o, long id) => onOrderUpdate?.Invoke(Event(o.Symbol, o.UpdateTime, new BinanceFuturesStreamOrderUpdate
                     {
                         EventTime = o.UpdateTime,
                         TransactionTime = o.UpdateTime,
@@ -168,7 +184,7 @@ namespace Binance.Net.Clients
                         {
                             Symbol = o.Symbol,
                             ClientOrderId = o.ClientOrderId ?? string.Empty,
-                            OrderId = o.Id,
+                            OrderId = id,
                             Side = Side(o.Side),
                             Type = FuturesType(o),
                             TimeInForce = TimeInForce(o.TimeInForce),
@@ -189,7 +205,6 @@ namespace Binance.Net.Clients
                             RealizedProfit = o.LastFill?.RealizedPnl ?? 0
                         }
                     }));
-                });
                 // Balance and position changes are reported as account updates.
                 var known = UsdFutures.Balances.ToDictionary(b => b.Asset, b => b.Total);
                 var balances = UsdFutures.OnBalance(b =>
@@ -233,14 +248,14 @@ namespace Binance.Net.Clients
                 return Subscribed(UsdFutures, leverage, orders, balances, positions);
             }
 
-            private static BinanceAlgoOrderUpdateOrder AlgoOrder(StandInOrder o) => new()
+            private static BinanceAlgoOrderUpdateOrder AlgoOrder(StandInOrder o, AlgoOrderStatus status) => new()
             {
                 Id = o.Id,
                 Symbol = o.Symbol,
                 ClientOrderId = o.ClientOrderId,
                 Side = Side(o.Side),
                 Type = FuturesType(o),
-                Status = AlgoStatus(o.Status),
+                Status = status,
                 Price = o.Price ?? 0,
                 Quantity = o.Quantity,
                 TriggerPrice = o.StopPrice,
