@@ -986,6 +986,15 @@ namespace Mexc.Net.Clients.FuturesApi
                 {
                     if (tag.TpSlId is { } id && MexcMap.FindTpSl(id) is { } tpSl)
                         onTpSlUpdate?.Invoke(new DataEvent<MexcTpSlOrder>(MexcMap.TpSlOrder(_market, tpSl, o), o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                    // A leg that fires places its market order, which the order stream reports new, then filled (under the leg's id;
+                    // the TP/SL order goes by its own).
+                    if (o.LastFill != null)
+                    {
+                        var placed = o.Copy();
+                        (placed.Status, placed.QuantityFilled, placed.QuoteQuantityFilled, placed.LastFill) = (StandInOrderStatus.New, 0, 0, null);
+                        onOrderUpdate?.Invoke(new DataEvent<MexcFuturesOrder>(MexcMap.FuturesOrder(placed), o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                        onOrderUpdate?.Invoke(new DataEvent<MexcFuturesOrder>(MexcMap.FuturesOrder(o), o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                    }
                     return;
                 }
                 if (tag != null && (MexcMap.IsPendingTrigger(o) || !o.Triggered && o.Status == StandInOrderStatus.Canceled))
