@@ -1003,7 +1003,21 @@ namespace Mexc.Net.Clients.FuturesApi
                     return;
                 }
                 if (tag != null && o.StopPrice != null && o.Status != StandInOrderStatus.New)
+                {
                     onStopOrderUpdate?.Invoke(new DataEvent<MexcStopOrder>(MexcMap.StopOrder(_market, o), o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                    // A plan order that fires places an order under an id of its own (here its fill's), reported new, then filled.
+                    if (o.LastFill is { } fill)
+                    {
+                        var placed = o.Copy();
+                        (placed.Status, placed.QuantityFilled, placed.QuoteQuantityFilled, placed.LastFill) = (StandInOrderStatus.New, 0, 0, null);
+                        foreach (var order in new[] { MexcMap.FuturesOrder(placed), MexcMap.FuturesOrder(o) })
+                        {
+                            order.OrderId = fill.Id;
+                            onOrderUpdate?.Invoke(new DataEvent<MexcFuturesOrder>(order, o.Symbol, SocketUpdateType.Update, o.UpdateTime));
+                        }
+                        return;
+                    }
+                }
                 onOrderUpdate?.Invoke(new DataEvent<MexcFuturesOrder>(MexcMap.FuturesOrder(o), o.Symbol, SocketUpdateType.Update, o.UpdateTime));
             });
             var positions = _market.OnPosition(p => onPositionUpdate?.Invoke(new DataEvent<MexcPosition>(MexcMap.Position<MexcPosition>(p), p.Symbol,
