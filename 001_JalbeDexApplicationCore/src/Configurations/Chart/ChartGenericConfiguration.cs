@@ -417,13 +417,13 @@ public class ChartGenericConfiguration
     public NatrAverageType NatrAvgType
     {
         get => natrAvgType;
-        set => SetProperty(ref natrAvgType, value);
+        set => SetProperty(ref natrAvgType, value, () => NatrChanged?.Invoke());
     }
 
     public NatrBoardPositionConfigurationModel NatrBoardPositionConfigurationModel
     {
         get => natrBoardPositionConfigurationModel;
-        set => SetProperty(ref natrBoardPositionConfigurationModel, value);
+        set => SetProperty(ref natrBoardPositionConfigurationModel, value, () => NatrChanged?.Invoke());
     }
 
     public int NatrLength
@@ -431,103 +431,109 @@ public class ChartGenericConfiguration
         get => natrLength;
         // Incoming values pass through ChartUtilities validation before they are stored. Loaded
         // and reset values are filtered the same way as user edits.
-        set => SetProperty(ref natrLength, ChartUtilities.ValidateNatrLength(value));
+        set => SetProperty(ref natrLength, ChartUtilities.ValidateNatrLength(value),
+            () => NatrChanged?.Invoke());
     }
 
     public int NatrAvgVolLength
     {
         get => natrAvgVolLength;
         set => SetProperty(ref natrAvgVolLength,
-            ChartUtilities.ValidateNatrAvgVolLength(value));
+            ChartUtilities.ValidateNatrAvgVolLength(value),
+            () => NatrChanged?.Invoke());
     }
 
     public int NatrThresholdDayVol
     {
         get => natrThresholdDayVol;
         set => SetProperty(ref natrThresholdDayVol,
-            ChartUtilities.ValidateNatrThresholdDayVol(value));
+            ChartUtilities.ValidateNatrThresholdDayVol(value),
+            () => NatrChanged?.Invoke());
     }
 
     public int NatrThresholdAvgVol
     {
         get => natrThresholdAvgVol;
         set => SetProperty(ref natrThresholdAvgVol,
-            ChartUtilities.ValidateNatrThresholdAvgVol(value));
+            ChartUtilities.ValidateNatrThresholdAvgVol(value),
+            () => NatrChanged?.Invoke());
     }
 
     public double NatrThresholdNatr
     {
         get => natrThresholdNatr;
         set => SetProperty(ref natrThresholdNatr,
-            ChartUtilities.ValidateNatrThresholdNatr(value));
+            ChartUtilities.ValidateNatrThresholdNatr(value),
+            () => NatrChanged?.Invoke());
     }
 
     public int NatrCorrPeriod
     {
         get => natrCorrPeriod;
         set => SetProperty(ref natrCorrPeriod,
-            ChartUtilities.ValidateNatrCorrPeriod(value));
+            ChartUtilities.ValidateNatrCorrPeriod(value),
+            () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowTitles
     {
         get => natrShowTitles;
-        set => SetProperty(ref natrShowTitles, value);
+        set => SetProperty(ref natrShowTitles, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowDayVol
     {
         get => natrShowDayVol;
-        set => SetProperty(ref natrShowDayVol, value);
+        set => SetProperty(ref natrShowDayVol, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowAvgVol
     {
         get => natrShowAvgVol;
-        set => SetProperty(ref natrShowAvgVol, value);
+        set => SetProperty(ref natrShowAvgVol, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowNatr
     {
         get => natrShowNatr;
-        set => SetProperty(ref natrShowNatr, value);
+        set => SetProperty(ref natrShowNatr, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowCorr
     {
         get => natrShowCorr;
-        set => SetProperty(ref natrShowCorr, value);
+        set => SetProperty(ref natrShowCorr, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowFund
     {
         get => natrShowFund;
-        set => SetProperty(ref natrShowFund, value);
+        set => SetProperty(ref natrShowFund, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowMarkPrice
     {
         get => natrShowMarkPrice;
-        set => SetProperty(ref natrShowMarkPrice, value);
+        set => SetProperty(ref natrShowMarkPrice, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowIndexPrice
     {
         get => natrShowIndexPrice;
-        set => SetProperty(ref natrShowIndexPrice, value);
+        set => SetProperty(ref natrShowIndexPrice, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowPrice
     {
         get => natrShowPrice;
-        set => SetProperty(ref natrShowPrice, value);
+        set => SetProperty(ref natrShowPrice, value, () => NatrChanged?.Invoke());
     }
 
     public bool NatrShowPriceAsDelta
     {
         get;
         // This is a field-backed flag. Its default is false.
-        set => SetProperty(ref field, value);
+        set => SetProperty(ref field, value, () => NatrChanged?.Invoke());
     }
 
     public event Action? NatrChanged;
@@ -536,7 +542,7 @@ public class ChartGenericConfiguration
     {
         get;
         // This is a field-backed flag. Its default is false.
-        set => SetProperty(ref field, value);
+        set => SetProperty(ref field, value, () => NatrChanged?.Invoke());
     }
 
     public int VolumeProfileIntervals
