@@ -23,6 +23,11 @@ public class ToolsTheme : IToolsTheme, IThemeOrderBook, IThemeChart, IThemeScree
     {
         // Only keys already in HexDictionary are copied, so saved entries for colour types the
         // enum no longer has are dropped instead of added.
+        if (ToolsThemeConfigurationModel is null)
+        {
+            return;
+        }
+
         foreach (var pair in ToolsThemeConfigurationModel.HexDictionary.Where(DictionaryContainsKey))
         {
             HexDictionary[pair.Key] = pair.Value;
