@@ -77,8 +77,9 @@ public class WatchlistModelsConfiguration : IWatchlistPresetsConfigurationSavabl
             var models = presets.Select(preset => MapToModel(preset, _watchlistGenericConfiguration, _createPaywallAccessCoordinator)).ToList();
             
             // The batch is added as one Reset notification, so bound views refresh once instead of
-            // once per preset. Earlier models are not cleared here, so loading twice appends a
+            // once per preset. Earlier models are cleared first, so loading twice does not append a
             // second copy.
+            WatchlistModels.Clear();
             WatchlistModels.AddRange(models, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
         }
         catch (Exception)
