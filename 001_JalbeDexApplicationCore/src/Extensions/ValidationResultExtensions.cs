@@ -8,17 +8,18 @@ public static class ValidationResultExtensions
         this ValidationResult result,
         string? propertyName)
     {
-        // Duplicate property names make ToDictionary throw, so a property with two failures fails
-        // here rather than keeping one message.
+        // A property with several failures keeps its first message.
         return propertyName is null
             ? result.Errors
+                .GroupBy(x => x.PropertyName)
                 .ToDictionary(
-                    x => x.PropertyName,
-                    x => x.ErrorMessage)
+                    x => x.Key,
+                    x => x.First().ErrorMessage)
             : result.Errors
                 .Where(x => x.PropertyName == propertyName)
+                .GroupBy(x => x.PropertyName)
                 .ToDictionary(
-                    x => x.PropertyName,
-                    x => x.ErrorMessage);
+                    x => x.Key,
+                    x => x.First().ErrorMessage);
     }
 }
