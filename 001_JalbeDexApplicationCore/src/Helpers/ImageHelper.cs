@@ -104,7 +104,7 @@ namespace JalbeDex.ApplicationCore.Helpers
 
 		/// <summary>
 		/// Success requires all of: an extension in lowercase (.png, .jpg, .svg), a size of 10 MB
-		/// or less, and both dimensions below 500 pixels. Any exception, such as a missing file,
+		/// or less, and, for PNG and JPG, both dimensions below 500 pixels. Any exception, such as a missing file,
 		/// becomes a generic error.
 		/// </summary>
 		public static bool TryGetBase64Image(string imagePath, out string? imageBase64, out string? error)
@@ -131,6 +131,13 @@ namespace JalbeDex.ApplicationCore.Helpers
 				{
 					error = "The file size should not exceed 10 MB";
 					return false;
+				}
+
+				// SVG is vector data that GDI+ cannot decode, so it has no pixel dimensions to check.
+				if (fileInfo.Extension == ".svg")
+				{
+					imageBase64 = Convert.ToBase64String(File.ReadAllBytes(imagePath));
+					return true;
 				}
 
 				// The image is decoded only to check its dimensions; the base64 result comes from
