@@ -65,10 +65,10 @@ public class ApiKeyConfigurationModel : NotifyPropertyChangedBase
     /// </summary>
     public ExchangeEnvironment Environment
     {
-        // When unset, this stores the first supported environment of the current exchange. The
-        // value then stays fixed even if ExchangeType changes later, and the lookup throws for an
-        // exchange with no entry.
-        get => _environment ??= ExchangeEnvironment.SupportedEnvironments[_exchangeType].First();
+        // When unset, this returns the first supported environment of the current exchange without
+        // storing it, so the default follows ExchangeType until a value is set, and the lookup
+        // throws for an exchange with no entry.
+        get => _environment ?? ExchangeEnvironment.SupportedEnvironments[_exchangeType].First();
         set => SetProperty(ref _environment, value);
     }
 
