@@ -47,6 +47,7 @@ public class CascadeOrderConfigurationModel : DynamicLocalizedNotifyPropertyChan
 
         // A null type yields the custom-quantity option.
         _tradingQuantityType = new(type);
+        _hasCustomQuantity = !type.HasValue;
     }
 
     /// <summary>
