@@ -227,14 +227,12 @@ public class Position : NotifyPropertyChangedBase, ICurrencyPairDependable
         if (totalClosingQty == 0)
             return -totalFee;
 
-        // Dividing by totalEntryQty throws if closing fills exist but no entry fills were
-        // recorded.
-        var avgEntry = totalEntryValue / totalEntryQty;
+        // With closing fills but no entry fills recorded, the position's entry price is used.
+        var avgEntry = totalEntryQty > 0 ? totalEntryValue / totalEntryQty : EntryPrice;
         var avgExit = totalClosingValue / totalClosingQty;
 
-        // This uses Side rather than RealPositionSide, so on exchanges where Side is Both, any
-        // side other than Long is treated as short.
-        var grossPnl = Side == CommonPositionSide.Long
+        // This uses RealPositionSide, so positions where Side is Both are resolved by quantity.
+        var grossPnl = RealPositionSide == RealPositionSide.Long
             ? (avgExit - avgEntry) * totalClosingQty
             : (avgEntry - avgExit) * totalClosingQty;
 
