@@ -219,7 +219,14 @@ public class SubscriptionLifecycle
                 catch
                 {
                     // Eg. the connection is closed
-                    await RestartAsync();
+                    try
+                    {
+                        await RestartAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        _failedToSubscribeAfterReconnect?.Invoke(ex);
+                    }
                     // The restart starts a fresh keep-alive loop of its own, so this one must end
                     // here rather than run beside it.
                     break;
