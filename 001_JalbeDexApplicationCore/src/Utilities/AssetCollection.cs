@@ -85,7 +85,7 @@ namespace JalbeDex.ApplicationCore.Utilities
             _lock.EnterReadLock();
             try
             {
-                return _mainObservableCollection.FirstOrDefault(predicate);
+                return _assetsMap.Values.FirstOrDefault(predicate);
             }
             finally
             {
@@ -106,7 +106,7 @@ namespace JalbeDex.ApplicationCore.Utilities
             {
                 // The query must finish inside func; a deferred IEnumerable returned as the result
                 // would be enumerated after the lock is released.
-                return func(_mainObservableCollection);
+                return func(_assetsMap.Values);
             }
             finally
             {
@@ -154,9 +154,9 @@ namespace JalbeDex.ApplicationCore.Utilities
                 // The All and Pnl aggregate rows stay even with zero balances.
                 if (value.AssetName != AssetNameConst.All && value.AssetName != AssetNameConst.Pnl)
                 {
-                    // An asset is dropped when either balance is exactly zero, so a new asset with
-                    // a zero balance is added and then removed in the same call.
-                    if (value.WalletBalance == 0 || value.AvailableBalance == 0)
+                    // An asset is dropped when both balances are exactly zero, so a new asset with
+                    // zero balances is added and then removed in the same call.
+                    if (value.WalletBalance == 0 && value.AvailableBalance == 0)
                     {
                         // TryRemove ensures only one thread schedules the UI removal for a given
                         // asset.
