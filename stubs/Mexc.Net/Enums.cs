@@ -1,5 +1,5 @@
 // Stand-in for Mexc.Net (not served here): the MEXC enums with the members the project uses. Names the project uses for the same
-// meaning (Untriggered/UnTriggered, Untriggered/Inactive, Filled/Uncompleted) are one value. Interval enums carry their length in
+// meaning (Untriggered/UnTriggered, Untriggered/Uncompleted, Filled/Completed) are one value. Interval enums carry their length in
 // seconds.
 namespace Mexc.Net.Enums
 {
@@ -64,13 +64,14 @@ namespace Mexc.Net.Enums
         ConventionalMarket = Market
     }
 
-    /// <summary>Where a futures order stands: waiting (Untriggered), filled, cancelled or invalid.</summary>
+    /// <summary>Where a futures order stands: inactive, waiting (Untriggered), filled, cancelled or invalid.</summary>
     public enum FuturesOrderStatus
     {
+        Inactive,
         Untriggered,
-        Inactive = Untriggered,
+        Uncompleted = Untriggered,
         Filled,
-        Uncompleted = Filled,
+        Completed = Filled,
         Canceled,
         Invalid
     }

@@ -79,7 +79,8 @@ public static class MexcTradeMapper
     private static readonly IReadOnlyDictionary<FuturesOrderStatus, CommonOrderStatus> FuturesOrderStatus = new Dictionary<FuturesOrderStatus, CommonOrderStatus>
     {
         { Mexc.Net.Enums.FuturesOrderStatus.Inactive, CommonOrderStatus.Active },
-        { Mexc.Net.Enums.FuturesOrderStatus.Uncompleted, CommonOrderStatus.Filled },
+        { Mexc.Net.Enums.FuturesOrderStatus.Uncompleted, CommonOrderStatus.Active },
+        { Mexc.Net.Enums.FuturesOrderStatus.Completed, CommonOrderStatus.Filled },
         { Mexc.Net.Enums.FuturesOrderStatus.Canceled, CommonOrderStatus.Cancelled },
         { Mexc.Net.Enums.FuturesOrderStatus.Invalid, CommonOrderStatus.Invalid },
     };
