@@ -342,7 +342,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings
             Order result = new Order
             {
                 CurrencyPair = currencyPair,
-                OrderStatus = Primitives.Enums.Trade.CommonOrderStatus.Created,
+                OrderStatus = ToCommon(order.Status),
                 Id = order.OrderId,
                 Price = price,
                 Quantity = order.StopOrderType == Bybit.Net.Enums.StopOrderType.StopLoss || order.StopOrderType == Bybit.Net.Enums.StopOrderType.TakeProfit ? 0m : order.Quantity,
