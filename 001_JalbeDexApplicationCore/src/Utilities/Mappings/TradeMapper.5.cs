@@ -53,7 +53,7 @@ public static partial class TradeMapper {
             OrderStatus = ToCommon(order.Status),
             Id = order.Id.ToString(),
             Price = order.Trigger.Price,
-            Quantity = order.Order.Quantity * currencyPair.ContractMultiplier,
+            Quantity = Math.Abs(order.Order.Quantity) * currencyPair.ContractMultiplier,
             Type = type,
             QuantityFilled = 0,
             Side = direction,
