@@ -40,7 +40,7 @@ public class AuthHeaderHandler : DelegatingHandler
                 _authenticator.ForgetRefreshToken();
                 // A failed refresh drops the stored refresh token and shuts the application down,
                 // so the next start needs a fresh login.
-                Application.Current.Shutdown();
+                Application.Current.Dispatcher.InvokeAsync(() => Application.Current.Shutdown());
                 // Callers get null instead of a response here and must cope with it while shutdown
                 // proceeds.
                 return null!;
