@@ -54,10 +54,10 @@ public static class ResilienceManager
             {
                 // The wait doubles each retry: 2s, 4s, 8s, 16s. It is capped at maxWait, so with a
                 // 10s cap the fourth wait is 10s.
-                var jitter = TimeSpan.FromSeconds(Math.Pow(2, retryAttempt));
-                return jitter > maxWait
+                var jitter = Math.Pow(2, retryAttempt);
+                return jitter > maxWait.TotalSeconds
                     ? maxWait
-                    : jitter;
+                    : TimeSpan.FromSeconds(jitter);
             }, onRetry);
     }
 }
