@@ -328,16 +328,24 @@ public class AppConfigurationManager : InitializableService
 
     private async Task<(ConfigurationDTO? Configuration, bool IsNotExists)> TryGetRemoteConfiguration()
     {
-        var remoteConfigurationResponse = await _httpClient.GetAsync(RuntimeURLs.RemoteServerClientConfigurationGetAddress);
-        // 404 is reported separately (IsNotExists = true) so startup can seed the server. Any
-        // other non-success status returns (null, false), and the caller then falls back to the
-        // local cache.
-        if (remoteConfigurationResponse.StatusCode == HttpStatusCode.NotFound)
-            return (null!, true);
+        try
+        {
+            var remoteConfigurationResponse = await _httpClient.GetAsync(RuntimeURLs.RemoteServerClientConfigurationGetAddress);
+            // 404 is reported separately (IsNotExists = true) so startup can seed the server. Any
+            // other non-success status returns (null, false), and the caller then falls back to the
+            // local cache.
+            if (remoteConfigurationResponse.StatusCode == HttpStatusCode.NotFound)
+                return (null!, true);
 
-        return remoteConfigurationResponse.IsSuccessStatusCode
-            ? (JsonSerializer.Deserialize<ConfigurationDTO>(await remoteConfigurationResponse.Content.ReadAsStringSafeAsync()), false)
-            : (null!, false);
+            return remoteConfigurationResponse.IsSuccessStatusCode
+                ? (JsonSerializer.Deserialize<ConfigurationDTO>(await remoteConfigurationResponse.Content.ReadAsStringSafeAsync()), false)
+                : (null!, false);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogWarning(ex, "Failed to get remote configuration, local cache will be used");
+            return (null!, false);
+        }
     }
 
     private async Task<bool> TryLoadServerConfiguration(ServerConfigurationDTO serverConfigurationDto)
@@ -456,7 +464,14 @@ public class AppConfigurationManager : InitializableService
 
     private async Task SaveOnTimerAsync()
     {
-        await SaveDirtyAreasAsync();
+        try
+        {
+            await SaveDirtyAreasAsync();
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Failed to save configuration on timer");
+        }
     }
 
     private async Task SaveDirtyAreasAsync()
