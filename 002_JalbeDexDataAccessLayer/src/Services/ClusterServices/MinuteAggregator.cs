@@ -16,7 +16,7 @@ public static class MinuteAggregatorUtils
         if (minPrice <= 0m) throw new ArgumentException("minPrice must be > 0");
         int power = 0;
         decimal val = minPrice;
-        while (val < 1m && power < 18) { val *= 10m; ++power; if (val == Math.Round(val)) break; }
+        while (val != Math.Round(val) && power < 18) { val *= 10m; ++power; }
         return (int)Math.Pow(10, power);
     }
     public static int ScalePrice(decimal price, int priceScale) => (int)Math.Round(price * priceScale, MidpointRounding.AwayFromZero);
@@ -209,6 +209,8 @@ public sealed class MinuteAggregator : IMinuteAggregator
         _curWriter.TruncateBodyKeepingHeader();
         _curAgg.Clear();
         _curMin = -1;
+        _histAgg.Clear();
+        _histMin = -1;
     }
 
     public void Dispose()
