@@ -23,6 +23,8 @@ public class OrderBookGeneratedPresetService
     /// </summary>
     private readonly ConcurrentBag<(CurrencyPair CurrencyPair, OrderBookGeneratedPreset GeneratedPreset)> _trackedPresets = [];
 
+    private readonly ConcurrentDictionary<OrderBookGeneratedPreset, SemaphoreSlim> _recalculationGates = new();
+
     public OrderBookGeneratedPresetService(
         IExchangeChartServiceFactory exchangeChartServiceFactory,
         AppConfiguration appConfiguration,
@@ -81,7 +83,21 @@ public class OrderBookGeneratedPresetService
             _trackedPresets.Add((currencyPair, generatedPreset));
         }
 
-        await Task.Run(() => RecalculatePresetAsync(currencyPair, generatedPreset));
+        await Task.Run(() => RecalculatePresetSerializedAsync(currencyPair, generatedPreset));
+    }
+
+    private async Task RecalculatePresetSerializedAsync(CurrencyPair currencyPair, OrderBookGeneratedPreset generatedPreset)
+    {
+        var gate = _recalculationGates.GetOrAdd(generatedPreset, _ => new SemaphoreSlim(1, 1));
+        await gate.WaitAsync();
+        try
+        {
+            await RecalculatePresetAsync(currencyPair, generatedPreset);
+        }
+        finally
+        {
+            gate.Release();
+        }
     }
 
     private async Task RecalculatePresetAsync(CurrencyPair currencyPair, OrderBookGeneratedPreset generatedPreset)
@@ -110,7 +126,7 @@ public class OrderBookGeneratedPresetService
 
         if (!isAutomatic)
         {
-            var medianActivity = CalculateMedian(activityValues);
+            var medianActivity = CalculateMedian([.. activityValues]);
 
             var averageActivity = CalculateAverage(activityValues);
 
@@ -138,9 +154,8 @@ public class OrderBookGeneratedPresetService
                     + Math.Log((double) depthOverMedian + 1e-12) * 0.9
                     + Math.Log((double) depthOverMax + 1e-12) * 1.7) * 2.7);
 
-                // This is the average of the last three turnovers at most; the list is already
-                // sorted by CalculateMedian, so these are the three largest values, not the latest
-                // ones.
+                // This is the average of the last three turnovers at most; the earlier median was
+                // taken on a copy, so the list keeps candle order and these are the latest values.
                 var recentCount = Math.Min(3, activityValues.Count);
                 var recentAverage = recentCount > 0 ? activityValues.TakeLast(recentCount).Average() : 0;
 
@@ -279,12 +294,12 @@ public class OrderBookGeneratedPresetService
     private void RecalculateAll()
     {
         foreach (var (currencyPair, presetModel) in _trackedPresets.ToList())
-            _ = RecalculatePresetAsync(currencyPair, presetModel);
+            _ = RecalculatePresetSerializedAsync(currencyPair, presetModel);
     }
     private void RefreshAll()
     {
         foreach (var (currencyPair, generatedPreset) in _trackedPresets.ToList())
-            _ = RecalculatePresetAsync(currencyPair, generatedPreset);
+            _ = RecalculatePresetSerializedAsync(currencyPair, generatedPreset);
     }
     private static decimal Smooth(decimal value) => value < 0.0m ? 0.0m : value > 1.0m ? 1.0m : value;
 
