@@ -28,6 +28,7 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
 {
     private bool _usePfAggTradesForSeconds;
     private ISecondCandleAggregator? _aggregator;
+    private TimeSpan _aggregatorInterval;
 
     /// <inheritdoc/>
     protected abstract RetryCallSpec<TRestClient, RetryCallResult<AggTradeCandle[]>> BuildFallbackAggTradeCandlesSpec(DateTimeOffset from, DateTimeOffset to, ChartServiceParams p);
@@ -53,12 +54,14 @@ public abstract class ExchangeChartAggTradeSubServiceBase<TRestClient, TSocketCl
             UseAggTrades = ChartServiceUtilities.SecondIntervals.Contains(interval) && _usePfAggTradesForSeconds
         };
 
-        // The aggregator is created only once, with the interval from the first Initialize that
-        // uses aggregated trades. A later Initialize with a different second interval keeps that
-        // first bucket size.
-        if (serviceParams.UseAggTrades && _aggregator is null)
+        // The aggregator is created with the interval from the Initialize that uses aggregated
+        // trades, and is recreated when a later Initialize uses a different second interval.
+        if (serviceParams.UseAggTrades && (_aggregator is null || _aggregatorInterval != serviceParams.IntervalTimeSpan))
         {
+            _aggregator?.SetEmitter(null!);
+            _aggregator?.Dispose();
             _aggregator = new Aggregator(serviceParams.IntervalTimeSpan);
+            _aggregatorInterval = serviceParams.IntervalTimeSpan;
         }
 
         ServiceParams = serviceParams;
