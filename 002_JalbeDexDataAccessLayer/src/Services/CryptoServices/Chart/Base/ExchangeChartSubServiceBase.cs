@@ -26,8 +26,8 @@ public abstract class ExchangeChartSubServiceBase<TRestClient, TSocketClient>(
 	/// </summary>
 	protected readonly Guid ServiceGuid = Guid.NewGuid();
 	/// <summary>
-	/// Cleared on disposal or cancellation. Live updates are checked against it one by one, so
-	/// updates that arrive after that are dropped.
+	/// Cleared on disposal. Live updates are checked against it one by one, so updates that arrive
+	/// after that are dropped.
 	/// </summary>
 	protected bool IsRunning = true;
 
@@ -131,6 +131,10 @@ public abstract class ExchangeChartSubServiceBase<TRestClient, TSocketClient>(
 				// A missing result or missing data gives an empty list, never null.
 				return result?.Data ?? [];
 			}
+			catch (OperationCanceledException)
+			{
+				throw;
+			}
 			catch (Exception)
 			{
                 // Ignored — returns empty list as fallback
@@ -142,9 +146,8 @@ public abstract class ExchangeChartSubServiceBase<TRestClient, TSocketClient>(
 		}
 		catch (OperationCanceledException)
 		{
-			// A cancellation that reaches this point also stops live delivery before it is
-			// rethrown.
-			IsRunning = false;
+			// A cancelled request is rethrown without stopping live delivery, which other charts
+			// sharing this service still receive; disposal stops it.
 			throw;
 		}
 	}
