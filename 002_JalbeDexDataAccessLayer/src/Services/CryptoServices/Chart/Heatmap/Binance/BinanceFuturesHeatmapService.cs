@@ -1,6 +1,7 @@
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Services;
+using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.Json;
@@ -52,7 +53,7 @@ public class BinanceFuturesHeatmapService : IHeatmapService
             if (p.AfterTime != DateTime.MinValue && p.AfterPrice != 0)
             {
                 query.Append($"&AfterTime={Uri.EscapeDataString(FormatTime(p.AfterTime))}")
-                     .Append($"&AfterPrice={p.AfterPrice}");
+                     .Append($"&AfterPrice={p.AfterPrice.ToString(CultureInfo.InvariantCulture)}");
             }
 
             builder.Query = query.ToString();
