@@ -49,7 +49,7 @@ public class BinanceSpotHeatmapService : IHeatmapService
             if (p.AfterTime != DateTime.MinValue && p.AfterPrice != 0)
             {
                 query.Append($"&AfterTime={Uri.EscapeDataString(FormatTime(p.AfterTime))}")
-                     .Append($"&AfterPrice={p.AfterPrice}");
+                     .Append(FormattableString.Invariant($"&AfterPrice={p.AfterPrice}"));
             }
 
             builder.Query = query.ToString();
