@@ -183,7 +183,7 @@ public class GateChartSubService(
                                     (double)x1.ClosePrice,
                                     x1.OpenTime,
                                     serviceParams.IntervalTimeSpan,
-                                    (double)ExchangeUtils.GetQuantityWithMultiplier((decimal)x1.QuoteVolume, serviceParams.CurrencyPair)
+                                    (double)ExchangeUtils.GetQuantityWithMultiplier((decimal)x1.Volume, serviceParams.CurrencyPair)
                                 );
                                 onDataReceived(volumedOhlc);
                             }
