@@ -812,7 +812,7 @@ namespace Kucoin.Net.Clients.FuturesApi
                 Timestamp = t.Time
             }, t.Symbol, SocketUpdateType.Update, t.Time))));
 
-        public Task<CallResult<UpdateSubscription>> SubscribeToKlineUpdatesAsync(string symbol, KlineInterval interval, Action<DataEvent<KucoinStreamFuturesKline>> onData,
+        public Task<CallResult<UpdateSubscription>> SubscribeToKlineUpdatesAsync(string symbol, FuturesKlineInterval interval, Action<DataEvent<KucoinStreamFuturesKline>> onData,
             CancellationToken ct = default)
             => StandInCall.Subscribed(_market.OnKline(symbol, TimeSpan.FromSeconds((int)interval), k => onData(new DataEvent<KucoinStreamFuturesKline>(
                 new KucoinStreamFuturesKline

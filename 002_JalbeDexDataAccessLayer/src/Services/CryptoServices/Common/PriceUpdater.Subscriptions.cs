@@ -208,7 +208,7 @@ public partial class PriceUpdater
     private SubscriptionLifecycle<CurrencyPair> SubscribeKucoinFutures() => new(KucoinFuturesStream(), null!);
 
     private PairStream KucoinFuturesStream() => OpenPair<Kucoin.Net.Objects.Models.Futures.Socket.KucoinStreamFuturesKline>(
-        (s, h, ct) => kucoinSocketClient.FuturesApi.SubscribeToKlineUpdatesAsync(s, Kucoin.Net.Enums.KlineInterval.OneDay, h, ct),
+        (s, h, ct) => kucoinSocketClient.FuturesApi.SubscribeToKlineUpdatesAsync(s, Kucoin.Net.Enums.FuturesKlineInterval.OneDay, h, ct),
         (p, k) => ApplyKline(p, k.OpenPrice, k.ClosePrice, k.Volume));
 
     private SubscriptionLifecycle<HashSet<CurrencyPair>> SubscribeKucoinSpotWatchlist() => OnePairBatch(KucoinSpotStream());

@@ -174,7 +174,7 @@ public class KucoinChartSubService : ExchangeChartAggTradeSubServiceBase<IKucoin
                 case MarketType.Futures:
                     return await c.FuturesApi.SubscribeToKlineUpdatesAsync(
                         serviceParams.CurrencyPair.Symbol,
-                        _spotKlinesIntervalsMap.GetValueOrDefault(serviceParams.Interval, KlineInterval.OneMinute),
+                        _futuresKlinesIntervalsMap.GetValueOrDefault(serviceParams.Interval, FuturesKlineInterval.OneMinute),
                         data =>
                         {
                             var k = data.Data;
