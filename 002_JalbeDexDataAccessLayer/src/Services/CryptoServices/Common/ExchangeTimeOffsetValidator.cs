@@ -36,8 +36,12 @@ public class ExchangeTimeOffsetValidator : InitializableService
     {
         var call = await rest.SpotApi.ExchangeData.GetServerTimeAsync(ct);
 
-        // call.Data is used without checking call.Success, so a failed request yields an unrelated
+        // call.Data is only used once call.Success holds, since a failed request yields an unrelated
         // time.
+        if (!call.Success)
+        {
+            return;
+        }
         var serverUnix = new DateTimeOffset(call.Data).ToUnixTimeMilliseconds();
         // Math.Abs makes the check symmetric, so a local clock running ahead or behind warns
         // alike.
