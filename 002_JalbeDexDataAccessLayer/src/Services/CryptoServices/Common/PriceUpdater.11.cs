@@ -1,5 +1,6 @@
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
+using System.Diagnostics;
 
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 
@@ -122,6 +123,10 @@ public partial class PriceUpdater : IDisposable
                     }
 
                     await Task.WhenAll(pricesToUpdate);
+                }
+                catch (Exception ex) when (ex is not OperationCanceledException)
+                {
+                    Trace.TraceError($"Periodic batch regroup failed: {ex}");
                 }
                 finally
                 {
