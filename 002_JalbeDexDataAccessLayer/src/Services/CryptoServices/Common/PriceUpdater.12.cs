@@ -170,9 +170,9 @@ public partial class PriceUpdater : IDisposable
 
                 foreach (var (cp, lifecycle) in terminations)
                 {
-                    // Removes the newly requested pairs from each existing subscription's set, so
-                    // any pair left in cp is one that is no longer requested.
-                    cp.ExceptWith(currencyPairs);
+                    // Keeps only the newly requested pairs in each existing subscription's set, so
+                    // any pair dropped from cp is one that is no longer requested.
+                    cp.IntersectWith(currencyPairs);
 
                     // An emptied set means the subscription has nothing left to watch and is
                     // stopped; otherwise it is reconnected. ReconnectAsync is queued with Task.Run
