@@ -131,15 +131,11 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 foreach (var bdd in bd.Data)
                 {
                     tickersValuesSource._data ??= new();
-                    // One stream carries every futures ticker. A pair is added only the first time
-                    // its Symbol appears, matched by Symbol alone whatever the exchange or pair
-                    // type, and later ticks never overwrite it. This loop scans the whole cache
-                    // for every ticker in every message.
-                    if (tickersValuesSource._data.Any(x => x.Key.Symbol == bdd.Symbol))
-                        continue;
+                    // One stream carries every futures ticker. Each tick is stored under its
+                    // Mexc futures pair, so the latest tick always wins.
                     // New keys are created here with the Mexc futures origin, so callers never
                     // have to register these pairs first.
-                    tickersValuesSource._data.TryAdd(new CurrencyPair(bdd.Symbol, OriginExchange.Mexc, PairType.Futures), bdd);
+                    tickersValuesSource._data[new CurrencyPair(bdd.Symbol, OriginExchange.Mexc, PairType.Futures)] = bdd;
 
                 }
             }, cancellationToken);
