@@ -60,6 +60,15 @@ public partial class PriceUpdater : IDisposable
                         // Batches are changed in place, so a pair leaves every batch of its market
                         // that holds it.
                         currencyPairs.ExceptWith(hashSet);
+                        if (currencyPairs.Count > 0)
+                        {
+                            if (!addedByMarket.TryGetValue(exchangeMarketKey, out HashSet<CurrencyPair> leftover))
+                            {
+                                leftover = new HashSet<CurrencyPair>();
+                                addedByMarket[exchangeMarketKey] = leftover;
+                            }
+                            leftover.UnionWith(currencyPairs);
+                        }
                         // A batch that still has pairs is stopped only after a 5 second delay,
                         // giving its new feed a chance to come up before the old one drops.
                         tasks.Add(currencyPairs.Count == 0 ? value2.StopAsync() : Task.Run((Func<Task>)async delegate
@@ -68,9 +77,9 @@ public partial class PriceUpdater : IDisposable
                                 await value2.StopAsync();
                             }));
                     }
-                    // Only emptied batches leave the table; partly emptied ones stay listed even
-                    // though their feed is being stopped.
-                    list.RemoveAll((entry) => entry.Item1.Count == 0);
+                    // Every stopped batch leaves the table; pairs left in partly emptied ones are
+                    // opened again on new feeds below.
+                    list.Clear();
                 }
                 using Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>>.Enumerator addedEnumerator = addedByMarket.GetEnumerator();
                 while (addedEnumerator.MoveNext())
@@ -108,8 +117,8 @@ public partial class PriceUpdater : IDisposable
     }
 
     /// <summary>
-    /// Being async void, callers get control back before the feeds stop, and the rethrown error
-    /// cannot be awaited.
+    /// Being async void, callers get control back before the feeds stop, and errors are only
+    /// logged.
     /// </summary>
     public async void Dispose()
     {
@@ -125,7 +134,6 @@ public partial class PriceUpdater : IDisposable
         catch (Exception value)
         {
             Console.WriteLine(value);
-            throw;
         }
     }
 }
