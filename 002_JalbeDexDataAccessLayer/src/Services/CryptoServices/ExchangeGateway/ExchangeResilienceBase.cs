@@ -147,6 +147,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeGateway
 
                 if (attempt == tryCount)
                 {
+                cancellationToken.ThrowIfCancellationRequested();
                 throw new Exception($"{message} failed after {tryCount} attempts", lastException);
                 }
 
