@@ -83,8 +83,8 @@ public sealed class BinanceInfoSubService
             ExchangeType = CommonExchangeType.Binance,
             MarketType = MarketType.Spot,
             Status = TradeMapper.ToCommon(s.Status),
-            MinLotFilter = s.MarketLotSizeFilter?.MinQuantity ?? 0m,
-            MaxLotFilter = s.MarketLotSizeFilter?.MaxQuantity ?? 0m,
+            MinLotFilter = s.LotSizeFilter?.MinQuantity ?? 0m,
+            MaxLotFilter = s.LotSizeFilter?.MaxQuantity ?? 0m,
             LotQuantityPrecision =
                 s.LotSizeFilter?.StepSize is > 0 ? TradeUtilities.GetEffectiveDecimalPlaces(s.LotSizeFilter.StepSize)
                 : s.BaseAssetPrecision,
