@@ -100,7 +100,17 @@ public sealed class ExchangeInfoService : InitializableService
 		{
 			// The unavailable exchange's lists are cleared first. The reload below then rebuilds
 			// the lookups from whatever snapshot the service still has.
-			RemoveExchange(exchangeAvailabilityModel.ExchangeType);
+			PFLock.PFLockReleaser releaser = await _lock.LockAsync();
+
+			try
+			{
+				RemoveExchange(exchangeAvailabilityModel.ExchangeType);
+			}
+			finally
+			{
+				releaser.Dispose();
+			}
+
 			exchangeAvailabilityModel.IsAvailable = false;
 		}
 
