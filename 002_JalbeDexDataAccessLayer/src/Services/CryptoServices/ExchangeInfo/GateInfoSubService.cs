@@ -74,7 +74,7 @@ public sealed class GateInfoSubService
             MinLotFilter = s.MinBaseQuantity,
             MaxLotFilter = s.MaxBaseQuantity ?? 0,
             MinNotional = s.MinQuoteQuantity,
-            LotQuantityPrecision = TradeUtilities.GetDecimalPlaces(s.MinBaseQuantity),
+            LotQuantityPrecision = s.QuantityPrecision,
             TickSize = (decimal)Math.Pow(10, -s.PricePrecision)
         }).ToList();
     }
@@ -98,8 +98,8 @@ public sealed class GateInfoSubService
                 MinLotFilter = c.MinOrderQuantity,
                 MaxLotFilter = c.MaxOrderQuantity,
                 MinNotional = 0m,
-                LotQuantityPrecision = TradeUtilities.GetDecimalPlaces(c.OrderPriceStep),
-                TickSize = c.MarkPriceStep,
+                LotQuantityPrecision = TradeUtilities.GetDecimalPlaces(c.Multiplier),
+                TickSize = c.OrderPriceStep,
                 ContractMultiplier = c.Multiplier,
                 MaxLeverage = c.MaxLeverage > 0 ? (int)c.MaxLeverage : 125
             };
