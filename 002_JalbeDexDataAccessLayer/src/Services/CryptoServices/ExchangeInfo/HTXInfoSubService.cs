@@ -70,7 +70,7 @@ public sealed class HTXInfoSubService
             QuoteAsset = s.QuoteAsset,
             ExchangeType = ExchangeType,
             MarketType = MarketType.Spot,
-            MinLotFilter = s.PricePrecision,
+            MinLotFilter = TradeUtilities.GetTickSizeByPrecision((int)s.QuantityPrecision),
             TickSize = TradeUtilities.GetTickSizeByPrecision((int)s.PricePrecision)
         }).ToList();
     }
@@ -80,9 +80,9 @@ public sealed class HTXInfoSubService
     {
         return data.SelectMany(g => g).Select(c =>
         {
-            // The base and quote assets come from the symbol, while the stored Symbol is the
-            // contract code.
-            var (asset1, asset2) = SplitSymbol(c.Symbol);
+            // The base and quote assets come from the contract code, which is also the stored
+            // Symbol.
+            var (asset1, asset2) = SplitSymbol(c.ContractCode);
 
             return new CurrencyPair
             {
