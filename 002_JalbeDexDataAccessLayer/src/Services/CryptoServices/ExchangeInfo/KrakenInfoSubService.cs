@@ -87,10 +87,9 @@ public sealed class KrakenInfoSubService : ExchangeInfoSubServiceBase<Dictionary
 			{
 				// A missing tick size or contract step becomes zero rather than null.
 				decimal tickSize = fut.TickSize ?? 0m;
-				decimal contractSizeStep = fut.ContractValueTradePrecision ?? 0m;
-				// A zero step leaves precision at zero rather than asking for decimal places of
-				// zero.
-				int stepSizePrecision = contractSizeStep > 0 ? TradeUtilities.GetEffectiveDecimalPlaces(contractSizeStep) : 0;
+				// Trade precision is a decimal-place count, so 3 gives a lot step of 0.001.
+				int stepSizePrecision = (int)(fut.ContractValueTradePrecision ?? 0m);
+				decimal contractSizeStep = fut.ContractValueTradePrecision.HasValue ? TradeUtilities.GetTickSizeByPrecision(stepSizePrecision) : 0m;
 
 				var c = new CurrencyPair
 				{
