@@ -233,9 +233,8 @@ public sealed partial class FundingService
             var next = current - 1;
             if (_refCounts.TryUpdate(key, next, current))
             {
-                if (next == 0)
+                if (next == 0 && _refCounts.TryRemove(KeyValuePair.Create(key, next)))
                 {
-                    _refCounts.TryRemove(key, out _);
                     // The polling loops are not stopped here; each one sees there are no
                     // references on its next check and exits.
                     UnsubscribeExchangeWorker(currencyPair);
