@@ -170,8 +170,9 @@ public class BinanceBTCUSDTCorrelationService : InitializableService, IDisposabl
             await semaphore.WaitAsync();
             try
             {
-                // Candles are appended to whatever the list already holds; only ClearOhlcs empties
-                // it.
+                // The list is emptied first, so a reload replaces the held candles instead of
+                // appending to them.
+                ohlccol.Clear();
                 foreach (var kline in response.Data)
                 {
                     ohlccol.Add(new VolumedOHLC(
