@@ -69,7 +69,7 @@ public class ScreenerBook : IScreenerBook
         // an empty batch raises nothing.
         if (updatedBids.Count != 0 || updatedAsks.Count != 0)
         {
-            OnUpdate?.Invoke((updatedBids, updatedAsks));
+            await (OnUpdate?.Invoke((updatedBids, updatedAsks)) ?? Task.CompletedTask);
         }
     }
 
