@@ -72,6 +72,13 @@ public sealed class OpenInterestService : IOpenInterestService
         // the caller that finds LoopCancellation null starts polling, so concurrent first
         // subscribers start a single loop.
         await state.Gate.WaitAsync(cancellationToken).ConfigureAwait(false);
+        while (!_states.TryGetValue(key, out var registeredState) || !ReferenceEquals(registeredState, state))
+        {
+            state.Gate.Release();
+            state = _states.GetOrAdd(key, _ => new RuntimeState(currencyPair));
+            await state.Gate.WaitAsync(cancellationToken).ConfigureAwait(false);
+        }
+
         try
         {
             intervalState = GetOrCreateIntervalState(state, stateKey);
@@ -88,7 +95,20 @@ public sealed class OpenInterestService : IOpenInterestService
             state.Gate.Release();
         }
 
-        await EnsureSeededAsync(state, intervalState, cancellationToken).ConfigureAwait(false);
+        try
+        {
+            await EnsureSeededAsync(state, intervalState, cancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            if (shouldStartPolling)
+            {
+                StartPolling(key, state);
+            }
+
+            await UnsubscribeAsync(key, stateKey, subscriptionId).ConfigureAwait(false);
+            throw;
+        }
 
         var initialPoint = state.GetCurrent();
         if (initialPoint is not null)
