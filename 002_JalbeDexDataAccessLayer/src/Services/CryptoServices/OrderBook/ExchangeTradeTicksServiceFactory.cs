@@ -232,7 +232,8 @@ public sealed class ExchangeTradeTicksServiceFactory
             if (instance.SubscriberCount <= 0)
                 return;
 
-            instance.Subscribers.Remove(subscriber);
+            if (!instance.Subscribers.Remove(subscriber))
+                return;
             instance.StickySubscribers.Remove(subscriber);
             instance.SubscriberCount--;
 
