@@ -337,7 +337,7 @@ public class OrderBookFactory
                         if (newStatus == OrderBookStatus.Synced)
                         {
                             // Книга синхронизирована: мониторинг восстановления больше не нужен.
-                            if (_recoveryStates.TryRemove(p, out var recovery))
+                            if (_recoveryStates.TryGetValue(p, out var recovery))
                             {
                                 try { recovery.CancelRecipe.Cancel(); } catch { }
                             }
