@@ -339,8 +339,8 @@ public sealed class PhemexSymbolOrderBook : ISymbolOrderBook
         }
 
         // A crossed book is wiped after the lock is released and no update events are raised for
-        // it. Status goes back to Syncing, and every incremental update is then dropped until the
-        // next snapshot arrives.
+        // it. Status goes back to Syncing and the book is subscribed again, and every incremental
+        // update is then dropped until the next snapshot arrives.
         if (shouldResubscribe)
         {
             lock (_sync)
@@ -351,6 +351,8 @@ public sealed class PhemexSymbolOrderBook : ISymbolOrderBook
                 LastSequenceNumber = 0;
             }
             UpdateStatus(OrderBookStatus.Syncing);
+            _subscription?.Dispose();
+            _ = StartAsync();
             return;
         }
 
