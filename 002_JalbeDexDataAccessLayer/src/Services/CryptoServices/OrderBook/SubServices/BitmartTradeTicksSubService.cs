@@ -109,10 +109,15 @@ public class BitmartTradeTicksSubService(IBitMartRestClient restClient,
         // history calls and Clear, so one trade cannot be returned by two overlapping requests.
         await _cacheLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try {
-          // ToList must run inside the lock: Where is lazy, and enumerating after Release would
-          // touch the set unguarded.
+          // Timestamps are checked per batch, so several trades in one millisecond of a new batch
+          // are all kept; the set is read and updated while the lock is held.
+          var newTimestamps = currentHistory.Data
+            .Select(t => new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds())
+            .Where(ms => !_recentTradeTimestamps.Contains(ms))
+            .ToHashSet();
+          _recentTradeTimestamps.UnionWith(newTimestamps);
           return currentHistory.Data
-            .Where(t => _recentTradeTimestamps.Add(new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds()))
+            .Where(t => newTimestamps.Contains(new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds()))
             .Select(t => new GenericTradeResponse(new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
               t.IsBuyerMaker,
               t.Price,
