@@ -163,6 +163,7 @@ public class BybitTradeTicksSubService : ExchangeTradeTicksSubService
         try
         {
             _aggTradesHelper.Clear();
+            _explicitAggIds.Clear();
             _fifo.Clear();
             _seen.Clear();
         }
