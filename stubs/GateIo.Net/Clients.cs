@@ -153,7 +153,7 @@ namespace GateIo.Net.Clients.SpotApi
                 .Where(t => lastId == null || !long.TryParse(lastId, out var last) || (reverse == true ? t.Id < last : t.Id > last))
                 .Select(t => new GateIoTrade
                 {
-                    Id = t.Id.ToString(),
+                    Id = t.Id,
                     Symbol = t.Symbol,
                     CreateTime = t.Time,
                     Side = t.TakerSide == StandInSide.Buy ? OrderSide.Buy : OrderSide.Sell,

@@ -121,7 +121,7 @@ namespace GateIo.Net.Objects.Models
 
     public class GateIoTrade
     {
-        public string Id { get; set; } = string.Empty;
+        public long Id { get; set; }
         public string Symbol { get; set; } = string.Empty;
         public DateTime CreateTime { get; set; }
         public OrderSide Side { get; set; }

@@ -105,7 +105,7 @@ public class GateTradeTicksSubService(
                 // try, and the id set must not change underneath a socket callback.
                 await tradeDataLock.WaitAsync();
                 return spotResult.Data!
-                    .Where(t => restTradeIdsSet.Add(t.Id))
+                    .Where(t => aggTradeTicksHelper.AcceptId(t.Id))
                     .Select(t => new GenericTradeResponse(
                         new DateTimeOffset(t.CreateTime).ToUnixTimeMilliseconds(),
                         t.Side == GateIo.Net.Enums.OrderSide.Sell,
@@ -123,7 +123,7 @@ public class GateTradeTicksSubService(
                 limit: 1000,
                 offset: null,
                 lastId: null,
-                from: earliestDataUtc.HasValue ? null : DateTime.UtcNow,
+                from: null,
                 to: earliestDataUtc,
                 ct: cancellationToken);
             if (!futuresResult.Success)
