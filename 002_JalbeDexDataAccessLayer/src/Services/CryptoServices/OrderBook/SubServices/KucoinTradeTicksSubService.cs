@@ -88,6 +88,7 @@ public class KucoinTradeTicksSubService : ExchangeTradeTicksSubService
                 // The wait sits inside try, so if it throws (for example on a disposed semaphore)
                 // the finally still calls Release without holding the lock.
                 await _dedupLock.WaitAsync();
+                _ticksFetched = true;
                 // HashSet.Add returns false for a sequence already seen, so the filter both
                 // records new trades and drops repeats from the stream or an earlier load.
                 return restSpotTrades.Data
@@ -110,6 +111,7 @@ public class KucoinTradeTicksSubService : ExchangeTradeTicksSubService
         try
         {
             await _dedupLock.WaitAsync();
+            _ticksFetched = true;
             return restFuturesTrades.Data
                 .Where(t => _processedTradeIds.Add(t.Sequence))
                 .Select(t => new GenericTradeResponse(
