@@ -306,7 +306,7 @@ public class AnalyticsService : InitializableService
                 var existingObject = OrderBookMonitoredObjects.GetOrAdd(currencyPair, new EnhancedObservableCollection<OrderBookMonitoredObject>()).FirstOrDefault(e => e.TargetPrice == restored.PriceLevel);
                 if (existingObject is not null)
                 {
-                    if (existingObject.CerberusLevelId == restored.CerberusID)
+                    if (existingObject.CerberusLevelId == restored.LevelID)
                         continue;
 
                     StopMonitoring(currencyPair, [existingObject]);
