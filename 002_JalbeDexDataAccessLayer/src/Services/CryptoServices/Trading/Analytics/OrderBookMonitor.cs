@@ -38,7 +38,19 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Analytics
             _currencyPair = currencyPair;
             _monitoredObjects = monitoredObjects;
 
-            _ = _monitoredObjects.Select(AddMonitoredObject);
+            if (_monitoredObjects.Count > 0)
+            {
+                _cts = new CancellationTokenSource();
+                _orderBook = _orderBookFactory.GetAndIncrementOrAdd(_currencyPair, this,
+                    new OrderBookActions(
+                        AfterOrderBookSyncedAction: book =>
+                        {
+                            _orderBook = book;
+                            book.OnOrderBookUpdate -= OnOrderBookUpdation;
+                            book.OnOrderBookUpdate += OnOrderBookUpdation;
+                        },
+                        AfterOrderBookReleasedAction: book => { book.OnOrderBookUpdate -= OnOrderBookUpdation; }));
+            }
         }
 
         public async Task AddMonitoredObject(OrderBookMonitoredObject orderBookMonitoredObject)
