@@ -198,6 +198,7 @@ public class PositionMonitor
 
             try
             {
+                RealPositionSide? sideBeforeNotification = lastMonitoringObjectRealPostionSide;
                 // Triggered objects are skipped. Removal through the private overload sets the
                 // flag before the object leaves the list.
                 foreach (var monitoredObject in monitoredObjects.Where(x => !x.IsTriggered))
@@ -235,17 +236,17 @@ public class PositionMonitor
 
                     // A change of side is only detected once a side has been recorded; while the
                     // field is still null, only an Add notification starts the action. The field
-                    // is shared by every monitored object, so one object's action updates what the
-                    // next object compares against.
+                    // is shared by every monitored object, so each object compares against the side
+                    // recorded before this notification.
                     bool shouldExecuteAction = e.Action == NotifyCollectionChangedAction.Add
-                        || (lastMonitoringObjectRealPostionSide.HasValue && lastMonitoringObjectRealPostionSide.Value != targetedPosition.RealPositionSide);
+                        || (sideBeforeNotification.HasValue && sideBeforeNotification.Value != targetedPosition.RealPositionSide);
                     logger.LogInformation("[{ExchangeType}][{MarketType}][{Symbol}] [{CorrelationId}] Decision evaluation for type: {Type}, Event: {Action}, " +
                         "ShouldExecute: {ShouldExecute}, " +
                         "NotificationIsList: {NotificationIsAdd}, RealSideIsDifferent: {RealSideIsDifferent}",
                         currencyPair.ExchangeType.ToString(), currencyPair.MarketType.ToString(), currencyPair.Symbol, invocationId,
                         monitoredObject.Type, e.Action, shouldExecuteAction,
                         e.Action == NotifyCollectionChangedAction.Add,
-                        lastMonitoringObjectRealPostionSide.HasValue && lastMonitoringObjectRealPostionSide.Value != targetedPosition.RealPositionSide);
+                        sideBeforeNotification.HasValue && sideBeforeNotification.Value != targetedPosition.RealPositionSide);
 
                     if (shouldExecuteAction)
                     {
