@@ -708,7 +708,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
     }
 
     /// <summary>
-    /// Futures stop-limit order. The limit price is offset from the trigger by percentRange, toward
+    /// Stop-limit order. The limit price is offset from the trigger by percentRange, toward
     /// the worse side. For example, trigger 100 at 1% gives a limit of 99 for a long and 101 for a
     /// short.
     /// </summary>
@@ -741,6 +741,24 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
                 break;
         }
         
+        if (currencyPair.MarketType == MarketType.Spot)
+        {
+            var spotRequest = await _restClient!.SpotApi.Trading.PlaceOrderAsync(currencyPair.Symbol,
+                side, orderType, quantity: orderQty, price: limitPrice,
+                timeInForce: TimeInForce.GoodTillCanceled,
+                newClientOrderId: ExchangeReferralHelper.Get(currencyPair), stopPrice: triggerPrice);
+
+            if (!spotRequest.Success)
+            {
+                NotificationManager.ShowNotification(spotRequest.Error);
+            }
+            else
+            {
+                TradeSubServiceOperationsHelper.TryGetOrAddOrder(spotRequest, currencyPair);
+            }
+            return;
+        }
+
         var webRequest = await _restClient!.FuturesApi.Trading.PlaceOrderAsync(
             currencyPair.Symbol, side, orderType, 
             quantity: orderQty, price: limitPrice, positionSide: PositionSide.Both,
@@ -780,6 +798,23 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
                 break;
         }
         
+        if (currencyPair.MarketType == MarketType.Spot)
+        {
+            var spotRequest = await _restClient!.SpotApi.Trading.PlaceOrderAsync(currencyPair.Symbol,
+                side, orderType, quantity: orderQty,
+                newClientOrderId: ExchangeReferralHelper.Get(currencyPair), stopPrice: triggerPrice);
+
+            if (!spotRequest.Success)
+            {
+                NotificationManager.ShowNotification(spotRequest.Error);
+            }
+            else
+            {
+                TradeSubServiceOperationsHelper.TryGetOrAddOrder(spotRequest, currencyPair);
+            }
+            return;
+        }
+
         var webRequest = await _restClient!.FuturesApi.Trading.PlaceOrderAsync(
             currencyPair.Symbol, side, orderType, 
             quantity: orderQty, positionSide: PositionSide.Both,
