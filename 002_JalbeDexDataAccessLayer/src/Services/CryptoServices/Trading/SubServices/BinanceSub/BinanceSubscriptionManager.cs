@@ -165,14 +165,24 @@ public class BinanceSubscriptionManager : SubscriptionManagerBase
 
     /// <summary>
     /// Runs as async void because the socket callback cannot await; an exception thrown by
-    /// RestartAsync is not caught here.
+    /// RestartAsync is caught here and passed to FailedToSubscribeAfterReconnect.
     /// </summary>
     private async void HandleFuturesListenKeyExpired(DataEvent<BinanceStreamEvent> data)
     {
         // The lifecycle is null after a stop, so a late expiry event arriving then does nothing.
-        if (_futuresUserDataStreamLifecycle is not null)
+        var lifecycle = _futuresUserDataStreamLifecycle;
+        if (lifecycle is not null)
         {
-            await _futuresUserDataStreamLifecycle.RestartAsync();
+            try
+            {
+                await lifecycle.RestartAsync();
+            }
+            catch (Exception ex)
+            {
+                // Exceptions must not escape an async void handler; a failed restart is reported
+                // as the lifecycle reports its own.
+                FailedToSubscribeAfterReconnect(ex);
+            }
         }
     }
 
