@@ -515,7 +515,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.B
             // Any open order whose symbol has no matching futures pair throws
             // NotImplementedException here, and that ends the whole method. TakeProfitMarket
             // orders are left out of this pass.
-            var restOrders = limitOrderResults.Data.Where(o => o.Type != FuturesOrderType.TakeProfitMarket)
+            var restOrders = !limitOrderResults.Success ? new List<Order>() : limitOrderResults.Data.Where(o => o.Type != FuturesOrderType.TakeProfitMarket)
                                                    .GroupBy(o => futuresPairs.FirstOrDefault(cp => cp.MarketType == MarketType.Futures && Str.Equals(cp.Symbol, o.Symbol)) ?? throw new NotImplementedException(Loc.Get("XamlResources__UnknownSymbolException")))
                                                    .SelectMany(group => group.Select(o => TradeMapper.ToCommon(group.Key, o)))
                                                    .ToList();
