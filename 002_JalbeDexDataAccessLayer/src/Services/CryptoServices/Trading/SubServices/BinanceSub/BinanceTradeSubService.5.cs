@@ -79,7 +79,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
         ExchangeException.ThrowIfNotSuccess(response);
         // Quantities are rounded to 7 decimal places before the check, so a position of 0.00000004
         // counts as empty and is skipped.
-        var positions = response.Data.Where(p => decimal.Round(p.Quantity, 7) > 0);
+        var positions = response.Data.Where(p => decimal.Round(p.Quantity, 7) != 0);
         // GetPositionsAsync is a single task, so WhenAll returns a one-element array and [0] is
         // that task's dictionary of positions grouped by pair.
         foreach (var (key, value) in (await Task.WhenAll(GetPositionsAsync(positions, symbols)))[0])
