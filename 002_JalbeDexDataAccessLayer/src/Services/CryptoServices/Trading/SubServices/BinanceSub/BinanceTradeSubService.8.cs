@@ -65,16 +65,17 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.B
             }
             else
             {
-                // Quantity is 0 and is followed by the two trailing true flags. Binance.Net maps
-                // these to the close-position and price-protect options, so the order size is not
-                // taken from position.Quantity here. Any position.Side outside Long, Short and
+                // Quantity is position.Quantity floored to the lot step and sent unsigned. It is
+                // followed by the two trailing flags, which Binance.Net maps to the close-position
+                // and price-protect options; close-position is off so the order opens a position of
+                // that size. Any position.Side outside Long, Short and
                 // Combined throws before the request is sent. Combined maps to Both, which is the
                 // one-way position mode.
                 var marketOpen = await _client.UsdFuturesApi.Trading.PlaceConditionalOrderAsync(
                     currencyPair.Symbol,
                     position.RealPositionSide == RealPositionSide.Long ? OrderSide.Buy : OrderSide.Sell,
                     ConditionalOrderType.StopMarket,
-                    0m,
+                    Math.Abs(ExchangeUtils.TryFloorToPrecision(position.Quantity, currencyPair.LotQuantityStep)),
                     null,
                     position.Side switch
                     {
@@ -90,7 +91,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.B
                     null,
                     null,
                     WorkingType.Contract,
-                    true,
+                    false,
                     true);
 
                 if (marketOpen.Success)
@@ -132,13 +133,13 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.B
             }
             else
             {
-                // Same futures parameters as the stop variant. A zero quantity with the trailing
-                // true flags, and an unknown position.Side, behave the same way.
+                // Same futures parameters as the stop variant. The floored quantity with the trailing
+                // flags, and an unknown position.Side, behave the same way.
                 var marketOpen = await _client.UsdFuturesApi.Trading.PlaceConditionalOrderAsync(
                     currencyPair.Symbol,
                     position.RealPositionSide == RealPositionSide.Long ? OrderSide.Buy : OrderSide.Sell,
                     ConditionalOrderType.TakeProfitMarket,
-                    0m,
+                    Math.Abs(ExchangeUtils.TryFloorToPrecision(position.Quantity, currencyPair.LotQuantityStep)),
                     null,
                     position.Side switch
                     {
@@ -154,7 +155,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.B
                     null,
                     null,
                     WorkingType.Contract,
-                    true,
+                    false,
                     true);
 
                 if (marketOpen.Success)
