@@ -294,7 +294,8 @@ public class BlofinSubscriptionManager : SubscriptionManagerBase
 				continue;
 			}
 
-			var operation = positionData.PositionSide == PositionSide.Short ? -1 : 1;
+			var operation = positionData.PositionSide == PositionSide.Short
+				|| (positionData.PositionSide != PositionSide.Long && positionData.PositionSize < decimal.Zero) ? -1 : 1;
 
 			// Size is taken as absolute and signed by side, then scaled from contracts to base
 			// units. Example: short, size 3, multiplier 0.1 gives -0.3.
