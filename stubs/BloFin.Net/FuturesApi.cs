@@ -171,6 +171,16 @@ namespace BloFin.Net.Clients.FuturesApi
                     o => new BloFinOrderId { OrderId = o.Id.ToString(), ClientOrderId = o.ClientOrderId });
         }
 
+        /// <summary>Cancels a trigger (algo) order.</summary>
+        public Task<WebCallResult<BloFinOrderId>> CancelTriggerOrderAsync(string orderId, string? symbol = null, CancellationToken ct = default)
+        {
+            var order = long.TryParse(orderId, out var id) ? _market.Orders(symbol).FirstOrDefault(o => o.Id == id && o.Algo) : null;
+            return order == null
+                ? StandInCall.Fail<BloFinOrderId>(_market, "api/v1/trade/cancel-algo", BloFinMap.UnknownOrder(orderId), HttpMethod.Post)
+                : StandInCall.From(_market, "api/v1/trade/cancel-algo", _market.CancelOrder(order.Symbol, order.Id),
+                    o => new BloFinOrderId { OrderId = o.Id.ToString(), ClientOrderId = o.ClientOrderId });
+        }
+
         /// <summary>Cancels regular orders; fails when any of them could not be cancelled (the others are).</summary>
         public Task<WebCallResult<BloFinOrderId[]>> CancelOrdersAsync(IEnumerable<BloFinCancelRequest> requests, CancellationToken ct = default)
         {

@@ -318,8 +318,8 @@ public class BlofinTradeSubService : TradeSubServiceBase
     {
         var cp = order.CurrencyPair;
 
-        // TP/SL orders go to the TP/SL cancel endpoint. Every other type uses the single-order
-        // cancel.
+        // TP/SL orders go to the TP/SL cancel endpoint and stop orders to the trigger-order
+        // cancel. Every other type uses the single-order cancel.
         var response = IsTpSlOrder(order)
             ? (await _restClient.FuturesApi.Trading.CancelTpSlOrdersAsync(
                 [
@@ -329,7 +329,7 @@ public class BlofinTradeSubService : TradeSubServiceBase
                         Symbol = cp.Symbol
                     }
                 ])).AsDataless() : IsStopOrder(order)
-                ? (await _restClient.FuturesApi.Trading.CancelOrderAsync(order.Id, cp.Symbol)).AsDataless()
+                ? (await _restClient.FuturesApi.Trading.CancelTriggerOrderAsync(order.Id, cp.Symbol)).AsDataless()
                 :(await _restClient.FuturesApi.Trading.CancelOrderAsync(order.Id, cp.Symbol)).AsDataless();
         
         // The order is removed locally only when the response reports success.
