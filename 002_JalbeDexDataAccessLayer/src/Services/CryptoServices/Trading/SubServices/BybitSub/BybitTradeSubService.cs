@@ -521,7 +521,7 @@ public class BybitTradeSubService : TradeSubServiceBase
     private async Task PlaceStopLossAsync(CurrencyPair currencyPair, Position position, decimal targetPrice, bool shouldReopen)
     {
         // Only Limit-type orders are candidates for replacement when reopening. On the stop-loss
-        // side, the first one priced below the current market price is cancelled.
+        // side, the first one priced below the current market price (above it for a short) is cancelled.
         var orders = Orders.GetItems(currencyPair, order => order.Type == CommonOrderType.Limit);
 
         // Cancel the previous order before reopening
@@ -529,7 +529,9 @@ public class BybitTradeSubService : TradeSubServiceBase
         {
             // The cancel result is not checked before placing the new order. If the cancel fails,
             // both orders can remain.
-            var existingOrder = orders.FirstOrDefault(order => order.Price < currencyPair.MarketPrice);
+            var existingOrder = orders.FirstOrDefault(order => position.RealPositionSide == RealPositionSide.Short
+                ? order.Price > currencyPair.MarketPrice
+                : order.Price < currencyPair.MarketPrice);
             if (existingOrder is not null)
                 await CancelOrderAsync(existingOrder);
         }
@@ -592,14 +594,16 @@ public class BybitTradeSubService : TradeSubServiceBase
 
     private async Task PlaceTakeProfitAsync(CurrencyPair currencyPair, Position position, decimal targetPrice, bool shouldReopen)
     {
-        // Mirror of the stop-loss lookup. The first Limit order priced above the market price is
+        // Mirror of the stop-loss lookup. The first Limit order priced above the market price (below it for a short) is
         // treated as the existing take-profit.
         var orders = Orders.GetItems(currencyPair, order => order.Type == CommonOrderType.Limit);
 
         // Cancel the previous order before reopening
         if (shouldReopen)
         {
-            var existingOrder = orders.FirstOrDefault(order => order.Price > currencyPair.MarketPrice);
+            var existingOrder = orders.FirstOrDefault(order => position.RealPositionSide == RealPositionSide.Short
+                ? order.Price < currencyPair.MarketPrice
+                : order.Price > currencyPair.MarketPrice);
             if (existingOrder is not null)
                 await CancelOrderAsync(existingOrder);
         }
