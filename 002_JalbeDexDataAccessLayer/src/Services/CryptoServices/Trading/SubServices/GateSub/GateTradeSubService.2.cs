@@ -26,6 +26,8 @@ public class GateTradeSubService(ApiCredentials apiCredentials) : TradeSubServic
 		// Futures symbols are loaded first, so an empty futures list fails the call before the
 		// spot request is sent.
 		var futuresSymbols = await client.PerpetualFuturesApi.ExchangeData.GetSymbolsAsync();
+		if (!futuresSymbols.Success || futuresSymbols.Data is null)
+			return OperationResult<EnhancedObservableCollection<CurrencyPair>>.Fail(ExceptionMessage.CurrencyPairsNotFound);
 		var futuresSymbolCurrencyPairs = futuresSymbols.Data.Select(symbol => TradeMapper.ToCommon(apiCredentials.ExchangeType, symbol)).ToArray();
 		if (futuresSymbolCurrencyPairs.Length == 0)
 			return OperationResult<EnhancedObservableCollection<CurrencyPair>>.Fail(ExceptionMessage.CurrencyPairsNotFound);
