@@ -32,6 +32,13 @@ public partial class GateTradeSubService : TradeSubServiceBase
             Symbol = o.CurrencyPair.Symbol,
         }));
 
+        if (!spotResult.Success)
+        {
+            NotificationManager
+                .ShowNotification(spotResult.Error!, type: NotificationType.Error);
+            return;
+        }
+
         if (spotResult.Data != null)
         {
             foreach (GateIoCancelResult result in spotResult.Data)
