@@ -42,10 +42,11 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
 
             // The limit price is used only by the limit path. A market order passes the current
             // price instead, for the spot buy conversion.
+            OrderSide orderSide = side is ETrade.TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
             if (isMarketOrder)
-                await placeMarketOrderAsync(currencyPair, quantity, side, reduceOnly, currentPrice);
+                await placeMarketOrderAsync(currencyPair, orderSide, quantity, currentPrice, reduceOnly);
             else
-                await placeLimitOrderAsync(currencyPair, quantity, price, side, reduceOnly);
+                await placeLimitOrderAsync(currencyPair, quantity, orderSide, price, reduceOnly);
         }
 
         #endregion
