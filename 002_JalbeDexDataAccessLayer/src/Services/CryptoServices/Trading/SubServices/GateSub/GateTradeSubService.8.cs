@@ -107,15 +107,15 @@ public partial class GateTradeSubService : TradeSubServiceBase
                     NotificationType.Error);
                 break;
             case { Quantity: var quantity, RealPositionSide: RealPositionSide.Long }:
-                // A long is closed by a sell of twice its absolute quantity, so the order flips
-                // the position to a short of the same size rather than only flattening it.
-                // Example: quantity 5 gives a sell of 10.
-                await PlaceCloseOrder(currencyPair, Math.Abs(quantity) * 2, OrderSide.Sell);
+                // A long is closed by a sell of its absolute quantity, which flattens the
+                // position.
+                // Example: quantity 5 gives a sell of 5.
+                await PlaceCloseOrder(currencyPair, Math.Abs(quantity), OrderSide.Sell);
                 break;
             case { Quantity: var quantity2 }:
-                // Any position not marked long is treated as short and reversed with a buy of
-                // twice its size.
-                await PlaceCloseOrder(currencyPair, Math.Abs(quantity2) * 2, OrderSide.Buy);
+                // Any position not marked long is treated as short and closed with a buy of
+                // its size.
+                await PlaceCloseOrder(currencyPair, Math.Abs(quantity2), OrderSide.Buy);
                 break;
         }
     }
