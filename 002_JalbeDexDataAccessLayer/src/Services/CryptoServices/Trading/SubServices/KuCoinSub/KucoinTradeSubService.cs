@@ -412,13 +412,13 @@ public class KucoinTradeSubService : TradeSubServiceBase
             return;
         }
 
-        // Leverage is set through the cross-margin endpoint, so a pair in cross mode is first
-        // switched to isolated, then switched back whatever the leverage result.
+        // Leverage is set through the cross-margin endpoint, so a pair in isolated mode is first
+        // switched to cross, then switched back whatever the leverage result.
         var isCrossMode = marginModeRes.Data.MarginMode == FuturesMarginMode.Cross;
 
-        if (isCrossMode)
+        if (!isCrossMode)
         {
-            var switchRes = await restClient.FuturesApi.Account.SetMarginModeAsync(currencyPair.Symbol, FuturesMarginMode.Isolated);
+            var switchRes = await restClient.FuturesApi.Account.SetMarginModeAsync(currencyPair.Symbol, FuturesMarginMode.Cross);
 
             if (!switchRes.Success)
             {
@@ -430,10 +430,10 @@ public class KucoinTradeSubService : TradeSubServiceBase
         var leverageRes = await restClient.FuturesApi.Account.SetCrossMarginLeverageAsync(currencyPair.Symbol, leverage);
 
         // The restore runs before the leverage result is checked, so the pair does not stay
-        // isolated when setting the leverage fails. If both fail, only the restore error is shown.
-        if (isCrossMode)
+        // in cross mode when setting the leverage fails. If both fail, only the restore error is shown.
+        if (!isCrossMode)
         {
-            var restoreRes = await restClient.FuturesApi.Account.SetMarginModeAsync(currencyPair.Symbol, FuturesMarginMode.Cross);
+            var restoreRes = await restClient.FuturesApi.Account.SetMarginModeAsync(currencyPair.Symbol, FuturesMarginMode.Isolated);
 
             if (!restoreRes.Success)
             {
