@@ -43,6 +43,7 @@ public class LighterTradeSubService(
    private const long ImmediateOrderExpiry = 0;
    private const long DefaultOrderExpiry = -1;
    private readonly ExchangeAvailabilityService _availability = availability;
+   private readonly SemaphoreSlim _accountReloadLock = new(1, 1);
 
    private LighterTransactionSigner _signer;
    private LighterTradingClient _client;
@@ -202,15 +203,15 @@ public class LighterTradeSubService(
       if (forceMarketOrder)
       {
          // With no market price the order price is the reference. ClosePosition and
-         // ReversePosition pass 0 for both, which makes the reference 0 and the price limit 0
-         // ticks.
+         // ReversePosition pass 0 for both, which makes the reference 0; a sell limit is then 0
+         // ticks and a buy limit the largest tick value.
          var reference = marketPrice > 0 ? marketPrice : orderPrice;
          // A market order still carries a limit price 5% beyond the reference, below it for a sell
          // and above it for a buy. With a reference of 100, a sell limit is 95 and a buy limit is
          // 105.
          decimal slippage = reference * 0.05m;
          decimal priceLimit = isAsk ? reference - slippage : reference + slippage;
-         var priceLimitTicks = ToPriceTicks(currencyPair, priceLimit);
+         var priceLimitTicks = reference > 0 || isAsk ? ToPriceTicks(currencyPair, priceLimit) : int.MaxValue;
          tx = _signer.SignCreateOrder(
             marketIndex, GetNextNonce(), baseAmount,
             priceLimitTicks, isAsk,
@@ -409,10 +410,10 @@ public class LighterTradeSubService(
       if (isLimit)
       {
          // percentRange is a percentage of the stop price. Stop 100 with range 2 gives a slippage
-         // of 2, so the limit is 98 for a buy and 102 for a sell. Without isLimit, the limit and
+         // of 2, so the limit is 102 for a buy and 98 for a sell. Without isLimit, the limit and
          // trigger ticks are equal.
          decimal slippage = stopPrice * percentRange / 100m;
-         decimal limit = stopPrice + (operationType == TradingOperationType.Buy ? -slippage : slippage);
+         decimal limit = stopPrice + (operationType == TradingOperationType.Buy ? slippage : -slippage);
          priceLimitTicks = ToPriceTicks(currencyPair, limit);
       }
 
@@ -580,6 +581,7 @@ public class LighterTradeSubService(
    {
       _ = Task.Run(async () =>
       {
+         await _accountReloadLock.WaitAsync();
          try
          {
             await WarmUpAccountExchange(CancellationToken.None);
@@ -587,6 +589,10 @@ public class LighterTradeSubService(
          catch (Exception ex)
          {
             Logger.LogWarning(ex, S.LighterServiceDidNotClean);
+         }
+         finally
+         {
+            _accountReloadLock.Release();
          }
       });
    }
