@@ -244,7 +244,7 @@ public class MexcSubscriptionManager : SubscriptionManagerBase
                 // Filled quantity is derived from the remainder, e.g. quantity 10 with 4 remaining
                 // gives 6.
                 order.QuantityFilled = data.Quantity - data.QuantityRemaining;
-                Orders.UpdateItem(order);
+                TradeSubServiceOperationsHelper.TryRemoveOrder(order, currencyPair);
                 break;
             }
             case Mexc.Net.Enums.OrderStatus.New:
