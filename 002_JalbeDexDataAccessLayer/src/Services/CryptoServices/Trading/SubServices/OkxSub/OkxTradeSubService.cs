@@ -64,7 +64,7 @@ public class OkxTradeSubService : TradeSubServiceBase
                     AssetName = d.Asset,
                     AvailableBalance = d.AvailableBalance ?? 0,
                     UnrealizedPnl = d.UnrealizedProfitAndLoss ?? 0,
-                    WalletBalance = d.AvailableBalance ?? d.FrozenBalance ?? 0,
+                    WalletBalance = (d.AvailableBalance ?? 0) + (d.FrozenBalance ?? 0),
                 });
 
         foreach (var asset in assets)
@@ -467,7 +467,7 @@ public class OkxTradeSubService : TradeSubServiceBase
                 TradeMode.Cross,
                 orderSide,
                 AlgoOrderType.Conditional,
-                position.Quantity / currencyPair.ContractMultiplier,
+                Math.Abs(position.Quantity) / currencyPair.ContractMultiplier,
                 null,
                 null,
                 position.RealPositionSide == RealPositionSide.Short ? PositionSide.Short : PositionSide.Long,
@@ -530,7 +530,7 @@ public class OkxTradeSubService : TradeSubServiceBase
                 TradeMode.Cross,
                 orderSide,
                 AlgoOrderType.Conditional,
-                position.Quantity / currencyPair.ContractMultiplier,
+                Math.Abs(position.Quantity) / currencyPair.ContractMultiplier,
                 null,
                 null,
                 position.RealPositionSide == RealPositionSide.Short ? PositionSide.Short : PositionSide.Long,
