@@ -96,11 +96,24 @@ public sealed class TigerXWebsocketApi : IDisposable
             // StopAsync clears it, which makes an in-flight connect discard its socket.
             _isConnected = true;
             _cts = new CancellationTokenSource();
-            await EstablishConnectionAsync(_cts.Token);
+            try
+            {
+                await EstablishConnectionAsync(_cts.Token);
+            }
+            catch
+            {
+                _isConnected = false;
+                _cts.Dispose();
+                _cts = null;
+                _webSocket?.Abort();
+                _webSocket?.Dispose();
+                _webSocket = null;
+                throw;
+            }
 
             // The keep-alive timer starts only after the first connect and login succeed. If
-            // EstablishConnectionAsync throws, no timer or receive loop is started, but
-            // _isConnected stays true.
+            // EstablishConnectionAsync throws, no timer or receive loop is started, and
+            // _isConnected is cleared so that a later StartAsync tries again.
             StartLoginTimer();
             _receiveTask = Task.Run(ReceiveLoopAsync);
         }
