@@ -1573,7 +1573,7 @@ public sealed class TradeSubServiceOperationsHelper
             quantityPart = quantityPart.TryFloorToPrecision(currencyPair.LotQuantityStep ?? 0m);
             // Stops the loop once a chunk cannot meet the minimum lot; this also guarantees
             // termination when flooring would otherwise produce a zero chunk.
-            if (quantityPart < currencyPair.MarketMinLotFilter)
+            if (quantityPart <= 0 || quantityPart < currencyPair.MarketMinLotFilter)
             {
                 break;
             }
