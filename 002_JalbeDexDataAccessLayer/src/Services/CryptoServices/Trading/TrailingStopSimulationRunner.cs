@@ -85,8 +85,8 @@ public sealed class TrailingStopSimulationRunner
                 {
                     var atActivation = order.Price == order.ActivationPrice.GetValueOrDefault();
                     var improved = order.Side == TradingOperationType.Buy
-                        ? newStop > order.Price || (atActivation && newStop < order.Price)
-                        : newStop < order.Price || (atActivation && newStop > order.Price);
+                        ? newStop < order.Price || (atActivation && newStop > order.Price)
+                        : newStop > order.Price || (atActivation && newStop < order.Price);
 
                     // A new stop that is not an improvement leaves the order untouched.
                     if (!improved)
@@ -114,7 +114,9 @@ public sealed class TrailingStopSimulationRunner
         // Iterates over a snapshot of the keys, because entries are removed during the loop.
         foreach (var orderId in _simulators.Keys.ToList())
         {
-            if (activeIds.Contains(orderId))
+            if (activeIds.Contains(orderId) ||
+                !_simulators.TryGetValue(orderId, out var existing) ||
+                !Equals(existing.Order.CurrencyPair, currencyPair))
                 continue;
 
             if (_simulators.TryRemove(orderId, out var sim))
