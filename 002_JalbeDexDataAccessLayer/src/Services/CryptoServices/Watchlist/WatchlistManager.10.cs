@@ -347,6 +347,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
              // initialized.
              bool stopUpdating = _watchlistRefreshServices.TryGetValue(watchlistModel, out var refreshServices) == false || refreshServices.Count == 0 || refreshServices.All(rs => rs.Initialized == false);
 
+             _watchlistRefreshServices.TryAdd(watchlistModel, new List<IWatchlistRefreshService>());
+
              await UpdateTickersAsync(watchlistModel, stopUpdating, watchlistModel.CurrencyPairs.ToArray());
         }
 
@@ -395,7 +397,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
 
             if (_watchlistRefreshServices.TryGetValue(watchlistModel, out var watchlistRefreshServices))
             {
-                watchlistRefreshServices.Remove(watchlistRefreshService);
+                watchlistRefreshServices = watchlistRefreshServices.Where(rs => rs != watchlistRefreshService).ToList();
+                _watchlistRefreshServices[watchlistModel] = watchlistRefreshServices;
 
                 foreach (var refreshService in watchlistRefreshServices)
                     stopUpdating &= StopUpdatingWatchlistIfNeeded(watchlistModel, refreshService);
@@ -447,12 +450,13 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
             CurrencyPair watchlistModelCurrencyPair;
 
             // A pair without exchange or market becomes a synthetic USDT pair whose data is copied
-            // from the watchlist's first pair. Example: base ETH gives symbol ETHUSDT.
+            // from the watchlist's first pair that has an exchange and market, on that pair's
+            // exchange and market. Example: base ETH gives symbol ETHUSDT.
             if (currencyPair.MarketType == null || currencyPair.ExchangeType == null)
             {
-                watchlistModelCurrencyPair = watchlistModel.CurrencyPairs.First();
+                watchlistModelCurrencyPair = watchlistModel.CurrencyPairs.FirstOrDefault(item => item.ExchangeType != null && item.MarketType != null)!;
 
-                currencyPair = new CurrencyPair(null, null, $"{currencyPair.BaseAsset}USDT", currencyPair.BaseAsset, "USDT");
+                currencyPair = new CurrencyPair(watchlistModelCurrencyPair?.ExchangeType, watchlistModelCurrencyPair?.MarketType, $"{currencyPair.BaseAsset}USDT", currencyPair.BaseAsset, "USDT");
             }
             else
             {
@@ -469,8 +473,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
                 Candle? candle = null;
                 OrderBook? orderBook = null;
 
-                // The synthetic pair has null exchange and market here, so .Value throws when this
-                // branch runs for it.
+                // The synthetic pair takes the source pair's exchange and market, so both are set
+                // when this branch runs for it.
                 if (_chartStorage.Candles.TryGetValue((currencyPair.ExchangeType!.Value, currencyPair.MarketType!.Value, watchlistModel.SelectedTimeFrame), out var candles))
                 {
                     if (candles.TryGetValue(watchlistModelCurrencyPair.Symbol, out var candle1))
@@ -511,9 +515,10 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
         {
             RemoveWatchingSymbol(watchlistModel, currencyPair);
 
+            if (currencyPair.ExchangeType != null && currencyPair.MarketType != null)
             {
                 // Removes the order book for the pair, then pushes a null update for its exchange
-                // and market. This requires the pair to have both an exchange and a market type.
+                // and market. This runs only when the pair has both an exchange and a market type.
                 if (_orderBookStorage.OrderBooks.TryGetValue((currencyPair.ExchangeType!.Value, currencyPair.MarketType!.Value), out var orderBooks))
                     orderBooks.Remove(currencyPair.Symbol);
 
@@ -857,7 +862,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
                 };
 
                 ExchangeWatchlistMap watchlistMap =
-                    ExchangeWatchlistMap.CreateExchangeWatchlistMap(watchlistModel.CurrencyPairs.Select(x => x.ExchangeType!.Value), this._exchangeService);
+                    ExchangeWatchlistMap.CreateExchangeWatchlistMap(watchlistModel.CurrencyPairs.Where(x => x.ExchangeType != null).Select(x => x.ExchangeType!.Value), this._exchangeService);
 
                 // When the map names a USDT ticker source, one non-topmost spot ticker feed on
                 // that exchange is added per watchlist. The lookup avoids adding it, and showing
