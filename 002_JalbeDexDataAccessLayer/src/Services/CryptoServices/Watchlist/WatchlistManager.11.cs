@@ -328,9 +328,9 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
                 foreach (var service in services)
                     await service.Subscribe(newlyAdded);
 
-                // The whole filteredPairs list is inserted at insertedIndex, not only the newly
-                // added pairs, so the filtered collection grows by filteredPairs.Count entries.
-                watchlist.FilteredCurrencyPairs.InsertRange(insertedIndex, filteredPairs);
+                // Only the newly added pairs are inserted at insertedIndex, so the filtered
+                // collection grows by newlyAdded.Count entries.
+                watchlist.FilteredCurrencyPairs.InsertRange(insertedIndex, newlyAdded);
                 watchlist.FilteredCurrencyPairs.RaiseCollectionChanged();
             }
 
@@ -341,13 +341,14 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         }
         else
         {
-            // With filtering off, each inserted pair is appended and subscribed one at a time
+            // With filtering off, each inserted pair is inserted at its index and subscribed one at a time
             // through the global coordinator; the index services are not called on this path.
             for (int i = insertedIndex; i < insertedIndex + insertedCount && i < filteredPairs.Count; i++)
             {
-                watchlist.FilteredCurrencyPairs.Add(filteredPairs[i]);
+                watchlist.FilteredCurrencyPairs.Insert(i, filteredPairs[i]);
                 await _subscriptionCoordinator.SubscribeGlobally(watchlist, filteredPairs[i]);
             }
+            watchlist.FilteredCurrencyPairs.RaiseCollectionChanged();
         }
     }
 }
