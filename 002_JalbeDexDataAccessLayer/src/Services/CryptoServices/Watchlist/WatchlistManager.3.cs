@@ -61,7 +61,13 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         var currentModels = WatchlistModels.ToList();
 
         // Add the default before the teardown, so the collection is never left empty.
-        CreateEmptyDefaultModel();
+        var defaultModel = WatchlistModel.CreateEmpty(watchlistGenericConfiguration, createPaywallAccessCoordinator);
+        Executor.UseMainThread(() =>
+        {
+            WatchlistModels.Add(defaultModel);
+            foreach (var oldModel in currentModels) WatchlistModels.Remove(oldModel);
+        });
+        DefaultWatchlistsCreated?.Invoke(defaultModel);
 
         foreach (var model in currentModels)
         {
