@@ -109,6 +109,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
 			await RunLockedAsync(_syncRoot, async delegate
 			{
 				SwapAdders(watchlist, keys, exchangeType);
+				subscriptions = GetFilteringSubscriptions();
 			});
 			if (_isInitialized && subscriptions != null)
 			{
