@@ -310,8 +310,8 @@ public partial class WatchlistManager :  InitializableService, IPaywallAware , I
     
     public async Task UpdatePreferencesAsync(WatchlistModel watchlistModel)
     {
-        // Filtered pairs are appended to the existing list, which is not cleared; a pair already
-        // present is added again.
+        // The existing list is cleared first, then rebuilt from the current filtered pairs.
+        watchlistModel.FilteredCurrencyPairs.Clear();
         foreach (var cp in _watchlistPreferencesService.GetFilteredCurrencyPairs(watchlistModel))
         {
             watchlistModel.FilteredCurrencyPairs.Add(cp);
