@@ -23,7 +23,6 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             var list = WatchlistModels.ToList();
             var staticCurrencyPairs = list.SelectMany(k => k.StaticCurrencyPairs).ToList();
             var displayedCurrencyPairs = list.Where(k => !IsConsideredEmpty(k)).SelectMany(k => k.DisplayedCurrencyPairs).ToList();
-        });
 
         // Each watchlist is judged on its own rules, so one call can remove the pair from some
         // lists and leave it in others.
@@ -79,7 +78,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
                 }
             }
 
-            GateAsync(watchlistModel, async () =>
+            await GateAsync(watchlistModel, async () =>
             {
                 // Disabled joins are skipped, and ToList snapshots the joins so the loop is not
                 // enumerating the live collection while Add or Remove run.
@@ -98,6 +97,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
                 }
             });
         }
+        });
     }
 
     public ObservableCollection<string> KeysOfVisibilitySubGroups => ["Visible", "Hidden"];
@@ -179,7 +179,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             var dispCurrs = CryptoExchangeManager.IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(displayedCurrencyPairs, HasAccess);
             var statCurrs = CryptoExchangeManager.IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(staticCurrencyPairs, HasAccess);
 
-            KlinesUpdatingManager.BeginUpdatingAsync(dispCurrs);
+            await KlinesUpdatingManager.BeginUpdatingAsync(dispCurrs);
         });
     }
 
@@ -187,8 +187,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     {
         await GateAsync(CryptoExchangeManager.Gate, async () =>
         {
-            if (!IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pair, CryptoExchangeManager.HasAccess))
-                KlinesUpdatingManager.BeginUpdatingAsync(pair);
+            if (IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pair, CryptoExchangeManager.HasAccess))
+                await KlinesUpdatingManager.BeginUpdatingAsync(pair);
         });
     }
 
@@ -197,7 +197,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         await GateAsync(CryptoExchangeManager.Gate, async () =>
         {
             var dispCurrs = IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pairs, CryptoExchangeManager.HasAccess);
-            KlinesUpdatingManager.BeginUpdatingAsync(dispCurrs);
+            await KlinesUpdatingManager.BeginUpdatingAsync(dispCurrs);
         });
     }
 
@@ -205,8 +205,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
     {
         await GateAsync(CryptoExchangeManager.Gate, async () =>
         {
-            if (!IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pair, CryptoExchangeManager.HasAccess))
-                KlinesUpdatingManager.StopUpdatingAsync(pair);
+            if (IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pair, CryptoExchangeManager.HasAccess))
+                await KlinesUpdatingManager.StopUpdatingAsync(pair);
         });
     }
 
@@ -215,7 +215,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         await GateAsync(CryptoExchangeManager.Gate, async () =>
         {
             var dispCurrs = IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pairs, CryptoExchangeManager.HasAccess);
-            KlinesUpdatingManager.StopUpdatingAsync(dispCurrs);
+            await KlinesUpdatingManager.StopUpdatingAsync(dispCurrs);
         });
     }
 
@@ -226,7 +226,7 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             var intersectedAdd = IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pairsToAdd, CryptoExchangeManager.HasAccess);
             // A null removal list stays null rather than becoming an empty intersection.
             var intersectedRemove = pairsToRemove is null ? null : IntersectCurrencyPairsWithAvailableExchangeCurrencyPairs(pairsToRemove, CryptoExchangeManager.HasAccess);
-            KlinesUpdatingManager.ChangeUpdatingAsync(intersectedAdd, intersectedRemove);
+            await KlinesUpdatingManager.ChangeUpdatingAsync(intersectedAdd, intersectedRemove);
         });
     }
 
