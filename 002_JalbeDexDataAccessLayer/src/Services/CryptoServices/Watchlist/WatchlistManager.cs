@@ -351,11 +351,10 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
     private Task allRefreshLocksHaveBeenRemovedWorkflow()
     {
-        // With no refresh locks left, updatingLock is released directly, so this path must only
-        // run while the lock is held, or the count would rise above one.
+        // With no refresh locks left there is nothing to wait for, so updatingLock is left as it
+        // is and stays with whoever holds it.
         if (refreshLocks.IsEmpty)
         {
-            updatingLock.Release();
             return Task.CompletedTask;
         }
         
@@ -477,20 +476,24 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             }
         }
 
-        // One exchange can have several keys, so the last key checked decides whether it stays in
-        // UnavailableExchanges.
-        foreach (var exchangeAndMarketTypeKey in exchangeAndMarketTypeKeysThatWeCanTrade)
+        // One exchange can have several keys, so it stays in UnavailableExchanges only when none
+        // of its keys has an available pair.
+        foreach (var exchangeGroup in exchangeAndMarketTypeKeysThatWeCanTrade.GroupBy(x => x.ExchangeType))
         {
-            DoesGroupHaveAtLeastOneCurrencyPairHelper(
-                exchangeAndMarketTypeKey, watchlist, out _, out var hasAtLeastOneAvailablePair);
+            var hasAtLeastOneAvailablePair = exchangeGroup.Any(exchangeAndMarketTypeKey =>
+            {
+                DoesGroupHaveAtLeastOneCurrencyPairHelper(
+                    exchangeAndMarketTypeKey, watchlist, out _, out var keyHasAvailablePair);
+                return keyHasAvailablePair;
+            });
             
             if (hasAtLeastOneAvailablePair)
             {
-                watchlist.UnavailableExchanges.Remove(exchangeAndMarketTypeKey.ExchangeType);
+                watchlist.UnavailableExchanges.Remove(exchangeGroup.Key);
             }
             else
             {
-                watchlist.UnavailableExchanges.Add(exchangeAndMarketTypeKey.ExchangeType);
+                watchlist.UnavailableExchanges.Add(exchangeGroup.Key);
             }
         }
     }
