@@ -57,7 +57,9 @@ public class AutoLevelsService
 
 				subscribers.Add(subscriber);
 				// A subscriber is tracked under one pair only; subscribing to another pair points
-				// it at that pair while it stays in the old pair's subscriber list.
+				// it at that pair and takes it out of the old pair's subscriber list.
+				if (_subscribersRegistry.TryGetValue(subscriber, out var oldPair) && !oldPair.Equals(currencyPair) && _levelsCoinsRegistry.TryGetValue(oldPair, out var oldRegistry))
+					oldRegistry.Subscribers.Remove(subscriber);
 				_subscribersRegistry.AddOrUpdate(subscriber, currencyPair, (_, _) => currencyPair);
 				// A new subscriber receives the current levels as both the full list and the added
 				// list.
