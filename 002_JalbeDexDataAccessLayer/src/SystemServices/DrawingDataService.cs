@@ -226,7 +226,7 @@ public class DrawingDataService(
                     .ToList();
 
                 if (validatedLevels.Count == 0) return Task.CompletedTask;
-                updatedItem = item;
+                updatedItem = (item.Item1.ToList(), item.Item2.ToList());
                 retainedLevels = validatedLevels;
 
                 var shouldNotify = false;
@@ -509,6 +509,7 @@ public class DrawingDataService(
                 };
 
                 item.levels.Add(level);
+                item = (item.levels.ToList(), item.levelsSubscribers.ToList());
             }
 
             // Subscribers and the save run outside the lock. The Cerberus registration is
