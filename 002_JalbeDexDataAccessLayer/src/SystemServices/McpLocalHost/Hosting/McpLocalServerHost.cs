@@ -96,6 +96,27 @@ public sealed class McpLocalServerHost : IDisposable, IAsyncDisposable
                 catch (Exception ex) when (ex is OperationCanceledException || ex is TimeoutException)
                 {
                 }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "[mcp-local] failed to run on {Url}", loopback);
+                    var owned = false;
+                    lock (_lifecycleLock)
+                    {
+                        if (ReferenceEquals(_app, app))
+                        {
+                            owned = true;
+                            _app = null;
+                            _runTask = null;
+                            _cts?.Dispose();
+                            _cts = null;
+                        }
+                    }
+                    if (owned)
+                    {
+                        try { await app.DisposeAsync(); }
+                        catch (Exception dex) { _logger.LogDebug(dex, "[mcp-local] DisposeAsync исключение"); }
+                    }
+                }
             });
             _logger.LogInformation("[mcp-local] запущен на {Url}", loopback);
             return Task.CompletedTask;
