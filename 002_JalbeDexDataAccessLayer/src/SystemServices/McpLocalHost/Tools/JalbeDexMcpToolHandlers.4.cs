@@ -271,7 +271,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
 
                 var analyzedLevels = _brainService.Compute(ohlcvs, boundedStartLevel, cancellationToken);
 
-                // Unlike the stored-snapshot path, this call passes no strengthDirectionOnly
+                // Like the stored-snapshot path, this call passes the strengthDirectionOnly
                 // value. It also adds the chart exchange and candle count so the response shows
                 // where the levels came from.
                 var dto = CreateAutoLevelsSnapshotDto(
@@ -280,6 +280,7 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools
                     marketTypeVal, 
                     analyzedLevels, 
                     normalizedSide, 
+                    strengthDirectionOnly, 
                     strengthMin, 
                     strengthMax, 
                     boundedMaxReturnedLevels, 

@@ -30,12 +30,13 @@ public sealed partial class JalbeDexMcpToolHandlers
 
     private static AutoLevelsSnapshotDto CreateAutoLevelsSnapshotDto(
         CurrencyPair pair, CommonExchangeType exchange, MarketType market,
-        IReadOnlyList<AutoLevelDescriptor> levels, string side,
+        IReadOnlyList<AutoLevelDescriptor> levels, string side, bool strengthDirectionOnly,
         decimal? strengthMin, decimal? strengthMax, int maxLevels, string source, int klinesCount)
     {
-        // A computed level's strength is its score; the bounds are inclusive.
+        // A computed level's strength is its score; direction-only and the bounds read it as above.
         var kept = levels.Where(l =>
-            (!strengthMin.HasValue || (decimal)l.Score >= strengthMin.Value)
+            (!strengthDirectionOnly || (l.Score != 0.0 && l.Score != 0.8))
+            && (!strengthMin.HasValue || (decimal)l.Score >= strengthMin.Value)
             && (!strengthMax.HasValue || (decimal)l.Score <= strengthMax.Value))
             .ToList();
         return BuildComputedLevelsSnapshot(pair, exchange, market, kept, side, null, null, maxLevels, source, klinesCount);
