@@ -295,9 +295,9 @@ public sealed partial class JalbeDexMcpToolHandlers
                 continue;
             if (filterMarket.HasValue && d.CurrencyPair.MarketType != filterMarket.Value)
                 continue;
-            // The symbol match ignores case but does not trim. An empty string still filters and
-            // would match no pair with a non-empty symbol.
-            if (displaySymbol != null && !d.CurrencyPair.DisplaySymbol.Equals(displaySymbol, StringComparison.OrdinalIgnoreCase))
+            // The symbol match ignores case but does not trim. An empty string applies no symbol
+            // filter.
+            if (!string.IsNullOrEmpty(displaySymbol) && !d.CurrencyPair.DisplaySymbol.Equals(displaySymbol, StringComparison.OrdinalIgnoreCase))
                 continue;
             if (minPriceLevelVolume.HasValue && d.PriceLevelVolume < minPriceLevelVolume.Value) continue;
             if (minBaseVolume.HasValue && d.BaseVolume < minBaseVolume.Value) continue;
@@ -375,10 +375,10 @@ public sealed partial class JalbeDexMcpToolHandlers
         if (!TryParseMarket(market, out var mk))
             return "ERROR: market must be spot or futures";
 
-        // Explicit bounds are converted to UTC. A DateTime of Unspecified kind is treated as local
-        // time by ToUniversalTime.
-        DateTime? start = startUtc?.ToUniversalTime();
-        DateTime? end = endUtc?.ToUniversalTime();
+        // Explicit bounds are converted to UTC. A DateTime of Unspecified kind is taken as UTC,
+        // as documented.
+        DateTime? start = AsUtc(startUtc);
+        DateTime? end = AsUtc(endUtc);
         // Exactly one bound given is rejected. With neither bound, the window comes from
         // hours_back.
         if ((start is null) != (end is null))
@@ -482,6 +482,14 @@ public sealed partial class JalbeDexMcpToolHandlers
             SortDesc = sortDesc,
             Records = finalRows,
         };
+    }
+
+    private static DateTime? AsUtc(DateTime? value)
+    {
+        if (value is not { } v) return null;
+        return v.Kind == DateTimeKind.Unspecified
+            ? DateTime.SpecifyKind(v, DateTimeKind.Utc)
+            : v.ToUniversalTime();
     }
 
     private static string MapSortBy(string raw)
