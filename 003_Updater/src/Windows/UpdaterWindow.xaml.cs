@@ -16,11 +16,11 @@ public partial class UpdaterWindow : Window
         Loaded += OnLoaded;
     }
 
-    private void OnLoaded(object sender, RoutedEventArgs e)
+    private async void OnLoaded(object sender, RoutedEventArgs e)
     {
         // Without the expected view model there is nothing to run, so the dispatcher is shut down.
         if (DataContext is UpdaterWindowViewModel viewModel)
-            viewModel.Initialize();
+            await viewModel.Initialize();
         else
             Application.Current.Dispatcher.InvokeShutdown();
     }
