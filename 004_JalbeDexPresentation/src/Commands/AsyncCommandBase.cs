@@ -42,8 +42,8 @@ public abstract class AsyncCommandBase : NotifyPropertyChangedBase, ICommand
     }
 
     /// <summary>
-    /// async void because ICommand.Execute must return void. IsExecuting goes back to false only
-    /// when ExecuteAsync finishes without throwing.
+    /// async void because ICommand.Execute must return void. IsExecuting goes back to false
+    /// when ExecuteAsync finishes, whether or not it throws.
     /// </summary>
     public async void Execute(object? parameter)
     {
@@ -54,10 +54,16 @@ public abstract class AsyncCommandBase : NotifyPropertyChangedBase, ICommand
         }
     
         IsExecuting = true;
-        Logger.LogInformation("Location: AsyncCommandBase -Started async executing of command");
-        await ExecuteAsync(parameter);
-        Logger.LogInformation("Location: AsyncCommandBase - Finished async executing of command");
-        IsExecuting = false;
+        try
+        {
+            Logger.LogInformation("Location: AsyncCommandBase -Started async executing of command");
+            await ExecuteAsync(parameter);
+            Logger.LogInformation("Location: AsyncCommandBase - Finished async executing of command");
+        }
+        finally
+        {
+            IsExecuting = false;
+        }
     }
     
     protected abstract Task ExecuteAsync(object? parameter);
