@@ -467,7 +467,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 		// dropped by reversing into a temp stack, popping it, and pushing the rest back in their
 		// old order. Then the new entry goes on top, so Count stays at 100.
 		if (stack.Count >= MaxStackSize) {
-			var tempStack = new Stack<ActionEntryChart>(stack.Reverse());
+			var tempStack = new Stack<ActionEntryChart>(stack);
 			tempStack.Pop();
 			stack.Clear();
 			foreach (var e in tempStack) {
@@ -992,9 +992,8 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 			return;
 		}
 
-		// For non-trend levels the side is taken from the level's stored price before newPrice is
-		// applied.
-		plottable.Level.Side = calculateSideType((double)plottable.Level.Price);
+		// For non-trend levels the side is taken from the new price the level is moved to.
+		plottable.Level.Side = calculateSideType(newPrice);
 		_drawingDataService.MoveLevel(_currentCurrencyPair!, (decimal)newPrice, plottable.Level, DateTime.FromOADate(newTime));
 	}
 
@@ -1625,6 +1624,10 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 		OrderHistoryService.ExecutedOrderAdded -= onExecutedOrderAdded;
 		PositionHistoryService.ClosedPositionAdded -= onClosedPositionAdded;
 		PositionHistoryService.PositionsCleared -= onPositionsCleared;
+		if (!ReferenceEquals(_currentCurrencyPair, CurrencyPairDefaults.Instance)) {
+			_fundingService.Unsubscribe(_currentCurrencyPair);
+		}
+
 		if (_isIndicatorsSubscribed) {
 			foreach (var indicator in Indicators) {
 				indicator.PropertyChanged -= onIndicatorChanged;
