@@ -156,6 +156,14 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartBase
         private void HandleFontSizeChanged()
         {
             UpdateForThemeChange();
+            this.ApplyTextPaint(this.PaintScreenerBuyDensityText, ToolsTheme.HexDictionary[ThemeColorType.ChartScreenerBuyDensityText].ConvertToPlotColor(),
+                TypefaceManager.GenericTypeFace, _fontSize);
+            this.ApplyTextPaint(this.PaintScreenerSellDensityText, ToolsTheme.HexDictionary[ThemeColorType.ChartScreenerSellDensityText].ConvertToPlotColor(),
+                TypefaceManager.GenericTypeFace, _fontSize);
+            this.ApplyTextPaint(this.PaintHeatmapBuyDensityText, ToolsTheme.HexDictionary[ThemeColorType.ChartHeatmapBuyDensityText].ConvertToPlotColor(),
+                TypefaceManager.GenericTypeFace, _fontSize);
+            this.ApplyTextPaint(this.PaintHeatmapSellDensityText, ToolsTheme.HexDictionary[ThemeColorType.ChartHeatmapSellDensityText].ConvertToPlotColor(),
+                TypefaceManager.GenericTypeFace, _fontSize);
         }
 
 
