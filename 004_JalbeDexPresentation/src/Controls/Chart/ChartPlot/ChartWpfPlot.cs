@@ -788,9 +788,9 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
             Ohlcs = ohlcs;
             CandlestickPlot = Plot.Add.CustomCandlestickPlot(Ohlcs, chartPalette, chartAdapter.CurrentCurrencyPair);
             CandlestickPlot.Axes.YAxis = Plot.Axes.Right;
-            // This assumes a non-empty list. Ohlcs[^1] throws when ohlcs is empty.
-            Latest = Ohlcs[^1].DateTime;
-            LastOhlcValue = Ohlcs[^1].Close;
+            // An empty list yields default values here, so the insufficient-data warning below is reached.
+            Latest = Ohlcs.LastOrDefault().DateTime;
+            LastOhlcValue = Ohlcs.LastOrDefault().Close;
             if (Ohlcs.Count <= 1)
             {
                 chartAdapter.NotificationManager.ShowNotification(
@@ -806,8 +806,8 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
             var vOhlcSource = new VolumedOhlcSource(Ohlcs);
             ChartStatusInfo = new(vOhlcSource, chartPalette, chartAdapter)
             {
-                LastOhlcValue = Ohlcs[^1],
-                Ohlc = Ohlcs[^1],
+                LastOhlcValue = Ohlcs.LastOrDefault(),
+                Ohlc = Ohlcs.LastOrDefault(),
                 Axes = CandlestickPlot.Axes,
             };
             Plot.PlottableList.Add(ChartStatusInfo);
@@ -828,7 +828,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
             // initialisations.
             Plot.RenderManager.PreRenderLock -= PreRenderPlottablesUpdated;
             Plot.RenderManager.PreRenderLock += PreRenderPlottablesUpdated;
-            Earliest = Ohlcs[0].DateTime;
+            Earliest = Ohlcs.FirstOrDefault().DateTime;
 
             Plot.Axes.Bottom.Range.Max = DateTime.Now.ToOADate();
             // A saved X range from another interval would cover the wrong span, so it is cleared.
