@@ -21,7 +21,7 @@ internal sealed class ViewerCrosshairPlottable : IPlottable, IRenderLast
     
     public IEnumerable<LegendItem> LegendItems => [];
 
-    public AxisLimits GetAxisLimits() => default;
+    public AxisLimits GetAxisLimits() => AxisLimits.NoLimits;
 
     public ViewerCrosshairPlottable(ChartWpfPlot chartPlot, ChartBase.ChartPalette palette)
     {
