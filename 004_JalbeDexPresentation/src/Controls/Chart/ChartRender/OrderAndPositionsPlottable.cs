@@ -329,10 +329,9 @@ public class OrderAndPositionsPlottable : IPlottable
 
         foreach (var position in positionsToProcess)
         {
-            // This returns rather than continues, so the first closed position ends rendering of
-            // every position after it.
+            // Closed positions are skipped while history is hidden; the rest are still drawn.
             if (position.IsClosed && !PositionsHistoryVisible)
-                return;
+                continue;
 
             float positionEntryPrice = (float)position.EntryPrice;
 
