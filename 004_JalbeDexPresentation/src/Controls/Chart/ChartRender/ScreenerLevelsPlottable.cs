@@ -98,8 +98,9 @@ public class ScreenerLevelsPlottable : IPlottable
             SKPaint textPaint = level.IsBuyer
                 ? m_palette.PaintScreenerBuyDensityText
                 : m_palette.PaintScreenerSellDensityText;
-            float textWidth = textPaint.MeasureText(labelText);
-            float textHeight = textPaint.TextSize;
+            string[] labelLines = labelText.Split(Environment.NewLine);
+            float textWidth = labelLines.Max(l => textPaint.MeasureText(l));
+            float textHeight = textPaint.TextSize * labelLines.Length;
 
             float pillWidth = textWidth + paddingX * 2f;
             float pillHeight = textHeight + paddingY * 2f;
@@ -123,9 +124,9 @@ public class ScreenerLevelsPlottable : IPlottable
                 pillLeft = Axes.GetPixelX(Axes.XAxis.Max) - pillWidth - 4f;
             }
             float textX = pillLeft + paddingX;
-            // The text baseline sits near the bottom of the pill; the −2 nudges it up for visual
-            // centring.
-            float textY = pillY + paddingY + textHeight - 2f;
+            // The first line's baseline sits one text size below the top padding; the −2 nudges it
+            // up for visual centring.
+            float textY = pillY + paddingY + textPaint.TextSize - 2f;
             var backgroundPaint = level.IsBuyer
                 ? m_palette.PaintScreenerBuyDensityBackground
                 : m_palette.PaintScreenerSellDensityBackground;
@@ -135,7 +136,8 @@ public class ScreenerLevelsPlottable : IPlottable
             var borderPaint = level.IsBuyer ? m_palette.PaintScreenerBuyLevel : m_palette.PaintScreenerSellLevel;
             rp.Canvas.DrawRoundRect(pillLeft, pillY, pillWidth, pillHeight, 2f, 2f, borderPaint);
 
-            rp.Canvas.DrawText(labelText, textX, textY, textPaint);
+            for (int i = 0; i < labelLines.Length; i++)
+                rp.Canvas.DrawText(labelLines[i], textX, textY + i * textPaint.TextSize, textPaint);
         }
     }
     
@@ -264,15 +266,15 @@ public class ScreenerLevelsPlottable : IPlottable
 
     public AxisLimits GetAxisLimits()
     {
-        // With no levels it reports a dummy 0..1 range.
+        // With no levels it reports no limits.
         if (Levels == null || Levels.Count == 0)
-            return new AxisLimits(0, 1, 0, 1);
+            return new AxisLimits(double.NaN, double.NaN, double.NaN, double.NaN);
 
         var minPrice = Levels.Min(l => l.PriceLevel);
         var maxPrice = Levels.Max(l => l.PriceLevel);
 
-        // The X limits are placeholders; only the price span of the level lines counts, and zone
+        // No X limits are reported; only the price span of the level lines counts, and zone
         // high/low bounds are not included.
-        return new AxisLimits(0, 1, (double)minPrice, (double)maxPrice);
+        return new AxisLimits(double.NaN, double.NaN, (double)minPrice, (double)maxPrice);
     }
 }
