@@ -117,10 +117,9 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartStatusInformation
                 // other collection type throws here.
                 int index = ((List<VolumedOHLC>)list).BinarySearch(value);
                 // When there is no exact match, this takes the candle just before the insertion
-                // point. A value older than every candle gives -1, and list[index] below then
-                // throws.
+                // point. A value older than every candle, or an empty list, falls back to index 0.
                 if (index < 0)
-                    index = ~index - 1;
+                    index = Math.Max(0, ~index - 1);
 
                 var status = new List<string>();
 
@@ -178,7 +177,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartStatusInformation
 
                 // The colour comes from the candle found in the list, which is the previous one
                 // when value itself is not in the list.
-                _lastIsRising = list[index].Close > list[index].Open;
+                _lastIsRising = list.Count() > 0 ? list[index].Close > list[index].Open : value.Close > value.Open;
                 // Stored as label/value pairs that RenderLast reads two at a time, so entries must
                 // be added in pairs.
                 _statusLabelSnapshot = status.ToArray();
