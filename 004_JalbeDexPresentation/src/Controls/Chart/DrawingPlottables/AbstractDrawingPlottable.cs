@@ -87,12 +87,18 @@ public abstract class AbstractDrawingPlottable : IDrawingPlottable, IPlottable
 
     public void MoveFigureTo(Coordinates newCoordinate)
     {
+        if (Points.Count == 0)
+        {
+            return;
+        }
+
+        // The delta is taken once from the first point, so the first point ends up at
+        // newCoordinate and the shape keeps its form.
+        var deltaX = newCoordinate.X - Points[0].Coordinates.X;
+        var deltaY = newCoordinate.Y - Points[0].Coordinates.Y;
+
         foreach (var pixelCoordinates in Points)
         {
-            // The delta is taken per point, so every point ends up exactly at newCoordinate and
-            // the shape collapses onto one location.
-            var deltaX = newCoordinate.X - pixelCoordinates.Coordinates.X;
-            var deltaY = newCoordinate.Y - pixelCoordinates.Coordinates.Y;
             var newX = pixelCoordinates.Coordinates.X + deltaX;
             var newY = pixelCoordinates.Coordinates.Y + deltaY;
 
