@@ -17,8 +17,8 @@ public class DownArrow : AbstractDrawingPlottable
     private readonly SKPath _arrowPath = new();
 
     /// <summary>
-    /// This holds the six outline points without the tip, and the hit test uses them in index
-    /// order.
+    /// This holds the six outline points without the tip, and the hit test uses them with the tip
+    /// in outline order.
     /// </summary>
     private readonly SKPoint[] _arrowPoints = new SKPoint[6];
 
@@ -117,7 +117,8 @@ public class DownArrow : AbstractDrawingPlottable
     public override void ChangeCurrentCoordinate(Coordinates coordinate) { }
 
     /// <inheritdoc/>
-    public override bool IsPointOverLine(SKPoint point) => point.IsInPolygon(_arrowPoints);
+    public override bool IsPointOverLine(SKPoint point) => point.IsInPolygon(new[] { Points[0].Pixel,
+        _arrowPoints[0], _arrowPoints[2], _arrowPoints[3], _arrowPoints[5], _arrowPoints[4], _arrowPoints[1] });
 
     #endregion
 }
