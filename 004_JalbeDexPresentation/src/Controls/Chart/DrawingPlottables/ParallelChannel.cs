@@ -44,6 +44,7 @@ namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables
                     // Only the pixel Y of the third point is used, so the parallel copy is shifted
                     // purely vertically by the gap between the end of the first line and that
                     // point.
+                    Points[2].Pixel = Axes.GetSkPoint(Points[2].Coordinates);
                     var yDistance = (Points[1].Pixel.Y - Axes.GetPixelY(Points[2].Coordinates.Y));
 
                     _parallelStart =
