@@ -80,8 +80,8 @@ namespace JalbeDex.Presentation.Controls.Chart.DrawingPlottables
             var y2 = Axes.GetCoordinateY(Points[2].Pixel.Y);
 
             var difference = y1 - y2;
-            // If y2 rounds to zero, this division gives infinity or NaN.
-            var percentageDifference = double.Round(double.Round(difference, 3) / double.Round(y2, 3) * 100, 2);
+            // If y2 is zero, this division gives infinity or NaN.
+            var percentageDifference = double.Round(difference / y2 * 100, 2);
 
             var textBuilder = new StringBuilder().Append(PlotUtilities.GetQuantityText(Convert.ToDecimal(Math.Round(difference, 4)), true)).Append(" (").Append(percentageDifference).Append("%)");
             var text = textBuilder.ToString();
