@@ -108,11 +108,19 @@ public class UpArrow : AbstractDrawingPlottable
     }
 
     /// <summary>
-    /// Hit testing uses the whole eight-slot buffer, including the last two slots, which Render
-    /// never writes and which stay at the origin.
+    /// Hit testing uses the arrow outline, in drawing order, from the points set by the last render.
     /// </summary>
     public override bool IsPointOverLine(SKPoint pixel)
     {
-        return pixel.IsInPolygon(s_points);
+        return pixel.IsInPolygon(new[]
+        {
+            Points[0].Pixel,
+            s_points[0],
+            s_points[2],
+            s_points[3],
+            s_points[5],
+            s_points[4],
+            s_points[1]
+        });
     }
 }
