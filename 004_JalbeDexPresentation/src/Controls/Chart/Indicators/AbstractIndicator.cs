@@ -40,9 +40,10 @@ public abstract class AbstractIndicator : GenericIndicator
     protected AbstractIndicator(TranslationKey translationKey, IndicatorType indicatorType)
     {
         TranslationKey = translationKey;
-        // The type is assigned to base.Type, not to the IndicatorType property, which the
+        // The type is assigned to both base.Type and the IndicatorType property, which the
         // converter reads and writes. The two are separate members here.
         base.Type = indicatorType;
+        IndicatorType = indicatorType;
     }
 
     /// <summary>
