@@ -391,6 +391,9 @@ public class AutoLevels : AbstractIndicator, IDisposable
 
             _syncContext.Post(_ =>
             {
+                if (ct.IsCancellationRequested)
+                    return;
+
                 _levelsLock.EnterWriteLock();
 
                 try
@@ -778,6 +781,9 @@ public class AutoLevels : AbstractIndicator, IDisposable
 
     private void SeedCacheFromBot(IReadOnlyList<VolumedOHLC> chartCandles)
     {
+        _calcCts.Cancel();
+        _isCalculating = false;
+
         _cache.Clear();
         _cache.AddRange(chartCandles);
         _cacheAvgIntervalSecs = CalcAvgCandleIntervalSecs(_cache);
