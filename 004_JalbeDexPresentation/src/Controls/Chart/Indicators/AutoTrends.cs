@@ -406,6 +406,8 @@ public class AutoTrends : AbstractIndicator, IDisposable
             // reset happen on the UI thread when that context is the dispatcher.
             _syncContext.Post(_ =>
             {
+                if (token.IsCancellationRequested)
+                    return;
                 _cacheLock.EnterWriteLock();
                 try
                 {
@@ -1348,8 +1350,8 @@ public class AutoTrends : AbstractIndicator, IDisposable
 
     public void Dispose()
     {
-        // Cancelling stops a running compute from posting; a post already queued can still run
-        // after the lock is disposed.
+        // Cancelling stops a running compute from posting; a post already queued sees the
+        // cancellation and returns without touching the lock.
         _computeCts.Cancel();
         _computeCts.Dispose();
         _cacheLock.Dispose();
