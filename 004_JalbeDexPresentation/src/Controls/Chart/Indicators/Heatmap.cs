@@ -97,7 +97,10 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
             _lastMediumThreshold = _configuration.ChartGenericConfiguration.HeatmapMediumQuantityThreshold;
             _lastLargeThreshold = _configuration.ChartGenericConfiguration.HeatmapLargeQuantityThreshold;
 
-            var built = BuildRawHeatMapRects(_rawRecords.ToList(), dataFrom, dataTo, ohlc, currencyPair);
+            List<DensityRecord> records;
+            lock (_gate)
+                records = _rawRecords.ToList();
+            var built = BuildRawHeatMapRects(records, dataFrom, dataTo, ohlc, currencyPair);
             if (built.Count > 0)
             {
                 _lastMapItems.Enqueue(built);
@@ -161,9 +164,9 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
             int width = Math.Max(1, (int)Math.Ceiling(right - left));
             int height = Math.Max(1, (int)Math.Ceiling(bottom - top));
 
-            // The selection is captured before drawing so the overlay below can tell whether the
-            // selected line is newer than the cached bitmap.
-            _renderedDensityLine = _selectedDensityLine;
+            // The bitmap never contains a label, so no selection is recorded as rendered into it and
+            // the overlay below draws the selected label on every frame.
+            _renderedDensityLine = null;
             using var surface = SKSurface.Create(new SKImageInfo(width, height));
             var cv = surface.Canvas;
 
@@ -215,7 +218,7 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
 
         rp.Canvas.DrawImage(_cachedImage!, left, top);
 
-        // The label is drawn only when the selection changed after the bitmap was built, since the
+        // The label is drawn whenever a line is selected that the bitmap does not contain, since the
         // bitmap itself never contains the label.
         if (!ReferenceEquals(_renderedDensityLine, _selectedDensityLine))
         {
@@ -286,12 +289,14 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
         DateTime requestTo;
         bool fromBeforeCached = false;
         bool toAfterCached = false;
+        TimeSpan requestBarTimeSpan;
 
         lock (_gate)
         {
             var span = TimeSpan.FromDays(7);
             var lastTickerData = last24hCache.First();
             var currentKlineTimeSpan = lastTickerData.TimeSpan;
+            requestBarTimeSpan = currentKlineTimeSpan;
 
             // Switching pair or candle interval discards every cached record, the covered range
             // and the exhaustion flags, because records are only valid for one pair and interval.
@@ -355,6 +360,7 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
         }
 
         bool fetchProducedNewData = false;
+        bool fetchSucceeded = false;
         // These are read after the lock is released, so they reflect the range at the moment the
         // fetch started.
         var previousFrom = _from;
@@ -394,6 +400,11 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
 
                     lock (_gate)
                     {
+                        // Records are kept only while the pair and interval they were requested for
+                        // are still current.
+                        if ((CurrencyPairBase)currencyPair != _currentPair || requestBarTimeSpan != _barTimeSpan)
+                            break;
+
                         // Duplicates are detected by (price, start time); a repeat of either pair
                         // from a later page or overlapping request is ignored.
                         var existing = new HashSet<(decimal, DateTime)>(
@@ -423,7 +434,10 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
 
                     // Check if we got a full page - if not, all data is fetched
                     if (result.Records.Length < DefaultPageSize || result.NextAfterPrice == 0)
+                    {
+                        fetchSucceeded = true;
                         break;
+                    }
 
                     lastAfterTime = result.NextAfterTime;
                     lastAfterPrice = result.NextAfterPrice;
@@ -433,11 +447,11 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
             {
                 lock (_gate)
                 {
-                    // A side is exhausted when a fetch toward it brought nothing new.
-                    if (!fetchProducedNewData && fromBeforeCached && previousFrom == _from)
+                    // A side is exhausted when a completed fetch toward it brought nothing new.
+                    if (fetchSucceeded && !fetchProducedNewData && fromBeforeCached && previousFrom == _from)
                         _leftExhausted = true;
 
-                    if (!fetchProducedNewData && toAfterCached && previousTo == _to)
+                    if (fetchSucceeded && !fetchProducedNewData && toAfterCached && previousTo == _to)
                         _rightExhausted = true;
 
                     // The flag is cleared in finally so a failed fetch does not block every later
