@@ -176,10 +176,9 @@ public class NatrIndicator : AbstractIndicator
             var btcUsdtOHLC = _correlationService?.GetLastBTCUSDTOhlcs(kInterval);
             if (btcUsdtOHLC != null)
             {
-                // Candles pair up only when their open times are within one minute of each other.
-                // On hourly or daily charts that tolerance is much smaller than a bar, so both
-                // series must share the same bar boundaries to produce any pairs.
-                AlignCandlesByTime(ohlc, btcUsdtOHLC, TimeSpan.FromMinutes(1), out var alignedClose, out var alignedBtcClose);
+                // Candles pair up only when their open times are equal, so both series must share
+                // the same bar boundaries to produce any pairs.
+                AlignCandlesByTime(ohlc, btcUsdtOHLC, TimeSpan.Zero, out var alignedClose, out var alignedBtcClose);
 
                 if (alignedClose.Count >= CorrPeriod)
                 {
