@@ -269,6 +269,10 @@ namespace JalbeDex.Presentation.Controls.CommonWpfPlot
         protected void TryExecuteKeyboardHoldAction()
         {
             var holdAction = HotkeysGroup.GetHoldHotkeyAction(MouseKeyType.None);
+
+            // A hold started by a mouse button is ended only by releasing that button.
+            if (holdAction == HotkeyAction.None && activeHoldFromMouse) return;
+
             TryExecuteHoldAction(holdAction, false, MouseKeyType.None);
         }
 
