@@ -490,6 +490,7 @@ public static class RendererUtilities
         using var font = new SKFont(fallback ?? originalTypeface ?? currentTypeface, paint.TextSize, 1f, 0f);
         cached = SKTextBlob.Create(text, font, default);
 
+        TrimTextBlobCache(textBlobsCache);
         textBlobsCache[text] = cached;
         return cached;
     }
@@ -551,6 +552,23 @@ public static class RendererUtilities
     #endregion
 
     private const float TextBlobTextSize = 2f;
+
+    private const int MaxTextBlobCacheSize = 10000;
+
+    private static void TrimTextBlobCache(Dictionary<string, SKTextBlob> cache)
+    {
+        if (cache.Count < MaxTextBlobCacheSize)
+            return;
+        cache.TryGetValue(string.Empty, out var empty);
+        foreach (var pair in cache)
+        {
+            if (!ReferenceEquals(pair.Value, empty))
+                pair.Value?.Dispose();
+        }
+        cache.Clear();
+        if (empty is not null)
+            cache[string.Empty] = empty;
+    }
 
     private const int OrderBookCentralChar = 0x4E2D; // 中
 
