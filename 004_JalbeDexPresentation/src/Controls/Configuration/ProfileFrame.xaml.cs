@@ -91,10 +91,26 @@ public partial class ProfileFrame : UserControl
             return;
         }
 
-        // Appending ?v=id makes the URI differ per picture id, so a replaced file at the same path
-        // is loaded again instead of being served from the image cache. For example, path
-        // "C:/a.png" with id 7 becomes "C:/a.png?v=7".
-        AvatarImageSource = newId is null ? new BitmapImage(new Uri(path ?? ProfilePictureDefault)) : new BitmapImage(new Uri($"{path}?v={newId}"));
+        // With a picture id, a replaced file at the same path is loaded again instead of being
+        // served from the image cache: local files bypass the cache, and other URIs get ?v=id
+        // appended, so "http://h/a.png" with id 7 becomes "http://h/a.png?v=7".
+        AvatarImageSource = newId is null ? new BitmapImage(new Uri(path ?? ProfilePictureDefault)) : LoadAvatarUncached(path, newId.Value);
+    }
+
+    private static BitmapImage LoadAvatarUncached(string path, long id)
+    {
+        var uri = new Uri(path);
+        if (!uri.IsFile)
+        {
+            return new BitmapImage(new Uri($"{path}?v={id}"));
+        }
+
+        var bitmap = new BitmapImage();
+        bitmap.BeginInit();
+        bitmap.UriSource = uri;
+        bitmap.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+        bitmap.EndInit();
+        return bitmap;
     }
     
     public static readonly DependencyProperty UserNameProperty =
