@@ -1009,8 +1009,9 @@ public class OrderBookProcessor : IDisposable
 				if (orders.Any())
 				{
 					_orders = orders.ToList();
-					_orders.AddRange(_padruniOrders);
 				}
+
+				_orders.AddRange(_padruniOrders);
 
 				_mergedOrders = GetDisplayedOrders(_orders, _orderBookAdapter.Precision, _orderBookAdapter.Fraction, _orderBookAdapter.UseDollarMode);
 			}
@@ -1227,8 +1228,8 @@ public class OrderBookProcessor : IDisposable
 			? extremeCoordinates.askCoord
 			: extremeCoordinates.bidCoord;
 		position.IsProfitable = position.Side == RealPositionSide.Short
-			? position.ProfitCoordinate >= position.PriceCoordinate
-			: position.ProfitCoordinate <= position.PriceCoordinate;
+			? position.ProfitCoordinate <= position.PriceCoordinate
+			: position.ProfitCoordinate >= position.PriceCoordinate;
 
 		decimal wickPrice = position.Side == RealPositionSide.Short
 			? extremePrices.askPrice
