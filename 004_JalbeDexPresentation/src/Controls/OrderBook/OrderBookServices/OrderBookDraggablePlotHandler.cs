@@ -203,9 +203,10 @@ public class OrderBookDraggablePlotHandler : BaseDraggablePlotHandler
 
     public void UpdateDisplayedOrders()
     {
-        // The previous order belongs to the replaced collection, so it is dropped rather than
-        // carried into the new one.
-        this.draggedOrder = null;
+        // An idle previous order belongs to the replaced collection, so it is dropped. A hovered
+        // or dragged one is kept until the mouse handlers reset it and restore plot input.
+        if (this.draggedOrder is not { IsMouseOver: true } and not { IsDragged: true })
+            this.draggedOrder = null;
         this.displayedOrdersByPrice = this.orderBookProcessor.GetMergedDisplayedOrdersOnUi();
     }
 
