@@ -114,7 +114,7 @@ public class TickClusterProcessor(OrderBookAdapter config) : IDisposable {
 					// meaningless. The later check skips publishing when nothing was found.
 					_tickMaxMs = long.MinValue;
 					AddMinuteTicks(resetCancellation);
-					if (!resetCancellation.IsCanceled && _tickMaxMs != _config.LatestTradeTime) {
+					if (!resetCancellation.IsCanceled && _tickMaxMs != _config.LatestTradeTime && _tickMaxMs != long.MinValue) {
 						_config.LatestTradeTime = _tickMaxMs;
 						_config.IsLatestTimeUpdated = true;
 					}
