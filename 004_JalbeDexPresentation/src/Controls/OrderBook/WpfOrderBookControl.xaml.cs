@@ -409,10 +409,15 @@ namespace JalbeDex.Presentation.Controls.OrderBook
         }
 
         /// <summary>
-        /// Every key press commits leverage, not only Enter.
+        /// Leverage is committed only when Enter or Tab is pressed.
         /// </summary>
         private void leverageTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            if (e.Key != Key.Enter && e.Key != Key.Tab)
+                return;
+
+            (sender as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+
             if (DataContext is OrderBookViewModel viewModel)
                 viewModel.CommitLeverage();
         }
