@@ -15,20 +15,22 @@ namespace JalbeDex.Presentation.Controls.OrderBook
         {
             InitializeComponent();
 
-            // DataContext is normally assigned after construction, so this branch is usually not
-            // taken and Escape is then not handled.
+            // DataContext is normally assigned after construction, so the view model is also
+            // taken from the current DataContext when a key is pressed.
             if(DataContext is OrderBookQuantityPickerViewModel viewModel)
             {
                 _orderBookQuantityPickerViewModel = viewModel;
-                PreviewKeyDown += WpfQuantityPickerControl_PreviewKeyDown;
             }
+            PreviewKeyDown += WpfQuantityPickerControl_PreviewKeyDown;
         }
         private void WpfQuantityPickerControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // This only runs when the handler was attached, which requires the view model to be
-            // set.
-            if (e.Key == Key.Escape)
+            // Escape is only handled when the current DataContext is the view model.
+            if (e.Key == Key.Escape && DataContext is OrderBookQuantityPickerViewModel currentViewModel)
+            {
+                _orderBookQuantityPickerViewModel = currentViewModel;
                 _orderBookQuantityPickerViewModel.IsEditing = false;
+            }
         }
 
         // Leaving the quantity box ends editing, through the view model's command.
