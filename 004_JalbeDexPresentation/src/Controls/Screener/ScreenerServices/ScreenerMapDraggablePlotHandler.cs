@@ -138,6 +138,7 @@ public class ScreenerMapDraggablePlotHandler : BaseDraggablePlotHandler
         {
             CurrencyPair currencyPair = savedDensity.ScreenerUpdate.CurrencyPair;
             DragDrop.DoDragDrop(dependencyObject, currencyPair, DragDropEffects.Copy);
+            ApplyHighlighting(plotControl, null);
             return;
         }
 
