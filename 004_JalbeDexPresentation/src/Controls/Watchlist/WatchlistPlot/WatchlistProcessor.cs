@@ -105,12 +105,12 @@ public class WatchlistProcessor : BaseSpreadsheetProcessor
                 }
                 else if (!_isFundingSubscriptionActive && isFundingEnabled)
                 {
+                    _isFundingSubscriptionActive = true;
                     foreach (var currencyPair in _allBoundRows.Keys) SubscribeFundingToCurrencyPair(currencyPair);
                 }
 
-                // This is set after the subscribe loop, and the order matters.
-                // SubscribeFundingToCurrencyPair returns early while the flag is still false, so
-                // the loop above only subscribes after this line runs.
+                // The order matters: SubscribeFundingToCurrencyPair returns early while the flag is
+                // still false, so the subscribe branch sets the flag before its loop.
                 _isFundingSubscriptionActive = isFundingEnabled;
 
                 var columns = WatchlistSpreadsheetFactory.BuildColumns(watchlistColumns);
