@@ -76,9 +76,9 @@ namespace JalbeDex.Presentation.Resources.Animations
             OnEvent(args);
         }
         /// <summary>
-        /// This name is only reported to the base class. Subscription is done through AddHandler
-        /// above, not by name lookup.
+        /// No name is reported to the base class, so it subscribes to nothing. Subscription is done
+        /// through AddHandler above, not by name lookup.
         /// </summary>
-        protected override string GetEventName() => RoutedEvent?.Name ?? string.Empty;
+        protected override string GetEventName() => string.Empty;
     }
 }
