@@ -198,8 +198,14 @@ namespace JalbeDex.Presentation.Resources.AvalonDock
                 .OfType<InternalTabViewModel>()
                 .ToList();
 
-            // Throws when no document's content is an InternalTabViewModel, because the list is
-            // then empty.
+            // When no document's content is an InternalTabViewModel, placement goes back to
+            // AvalonDock.
+            if (viewModels.Count == 0)
+            {
+                _isLayoutUpdateAvailable = true;
+                return false;
+            }
+
             var firstViewModel = viewModels[0];
 
             // With mixed layout types, each document goes through the single-document path
