@@ -7,9 +7,9 @@ public class BoolToOpacityConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo language)
     {
-        // The value must be a bool, because the cast throws otherwise; the result is an int, 1 or
-        // 0, not a double.
-        return (bool)value ? 1 : 0;
+        // The value must be a bool, because the cast throws otherwise; the result is a double, 1 or
+        // 0.
+        return (bool)value ? 1.0 : 0.0;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo language)
