@@ -40,9 +40,10 @@ public class SmartNumberFormatConverter : IValueConverter
 
     public object? ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)
     {
-        // Always parses back to double, even for decimal sources. Failed or null input leaves the
-        // source unchanged rather than writing zero.
-        if (!double.TryParse(value?.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out double result))
+        // Always parses back to double, even for decimal sources. Commas become dots, so "1,5" and
+        // "1.5" both give 1.5. Failed or null input leaves the source unchanged rather than writing
+        // zero.
+        if (!double.TryParse(value?.ToString()?.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double result))
             return Binding.DoNothing;
         return result;
     }
