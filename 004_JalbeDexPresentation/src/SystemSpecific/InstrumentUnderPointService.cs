@@ -52,14 +52,10 @@ namespace JalbeDex.Presentation.SystemSpecific
             var active = candidates.FirstOrDefault(w => w.Window.IsActive);
             List<(Window Window, WorkspaceManagerViewModel Manager)> ordered;
 
-            // When an active window exists, only that window is searched. If the point lies
-            // outside it, the method returns null straight away and skips the workspace fallback,
-            // even when allowFallbackToWorkspace is true.
-            if (active.Window != null) // if there's an active window - we prefer searching in it first.
+            // When an active window exists and contains the point, only that window is searched.
+            // Otherwise all candidate windows that contain the point are ordered and searched.
+            if (active.Window != null && IsWindowCandidateForPoint(active.Window, screenPoint)) // if there's an active window - we prefer searching in it first.
             {
-                if (!IsWindowCandidateForPoint(active.Window, screenPoint))
-                    return null;
-
                 ordered = new List<(Window, WorkspaceManagerViewModel)> { (active.Window, active.Manager) };
             }
             else // otherwise we sort all windows: mainWindow first, the rest by GUID (for stability).
