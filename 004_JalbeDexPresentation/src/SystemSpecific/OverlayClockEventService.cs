@@ -29,6 +29,7 @@ public class OverlayClockEventService
     private readonly DrawingDataService _drawingDataService;
     private readonly OverlayClockSpeechService _speechService;
     private readonly Timer _timer;
+    private int _ticking;
 
     private int _lastFiredHourTransition = -1;
     private (int Hour, int Minute) _lastFired5Min = (-1, -1);
@@ -50,7 +51,23 @@ public class OverlayClockEventService
         _drawingDataService = drawingDataService;
         _speechService = speechService;
         // Ticks run on a pool thread every 3 seconds; UI access goes through the dispatcher.
-        _timer = new Timer(_ => OnTick(), null, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
+        _timer = new Timer(_ => OnTimerTick(), null, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
+    }
+
+    private void OnTimerTick()
+    {
+        // A tick that starts while the previous one is still running is skipped.
+        if (Interlocked.Exchange(ref _ticking, 1) == 1)
+            return;
+
+        try
+        {
+            OnTick();
+        }
+        finally
+        {
+            Volatile.Write(ref _ticking, 0);
+        }
     }
 
     private void OnTick()
