@@ -237,11 +237,14 @@ namespace JalbeDex.Presentation.SystemSpecific
                 return;
             }
 
+            AudioFileReader? reader = null;
             try
             {
-                var reader = new AudioFileReader(path);
+                reader = new AudioFileReader(path);
                 var newPlayer = new WaveOutEvent();
                 newPlayer.Init(reader);
+                var playbackReader = reader;
+                newPlayer.PlaybackStopped += (_, _) => playbackReader.Dispose();
                 // Volume is stored as 0–100; NAudio expects 0.0–1.0, e.g. 80 becomes 0.8.
                 newPlayer.Volume = soundConfiguration.Volume / 100.0f;
 
@@ -271,6 +274,7 @@ namespace JalbeDex.Presentation.SystemSpecific
             {
                 // Only MmException is caught; a reader failure on a bad file propagates to the
                 // caller.
+                reader?.Dispose();
                 _logger.LogError(ex, ex.Message);
             }
         }
