@@ -76,7 +76,11 @@ public class WindowManager : IWindowManager
 
         // Switch to main window to exit the context of current one
         if (Application.Current.MainWindow != _mainWindow)
+        {
+            if (Application.Current.MainWindow == _authenticationWindow)
+                _authenticationWindow = null;
             Application.Current.MainWindow?.Close();
+        }
 
         Application.Current.MainWindow = _mainWindow;
         Application.Current.MainWindow.Show();
@@ -198,7 +202,11 @@ public class WindowManager : IWindowManager
 
         // Switch to main window to exit the context of current one
         if (Application.Current.MainWindow != _authenticationWindow)
+        {
+            if (Application.Current.MainWindow == _mainWindow)
+                _mainWindow = null;
             Application.Current.MainWindow?.Close();
+        }
 
         Application.Current.MainWindow = _authenticationWindow;
 
