@@ -20,6 +20,7 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
         private string _username = null!;
         private string _password = null!;
         private string _repeatPassword = null!;
+        private bool _isPolicyAccepted;
         private readonly IValidator<RegistrationViewModel> _validator;
 
         public string Email
@@ -69,10 +70,18 @@ namespace JalbeDex.Presentation.ViewModels.Authentication
         }
 
         /// <summary>
-        /// Plain auto-property: ticking it raises no change, so CanRegister is not re-announced to
-        /// bindings.
+        /// Ticking it raises a change for itself and re-announces CanRegister to bindings.
         /// </summary>
-        public bool IsPolicyAccepted { get; set; }
+        public bool IsPolicyAccepted
+        {
+            get => _isPolicyAccepted;
+            set
+            {
+                _isPolicyAccepted = value;
+                OnPropertyChanged(nameof(IsPolicyAccepted));
+                OnPropertyChanged(nameof(CanRegister));
+            }
+        }
         /// <summary>
         /// Both conditions must hold; CanExecute comes from the base class.
         /// </summary>
