@@ -22,9 +22,8 @@ public class ValidatableModalViewModelBase : ViewModelBase
     }
 
     /// <summary>
-    /// Returns true only when Error ends up null or empty. Without a property name, Error is left
-    /// untouched, so the result reflects the last single-property check rather than the whole
-    /// model.
+    /// Returns true only when Error ends up null or empty. Without a property name, Error is set
+    /// to the first error of the whole model, so the result reflects the whole model.
     /// </summary>
     protected async Task<bool> Validate<TValidator, TModel>(TValidator validator, TModel model,
         string propertyName = null) where TValidator : IValidator<TModel>
@@ -49,6 +48,10 @@ public class ValidatableModalViewModelBase : ViewModelBase
             dictionary.TryGetValue(propertyName, out var value);
             // A property with no entry sets Error to null, which clears any earlier message.
             Error = value;
+        }
+        else
+        {
+            Error = validationResult.Errors.FirstOrDefault()?.ErrorMessage;
         }
 
         if (string.IsNullOrEmpty(Error))
