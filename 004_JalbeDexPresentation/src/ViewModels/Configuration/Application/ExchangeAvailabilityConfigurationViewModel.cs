@@ -94,13 +94,18 @@ public class ExchangeAvailabilityConfigurationViewModel : BaseConfigurationAreaV
 
             // Runs off the UI thread; IsLoading stays true until reinitialisation finishes, which
             // keeps both commands disabled.
-            await Executor.AvoidMainThread(async () =>
+            try
             {
-                await exchangeAvailabilityService.ReinitializeExchange(model);
-            }, CancellationToken.None);
-
-            IsLoading = false;
-            ReconnectExchange?.NotifyCanExecuteChanged();
+                await Executor.AvoidMainThread(async () =>
+                {
+                    await exchangeAvailabilityService.ReinitializeExchange(model);
+                }, CancellationToken.None);
+            }
+            finally
+            {
+                IsLoading = false;
+                ReconnectExchange?.NotifyCanExecuteChanged();
+            }
         }, model => !IsLoading);
 
         SelectedProxyChanged = new AsyncRelayCommand<ExchangeAvailabilityModel>(async exchangeAvailabilityModel =>
@@ -110,17 +115,22 @@ public class ExchangeAvailabilityConfigurationViewModel : BaseConfigurationAreaV
             IsLoading = true;
             SelectedProxyChanged?.NotifyCanExecuteChanged();
 
-            await Executor.AvoidMainThread(() =>
+            try
             {
-                // The binding has already written the new proxy into the model, so it is read back
-                // here.
-                exchangeAvailabilityService.ProxyChanged(exchangeAvailabilityModel.ExchangeType, exchangeAvailabilityModel.ProxyConfigurationModel);
+                await Executor.AvoidMainThread(() =>
+                {
+                    // The binding has already written the new proxy into the model, so it is read back
+                    // here.
+                    exchangeAvailabilityService.ProxyChanged(exchangeAvailabilityModel.ExchangeType, exchangeAvailabilityModel.ProxyConfigurationModel);
 
-                return Task.CompletedTask;
-            }, CancellationToken.None);
-
-            IsLoading = false;
-            SelectedProxyChanged?.NotifyCanExecuteChanged();
+                    return Task.CompletedTask;
+                }, CancellationToken.None);
+            }
+            finally
+            {
+                IsLoading = false;
+                SelectedProxyChanged?.NotifyCanExecuteChanged();
+            }
         }, model => !IsLoading);
     }
 }
