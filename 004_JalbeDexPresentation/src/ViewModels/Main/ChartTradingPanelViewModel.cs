@@ -484,7 +484,7 @@ namespace JalbeDex.Presentation.ViewModels.Main
 
                 if (text.EndsWith("%", StringComparison.Ordinal))
                 {
-                    if (decimal.TryParse(text.TrimEnd('%').Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out var percent))
+                    if (decimal.TryParse(text.TrimEnd('%').Trim().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out var percent))
                     {
                         var clamped = (double)Math.Clamp(percent, 0, 100);
                         _isSizeAsPercent = clamped > 0;
@@ -497,7 +497,7 @@ namespace JalbeDex.Presentation.ViewModels.Main
                     return;
                 }
 
-                if (decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var sized))
+                if (decimal.TryParse(text.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out var sized))
                 {
                     _isSizeAsPercent = false;
                     _sizePercent = 0;
@@ -967,10 +967,10 @@ namespace JalbeDex.Presentation.ViewModels.Main
                 IsTpSlEnabled = cfg.DefaultTpSlEnabled;
                 IsReduceOnly = cfg.DefaultReduceOnly;
                 IsInSpread = cfg.DefaultInSpread;
-                // The saved leverage is applied only if the pair did not already supply one. It
-                // goes straight into the fields to avoid a clamp against a maximum that may not be
-                // known yet, and to avoid writing back to the pair.
-                if (_leverage == 1 && cfg.DefaultLeverage > 1)
+                // The saved leverage is applied only to a futures pair that did not already supply
+                // one. It goes straight into the fields to avoid a clamp against a maximum that may
+                // not be known yet, and to avoid writing back to the pair.
+                if (_leverage == 1 && IsFuturesPair && cfg.DefaultLeverage > 1)
                 {
                     _leverage = cfg.DefaultLeverage;
                     _committedLeverage = cfg.DefaultLeverage;
