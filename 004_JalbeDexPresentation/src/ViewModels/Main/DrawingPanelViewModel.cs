@@ -27,10 +27,14 @@ public class DrawingPanelViewModel : ViewModelBase
 {
     private bool _isInitialized;
     /// <summary>
-    /// Index into FavoriteFigures of the tool being drawn, or -1 when no drawing is in progress. It
-    /// is also the flag FigureOnClick uses to decide between starting and cancelling.
+    /// Index into FavoriteFigures of the tool being drawn, or -1 when no drawing is in progress or
+    /// the tool is not a favourite.
     /// </summary>
     private int _drawingFigureIndex = -1;
+    /// <summary>
+    /// The flag FigureOnClick uses to decide between starting and cancelling.
+    /// </summary>
+    private bool _isDrawingInProgress;
     private bool _panelState = false;
     private bool _popupState = false;
     private bool _magnetState = false;
@@ -255,26 +259,25 @@ public class DrawingPanelViewModel : ViewModelBase
         _logger.LogInformation($"{nameof(FigureOnClick)} executed");
         InitializePlot();
         // If there is no active figure, we will start it
-        if (_drawingFigureIndex == -1)
+        if (!_isDrawingInProgress)
         {
             _logger.LogInformation($"{nameof(FigureOnClick)}: IsInitialized = {{}}", _isInitialized);
             if (_isInitialized == true)
             {
                 ChartAdapter.StartDraw(drawElementType);
-                // Subscribed on every successful start, but only removed in OnDrawingEnded when
-                // the tool is a favourite. A non-favourite tool leaves the index at -1, so this
-                // handler can end up attached more than once.
+                _isDrawingInProgress = true;
+                // Subscribed on every successful start and removed in OnDrawingEnded.
                 Application.Current.MainWindow.KeyDown += MainWindowOnKeyDown; // Subscribe to key down event
-            }
-
-            // Only favourite tools get a tracked index, the IsDrawing highlight and the
-            // OnDrawingEnded subscription; for other tools the index stays -1.
-            _drawingFigureIndex = FavoriteFigures.ToList().FindIndex(x => x.DrawElementType == drawElementType);
-            // Chaging IsDrawing to true
-            if (_drawingFigureIndex != -1)
-            {
-                FavoriteFigures[_drawingFigureIndex].IsDrawing = true;
                 ChartAdapter.OnDrawingEnded += OnDrawingEnded;
+
+                // Only favourite tools get a tracked index and the IsDrawing highlight; for other
+                // tools the index stays -1.
+                _drawingFigureIndex = FavoriteFigures.ToList().FindIndex(x => x.DrawElementType == drawElementType);
+                // Chaging IsDrawing to true
+                if (_drawingFigureIndex != -1)
+                {
+                    FavoriteFigures[_drawingFigureIndex].IsDrawing = true;
+                }
             }
 
             // The popup closes even when the plot is not ready and no drawing started.
@@ -316,13 +319,14 @@ public class DrawingPanelViewModel : ViewModelBase
     {
         _logger.LogInformation($"{nameof(OnDrawingEnded)} executed (_drawingFigureIndex = {{}})",
             _drawingFigureIndex);
-        if (_drawingFigureIndex != -1)
+        if (_isDrawingInProgress)
         {
             // Favourites can be removed while drawing is in progress, so the stored index may now
             // be past the end, or may point to a different figure.
-            if (_drawingFigureIndex <= FavoriteFigures.Count - 1)
+            if (_drawingFigureIndex != -1 && _drawingFigureIndex <= FavoriteFigures.Count - 1)
                 FavoriteFigures[_drawingFigureIndex].IsDrawing = false;
             _drawingFigureIndex = -1;
+            _isDrawingInProgress = false;
             // Unsubscribing here keeps Escape handling and the end callback limited to one drawing
             // session.
             Application.Current.MainWindow.KeyDown -= MainWindowOnKeyDown;
