@@ -360,7 +360,11 @@ public class WatchlistViewModel : ViewModelBase, ISavableViewModel, ISpreadsheet
         {
             await Task.Run(() =>
             {
-                ActiveWatchlistModel = _watchlistManager.AddNewEmptyWatchlist();
+                var newModel = _watchlistManager.AddNewEmptyWatchlist();
+                Executor.UseMainThread(() =>
+                {
+                    ActiveWatchlistModel = newModel;
+                });
             });
         });
         
