@@ -776,6 +776,7 @@ public class OrderBookViewModel : InstrumentViewModelBase, ISavableViewModel, IP
     private static readonly TimeSpan LeverageRefreshInterval = TimeSpan.FromSeconds(25);
     private readonly SemaphoreSlim _initSemaphoreSlim = new(1);
     private OrderBookStateSaveModel _orderBookStateSaveModel;
+    private CurrencyPair _measuredConnectivityPair;
 
     private void SetTradePermission(bool isTradeEnabled, CurrencyPair currencyPair)
     {
@@ -879,6 +880,14 @@ public class OrderBookViewModel : InstrumentViewModelBase, ISavableViewModel, IP
                     tmp.DisposeAsync(initializedFromProxyChange);
                 }
 
+                if (_measuredConnectivityPair != null)
+                {
+                    var measuredPair = _measuredConnectivityPair;
+                    _measuredConnectivityPair = null;
+                    _exchangeConnectivityService.ReturnConnectivityAndStopMeasuring(
+                        measuredPair.ExchangeType, measuredPair.MarketType);
+                }
+
                 if (SelectedCurrencyPair == CurrencyPairDefaults.Instance)
                 {
                     IsOrderBookVisible = false;
@@ -897,8 +906,10 @@ public class OrderBookViewModel : InstrumentViewModelBase, ISavableViewModel, IP
                 // the exchange service starts pushing snapshots into its refresh service.
                 _orderBookControl.Initialize();
 
+                var pairToMeasure = SelectedCurrencyPair;
+                _measuredConnectivityPair = pairToMeasure;
                 var connectivityEntity = await _exchangeConnectivityService.GetConnectivityAndStartMeasuring(
-                    SelectedCurrencyPair.ExchangeType, SelectedCurrencyPair.MarketType);
+                    pairToMeasure.ExchangeType, pairToMeasure.MarketType);
                 ConnectivityEntity = connectivityEntity;
                 OutgoingConnectivityEntity = _exchangeConnectivityService.GetOutgoingConnectivity(SelectedCurrencyPair);
 
@@ -982,10 +993,14 @@ public class OrderBookViewModel : InstrumentViewModelBase, ISavableViewModel, IP
         _orderBookFactory.OrderBookShouldReinitialize -= OnOrderBookShouldReinitialize;
         _connectionsConfigurationService.ActiveApiKeyChanged -= OnActiveApiKeyChanged;
 
-        // Hands back the connectivity measurement started in InitializePlot for this exchange and
-        // market.
-        _exchangeConnectivityService.ReturnConnectivityAndStopMeasuring(
-            SelectedCurrencyPair.ExchangeType, SelectedCurrencyPair.MarketType);
+        // Hands back the connectivity measurement started in InitializePlot for the exchange and
+        // market it was started with.
+        if (_measuredConnectivityPair != null)
+        {
+            _exchangeConnectivityService.ReturnConnectivityAndStopMeasuring(
+                _measuredConnectivityPair.ExchangeType, _measuredConnectivityPair.MarketType);
+            _measuredConnectivityPair = null;
+        }
         FullScreenModeManager.RemoveFullscrennable(Parent.Guid);
         _orderBookControl?.Dispose();
         OrderBookQuantityPickerViewModel.Dispose();
