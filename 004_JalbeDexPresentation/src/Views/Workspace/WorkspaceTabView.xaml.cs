@@ -31,7 +31,7 @@ namespace JalbeDex.Presentation.Views.Workspace
 
 		private void OnLoaded(object sender, RoutedEventArgs e)	
 		{
-			// Handled only once, since a docked view may be loaded again when it is moved.
+			// Unsubscribed until the view is unloaded, since a docked view may be loaded again when it is moved.
 			Loaded -= OnLoaded;
 
 			if (DataContext is not WorkspaceTabViewModel viewModel)
@@ -44,14 +44,18 @@ namespace JalbeDex.Presentation.Views.Workspace
 
 			_layoutUpdateStrategy = new LayoutUpdateStrategy(dockingManager);
 
-			Unloaded += (s, args) =>
+			RoutedEventHandler? onUnloaded = null;
+			onUnloaded = (s, args) =>
 			{
+				Unloaded -= onUnloaded;
 				// The layout is saved before the strategy is disposed and the manager
 				// unregistered, because unregistering drops the key the save uses.
 				_dockManagerService.UpdateLayout(viewModelGuid, dockingManager);
 				_layoutUpdateStrategy.Dispose();
 				_dockManagerService.UnregisterDockManager(viewModelGuid);
+				Loaded += OnLoaded;
 			};
+			Unloaded += onUnloaded;
 
 			if (viewModel.FullScreenModeManager is FullScreenModeManager manager)
 				manager.RegisterFullscreenContainer(FullScreenControlContainer);
