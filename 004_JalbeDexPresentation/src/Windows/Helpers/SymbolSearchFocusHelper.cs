@@ -17,7 +17,9 @@ public static class SymbolSearchFocusHelper
         {
             if (focused is PairOverlayMenuContent)
                 return true;
-            focused = System.Windows.Media.VisualTreeHelper.GetParent(focused);
+            focused = focused is System.Windows.Media.Visual || focused is System.Windows.Media.Media3D.Visual3D
+                ? System.Windows.Media.VisualTreeHelper.GetParent(focused)
+                : LogicalTreeHelper.GetParent(focused);
         }
         return false;
     }
