@@ -316,7 +316,7 @@ public static partial class TradeMapper
             Price = order.Trigger.Price != 0
                 ? order.Trigger.Price
                 : order.Order.Price ?? 0,
-            Quantity = order.Order.Quantity * currencyPair.ContractMultiplier,
+            Quantity = Math.Abs(order.Order.Quantity) * currencyPair.ContractMultiplier,
             Type = ToCommonOrderType(order),
             QuantityFilled = 0,
             Side = order.Order.Quantity > 0
