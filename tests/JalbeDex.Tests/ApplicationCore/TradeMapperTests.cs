@@ -80,6 +80,41 @@ public class TradeMapperTests
     }
 
     [Fact]
+    public void A_sell_fill_closes_a_one_way_long_position_and_realizes_its_profit()
+    {
+        // One-way mode: the side is Both and the positive quantity makes it a long.
+        var position = TradeMapper.ToCommon(Pair, new BinancePositionDetailsUsdt
+        {
+            PositionSide = PositionSide.Both, Quantity = 2m, EntryPrice = 100m, Leverage = 5, MarginType = FuturesMarginType.Cross
+        });
+
+        position.AddFill(new Order
+        {
+            CurrencyPair = Pair, Id = "10", OrderStatus = CommonOrderStatus.Filled, Type = CommonOrderType.Market,
+            Side = TradingOperationType.Sell, Price = 110m, Quantity = 2m, Fee = 0.5m,
+            ReduceOnly = true, State = LocalOrderState.Default
+        });
+
+        Assert.Equal(19.5m, position.GetRealizedPnLFromFills());
+    }
+
+    [Fact]
+    public void A_spot_position_closed_with_no_entry_fill_realizes_against_its_entry_price()
+    {
+        var spotPair = new CurrencyPair
+        {
+            Status = CommonSymbolStatus.Trading, Symbol = "BTCUSDT", BaseAsset = "BTC", QuoteAsset = "USDT",
+            ExchangeType = CommonExchangeType.Binance, MarketType = MarketType.Spot, TickSize = 0.1m
+        };
+        // A spot position starts with no fill of its own; only the sale that closes it is recorded.
+        var position = new Position(spotPair, 2m, 100m, 0m, 0m, CommonMarginType.Cross, 1m, CommonPositionSide.Both, 0m, null);
+
+        position.AddFill(true, 110m, 2m, 0.5m);
+
+        Assert.Equal(19.5m, position.GetRealizedPnLFromFills());
+    }
+
+    [Fact]
     public void Bybit_assets_are_keyed_under_the_account_type_its_pairs_look_them_up_by()
     {
         // Bybit's trade sub-service and wallet stream key assets by the account they read (the unified one); a closing

@@ -110,4 +110,26 @@ public class GateOrderMappingTests
         Assert.Equal(CommonOrderType.Limit, limit.Type);
         Assert.Equal(TradingOperationType.Sell, limit.Side);
     }
+
+    [Fact]
+    public void A_perpetual_trigger_order_to_sell_carries_its_direction_in_the_side_only()
+    {
+        // Gate gives a sell its size as negative contracts.
+        var details = new GateIoPerpTriggerOrderDetails { Contract = "BTC_USDT", Quantity = -5m, Price = 0m };
+        var trigger = new GateIoTriggerInfo { TriggerType = TriggerType.LessThanOrEqual, Price = 90m };
+
+        var loaded = TradeMapper.ToCommon(FuturesPair, new GateIoPerpTriggerOrder
+        {
+            Id = 31, Status = FuturesTriggerOrderStatus.Open, Trigger = trigger, Order = details
+        });
+        var updated = TradeMapper.ToCommon(FuturesPair, new GateIoPerpTriggerOrderUpdate
+        {
+            Id = 31, Status = FuturesTriggerOrderStatus.Open, Trigger = trigger, Order = details
+        });
+
+        Assert.Equal(TradingOperationType.Sell, loaded.Side);
+        Assert.Equal(0.005m, loaded.Quantity);
+        Assert.Equal(TradingOperationType.Sell, updated.Side);
+        Assert.Equal(0.005m, updated.Quantity);
+    }
 }
