@@ -52,7 +52,7 @@ public abstract class BaseHeatmapService : IHeatmapService
             if (p.AfterTime != DateTime.MinValue && p.AfterPrice != 0)
             {
                 query.Append($"&AfterTime={Uri.EscapeDataString(FormatTime(p.AfterTime))}")
-                     .Append($"&AfterPrice={p.AfterPrice}");
+                     .Append(FormattableString.Invariant($"&AfterPrice={p.AfterPrice}"));
             }
 
             builder.Query = query.ToString();
