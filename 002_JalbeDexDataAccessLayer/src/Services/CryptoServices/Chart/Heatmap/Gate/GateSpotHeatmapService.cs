@@ -62,7 +62,7 @@ public class GateSpotHeatmapService : IHeatmapService
             if (p.AfterTime != DateTime.MinValue && p.AfterPrice != 0)
             {
                 queryBuilder.Append($"&last_end_time={Uri.EscapeDataString(FormatTime(p.AfterTime))}");
-                queryBuilder.Append($"&last_price={p.AfterPrice}");
+                queryBuilder.Append(FormattableString.Invariant($"&last_price={p.AfterPrice}"));
             }
 
             uriBuilder.Query = queryBuilder.ToString();
