@@ -60,7 +60,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Chart.Heatmap.Okx
                 if(p.AfterTime != DateTime.MinValue && p.AfterPrice != 0)
                 {
                     queryStringBuilder.Append($"&after={Uri.EscapeDataString(ToOkxString(p.AfterTime))}"); // next page start time
-                    queryStringBuilder.Append($"&backpx={p.AfterPrice}"); // next page start price
+                    queryStringBuilder.Append(FormattableString.Invariant($"&backpx={p.AfterPrice}")); // next page start price
                 }
                 builder.Query = queryStringBuilder.ToString();
 
