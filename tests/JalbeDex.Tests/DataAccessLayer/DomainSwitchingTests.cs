@@ -1,4 +1,6 @@
 using System.Net;
+using CryptoExchange.Net.Objects;
+using JalbeDex.ApplicationCore.Exceptions;
 using JalbeDex.DataAccessLayer.HttpUtilities;
 using JalbeDex.DataAccessLayer.Services.ServerQueryServices;
 using Microsoft.Extensions.DependencyInjection;
@@ -43,5 +45,21 @@ public class DomainSwitchingTests
         await client.GetAsync("http://elsewhere.example/ps/Accounts/GetCurrentUserProfile?x=1");
 
         Assert.Equal("http://127.0.0.1:5080/ps/Accounts/GetCurrentUserProfile?x=1", inner.Requests.Single().RequestUri!.ToString());
+    }
+
+    [Fact]
+    public async Task Exchange_errors_are_retried_without_end_also_past_forty_tries()
+    {
+        var retries = 0;
+        var attempts = 0;
+
+        await ResilienceManager.CreateInfiniteRetryPolicyForExchangeException(TimeSpan.Zero, (_, _, _) => retries++).ExecuteAsync(() =>
+        {
+            if (++attempts <= 64)
+                ExchangeException.ThrowWithError(new WebError("down"));
+            return Task.CompletedTask;
+        });
+
+        Assert.Equal(64, retries);
     }
 }
