@@ -193,9 +193,8 @@ public sealed partial class FundingService
             {
                 // Only the call that takes the count to zero closes the per-pair socket;
                 // shared-stream exchanges have no per-pair socket to close.
-                if (next == 0)
+                if (next == 0 && _socketRefCounts.TryRemove(KeyValuePair.Create(key, next)))
                 {
-                    _socketRefCounts.TryRemove(key, out _);
                     if (!IsPerpetualTopicExchange(currencyPair.ExchangeType))
                         _ = UnsubscribeGenericFundingAsync(currencyPair);
                 }
