@@ -161,7 +161,7 @@ namespace Kraken.Net.Clients
                 LastTradingTime = i.DeliveryTime,
                 TickSize = i.TickSize,
                 ContractSize = i.ContractSize,
-                ContractValueTradePrecision = i.StepSize,
+                ContractValueTradePrecision = i.QuantityPrecision,
                 Tradeable = i.Trading
             }).ToArray());
 
