@@ -127,7 +127,7 @@ namespace HTX.Net.Clients
                 .Where(i => contractCode == null || string.Equals(i.Symbol, contractCode, StringComparison.OrdinalIgnoreCase))
                 .Select(i => new HTXContractInfo
                 {
-                    Symbol = $"{i.BaseAsset}-{i.QuoteAsset}",
+                    Symbol = i.BaseAsset,
                     ContractCode = i.Symbol,
                     ContractSize = i.ContractSize,
                     PriceTick = i.TickSize,
