@@ -44,6 +44,18 @@ public class ExchangeInfoOtherExchangesTests
         Assert.Contains(service.GetAllCurrencyPairs(exchange), p => string.Equals(p.BaseAsset, baseAsset, StringComparison.OrdinalIgnoreCase) && p.MarketType == marketType);
     }
 
+    [Fact]
+    public async Task An_HTX_swap_contract_takes_its_base_and_quote_from_the_contract_code()
+    {
+        StandInExchange.Get("HTX").Market("UsdtFutures")
+            .AddInstrument(new StandInInstrument { Symbol = "OHXQ-USDT", BaseAsset = "OHXQ", QuoteAsset = "USDT", TickSize = 0.01m, StepSize = 1m });
+
+        var service = await ExchangeInfoAsync(CommonExchangeType.HTX);
+
+        Assert.Contains(service.GetAllCurrencyPairs(CommonExchangeType.HTX),
+            p => p is { Symbol: "OHXQ-USDT", DisplaySymbol: "OHXQUSDT", MarketType: MarketType.Futures } && string.Equals(p.QuoteAsset, "USDT", StringComparison.OrdinalIgnoreCase));
+    }
+
     private static async Task<ExchangeInfoService> ExchangeInfoAsync(CommonExchangeType exchange)
     {
         var ecc = MarketDataHost.Ecc();
