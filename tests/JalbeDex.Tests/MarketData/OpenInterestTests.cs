@@ -40,6 +40,23 @@ public class OpenInterestTests
     }
 
     [Fact]
+    public async Task A_subscription_left_while_its_history_loads_does_not_keep_the_next_one_from_polling()
+    {
+        await TradeAsync("OILUSDT", 3m);
+        var gateway = new SlowFirstHistory(new BinanceOpenInterestGateway(MarketDataHost.Ecc()));
+        var service = new OpenInterestService([gateway], NullLogger<OpenInterestService>.Instance, TimeSpan.FromMilliseconds(20));
+        using var leaving = new CancellationTokenSource();
+
+        var first = service.SubscribeAsync(Pair("OILUSDT", MarketType.Futures), "5m", cancellationToken: leaving.Token);
+        await gateway.HistoryRequested.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        leaving.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => first);
+
+        await using var second = await service.SubscribeAsync(Pair("OILUSDT", MarketType.Futures), "5m");
+        Assert.Equal(3m, second.Current?.OpenInterest);
+    }
+
+    [Fact]
     public async Task History_has_a_point_a_period_with_the_open_interest_and_its_value_as_the_period_ends()
     {
         await TradeAsync("OIHUSDT", 3m, -1m);
@@ -82,6 +99,26 @@ public class OpenInterestTests
         foreach (var quantity in quantities)
             await new BinanceRestClient().UsdFuturesApi.Trading.PlaceOrderAsync(symbol, quantity > 0 ? OrderSide.Buy : OrderSide.Sell, FuturesOrderType.Market,
                 Math.Abs(quantity));
+    }
+
+    /// <summary>The gateway given, whose first history request waits until its caller gives up.</summary>
+    private sealed class SlowFirstHistory(IExchangeOpenInterestGateway gateway) : IExchangeOpenInterestGateway
+    {
+        public TaskCompletionSource HistoryRequested { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        public CommonExchangeType ExchangeType => gateway.ExchangeType;
+
+        public bool Supports(CurrencyPair currencyPair) => gateway.Supports(currencyPair);
+
+        public async Task<IReadOnlyList<OpenInterestPoint>> GetHistoryAsync(CurrencyPair currencyPair, string interval, CancellationToken cancellationToken = default)
+        {
+            if (HistoryRequested.TrySetResult())
+                await Task.Delay(Timeout.Infinite, cancellationToken);
+            return await gateway.GetHistoryAsync(currencyPair, interval, cancellationToken);
+        }
+
+        public Task<OpenInterestPoint?> GetCurrentAsync(CurrencyPair currencyPair, CancellationToken cancellationToken = default)
+            => gateway.GetCurrentAsync(currencyPair, cancellationToken);
     }
 
     private static CurrencyPair Pair(string symbol, MarketType marketType) => new()
