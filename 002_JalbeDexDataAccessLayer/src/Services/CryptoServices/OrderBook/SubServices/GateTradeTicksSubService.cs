@@ -90,8 +90,8 @@ public class GateTradeTicksSubService(
                 limit: 1000,
                 lastId: null,
                 reverse: null,
-                to: null,
-                from: earliestDataUtc,
+                to: earliestDataUtc,
+                from: null,
                 page: null,
                 ct: cancellationToken);
             // A failed REST call returns null rather than an empty list, so callers must check for
