@@ -381,14 +381,24 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.A
 
         /// <summary>
         /// Any non-null socket event on the futures stream restarts the whole futures subscription,
-        /// with a new listen key. The lifecycle field is read without the lock, so a restart can
-        /// race a concurrent stop. Being async void, an exception thrown by RestartAsync is not
-        /// observed by the caller.
+        /// with a new listen key. The lifecycle field is read once, so a concurrent stop cannot null
+        /// it between the check and the call. Being async void, an exception thrown by RestartAsync
+        /// is caught here and passed to FailedToSubscribeAfterReconnect.
         /// </summary>
         private async void AsterAlternativEventsProcessing(DataEvent<AsterSocketEvent> data)
         {
-            if (_asterMarginLifecycle is not null)
-                await _asterMarginLifecycle.RestartAsync();
+            var lifecycle = _asterMarginLifecycle;
+            if (lifecycle is not null)
+            {
+                try
+                {
+                    await lifecycle.RestartAsync();
+                }
+                catch (Exception ex)
+                {
+                    FailedToSubscribeAfterReconnect(ex);
+                }
+            }
         }
     }
 }
