@@ -30,7 +30,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
         /// While true, trades from both the live feed and the history calls are checked against the
         /// id sets, so a trade that arrives from both sources is passed on only once. After Clear
         /// sets this to false, live trades pass through unchecked and are no longer added to the
-        /// sets.
+        /// sets until the next history load sets it back to true.
         /// </summary>
         private bool isInitialSeconds = true;
 
@@ -129,6 +129,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
                     try
                     {
                         await cacheLock.WaitAsync();
+                        isInitialSeconds = true;
 
                         // Adding the ids here marks these trades as seen. Live updates carrying
                         // the same id are then dropped while the initial phase lasts, and the
@@ -151,6 +152,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
                     try
                     {
                         await cacheLock.WaitAsync();
+                        isInitialSeconds = true;
 
                         return recentTradeHistory.Data
                                                         .Where(x => processedTradeIds.Add(x.Id))
@@ -173,8 +175,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices
 
                 processedTradeIds.Clear();
                 processedSpotTradeIds.Clear();
-                // Ends the initial phase for good. Nothing shown here sets it back to true, so
-                // live duplicate filtering stays off for the life of this instance.
+                // Ends the initial phase until the next history load, which sets it back to true
+                // and so turns live duplicate filtering on again.
                 isInitialSeconds = false;
             }
             finally
