@@ -25,13 +25,12 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
     private readonly ILogger<ExchangeTradeTicksService> _logger;
 
     /// <summary>
-    /// Spot history is keyed only by timestamp ticks, so two spot trades with the same timestamp
-    /// count as one and the second is dropped.
+    /// Spot history is keyed only by timestamp ticks, so a spot trade whose timestamp an earlier
+    /// batch returned is dropped; trades sharing a timestamp within one batch are all kept.
     /// </summary>
     private readonly HashSet<long> _seenTradeTicksSpot = new HashSet<long>();
     /// <summary>
-    /// Futures history is keyed by timestamp ticks plus price, so same-time trades at different
-    /// prices are all kept.
+    /// Futures history is keyed by timestamp ticks plus price and checked per batch, like spot.
     /// </summary>
     private readonly HashSet<string> _seenTradeTicksFutures = new HashSet<string>();
     /// <summary>
@@ -121,6 +120,13 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
                     // finally block.
                     await _tradeTicksSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
 
+                    var newFuturesKeys = futuresTrades.Data
+                        .Where(t => t.Timestamp.HasValue)
+                        .Select(t => t.Timestamp!.Value.Ticks.ToString() + "_" + t.Price.ToString())
+                        .Where(key => !_seenTradeTicksFutures.Contains(key))
+                        .ToHashSet();
+                    _seenTradeTicksFutures.UnionWith(newFuturesKeys);
+
                     return
                     [
                         .. futuresTrades.Data
@@ -132,9 +138,9 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
 
                                 var scaledSymbolId = t.Timestamp.Value.Ticks.ToString() + "_" + t.Price.ToString();
 
-                                // HashSet.Add returns false for a key already present, which lets
-                                // this filter both check and record in one step.
-                                return _seenTradeTicksFutures.Add(scaledSymbolId);
+                                // Only keys new in this batch pass, so several trades with one
+                                // key in the batch are all kept.
+                                return newFuturesKeys.Contains(scaledSymbolId);
                             })
                             .Select(t =>
                             {
@@ -167,10 +173,16 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
                 {
                     await _tradeTicksSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
 
+                    var newSpotTicks = spotTrades.Data.Data
+                        .Select(t => new DateTimeOffset(t.Timestamp).Ticks)
+                        .Where(ticks => !_seenTradeTicksSpot.Contains(ticks))
+                        .ToHashSet();
+                    _seenTradeTicksSpot.UnionWith(newSpotTicks);
+
                     return
                     [
                         .. spotTrades.Data.Data
-                        .Where(t => _seenTradeTicksSpot.Add(new DateTimeOffset(t.Timestamp).Ticks))
+                        .Where(t => newSpotTicks.Contains(new DateTimeOffset(t.Timestamp).Ticks))
                         .Select(t => new GenericTradeResponse(
                                 EventTime: new DateTimeOffset(t.Timestamp).ToUnixTimeMilliseconds(),
                                 IsMarketMaker: t.Side.Equals(OrderSide.Sell),
