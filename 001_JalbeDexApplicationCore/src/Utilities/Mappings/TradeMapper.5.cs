@@ -232,8 +232,10 @@ public static partial class TradeMapper {
     public static Position ToCommon(CurrencyPair currencyPair, BloFinPosition position) {
         var side = ToCommon(position.PositionSide);
         // BloFin reports the side separately from the size, so the size is made absolute and then
-        // signed: -1 for Short, +1 otherwise, e.g. a short of 5 contracts at 0.1 gives -0.5.
-        var direction = position.PositionSide == BloFinPositionSide.Short ? -1m : 1m;
+        // signed: -1 for Short or for a net position with a negative size, +1 otherwise, e.g. a
+        // short of 5 contracts at 0.1 gives -0.5.
+        var direction = position.PositionSide == BloFinPositionSide.Short
+            || (position.PositionSide != BloFinPositionSide.Long && position.PositionSize < 0m) ? -1m : 1m;
         return new(
             currencyPair,
 
