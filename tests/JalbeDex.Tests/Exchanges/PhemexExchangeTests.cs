@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
@@ -46,6 +47,38 @@ public class PhemexExchangeTests
         for (var i = 0; i < 100 && book.BestBid.Price != 99.5m; i++)
             await Task.Delay(50);
         Assert.Equal(99.5m, book.BestBid.Price);
+        await factory.RemoveOrDecrementAsync(pair, this);
+    }
+
+    [Fact]
+    public async Task A_book_crossed_by_an_update_is_subscribed_again_and_follows_the_exchange()
+    {
+        await ExchangeStandIn.Feed("phemex", "markets", new[]
+        {
+            new { symbol = "PHZUSDT", baseAsset = "PHZ", quoteAsset = "USDT", kind = "perp", status = "Listed", tickSize = 0.1m, lotSize = 0.01m, priceDecimals = 1, sizeDecimals = 2 }
+        });
+        await ExchangeStandIn.Feed("phemex", "book", new { symbol = "PHZUSDT", bids = new[] { new[] { 100m, 2m } }, asks = new[] { new[] { 101m, 3m } } });
+        var ecc = MarketDataHost.Ecc();
+        var availability = MarketDataHost.Availability(ecc);
+        var client = new PhemexMarketDataClient(NullLogger<PhemexMarketDataClient>.Instance, availability, ecc);
+        var pair = new CurrencyPair
+        {
+            Symbol = "PHZUSDT", BaseAsset = "PHZ", QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Phemex, MarketType = MarketType.Futures,
+            Status = CommonSymbolStatus.Trading, TickSize = 0.1m
+        };
+        var factory = new OrderBookFactory(
+            (ConnectionsConfigurationService)RuntimeHelpers.GetUninitializedObject(typeof(ConnectionsConfigurationService)),
+            NullLoggerFactory.Instance, ecc, new LighterMarketDataClient(NullLogger<LighterMarketDataClient>.Instance, availability, ecc), client);
+        var synced = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var book = factory.GetAndIncrementOrAdd(pair, this, new OrderBookActions(_ => synced.TrySetResult(), _ => { }));
+        await synced.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        // A bid above the best ask crosses the book, which is wiped; the bid is then taken back.
+        await ExchangeStandIn.Feed("phemex", "book", new { symbol = "PHZUSDT", bids = new[] { new[] { 102m, 1m } }, asks = Array.Empty<decimal[]>() });
+        await ExchangeStandIn.Feed("phemex", "book", new { symbol = "PHZUSDT", bids = new[] { new[] { 102m, 0m } }, asks = Array.Empty<decimal[]>() });
+        for (var i = 0; i < 100 && (book.BestBid.Price, book.BestAsk.Price) != (100m, 101m); i++)
+            await Task.Delay(50);
+        Assert.Equal((100m, 101m), (book.BestBid.Price, book.BestAsk.Price));
         await factory.RemoveOrDecrementAsync(pair, this);
     }
 }
