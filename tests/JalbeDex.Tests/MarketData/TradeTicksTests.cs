@@ -1,6 +1,8 @@
 using Binance.Net.Clients;
+using BitMart.Net.Clients;
 using Bybit.Net.Clients;
 using CryptoExchange.Net.StandIn;
+using GateIo.Net.Clients;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Requests.AggTradeService;
@@ -39,6 +41,46 @@ public class TradeTicksTests
         // A taker sell was made by the buyer's resting order.
         Assert.Equal([(10m, true), (11m, false)], binance.Select(t => (t.Price, t.IsMarketMaker)).Order());
         Assert.Equal([(10m, true), (11m, false)], bybit.Select(t => (t.Price, t.IsMarketMaker)).Order());
+    }
+
+    [Fact]
+    public async Task Gate_futures_history_reads_back_from_now_and_each_page_ends_at_the_time_asked()
+    {
+        var market = StandInExchange.Get("GateIo").Market("PerpetualUSDT");
+        market.AddInstrument(new StandInInstrument { Symbol = "TAPE_USDT", BaseAsset = "TAPE", QuoteAsset = "USDT" });
+        var now = DateTime.UtcNow;
+        market.AddTrade("TAPE_USDT", 10m, 1m, StandInSide.Sell, now.AddMinutes(-3));
+        market.AddTrade("TAPE_USDT", 11m, 1m, StandInSide.Buy, now.AddMinutes(-2));
+        market.AddTrade("TAPE_USDT", 12m, 1m, StandInSide.Buy, now.AddMinutes(-1));
+        var aggTrades = new AggTradeClient(new AggTradeFeed.AggTradeFeedClient(new UnopenedChannel()), new AggTradeGrpcOptions(), new JalbeDex.Tests.DataAccessLayer.Authenticator());
+        var pair = new CurrencyPair
+        {
+            Symbol = "TAPE_USDT", BaseAsset = "TAPE", QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Gate, MarketType = MarketType.Futures,
+            Status = CommonSymbolStatus.Trading,
+        };
+        GateTradeTicksSubService Gate() => new(new GateIoRestClient(), new GateIoSocketClient(), aggTrades, NullLogger<ExchangeTradeTicksService>.Instance);
+
+        var latest = await Gate().GetAggregatedTradeHistoryAsync(pair, null, useAggTrades: false, default);
+        var older = await Gate().GetAggregatedTradeHistoryAsync(pair, now.AddSeconds(-90), useAggTrades: false, default);
+
+        Assert.Equal([10m, 11m, 12m], latest.Select(t => t.Price).Order());
+        Assert.Equal([10m, 11m], older.Select(t => t.Price).Order());
+    }
+
+    [Fact]
+    public async Task Bitmart_futures_history_keeps_every_trade_of_one_millisecond()
+    {
+        var market = StandInExchange.Get("BitMart").Market("UsdFutures");
+        market.AddInstrument(new StandInInstrument { Symbol = "TAPEUSDT", BaseAsset = "TAPE", QuoteAsset = "USDT" });
+        // One taker order filling two makers.
+        var time = DateTime.UtcNow.AddSeconds(-5);
+        market.AddTrade("TAPEUSDT", 10m, 1m, StandInSide.Buy, time);
+        market.AddTrade("TAPEUSDT", 10.1m, 2m, StandInSide.Buy, time);
+
+        var history = await new BitmartTradeTicksSubService(new BitMartRestClient(), new BitMartSocketClient(), NullLogger<ExchangeTradeTicksService>.Instance)
+            .GetAggregatedTradeHistoryAsync(Pair(CommonExchangeType.Bitmart), null, useAggTrades: false, default);
+
+        Assert.Equal([10m, 10.1m], history!.Select(t => t.Price).Order());
     }
 
     private static CurrencyPair Pair(CommonExchangeType exchange) => new()
