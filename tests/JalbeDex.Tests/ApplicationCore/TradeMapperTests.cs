@@ -62,6 +62,24 @@ public class TradeMapperTests
     }
 
     [Fact]
+    public void A_one_way_blofin_short_keeps_the_sign_of_its_size()
+    {
+        // In one-way mode BloFin reports a short as a net position with a negative size.
+        var pair = new CurrencyPair
+        {
+            Status = CommonSymbolStatus.Trading, Symbol = "BTC-USDT", BaseAsset = "BTC", QuoteAsset = "USDT",
+            ExchangeType = CommonExchangeType.Blofin, MarketType = MarketType.Futures, TickSize = 0.1m, ContractMultiplier = 0.1m
+        };
+        var position = TradeMapper.ToCommon(pair, new BloFin.Net.Objects.Models.BloFinPosition
+        {
+            PositionSide = BloFin.Net.Enums.PositionSide.Net, PositionSize = -3m, AveragePrice = 100m, MarkPrice = 99m, Leverage = 5
+        });
+
+        Assert.Equal(-0.3m, position.Quantity);
+        Assert.Equal(RealPositionSide.Short, position.RealPositionSide);
+    }
+
+    [Fact]
     public void A_sell_fill_closes_a_long_position_and_realizes_its_profit_less_fees()
     {
         var position = TradeMapper.ToCommon(Pair, new BinancePositionDetailsUsdt
