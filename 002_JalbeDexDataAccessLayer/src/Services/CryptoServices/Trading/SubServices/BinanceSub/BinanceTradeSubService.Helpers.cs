@@ -253,7 +253,7 @@ public sealed partial class BinanceTradeSubService
 
     /// <summary>
     /// A stop order with a range is a stop-limit whose limit lies percentRange percent beyond the
-    /// stop price (below it for a buy, above it for a sell, as the other exchanges place theirs);
+    /// stop price (above it for a buy, below it for a sell, so it can still fill once the stop fires);
     /// without a range it is a stop-market order.
     /// </summary>
     private async Task PlaceRangedStopOrderAsync(CurrencyPair currencyPair, TradingUnitType unitType, TradingOperationType operationType,
@@ -270,7 +270,7 @@ public sealed partial class BinanceTradeSubService
         if (isLimit)
         {
             var offset = stopPrice * percentRange / 100;
-            limitPrice = Math.Round(stopPrice + (operationType == TradingOperationType.Buy ? -offset : offset),
+            limitPrice = Math.Round(stopPrice + (operationType == TradingOperationType.Buy ? offset : -offset),
                 TradeUtilities.GetPrecisionFraction(stopPrice));
         }
 
