@@ -709,7 +709,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
 
     /// <summary>
     /// Stop-limit order. The limit price is offset from the trigger by percentRange, toward
-    /// the worse side. For example, trigger 100 at 1% gives a limit of 99 for a long and 101 for a
+    /// the worse side. For example, trigger 100 at 1% gives a limit of 101 for a long and 99 for a
     /// short.
     /// </summary>
     private async Task PlaceStopLimitOrder(CurrencyPair currencyPair, TradingOperationType operation, 
@@ -718,7 +718,7 @@ public sealed class AsterTradeSubService : TradeSubServiceBase
         OrderSide side = operation == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
 
         var priceOffset = triggerPrice * percentRange / 100;
-        var limitPrice = triggerPrice + (operation == TradingOperationType.Buy ? -priceOffset : priceOffset);
+        var limitPrice = triggerPrice + (operation == TradingOperationType.Buy ? priceOffset : -priceOffset);
         limitPrice = Math.Round(limitPrice, TradeUtilities.GetPrecisionFraction(triggerPrice));
 
         // The type depends on which way the price must move to hit the trigger. A long whose
