@@ -756,17 +756,17 @@ public class BybitTradeSubService : TradeSubServiceBase
     }
 
     /// <summary>
-    /// Stop-limit on the linear category only. The limit price sits percentRange percent behind the
-    /// trigger: below it for Long, above it for Short. Example: stopPrice 100, percentRange 2, Long
-    /// gives a limit price of 98; Short gives 102. The result is rounded to the decimal places of
-    /// stopPrice, so 100.5 with 2% Long gives 98.49 after rounding.
+    /// Stop-limit on the linear category only. The limit price sits percentRange percent beyond the
+    /// trigger: above it for Long, below it for Short. Example: stopPrice 100, percentRange 2, Long
+    /// gives a limit price of 102; Short gives 98. The result is rounded to the decimal places of
+    /// stopPrice, so 100.5 with 2% Long gives 102.5 after rounding.
     /// </summary>
     private async Task PlaceStopLimitAsync(CurrencyPair currencyPair, TradingUnitType unitType, TradingOperationType operationType,
         decimal orderQuantity, decimal stopPrice, decimal marketPrice, decimal percentRange)
     {
         var side = operationType == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
         var pricePercent = stopPrice * percentRange / 100;
-        var actualPrice = stopPrice + (operationType == TradingOperationType.Buy ? -pricePercent : pricePercent);
+        var actualPrice = stopPrice + (operationType == TradingOperationType.Buy ? pricePercent : -pricePercent);
         actualPrice = Math.Round(actualPrice, TradeUtilities.GetPrecisionFraction(stopPrice));
 
         var orderResponse = await _bybitRestClient!.V5Api.Trading.PlaceOrderAsync
