@@ -692,12 +692,12 @@ public class TigerXTradeSubService : TradeSubServiceBase
             var orderPrice = decimal.Zero;
             if (isLimit)
             {
-                // The limit price is moved away from the trigger by percentRange percent: below
-                // the trigger for a buy, above it for a sell. For example, stop 200 with 1% gives
-                // a buy limit of 198 and a sell limit of 202. A market stop keeps a price of zero.
+                // The limit price is moved away from the trigger by percentRange percent: above
+                // the trigger for a buy, below it for a sell. For example, stop 200 with 1% gives
+                // a buy limit of 202 and a sell limit of 198. A market stop keeps a price of zero.
                 var offset = stopPrice * percentRange / 100m;
                 orderPrice = ExchangeUtils.TryFloorToPrecision(
-                    stopPrice + (operationType == TradingOperationType.Buy ? -offset : offset),
+                    stopPrice + (operationType == TradingOperationType.Buy ? offset : -offset),
                     currencyPair.TickSize);
             }
 
