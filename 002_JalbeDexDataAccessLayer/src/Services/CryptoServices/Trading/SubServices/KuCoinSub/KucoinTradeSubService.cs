@@ -768,13 +768,13 @@ public class KucoinTradeSubService : TradeSubServiceBase
     {
         var side = operationType == TradingOperationType.Buy ? OrderSide.Buy : OrderSide.Sell;
 
-        // The limit price is placed percentRange away from the stop, below it for buys and above
-        // it for sells. Example: a stop of 200 with 1% gives a buy limit of 198 and a sell limit
-        // of 202. It is rounded to the stop price's own decimal places.
+        // The limit price is placed percentRange away from the stop, above it for buys and below
+        // it for sells. Example: a stop of 200 with 1% gives a buy limit of 202 and a sell limit
+        // of 198. It is rounded to the stop price's own decimal places.
         decimal absPercent = stopPrice * percentRange / 100;
 
         decimal limitPrice = stopPrice +
-                             (operationType == TradingOperationType.Buy ? -absPercent : absPercent);
+                             (operationType == TradingOperationType.Buy ? absPercent : -absPercent);
 
         limitPrice =
             Math.Round(limitPrice, TradeUtilities.GetPrecisionFraction(stopPrice));
