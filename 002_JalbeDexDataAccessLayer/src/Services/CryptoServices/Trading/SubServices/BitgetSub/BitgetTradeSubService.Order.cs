@@ -497,15 +497,15 @@ public sealed partial class BitgetTradeSubService
 			OrderSide.Buy :
 			OrderSide.Sell;
 
-		// The limit price is moved by percentRange percent away from the trigger: a buy goes below
-		// and a sell goes above. For example, stop 100 with 2% gives a buy at 98 and a sell at
-		// 102.
+		// The limit price is moved by percentRange percent away from the trigger: a buy goes above
+		// and a sell goes below. For example, stop 100 with 2% gives a buy at 102 and a sell at
+		// 98.
 		var percentRangeOrderPrice = stopPrice * percentRange / 100;
 
 		var percentRangeStopPrice = stopPrice +
 			(operationType == TradingOperationType.Buy ?
-			-percentRangeOrderPrice :
-			percentRangeOrderPrice);
+			percentRangeOrderPrice :
+			-percentRangeOrderPrice);
 
 		// Rounded to the decimal places of stopPrice, so the limit price uses the same number of
 		// places as the trigger.
