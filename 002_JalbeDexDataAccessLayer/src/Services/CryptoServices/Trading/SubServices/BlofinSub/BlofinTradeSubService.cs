@@ -600,11 +600,11 @@ public class BlofinTradeSubService : TradeSubServiceBase
         if (isLimit)
         {
             // The limit price is offset from the stop price by percentRange percent. A buy goes
-            // below the stop and a sell goes above it. For example, a stop at 100 with 1% gives 99
-            // for a buy and 101 for a sell. The result is rounded to the stop price's own number
+            // above the stop and a sell goes below it. For example, a stop at 100 with 1% gives 101
+            // for a buy and 99 for a sell. The result is rounded to the stop price's own number
             // of fraction digits.
             decimal percentDifference = stopPrice * percentRange / 100;
-            limitOffset = stopPrice + (operationType == TradingOperationType.Buy ? -percentDifference : percentDifference);
+            limitOffset = stopPrice + (operationType == TradingOperationType.Buy ? percentDifference : -percentDifference);
             limitOffset = Math.Round(limitOffset.Value, TradeUtilities.GetPrecisionFraction(stopPrice));
         }
         
