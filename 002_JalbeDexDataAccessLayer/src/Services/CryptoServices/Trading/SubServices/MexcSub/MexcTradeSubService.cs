@@ -514,11 +514,11 @@ public class MexcTradeSubService(
         decimal? limitPrice = null;
         if (isLimit)
         {
-            // The limit price sits percentRange percent away from the trigger: below it for a buy,
-            // above it for a sell. With stop 100 and range 2, a buy limit is 98 and a sell limit
-            // is 102.
+            // The limit price sits percentRange percent away from the trigger: above it for a buy,
+            // below it for a sell. With stop 100 and range 2, a buy limit is 102 and a sell limit
+            // is 98.
             var range = stopPrice * percentRange / 100;
-            var direction = operationType == TradingOperationType.Buy ? -range : range;
+            var direction = operationType == TradingOperationType.Buy ? range : -range;
         
             limitPrice = Math.Round(stopPrice + direction, TradeUtilities.GetPrecisionFraction(stopPrice));
         }
