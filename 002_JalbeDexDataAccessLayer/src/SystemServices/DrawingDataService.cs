@@ -677,6 +677,7 @@ public class DrawingDataService(
                     removedLevelsList.Add(level);
                     item.Item1.Remove(level);
                 }
+                item = (item.Item1.ToList(), item.Item2.ToList());
             }
 
             if (removedLevelsList.Count > 0)
@@ -719,6 +720,7 @@ public class DrawingDataService(
                 densitiesExist = removedLevels.Any(x => x is
                     { Type: GenericLevelType.Density, CerberusLevelId: not null });
                 item.Item1.Clear();
+                item = (item.Item1.ToList(), item.Item2.ToList());
             }
 
             if (removedLevels.Count > 0)
