@@ -80,8 +80,9 @@ public class DrawingDataService(
                 levelsSubscribers.Add(subscriber);
 
                 // The map keeps one pair per subscriber. Subscribing the same subscriber to a
-                // second pair repoints the map, and a later unsubscribe then only detaches it from
-                // the last pair.
+                // second pair repoints the map and takes it out of the first pair's list.
+                if (_subscribersMap.TryGetValue(subscriber, out var oldPair) && !oldPair.Equals(currencyPair) && Data!.TryGetValue(oldPair, out var oldItem))
+                    oldItem.Item2.Remove(subscriber);
                 _subscribersMap.AddOrUpdate(subscriber, currencyPair,
                     (_, _) => currencyPair);
 
