@@ -10,8 +10,11 @@ using Binance.Net.Interfaces.Clients;
 using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Configurations;
 using JalbeDex.ApplicationCore.Configurations.McpLocal;
+using JalbeDex.ApplicationCore.Configurations.Screener;
 using JalbeDex.ApplicationCore.Primitives.Interfaces;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
+using JalbeDex.ApplicationCore.Primitives.Models.Screener;
+using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Requests.AggTradeService;
 using JalbeDex.DataAccessLayer.Factories;
 using JalbeDex.DataAccessLayer.Managers;
@@ -108,6 +111,75 @@ public class McpLocalServerHostTests
         Assert.Equal(7m, funding.GetProperty("mark_price").GetDecimal());
     }
 
+    [Fact]
+    public async Task Screener_densities_asked_with_an_empty_display_symbol_come_back_unfiltered_by_symbol()
+    {
+        var pair = new CurrencyPair
+        {
+            Status = CommonSymbolStatus.Trading, Symbol = "MCPSUSDT", BaseAsset = "MCPS", QuoteAsset = "USDT",
+            ExchangeType = CommonExchangeType.Binance, MarketType = MarketType.Futures, TickSize = 0.1m
+        };
+        var screenerConfiguration = new ScreenerGenericConfiguration();
+        var market = screenerConfiguration.GetMarketConfiguration(CommonExchangeType.Binance, MarketType.Futures)!;
+        market.IsEnabled = true;
+        market.IsNotificationsEnabled = false;
+        market.UseHardcodedVolume = false;
+        market.MinimalVolume = 100_000;
+        market.MaxDistanceFromSpread = 0;
+        market.DensityErosionTime = 0;
+        market.VolumeLiveTime = 0;
+        var book = new ScreenerBook(screenerConfiguration, null!);
+        await book.ProcessScreenerUpdate(([new ScreenerUpdate(pair, 90_000, 250_000, 250_000 / 90_000m, 0.01m, DateTime.UtcNow.AddMinutes(-5), true, 0, 0, 0, 0, 0)], []));
+        var screener = Uninitialized<ScreenerService>();
+        typeof(ScreenerService).GetField("screenerBook", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(screener, book);
+        var port = FreeLoopbackPort();
+        var appConfiguration = AppConfigurationWithMcpSettingsOnly();
+        appConfiguration.McpLocalConfiguration.McpLocalPort = port;
+        appConfiguration.McpLocalConfiguration.McpLocalBearerToken = "mcp-test-token";
+        await using var host = new McpLocalServerHost(NullLogger<McpLocalServerHost>.Instance,
+            await ApplicationServicesAsync(appConfiguration, screener), appConfiguration);
+        appConfiguration.McpLocalConfiguration.EnableMcpLocalServer = true;
+        var endpoint = new Uri($"http://127.0.0.1:{port}/mcp");
+        using var http = new HttpClient();
+        await PostUntilListeningAsync(http, endpoint, null);
+
+        await using var client = await McpClient.CreateAsync(new HttpClientTransport(new HttpClientTransportOptions
+        {
+            Endpoint = endpoint,
+            TransportMode = HttpTransportMode.StreamableHttp,
+            AdditionalHeaders = new Dictionary<string, string> { ["Authorization"] = "Bearer mcp-test-token" },
+        }));
+        var densities = await CallAsync(client, "get_screener_densities", new() { ["displaySymbol"] = "" });
+
+        Assert.Equal(90_000m, Assert.Single(densities.GetProperty("bids").EnumerateArray()).GetProperty("price").GetDecimal());
+    }
+
+    [Fact]
+    public async Task Host_whose_port_was_taken_serves_when_started_again_after_the_port_is_free()
+    {
+        var blocker = new TcpListener(IPAddress.Loopback, 0);
+        blocker.Start();
+        var port = ((IPEndPoint)blocker.LocalEndpoint).Port;
+        var appConfiguration = AppConfigurationWithMcpSettingsOnly();
+        appConfiguration.McpLocalConfiguration.McpLocalPort = port;
+        appConfiguration.McpLocalConfiguration.McpLocalBearerToken = "mcp-test-token";
+        await using var host = new McpLocalServerHost(NullLogger<McpLocalServerHost>.Instance,
+            await ApplicationServicesAsync(appConfiguration), appConfiguration);
+        appConfiguration.McpLocalConfiguration.EnableMcpLocalServer = true;
+        // The first start fails to bind; its run ends before the port is let go.
+        var runTask = typeof(McpLocalServerHost).GetField("_runTask", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        for (var i = 0; i < 500 && runTask.GetValue(host) is Task { IsCompleted: false }; i++)
+            await Task.Delay(10);
+        blocker.Stop();
+
+        // A new token restarts the enabled server.
+        appConfiguration.McpLocalConfiguration.McpLocalBearerToken = "mcp-other-token";
+        using var http = new HttpClient();
+        var withoutToken = await PostUntilListeningAsync(http, new Uri($"http://127.0.0.1:{port}/mcp"), null);
+
+        Assert.Equal(HttpStatusCode.Unauthorized, withoutToken);
+    }
+
     private static async Task<JsonElement> CallAsync(McpClient client, string tool, Dictionary<string, object?> arguments)
     {
         var result = await client.CallToolAsync(tool, arguments);
@@ -116,7 +188,7 @@ public class McpLocalServerHostTests
 
     // The services the tools read, as the program has them: exchange info, funding, order books and Binance charts over the
     // stand-in exchange; the services these tools do not read are made without their constructors.
-    private static async Task<ServiceProvider> ApplicationServicesAsync(AppConfiguration appConfiguration)
+    private static async Task<ServiceProvider> ApplicationServicesAsync(AppConfiguration appConfiguration, ScreenerService? screener = null)
     {
         var ecc = MarketDataHost.Ecc();
         var availability = MarketDataHost.Availability(ecc);
@@ -135,7 +207,7 @@ public class McpLocalServerHostTests
             .AddSingleton(Uninitialized<AppConfigurationManager>())
             .AddSingleton(Uninitialized<WatchlistFiltersService>())
             .AddSingleton(Uninitialized<PriceUpdater>())
-            .AddSingleton(Uninitialized<ScreenerService>())
+            .AddSingleton(screener ?? Uninitialized<ScreenerService>())
             .AddSingleton(Uninitialized<AutoLevelsService>())
             .AddSingleton(Uninitialized<AutoLevelsCalculator>())
             .BuildServiceProvider();
