@@ -489,7 +489,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 		// Same cap as the applied stack: at 100 entries the bottom (oldest) redo entry is
 		// discarded before the push.
 		if (stack.Count >= MaxStackSize) {
-			var tempStack = new Stack<ActionEntryChart>(stack.Reverse());
+			var tempStack = new Stack<ActionEntryChart>(stack);
 			tempStack.Pop();
 			stack.Clear();
 			foreach (var e in tempStack) {
