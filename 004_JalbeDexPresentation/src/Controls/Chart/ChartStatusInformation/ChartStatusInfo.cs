@@ -217,7 +217,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartStatusInformation
             }
         }
 
-        public AxisLimits GetAxisLimits() => new AxisLimits();
+        public AxisLimits GetAxisLimits() => AxisLimits.NoLimits;
 
         public void ApplyFontSize(int fontSize, string fontFamily)
         {
