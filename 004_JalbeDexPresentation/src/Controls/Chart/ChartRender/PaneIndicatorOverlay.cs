@@ -38,10 +38,10 @@ public sealed class PaneIndicatorOverlay : IPlottable, IRenderLast
     }
 
     /// <summary>
-    /// Returns default limits, so this overlay takes no part in autoscaling.
+    /// Returns no limits, so this overlay takes no part in autoscaling.
     /// </summary>
     public AxisLimits GetAxisLimits()
     {
-        return default;
+        return AxisLimits.NoLimits;
     }
 }
