@@ -55,7 +55,7 @@ public abstract class AbstractDrawingPlottable : IDrawingPlottable, IPlottable
 
     public virtual AxisLimits GetAxisLimits()
     {
-        return new AxisLimits(0, 0, 0, 0);
+        return AxisLimits.NoLimits;
     }
 
     public bool IsPointNear(SKPoint pixel, out int index)
