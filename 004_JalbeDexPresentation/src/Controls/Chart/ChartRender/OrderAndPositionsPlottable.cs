@@ -613,14 +613,14 @@ public class OrderAndPositionsPlottable : IPlottable
 
     /// <summary>
     /// The limits cover only filled orders in Orders, not FilledOrders. Price padding is 0.1% of
-    /// the highest price, so a maximum of 50000 gives 50 on each side. With no filled orders, a
-    /// unit box is returned.
+    /// the highest price, so a maximum of 50000 gives 50 on each side. With no filled orders, no
+    /// limits are returned.
     /// </summary>
     public AxisLimits GetAxisLimits()
     {
         var filledOrders = Orders.Where(a => a.FilledTime.HasValue).ToList();
         if (filledOrders.Count == 0)
-            return new AxisLimits(0, 1, 0, 1);
+            return AxisLimits.NoLimits;
 
         double xMin = filledOrders.Min(a => a.FilledTime!.Value.ToOADate());
         double xMax = filledOrders.Max(a => a.FilledTime!.Value.ToOADate());
