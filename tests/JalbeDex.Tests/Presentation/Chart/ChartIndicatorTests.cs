@@ -5,6 +5,9 @@ using JalbeDex.ApplicationCore.Configurations.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.Presentation.Controls.Chart.ChartBase;
+using JalbeDex.Presentation.Controls.Chart.ChartSouces;
+using JalbeDex.Presentation.Controls.Chart.ChartStatusInformation;
+using JalbeDex.Presentation.Controls.Chart.DrawingPlottables;
 using JalbeDex.Presentation.Controls.Chart.Indicators;
 using ScottPlot;
 using SkiaSharp;
@@ -93,6 +96,49 @@ public class ChartIndicatorTests
                     (lastX, lastY) = (x, y);
         Assert.InRange(lastX, 478, 481);
         Assert.InRange(lastY, 24, 27);
+    }
+
+    /// <summary>
+    /// A symbol without history gives the chart an empty candle list: the status line is set to an
+    /// empty candle and must still build its text instead of throwing.
+    /// </summary>
+    [Fact]
+    public void Status_line_of_a_chart_without_candles_is_built()
+    {
+        var adapter = (ChartAdapter)RuntimeHelpers.GetUninitializedObject(typeof(ChartAdapter));
+        typeof(ChartAdapter).GetField("_chartGenericConfiguration", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(adapter, new ChartGenericConfiguration { ShowStatusOhlc = true, ShowStatusChange = true, ShowStatusVol = true, ShowStatusAvgVol = true });
+        var status = new ChartStatusInfo(new VolumedOhlcSource([]), Palette(), adapter);
+
+        status.Ohlc = default;
+
+        Assert.Equal(default, status.Ohlc);
+    }
+
+    /// <summary>
+    /// Past 100 drawing actions on one pair, the undo and redo stacks drop their oldest entry and
+    /// keep the rest newest first, so undo still takes back the latest action.
+    /// </summary>
+    [Theory]
+    [InlineData("RecordAction", "_appliedActions")]
+    [InlineData("RecordUnappliedAction", "_unappliedActions")]
+    public void Undo_history_past_its_cap_drops_the_oldest_action(string record, string stacks)
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+        var adapter = (ChartAdapter)RuntimeHelpers.GetUninitializedObject(typeof(ChartAdapter));
+        var entryType = typeof(ChartAdapter).Assembly.GetType(typeof(ChartAdapter).FullName + "+ActionEntryChart")!;
+        var add = Enum.ToObject(typeof(ChartAdapter).Assembly.GetType(typeof(ChartAdapter).FullName + "+ChartActionType")!, 0);
+        var stacksField = typeof(ChartAdapter).GetField(stacks, flags)!;
+        stacksField.SetValue(adapter, Activator.CreateInstance(stacksField.FieldType));
+        var key = CurrencyPairDefaults.Instance.ToAggregatedCurrencyPairKey;
+        var drawings = Enumerable.Range(0, 101).Select(_ => new UpArrow()).ToList();
+
+        foreach (var drawing in drawings)
+            typeof(ChartAdapter).GetMethod(record, flags)!.Invoke(adapter, [key, Activator.CreateInstance(entryType, add, drawing)]);
+
+        var stack = (System.Collections.IEnumerable)((System.Collections.IDictionary)stacksField.GetValue(adapter)!)[key]!;
+        var kept = stack.Cast<object>().Select(e => (UpArrow)entryType.GetProperty("Plottable")!.GetValue(e)!).ToList();
+        Assert.Equal(Enumerable.Reverse(drawings).Take(100), kept);
     }
 
     private static AppConfiguration Configuration(ChartGenericConfiguration settings)
