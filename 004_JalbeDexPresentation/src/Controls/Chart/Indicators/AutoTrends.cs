@@ -1245,6 +1245,9 @@ public class AutoTrends : AbstractIndicator, IDisposable
 
     private void _ReplaceSourceCandles(IReadOnlyList<VolumedOHLC> ohlc)
     {
+        _computeCts.Cancel();
+        _computing = false;
+
         _cachedCandles.Clear();
         _cachedCandles.AddRange(ohlc);
         _cachedTimeframeSec = _EstimateTimeframeSec(_cachedCandles);
