@@ -1,4 +1,7 @@
+using System.Reflection;
+using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
+using JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot;
 using JalbeDex.Presentation.Controls.OrderBook.Utilities;
 using Xunit;
 
@@ -37,5 +40,21 @@ public class OrderBookTextAndGridTests
         Assert.Equal(100.25m, OrderBookUtilities.TranslateCoordinatesToPrice(resolution.BestBidCoord, 0.05m));
         // A crossed book is not resolved.
         Assert.False(OrderBookExtremesResolver.Resolve(100.30m, 100.25m, 0.05m).ResolvedFromSdk);
+    }
+
+    [Theory]
+    [InlineData(RealPositionSide.Short, 95d, true)]  // ask below the entry row: a short is in profit
+    [InlineData(RealPositionSide.Short, 105d, false)]
+    [InlineData(RealPositionSide.Long, 105d, true)]  // bid above the entry row: a long is in profit
+    [InlineData(RealPositionSide.Long, 95d, false)]
+    public void Position_is_profitable_when_the_market_moved_its_way(RealPositionSide side, double marketRow, bool expected)
+    {
+        var position = new DisplayedPosition { Side = side, PriceCoordinate = 100d, MaxPnlWickPrice = 100m, MinPnlWickPrice = 100m };
+        var method = typeof(OrderBookProcessor).GetMethod("GetDisplayedPositions", BindingFlags.NonPublic | BindingFlags.Static,
+            [typeof(DisplayedPosition), typeof(decimal), typeof((double, double)), typeof((decimal, decimal))])!;
+
+        method.Invoke(null, [position, 1m, (marketRow, marketRow), ((decimal)marketRow, (decimal)marketRow)]);
+
+        Assert.Equal(expected, position.IsProfitable);
     }
 }
