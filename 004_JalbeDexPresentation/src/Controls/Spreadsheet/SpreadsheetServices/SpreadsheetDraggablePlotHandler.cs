@@ -124,6 +124,8 @@ public abstract class SpreadsheetDraggablePlotHandler(
                 _rowSelector.OnDragStarted();
 
                 DoDragDrop(_draggedRow, Owner);
+                // The drag loop takes the button release, so MouseUp does not run after a drop.
+                ResetClickState();
             }
         }
     }
