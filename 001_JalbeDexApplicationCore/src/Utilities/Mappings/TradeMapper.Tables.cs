@@ -8,7 +8,7 @@ namespace JalbeDex.ApplicationCore.Utilities.Mappings;
 
 public static partial class TradeMapper
 {
-    // The first table set of TradeMapper, shaped for an older form of the Common enums. TradeMapper.6.cs
+    // The first table set of TradeMapper, shaped for an older form of the Common enums. TradeMapper.Maps.cs
     // holds the same tables for the current enums; this copy stays out of the build.
     /// <summary>
     /// Each map below is read with the dictionary indexer, so a source value that has no entry
