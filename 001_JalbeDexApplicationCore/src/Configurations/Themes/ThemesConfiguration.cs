@@ -38,19 +38,19 @@ public class ThemesConfiguration : IThemeConfigurationSavable
     public ThemesConfiguration(IApplicationThemeManager applicationThemeManager)
     {
         _applicationThemeManager = applicationThemeManager;
-        var lightModel = new ToolsThemeConfigurationModel
+        var darkModel = new ToolsThemeConfigurationModel
         {
             Name = d.bs.겝겥(),
             Type = ThemeType.Dark
         };
-        ToolsThemeModels.Add(lightModel);
+        ToolsThemeModels.Add(darkModel);
 
-        var darkModel = new ToolsThemeConfigurationModel
+        var lightModel = new ToolsThemeConfigurationModel
         {
             Name = d.bs.겝걂(),
             Type = ThemeType.Light
         };
-        ToolsThemeModels.Add(darkModel);
+        ToolsThemeModels.Add(lightModel);
         
         var navyModel  = new ToolsThemeConfigurationModel
         {
@@ -118,7 +118,7 @@ public class ThemesConfiguration : IThemeConfigurationSavable
         }
         
         // The active tools theme starts on the first built-in model added above.
-        _toolsTheme = new ToolsTheme(lightModel);
+        _toolsTheme = new ToolsTheme(darkModel);
         if (ApplicationThemeModels.Any())
         {
             ChangeApplicationTheme(ApplicationThemeModels[0]);
