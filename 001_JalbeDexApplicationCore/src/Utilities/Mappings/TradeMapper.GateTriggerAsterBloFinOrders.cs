@@ -306,7 +306,7 @@ public static partial class TradeMapper {
     public static Order ToCommon(CurrencyPair currencyPair, BloFinAlgoOrderUpdate order) {
         // TriggerPrice arrives as text; a blank or unparsable value falls back to TpTriggerPrice,
         // then 0.
-        var price = D(order.TriggerPrice) ?? order.TpTriggerPrice ?? 0;
+        var price = ParseNullableDecimal(order.TriggerPrice) ?? order.TpTriggerPrice ?? 0;
         // A take-profit price wins over a stop-loss price; with neither set the order is a plain
         // conditional order.
         var type = order.TpTriggerPrice is not null ?
@@ -331,7 +331,7 @@ public static partial class TradeMapper {
     /// Parses with the invariant culture so a "." decimal separator works on any machine locale;
     /// returns null rather than throwing on bad input.
     /// </summary>
-    private static decimal? D(string? s) =>
+    private static decimal? ParseNullableDecimal(string? s) =>
         string.IsNullOrWhiteSpace(s)
             ? null
             : decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var d) ? d : null;
