@@ -198,9 +198,9 @@ public class Retry
             // capped backoff path: 75ms * attempt
             if (attempt == maxAttempts)
                 throw new Exception($"{label}{d.bs.걝겧()}{maxAttempts}{d.bs.걝걼()}", lastTransientError);
-            int lw = System.Math.Min(1500, 75 * attempt);
-            int lj = System.Random.Shared.Next(0, 150);
-            await Task.Delay(lw + lj, ct).ConfigureAwait(false);
+            int backoffMs = System.Math.Min(1500, 75 * attempt);
+            int backoffJitter = System.Random.Shared.Next(0, 150);
+            await Task.Delay(backoffMs + backoffJitter, ct).ConfigureAwait(false);
         }
 
         // This is reached only when maxAttempts is less than one.
