@@ -182,9 +182,9 @@ public static partial class TradeMapper
             position.EntryPrice ?? 0,
             position.LiquidationPrice ?? 0,
             position.UnrealisedPnl ?? 0,
-            (CommonMarginType)(position.Leverage == 0
+            position.Leverage == 0
                 ? CommonMarginType.Cross
-                : CommonMarginType.Isolated),
+                : CommonMarginType.Isolated,
             position.Leverage == 0
                 ? position.CrossLeverageLimit ?? 0
                 : position.Leverage,
@@ -204,9 +204,9 @@ public static partial class TradeMapper
             position.EntryPrice ?? 0,
             position.LiquidationPrice ?? 0,
             0,
-            (CommonMarginType)(position.Leverage == 0
+            position.Leverage == 0
                 ? CommonMarginType.Cross
-                : CommonMarginType.Isolated),
+                : CommonMarginType.Isolated,
             position.Leverage == 0
                 ? position.CrossLeverageLimit ?? 0
                 : position.Leverage,
