@@ -214,7 +214,7 @@ namespace JalbeDex.ApplicationCore.Primitives.Responses.TigerX.DTO
 
             return decimal.TryParse(s, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var d)
             ? d
-            : (decimal?)null;
+            : null;
         }
 
         private static TriggerType? ParseNullableEnum(string? value)
