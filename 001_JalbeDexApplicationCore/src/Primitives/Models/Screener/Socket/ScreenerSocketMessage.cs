@@ -26,8 +26,6 @@ public class ScreenerSocketMessage
             return null;
 
         // Malformed JSON throws JsonException; a JSON literal null returns null.
-        var model = JsonSerializer.Deserialize<ScreenerSocketMessage>(responseMessage.Text);
-
-        return model;
+        return JsonSerializer.Deserialize<ScreenerSocketMessage>(responseMessage.Text);
     }
 }
