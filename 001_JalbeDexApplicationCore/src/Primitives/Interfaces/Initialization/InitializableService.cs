@@ -25,10 +25,6 @@ public abstract class InitializableService
             InitializeTask        = InitializeService(ct);
             await InitializeTask;
         }
-        catch (Exception)
-        {
-            throw;
-        }
         finally
         {
             // Runs on failure and cancellation too, so listeners always see the end.
