@@ -70,40 +70,26 @@ public class WatchlistModelsConfiguration : IWatchlistPresetsConfigurationSavabl
 
     public void Load(WatchlistPairsConfigurationDTO dto)
     {
-        try
-        {
-            // A file with no presets gives an empty model list instead of failing.
-            var presets = dto.Presets ?? [];
-            var models = presets.Select(preset => MapToModel(preset, _watchlistGenericConfiguration, _createPaywallAccessCoordinator)).ToList();
-            
-            // The batch is added as one Reset notification, so bound views refresh once instead of
-            // once per preset. Earlier models are cleared first, so loading twice does not append a
-            // second copy.
-            WatchlistModels.Clear();
-            WatchlistModels.AddRange(models, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
-        }
-        catch (Exception)
-        {
-            throw;
-        }
+        // A file with no presets gives an empty model list instead of failing.
+        var presets = dto.Presets ?? [];
+        var models = presets.Select(preset => MapToModel(preset, _watchlistGenericConfiguration, _createPaywallAccessCoordinator)).ToList();
+        
+        // The batch is added as one Reset notification, so bound views refresh once instead of
+        // once per preset. Earlier models are cleared first, so loading twice does not append a
+        // second copy.
+        WatchlistModels.Clear();
+        WatchlistModels.AddRange(models, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
 
-        try
+        // Only group types already created in the constructor receive pairs. A saved group
+        // whose type matches none of them is ignored, and the pairs are held as loaded keys
+        // rather than live pairs.
+        foreach (var groupDto in dto.Groups)
         {
-            // Only group types already created in the constructor receive pairs. A saved group
-            // whose type matches none of them is ignored, and the pairs are held as loaded keys
-            // rather than live pairs.
-            foreach (var groupDto in dto.Groups)
+            var group = WatchlistGroupModels.FirstOrDefault(g => g.Type == groupDto.GroupType);
+            if (group != null)
             {
-                var group = WatchlistGroupModels.FirstOrDefault(g => g.Type == groupDto.GroupType);
-                if (group != null)
-                {
-                    group.LoadedCurrencyPairs = ConvertPairsFromDTOs(groupDto.WatchlistPairs);
-                }
+                group.LoadedCurrencyPairs = ConvertPairsFromDTOs(groupDto.WatchlistPairs);
             }
-        }
-        catch (Exception)
-        {
-            throw;
         }
     }
 
