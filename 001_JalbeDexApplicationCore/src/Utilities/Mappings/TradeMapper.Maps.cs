@@ -23,7 +23,6 @@ public static partial class TradeMapper
     private static readonly IReadOnlyDictionary<(Bybit.Net.Enums.OrderType?, Bybit.Net.Enums.StopOrderType?), CommonOrderType> BybitOrderTypeMap;
     private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> MarketAccountTypeMap;
     private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> BybitMarketAccountTypeMap;
-    private static readonly IReadOnlyDictionary<MarketType, CommonAccountType> AsterAccountTypeMap;
     private static readonly IReadOnlyDictionary<CommonPositionSide, RealPositionSide> RealPositionSideMap;
     private static readonly IReadOnlyDictionary<TradingOperationType, RealPositionSide> OperationPositionSideMap;
     private static readonly IReadOnlyDictionary<OKX.Net.Enums.InstrumentState, CommonSymbolStatus> OkxInstrumentStateMap;
@@ -34,7 +33,6 @@ public static partial class TradeMapper
     private static readonly IReadOnlyDictionary<OKX.Net.Enums.InstrumentType, MarketType> OkxInstrumentTypeMap;
     private static readonly IReadOnlyDictionary<OKX.Net.Enums.AlgoOrderState, CommonOrderStatus> OkxAlgoOrderStateMap;
     private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.OrderStatus, CommonOrderStatus> KucoinOrderStatusMap;
-    private static readonly IReadOnlyDictionary<(Kucoin.Net.Enums.OrderType, Kucoin.Net.Enums.OrderSide?, Kucoin.Net.Enums.StopCondition?, bool?), CommonOrderType> KucoinOrderTypeMap;
     private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.FuturesMarginMode, CommonMarginType> KucoinMarginModeMap;
     private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.PositionSide, CommonPositionSide> KucoinPositionSideMap;
     private static readonly IReadOnlyDictionary<Kucoin.Net.Enums.ExtendedOrderStatus, CommonOrderStatus> KucoinExtendedOrderStatusMap;
@@ -288,14 +286,6 @@ public static partial class TradeMapper
             { MarketType.Futures, CommonAccountType.Unified }
         };
 
-        // Aster uses different targets from the generic map: Spot gives Trading and Futures gives
-        // Contract.
-        AsterAccountTypeMap = new Dictionary<MarketType, CommonAccountType>
-        {
-            { MarketType.Spot, CommonAccountType.Trading },
-            { MarketType.Futures, CommonAccountType.Contract }
-        };
-
         // Maps one-to-one from the common side to the real side.
         RealPositionSideMap = new Dictionary<CommonPositionSide, RealPositionSide>
         {
@@ -385,35 +375,6 @@ public static partial class TradeMapper
         {
             { Kucoin.Net.Enums.OrderStatus.Active, CommonOrderStatus.Active },
             { Kucoin.Net.Enums.OrderStatus.Done, CommonOrderStatus.Done }
-        };
-
-        // The key is a four-part tuple: order type, side, stop condition and a nullable bool. Two
-        // lookup forms are kept. The short form (type, null, null, null) needs only the order
-        // type, so Stop alone gives Stop. The long form also resolves the direction: for Stop with
-        // the bool true, a Sell going Down and a Buy going Up both give StopLossMarket, while Sell
-        // Up and Buy Down give TakeProfitMarket. With the bool false, all four Stop combinations
-        // give StopLimit. Limit is keyed both with a null stop condition and with
-        // StopCondition.None, so either shape resolves to Limit. Market, LimitStop and MarketStop
-        // exist only in the short form; passing a side with them finds no entry.
-        KucoinOrderTypeMap = new Dictionary<(Kucoin.Net.Enums.OrderType, Kucoin.Net.Enums.OrderSide?, Kucoin.Net.Enums.StopCondition?, bool?), CommonOrderType>
-        {
-            { (Kucoin.Net.Enums.OrderType.Limit, null, null, null), CommonOrderType.Limit },
-            { (Kucoin.Net.Enums.OrderType.Market, null, null, null), CommonOrderType.Market },
-            { (Kucoin.Net.Enums.OrderType.LimitStop, null, null, null), CommonOrderType.StopLimit },
-            { (Kucoin.Net.Enums.OrderType.MarketStop, null, null, null), CommonOrderType.StopMarket },
-            { (Kucoin.Net.Enums.OrderType.Stop, null, null, null), CommonOrderType.Stop },
-            { (Kucoin.Net.Enums.OrderType.Limit, Kucoin.Net.Enums.OrderSide.Buy, null, false), CommonOrderType.Limit },
-            { (Kucoin.Net.Enums.OrderType.Limit, Kucoin.Net.Enums.OrderSide.Buy, Kucoin.Net.Enums.StopCondition.None, false), CommonOrderType.Limit },
-            { (Kucoin.Net.Enums.OrderType.Limit, Kucoin.Net.Enums.OrderSide.Sell, null, false), CommonOrderType.Limit },
-            { (Kucoin.Net.Enums.OrderType.Limit, Kucoin.Net.Enums.OrderSide.Sell, Kucoin.Net.Enums.StopCondition.None, false), CommonOrderType.Limit },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Sell, Kucoin.Net.Enums.StopCondition.Down, true), CommonOrderType.StopLossMarket },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Sell, Kucoin.Net.Enums.StopCondition.Up, true), CommonOrderType.TakeProfitMarket },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Buy, Kucoin.Net.Enums.StopCondition.Up, true), CommonOrderType.StopLossMarket },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Buy, Kucoin.Net.Enums.StopCondition.Down, true), CommonOrderType.TakeProfitMarket },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Sell, Kucoin.Net.Enums.StopCondition.Down, false), CommonOrderType.StopLimit },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Sell, Kucoin.Net.Enums.StopCondition.Up, false), CommonOrderType.StopLimit },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Buy, Kucoin.Net.Enums.StopCondition.Up, false), CommonOrderType.StopLimit },
-            { (Kucoin.Net.Enums.OrderType.Stop, Kucoin.Net.Enums.OrderSide.Buy, Kucoin.Net.Enums.StopCondition.Down, false), CommonOrderType.StopLimit }
         };
 
         // Maps the two Kucoin margin modes one-to-one.
