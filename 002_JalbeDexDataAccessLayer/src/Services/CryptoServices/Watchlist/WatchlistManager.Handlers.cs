@@ -8,7 +8,7 @@ using JalbeDex.ApplicationCore.Primitives.Records;
 namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist;
 
 /// <summary>
-/// The handlers and private steps WatchlistManager.cs and .3 call: selection, refresh services,
+/// The handlers and private steps WatchlistManager.cs and .Models.cs call: selection, refresh services,
 /// socket subscriptions of pairs and the shown pairs of a watchlist.
 /// </summary>
 public partial class WatchlistManager
