@@ -41,8 +41,8 @@ public partial class PriceUpdater : IDisposable
             await subscriptionLock.WaitAsync();
             try
             {
-                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> addedByMarket = pairsToAdd.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(겟));
-                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> removedByMarket = pairsToRemove.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(겜));
+                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> addedByMarket = pairsToAdd.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(RegisterPairs));
+                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> removedByMarket = pairsToRemove.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(UnregisterPairs));
                 List<Task> tasks = new List<Task>();
                 using Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>>.Enumerator enumerator = removedByMarket.GetEnumerator();
                 while (enumerator.MoveNext())

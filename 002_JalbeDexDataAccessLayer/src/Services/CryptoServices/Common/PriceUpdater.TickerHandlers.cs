@@ -71,8 +71,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                         return existing;
                     });
 
-                // The pair is removed from kwt once it is registered again, whatever kwt holds.
-                kwt.Remove(item);
+                // The pair is removed from pendingRemovals once it is registered again, whatever pendingRemovals holds.
+                pendingRemovals.Remove(item);
             }
 
             // Duplicate pairs in one request are each counted above, but collapse to one entry in
@@ -107,7 +107,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         }
 
         /// <summary>
-        /// This has the same counting rules as RegisterPairs and writes to the same subscriptionParams and kwt, so
+        /// This has the same counting rules as RegisterPairs and writes to the same subscriptionParams and pendingRemovals, so
         /// a pair registered through both methods is counted twice.
         /// </summary>
         private HashSet<CurrencyPair> RegisterPairsSecondary(IGrouping<ExchangeMarketKey, CurrencyPair> request)
@@ -124,7 +124,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                         return existing;
                     });
 
-                kwt.Remove(item);
+                pendingRemovals.Remove(item);
             }
 
             return pairs.ToHashSet();
@@ -168,8 +168,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            겛(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
-            // The announcement carries the market price after 겛 has run, so subscribers see the
+            SetCipFields(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
+            // The announcement carries the market price after SetCipFields has run, so subscribers see the
             // updated value; a null MarketPriceUpdated skips it.
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
@@ -184,7 +184,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            겛(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
+            SetCipFields(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
@@ -210,7 +210,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            겛(pair, ticker.LastPrice, ticker.Volume24h, ticker.PricePercentage24h);
+            SetCipFields(pair, ticker.LastPrice, ticker.Volume24h, ticker.PricePercentage24h);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
@@ -234,7 +234,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             }
 
             // Bybit futures are priced from the mark price, not the last traded price.
-            겛(pair, ticker.MarkPrice.Value, ticker.Volume24h.Value, ticker.PricePercentage24h.Value);
+            SetCipFields(pair, ticker.MarkPrice.Value, ticker.Volume24h.Value, ticker.PricePercentage24h.Value);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
@@ -267,7 +267,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             // This overload receives the open price instead of a change percentage, and the last
             // price is passed twice, so the daily change is worked out from open and last rather
             // than read from the ticker.
-            겛(pair, ticker.LastPrice.Value, ticker.Volume, ticker.OpenPrice.Value, ticker.LastPrice.Value);
+            SetCipFields(pair, ticker.LastPrice.Value, ticker.Volume, ticker.OpenPrice.Value, ticker.LastPrice.Value);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
@@ -291,7 +291,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            겛(pair, ticker.LastPrice.Value, ticker.MarketChange24h.VolumeValue, ticker.MarketChange24h.ChangeRate);
+            SetCipFields(pair, ticker.LastPrice.Value, ticker.MarketChange24h.VolumeValue, ticker.MarketChange24h.ChangeRate);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
@@ -313,7 +313,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            겛(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercentage);
+            SetCipFields(pair, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercentage);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
@@ -331,7 +331,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            겛(pair, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage24h);
+            SetCipFields(pair, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage24h);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
@@ -357,7 +357,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 return;
             }
 
-            겛(pair, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage);
+            SetCipFields(pair, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage);
             MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
 
