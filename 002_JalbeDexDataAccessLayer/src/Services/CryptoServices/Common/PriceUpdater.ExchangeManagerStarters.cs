@@ -22,7 +22,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartGateIoTickerWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -40,7 +40,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -51,7 +51,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBinanceWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -75,7 +75,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -86,7 +86,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBloFinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -102,7 +102,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -113,7 +113,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBybitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -130,7 +130,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -142,7 +142,7 @@ public partial class PriceUpdater : IDisposable
         CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -158,7 +158,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -169,7 +169,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartDeribitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -184,7 +184,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -195,7 +195,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartDigifinexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -209,7 +209,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -220,7 +220,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartHtxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -240,7 +240,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -251,7 +251,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartKucoinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -267,7 +267,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -278,7 +278,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartOkxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager.GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.OKXClient>()
@@ -293,7 +293,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -304,7 +304,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBingxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -320,7 +320,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -331,7 +331,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBitgetWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -347,7 +347,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -358,7 +358,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBitMartWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -376,7 +376,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -387,7 +387,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartBitmexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -403,7 +403,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -414,7 +414,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartCoinbaseWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -428,7 +428,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -439,7 +439,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartCryptoComWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -455,7 +455,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -466,7 +466,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartMexcWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -481,7 +481,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -492,7 +492,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartToobitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -507,7 +507,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -518,7 +518,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartUpbitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -537,7 +537,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
@@ -548,7 +548,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> StartWeexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
         CancellationToken cancellationToken)
     {
-        if (!subscriptionParams.TryGetValue(currencyPair, out var subscriptionParams))
+        if (!subscriptionParams.TryGetValue(currencyPair, out var pairSubscriptionParams))
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
@@ -566,7 +566,7 @@ public partial class PriceUpdater : IDisposable
                 }, cancellationToken);
 
         var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
-            subscriptionParams.ShouldRenew)
+            pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
