@@ -18,7 +18,6 @@ using JalbeDex.ApplicationCore.Primitives.Interfaces.Services.Market;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Utilities;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
-using BinanceDetector = Binance.Net.Interfaces.IBinanceTick;
 using BloFin.Net.Clients;
 using Primitives = JalbeDex.ApplicationCore.Primitives;
 
@@ -45,7 +44,7 @@ public partial class PriceUpdater : IDisposable
                 }
                 else if (inst.MarketType == Primitives.Enums.Trade.MarketType.Spot)
                 {
-                    WebCallResult<BinanceDetector> priceRes = await binanceClient.SpotApi.ExchangeData.GetTickerAsync(inst.Symbol);
+                    WebCallResult<Binance.Net.Interfaces.IBinanceTick> priceRes = await binanceClient.SpotApi.ExchangeData.GetTickerAsync(inst.Symbol);
                     if (!priceRes.Success) break;
                     var detector = priceRes.Data;
                     HandleData(inst, detector.LastPrice, detector.Volume, detector.PriceChangePercent);
