@@ -39,15 +39,15 @@ public partial class PriceUpdater : IDisposable
                 {
                     WebCallResult<Binance.Net.Interfaces.IBinance24HPrice> priceResBin = await binanceClient.UsdFuturesApi.ExchangeData.GetTickerAsync(inst.Symbol);
                     if (!priceResBin.Success) break;
-                    var detector = priceResBin.Data;
-                    HandleData(inst, detector.LastPrice, detector.Volume, detector.PriceChangePercent);
+                    var ticker = priceResBin.Data;
+                    HandleData(inst, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
                 }
                 else if (inst.MarketType == Primitives.Enums.Trade.MarketType.Spot)
                 {
                     WebCallResult<Binance.Net.Interfaces.IBinanceTick> priceRes = await binanceClient.SpotApi.ExchangeData.GetTickerAsync(inst.Symbol);
                     if (!priceRes.Success) break;
-                    var detector = priceRes.Data;
-                    HandleData(inst, detector.LastPrice, detector.Volume, detector.PriceChangePercent);
+                    var ticker = priceRes.Data;
+                    HandleData(inst, ticker.LastPrice, ticker.Volume, ticker.PriceChangePercent);
                 }
                 break;
             case Primitives.Enums.Trade.CommonExchangeType.Bybit:
@@ -57,21 +57,21 @@ public partial class PriceUpdater : IDisposable
                     if (!priceResBybS.Success) break;
                     // The symbol filter should return at most one ticker. An empty list means the
                     // symbol is unknown in this category and is treated like a failed call.
-                    BybitSpotTicker? detector = priceResBybS.Data.List.FirstOrDefault();
-                    if (detector is null) break;
-                    HandleData(inst, detector.LastPrice, detector.Volume24h, detector.PriceChangePercentag24h);
+                    BybitSpotTicker? ticker = priceResBybS.Data.List.FirstOrDefault();
+                    if (ticker is null) break;
+                    HandleData(inst, ticker.LastPrice, ticker.Volume24h, ticker.PriceChangePercentag24h);
                 }
                 else if (inst.MarketType == Primitives.Enums.Trade.MarketType.Perpetual)
                 {
                     WebCallResult<BybitResponse<BybitLinearInverseTicker>> priceResBybP =
                         await bybitClient.V5Api.ExchangeData.GetLinearInverseTickersAsync(Category.Linear, inst.Symbol);
                     if (!priceResBybP.Success) break;
-                    var detector = priceResBybP.Data.List.FirstOrDefault();
-                    if (detector is null) break;
+                    var ticker = priceResBybP.Data.List.FirstOrDefault();
+                    if (ticker is null) break;
                     // Bybit perpetuals report the mark price rather than the last traded price, so
                     // this figure can differ from what the other exchanges report for the same
                     // pair.
-                    HandleData(inst, detector.MarkPrice, detector.Volume24h, detector.PriceChangePercentage24h);
+                    HandleData(inst, ticker.MarkPrice, ticker.Volume24h, ticker.PriceChangePercentage24h);
                 }
                 break;
             case Primitives.Enums.Trade.CommonExchangeType.OKX:
@@ -80,16 +80,16 @@ public partial class PriceUpdater : IDisposable
                 {
                     WebCallResult<OKXTicker> priceResOkx = await okxClient.UnifiedApi.ExchangeData.GetTickerAsync(inst.Symbol);
                     if (!priceResOkx.Success) break;
-                    var detector = priceResOkx.Data;
+                    var ticker = priceResOkx.Data;
                     // One OKX endpoint serves spot and perpetual alike, so the instrument type in
                     // the reply must map back to the requested market type. Otherwise a spot
                     // figure could be stored for a perpetual pair or the reverse.
-                    if (detector?.LastPrice is null || detector.OpenPrice is null ||
-                        inst.MarketType != TradeMapper.ToCommon(detector.InstrumentType)) break;
+                    if (ticker?.LastPrice is null || ticker.OpenPrice is null ||
+                        inst.MarketType != TradeMapper.ToCommon(ticker.InstrumentType)) break;
                     // OKX is the only branch that passes five values: open and last price instead
                     // of a change percentage. Both are checked for null above, so the Value reads
                     // cannot throw.
-                    HandleData(inst, detector.LastPrice.Value, detector.Volume, detector.OpenPrice.Value, detector.LastPrice.Value);
+                    HandleData(inst, ticker.LastPrice.Value, ticker.Volume, ticker.OpenPrice.Value, ticker.LastPrice.Value);
                 }
 
                 break;
@@ -98,10 +98,10 @@ public partial class PriceUpdater : IDisposable
                 {
                     WebCallResult<Kucoin.Net.Objects.Models.Spot.Kucoin24HourStat> priceResKucoinSpot = await kucoinClient.SpotApi.ExchangeData.Get24HourStatsAsync(inst.Symbol);
                     if (!priceResKucoinSpot.Success) break;
-                    var detector = priceResKucoinSpot.Data;
+                    var ticker = priceResKucoinSpot.Data;
                     // Missing KuCoin values become 0, so HandleData receives a zero price or
                     // volume rather than being skipped.
-                    HandleData(inst, detector.LastPrice ?? 0, detector.Volume ?? 0, detector.ChangePercentage ?? 0);
+                    HandleData(inst, ticker.LastPrice ?? 0, ticker.Volume ?? 0, ticker.ChangePercentage ?? 0);
                 }
                 else if (inst.MarketType == Primitives.Enums.Trade.MarketType.Perpetual)
                 {
@@ -109,8 +109,8 @@ public partial class PriceUpdater : IDisposable
                     // endpoint. A missing mark price is passed on as 0.
                     WebCallResult<Kucoin.Net.Objects.Models.Futures.KucoinContract> priceResKucoinFut = await kucoinClient.FuturesApi.ExchangeData.GetContractAsync(inst.Symbol);
                     if (!priceResKucoinFut.Success) break;
-                    var detector = priceResKucoinFut.Data;
-                    HandleData(inst, detector.MarkPrice ?? 0, detector.Volume24H, detector.PriceChangePercentage);
+                    var contract = priceResKucoinFut.Data;
+                    HandleData(inst, contract.MarkPrice ?? 0, contract.Volume24H, contract.PriceChangePercentage);
                 }
                 break;
             case Primitives.Enums.Trade.CommonExchangeType.Gate:
@@ -118,20 +118,20 @@ public partial class PriceUpdater : IDisposable
                 {
                     WebCallResult<GateIo.Net.Objects.Models.GateIoTicker[]> priceResGioSpot = await gateIoClient.SpotApi.ExchangeData.GetTickersAsync(inst.Symbol);
                     if (!priceResGioSpot.Success) break;
-                    var detector = priceResGioSpot.Data.FirstOrDefault();
-                    if (detector is null) break;
+                    var ticker = priceResGioSpot.Data.FirstOrDefault();
+                    if (ticker is null) break;
                     // Base volume is used so that volume is counted in the base asset, as in the
                     // other branches.
-                    HandleData(inst, detector.LastPrice, detector.BaseVolume, detector.ChangePercentage24h);
+                    HandleData(inst, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage24h);
                 }
                 else if (inst.MarketType == Primitives.Enums.Trade.MarketType.Perpetual)
                 {
                     WebCallResult<GateIo.Net.Objects.Models.GateIoPerpTicker[]> priceResGioFut =
                         await gateIoClient.PerpetualFuturesApi.ExchangeData.GetTickersAsync(inst.Symbol);
                     if (!priceResGioFut.Success) break;
-                    var detector = priceResGioFut.Data.FirstOrDefault();
-                    if (detector is null) break;
-                    HandleData(inst, detector.LastPrice, detector.BaseVolume, detector.ChangePercentage);
+                    var ticker = priceResGioFut.Data.FirstOrDefault();
+                    if (ticker is null) break;
+                    HandleData(inst, ticker.LastPrice, ticker.BaseVolume, ticker.ChangePercentage);
                 }
 
                 break;
@@ -153,8 +153,8 @@ public partial class PriceUpdater : IDisposable
                     WebCallResult<BitgetFuturesTicker> priceResBitgF =
                         await bitgetClient.FuturesApiV2.ExchangeData.GetTickerAsync(ExchangeUtils.GetBitgetProductType(inst), inst.Symbol);
                     if (!priceResBitgF.Success) break;
-                    var detector = priceResBitgF.Data;
-                    HandleData(inst, detector.LastPrice, detector.Volume, detector.ChangePercentage24H ?? 0);
+                    var ticker = priceResBitgF.Data;
+                    HandleData(inst, ticker.LastPrice, ticker.Volume, ticker.ChangePercentage24H ?? 0);
                 }
 
                 break;
