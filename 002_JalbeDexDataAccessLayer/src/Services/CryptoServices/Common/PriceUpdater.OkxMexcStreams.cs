@@ -25,7 +25,7 @@ public partial class PriceUpdater : IDisposable
     {
         // The single-pair overload captures the pair in a closure, so each update is handled with
         // the known pair instead of being matched by symbol.
-        var result = await _okxSocketClient.UnifiedApi.ExchangeData.SubscribeToTickerUpdatesAsync(
+        var result = await okxSocketClient.UnifiedApi.ExchangeData.SubscribeToTickerUpdatesAsync(
             currencyPair.Symbol, data => OnOkxTickerUpdate(data, currencyPair), ct
         );
         // A failed subscription surfaces as an exception carrying only the client's error message;
@@ -39,7 +39,7 @@ public partial class PriceUpdater : IDisposable
     {
         // One socket subscription covers every symbol in the set; updates go to the handler
         // overload that must resolve the pair itself.
-        var result = await _okxSocketClient.UnifiedApi.ExchangeData.SubscribeToTickerUpdatesAsync(
+        var result = await okxSocketClient.UnifiedApi.ExchangeData.SubscribeToTickerUpdatesAsync(
             currencyPairs.Select(x => x.Symbol), OnOkxTickerUpdate, ct
         );
         if (!result.Success) throw new(result.Error?.Message);
@@ -51,7 +51,7 @@ public partial class PriceUpdater : IDisposable
     {
         // Daily candles are subscribed, so each update reflects the current day's bar rather than
         // short-interval candles.
-        var result = await _mexcSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(
+        var result = await mexcSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(
             currencyPair.Symbol, Mexc.Net.Enums.KlineInterval.OneDay, data => OnMexcKlineBigDataUpdate(data, currencyPair), ct
         );
         if (!result.Success) throw new(result.Error?.Message);
@@ -62,7 +62,7 @@ public partial class PriceUpdater : IDisposable
     private async Task<RenewableSubscription> SubscribeMexcKlinesAsync(
         HashSet<CurrencyPair> currencyPairs, CancellationToken ct)
     {
-        var result = await _mexcSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(
+        var result = await mexcSocketClient.SpotApi.SubscribeToKlineUpdatesAsync(
             currencyPairs.Select(x => x.Symbol), Mexc.Net.Enums.KlineInterval.OneDay, OnMexcKlineBigDataUpdate, ct
         );
         if (!result.Success) throw new(result.Error?.Message);
