@@ -48,8 +48,6 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
     private readonly IHandlingNotificationManager handlingNotificationManager;
 
-    private bool disposed;
-
     private bool handlersAttached;
 
     private bool initialRefreshDone;
