@@ -41,22 +41,19 @@ public partial class PriceUpdater : IDisposable
             await subscriptionLock.WaitAsync();
             try
             {
-                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> addedByMarket = pairsToAdd.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(RegisterPairs));
-                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> removedByMarket = pairsToRemove.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, new Func<IGrouping<ExchangeMarketKey, CurrencyPair>, HashSet<CurrencyPair>>(UnregisterPairs));
+                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> addedByMarket = pairsToAdd.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, RegisterPairs);
+                Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>> removedByMarket = pairsToRemove.GroupBy((CurrencyPair x) => x.Market).ToDictionary((IGrouping<ExchangeMarketKey, CurrencyPair> x) => x.Key, UnregisterPairs);
                 List<Task> tasks = new List<Task>();
                 using Dictionary<ExchangeMarketKey, HashSet<CurrencyPair>>.Enumerator enumerator = removedByMarket.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                     KeyValuePair<ExchangeMarketKey, HashSet<CurrencyPair>> keyValuePair = enumerator.Current;
-                    keyValuePair.Deconstruct(out ExchangeMarketKey key, out HashSet<CurrencyPair> value);
-                    ExchangeMarketKey exchangeMarketKey = key;
-                    HashSet<CurrencyPair> hashSet = value;
+                    keyValuePair.Deconstruct(out ExchangeMarketKey exchangeMarketKey, out HashSet<CurrencyPair> hashSet);
                     List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list = watchlistBatches[exchangeMarketKey];
                     using List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)>.Enumerator enumerator2 = list.GetEnumerator();
                     while (enumerator2.MoveNext())
                     {
-                        (HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) tuple = enumerator2.Current;
-                        var (currencyPairs, value2) = tuple;
+                        var (currencyPairs, value2) = enumerator2.Current;
                         // Batches are changed in place, so a pair leaves every batch of its market
                         // that holds it.
                         currencyPairs.ExceptWith(hashSet);
@@ -71,7 +68,7 @@ public partial class PriceUpdater : IDisposable
                         }
                         // A batch that still has pairs is stopped only after a 5 second delay,
                         // giving its new feed a chance to come up before the old one drops.
-                        tasks.Add(currencyPairs.Count == 0 ? value2.StopAsync() : Task.Run((Func<Task>)async delegate
+                        tasks.Add(currencyPairs.Count == 0 ? value2.StopAsync() : Task.Run(async delegate
                             {
                                 await Task.Delay(5000);
                                 await value2.StopAsync();
@@ -85,15 +82,12 @@ public partial class PriceUpdater : IDisposable
                 while (addedEnumerator.MoveNext())
                 {
                     KeyValuePair<ExchangeMarketKey, HashSet<CurrencyPair>> keyValuePair = addedEnumerator.Current;
-                    keyValuePair.Deconstruct(out ExchangeMarketKey key, out HashSet<CurrencyPair> value);
-                    ExchangeMarketKey key2 = key;
-                    HashSet<CurrencyPair> hashSet2 = value;
+                    keyValuePair.Deconstruct(out ExchangeMarketKey key2, out HashSet<CurrencyPair> hashSet2);
                     foreach ((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) item in watchlistBatches[key2])
                     {
-                        HashSet<CurrencyPair> item2 = item.Item1;
                         // Pairs already covered by a remaining batch are skipped, so each pair is
                         // opened once per market.
-                        hashSet2.ExceptWith(item2);
+                        hashSet2.ExceptWith(item.Item1);
                     }
                     겛(key2, hashSet2);
                     // New feeds are cut to the per-market batch size in maxSymbolsPerEndpoint; for example 25 pairs
@@ -102,9 +96,8 @@ public partial class PriceUpdater : IDisposable
                     {
                         HashSet<CurrencyPair> hashSet3 = new HashSet<CurrencyPair>(item3);
                         SubscriptionLifecycle<HashSet<CurrencyPair>> item4 = watchlistSubscriptionFactories[key2]();
-                        HashSet<CurrencyPair> item5 = hashSet3;
-                        tasks.Add(item4.StartAsync(item5, fullySync: true));
-                        watchlistBatches[key2].Add((item5, item4));
+                        tasks.Add(item4.StartAsync(hashSet3, fullySync: true));
+                        watchlistBatches[key2].Add((hashSet3, item4));
                     }
                 }
                 await Task.WhenAll(tasks);
