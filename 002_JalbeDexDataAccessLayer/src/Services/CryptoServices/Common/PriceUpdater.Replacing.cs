@@ -48,15 +48,15 @@ public partial class PriceUpdater : IDisposable
                 while (enumerator.MoveNext())
                 {
                     KeyValuePair<ExchangeMarketKey, HashSet<CurrencyPair>> keyValuePair = enumerator.Current;
-                    keyValuePair.Deconstruct(out ExchangeMarketKey exchangeMarketKey, out HashSet<CurrencyPair> hashSet);
+                    keyValuePair.Deconstruct(out ExchangeMarketKey exchangeMarketKey, out HashSet<CurrencyPair> removedPairs);
                     List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)> list = watchlistBatches[exchangeMarketKey];
-                    using List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)>.Enumerator enumerator2 = list.GetEnumerator();
-                    while (enumerator2.MoveNext())
+                    using List<(HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>)>.Enumerator batchEnumerator = list.GetEnumerator();
+                    while (batchEnumerator.MoveNext())
                     {
-                        var (currencyPairs, value2) = enumerator2.Current;
+                        var (currencyPairs, lifecycle) = batchEnumerator.Current;
                         // Batches are changed in place, so a pair leaves every batch of its market
                         // that holds it.
-                        currencyPairs.ExceptWith(hashSet);
+                        currencyPairs.ExceptWith(removedPairs);
                         if (currencyPairs.Count > 0)
                         {
                             if (!addedByMarket.TryGetValue(exchangeMarketKey, out HashSet<CurrencyPair> leftover))
@@ -68,10 +68,10 @@ public partial class PriceUpdater : IDisposable
                         }
                         // A batch that still has pairs is stopped only after a 5 second delay,
                         // giving its new feed a chance to come up before the old one drops.
-                        tasks.Add(currencyPairs.Count == 0 ? value2.StopAsync() : Task.Run(async delegate
+                        tasks.Add(currencyPairs.Count == 0 ? lifecycle.StopAsync() : Task.Run(async delegate
                             {
                                 await Task.Delay(5000);
-                                await value2.StopAsync();
+                                await lifecycle.StopAsync();
                             }));
                     }
                     // Every stopped batch leaves the table; pairs left in partly emptied ones are
@@ -82,22 +82,22 @@ public partial class PriceUpdater : IDisposable
                 while (addedEnumerator.MoveNext())
                 {
                     KeyValuePair<ExchangeMarketKey, HashSet<CurrencyPair>> keyValuePair = addedEnumerator.Current;
-                    keyValuePair.Deconstruct(out ExchangeMarketKey key2, out HashSet<CurrencyPair> hashSet2);
-                    foreach ((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) item in watchlistBatches[key2])
+                    keyValuePair.Deconstruct(out ExchangeMarketKey addedKey, out HashSet<CurrencyPair> addedPairs);
+                    foreach ((HashSet<CurrencyPair>, SubscriptionLifecycle<HashSet<CurrencyPair>>) remaining in watchlistBatches[addedKey])
                     {
                         // Pairs already covered by a remaining batch are skipped, so each pair is
                         // opened once per market.
-                        hashSet2.ExceptWith(item.Item1);
+                        addedPairs.ExceptWith(remaining.Item1);
                     }
-                    겛(key2, hashSet2);
+                    겛(addedKey, addedPairs);
                     // New feeds are cut to the per-market batch size in maxSymbolsPerEndpoint; for example 25 pairs
                     // with a size of 10 give batches of 10, 10 and 5.
-                    foreach (CurrencyPair[] item3 in hashSet2.Chunk(maxSymbolsPerEndpoint[key2]))
+                    foreach (CurrencyPair[] chunk in addedPairs.Chunk(maxSymbolsPerEndpoint[addedKey]))
                     {
-                        HashSet<CurrencyPair> hashSet3 = new HashSet<CurrencyPair>(item3);
-                        SubscriptionLifecycle<HashSet<CurrencyPair>> item4 = watchlistSubscriptionFactories[key2]();
-                        tasks.Add(item4.StartAsync(hashSet3, fullySync: true));
-                        watchlistBatches[key2].Add((hashSet3, item4));
+                        HashSet<CurrencyPair> batchPairs = new HashSet<CurrencyPair>(chunk);
+                        SubscriptionLifecycle<HashSet<CurrencyPair>> batchLifecycle = watchlistSubscriptionFactories[addedKey]();
+                        tasks.Add(batchLifecycle.StartAsync(batchPairs, fullySync: true));
+                        watchlistBatches[addedKey].Add((batchPairs, batchLifecycle));
                     }
                 }
                 await Task.WhenAll(tasks);
@@ -124,9 +124,9 @@ public partial class PriceUpdater : IDisposable
             await Task.WhenAll(first.Concat(second)).ConfigureAwait(continueOnCapturedContext: false);
             GC.SuppressFinalize(this);
         }
-        catch (Exception value)
+        catch (Exception ex)
         {
-            Console.WriteLine(value);
+            Console.WriteLine(ex);
         }
     }
 }
