@@ -39,13 +39,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartBinanceWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -74,13 +72,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartBloFinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -101,13 +97,11 @@ public partial class PriceUpdater : IDisposable
                         data.Data.PriceChangePercent24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartBybitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -129,13 +123,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartCoinEXWebSocketSubscriptionAsync(
@@ -157,13 +149,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartDeribitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -183,13 +173,11 @@ public partial class PriceUpdater : IDisposable
                         data.Data.PriceChange24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartDigifinexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -208,13 +196,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartHtxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -239,13 +225,11 @@ public partial class PriceUpdater : IDisposable
                         pair.PriceChangePercent ?? 0);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartKucoinWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -266,13 +250,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartOkxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -292,13 +274,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartBingxWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -319,13 +299,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartBitgetWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -346,13 +324,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartBitMartWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -375,13 +351,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.BaseVolume, pair.FluctuationRate);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartBitmexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -402,13 +376,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume24H, pair.PriceChange24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartCoinbaseWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -427,13 +399,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartCryptoComWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -454,13 +424,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartMexcWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -480,13 +448,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartToobitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -506,13 +472,11 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, pair.LastPrice, pair.Volume, pair.PriceChangePercent);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartUpbitWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -536,13 +500,11 @@ public partial class PriceUpdater : IDisposable
                         pair.PriceChangePercent ?? 0);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 
     private async Task<RenewableSubscription> StartWeexWebSocketSubscriptionAsync(CurrencyPair currencyPair,
@@ -565,12 +527,10 @@ public partial class PriceUpdater : IDisposable
                     SetCipFields(currencyPair, d.LastPrice, d.Volume24H, d.PriceChangePercent24H);
                 }, cancellationToken);
 
-        var renewableSubscription = new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
+        return new RenewableSubscription(ss, async () => await StartSubscription(currencyPair),
             pairSubscriptionParams.ShouldRenew)
         {
             Close = async sub => await sub.UnsubscribeAsync()
         };
-
-        return renewableSubscription;
     }
 }

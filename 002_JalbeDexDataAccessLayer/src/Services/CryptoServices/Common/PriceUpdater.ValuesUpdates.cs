@@ -38,9 +38,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
             // The handle wraps the live subscription, and the caller owns it. It stays open until
             // the caller closes or renews it.
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
 
         public async Task<RenewableSubscription> GetKucoinSpotValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
@@ -58,9 +56,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
 
         public async Task<RenewableSubscription> GetKucoinSpotValuesUpdatesAsync(HashSet<CurrencyPair> symbols, CancellationToken cancellationToken = default)
@@ -78,9 +74,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
 
         public async Task<RenewableSubscription> GetKucoinFuturesValuesUpdatesAsync(HashSet<CurrencyPair> symbols, CancellationToken cancellationToken = default)
@@ -98,9 +92,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
 
 
@@ -119,9 +111,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
 
         public async Task<RenewableSubscription> GetMexcFuturesValuesUpdatesAsync(CancellationToken cancellationToken = default)
@@ -143,9 +133,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
 
         public async Task<RenewableSubscription> GetMexcFuturesValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
@@ -163,9 +151,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
 
 
@@ -185,9 +171,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
         public async Task<RenewableSubscription> GetHyperLiquidSpotValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
         {
@@ -209,9 +193,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
             if (!subResult.Success)
                 throw new(subResult.Error?.Message);
 
-            var sub = new RenewableSubscription(subResult.Data);
-
-            return sub;
+            return new RenewableSubscription(subResult.Data);
         }
     }
 }
