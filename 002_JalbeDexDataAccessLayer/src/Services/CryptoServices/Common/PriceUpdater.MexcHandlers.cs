@@ -13,37 +13,37 @@ public partial class PriceUpdater : IDisposable
     /// Handles one spot candle update: looks up the tracked Mexc spot pair by the event symbol and,
     /// if found, refreshes it and notifies listeners.
     /// </summary>
-    private void OnMexcSpotKlineUpdate(DataEvent<Mexc.Net.Objects.Models.Spot.MexcStreamKline> b)
+    private void OnMexcSpotKlineUpdate(DataEvent<Mexc.Net.Objects.Models.Spot.MexcStreamKline> message)
     {
-        Mexc.Net.Objects.Models.Spot.MexcStreamKline e = b.Data;
+        Mexc.Net.Objects.Models.Spot.MexcStreamKline kline = message.Data;
         // A null symbol becomes an empty string so the lookup still runs; an unmatched symbol just
         // drops the update.
-        var node = exchangeInfoService.GetCurrencyPair(b.Symbol ?? string.Empty, CommonExchangeType.Mexc, MarketType.Spot);
-        if (node == null)
+        var pair = exchangeInfoService.GetCurrencyPair(message.Symbol ?? string.Empty, CommonExchangeType.Mexc, MarketType.Spot);
+        if (pair == null)
             return;
 
         // ClosePrice is passed twice, as the current price and again as the last argument, with
         // OpenPrice in between.
-        UpdateCurrencyPair(node, e.ClosePrice, e.Volume, e.OpenPrice, e.ClosePrice);
+        UpdateCurrencyPair(pair, kline.ClosePrice, kline.Volume, kline.OpenPrice, kline.ClosePrice);
         
-        MarketPriceUpdated?.Invoke(node, node.MarketPrice);
+        MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
     }
 
-    private void OnMexcFuturesTickerUpdate(DataEvent<Mexc.Net.Objects.Models.Futures.MexcFuturesTickerUpdate[]> b)
+    private void OnMexcFuturesTickerUpdate(DataEvent<Mexc.Net.Objects.Models.Futures.MexcFuturesTickerUpdate[]> message)
     {
-        foreach (var ticker in b.Data)
+        foreach (var ticker in message.Data)
         {
-            var node = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Mexc, MarketType.Futures);
-            if (node == null)
+            var pair = exchangeInfoService.GetCurrencyPair(ticker.Symbol, CommonExchangeType.Mexc, MarketType.Futures);
+            if (pair == null)
                 continue;
 
             // Futures use mark price, 24h volume and the exchange's change percentage, a different
             // overload than spot.
-            UpdateCurrencyPair(node, ticker.MarkPrice, ticker.Volume24h, ticker.ChangePercentage);
+            UpdateCurrencyPair(pair, ticker.MarkPrice, ticker.Volume24h, ticker.ChangePercentage);
 
             // Listeners receive the price stored on the pair after the update, not the raw ticker
             // value.
-            MarketPriceUpdated?.Invoke(node, node.MarketPrice);
+            MarketPriceUpdated?.Invoke(pair, pair.MarketPrice);
         }
     }
 }

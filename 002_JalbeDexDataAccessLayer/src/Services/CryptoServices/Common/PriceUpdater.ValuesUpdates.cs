@@ -18,17 +18,17 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         /// </summary>
         public async Task<RenewableSubscription> GetGateIoSpotValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
         {
-            var subResult = await gateIo.SpotApi.SubscribeToTickerUpdatesAsync(symbol.Symbol, (bd) =>
+            var subResult = await gateIo.SpotApi.SubscribeToTickerUpdatesAsync(symbol.Symbol, (update) =>
             {
                 // The cache is created lazily by whichever callback fires first. Every exchange
                 // shares this one cache, so values of different shapes sit side by side under
                 // their pair keys.
                 tickersValuesSource._data ??= new();
                 if (!tickersValuesSource._data.ContainsKey(symbol))
-                    tickersValuesSource._data.TryAdd(symbol, bd.Data);
+                    tickersValuesSource._data.TryAdd(symbol, update.Data);
                 // The indexer sets the value whether or not TryAdd ran, so the latest tick always
                 // wins. The check and TryAdd only matter for the first tick.
-                tickersValuesSource._data[symbol] = bd.Data;
+                tickersValuesSource._data[symbol] = update.Data;
             }, cancellationToken);
 
             // A failed subscribe surfaces as a plain Exception carrying the exchange's message, or
@@ -43,13 +43,13 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
         public async Task<RenewableSubscription> GetKucoinSpotValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
         {
-            var subResult = await kucoin.SpotApi.SubscribeToSnapshotUpdatesAsync(symbol.Symbol, (bd) =>
+            var subResult = await kucoin.SpotApi.SubscribeToSnapshotUpdatesAsync(symbol.Symbol, (update) =>
             {
                 {
                     tickersValuesSource._data ??= new();
                     if (!tickersValuesSource._data.ContainsKey(symbol))
-                        tickersValuesSource._data.TryAdd(symbol, bd.Data);
-                    tickersValuesSource._data[symbol] = bd.Data;
+                        tickersValuesSource._data.TryAdd(symbol, update.Data);
+                    tickersValuesSource._data[symbol] = update.Data;
                 }
             }, cancellationToken);
 
@@ -62,7 +62,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         public async Task<RenewableSubscription> GetKucoinSpotValuesUpdatesAsync(HashSet<CurrencyPair> symbols, CancellationToken cancellationToken = default)
         {
             // This callback only makes sure the cache exists. It stores none of the snapshot data.
-            var subResult = await kucoin.SpotApi.SubscribeToSnapshotUpdatesAsync(symbols.Select(x => x.Symbol), (bd) =>
+            var subResult = await kucoin.SpotApi.SubscribeToSnapshotUpdatesAsync(symbols.Select(x => x.Symbol), (update) =>
             {
                 {
                     {
@@ -80,7 +80,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         public async Task<RenewableSubscription> GetKucoinFuturesValuesUpdatesAsync(HashSet<CurrencyPair> symbols, CancellationToken cancellationToken = default)
         {
             // This callback only makes sure the cache exists. It stores none of the 24-hour data.
-            var subResult = await kucoin.FuturesApi.SubscribeTo24HourSnapshotUpdatesAsync(symbols.Select(x => x.Symbol), (bd) =>
+            var subResult = await kucoin.FuturesApi.SubscribeTo24HourSnapshotUpdatesAsync(symbols.Select(x => x.Symbol), (update) =>
             {
                 {
                     {
@@ -98,13 +98,13 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
         public async Task<RenewableSubscription> GetKucoinFuturesValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
         {
-            var subResult = await kucoin.FuturesApi.SubscribeTo24HTickerUpdatesAsync(symbol.Symbol, (bd) =>
+            var subResult = await kucoin.FuturesApi.SubscribeTo24HTickerUpdatesAsync(symbol.Symbol, (update) =>
             {
                 {
                     tickersValuesSource._data ??= new();
                     if (!tickersValuesSource._data.ContainsKey(symbol))
-                        tickersValuesSource._data.TryAdd(symbol, bd.Data);
-                    tickersValuesSource._data[symbol] = bd.Data;
+                        tickersValuesSource._data.TryAdd(symbol, update.Data);
+                    tickersValuesSource._data[symbol] = update.Data;
                 }
             }, cancellationToken);
 
@@ -116,16 +116,16 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
         public async Task<RenewableSubscription> GetMexcFuturesValuesUpdatesAsync(CancellationToken cancellationToken = default)
         {
-            var subResult = await mexc.FuturesApi.SubscribeToTickersUpdatesAsync((bd) =>
+            var subResult = await mexc.FuturesApi.SubscribeToTickersUpdatesAsync((update) =>
             {
-                foreach (var bdd in bd.Data)
+                foreach (var ticker in update.Data)
                 {
                     tickersValuesSource._data ??= new();
                     // One stream carries every futures ticker. Each tick is stored under its
                     // Mexc futures pair, so the latest tick always wins.
                     // New keys are created here with the Mexc futures origin, so callers never
                     // have to register these pairs first.
-                    tickersValuesSource._data[new CurrencyPair(bdd.Symbol, OriginExchange.Mexc, PairType.Futures)] = bdd;
+                    tickersValuesSource._data[new CurrencyPair(ticker.Symbol, OriginExchange.Mexc, PairType.Futures)] = ticker;
 
                 }
             }, cancellationToken);
@@ -138,13 +138,13 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
 
         public async Task<RenewableSubscription> GetMexcFuturesValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
         {
-            var subResult = await mexc.FuturesApi.SubscribeToTickerUpdatesAsync(symbol.Symbol, (bd) =>
+            var subResult = await mexc.FuturesApi.SubscribeToTickerUpdatesAsync(symbol.Symbol, (update) =>
             {
                 {
                     tickersValuesSource._data ??= new();
                     if (!tickersValuesSource._data.ContainsKey(symbol))
-                        tickersValuesSource._data.TryAdd(symbol, bd.Data);
-                    tickersValuesSource._data[symbol] = bd.Data;
+                        tickersValuesSource._data.TryAdd(symbol, update.Data);
+                    tickersValuesSource._data[symbol] = update.Data;
                 }
             }, cancellationToken);
 
@@ -159,13 +159,13 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         {
             // A daily candle stands in for a ticker, so the cached value for this pair is the
             // current one-day kline rather than a ticker object.
-            var subResult = await hyperLiquid.FuturesApi.ExchangeData.SubscribeToKlineUpdatesAsync(symbol.Symbol, HyperLiquid.Net.Enums.KlineInterval.OneDay, bd =>
+            var subResult = await hyperLiquid.FuturesApi.ExchangeData.SubscribeToKlineUpdatesAsync(symbol.Symbol, HyperLiquid.Net.Enums.KlineInterval.OneDay, update =>
             {
                 tickersValuesSource._data ??= new();
 
                 if (!tickersValuesSource._data.ContainsKey(symbol))
-                    tickersValuesSource._data.TryAdd(symbol, bd.Data);
-                tickersValuesSource._data[symbol] = bd.Data;
+                    tickersValuesSource._data.TryAdd(symbol, update.Data);
+                tickersValuesSource._data[symbol] = update.Data;
             }, cancellationToken);
 
             if (!subResult.Success)
@@ -175,7 +175,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
         }
         public async Task<RenewableSubscription> GetHyperLiquidSpotValuesUpdatesAsync(CurrencyPair symbol, CancellationToken cancellationToken = default)
         {
-            var subResult = await hyperLiquid.SpotApi.ExchangeData.SubscribeToKlineUpdatesAsync(symbol.Symbol, HyperLiquid.Net.Enums.KlineInterval.OneDay, bd =>
+            var subResult = await hyperLiquid.SpotApi.ExchangeData.SubscribeToKlineUpdatesAsync(symbol.Symbol, HyperLiquid.Net.Enums.KlineInterval.OneDay, update =>
             {
                 tickersValuesSource._data ??= new();
 
@@ -187,7 +187,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Common
                 // The KeyValuePair returned by FirstOrDefault is a struct, so this checks whether
                 // a match was found rather than whether a value is null.
                 if (spotSymbol?.Value != null)
-                    tickersValuesSource._data[spotSymbol.Value.Key] = bd.Data;
+                    tickersValuesSource._data[spotSymbol.Value.Key] = update.Data;
             }, cancellationToken);
 
             if (!subResult.Success)
