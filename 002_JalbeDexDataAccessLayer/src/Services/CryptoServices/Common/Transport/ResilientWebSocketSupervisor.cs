@@ -102,8 +102,8 @@ public sealed partial class ResilientWebSocketSupervisor : IDisposable
     private void ReportConnectionError(Exception error)
     {
         Exception baseException = error.GetBaseException();
-        string text = baseException.GetType().FullName + ": " + baseException.Message;
-        if (text == _lastErrorSignature)
+        string signature = baseException.GetType().FullName + ": " + baseException.Message;
+        if (signature == _lastErrorSignature)
         {
             // A failure with the same type and message as the last one is logged only at debug
             // level, so a flapping endpoint does not flood the warnings. The attempt shown is the
@@ -111,7 +111,7 @@ public sealed partial class ResilientWebSocketSupervisor : IDisposable
             Microsoft.Extensions.Logging.LoggerExtensions.LogDebug(_logger, error, "WebSocket connection to {Uri} failed again (attempt {Attempt})", _uri, _reconnectAttempt + 1);
             return;
         }
-        _lastErrorSignature = text;
+        _lastErrorSignature = signature;
         Microsoft.Extensions.Logging.LoggerExtensions.LogWarning(_logger, error, "WebSocket connection to {Uri} failed", _uri);
     }
 
@@ -415,10 +415,10 @@ public sealed partial class ResilientWebSocketSupervisor : IDisposable
         // The attempt count is capped at 8 and the delay at 6 s. Attempt 1 waits 500 ms, 2 waits
         // 1000 ms, 3 waits 2000 ms and 4 waits 4000 ms. From attempt 5 on, 8000 ms and above is
         // clamped to 6000 ms, plus 0–249 ms of random jitter.
-        int value = Math.Min(Interlocked.Increment(ref _reconnectAttempt), 8);
-        double val = Math.Min(_baseBackoff.TotalMilliseconds * Math.Pow(2.0, value), _maxBackoff.TotalMilliseconds);
-        int num = Random.Shared.Next(0, 250);
-        return TimeSpan.FromMilliseconds(val + num);
+        int attempt = Math.Min(Interlocked.Increment(ref _reconnectAttempt), 8);
+        double backoffMs = Math.Min(_baseBackoff.TotalMilliseconds * Math.Pow(2.0, attempt), _maxBackoff.TotalMilliseconds);
+        int jitterMs = Random.Shared.Next(0, 250);
+        return TimeSpan.FromMilliseconds(backoffMs + jitterMs);
     }
 
     public void Dispose()
