@@ -262,7 +262,7 @@ namespace Binance.Net.Objects.Models.Spot.Socket
 
 namespace Binance.Net.Objects.Models.Spot.UserStream
 {
-    // BinanceTradeSubService.2 imports this namespace but uses no type of it; an import needs the namespace to exist.
+    // BinanceTradeSubService.OrderCommands imports this namespace but uses no type of it; an import needs the namespace to exist.
     internal static class NamespaceAnchor
     {
     }
