@@ -6,8 +6,8 @@ using JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Dto;
 namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools;
 
 /// <summary>
-/// The reading_autolevel replies (JalbeDexMcpToolHandlers.4.cs): its strength filters, then the snapshots of
-/// get_auto_levels (JalbeDexMcpToolHandlers.2.cs) for stored and computed levels.
+/// The reading_autolevel replies (JalbeDexMcpToolHandlers.RsiSnapshotAndAutoLevelReads.cs): its strength filters, then the snapshots of
+/// get_auto_levels (JalbeDexMcpToolHandlers.AutoLevelsAndProjections.cs) for stored and computed levels.
 /// </summary>
 public sealed partial class JalbeDexMcpToolHandlers
 {

@@ -1,4 +1,4 @@
-// Second copy of the get_order_book tool (and its snapshot builder); the build serves the copy in JalbeDexMcpToolHandlers.5.cs.
+// Second copy of the get_order_book tool (and its snapshot builder); the build serves the copy in JalbeDexMcpToolHandlers.FundingOrderBookOpenInterest.cs.
 // This one calls OrderBookFactory.GetMcpOrderBookAsync/MaxMcpOrderBookDepth, which OrderBookFactory lacks, so it stays out of the build.
 using System;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Wilder's RSI: get_candles and read_price_rsi_snapshot (JalbeDexMcpToolHandlers.4.cs)
+// Wilder's RSI: get_candles and read_price_rsi_snapshot (JalbeDexMcpToolHandlers.RsiSnapshotAndAutoLevelReads.cs)
 // both compute it.
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 

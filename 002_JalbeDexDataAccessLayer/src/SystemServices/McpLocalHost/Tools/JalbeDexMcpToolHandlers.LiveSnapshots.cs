@@ -1,5 +1,5 @@
 // A second way to take the bulk quote snapshot: nothing calls it (get_quote_snapshot takes its bulk snapshot through
-// CollectQuoteSnapshotsAsync in JalbeDexMcpToolHandlers.3.cs), and it calls CurrencyPair.UpdateData and ServiceAction, which the
+// CollectQuoteSnapshotsAsync in JalbeDexMcpToolHandlers.QuoteSnapshotCollection.cs), and it calls CurrencyPair.UpdateData and ServiceAction, which the
 // built code lacks, so it stays out of the build.
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Watchlist;

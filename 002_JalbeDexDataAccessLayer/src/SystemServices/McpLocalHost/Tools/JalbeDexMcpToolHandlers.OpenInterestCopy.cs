@@ -1,4 +1,4 @@
-// Second copy of the get_open_interest tool; the build serves the copy in JalbeDexMcpToolHandlers.5.cs.
+// Second copy of the get_open_interest tool; the build serves the copy in JalbeDexMcpToolHandlers.FundingOrderBookOpenInterest.cs.
 using System.ComponentModel;
 using System.Text.Json;
 using System.Text.Json.Serialization;

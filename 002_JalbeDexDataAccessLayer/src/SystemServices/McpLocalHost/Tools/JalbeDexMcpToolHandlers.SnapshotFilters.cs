@@ -7,13 +7,13 @@ namespace JalbeDex.DataAccessLayer.SystemServices.McpLocalHost.Tools;
 
 /// <summary>
 /// Filters, sort keys and row mapping of get_quote_snapshot (bulk mode) and get_screener_densities_snapshot, and which
-/// pairs the bulk snapshot (JalbeDexMcpToolHandlers.3.cs) starts.
+/// pairs the bulk snapshot (JalbeDexMcpToolHandlers.QuoteSnapshotCollection.cs) starts.
 /// </summary>
 public sealed partial class JalbeDexMcpToolHandlers
 {
     private const string QuoteSortVolume24H = "volume_24h";
 
-    // Keywords IsAnyMarket (JalbeDexMcpToolHandlers.2.cs) takes for "no market filter".
+    // Keywords IsAnyMarket (JalbeDexMcpToolHandlers.AutoLevelsAndProjections.cs) takes for "no market filter".
     private const string MarketSideBoth = "both";
     private const string MarketSideAll = "all";
 
