@@ -29,7 +29,7 @@ public sealed partial class JalbeDexMcpToolHandlers
     /// subscription exists.
     /// </summary>
     private bool IsSnapshotPrice(CurrencyPair pair) =>
-        !ajv.HasActivePriceSubscription(pair) || pair.MarketPrice == 0m;
+        !_priceUpdater.HasActivePriceSubscription(pair) || pair.MarketPrice == 0m;
 
     /// <summary>
     /// A pair counts as live only when its screener metrics are updating and at least one of candle
@@ -46,7 +46,7 @@ public sealed partial class JalbeDexMcpToolHandlers
     private QuoteSnapshotDto ProjectSnapshot(CurrencyPair pair)
     {
         var funding = pair.MarketType == MarketType.Futures
-            ? ajt.GetFunding(pair)
+            ? _fundingService.GetFunding(pair)
             : null;
 
         var dto = new QuoteSnapshotDto
@@ -173,7 +173,7 @@ public sealed partial class JalbeDexMcpToolHandlers
         }
 
         // ── Headless compute path ─────────────────────────────────────────
-        if (ajt is null || ajv is null || _chartCandles is null)
+        if (_fundingService is null || _priceUpdater is null || _chartCandles is null)
             return EncodeError("Auto-levels headless path is not available in the host (missing dependencies).");
 
         // Without an interval there is nothing to fetch klines for, so an empty or bypassed cache

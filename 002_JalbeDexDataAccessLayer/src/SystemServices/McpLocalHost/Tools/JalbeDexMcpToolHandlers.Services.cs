@@ -29,14 +29,14 @@ public sealed partial class JalbeDexMcpToolHandlers
     // Live prices.
     private readonly PriceUpdater _priceSubscriptionService;
     private readonly PriceUpdater _coinsManager;
-    private readonly PriceUpdater ajv;
+    private readonly PriceUpdater _priceUpdater;
 
     // Markets held open for MCP reads on top of the watchlist's own.
     private readonly WatchlistFiltersService _dataSubscriptionService;
 
     // Funding.
     private readonly IFundingService _fundingSubscribe;
-    private readonly IFundingService ajt;
+    private readonly IFundingService _fundingService;
 
     // Order books, charts, heatmap, open interest.
     private readonly OrderBookFactory _localBook;
@@ -79,10 +79,10 @@ public sealed partial class JalbeDexMcpToolHandlers
         instrumentCatalogService = exchangeInfoService;
         _priceSubscriptionService = priceUpdater;
         _coinsManager = priceUpdater;
-        ajv = priceUpdater;
+        _priceUpdater = priceUpdater;
         _dataSubscriptionService = watchlistFiltersService;
         _fundingSubscribe = fundingService;
-        ajt = fundingService;
+        _fundingService = fundingService;
         _localBook = orderBookFactory;
         _exchangeChartServiceFactory = exchangeChartServiceFactory;
         _chartCandles = exchangeChartServiceFactory;
