@@ -27,7 +27,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             case MarketType.Currency:
                 // Spot orders have no reduce-only flag, so reduceOnly is ignored for the currency
                 // market.
-                WebCallResult<BinancePlacedOrder> placedOrder = await base.fol.SpotApi.Trading.PlaceOrderAsync(pair.Symbol, side, SpotOrderType.Limit, quantity, default(decimal?), ExchangeReferralHelper.Get(pair), price, TimeInForce.GoodTillCanceled);
+                WebCallResult<BinancePlacedOrder> placedOrder = await base.RestClient.SpotApi.Trading.PlaceOrderAsync(pair.Symbol, side, SpotOrderType.Limit, quantity, default(decimal?), ExchangeReferralHelper.Get(pair), price, TimeInForce.GoodTillCanceled);
                 if (!placedOrder.Success)
                 {
                     NotificationManager.ShowNotification(placedOrder.Error);
@@ -40,7 +40,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             // Every market type other than the currency market is sent to the USD futures API.
             default:
             {
-                WebCallResult<BinanceUsdFuturesOrder> placedOrder2 = await base.fol.UsdFuturesApi.Trading.PlaceOrderAsync(pair.Symbol, side, FuturesOrderType.Limit, quantity, price, null, TimeInForce.GoodTillCanceled, reduceOnly, ExchangeReferralHelper.Get(pair));
+                WebCallResult<BinanceUsdFuturesOrder> placedOrder2 = await base.RestClient.UsdFuturesApi.Trading.PlaceOrderAsync(pair.Symbol, side, FuturesOrderType.Limit, quantity, price, null, TimeInForce.GoodTillCanceled, reduceOnly, ExchangeReferralHelper.Get(pair));
                 if (!placedOrder2.Success)
                 {
                     NotificationManager.ShowNotification(placedOrder2.Error);
@@ -60,7 +60,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
                 // Only spot market quantities are floored to the lot step here. Futures quantities
                 // are passed unchanged to the chunking helper.
                 quantity = quantity.TryFloorToPrecision(pair.LotQuantityStep);
-                WebCallResult<BinancePlacedOrder> placedOrder = await base.fol.SpotApi.Trading.PlaceOrderAsync(pair.Symbol, side, SpotOrderType.Market, quantity, default(decimal?), ExchangeReferralHelper.Get(pair));
+                WebCallResult<BinancePlacedOrder> placedOrder = await base.RestClient.SpotApi.Trading.PlaceOrderAsync(pair.Symbol, side, SpotOrderType.Market, quantity, default(decimal?), ExchangeReferralHelper.Get(pair));
                 if (!placedOrder.Success)
                 {
                     NotificationManager.ShowNotification(placedOrder.Error);
@@ -77,7 +77,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
                     // Runs synchronously and blocks on .Result, so each chunk's order is placed
                     // and recorded before the delegate returns its completed task. Both branches
                     // differ only in the literal side passed.
-                    WebCallResult<BinanceUsdFuturesOrder> webCallResult = side == OrderSide.Sell ? base.fol.UsdFuturesApi.Trading.PlaceOrderAsync(pair.Symbol, OrderSide.Sell, FuturesOrderType.Market, chunk, null, null, TimeInForce.GoodTillCanceled, reduceOnly, ExchangeReferralHelper.Get(pair)).Result : base.fol.UsdFuturesApi.Trading.PlaceOrderAsync(pair.Symbol, OrderSide.Buy, FuturesOrderType.Market, chunk, null, null, TimeInForce.GoodTillCanceled, reduceOnly, ExchangeReferralHelper.Get(pair)).Result;
+                    WebCallResult<BinanceUsdFuturesOrder> webCallResult = side == OrderSide.Sell ? base.RestClient.UsdFuturesApi.Trading.PlaceOrderAsync(pair.Symbol, OrderSide.Sell, FuturesOrderType.Market, chunk, null, null, TimeInForce.GoodTillCanceled, reduceOnly, ExchangeReferralHelper.Get(pair)).Result : base.RestClient.UsdFuturesApi.Trading.PlaceOrderAsync(pair.Symbol, OrderSide.Buy, FuturesOrderType.Market, chunk, null, null, TimeInForce.GoodTillCanceled, reduceOnly, ExchangeReferralHelper.Get(pair)).Result;
                     if (!webCallResult.Success)
                     {
                         NotificationManager.ShowNotification(webCallResult.Error);
@@ -193,7 +193,7 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
                 }
                 break;
         }
-        WebCallResult<BinanceFuturesConditionalOrder> placedOrder = await base.fol.UsdFuturesApi.Trading.PlaceConditionalOrderAsync(pair.Symbol, side, orderType, quantity, limitPrice, positionSide, TimeInForce.GoodTillCanceled, null, ExchangeReferralHelper.Get(pair), triggerPrice);
+        WebCallResult<BinanceFuturesConditionalOrder> placedOrder = await base.RestClient.UsdFuturesApi.Trading.PlaceConditionalOrderAsync(pair.Symbol, side, orderType, quantity, limitPrice, positionSide, TimeInForce.GoodTillCanceled, null, ExchangeReferralHelper.Get(pair), triggerPrice);
         if (!placedOrder.Success)
         {
             NotificationManager.ShowNotification(placedOrder.Error);
