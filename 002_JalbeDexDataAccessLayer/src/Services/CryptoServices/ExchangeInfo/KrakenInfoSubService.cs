@@ -20,7 +20,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
 /// </summary>
 public sealed class KrakenInfoSubService : ExchangeInfoSubServiceBase<Dictionary<string, KrakenSymbol>, KrakenFuturesSymbol[]>
 {
-	private readonly IKrakenRestClient kra;
+	private readonly IKrakenRestClient restClient;
 
 	public override CommonExchangeType ExchangeType => CommonExchangeType.Kraken;
 
@@ -31,16 +31,16 @@ public sealed class KrakenInfoSubService : ExchangeInfoSubServiceBase<Dictionary
 	public KrakenInfoSubService(ExchangeAvailabilityService availability, ECC ecc, ILogger<KrakenInfoSubService> logger)
 		: base(availability, logger)
 	{
-		(kra, _) = ecc.Kraken(ExchangeClientVariant.ExchangeInfo, null);
+		(restClient, _) = ecc.Kraken(ExchangeClientVariant.ExchangeInfo, null);
 	}
 
 	protected override ExchangeInfoInitializationTasks<Dictionary<string, KrakenSymbol>, KrakenFuturesSymbol[]> BuildInitializationTasks(CancellationToken ct)
 	{
-		var spot = kra.SpotApi.ExchangeData.GetSymbolsAsync(ct: ct);
+		var spot = restClient.SpotApi.ExchangeData.GetSymbolsAsync(ct: ct);
 		// The base takes a list of futures requests; this exchange needs just one.
 		var futuresTasks = new List<Task<WebCallResult<KrakenFuturesSymbol[]>>>(1)
 		{
-			kra.FuturesApi.ExchangeData.GetSymbolsAsync(ct)
+			restClient.FuturesApi.ExchangeData.GetSymbolsAsync(ct)
 		};
 
 		return new ExchangeInfoInitializationTasks<Dictionary<string, KrakenSymbol>, KrakenFuturesSymbol[]>(spot, futuresTasks, null);

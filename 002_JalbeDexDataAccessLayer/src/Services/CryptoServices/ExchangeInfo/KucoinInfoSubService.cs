@@ -19,7 +19,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
 /// </summary>
 public sealed class KucoinInfoSubService : ExchangeInfoSubServiceBase<KucoinSymbol[], KucoinContract[]>
 {
-	private readonly IKucoinRestClient kuc;
+	private readonly IKucoinRestClient restClient;
 
 	public override CommonExchangeType ExchangeType => CommonExchangeType.Kucoin;
 
@@ -30,16 +30,16 @@ public sealed class KucoinInfoSubService : ExchangeInfoSubServiceBase<KucoinSymb
 	public KucoinInfoSubService(ExchangeAvailabilityService availability, ECC ecc, ILogger<KucoinInfoSubService> logger)
 		: base(availability, logger)
 	{
-		(kuc, _) = ecc.Kucoin(ExchangeClientVariant.ExchangeInfo, null);
+		(restClient, _) = ecc.Kucoin(ExchangeClientVariant.ExchangeInfo, null);
 	}
 
 	protected override ExchangeInfoInitializationTasks<KucoinSymbol[], KucoinContract[]> BuildInitializationTasks(CancellationToken ct)
 	{
-		var spot = kuc.SpotApi.ExchangeData.GetSymbolsAsync(null, ct);
+		var spot = restClient.SpotApi.ExchangeData.GetSymbolsAsync(null, ct);
 		// One futures request, wrapped in the list form the base expects.
 		var futuresTasks = new List<Task<WebCallResult<KucoinContract[]>>>(1)
 		{
-			kuc.FuturesApi.ExchangeData.GetSymbolsAsync(ct)
+			restClient.FuturesApi.ExchangeData.GetSymbolsAsync(ct)
 		};
 
 		return new ExchangeInfoInitializationTasks<KucoinSymbol[], KucoinContract[]>(spot, futuresTasks, null);
