@@ -35,15 +35,15 @@ public class GeoLocationService
         // the result.
         await foreach (var task in Task.WhenEach(tasks))
         {
-            var haz = await task;
-            if (!haz.HasValue)
+            var restricted = await task;
+            if (!restricted.HasValue)
                 continue;
 
             // Cancels the slower lookups once one has answered, so they stop waiting on the
             // network.
             await cts.CancelAsync();
-            _cached = haz.Value;
-            return haz.Value;
+            _cached = restricted.Value;
+            return restricted.Value;
         }
 
         return false;
