@@ -122,11 +122,11 @@ public class LighterTradeSubService(
          var positionSide = p.Quantity >= 0 ? CommonPositionSide.Long : CommonPositionSide.Short;
 
          // Leverage is floored at 1 so a reported 0 never reaches the position.
-         var te = new Position(currencyPair, roundedQuantity,
+         var position = new Position(currencyPair, roundedQuantity,
             Math.Round(p.AvgEntryPrice, currencyPair.PricePrecision), p.LiquidationPrice, p.UnrealizedPnl,
             p.IsIsolated ? CommonMarginType.Isolated : CommonMarginType.Cross, Math.Max(1, p.Leverage),
             positionSide, 0m, null, 0m, 0m, null);
-         Positions.AddItem(te);
+         Positions.AddItem(position);
 
          PriceUpdater.BeginUpdatingAsync(currencyPair);
       }
