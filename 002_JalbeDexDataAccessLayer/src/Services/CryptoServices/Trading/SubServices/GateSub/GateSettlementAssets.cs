@@ -4,8 +4,8 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
 /// Settlement assets of Gate's perpetual futures the user streams are opened for: USDT-settled
 /// contracts and inverse (BTC-settled) contracts.
 /// </summary>
-internal static class ETC
+internal static class GateSettlementAssets
 {
-    public const string CROSSED_POSITION_HOLD_MODE = "usdt";
-    public const string CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY = "btc";
+    public const string Usdt = "usdt";
+    public const string Btc = "btc";
 }

@@ -231,7 +231,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             // the user id.
             var result = await _socketClient.PerpetualFuturesApi.SubscribeToPositionUpdatesAsync(
                 account.UserId,
-                ETC.CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY,
+                GateSettlementAssets.Btc,
                 (data) => SwapPositionUpdate(data), ct);
             ExchangeException.ThrowIfNotSuccess(result);
             return new(result.Data);
@@ -241,7 +241,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
         {
             var result = await _socketClient.PerpetualFuturesApi.SubscribeToPositionUpdatesAsync(
                 account.UserId,
-                ETC.CROSSED_POSITION_HOLD_MODE,
+                GateSettlementAssets.Usdt,
                 (data) => SwapPositionUpdate(data), ct);
             ExchangeException.ThrowIfNotSuccess(result);
             return new(result.Data);
@@ -252,7 +252,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result = 
                 await _socketClient.PerpetualFuturesApi.SubscribeToOrderUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY,
+                    GateSettlementAssets.Btc,
                     (data) => SwapOrderUpdate(data), 
                     ct);
             ExchangeException.ThrowIfNotSuccess(result);
@@ -264,7 +264,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result = 
                 await _socketClient.PerpetualFuturesApi.SubscribeToOrderUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE,
+                    GateSettlementAssets.Usdt,
                     (data) => SwapOrderUpdate(data), 
                     ct);
             ExchangeException.ThrowIfNotSuccess(result);
@@ -276,7 +276,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result =
                 await _socketClient.PerpetualFuturesApi.SubscribeToTriggerOrderUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY,
+                    GateSettlementAssets.Btc,
                     (data) => SwapConditionalOrderUpdate(data),
                     ct);
             ExchangeException.ThrowIfNotSuccess(result);
@@ -288,7 +288,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result =
                 await _socketClient.PerpetualFuturesApi.SubscribeToTriggerOrderUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE,
+                    GateSettlementAssets.Usdt,
                     (data) => UsdtSwapConditionalOrderUpdate(data),
                     ct);
             ExchangeException.ThrowIfNotSuccess(result);
@@ -300,7 +300,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result =
                 await _socketClient.PerpetualFuturesApi.SubscribeToPositionCloseUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY,
+                    GateSettlementAssets.Btc,
                     (data) => SwapCloseOrderUpdate(data, ct),
                     ct);
             ExchangeException.ThrowIfNotSuccess(result);
@@ -312,7 +312,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result =
                 await _socketClient.PerpetualFuturesApi.SubscribeToPositionCloseUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE,
+                    GateSettlementAssets.Usdt,
                     (data) => UsdtSwapCloseOrderUpdate(data, ct),
                     ct);
             ExchangeException.ThrowIfNotSuccess(result);
@@ -333,7 +333,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result =
                 await _socketClient.PerpetualFuturesApi.SubscribeToBalanceUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY,
+                    GateSettlementAssets.Btc,
                     (data) => SwapBalancesUpdate(data), ct);
             ExchangeException.ThrowIfNotSuccess(result);
             return new(result.Data);
@@ -344,7 +344,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             var result =
                 await _socketClient.PerpetualFuturesApi.SubscribeToBalanceUpdatesAsync(
                     account.UserId,
-                    ETC.CROSSED_POSITION_HOLD_MODE,
+                    GateSettlementAssets.Usdt,
                     (data) => UsdtSwapBalancesUpdate(data), ct);
             ExchangeException.ThrowIfNotSuccess(result);
             return new(result.Data);

@@ -17,7 +17,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
 public partial class GateTradeSubService
 {
     /// <summary>The futures the service trades are USDT-settled.</summary>
-    private const string SettlementAsset = ETC.CROSSED_POSITION_HOLD_MODE;
+    private const string SettlementAsset = GateSettlementAssets.Usdt;
 
     private sealed record GateSpotInfo(GateIoBalance[] Balances);
 
@@ -53,8 +53,8 @@ public partial class GateTradeSubService
     {
         var restClient = _restClient!;
         var spotTask = restClient.SpotApi.Account.GetBalancesAsync(ct: ct);
-        var usdtTask = restClient.PerpetualFuturesApi.Account.GetAccountAsync(ETC.CROSSED_POSITION_HOLD_MODE, ct);
-        var btcTask = restClient.PerpetualFuturesApi.Account.GetAccountAsync(ETC.CROSSED_POSITION_HOLD_MODE_ASSETS_CURRENCY, ct);
+        var usdtTask = restClient.PerpetualFuturesApi.Account.GetAccountAsync(GateSettlementAssets.Usdt, ct);
+        var btcTask = restClient.PerpetualFuturesApi.Account.GetAccountAsync(GateSettlementAssets.Btc, ct);
         await Task.WhenAll(spotTask, usdtTask, btcTask);
 
         if (!spotTask.Result.Success)
