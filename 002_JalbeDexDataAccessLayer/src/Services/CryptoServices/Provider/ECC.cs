@@ -53,7 +53,7 @@ public class ECC
     private readonly GateECC _gate;
     private readonly BitgetECC _bitget;
     private readonly MexcECC _mexc;
-    private readonly HTXEСС _htx;
+    private readonly HTXECC _htx;
     private readonly HyperLiquidECC _hyperLiquid;
     private readonly UpbitECC _upbit;
     private readonly BingXECC _bingX;
@@ -93,7 +93,7 @@ public class ECC
         _gate = new GateECC(loggerFactory);
         _bitget = new BitgetECC(loggerFactory);
         _mexc = new MexcECC(loggerFactory);
-        _htx = new HTXEСС(loggerFactory);
+        _htx = new HTXECC(loggerFactory);
         _hyperLiquid = new HyperLiquidECC(loggerFactory);
         _upbit = new UpbitECC(loggerFactory);
         _bingX = new BingXECC(loggerFactory);

@@ -18,9 +18,9 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 /// Supplies HTX REST and socket clients to the shared container; HTX gets no referral broker id
 /// here.
 /// </summary>
-public sealed class HTXEСС : ExchangeClientContainerBase<HTXRestClient, HTXSocketClient, HTXCredentials>
+public sealed class HTXECC : ExchangeClientContainerBase<HTXRestClient, HTXSocketClient, HTXCredentials>
 {
-    public HTXEСС(ILoggerFactory loggerFactory) : base(CommonExchangeType.HTX, loggerFactory) { }
+    public HTXECC(ILoggerFactory loggerFactory) : base(CommonExchangeType.HTX, loggerFactory) { }
 
     protected override ConcreteExchangeClientDuo<HTXRestClient, HTXSocketClient> Create(VariantEnvironmentKey key)
     {
