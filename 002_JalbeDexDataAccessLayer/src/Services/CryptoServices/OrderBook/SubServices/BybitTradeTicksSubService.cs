@@ -24,8 +24,6 @@ public class BybitTradeTicksSubService : ExchangeTradeTicksSubService
     private readonly ILogger<ExchangeTradeTicksService> _logger;
 
     public override BackfillPacing GetBackfillPacing() => BackfillPacing.Aggressive;
-    private readonly Queue<long> _fifo = new();
-    private readonly HashSet<long> _seen = new();
 
     private readonly HashSet<string> _explicitAggIds = new();
     private readonly AggTradeTicksHelper _aggTradesHelper;
@@ -164,8 +162,6 @@ public class BybitTradeTicksSubService : ExchangeTradeTicksSubService
         {
             _aggTradesHelper.Clear();
             _explicitAggIds.Clear();
-            _fifo.Clear();
-            _seen.Clear();
         }
         finally
         {

@@ -26,9 +26,6 @@ public class GateTradeTicksSubService(
     private readonly IGateIoRestClient? gateRestClient = restClient;
     private readonly IGateIoSocketClient? gateSocketClient = socketClient;
     private readonly AggTradeTicksHelper aggTradeTicksHelper = new(aggTradeClient);
-    private readonly Queue<long> tradeIdsInBuffer = [];
-    private readonly HashSet<long> tradeIdsInBufferSet = [];
-    private readonly HashSet<string> restTradeIdsSet = [];
     private readonly ILogger<ExchangeTradeTicksService> logger = logger;
     private readonly SemaphoreSlim tradeDataLock = new(1);
 
@@ -195,7 +192,6 @@ public class GateTradeTicksSubService(
         {
             tradeDataLock.Wait();
             aggTradeTicksHelper.Clear();
-            restTradeIdsSet.Clear();
         }
         finally { tradeDataLock.Release(); }
     }

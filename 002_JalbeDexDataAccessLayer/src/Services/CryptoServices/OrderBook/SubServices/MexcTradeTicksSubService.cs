@@ -24,8 +24,6 @@ public class MexcTradeTicksSubService : ExchangeTradeTicksSubService
     private readonly ILogger<ExchangeTradeTicksService> _logger;
     private readonly AggTradeTicksHelper _aggTradeTicksHelper;
 
-    private readonly HashSet<long> _processedFuturesTradeIds = new();
-    private readonly HashSet<string> _processedSpotTradeKeys = new();
     /// <summary>
     /// A single-slot lock shared by live updates, history loading, the aggregated cache and Clear.
     /// </summary>
@@ -181,7 +179,7 @@ public class MexcTradeTicksSubService : ExchangeTradeTicksSubService
     }
 
     /// <summary>
-    /// Resets the processed-trade sets, the seed flag and the helper's cache as one step under the
+    /// Resets the seed flag and the helper's cache as one step under the
     /// lock. A concurrent handler therefore never sees a half-cleared state.
     /// </summary>
     public override void Clear()
@@ -189,8 +187,6 @@ public class MexcTradeTicksSubService : ExchangeTradeTicksSubService
         try
         {
             _tradeCacheSemaphore.Wait();
-            _processedFuturesTradeIds.Clear();
-            _processedSpotTradeKeys.Clear();
             _seedCache = false;
             _aggTradeTicksHelper.Clear();
         }
