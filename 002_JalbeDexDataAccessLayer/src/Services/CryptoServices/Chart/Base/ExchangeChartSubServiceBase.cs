@@ -109,40 +109,25 @@ public abstract class ExchangeChartSubServiceBase<TRestClient, TSocketClient>(
 
 	public virtual async Task<List<Kline>> GetKlinesAsync(DateTimeOffset utcEndTime, int? klinesLimit = null, CancellationToken cancellationToken = default)
 	{
+		ChartServiceParams serviceParams = EnsureInitialized();
+		int resolvedLimit = klinesLimit ?? GetDefaultKlinesLimit(serviceParams);
+		int minRetrieveAmount = Math.Min(GetMaxKlinesLimit(serviceParams), resolvedLimit);
+
+		var wrapLog = CreateRestLog(serviceParams, nameof(GetKlinesAsync));
+
+		var callSpec = BuildKlinesSpec(utcEndTime, minRetrieveAmount, serviceParams);
+
 		try
 		{
-			ChartServiceParams serviceParams = EnsureInitialized();
-			int resolvedLimit = klinesLimit ?? GetDefaultKlinesLimit(serviceParams);
-			int minRetrieveAmount = Math.Min(GetMaxKlinesLimit(serviceParams), resolvedLimit);
+			RetryCallResult<List<Kline>>? result = await Gateway.CallWithRetryAsync(
+				callSpec.Call,
+				cancellationToken,
+				wrapLog,
+				callSpec.IsSuccess,
+				callSpec.FailureReason).ConfigureAwait(false);
 
-			var wrapLog = CreateRestLog(serviceParams, nameof(GetKlinesAsync));
-
-			var callSpec = BuildKlinesSpec(utcEndTime, minRetrieveAmount, serviceParams);
-
-			try
-			{
-				RetryCallResult<List<Kline>>? result = await Gateway.CallWithRetryAsync(
-					callSpec.Call,
-					cancellationToken,
-					wrapLog,
-					callSpec.IsSuccess,
-					callSpec.FailureReason).ConfigureAwait(false);
-
-				// A missing result or missing data gives an empty list, never null.
-				return result?.Data ?? [];
-			}
-			catch (OperationCanceledException)
-			{
-				throw;
-			}
-			catch (Exception)
-			{
-                // Ignored — returns empty list as fallback
-            }
-
-			// Gateway errors are absorbed here, so callers get an empty page instead of an
-			// exception.
-			return [];
+			// A missing result or missing data gives an empty list, never null.
+			return result?.Data ?? [];
 		}
 		catch (OperationCanceledException)
 		{
@@ -150,6 +135,14 @@ public abstract class ExchangeChartSubServiceBase<TRestClient, TSocketClient>(
 			// sharing this service still receive; disposal stops it.
 			throw;
 		}
+		catch (Exception)
+		{
+            // Ignored — returns empty list as fallback
+        }
+
+		// Gateway errors are absorbed here, so callers get an empty page instead of an
+		// exception.
+		return [];
 	}
 
 	public virtual List<string> GetSupportedIntervals()
