@@ -31,89 +31,67 @@ public class CerberusService : ICerberusService
 
     public async Task<CerberusCreatedLevel> StartCerberus(CerberusLevel cerberusLevel)
     {
-        try
+        //Serialize
+        var buffer = new StringContent(JsonSerializer.Serialize(cerberusLevel), Encoding.UTF8,
+            StaticStrings.CerberusApplicationJson);
+        //Send
+        var request = await _httpClient.PostAsync(StaticStrings.CerberusAddCerberusLevel, buffer);
+        // Any non-success status throws, and the service's response body is included in the
+        // exception text.
+        if (!request.IsSuccessStatusCode)
         {
-            //Serialize
-            var buffer = new StringContent(JsonSerializer.Serialize(cerberusLevel), Encoding.UTF8,
-                StaticStrings.CerberusApplicationJson);
-            //Send
-            var request = await _httpClient.PostAsync(StaticStrings.CerberusAddCerberusLevel, buffer);
-            // Any non-success status throws, and the service's response body is included in the
-            // exception text.
-            if (!request.IsSuccessStatusCode)
-            {
-                string error;
-                error = await request.Content.ReadAsStringAsync();
-                
-                throw new Exception(
-                    $"Cerberus service is not available. Status code: {request.StatusCode}, Message: {error}");
-            }
+            string error;
+            error = await request.Content.ReadAsStringAsync();
+            
+            throw new Exception(
+                $"Cerberus service is not available. Status code: {request.StatusCode}, Message: {error}");
+        }
 
-            var stream = await request.Content.ReadAsStreamAsync();
-            var resultObj = await JsonSerializer.DeserializeAsync<CerberusCreatedLevel>(stream,
-                new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-            // A body that deserializes to null counts as a failure, so callers always get a level
-            // or an exception.
-            if (resultObj is not null) return resultObj;
-            throw new Exception("Cerberus service is not available");
-        }
-        catch (Exception)
-        {
-            // Network and JSON exceptions propagate to the caller unchanged.
-            throw;
-        }
+        var stream = await request.Content.ReadAsStreamAsync();
+        var resultObj = await JsonSerializer.DeserializeAsync<CerberusCreatedLevel>(stream,
+            new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+        // A body that deserializes to null counts as a failure, so callers always get a level
+        // or an exception.
+        if (resultObj is not null) return resultObj;
+        throw new Exception("Cerberus service is not available");
     }
 
     public async Task<string> StopCerberus(CerberusDeleteLevel cerberusDeleteLevel)
     {
-        try
+        var buffer = new StringContent(JsonSerializer.Serialize(cerberusDeleteLevel), Encoding.UTF8,
+            StaticStrings.CerberusApplicationJson);
+        var request = await _httpClient.PostAsync(StaticStrings.CerberusRemoveCerberusLevel, buffer);
+        if (!request.IsSuccessStatusCode)
         {
-            var buffer = new StringContent(JsonSerializer.Serialize(cerberusDeleteLevel), Encoding.UTF8,
-                StaticStrings.CerberusApplicationJson);
-            var request = await _httpClient.PostAsync(StaticStrings.CerberusRemoveCerberusLevel, buffer);
-            if (!request.IsSuccessStatusCode)
-            {
-                string error;
-                // A 500 response gets the shared internal-error text. Every other failing status
-                // gets one generic message, without the status code.
-                error = request.StatusCode == System.Net.HttpStatusCode.InternalServerError
-                    ? StaticStrings.CerberusInternalServerError
-                    : "Cerberus request failed";
-                
-                return error;
-            }
-            // An empty string signals success. Callers should test for emptiness, not for null.
-            return string.Empty;
+            string error;
+            // A 500 response gets the shared internal-error text. Every other failing status
+            // gets one generic message, without the status code.
+            error = request.StatusCode == System.Net.HttpStatusCode.InternalServerError
+                ? StaticStrings.CerberusInternalServerError
+                : "Cerberus request failed";
+            
+            return error;
         }
-        catch (Exception)
-        {
-            throw;
-        }
+        // An empty string signals success. Callers should test for emptiness, not for null.
+        return string.Empty;
     }
 
     public async Task<string> StopAllCerberusForPair(CerberusDeleteAllLevels cerberusDeleteAllLevel)
     {
-        try
+        var buffer = new StringContent(JsonSerializer.Serialize(cerberusDeleteAllLevel), Encoding.UTF8,
+            StaticStrings.CerberusApplicationJson);
+        var request = await _httpClient.PostAsync(StaticStrings.CerberusRemoveAllCerberus, buffer);
+        if (!request.IsSuccessStatusCode)
         {
-            var buffer = new StringContent(JsonSerializer.Serialize(cerberusDeleteAllLevel), Encoding.UTF8,
-                StaticStrings.CerberusApplicationJson);
-            var request = await _httpClient.PostAsync(StaticStrings.CerberusRemoveAllCerberus, buffer);
-            if (!request.IsSuccessStatusCode)
-            {
-                string error;
-                error = request.StatusCode == System.Net.HttpStatusCode.InternalServerError
-                    ? StaticStrings.CerberusInternalServerError
-                    : "Cerberus request failed";
-                
-                return error;
-            }
-            // An empty string signals success, the same as in StopCerberus.
-            return string.Empty;
+            string error;
+            error = request.StatusCode == System.Net.HttpStatusCode.InternalServerError
+                ? StaticStrings.CerberusInternalServerError
+                : "Cerberus request failed";
+            
+            return error;
         }
-        catch (Exception)
-        {
-            throw;
-        }
+        // An empty string signals success, the same as in StopCerberus.
+        return string.Empty;
     }
 
     public async Task<(List<CerberusCreatedLevel>? createdLevels, string? ErrorMessage)> GetLevels()
@@ -147,27 +125,20 @@ public class CerberusService : ICerberusService
 
     public async Task<string> ConnectAccounts(CerberusConnect connect)
     {
-        try
+        var buffer = new StringContent(JsonSerializer.Serialize(connect), Encoding.UTF8,
+            StaticStrings.CerberusApplicationJson);
+        var request = await _httpClient.PostAsync(StaticStrings.CerberusConnectAccounts, buffer);
+        if (!request.IsSuccessStatusCode)
         {
-            var buffer = new StringContent(JsonSerializer.Serialize(connect), Encoding.UTF8,
-                StaticStrings.CerberusApplicationJson);
-            var request = await _httpClient.PostAsync(StaticStrings.CerberusConnectAccounts, buffer);
-            if (!request.IsSuccessStatusCode)
-            {
-                string error;
-                error = request.StatusCode == System.Net.HttpStatusCode.InternalServerError
-                    ? StaticStrings.CerberusInternalServerError
-                    : "Cerberus request failed";
-                
-                return error;
-            }
+            string error;
+            error = request.StatusCode == System.Net.HttpStatusCode.InternalServerError
+                ? StaticStrings.CerberusInternalServerError
+                : "Cerberus request failed";
+            
+            return error;
+        }
 
-            return string.Empty;
-        }
-        catch (Exception)
-        {
-            throw;
-        }
+        return string.Empty;
     }
 
     public async Task<(CerberusStatus? statuses, string? ErrorMessage)> GetStatus()
