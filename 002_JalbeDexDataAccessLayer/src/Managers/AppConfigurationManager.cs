@@ -452,10 +452,6 @@ public class AppConfigurationManager : InitializableService
             _saveTimer.Stop();
             _saveTimer.Start();
         }
-        catch (Exception ex)
-        {
-            throw;
-        }
         finally
         {
             _saveSemaphore.Release();
