@@ -31,7 +31,6 @@ namespace JalbeDex.Presentation.Controls.Chart.Indicators
 
         public HorizontalVolume(AppConfiguration localConfigurationModel) : base(TranslationKey.HorizontalVolume, IndicatorType.VolumeProfile)
         {
-            IndicatorType = IndicatorType.VolumeProfile;
             _localConfigurationModel = localConfigurationModel;
             LoadFromConfig();
             _localConfigurationModel.ChartGenericConfiguration.HorizontalVolumesChanged += LoadFromConfig;

@@ -61,7 +61,6 @@ public class NatrIndicator : AbstractIndicator
         IFundingService? fundingService = null)
         : base(NATR, IndicatorType.ScalpBoard)
     {
-        IndicatorType = IndicatorType.ScalpBoard;
         _correlationService = correlationService;
         _localConfigurationModel = localConfigurationModel;
         _fundingService = fundingService;

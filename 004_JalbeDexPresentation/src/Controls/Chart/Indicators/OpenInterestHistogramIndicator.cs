@@ -46,7 +46,6 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
     {
         _openInterestService = oiService;
         _appConfiguration = appConfiguration;
-        IndicatorType = IndicatorType.OpenInterestHistogram;
     }
 
     public override bool IsPaneIndicator => true;

@@ -48,7 +48,6 @@ public sealed class OpenInterestIndicator : AbstractIndicator
     {
         _oiService = oiService;
         _appConfiguration = appConfiguration;
-        IndicatorType = IndicatorType.OpenInterest;
     }
 
     /// <summary>Persisted pane band height.</summary>

@@ -64,8 +64,6 @@ public sealed class RsiIndicator : AbstractIndicator
         : base(TranslationKey.Rsi, IndicatorType.Rsi)
     {
         _appConfiguration = appConfiguration;
-        // This sets again the indicator type already passed to the base constructor.
-        IndicatorType = IndicatorType.Rsi;
     }
 
     /// <inheritdoc />

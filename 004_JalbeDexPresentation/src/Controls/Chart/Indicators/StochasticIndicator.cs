@@ -55,8 +55,6 @@ public sealed class StochasticIndicator : AbstractIndicator
         : base(TranslationKey.Stochastic, IndicatorType.Stochastic)
     {
         _appConfiguration = appConfiguration;
-        // This sets again the indicator type already passed to the base constructor.
-        IndicatorType = IndicatorType.Stochastic;
     }
 
     /// <inheritdoc />
