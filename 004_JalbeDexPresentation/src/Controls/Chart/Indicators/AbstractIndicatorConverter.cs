@@ -25,9 +25,9 @@ public class AbstractIndicatorConverter : JsonConverter<AbstractIndicator>
         using var doc = JsonDocument.ParseValue(ref reader);
         var root = doc.RootElement;
 
-        // The discriminator is looked up under the name passed through Eu(), and Write uses the
-        // same name, so the two must stay in step.
-        if (!root.TryGetProperty(nameof(AbstractIndicator.IndicatorType).Eu(), out var typeProperty))
+        // The discriminator is looked up under the same name that Write uses, so the two must stay
+        // in step.
+        if (!root.TryGetProperty(nameof(AbstractIndicator.IndicatorType), out var typeProperty))
             throw new JsonException("Missing Type discriminator");
 
         // The discriminator is stored as a plain integer. Renumbering IndicatorType values would
@@ -52,13 +52,13 @@ public class AbstractIndicatorConverter : JsonConverter<AbstractIndicator>
         writer.WriteStartObject();
         // The discriminator is written first, so readers that check the leading property see it
         // before any other data.
-        writer.WriteNumber(nameof(AbstractIndicator.IndicatorType).Eu(), (int)value.IndicatorType);
+        writer.WriteNumber(nameof(AbstractIndicator.IndicatorType), (int)value.IndicatorType);
 
         foreach (var prop in element.EnumerateObject())
         {
             // The serialized copy already holds the type property, so it is skipped here to avoid
             // writing the key twice.
-            if (!prop.NameEquals(nameof(AbstractIndicator.IndicatorType).Eu()))
+            if (!prop.NameEquals(nameof(AbstractIndicator.IndicatorType)))
                 prop.WriteTo(writer);
         }
 
