@@ -10,7 +10,6 @@ using JalbeDex.ApplicationCore.Primitives.Responses;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookBase;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookManagers;
-using ScottPlot.WPF;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -73,7 +72,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
             _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
             {
                 _parent.TicksClusterWpfPlot.TrySetLimits();
-                ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                _parent.TicksClusterWpfPlot.Refresh();
             });
             Action? reactivated = Reactivated;
             reactivated?.Invoke();
@@ -125,9 +124,9 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
         _processorsManager.OrderBookProcessor.EnqueueHandleAnalytics(analyticsObjects, delegate()
         {
-            ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.OrderBookWpfPlot.Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -141,9 +140,9 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         _processorsManager.OrderBookProcessor.EnqueueHandleOrders(orders, delegate()
         {
             _renderersManager.OrderBookDraggablePlotHandler.UpdateDisplayedOrders();
-            ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.OrderBookWpfPlot.Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -157,9 +156,9 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         _processorsManager.OrderBookProcessor.EnqueueHandleNotExecutedOrders(orders, delegate()
         {
             _renderersManager.OrderBookDraggablePlotHandler.UpdateDisplayedOrders();
-            ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.OrderBookWpfPlot.Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -189,7 +188,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
         _processorsManager.OrderBookProcessor.EnqueueHandleFundingLevel(true, delegate()
         {
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
         });
 
         // While a funding mark exists, it is re-queued every second so the tape's funding display
@@ -241,9 +240,9 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
         _processorsManager.OrderBookProcessor.EnqueueHandlePositions(positions, delegate()
         {
-            ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.OrderBookWpfPlot.Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -256,8 +255,8 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
     {
         _processorsManager.OrderBookProcessor.EnqueueHandleLevels(levels, delegate()
         {
-            ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+            _parent.OrderBookWpfPlot.Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
         });
     }
 
@@ -265,8 +264,8 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
     {
         _processorsManager.OrderBookProcessor.EnqueueHandleAutoLevels(levels, delegate()
         {
-            ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+            _parent.OrderBookWpfPlot.Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
         });
     }
 
@@ -295,7 +294,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         {
             _processorsManager.TradeTicksProcessor.EnqueueApplyUpdate(tradeResponses, delegate()
             {
-                ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+                _parent.TradeTicksWpfPlot.Refresh();
             });
         }
 
@@ -304,7 +303,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         _processorsManager.TickClusterProcessor.EnqueueApplyUpdate(tradeResponses, delegate()
         {
             _parent.TicksClusterWpfPlot.TrySetLimits();
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -317,7 +316,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         _processorsManager.TickClusterProcessor.EnqueueApplyHistoricalUpdate(firstMinTs, lastMinTs, delegate()
         {
             _parent.TicksClusterWpfPlot.TrySetLimits();
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -326,7 +325,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         _processorsManager.TickClusterProcessor.EnqueueSyncTicks(firstMinTs, lastMinTs, delegate()
         {
             _parent.TicksClusterWpfPlot.TrySetLimits();
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -352,41 +351,41 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
             case nameof(OrderBookAdapter.GenericConfiguration.ZerosReductionEnabled):
                 _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                    _parent.TicksClusterWpfPlot.Refresh();
                 });
                 _processorsManager.OrderBookProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+                    _parent.OrderBookWpfPlot.Refresh();
                     RenderTimeSep();
                 }, false);
                 _processorsManager.TradeTicksProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+                    _parent.TradeTicksWpfPlot.Refresh();
                 });
                 break;
             case nameof(OrderBookAdapter.GenericConfiguration.OrderBookPnlStyle):
             case nameof(OrderBookAdapter.GenericConfiguration.PnlBarStyle):
-                ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-                ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-                ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                _parent.OrderBookWpfPlot.Refresh();
+                _parent.TradeTicksWpfPlot.Refresh();
+                _parent.TicksClusterWpfPlot.Refresh();
                 // Bar style changes the fixed part of the info bar width (6 or 24), so the bars
                 // are re-measured.
                 RenderTimeSep();
                 break;
             case nameof(OrderBookAdapter.GenericConfiguration.ShowSlTpPnlBadge):
             case nameof(OrderBookAdapter.GenericConfiguration.SlTpPnlBadgeDisplayMode):
-                ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-                ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-                ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                _parent.OrderBookWpfPlot.Refresh();
+                _parent.TradeTicksWpfPlot.Refresh();
+                _parent.TicksClusterWpfPlot.Refresh();
                 break;
             case nameof(OrderBookAdapter.GenericConfiguration.VisibleTickVolumePercent):
             case nameof(OrderBookAdapter.GenericConfiguration.FilteredTickVolumePercent):
                 _parent.OrderBookWpfPlot.ApplyPrecision();
                 _parent.TradeTicksWpfPlot.ApplyPrecision();
                 _parent.TicksClusterWpfPlot.ApplyTimeInterval();
-                ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-                ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-                ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                _parent.OrderBookWpfPlot.Refresh();
+                _parent.TradeTicksWpfPlot.Refresh();
+                _parent.TicksClusterWpfPlot.Refresh();
                 break;
             case nameof(OrderBookAdapter.GenericConfiguration.BaseDynamicPrecision):
                 _adapter.SyncDynamicPrecision();
@@ -395,11 +394,11 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                 _adapter.SyncDynamicPrecision();
                 _processorsManager.TradeTicksProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+                    _parent.TradeTicksWpfPlot.Refresh();
                 });
                 break;
             case nameof(OrderBookAdapter.GenericConfiguration.TradeTickSpacingPercent):
-                ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+                _parent.OrderBookWpfPlot.Refresh();
                 RenderTimeSep();
                 break;
             case nameof(OrderBookAdapter.GenericConfiguration.ClusterTimeIntervalMinutes):
@@ -410,7 +409,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                     _parent.ModeManager.SetupSubControls(_adapter.OrderBookMode);
                 }
 
-                ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                _parent.TicksClusterWpfPlot.Refresh();
                 break;
             case nameof(OrderBookAdapter.GenericConfiguration.TrailingStopCallbackRatePercent):
                 _adapter.UpdateDisplayTrailingStopCallbackRate();
@@ -426,7 +425,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
             case nameof(OrderBookAdapter.GenericConfiguration.FundingLevelShowWithinMinutes):
                 _processorsManager.OrderBookProcessor.EnqueueHandleFundingLevel(false, delegate()
                 {
-                    ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+                    _parent.TradeTicksWpfPlot.Refresh();
                 });
                 break;
         }
@@ -447,7 +446,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                 {
                     _actionNotificationManager.TryFillPreviewOrders();
 
-                    ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+                    _parent.OrderBookWpfPlot.Refresh();
                     ApplyPreviewOrdersChangesForOhlcPriceLabel();
 
                     return;
@@ -455,13 +454,13 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
                 if (_adapter.RulerStyle == OrderBookRulerStyle.RulerAbovePrice)
                 {
-                    ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+                    _parent.OrderBookWpfPlot.Refresh();
                     ApplyPreviewOrdersChangesForOhlcPriceLabel();
 
                     return;
                 }
 
-                ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+                _parent.OrderBookWpfPlot.Refresh();
                 break;
             case nameof(OrderBookAdapter.Precision):
                 // Cluster and tape precision are applied synchronously, while the order book waits
@@ -470,13 +469,13 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                 _parent.TradeTicksWpfPlot.ApplyPrecision();
                 _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                    _parent.TicksClusterWpfPlot.Refresh();
                 });
                 _processorsManager.OrderBookProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
                     _parent.OrderBookWpfPlot.ApplyPrecision();
                     _renderersManager.OrderBookDraggablePlotHandler.UpdateDisplayedOrders();
-                    ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+                    _parent.OrderBookWpfPlot.Refresh();
                     RenderTimeSep();
                 }, false);
                 _processorsManager.TradeTicksProcessor.EnqueuePriorityApplyPrecision(delegate()
@@ -485,41 +484,41 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
                 break;
             case nameof(OrderBookAdapter.ClusterTimeInterval):
                 _parent.TicksClusterWpfPlot.ApplyTimeInterval();
-                ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                _parent.TicksClusterWpfPlot.Refresh();
                 break;
             case nameof(OrderBookAdapter.UtcTimeZoneOffset):
                 _parent.TicksClusterWpfPlot.ApplyTimeInterval();
                 _processorsManager.TickClusterProcessor.ApplyTimeIntervalOnUi(delegate()
                 {
                     _parent.TicksClusterWpfPlot.TrySetLimits();
-                    ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                    _parent.TicksClusterWpfPlot.Refresh();
                 });
                 break;
             case nameof(OrderBookAdapter.ClusterVisibleLimit):
                 _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                    _parent.TicksClusterWpfPlot.Refresh();
                 });
                 break;
             case nameof(OrderBookAdapter.FilteredTickVolume):
                 _processorsManager.TradeTicksProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                    _parent.TicksClusterWpfPlot.Refresh();
                 });
                 break;
             case nameof(OrderBookAdapter.UseDollarMode):
                 _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+                    _parent.TicksClusterWpfPlot.Refresh();
                 });
                 _processorsManager.OrderBookProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+                    _parent.OrderBookWpfPlot.Refresh();
                     RenderTimeSep();
                 }, true);
                 _processorsManager.TradeTicksProcessor.EnqueuePriorityApplyPrecision(delegate()
                 {
-                    ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+                    _parent.TradeTicksWpfPlot.Refresh();
                 });
                 break;
         }
@@ -548,16 +547,16 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
     {
         var scaleFactor = dpiScale.DpiScaleY;
 
-        ((WpfPlotBase)_parent.OrderBookWpfPlot).Plot.ScaleFactor = scaleFactor;
-        ((WpfPlotBase)_parent.TradeTicksWpfPlot).Plot.ScaleFactor = scaleFactor;
-        ((WpfPlotBase)_parent.TicksClusterWpfPlot).Plot.ScaleFactor = scaleFactor;
+        _parent.OrderBookWpfPlot.Plot.ScaleFactor = scaleFactor;
+        _parent.TradeTicksWpfPlot.Plot.ScaleFactor = scaleFactor;
+        _parent.TicksClusterWpfPlot.Plot.ScaleFactor = scaleFactor;
     }
 
     public void ApplyPreviewOrdersChanges()
     {
-        ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
-        ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
-        ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+        _parent.OrderBookWpfPlot.Refresh();
+        _parent.TradeTicksWpfPlot.Refresh();
+        _parent.TicksClusterWpfPlot.Refresh();
     }
 
     /// <summary>
@@ -571,14 +570,14 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         }
 
         _parent.OrderBookWpfPlot.ApplyPrecision();
-        ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+        _parent.OrderBookWpfPlot.Refresh();
     }
 
     public void ApplyTimeZone()
     {
         _processorsManager.TickClusterProcessor.EnqueuePriorityApplyPrecision(delegate()
         {
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         });
     }
 
@@ -650,7 +649,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
 
     private void RefreshOrderBookPlot()
     {
-        ((WpfPlotBase)_parent.OrderBookWpfPlot).Refresh();
+        _parent.OrderBookWpfPlot.Refresh();
         ApplyNeededResize();
     }
 
@@ -724,11 +723,11 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
     {
         if (_adapter.OrderBookMode == OrderBookMode.TicksHidden)
         {
-            ((WpfPlotBase)_parent.TicksClusterWpfPlot).Refresh();
+            _parent.TicksClusterWpfPlot.Refresh();
         }
         else
         {
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
         }
     }
 
@@ -746,7 +745,7 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
     {
         _processorsManager.OrderBookProcessor.EnqueueHandleFundingLevel(true, delegate()
         {
-            ((WpfPlotBase)_parent.TradeTicksWpfPlot).Refresh();
+            _parent.TradeTicksWpfPlot.Refresh();
         });
     }
 
