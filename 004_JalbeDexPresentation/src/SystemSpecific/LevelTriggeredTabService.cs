@@ -52,7 +52,7 @@ public class LevelTriggeredTabService
         if (!_appConfiguration.WorkspaceGenericConfiguration.EnableLevelTriggeredTabOpen)
             return;
 
-        CurrencyPairKey currentPairKey = ((CurrencyPairBase)args.CurrencyPair).ToCurrencyPairKey;
+        CurrencyPairKey currentPairKey = args.CurrencyPair.ToCurrencyPairKey;
         List<GenericLevel> levelsToProcess = args.Levels
             .Where(l => !_levelsThatOpenedTab.Contains(new LevelTriggerKey(currentPairKey, l.TimeStamp, l.Price)))
             .ToList();
@@ -117,7 +117,7 @@ public class LevelTriggeredTabService
 
     private void MarkLevelsAsProcessed(CurrencyPair currencyPair, IEnumerable<GenericLevel> levels)
     {
-        CurrencyPairKey pairKey = ((CurrencyPairBase)currencyPair).ToCurrencyPairKey;
+        CurrencyPairKey pairKey = currencyPair.ToCurrencyPairKey;
         foreach (GenericLevel level in levels)
             _levelsThatOpenedTab.Add(new LevelTriggerKey(pairKey, level.TimeStamp, level.Price));
     }

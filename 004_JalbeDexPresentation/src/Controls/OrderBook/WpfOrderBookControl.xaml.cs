@@ -168,13 +168,13 @@ namespace JalbeDex.Presentation.Controls.OrderBook
             _isOrderBookChromeLayoutUpdatePending = true;
             // Loaded priority runs after the current layout pass, so the margin and template
             // changes do not feed back into the arrange that raised them.
-            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, (Action)(() =>
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, () =>
             {
                 // Cleared before applying, so size changes caused by this pass can schedule one
                 // more update instead of being lost.
                 _isOrderBookChromeLayoutUpdatePending = false;
                 ApplyOrderBookChromeLayout();
-            }));
+            });
         }
         private void SubscribeToOrderBookChromeLayoutEvents()
         {

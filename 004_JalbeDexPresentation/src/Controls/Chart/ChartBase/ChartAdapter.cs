@@ -160,7 +160,7 @@ public sealed class ChartAdapter : NotifyPropertyChangedBase, IDisposable, ILeve
 	public CurrencyPair CurrentCurrencyPair {
 		get => _currentCurrencyPair;
 		set {
-			if ((CurrencyPairBase)_currentCurrencyPair == value) {
+			if (_currentCurrencyPair == value) {
 				return;
 			}
 

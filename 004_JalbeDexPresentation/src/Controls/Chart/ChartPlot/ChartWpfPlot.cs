@@ -2,7 +2,6 @@ using JalbeDex.ApplicationCore.Configurations.TimeZone;
 using JalbeDex.ApplicationCore.Helpers;
 using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Interfaces.Chart;
-using JalbeDex.ApplicationCore.Primitives.Interfaces.Themes;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Records;
 using JalbeDex.ApplicationCore.Utilities;
@@ -716,7 +715,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     }
     private void CommonAssignments()
     {
-        ((IThemeChart)chartPalette.GetToolsTheme).ChartThemeChanged += ChartPaletteChanged;
+        chartPalette.GetToolsTheme.ChartThemeChanged += ChartPaletteChanged;
         chartAdapter.ChartGenericConfiguration.FontSizeChanged += ChartFontChanged;
         chartAdapter.ChartGenericConfiguration.CrosshairSettingsChanged += CrosshairSettingsChanged;
         chartAdapter.ChartGenericConfiguration.PropertyChanged += ChartGenericConfigurationPropertyChanged;
@@ -1686,12 +1685,12 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
             : Fonts.Default;
         Plot.Axes.Right.TickLabelStyle.FontName = fontName;
         Plot.Axes.Bottom.TickLabelStyle.FontName = fontName;
-        Plot.Axes.Right.TickLabelStyle.FontSize = (float)chartAdapter.ChartGenericConfiguration.FontSize;
-        Plot.Axes.Bottom.TickLabelStyle.FontSize = (float)chartAdapter.ChartGenericConfiguration.FontSize;
+        Plot.Axes.Right.TickLabelStyle.FontSize = chartAdapter.ChartGenericConfiguration.FontSize;
+        Plot.Axes.Bottom.TickLabelStyle.FontSize = chartAdapter.ChartGenericConfiguration.FontSize;
         Crosshair.VerticalLine.LabelStyle.FontName = fontName;
         Crosshair.HorizontalLine.LabelStyle.FontName = fontName;
-        Crosshair.VerticalLine.LabelStyle.FontSize = (float)chartAdapter.ChartGenericConfiguration.FontSize;
-        Crosshair.HorizontalLine.LabelStyle.FontSize = (float)chartAdapter.ChartGenericConfiguration.FontSize;
+        Crosshair.VerticalLine.LabelStyle.FontSize = chartAdapter.ChartGenericConfiguration.FontSize;
+        Crosshair.HorizontalLine.LabelStyle.FontSize = chartAdapter.ChartGenericConfiguration.FontSize;
         if (ChartStatusInfo != null)
             ChartStatusInfo.ApplyFontSize(chartAdapter.ChartGenericConfiguration.FontSize, fontName);
     }
@@ -2183,7 +2182,7 @@ public sealed class ChartWpfPlot : WpfPlot, IChartWpfPlot, IDisposable
     #endregion
     public void Dispose()
     {
-        ((IThemeChart)chartPalette.GetToolsTheme).ChartThemeChanged -= ChartPaletteChanged;
+        chartPalette.GetToolsTheme.ChartThemeChanged -= ChartPaletteChanged;
         chartAdapter.ChartGenericConfiguration.FontSizeChanged -= ChartFontChanged;
         chartAdapter.ChartGenericConfiguration.CrosshairSettingsChanged -= CrosshairSettingsChanged;
         chartAdapter.ChartGenericConfiguration.PropertyChanged -= ChartGenericConfigurationPropertyChanged;

@@ -213,7 +213,7 @@ public class ScreenerLevelsPlottable : IPlottable
 
         if (m_chartConfiguration.ShowScreenerDensityErosionTime)
         {
-            string timeStr = FormatTimeSpan((double)level.DensityErosionTime);
+            string timeStr = FormatTimeSpan(level.DensityErosionTime);
             lines.Add($"{Resources.Chart_Plottables_DensityErosionTime} {timeStr}");
         }
 

@@ -439,7 +439,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartStatusInformation
             float maxLeft = envelopeRight;
             float availableWidth = maxLeft - desiredLeft;
             float contentRequired = horizontalInset +
-                Math.Max((float)priceTextSize.Width, hasTimeText ? timeTextSize.Width : 0) + 8;
+                Math.Max(priceTextSize.Width, hasTimeText ? timeTextSize.Width : 0) + 8;
             float minimumEnvelopeWidth = contentRequired;
             float adjustedLeft = desiredLeft;
             float adjustedRight = maxLeft;
@@ -486,7 +486,7 @@ namespace JalbeDex.Presentation.Controls.Chart.ChartStatusInformation
             rp.Canvas.DrawRoundRect(envelope, 2, 2, strokePaint);
             float textX = envelope.Left + 6;
             // The text keeps at least 8 px on the right when the envelope is tight.
-            float maxTextX = envelope.Right - Math.Max((float)priceTextSize.Width, hasTimeText ? timeTextSize.Width : 0) - 8;
+            float maxTextX = envelope.Right - Math.Max(priceTextSize.Width, hasTimeText ? timeTextSize.Width : 0) - 8;
             if (textX > maxTextX)
             {
                 textX = Math.Max(envelope.Left + 1, maxTextX);

@@ -175,8 +175,8 @@ public class DatePriceRange: AbstractDrawingPlottable
 
         // The prices are read back from the right axis at the pixel Ys, so they follow that axis
         // and not the point coordinates.
-        var endPrice = ((IAxis)rp.Plot.Axes.Right).GetCoordinate(endCorner.Y, rp.DataRect);
-        var startPrice = ((IAxis)rp.Plot.Axes.Right).GetCoordinate(startCorner.Y, rp.DataRect);
+        var endPrice = rp.Plot.Axes.Right.GetCoordinate(endCorner.Y, rp.DataRect);
+        var startPrice = rp.Plot.Axes.Right.GetCoordinate(startCorner.Y, rp.DataRect);
 
         var priceDifference = endPrice - startPrice;
         // The percentage is relative to the start price. For example, start 200 and end 210 give a

@@ -250,7 +250,7 @@ public class AutoLevels : AbstractIndicator, IDisposable
                 if (level.Touches < _cfg.ChartGenericConfiguration.AutoLevelsMinTouches)
                     continue;
 
-                if (level.Price < ((ScottPlot.IAxis)axes.YAxis).Range.Min || level.Price > ((ScottPlot.IAxis)axes.YAxis).Range.Max)
+                if (level.Price < axes.YAxis.Range.Min || level.Price > axes.YAxis.Range.Max)
                     continue;
 
                 if (level.Age > 1)

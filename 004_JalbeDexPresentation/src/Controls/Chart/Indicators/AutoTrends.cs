@@ -249,8 +249,8 @@ public class AutoTrends : AbstractIndicator, IDisposable
         var lastX = lastDateTime.ToOADate();
         var nowUtc = DateTime.UtcNow;
 
-        var priceMin = ((IAxis)axes.YAxis).Range.Min;
-        var priceMax = ((IAxis)axes.YAxis).Range.Max;
+        var priceMin = axes.YAxis.Range.Min;
+        var priceMax = axes.YAxis.Range.Max;
 
         // Distance filter: skip candidates too far from current price
         var lastPrice = Math.Abs(candles[^1].Close);

@@ -300,7 +300,7 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
 
             // Switching pair or candle interval discards every cached record, the covered range
             // and the exhaustion flags, because records are only valid for one pair and interval.
-            if ((CurrencyPairBase)currencyPair != _currentPair || currentKlineTimeSpan != _barTimeSpan)
+            if (currencyPair != _currentPair || currentKlineTimeSpan != _barTimeSpan)
             {
                 _currentPair = currencyPair;
                 _rawRecords.Clear();
@@ -402,7 +402,7 @@ public class Heatmap : AbstractIndicator, IDisposable, IPaidFeature
                     {
                         // Records are kept only while the pair and interval they were requested for
                         // are still current.
-                        if ((CurrencyPairBase)currencyPair != _currentPair || requestBarTimeSpan != _barTimeSpan)
+                        if (currencyPair != _currentPair || requestBarTimeSpan != _barTimeSpan)
                             break;
 
                         // Duplicates are detected by (price, start time); a repeat of either pair

@@ -166,7 +166,7 @@ namespace JalbeDex.Presentation.Controls.Chart.Indicators
             {
                 profile.Add(new PriceVolume
                 {
-                    PriceLevel = minPrice + ((double)i * (double)priceStep),
+                    PriceLevel = minPrice + (i * (double)priceStep),
                     Volume = 0
                 });
             }
@@ -175,7 +175,7 @@ namespace JalbeDex.Presentation.Controls.Chart.Indicators
             {
                 for (int i = 0; i < intervals; i++)
                 {
-                    double lowerBound = minPrice + ((double)i * (double)priceStep);
+                    double lowerBound = minPrice + (i * (double)priceStep);
                     double upperBound = lowerBound + (double)priceStep;
 
                     if (mode.Type == VolumeAggregationMode.Sum)

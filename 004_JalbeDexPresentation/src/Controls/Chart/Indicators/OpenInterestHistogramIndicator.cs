@@ -340,7 +340,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
             yield break;
         }
 
-        double rawStep = (max - min) / (double)maxCount;
+        double rawStep = (max - min) / maxCount;
         double magnitude = Math.Pow(10.0, Math.Floor(Math.Log10(rawStep)));
         double normalized = rawStep / magnitude;
         double step = (normalized < 1.5 ? (1.0 * magnitude) : (normalized < 3.0 ? (2.0 * magnitude) : (normalized < 7.0 ? (5.0 * magnitude) : (10.0 * magnitude))));
@@ -415,7 +415,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
 
         // Bucket sizes are compared ignoring case. The same pair and bucket only re-subscribes if
         // no request has been made yet.
-        bool sameTarget = _currencyPair != null && _currencyPair!.Equals((object)currencyPair)
+        bool sameTarget = _currencyPair != null && _currencyPair!.Equals(currencyPair)
                                   && string.Equals(_bucketSize, bucketSize, StringComparison.OrdinalIgnoreCase);
         if (sameTarget && _subscriptionRequested)
         {
@@ -438,7 +438,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
         // Unsubscribing and subscribing run off the render thread, so drawing never waits on the
         // service. Until the finally block clears _isLoading, later calls return early, so only
         // one request is in flight at a time.
-        _ = Task.Run((Func<Task>)(async () =>
+        _ = Task.Run(async () =>
         {
             OpenInterestSubscription? value = null;
             try
@@ -462,7 +462,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
                     // The target may have changed while SubscribeAsync was awaited. A subscription
                     // for an outdated pair or bucket is disposed instead of stored, so the
                     // snapshot always matches what _currencyPair and _bucketSize say.
-                    if (_currencyPair != null && _currencyPair!.Equals((object)currencyPair)
+                    if (_currencyPair != null && _currencyPair!.Equals(currencyPair)
                                     && string.Equals(_bucketSize, bucketSize, StringComparison.OrdinalIgnoreCase))
                     {
                         _subscription = value;
@@ -496,7 +496,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
             {
                 _isLoading = false;
             }
-        }));
+        });
     }
 
     private static string ShortenErrorMessage(string? message)
@@ -529,7 +529,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
         this._bucketSize = null;
         if (openInterestSubscription is not null)
         {
-            _ = Task.Run((Func<Task>)(async () =>
+            _ = Task.Run(async () =>
             {
                 try
                 {
@@ -538,7 +538,7 @@ public sealed class OpenInterestHistogramIndicator : AbstractIndicator
                 catch
                 {
                 }
-            }));
+            });
         }
     }
 

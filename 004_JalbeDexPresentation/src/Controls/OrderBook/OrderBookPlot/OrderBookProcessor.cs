@@ -1273,7 +1273,7 @@ public class OrderBookProcessor : IDisposable
 						Order firstOrder = realOrders.FirstOrDefault();
 						return new DisplayedOrder
 						{
-							ExchangeType = firstOrder != null ? (CommonExchangeType)firstOrder.CurrencyPair.ExchangeType : default,
+							ExchangeType = firstOrder != null ? firstOrder.CurrencyPair.ExchangeType : default,
 							MarketType = subGrouping.Key.MarketType,
 							PriceCoordinate = subGrouping.Key.Coordinate,
 							Side = subGrouping.Key.Side,

@@ -136,7 +136,7 @@ public class TickClusterRenderer: IPlottable
             // With step scaling, volume is divided by the precision step first, so the same widths
             // keep their meaning across precision changes.
             var rowWidth = _orderBookAdapter.GenericConfiguration.ScaleVolumesWithStep 
-                ? cell.Quantity / (decimal)_orderBookAdapter.PrecisionStep * (decimal)cellWidth 
+                ? cell.Quantity / _orderBookAdapter.PrecisionStep * (decimal)cellWidth 
                 : cell.Quantity * (decimal)cellWidth;
             
             SKPaint rowPaint;

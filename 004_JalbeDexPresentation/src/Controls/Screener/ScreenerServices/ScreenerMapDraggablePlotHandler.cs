@@ -42,7 +42,7 @@ public class ScreenerMapDraggablePlotHandler : BaseDraggablePlotHandler
 
     public override void OnMouseMove(DpiMousePosition dpiMousePosition, IPlotControl plotControl, MouseEventArgs e)
     {
-        ProcessMouseMove(dpiMousePosition, plotControl, (DependencyObject)((RoutedEventArgs)e).Source);
+        ProcessMouseMove(dpiMousePosition, plotControl, (DependencyObject)e.Source);
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ public class ScreenerMapDraggablePlotHandler : BaseDraggablePlotHandler
 
         ClearHighlightAndRef();
 
-        ProcessMouseMove(dpiMousePosition, plotControl, (DependencyObject)((RoutedEventArgs)e).Source);
+        ProcessMouseMove(dpiMousePosition, plotControl, (DependencyObject)e.Source);
     }
 
     private void ClearHighlightAndRef()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
 using JalbeDex.ApplicationCore.Primitives.Enums.Watchlist;
-using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.Presentation.Controls.CommonWpfPlot;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
 using JalbeDex.Presentation.Controls.Spreadsheet.SpreadsheetBase;
@@ -199,7 +198,7 @@ namespace JalbeDex.Presentation.Controls.Watchlist.WatchlistPlot {
                     // Only the first column shows the exchange icon, and the text is moved right
                     // by the icon size so it does not overlap.
                     if (column.Index == 0) {
-                        SKImage? icon = iconProvider.Get(((CurrencyPairBase)displayedRow.CurrencyPair).ExchangeType, k_IconPixelSize);
+                        SKImage? icon = iconProvider.Get(displayedRow.CurrencyPair.ExchangeType, k_IconPixelSize);
                         if (icon != null) {
                             iconStartPixel += k_IconPixelSize;
                             rp.Canvas.DrawImage(icon, column.XLeftPixel, rowCenterY - k_IconPixelSize / 2f);

@@ -128,7 +128,7 @@ public static class WatchlistSpreadsheetFactory
 			// widths 1.5, 1.0 and 1.0 the sum is 3.5, so the shares are about 42.86, 28.57 and
 			// 28.57. If every width is zero or negative the sum is 0, so the columns split evenly,
 			// and four columns take 25 each.
-			double num5 = ((num > 0.0) ? (100.0 * Math.Max(0.0, descriptor.Width) / num) : (100.0 / (double)count));
+			double num5 = ((num > 0.0) ? (100.0 * Math.Max(0.0, descriptor.Width) / num) : (100.0 / count));
 			// The last column always ends at exactly 100, so rounding drift in the double sums
 			// never leaves a gap or an overflow at the right edge. Each column starts where the
 			// previous one ended, so the ranges tile 0 to 100 without overlap.

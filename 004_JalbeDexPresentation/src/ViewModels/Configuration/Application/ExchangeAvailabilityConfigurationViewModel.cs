@@ -41,7 +41,7 @@ public class ExchangeAvailabilityConfigurationViewModel : BaseConfigurationAreaV
     
         // The shared default entry always sits first, so "no proxy" stays selectable even when no
         // proxies are configured.
-        ProxyModels.Reset((IEnumerable<ProxyConfigurationModel>) [ProxyConfigurationModelDefaults.Instance, ..connectionsConfigurationService.ProxyModels]);
+        ProxyModels.Reset([ProxyConfigurationModelDefaults.Instance, ..connectionsConfigurationService.ProxyModels]);
     
         connectionsConfigurationService.ProxyModels.CollectionChanged += (_, _) =>
         {
@@ -81,7 +81,7 @@ public class ExchangeAvailabilityConfigurationViewModel : BaseConfigurationAreaV
     
             // Rebuilt only after the fallback, so the removed proxy is still in this list while
             // the exchanges are moved off it.
-            ProxyModels.SafeReset((IEnumerable<ProxyConfigurationModel>) [ProxyConfigurationModelDefaults.Instance, ..connectionsConfigurationService.ProxyModels]);
+            ProxyModels.SafeReset([ProxyConfigurationModelDefaults.Instance, ..connectionsConfigurationService.ProxyModels]);
         };
 
         ReconnectExchange = new AsyncRelayCommand<ExchangeAvailabilityModel>(async model =>

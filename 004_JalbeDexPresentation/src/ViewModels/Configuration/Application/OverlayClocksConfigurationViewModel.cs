@@ -358,7 +358,7 @@ public class OverlayClocksConfigurationViewModel : BaseConfigurationAreaViewMode
                 nameof(IsTtsVisibleFifteenMinBeforeFunding),
                 nameof(IsCustomSoundVisibleFifteenMinBeforeFunding),
                 nameof(DisplayedVoiceModeFifteenMinBeforeFunding)),
-            _ => ((string?)null, (string?)null, (string?)null)
+            _ => (null, null, null)
         };
 
         if (ttsProp is not null)
