@@ -10,10 +10,6 @@ namespace JalbeDex.Presentation.HostBuilders;
 /// </summary>
 public static class WindowsHostBuilderExtensions
 {
-    /// <summary>
-    /// The parent registrations also run ConfigureWindow, so a parent type also gets every child
-    /// window service.
-    /// </summary>
     public static IServiceCollection ConfigureAllWindows(this IServiceCollection services)
     {
         ConfigureWindow<ChartViewModel>(services);
@@ -31,11 +27,5 @@ public static class WindowsHostBuilderExtensions
     private static void ConfigureWindow<TWindowViewModel>(IServiceCollection services)
         where TWindowViewModel : ViewModelBase
     {
-    }
-
-    private static void ConfigureParentWindow<TWindowViewModel>(IServiceCollection services)
-        where TWindowViewModel : ViewModelBase
-    {
-        ConfigureWindow<TWindowViewModel>(services);
     }
 }
