@@ -5,7 +5,7 @@ namespace Updater;
 /// </summary>
 public static class Logging
 {
-    public const string RollingBackProd_2 = "Domain switched, next level routing: {IsNextLevelRouting}";
+    public const string RollingBackProd = "Domain switched, next level routing: {IsNextLevelRouting}";
     public const string RollingBackProdInvalid = "Domain switch ignored within 15 minutes of the last one, next level routing: {IsNextLevelRouting}";
-    public const string GeoLocationServiceError_5 = "Geo-location lookup failed: {Message}";
+    public const string GeoLocationServiceError = "Geo-location lookup failed: {Message}";
 }

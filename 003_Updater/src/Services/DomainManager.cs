@@ -55,7 +55,7 @@ public sealed class DomainManager
             if (DateTime.Now - _previousRollBack >= TimeSpan.FromMinutes(15))
             {
                 _isNextLevelRouting = !_isNextLevelRouting;
-                _logger.LogWarning(Logging.RollingBackProd_2, _isNextLevelRouting);
+                _logger.LogWarning(Logging.RollingBackProd, _isNextLevelRouting);
                 _previousRollBack = DateTime.Now;
             }
             else

@@ -58,7 +58,7 @@ public class GeoLocationService
         }
         catch (Exception ex)
         {
-            _logger.LogError(Logging.GeoLocationServiceError_5, ex.Message);
+            _logger.LogError(Logging.GeoLocationServiceError, ex.Message);
             return null;
         }
     }
