@@ -104,8 +104,7 @@ public class UpdaterService
         //MainDomain
         try
         {
-            var stopTimer = TimeSpan.FromSeconds(15);
-            using CancellationTokenSource cts = new (stopTimer);
+            using CancellationTokenSource cts = new (TimeSpan.FromSeconds(15));
 
             logger.LogInformation("ProcessingRequest: {Url}", httpClient.BaseAddress + Url.Build);
             response = await httpClient.SendAsync(
