@@ -58,9 +58,9 @@ public static class WatchlistSpreadsheetFactory
 				// The rate is stored as a fraction and shown as a percentage, so a rate of 0.0001
 				// becomes 0.01 and is displayed as "0.01%". The sort value keeps full precision,
 				// and only the text is rounded to four places.
-				decimal num = fundingData.Rate * 100m;
-				row.StringData[17] = Math.Round(num, 4).ToString(CultureInfo.InvariantCulture) + "%";
-				WatchlistSpreadsheetFactory.AssignPercentData(row, 17, num);
+				decimal ratePercent = fundingData.Rate * 100m;
+				row.StringData[17] = Math.Round(ratePercent, 4).ToString(CultureInfo.InvariantCulture) + "%";
+				WatchlistSpreadsheetFactory.AssignPercentData(row, 17, ratePercent);
 			}
 		};
 	}
@@ -115,26 +115,26 @@ public static class WatchlistSpreadsheetFactory
 		}
 		// Negative widths are clamped to zero here and again per column, so a bad descriptor takes
 		// no space and never shrinks the others.
-		double num = descriptors.Sum((SpreadsheetColumnDescriptor d) => Math.Max(0.0, d.Width));
-		double num2 = 0.0;
-		int num3 = 0;
+		double totalWidth = descriptors.Sum((SpreadsheetColumnDescriptor d) => Math.Max(0.0, d.Width));
+		double previousEnd = 0.0;
+		int columnNumber = 0;
 		L instance = L.Instance;
 		foreach (SpreadsheetColumnDescriptor descriptor in descriptors)
 		{
-			num3++;
-			bool flag = num3 == count;
-			double num4 = num2;
+			columnNumber++;
+			bool isLast = columnNumber == count;
+			double start = previousEnd;
 			// Each column's share is its clamped width over the summed width, scaled to 100. With
 			// widths 1.5, 1.0 and 1.0 the sum is 3.5, so the shares are about 42.86, 28.57 and
 			// 28.57. If every width is zero or negative the sum is 0, so the columns split evenly,
 			// and four columns take 25 each.
-			double num5 = ((num > 0.0) ? (100.0 * Math.Max(0.0, descriptor.Width) / num) : (100.0 / count));
+			double share = ((totalWidth > 0.0) ? (100.0 * Math.Max(0.0, descriptor.Width) / totalWidth) : (100.0 / count));
 			// The last column always ends at exactly 100, so rounding drift in the double sums
 			// never leaves a gap or an overflow at the right edge. Each column starts where the
 			// previous one ended, so the ranges tile 0 to 100 without overlap.
-			double num6 = (flag ? 100.0 : (num4 + num5));
-			list.Add(new DisplayedSpreadsheetColumn(num4, num6, descriptor.ColumnIndex, instance[descriptor.TranslationKey], descriptor.TranslationKey, descriptor.SortMode));
-			num2 = num6;
+			double end = (isLast ? 100.0 : (start + share));
+			list.Add(new DisplayedSpreadsheetColumn(start, end, descriptor.ColumnIndex, instance[descriptor.TranslationKey], descriptor.TranslationKey, descriptor.SortMode));
+			previousEnd = end;
 		}
 		return list;
 	}
@@ -251,10 +251,10 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetChange1h(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetChangePercent1h(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetChangePercent1h(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal value = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			row.StringData[3] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) + "%";
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 3, value);
 		}
@@ -262,10 +262,10 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetChange4h(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetChangePercent4h(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetChangePercent4h(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal value = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			row.StringData[4] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) + "%";
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 4, value);
 		}
@@ -282,10 +282,10 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetNatr(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetNatr(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetNatr(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal value = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			row.StringData[6] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) + "%";
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 6, value);
 		}
@@ -293,22 +293,22 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetCorrelation(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetBtcCorrelation(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetBtcCorrelation(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal num2 = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			// The correlation is shown as a plain number with no percent sign.
-			row.StringData[7] = Math.Round(num2, 2).ToString(CultureInfo.InvariantCulture);
-			WatchlistSpreadsheetFactory.AssignPercentData(row, 7, num2);
+			row.StringData[7] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture);
+			WatchlistSpreadsheetFactory.AssignPercentData(row, 7, value);
 		}
 	}
 
 	private static void SetRelativeVolume(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetRelativeVolume(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetRelativeVolume(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal value = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			row.StringData[8] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) + "%";
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 8, value);
 		}
@@ -316,10 +316,10 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetVolatility(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetVolatility(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetVolatility(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal value = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			row.StringData[9] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) + "%";
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 9, value);
 		}
@@ -327,10 +327,10 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetVolatilityExpand(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetVolatilityExpand(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetVolatilityExpand(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal value = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			row.StringData[10] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) + "%";
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 10, value);
 		}
@@ -338,10 +338,10 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetImpulse(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetImpulsePercent(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetImpulsePercent(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal value = num.GetValueOrDefault();
+			decimal value = metric.GetValueOrDefault();
 			row.StringData[11] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) + "%";
 			WatchlistSpreadsheetFactory.AssignPercentData(row, 11, value);
 		}
@@ -349,56 +349,56 @@ public static class WatchlistSpreadsheetFactory
 
 	private static void SetTrades5m(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetTrades5m(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetTrades5m(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal num2 = num.GetValueOrDefault();
-			row.StringData[12] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
-			WatchlistSpreadsheetFactory.AssignPercentData(row, 12, num2);
+			decimal value = metric.GetValueOrDefault();
+			row.StringData[12] = PlotUtilities.GetQuantityText(value, isThousandsReduced: true, 4);
+			WatchlistSpreadsheetFactory.AssignPercentData(row, 12, value);
 		}
 	}
 
 	private static void SetTrades1h(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetTrades1h(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetTrades1h(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal num2 = num.GetValueOrDefault();
-			row.StringData[13] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
-			WatchlistSpreadsheetFactory.AssignPercentData(row, 13, num2);
+			decimal value = metric.GetValueOrDefault();
+			row.StringData[13] = PlotUtilities.GetQuantityText(value, isThousandsReduced: true, 4);
+			WatchlistSpreadsheetFactory.AssignPercentData(row, 13, value);
 		}
 	}
 
 	private static void SetTrades4h(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetTrades4h(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetTrades4h(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal num2 = num.GetValueOrDefault();
-			row.StringData[14] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
-			WatchlistSpreadsheetFactory.AssignPercentData(row, 14, num2);
+			decimal value = metric.GetValueOrDefault();
+			row.StringData[14] = PlotUtilities.GetQuantityText(value, isThousandsReduced: true, 4);
+			WatchlistSpreadsheetFactory.AssignPercentData(row, 14, value);
 		}
 	}
 
 	private static void SetTrades24h(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetTrades24h(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetTrades24h(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal num2 = num.GetValueOrDefault();
-			row.StringData[15] = PlotUtilities.GetQuantityText(num2, isThousandsReduced: true, 4);
-			WatchlistSpreadsheetFactory.AssignPercentData(row, 15, num2);
+			decimal value = metric.GetValueOrDefault();
+			row.StringData[15] = PlotUtilities.GetQuantityText(value, isThousandsReduced: true, 4);
+			WatchlistSpreadsheetFactory.AssignPercentData(row, 15, value);
 		}
 	}
 
 	private static void SetVolumeExpand(DisplayedWatchlistRow row)
 	{
-		decimal? num = ScreenerMetricsUtils.GetVolumeExpand(row.CurrencyPair);
-		if (num.HasValue)
+		decimal? metric = ScreenerMetricsUtils.GetVolumeExpand(row.CurrencyPair);
+		if (metric.HasValue)
 		{
-			decimal num2 = num.GetValueOrDefault();
-			row.StringData[16] = Math.Round(num2, 2).ToString(CultureInfo.InvariantCulture) ?? "";
-			WatchlistSpreadsheetFactory.AssignPercentData(row, 16, num2);
+			decimal value = metric.GetValueOrDefault();
+			row.StringData[16] = Math.Round(value, 2).ToString(CultureInfo.InvariantCulture) ?? "";
+			WatchlistSpreadsheetFactory.AssignPercentData(row, 16, value);
 		}
 	}
 
