@@ -134,20 +134,20 @@ public class AbstractDrawingPlottableConverter : JsonConverter<AbstractDrawingPl
 		JsonElement rootElement = jsonDocument.RootElement;
 		// The discriminator property is required; an object without it is rejected rather than
 		// guessed.
-		if (!rootElement.TryGetProperty(f.ua.걚걮(), out var value))
+		if (!rootElement.TryGetProperty(f.ua.걚걮(), out var typeProperty))
 		{
 			throw new JsonException(f.ua.걚걎());
 		}
 		// The stored value is cast straight to the enum, so renumbering DrawElementType members
 		// breaks previously saved drawings.
-		DrawElementType drawElementType = (DrawElementType)value.GetInt32();
-		if (!AbstractDrawingPlottableConverter.ElementTypes.TryGetValue(drawElementType, out var value2))
+		DrawElementType drawElementType = (DrawElementType)typeProperty.GetInt32();
+		if (!AbstractDrawingPlottableConverter.ElementTypes.TryGetValue(drawElementType, out var concreteType))
 		{
 			throw new JsonException($"{f.ua.걚걇()}{drawElementType}");
 		}
 		// Deserializes against the concrete type, not the abstract one, so this converter is not
 		// re-entered for the same object.
-		return (AbstractDrawingPlottable)JsonSerializer.Deserialize(rootElement.GetRawText(), value2, options);
+		return (AbstractDrawingPlottable)JsonSerializer.Deserialize(rootElement.GetRawText(), concreteType, options);
 	}
 
 	public override void Write(Utf8JsonWriter writer, AbstractDrawingPlottable value, JsonSerializerOptions options)

@@ -88,19 +88,19 @@ public class Arc : AbstractDrawingPlottable
 
 	public override bool IsPointOverLine(SKPoint point)
 	{
-		bool flag = false;
+		bool isOverCurve = false;
 		// Tests about every tenth segment; with 50 samples the step is 5. With fewer than 10
 		// samples the step is 0 and the loop would not advance.
 		int step = this.interpolatedPixels.Length / 10;
 		for (int i = 0; i < this.interpolatedPixels.Length - 1; i += step)
 		{
-			flag = point.IsOverLine(this.interpolatedPixels[i], this.interpolatedPixels[i + 1], 4f);
-			if (flag)
+			isOverCurve = point.IsOverLine(this.interpolatedPixels[i], this.interpolatedPixels[i + 1], 4f);
+			if (isOverCurve)
 			{
 				break;
 			}
 		}
 		// The chord counts as a hit as well as the curve.
-		return (point.IsOverLine(Points[0].Pixel, Points[1].Pixel, 4f) || flag) ? true : false;
+		return (point.IsOverLine(Points[0].Pixel, Points[1].Pixel, 4f) || isOverCurve) ? true : false;
 	}
 }

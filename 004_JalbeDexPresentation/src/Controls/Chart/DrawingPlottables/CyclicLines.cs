@@ -31,16 +31,16 @@ public class CyclicLines : AbstractDrawingPlottable
 		Points[1].Pixel = Axes.GetSkPoint(Points[1].Coordinates);
 		// Spacing in pixels; negative when the second point is left of the first, so lines repeat
 		// leftwards.
-		float num = Points[1].Pixel.X - Points[0].Pixel.X;
+		float spacing = Points[1].Pixel.X - Points[0].Pixel.X;
 		// Number of spacings that fit between the second point and the plot edge in the direction
 		// of travel: right edge when moving right, left edge otherwise. For example, a width of
 		// 800, a second point at 300 and a spacing of 100 give 5.
-		float num2 = ((!(Points[1].Pixel.X > Points[0].Pixel.X)) ? Points[1].Pixel.X : (rp.FigureRect.Width - Points[1].Pixel.X)) / num;
+		float spacingsToEdge = ((!(Points[1].Pixel.X > Points[0].Pixel.X)) ? Points[1].Pixel.X : (rp.FigureRect.Width - Points[1].Pixel.X)) / spacing;
 		// Rounded away from zero so the last line reaches or passes the edge.
-		float num3 = ((num2 < 0f) ? float.Round(num2, MidpointRounding.ToNegativeInfinity) : float.Round(num2, MidpointRounding.ToPositiveInfinity));
+		float roundedSpacings = ((spacingsToEdge < 0f) ? float.Round(spacingsToEdge, MidpointRounding.ToNegativeInfinity) : float.Round(spacingsToEdge, MidpointRounding.ToPositiveInfinity));
 		// A zero spacing would divide by zero and give an endless count, so it falls back to one
 		// repeat.
-		float num4 = ((num == 0f) ? 1f : float.Abs(num3));
+		float repeatCount = ((spacing == 0f) ? 1f : float.Abs(roundedSpacings));
 		float bottom = rp.FigureRect.Bottom;
 		float top = rp.FigureRect.Top;
 		SKPoint p = new SKPoint(Points[0].Pixel.X, bottom);
@@ -49,11 +49,11 @@ public class CyclicLines : AbstractDrawingPlottable
 		rp.Canvas.DrawLine(Points[0].Pixel.X, bottom, Points[0].Pixel.X, top, paint);
 		rp.Canvas.DrawLine(Points[0].Pixel, Points[1].Pixel, paint);
 		// One more than the count, because the first line is drawn at the start point.
-		for (int i = 0; i < num4 + 1f; i++)
+		for (int i = 0; i < repeatCount + 1f; i++)
 		{
 			rp.Canvas.DrawLine(p, p2, paint);
-			p.X += num;
-			p2.X += num;
+			p.X += spacing;
+			p2.X += spacing;
 		}
 		if (IsMouseOver)
 		{
