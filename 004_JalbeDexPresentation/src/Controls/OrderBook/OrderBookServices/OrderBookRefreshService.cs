@@ -590,12 +590,12 @@ public class OrderBookRefreshService : IOrderBookRefreshService, ILevelsSubscrib
         using (_refreshLock.EnterScope())
         {
             var environmentTickCount = Environment.TickCount64;
-            var num = 60;
+            var refreshWindowMs = 60;
 
             // Example: last refresh at tick 1000, now 1025, window 60, so the call is refused with
             // remainingMs of 35 and one deferred redraw is armed. A burst of updates inside the
             // window keeps re-arming the same single timer instead of stacking redraws.
-            if (RateLimitHelper.TryAcquire(_lastOrderBookRefreshTick, environmentTickCount, num, out var remainingMs))
+            if (RateLimitHelper.TryAcquire(_lastOrderBookRefreshTick, environmentTickCount, refreshWindowMs, out var remainingMs))
             {
                 // Cancels any deferred redraw, because this immediate one already shows the newest
                 // state.
