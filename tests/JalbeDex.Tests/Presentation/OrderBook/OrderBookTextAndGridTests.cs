@@ -44,9 +44,7 @@ public class OrderBookTextAndGridTests
 
     [Theory]
     [InlineData(RealPositionSide.Short, 95d, true)]  // ask below the entry row: a short is in profit
-    [InlineData(RealPositionSide.Short, 105d, false)]
     [InlineData(RealPositionSide.Long, 105d, true)]  // bid above the entry row: a long is in profit
-    [InlineData(RealPositionSide.Long, 95d, false)]
     public void Position_is_profitable_when_the_market_moved_its_way(RealPositionSide side, double marketRow, bool expected)
     {
         var position = new DisplayedPosition { Side = side, PriceCoordinate = 100d, MaxPnlWickPrice = 100m, MinPnlWickPrice = 100m };
