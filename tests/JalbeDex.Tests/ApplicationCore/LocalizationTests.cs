@@ -2,7 +2,9 @@ using JalbeDex.ApplicationCore.Configurations.Language;
 using JalbeDex.ApplicationCore.Localization.Enums;
 using JalbeDex.ApplicationCore.Localization.Services;
 using JalbeDex.ApplicationCore.Primitives.DataTransferObjects;
+using JalbeDex.ApplicationCore.Primitives.Enums.Chart;
 using JalbeDex.ApplicationCore.Primitives.Enums.Configuration;
+using JalbeDex.ApplicationCore.Primitives.Models.Configuration.Chart;
 using JalbeDex.ApplicationCore.Utilities.Mappings;
 using Xunit;
 
@@ -48,5 +50,22 @@ public class LocalizationTests
 
         Assert.Equal(Language.English, L.Instance.CurrentLanguage);
         Assert.Equal(2, notified);
+    }
+
+    [Fact]
+    public void Switching_the_language_renotifies_the_position_side_preset_name()
+    {
+        var preset = new PositionIndicatorSideConfigurationModel(PositionIndicatorSide.Right);
+        var changed = new List<string?>();
+        preset.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        var configuration = new LanguageConfiguration();
+
+        configuration.Load(new LanguageConfigurationDTO
+        {
+            LanguageOptions = [ConfigurationOptionsMapper.CreateOption(Language.Russian, OptionType.LanguageLanguage)]
+        });
+        configuration.Reset();
+
+        Assert.Equal(new[] { "Name", "Name" }, changed);
     }
 }

@@ -27,5 +27,6 @@ public class ChartZoomModeConfigurationModel : DynamicLocalizedNotifyPropertyCha
     /// <summary>
     /// Gets the localized display name for the zoom mode.
     /// </summary>
+    [LocalizedProperty]
     public string Name => L[TranslationKeyMapper.ChartZoomModeNames[Type]];
 }

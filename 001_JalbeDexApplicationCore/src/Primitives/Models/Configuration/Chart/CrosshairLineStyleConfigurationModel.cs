@@ -27,5 +27,6 @@ public class CrosshairLineStyleConfigurationModel : DynamicLocalizedNotifyProper
     /// <summary>
     /// Gets the localized display name for the line style.
     /// </summary>
+    [LocalizedProperty]
     public string Name => L[TranslationKeyMapper.CrosshairLineStyleNames[Type]];
 }

@@ -27,5 +27,6 @@ public class NatrBoardPositionConfigurationModel : DynamicLocalizedNotifyPropert
     /// <summary>
     /// Gets the localized display name for the position.
     /// </summary>
+    [LocalizedProperty]
     public string Name => L[TranslationKeyMapper.NatrBoardPositionNames[Type]];
 }

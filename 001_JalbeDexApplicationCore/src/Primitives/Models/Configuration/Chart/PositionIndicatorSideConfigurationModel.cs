@@ -27,5 +27,6 @@ public class PositionIndicatorSideConfigurationModel : DynamicLocalizedNotifyPro
     /// <summary>
     /// Gets the localized display name for the side.
     /// </summary>
+    [LocalizedProperty]
     public string Name => L[TranslationKeyMapper.PositionIndicatorSideNames[Type]];
 }

@@ -27,5 +27,6 @@ public class ScreenerTextPositionConfigurationModel : DynamicLocalizedNotifyProp
     /// <summary>
     /// Gets the localized display name for the position.
     /// </summary>
+    [LocalizedProperty]
     public string Name => L[TranslationKeyMapper.ScreenerTextPositionNames[Type]];
 }

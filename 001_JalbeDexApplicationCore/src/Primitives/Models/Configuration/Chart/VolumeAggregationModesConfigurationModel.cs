@@ -27,5 +27,6 @@ public class VolumeAggregationModesConfigurationModel : DynamicLocalizedNotifyPr
     /// <summary>
     /// Gets the localized display name for the aggregation mode.
     /// </summary>
+    [LocalizedProperty]
     public string Name => L[TranslationKeyMapper.VolumeAggregationModeNames[Type]];
 }
