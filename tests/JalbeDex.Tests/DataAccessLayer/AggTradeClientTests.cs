@@ -18,7 +18,7 @@ public class AggTradeClientTests
         public override AsyncServerStreamingCall<TResponse> AsyncServerStreamingCall<TRequest, TResponse>(
             Method<TRequest, TResponse> method, string? host, CallOptions options, TRequest request)
         {
-            Seen.Add(((SubscribeRequest)(object)request!, options.Headers!));
+            Seen.Add((((SubscribeRequest)(object)request!).Clone(), options.Headers!));
             var script = calls[_call++];
             var reader = new Reader<TResponse>(script().Cast<TResponse>().GetEnumerator());
             return new AsyncServerStreamingCall<TResponse>(reader, Task.FromResult(new Metadata()), () => Status.DefaultSuccess, () => [], () => { });
@@ -101,5 +101,19 @@ public class AggTradeClientTests
         var gaveUp = new AggTradeClient(new AggTradeFeed.AggTradeFeedClient(alwaysRejected), new AggTradeGrpcOptions(), new Authenticator());
         await foreach (var _ in gaveUp.SubscribeAsync(CommonExchangeType.Bybit, ["ETHUSDT"])) { }
         Assert.Equal(4, alwaysRejected.Seen.Count);
+    }
+
+    [Fact]
+    public async Task A_resubscribe_resumes_after_the_last_batch_and_signals_the_end_of_history_once()
+    {
+        var endOfHistory = new StreamEnvelope { Eoh = new EndOfHistory() };
+        var invoker = new ScriptedInvoker(() => new[] { Batch(1), endOfHistory }.Concat(Rejected()), () => [endOfHistory, Batch(2)]);
+        var client = new AggTradeClient(new AggTradeFeed.AggTradeFeedClient(invoker), new AggTradeGrpcOptions(), new Authenticator());
+        var signals = 0;
+
+        await foreach (var _ in client.SubscribeAsync(CommonExchangeType.Binance, ["BTCUSDT"], onEndOfHistory: () => signals++)) { }
+
+        Assert.Equal([0UL, 2UL], invoker.Seen.Select(s => s.Request.FromAggId));
+        Assert.Equal(1, signals);
     }
 }

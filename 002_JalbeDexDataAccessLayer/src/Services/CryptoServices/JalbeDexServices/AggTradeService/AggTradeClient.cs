@@ -63,10 +63,11 @@ public sealed class AggTradeClient
     /// Lifecycle:
     ///  - envelopes without a batch (unset or heartbeat) are dropped and never
     ///    reach the caller;
-    ///  - an <see cref="EndOfHistory"/> envelope invokes
+    ///  - the first <see cref="EndOfHistory"/> envelope invokes
     ///    <paramref name="onEndOfHistory"/> (if any) at that boundary;
     ///  - when the server answers <c>Unauthenticated</c> or <c>PermissionDenied</c>,
-    ///    the session is refreshed and the subscription reopened, at most three times;
+    ///    the session is refreshed and the subscription reopened after the last batch
+    ///    yielded, at most three times;
     ///  - a clean end of stream, any other RPC or I/O failure, or a disposed channel
     ///    ends the sequence.
     /// </summary>
@@ -94,8 +95,8 @@ public sealed class AggTradeClient
             IncludeLive = includeLive ?? _opts.IncludeLiveByDefault,
             IsFutures = isFutures
         };
-        // The request is built once and reused by every reconnect, so a retry resumes with the
-        // same start bounds rather than after the last batch yielded.
+        // The request is built once and reused by every reconnect; each batch yielded moves its
+        // FromAggId past that batch, so a retry resumes after the last batch yielded.
         req.Symbols.AddRange(symbols);
 
         var aggregateTradesType = exchangeType.ToString();
@@ -165,6 +166,8 @@ public sealed class AggTradeClient
                     switch (envelope.PayloadCase)
                     {
                         case StreamEnvelope.PayloadOneofCase.Batch:
+                            if (envelope.Batch.AggId.Count > 0)
+                                req.FromAggId = (ulong)envelope.Batch.AggId[^1] + 1;
                             yield return envelope.Batch;
                             break;
 
@@ -175,6 +178,8 @@ public sealed class AggTradeClient
                             // the live tail. Let the consumer hand over to live
                             // ingestion at this boundary.
                             onEndOfHistory?.Invoke();
+                            // A resubscribe sends the marker again; the boundary is signalled once.
+                            onEndOfHistory = null;
                             break;
 
                         // The continue goes straight to the next read. The break in the other
