@@ -501,9 +501,9 @@ public class MexcTradeSubService(
 
         await EnsureLeverageConfiguredAsync(currencyPair);
 
-        // A Quote quantity is used as given. Any other unit is divided by marketPrice and rounded
+        // A Lot quantity is used as given. A Usdt amount is divided by marketPrice and rounded
         // to LotQuantityPrecision, so marketPrice must be non-zero here.
-        var quantity = unitType == TradingUnitType.Usdt 
+        var quantity = unitType == TradingUnitType.Lot 
             ? orderQuantity 
             : Math.Round(orderQuantity / marketPrice, currencyPair.LotQuantityPrecision);
 
