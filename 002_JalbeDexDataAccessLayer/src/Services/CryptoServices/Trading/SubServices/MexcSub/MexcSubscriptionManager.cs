@@ -59,7 +59,7 @@ public class MexcSubscriptionManager : SubscriptionManagerBase
             ct: ct);
         ExchangeException.ThrowIfNotSuccess(r);
 
-        return new RenewableSubscription(r.Data);
+        return new RenewableSubscription(r.Data, listenKeyR.Data);
     }
 
     private async Task<RenewableSubscription> SubscribeSpotOrderUpdates(CancellationToken ct)
@@ -73,7 +73,7 @@ public class MexcSubscriptionManager : SubscriptionManagerBase
             ct);
         ExchangeException.ThrowIfNotSuccess(r);
 
-        return new RenewableSubscription(r.Data);
+        return new RenewableSubscription(r.Data, listenKeyR.Data);
     }
 
     private async Task<RenewableSubscription> SubscribeSpotUserTradesUpdates(CancellationToken ct)
@@ -87,7 +87,7 @@ public class MexcSubscriptionManager : SubscriptionManagerBase
             ct);
         ExchangeException.ThrowIfNotSuccess(r);
 
-        return new RenewableSubscription(r.Data);
+        return new RenewableSubscription(r.Data, listenKeyR.Data);
     }
 
     public override async Task StartSubscriptionsAsync(ExchangeEnvironment environment)
