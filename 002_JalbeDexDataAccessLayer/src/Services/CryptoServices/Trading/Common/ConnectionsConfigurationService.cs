@@ -317,18 +317,6 @@ public class ConnectionsConfigurationService : InitializableService
 
         try
         {
-            // The other keys of this exchange are switched off before the availability and
-            // validity checks. If activation then fails, the exchange is left with no active key.
-            // Their cache entry is not cleared, but IsActive and GetActiveApiKeyByExchangeType
-            // still return false/null because they read the cached key's own IsActive flag.
-            var oldApiKeys = ApiKeys.Where(x => x.ExchangeType == apiKeyConfigurationModel.ExchangeType
-                                                && x != apiKeyConfigurationModel);
-
-            foreach (var oldApiKeysModel in oldApiKeys)
-            {
-                oldApiKeysModel.IsActive = false;
-            }
-
             if (!exchangeAvailabilityService.IsAvailable(apiKeyConfigurationModel.ExchangeType))
             {
                 notificationManager.ShowNotification(
@@ -352,6 +340,17 @@ public class ConnectionsConfigurationService : InitializableService
                 apiKeyConfigurationModel.IsActive = false;
 
                 return false;
+            }
+
+            // The other keys of this exchange are switched off only once the availability and
+            // validity checks pass, so a failed activation leaves the previous key active. Their
+            // cache entry is replaced below.
+            var oldApiKeys = ApiKeys.Where(x => x.ExchangeType == apiKeyConfigurationModel.ExchangeType
+                                                && x != apiKeyConfigurationModel);
+
+            foreach (var oldApiKeysModel in oldApiKeys)
+            {
+                oldApiKeysModel.IsActive = false;
             }
 
             apiKeyConfigurationModel.IsActive = true;
