@@ -108,23 +108,27 @@ public class ConnectionsConfigurationViewModel : BaseConfigurationAreaViewModel
             }
 
             IsLoading = true;
-            // The service call runs away from the UI thread, so the form is replaced through the
-            // Dispatcher. The form is cleared only when AddApiKey returns true, so rejected input
-            // stays on screen for the user to edit.
-            await Executor.AvoidMainThread(async () =>
+            try
             {
-                if (await _connectionsConfigurationService.AddApiKey(ApiKeyConfigurationModel))
+                // The service call runs away from the UI thread, so the form is replaced through the
+                // Dispatcher. The form is cleared only when AddApiKey returns true, so rejected input
+                // stays on screen for the user to edit.
+                await Executor.AvoidMainThread(async () =>
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    if (await _connectionsConfigurationService.AddApiKey(ApiKeyConfigurationModel))
                     {
-                        ApiKeyConfigurationModel = new ApiKeyConfigurationModel();
-                    });
-                }
-            });
-
-            // Nothing resets IsLoading if the background work throws, so the flag can stay set
-            // after a failure.
-            IsLoading = false;
+                        System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            ApiKeyConfigurationModel = new ApiKeyConfigurationModel();
+                        });
+                    }
+                });
+            }
+            finally
+            {
+                // Reset also when the background work throws, so the flag never stays set.
+                IsLoading = false;
+            }
         });
         ApiKeyActivationStateChanged = new AsyncRelayCommand<ApiKeyConfigurationModel>(async apiKeyConfigurationModel =>
         {
@@ -134,20 +138,26 @@ public class ConnectionsConfigurationViewModel : BaseConfigurationAreaViewModel
             }
 
             IsLoading = true;
-            await Executor.AvoidMainThread(async () =>
+            try
             {
-                // This command is called after the binding has already flipped IsActive, so the
-                // new value decides whether the key is activated or deactivated.
-                if (apiKeyConfigurationModel.IsActive)
+                await Executor.AvoidMainThread(async () =>
                 {
-                    await _connectionsConfigurationService.ActivateApiKey(apiKeyConfigurationModel);
-                }
-                else
-                {
-                    await _connectionsConfigurationService.DeactivateApiKey(apiKeyConfigurationModel);
-                }
-            });
-            IsLoading = false;
+                    // This command is called after the binding has already flipped IsActive, so the
+                    // new value decides whether the key is activated or deactivated.
+                    if (apiKeyConfigurationModel.IsActive)
+                    {
+                        await _connectionsConfigurationService.ActivateApiKey(apiKeyConfigurationModel);
+                    }
+                    else
+                    {
+                        await _connectionsConfigurationService.DeactivateApiKey(apiKeyConfigurationModel);
+                    }
+                });
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         });
         SelectedProxyStateChanged = new AsyncRelayCommand<ApiKeyConfigurationModel>(async apiKeyConfigurationModel =>
         {
@@ -157,23 +167,28 @@ public class ConnectionsConfigurationViewModel : BaseConfigurationAreaViewModel
             }
 
             IsLoading = true;
-            // The proxy is only applied to a running connection when the key is active. For an
-            // inactive key the selection is just kept on the model.
-            if (apiKeyConfigurationModel.IsActive)
+            try
             {
-                await Executor.AvoidMainThread(async () =>
+                // The proxy is only applied to a running connection when the key is active. For an
+                // inactive key the selection is just kept on the model.
+                if (apiKeyConfigurationModel.IsActive)
                 {
-                    var operationResult = await _connectionsConfigurationService.ChangeActiveApiProxy(apiKeyConfigurationModel);
-                    // The result is a OneOf. Case T1 carries the failure message, and that message
-                    // is shown as the notification text.
-                    if (operationResult.IsT1)
+                    await Executor.AvoidMainThread(async () =>
                     {
-                        notificationManager.ShowNotification("Unable to change proxy connection", operationResult.AsT1);
-                    }
-                });
+                        var operationResult = await _connectionsConfigurationService.ChangeActiveApiProxy(apiKeyConfigurationModel);
+                        // The result is a OneOf. Case T1 carries the failure message, and that message
+                        // is shown as the notification text.
+                        if (operationResult.IsT1)
+                        {
+                            notificationManager.ShowNotification("Unable to change proxy connection", operationResult.AsT1);
+                        }
+                    });
+                }
             }
-
-            IsLoading = false;
+            finally
+            {
+                IsLoading = false;
+            }
         });
         DeleteApiKey = new AsyncRelayCommand<ApiKeyConfigurationModel>(async apiKeyConfigurationModel =>
         {
@@ -183,11 +198,17 @@ public class ConnectionsConfigurationViewModel : BaseConfigurationAreaViewModel
             }
 
             IsLoading = true;
-            await Executor.AvoidMainThread(async () =>
+            try
             {
-                await _connectionsConfigurationService.DeleteApiKey(apiKeyConfigurationModel);
-            });
-            IsLoading = false;
+                await Executor.AvoidMainThread(async () =>
+                {
+                    await _connectionsConfigurationService.DeleteApiKey(apiKeyConfigurationModel);
+                });
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         });
     }
 
