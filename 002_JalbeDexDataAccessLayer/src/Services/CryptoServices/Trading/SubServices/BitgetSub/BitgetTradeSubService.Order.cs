@@ -191,12 +191,11 @@ public sealed partial class BitgetTradeSubService
 		}
 		else
 		{
-			// Futures path cancels every Bitget order held locally, not only those of this pair,
-			// and does not await the cancels.
-			var orders = Orders.GetItems(x => x.CurrencyPair.ExchangeType == CommonExchangeType.Bitget);
+			// Futures path cancels the orders of this pair held locally, one at a time.
+			var orders = Orders.GetItems(currencyPair);
 
 			foreach (var order in orders)
-				_ = CancelOrder(order);
+				await CancelOrder(order);
 		}
 	}
 
