@@ -292,12 +292,12 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.A
                     TradeSubServiceOperationsHelper.TryRemoveOrder(order, cp);
                     break;
                 case OrderStatus.Expired:
-                    // An expired stop order is kept when it was already marked triggered and the
-                    // execution type is Expired, because its status was just overwritten above.
-                    // Every other expiry removes it.
+                    // Every expiry removes the order. A stop order whose execution type is Expired
+                    // has fired, so its id is not marked deleted and the later updates under that
+                    // id (the triggered order) are still taken; every other expiry marks it.
                     TradeSubServiceOperationsHelper.TryRemoveOrder(order, cp,
                         () => !TradeMapper.IsStopOrder(order)
-                            || order.OrderStatus != CommonOrderStatus.Triggered
+                            || order.OrderStatus != CommonOrderStatus.Expired
                             || updateData.ExecutionType != ExecutionType.Expired);
                     break;
                 case OrderStatus.Insurance:
