@@ -1,21 +1,27 @@
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Bitget.Net.Enums.V2;
+using Bitget.Net.Objects.Models.V2;
+using CryptoExchange.Net.Objects.Sockets;
 using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.BitgetSub;
 using JalbeDex.Tests.MarketData;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace JalbeDex.Tests.Trading;
 
-/// <summary>The Bitget trade sub-service cancelling its orders on the stand-in exchange.</summary>
+/// <summary>The Bitget trade sub-service cancelling its orders on the stand-in exchange, and its subscription manager taking order updates.</summary>
 public class BitgetOrderTests
 {
     private static CurrencyPair FuturesPair(string symbol) => new()
@@ -72,5 +78,41 @@ public class BitgetOrderTests
         await bitget.CancelOrders(FuturesPair("OBGCAUSDT"));
 
         Assert.Single(market.OpenOrders(otherPair.Symbol));
+    }
+
+    [Fact]
+    public async Task A_spot_order_update_batch_goes_on_past_an_order_removed_here()
+    {
+        var market = StandInExchange.Get("Bitget").Market("Spot");
+        market.AddInstrument(new StandInInstrument { Symbol = "OBGUPUSDT", BaseAsset = "OBGUP", QuoteAsset = "USDT", TickSize = 0.01m, StepSize = 0.1m });
+        market.SetLastPrice("OBGUPUSDT", 2m);
+        var ecc = MarketDataHost.Ecc();
+        var availability = MarketDataHost.Availability(ecc);
+        var info = new ExchangeInfoService(MarketDataHost.Configuration(), availability,
+            [new BitgetInfoSubService(availability, ecc, NullLogger<BitgetInfoSubService>.Instance)], NullLogger<ExchangeInfoService>.Instance);
+        await info.Initialize();
+        var pair = info.GetCurrencyPair("OBGUPUSDT", CommonExchangeType.Bitget, MarketType.Spot)!;
+        var known = new Order
+        {
+            CurrencyPair = pair, Id = "72", OrderStatus = CommonOrderStatus.Created, Side = TradingOperationType.Buy,
+            Type = CommonOrderType.Limit, Price = 1.9m, Quantity = 1m, ReduceOnly = false, State = LocalOrderState.Default
+        };
+        var container = new TradingInformationContainer(Holding(known), null!, null!, null!, null!);
+        var helper = new TradeSubServiceOperationsHelper(null!, null!, null!, null!, null!, null!, null!, container, null!, null!, null!);
+        // Order 71 was cancelled from here: its id is among those the helper dropped, as the cancel leaves it.
+        ((Dictionary<CommonExchangeType, HashSet<string>>)typeof(TradeSubServiceOperationsHelper)
+            .GetField("_deletedOrderIds", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(helper)!)[CommonExchangeType.Bitget].Add("71");
+        var streams = new BitgetSubscriptionManager(null!, info, null!, helper, container);
+
+        typeof(BitgetSubscriptionManager).GetMethod("OnOrderSpotUpdate", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(streams,
+        [
+            new DataEvent<BitgetOrderUpdate[]>(
+            [
+                new BitgetOrderUpdate { OrderId = "71", Symbol = pair.Symbol, Status = OrderStatus.Cancelled },
+                new BitgetOrderUpdate { OrderId = "72", Symbol = pair.Symbol, Status = OrderStatus.PartiallyFilled }
+            ], pair.Symbol)
+        ]);
+
+        Assert.Equal(CommonOrderStatus.PartiallyFilled, known.OrderStatus);
     }
 }

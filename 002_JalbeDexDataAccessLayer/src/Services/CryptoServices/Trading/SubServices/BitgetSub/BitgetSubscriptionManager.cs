@@ -372,14 +372,14 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
                 throw new Exception(Strings.CurrencyPairNotFoundInCache);
             }
 
-            // An order update with no stored order returns early here. The order is left for the
-            // placement response to add.
+            // An update for an order that was removed locally is skipped, and the rest of the
+            // batch is still applied.
             var existingOrder = TradeSubServiceOperationsHelper.TryGetOrAddOrder(updatedOrder, symbol);
             if (existingOrder?.CurrencyPair.ExchangeType != Primitives.Enums.Trade.CommonExchangeType.Bitget)
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
-                return; 
+                continue; 
             }
 
             // The common status is always written, even for statuses that the switch below
@@ -451,7 +451,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
-                return;
+                continue;
             }
             
             existingOrder.OrderStatus = BitgetTradeMapper.ToCommon(updatedOrder.Status);
@@ -525,7 +525,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
-                return;
+                continue;
             }
 
             existingOrder.OrderStatus = BitgetTradeMapper.ToCommon(updatedTriggerOrder.Status);
@@ -574,7 +574,7 @@ public class BitgetSubscriptionManager : SubscriptionManagerBase
             {
                 // This property is already filtered by the socket client, this is to handle potential edge cases.
                 // e.g. when the order is placed and the order update is received before the order response, the response is the one adding the order.
-                return;
+                continue;
             }
 
             existingOrder.OrderStatus = BitgetTradeMapper.ToCommon(updatedTriggerOrder.Status);
