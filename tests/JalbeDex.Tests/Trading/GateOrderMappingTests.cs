@@ -59,6 +59,28 @@ public class GateOrderMappingTests
     }
 
     [Fact]
+    public async Task A_stop_entry_beyond_the_price_waits_for_the_break()
+    {
+        var market = StandInExchange.Get("GateIo").Market("PerpetualUSDT");
+        market.AddInstrument(new StandInInstrument { Symbol = "STP_USDT", BaseAsset = "STP", QuoteAsset = "USDT" });
+        market.SetLastPrice("STP_USDT", 100m);
+        var pair = new CurrencyPair
+        {
+            Status = CommonSymbolStatus.Trading, Symbol = "STP_USDT", BaseAsset = "STP", QuoteAsset = "USDT",
+            ExchangeType = CommonExchangeType.Gate, MarketType = MarketType.Futures, TickSize = 0.1m
+        };
+        var gate = (GateTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(GateTradeSubService));
+        typeof(GateTradeSubService).GetField("_restClient", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
+
+        await gate.PlaceStopOrder(pair, TradingUnitType.Lot, TradingOperationType.Buy, 2m, 110m, 100m, true, 0.01m);
+        await gate.PlaceStopOrder(pair, TradingUnitType.Lot, TradingOperationType.Sell, 2m, 90m, 100m, true, 0.01m);
+
+        // A long above the price and a short below it rest until the price reaches them.
+        Assert.Equal(2, market.OpenOrders("STP_USDT").Count);
+    }
+
+    [Fact]
     public void A_spot_trigger_order_takes_its_kind_from_the_trigger_direction_and_its_status_from_the_fired_order()
     {
         var takeProfit = TradeMapper.ToCommon(SpotPair, new GateIoTriggerOrder

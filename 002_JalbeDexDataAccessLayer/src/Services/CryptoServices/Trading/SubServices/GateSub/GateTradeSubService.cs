@@ -512,7 +512,7 @@ public partial class GateTradeSubService(
             // For a short the offset goes down. A stop of 100 with 0.01 gives a limit price of 99.
             var orderPrice = isLimit ? stopPrice * (1 - percentRange) : stopPrice;
 
-            await PlaceStopShortOrder(currencyPair, unitType, operationType, orderQuantity, stopPrice,
+            await PlaceStopShortOrder(currencyPair, unitType, operationType, orderQuantity, stopPrice, marketPrice,
                 orderPrice);
         }
     }
@@ -524,8 +524,8 @@ public partial class GateTradeSubService(
         var symbol = currencyPair.Symbol;
         var restClient = _restClient!;
 
-        // A long stop entry buys once the price is less than or equal to stopPrice. The
-        // bestBidPrice argument is not used in the request.
+        // A long stop entry buys once the price rises to stopPrice, or falls to it when it lies
+        // below bestBidPrice.
         var placeOrderResult =
             await restClient.UnifiedApi.Trading.CreatePriceTriggeredOrderAsync(
                 GateIo.Net.Enums.ContractType.UsdtFutures,
@@ -533,7 +533,7 @@ public partial class GateTradeSubService(
                 OrderSide.Buy,
                 orderQuantity,
                 FuturesOrderType.Limit,
-                PriceComparison.LessThanOrEqual,
+                bestBidPrice > stopPrice ? PriceComparison.LessThanOrEqual : PriceComparison.GreaterThanOrEqual,
                 stopPrice,
                 orderPrice
             );
@@ -547,13 +547,14 @@ public partial class GateTradeSubService(
     }
 
     private async Task PlaceStopShortOrder(CurrencyPair currencyPair, TradingUnitType unitType,
-        TradingOperationType operationType, decimal orderQuantity, decimal stopPrice,
+        TradingOperationType operationType, decimal orderQuantity, decimal stopPrice, decimal marketPrice,
         decimal orderPrice)
     {
         var symbol = currencyPair.Symbol;
         var restClient = _restClient!;
 
-        // A short stop entry sells once the price is greater than or equal to stopPrice.
+        // A short stop entry sells once the price falls to stopPrice, or rises to it when it does
+        // not lie below marketPrice.
         var placeOrderResult =
             await restClient.UnifiedApi.Trading.CreatePriceTriggeredOrderAsync(
                 GateIo.Net.Enums.ContractType.UsdtFutures,
@@ -561,7 +562,7 @@ public partial class GateTradeSubService(
                 OrderSide.Sell,
                 orderQuantity,
                 FuturesOrderType.Limit,
-                PriceComparison.GreaterThanOrEqual,
+                marketPrice > stopPrice ? PriceComparison.LessThanOrEqual : PriceComparison.GreaterThanOrEqual,
                 stopPrice,
                 orderPrice
             );
