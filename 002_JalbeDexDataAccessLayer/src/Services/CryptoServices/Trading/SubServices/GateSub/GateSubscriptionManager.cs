@@ -435,11 +435,10 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Trading.SubServices.G
             if (TradeSubServiceOperationsHelper.TryGetOrAddOrder(data, currencyPair) is not { } resultOrder
                 || resultOrder.CurrencyPair.ExchangeType != CommonExchangeType.Gate) { return; }
 
-            // A FiredOrderId of zero gives status New. That branch also records the fire time and
-            // a price, then removes the order. A nonzero id only sets Filled and leaves the order
-            // in place.
+            // A FiredOrderId of zero gives status New and leaves the order in place. A nonzero id
+            // sets Filled, records the fire time and a price, then removes the order.
             resultOrder.OrderStatus = data.FiredOrderId == 0 ? CommonOrderStatus.Created : CommonOrderStatus.Filled;
-            if (data.FiredOrderId == 0)
+            if (data.FiredOrderId != 0)
             {
                 resultOrder.FilledTime = data.FireTime;
                 // Stop orders take the stop price and other orders take the limit price. Either
