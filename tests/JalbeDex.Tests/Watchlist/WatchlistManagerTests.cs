@@ -135,6 +135,31 @@ public class WatchlistManagerTests
         Assert.True(view.Sorted);
     }
 
+    [Theory]
+    [InlineData(WatchlistFilteringMode.Combined)]
+    [InlineData(WatchlistFilteringMode.Active)]
+    public async Task A_banned_pair_the_filter_matched_stays_hidden_when_the_shown_pairs_are_rebuilt(WatchlistFilteringMode mode)
+    {
+        var ecc = MarketDataHost.Ecc();
+        var (manager, _, generic) = Manager(ecc, await MarketDataHost.ExchangeInfoAsync(ecc));
+        Pair Pair(string symbol) => new() { Symbol = symbol, BaseAsset = symbol[..3], QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Binance,
+            MarketType = MarketType.Spot, Status = CommonSymbolStatus.Trading };
+        Pair banned = Pair("BNDUSDT"), matched = Pair("MTCUSDT");
+        var watchlist = new WatchlistModel(generic, mode, null, CreateCoordinator)
+        {
+            Title = "b", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [], BannedCurrencyPairs = [banned]
+        };
+        watchlist.FilteredCurrencyPairs.AddRange([banned, matched]);
+        var view = new AddedPairs();
+
+        await manager.BeginUpdatingWatchlistIfNeeded(watchlist, null, view);
+        for (var i = 0; i < 200 && view.Added.Count == 0; i++)
+            await Task.Delay(10);
+
+        Assert.Contains(matched, watchlist.DisplayedCurrencyPairs);
+        Assert.DoesNotContain(banned, watchlist.DisplayedCurrencyPairs);
+    }
+
     [Fact]
     public async Task Markets_added_to_a_watchlist_fill_its_shown_pairs_and_its_view_hears_of_them()
     {

@@ -254,15 +254,15 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
                 watchlist.DisplayedCurrencyPairs.AddRange(watchlist.StaticCurrencyPairs);
                 // Filter results are appended after the static pairs, minus those already static,
-                // to avoid showing a pair twice.
-                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.FilteredCurrencyPairs.Except(watchlist.StaticCurrencyPairs));
+                // to avoid showing a pair twice, and minus banned ones.
+                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.FilteredCurrencyPairs.Except(watchlist.StaticCurrencyPairs).Except(watchlist.BannedCurrencyPairs));
                 break;
             case WatchlistFilteringMode.Active:
                 if (snapshot is not null)
                     watchlist.FilteredCurrencyPairs.AddRange(snapshot);
 
-                // Skips pairs already shown, including grouped pairs added above.
-                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.FilteredCurrencyPairs.Except(watchlist.DisplayedCurrencyPairs));
+                // Skips pairs already shown, including grouped pairs added above, and banned ones.
+                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.FilteredCurrencyPairs.Except(watchlist.DisplayedCurrencyPairs).Except(watchlist.BannedCurrencyPairs));
                 break;
         }
     }
