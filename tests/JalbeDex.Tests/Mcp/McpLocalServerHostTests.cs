@@ -112,7 +112,7 @@ public class McpLocalServerHostTests
     }
 
     [Fact]
-    public async Task Screener_densities_asked_with_an_empty_display_symbol_come_back_unfiltered_by_symbol()
+    public async Task Screener_densities_asked_with_an_empty_display_symbol_come_back_unfiltered_by_symbol_and_a_snapshot_of_asks_gives_asks()
     {
         var pair = new CurrencyPair
         {
@@ -129,7 +129,8 @@ public class McpLocalServerHostTests
         market.DensityErosionTime = 0;
         market.VolumeLiveTime = 0;
         var book = new ScreenerBook(screenerConfiguration, null!);
-        await book.ProcessScreenerUpdate(([new ScreenerUpdate(pair, 90_000, 250_000, 250_000 / 90_000m, 0.01m, DateTime.UtcNow.AddMinutes(-5), true, 0, 0, 0, 0, 0)], []));
+        await book.ProcessScreenerUpdate(([new ScreenerUpdate(pair, 90_000, 250_000, 250_000 / 90_000m, 0.01m, DateTime.UtcNow.AddMinutes(-5), true, 0, 0, 0, 0, 0)],
+            [new ScreenerUpdate(pair, 95_000, 250_000, 250_000 / 95_000m, 0.01m, DateTime.UtcNow.AddMinutes(-5), false, 0, 0, 0, 0, 0)]));
         var screener = Uninitialized<ScreenerService>();
         typeof(ScreenerService).GetField("screenerBook", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(screener, book);
         var port = FreeLoopbackPort();
@@ -150,8 +151,11 @@ public class McpLocalServerHostTests
             AdditionalHeaders = new Dictionary<string, string> { ["Authorization"] = "Bearer mcp-test-token" },
         }));
         var densities = await CallAsync(client, "get_screener_densities", new() { ["displaySymbol"] = "" });
+        var asks = await CallAsync(client, "get_screener_densities_snapshot", new() { ["exchange"] = null, ["marketType"] = null, ["level"] = "newasks" });
 
         Assert.Equal(90_000m, Assert.Single(densities.GetProperty("bids").EnumerateArray()).GetProperty("price").GetDecimal());
+        Assert.Empty(asks.GetProperty("bids").EnumerateArray());
+        Assert.Equal(95_000m, Assert.Single(asks.GetProperty("asks").EnumerateArray()).GetProperty("price").GetDecimal());
     }
 
     [Fact]

@@ -306,13 +306,12 @@ public sealed partial class JalbeDexMcpToolHandlers
         int take = Math.Clamp(maxDensitiesPerSide, 1, 2000);
         string? symbolFilter = string.IsNullOrWhiteSpace(displaySymbol) ? null : displaySymbol.Trim();
 
-        // With side "droppedbids" the bid list is left empty and only asks are filtered, and with
-        // "newasks" the ask list is left empty and only bids are filtered; the side name and the
-        // list it empties do not line up by name, so check the consumers before renaming either.
-        List<ScreenerUpdate> bidsFiltered = side == "droppedbids"
+        // Only side "newbids" fills the bid list; "newasks" and "droppedbids" leave it empty and
+        // fill the ask list.
+        List<ScreenerUpdate> bidsFiltered = side != "newbids"
             ? []
             : FilterDensities(book.Bids, ex, mt, symbolFilter, minPriceLevelVolume, minBaseVolume, minPrice, maxPrice);
-        List<ScreenerUpdate> asksFiltered = side == "newasks"
+        List<ScreenerUpdate> asksFiltered = side == "newbids"
             ? []
             : FilterDensities(book.Asks, ex, mt, symbolFilter, minPriceLevelVolume, minBaseVolume, minPrice, maxPrice);
 
