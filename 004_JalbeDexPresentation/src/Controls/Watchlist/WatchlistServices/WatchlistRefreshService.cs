@@ -133,8 +133,8 @@ public class WatchlistRefreshService(BaseWpfSpreadsheetControl parent,
         }
 
         /// <summary>
-        /// Selects row 0, reads its pair, then steps the selection to the next row. The pair
-        /// returned is that of row 0, not of the row left selected.
+        /// Keeps the selected row, or selects row 0 when none is, steps the selection to the next
+        /// row and returns the pair of the row left selected.
         /// </summary>
         public CurrencyPair ForceSelectedCurrencyPair()
         {
@@ -142,12 +142,12 @@ public class WatchlistRefreshService(BaseWpfSpreadsheetControl parent,
 
                 _watchlistRenderersManager.BaseSpreadsheetRowSelector.ForceSelectRow(0);
 
+                ParentControl.SpreadsheetWpfPlot.BaseSpreadsheetInteraction.SelectNextRow();
+
                 var selectedRow = _watchlistRenderersManager.BaseSpreadsheetRowSelector.GetSelectedWatchlistRow();
 
                 if (selectedRow != null && selectedRow.IsSelected)
                         currencyPair = selectedRow.CurrencyPair;
-
-                ParentControl.SpreadsheetWpfPlot.BaseSpreadsheetInteraction.SelectNextRow();
 
                 return currencyPair;
         }
