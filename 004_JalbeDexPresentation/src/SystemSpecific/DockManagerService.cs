@@ -243,15 +243,14 @@ namespace JalbeDex.Presentation.SystemSpecific
 
         public void CloneLayout(Guid copyKey, Guid newKey, Dictionary<Guid, Guid> idMap)
         {
-            if (!dockManagers.TryGetValue(copyKey, out var dockingManager))
-                return;
-
-            // The refresh is queued to the main thread, so the read below may run before it and
-            // copy the last stored XML rather than the live arrangement.
-            Executor.UseMainThread(() =>
-            {
-                UpdateLayout(copyKey, dockingManager);
-            });
+            // A registered manager's live arrangement is stored first; UseMainThread runs it before
+            // returning, so the read below sees it. A workspace whose tab was not shown yet has no
+            // manager, and its stored XML is copied as it is.
+            if (dockManagers.TryGetValue(copyKey, out var dockingManager))
+                Executor.UseMainThread(() =>
+                {
+                    UpdateLayout(copyKey, dockingManager);
+                });
 
             var layoutData = _layoutStorage.Layouts.FirstOrDefault(l => l.Key == copyKey);
             if (layoutData == null)
