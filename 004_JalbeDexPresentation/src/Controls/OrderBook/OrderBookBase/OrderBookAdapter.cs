@@ -1695,16 +1695,16 @@ public class OrderBookAdapter : NotifyPropertyChangedBase, IDisposable
         else
         {
             // The range is a percent of the opposite best price. Example: ask 100 and 0.5 % give
-            // 0.5, so a buy limit goes at 99.5 before the clamp.
+            // 0.5, so a buy limit goes at 100.5 before the clamp.
             decimal range = (operationType == TradingOperationType.Buy ? bestAskPrice : bestBidPrice) * Math.Abs(rangePercent) / 100;
 
             if (rangePercent > 0)
             {
-                price = operationType == TradingOperationType.Buy ? bestAskPrice - range : bestBidPrice + range;
+                price = operationType == TradingOperationType.Buy ? bestAskPrice + range : bestBidPrice - range;
             }
             else
             {
-                price = operationType == TradingOperationType.Buy ? bestAskPrice + range : bestBidPrice - range;
+                price = operationType == TradingOperationType.Buy ? bestAskPrice - range : bestBidPrice + range;
             }
 
             price = Math.Round(price, TradeUtilities.GetPrecisionFraction(bestBidPrice));
