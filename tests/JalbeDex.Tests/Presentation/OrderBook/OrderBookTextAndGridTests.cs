@@ -1,8 +1,16 @@
+using System.Collections.Concurrent;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using JalbeDex.ApplicationCore.Configurations.OrderBook;
+using JalbeDex.ApplicationCore.Primitives.Enums.OrderBook;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.Presentation.Controls.CommonWpfPlot.Utilities;
+using JalbeDex.Presentation.Controls.OrderBook.OrderBookBase;
+using JalbeDex.Presentation.Controls.OrderBook.OrderBookDrawnings;
 using JalbeDex.Presentation.Controls.OrderBook.OrderBookPlot;
 using JalbeDex.Presentation.Controls.OrderBook.Utilities;
+using ScottPlot;
+using SkiaSharp;
 using Xunit;
 
 namespace JalbeDex.Tests.Presentation.OrderBook;
@@ -54,5 +62,39 @@ public class OrderBookTextAndGridTests
         method.Invoke(null, [position, 1m, (marketRow, marketRow), ((decimal)marketRow, (decimal)marketRow)]);
 
         Assert.Equal(expected, position.IsProfitable);
+    }
+
+    /// <summary>
+    /// An auto level that has not been triggered is drawn in its own paint, not in the triggered
+    /// one (red here; every other paint is blue).
+    /// </summary>
+    [Fact]
+    public void Untriggered_auto_level_is_not_drawn_as_triggered()
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+        var palette = (OrderBookPalette)RuntimeHelpers.GetUninitializedObject(typeof(OrderBookPalette));
+        foreach (var field in typeof(OrderBookPalette).GetFields(flags).Where(f => f.FieldType == typeof(SKPaint)))
+            field.SetValue(palette, new SKPaint { Color = SKColors.Blue, Style = SKPaintStyle.Stroke });
+        palette.AutoLevelPaintTriggeredStroke.Color = SKColors.Red;
+        var adapter = (OrderBookAdapter)RuntimeHelpers.GetUninitializedObject(typeof(OrderBookAdapter));
+        typeof(OrderBookAdapter).GetField("<OrderBookPalette>k__BackingField", flags)!.SetValue(adapter, palette);
+        typeof(OrderBookAdapter).GetField("<GenericConfiguration>k__BackingField", flags)!
+            .SetValue(adapter, RuntimeHelpers.GetUninitializedObject(typeof(OrderBookGenericConfiguration)));
+        var processor = (OrderBookProcessor)RuntimeHelpers.GetUninitializedObject(typeof(OrderBookProcessor));
+        typeof(OrderBookProcessor).GetField("_analytics", flags)!.SetValue(processor, new ConcurrentDictionary<double, List<DisplayedAnalyticsObject>>());
+        typeof(OrderBookProcessor).GetField("_displayedLevels", flags)!.SetValue(processor, new ConcurrentDictionary<double, DisplayedLevel>());
+        typeof(OrderBookProcessor).GetField("_autoDisplayedLevels", flags)!.SetValue(processor,
+            new ConcurrentDictionary<double, DisplayedLevel> { [50] = new DisplayedLevel { PriceCoordinate = 50, Type = GenericLevelType.AutoLevel } });
+
+        using var bitmap = new SKBitmap(100, 100);
+        using var canvas = new SKCanvas(bitmap);
+        using var plot = new Plot();
+        plot.Axes.SetLimits(0, 100, 0, 100);
+        var rp = new RenderPack(plot, new PixelRect(0, 100, 100, 0), canvas);
+        typeof(RenderPack).GetMethod("CalculateLayout", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(rp, null);
+        new LevelsRenderer(adapter, processor) { Axes = new Axes { XAxis = plot.Axes.Bottom, YAxis = plot.Axes.Left, DataRect = rp.DataRect } }.Render(rp);
+
+        Assert.DoesNotContain(SKColors.Red, bitmap.Pixels);
+        Assert.Contains(SKColors.Blue, bitmap.Pixels);
     }
 }

@@ -130,6 +130,7 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
 
         private readonly SKPaint _densityLevelPaintStroke = new();
         private readonly SKPaint _densityLevelPaintTriggeredStroke = new();
+        private readonly SKPaint _autoLevelPaintStroke = new();
         private readonly SKPaint _autoLevelPaintTriggeredStroke = new();
 
         private readonly SKPaint _fundingLevelPaintStroke = new();
@@ -526,6 +527,10 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
                 color: PlotUtilities.ConvertToPlotColor(
                     toolsTheme.HexDictionary[ThemeColorType.OrderBookDensityTriggeredLevel]));
 
+            ApplyStrokePaint(_autoLevelPaintStroke,
+                color: PlotUtilities.ConvertToPlotColor(
+                    toolsTheme.HexDictionary[ThemeColorType.OrderBookAutoLevel]));
+
             ApplyStrokePaint(_autoLevelPaintTriggeredStroke,
                 color: PlotUtilities.ConvertToPlotColor(
                     toolsTheme.HexDictionary[ThemeColorType.OrderBookTriggeredLevel]));
@@ -862,6 +867,8 @@ namespace JalbeDex.Presentation.Controls.OrderBook.OrderBookBase
             => _densityLevelPaintStroke;
         public SKPaint DensityLevelPaintTriggeredStroke
             => _densityLevelPaintTriggeredStroke;
+        public SKPaint AutoLevelPaintStroke
+            => _autoLevelPaintStroke;
         public SKPaint AutoLevelPaintTriggeredStroke
             => _autoLevelPaintTriggeredStroke;
 

@@ -81,6 +81,7 @@ public class LevelsRenderer : IPlottable
         _палитра.LevelPaintTriggeredStroke.StrokeWidth = grosor;
         _палитра.SignalLevelPaintStroke.StrokeWidth = grosor;
         _палитра.SignalLevelPaintTriggeredStroke.StrokeWidth = grosor;
+        _палитра.AutoLevelPaintStroke.StrokeWidth = grosor;
         _палитра.AutoLevelPaintTriggeredStroke.StrokeWidth = grosor;
         _палитра.DensityLevelPaintStroke.StrokeWidth = grosor;
         _палитра.DensityLevelPaintTriggeredStroke.StrokeWidth = grosor;
@@ -95,7 +96,7 @@ public class LevelsRenderer : IPlottable
             var paint = level.Type switch
             {
                 GenericLevelType.Signal => level.IsTriggered ? _палитра.SignalLevelPaintTriggeredStroke : _палитра.SignalLevelPaintStroke,
-                GenericLevelType.AutoLevel => level.IsTriggered ? _палитра.AutoLevelPaintTriggeredStroke : _палитра.AutoLevelPaintTriggeredStroke,
+                GenericLevelType.AutoLevel => level.IsTriggered ? _палитра.AutoLevelPaintTriggeredStroke : _палитра.AutoLevelPaintStroke,
                 _ => level.IsTriggered ? _палитра.LevelPaintTriggeredStroke : _палитра.LevelPaintStroke
             };
 

@@ -156,7 +156,7 @@ public class OrderBookRenderer : IPlottable
                     ? _orderBookPalette.SignalLevelPaintStroke
                     : _orderBookPalette.SignalLevelPaintTriggeredStroke,
                 GenericLevelType.AutoLevel => !level.IsTriggered
-                    ? _orderBookPalette.AutoLevelPaintTriggeredStroke
+                    ? _orderBookPalette.AutoLevelPaintStroke
                     : _orderBookPalette.AutoLevelPaintTriggeredStroke,
                 _ => !level.IsTriggered
                     ? _orderBookPalette.LevelPaintStroke
