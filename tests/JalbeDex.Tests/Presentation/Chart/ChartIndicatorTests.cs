@@ -141,6 +141,31 @@ public class ChartIndicatorTests
         Assert.Equal(Enumerable.Reverse(drawings).Take(100), kept);
     }
 
+    /// <summary>
+    /// The click that finishes a shape ends its drawing: a curve, arc, ellipse or triangle drawn to
+    /// (2, 2) keeps its points when the mouse then moves on to (9, 9).
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(Curve))]
+    [InlineData(typeof(Arc))]
+    [InlineData(typeof(Ellipse))]
+    [InlineData(typeof(Triangle))]
+    public void Finished_shape_no_longer_follows_the_mouse(Type shapeType)
+    {
+        var shape = (AbstractDrawingPlottable)Activator.CreateInstance(shapeType, new Coordinates(0, 0), new Coordinates(0, 0), null, Guid.Empty)!;
+        shape.DrawingState = DrawingState.Drawing;
+        while (shape.DrawingState == DrawingState.Drawing)
+        {
+            shape.ChangeCurrentCoordinate(new Coordinates(2, 2));
+            shape.AddCoordinate(new Coordinates(2, 2));
+        }
+        var drawn = shape.Points.Select(p => p.Coordinates).ToList();
+
+        shape.ChangeCurrentCoordinate(new Coordinates(9, 9));
+
+        Assert.Equal(drawn, shape.Points.Select(p => p.Coordinates));
+    }
+
     private static AppConfiguration Configuration(ChartGenericConfiguration settings)
     {
         var configuration = (AppConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(AppConfiguration));

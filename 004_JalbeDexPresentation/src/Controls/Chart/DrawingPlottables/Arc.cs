@@ -80,7 +80,7 @@ public class Arc : AbstractDrawingPlottable
 		{
 			Points[1].Coordinates = coordinate;
 		}
-		else
+		else if (base.DrawingState == DrawingState.Drawing)
 		{
 			Points[2].Coordinates = coordinate;
 		}

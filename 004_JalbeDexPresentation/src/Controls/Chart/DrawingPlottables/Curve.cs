@@ -54,8 +54,8 @@ public class Curve : AbstractDrawingPlottable
 
 	public override DrawingState AddCoordinate(Coordinates coordinate)
 	{
-		// The state is set before the end point; ChangeCurrentCoordinate still runs after drawing,
-		// recomputing the control point.
+		// The state is set before the end point; ChangeCurrentCoordinate changes nothing after
+		// drawing, so the control point stays where the last move put it.
 		if (base.DrawingState == DrawingState.Drawing)
 		{
 			base.DrawingState = DrawingState.DrawingEnded;
@@ -66,6 +66,10 @@ public class Curve : AbstractDrawingPlottable
 
 	public override void ChangeCurrentCoordinate(Coordinates coordinate)
 	{
+		if (base.DrawingState != DrawingState.Drawing)
+		{
+			return;
+		}
 		Points[1].Coordinates = coordinate;
 		// The control point sits at the midpoint, raised by a hundredth of the horizontal span; a
 		// span of 200 lowers Y by 2.

@@ -106,11 +106,12 @@ public class Ellipse : AbstractDrawingPlottable
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
         // With two points, dragging moves point 1; once the third exists, dragging moves point 2.
+        // A finished ellipse no longer follows the mouse.
         if (DrawingState == DrawingState.Drawing && Points.Count == 2)
         {
             Points[1].Coordinates = coordinate;
         }
-        else
+        else if (DrawingState == DrawingState.Drawing)
         {
             Points[2].Coordinates = coordinate;
         }

@@ -81,21 +81,22 @@ public class Triangle : AbstractDrawingPlottable
     }
     
     /// <summary>
-    /// This method has no state check, so it also moves the last corner after completion if it is
-    /// still called.
+    /// Only while drawing does the last corner follow the mouse; a finished triangle keeps its
+    /// corners.
     /// </summary>
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        switch (Points.Count)
-        {
-            case 2:
-                Points[1].Coordinates = coordinate;
-                break;
+        if (DrawingState == DrawingState.Drawing)
+            switch (Points.Count)
+            {
+                case 2:
+                    Points[1].Coordinates = coordinate;
+                    break;
             
-            case 3:
-                Points[2].Coordinates = coordinate;
-                break;
-        }
+                case 3:
+                    Points[2].Coordinates = coordinate;
+                    break;
+            }
     }
 
     /// <summary>
