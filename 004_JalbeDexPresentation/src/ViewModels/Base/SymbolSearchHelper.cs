@@ -522,13 +522,12 @@ public class SymbolSearchHelper : NotifyPropertyChangedBase, IDisposable
             });
 
             // The page counter only advances after a page has been applied. If the fetch or
-            // dispatch throws, IsCurrencyPairsLoading is never set back to false, and later calls
-            // return early.
+            // dispatch throws, it stays where it was.
             _currentPage++;
-            IsCurrencyPairsLoading = false;
         }
         finally
         {
+            IsCurrencyPairsLoading = false;
             _loadingPageSemaphore.Release();
         }
     }
