@@ -86,17 +86,21 @@ public class Triangle : AbstractDrawingPlottable
     /// </summary>
     public override void ChangeCurrentCoordinate(Coordinates coordinate)
     {
-        if (DrawingState == DrawingState.Drawing)
-            switch (Points.Count)
-            {
-                case 2:
-                    Points[1].Coordinates = coordinate;
-                    break;
+        if (DrawingState != DrawingState.Drawing)
+        {
+            return;
+        }
+
+        switch (Points.Count)
+        {
+            case 2:
+                Points[1].Coordinates = coordinate;
+                break;
             
-                case 3:
-                    Points[2].Coordinates = coordinate;
-                    break;
-            }
+            case 3:
+                Points[2].Coordinates = coordinate;
+                break;
+        }
     }
 
     /// <summary>
