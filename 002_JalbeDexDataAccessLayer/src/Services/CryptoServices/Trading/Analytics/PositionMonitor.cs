@@ -234,19 +234,20 @@ public class PositionMonitor
                         lastMonitoringObjectRealPostionSide?.ToString() ?? "null");
 
 
-                    // A change of side is only detected once a side has been recorded; while the
-                    // field is still null, only an Add notification starts the action. The field
-                    // is shared by every monitored object, so each object compares against the side
-                    // recorded before this notification.
+                    // An Add notification, or a side other than the one recorded, starts the action;
+                    // while no side is recorded yet (a position already open when watching
+                    // started), any notification does. The field is shared by every monitored
+                    // object, so each object compares against the side recorded before this
+                    // notification.
                     bool shouldExecuteAction = e.Action == NotifyCollectionChangedAction.Add
-                        || (sideBeforeNotification.HasValue && sideBeforeNotification.Value != targetedPosition.RealPositionSide);
+                        || sideBeforeNotification != targetedPosition.RealPositionSide;
                     logger.LogInformation("[{ExchangeType}][{MarketType}][{Symbol}] [{CorrelationId}] Decision evaluation for type: {Type}, Event: {Action}, " +
                         "ShouldExecute: {ShouldExecute}, " +
                         "NotificationIsList: {NotificationIsAdd}, RealSideIsDifferent: {RealSideIsDifferent}",
                         currencyPair.ExchangeType.ToString(), currencyPair.MarketType.ToString(), currencyPair.Symbol, invocationId,
                         monitoredObject.Type, e.Action, shouldExecuteAction,
                         e.Action == NotifyCollectionChangedAction.Add,
-                        sideBeforeNotification.HasValue && sideBeforeNotification.Value != targetedPosition.RealPositionSide);
+                        sideBeforeNotification != targetedPosition.RealPositionSide);
 
                     if (shouldExecuteAction)
                     {
