@@ -5,6 +5,8 @@ using JalbeDex.ApplicationCore.Primitives.Requests.AggTradeService;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
 using Lorvinor.Aggtrades;
 using Binance.Net.Interfaces.Clients;
+using Coinbase.Net.Clients;
+using Coinbase.Net.Interfaces.Clients;
 using CryptoExchange.Net.Objects;
 using CryptoExchange.Net.Objects.Sockets;
 using CryptoExchange.Net.StandIn;
@@ -55,6 +57,36 @@ public class ChartTests
         Assert.Contains(history, k => k.DateTime == minute.AddMinutes(1) && k.Close == 9m && k.Volume == 4m);
         Assert.Contains(live, c => c.Close == 15d);
         Assert.Equal(0, gateway.Open);
+    }
+
+    [Fact]
+    public async Task Coinbase_five_minute_stream_candles_reach_a_five_minute_chart_and_not_an_hour_chart()
+    {
+        var spot = StandInExchange.Get("Coinbase").Market("Spot");
+        spot.AddInstrument(new StandInInstrument { Symbol = "CBCH-USD", BaseAsset = "CBCH", QuoteAsset = "USD" });
+        var pair = new CurrencyPair
+        {
+            Symbol = "CBCH-USD", BaseAsset = "CBCH", QuoteAsset = "USD", ExchangeType = CommonExchangeType.Coinbase, MarketType = MarketType.Spot,
+            Status = CommonSymbolStatus.Trading,
+        };
+        var live = new Dictionary<string, ConcurrentQueue<VolumedOHLC>>();
+        var charts = new List<CoinbaseChartSubService>();
+        foreach (var interval in new[] { "5m", "1h" })
+        {
+            var gateway = new DirectGateway<ICoinbaseRestClient, ICoinbaseSocketClient>(new CoinbaseRestClient(), new CoinbaseSocketClient());
+            charts.Add(new CoinbaseChartSubService(gateway, NullLogger<IExchangeChartSubService>.Instance));
+            charts[^1].Initialize(pair, interval);
+            charts[^1].BeginUpdating((live[interval] = new()).Enqueue);
+            for (var i = 0; i < 1000 && gateway.Subscriptions == 0; i++)
+                await Task.Delay(10);
+        }
+        var hour = DateTime.UtcNow.AddHours(-1);
+        spot.AddTrade("CBCH-USD", 5m, 1m, StandInSide.Buy, new DateTime(hour.Year, hour.Month, hour.Day, hour.Hour, 7, 0, DateTimeKind.Utc));
+        foreach (var chart in charts)
+            await chart.DisposeAsync();
+
+        Assert.Contains(live["5m"], c => c.DateTime.Minute == 5 && c.TimeSpan == TimeSpan.FromMinutes(5));
+        Assert.Empty(live["1h"]);
     }
 
     private static CurrencyPair Pair(string symbol) => new()

@@ -85,6 +85,10 @@ public class CoinbaseChartSubService(IExchangeGateway<ICoinbaseRestClient, ICoin
                 serviceParams.CurrencyPair.Symbol,
                 updates =>
                 {
+                    // The stream's candles are five minutes long whatever the chart's interval, so
+                    // only a five-minute chart takes them.
+                    if (serviceParams.IntervalTimeSpan != TimeSpan.FromMinutes(5)) return;
+
                     // One update message may carry several candles, and each is passed to onKline
                     // separately, in order.
                     foreach (var k in updates.Data)
