@@ -56,6 +56,17 @@ public class ExchangeInfoOtherExchangesTests
             p => p is { Symbol: "OHXQ-USDT", DisplaySymbol: "OHXQUSDT", MarketType: MarketType.Futures } && string.Equals(p.QuoteAsset, "USDT", StringComparison.OrdinalIgnoreCase));
     }
 
+    [Fact]
+    public async Task An_HTX_swap_contract_takes_one_contract_as_its_minimum_lot()
+    {
+        StandInExchange.Get("HTX").Market("UsdtFutures")
+            .AddInstrument(new StandInInstrument { Symbol = "OHXL-USDT", BaseAsset = "OHXL", QuoteAsset = "USDT", TickSize = 0.1m, ContractSize = 0.001m });
+
+        var service = await ExchangeInfoAsync(CommonExchangeType.HTX);
+
+        Assert.Contains(service.GetAllCurrencyPairs(CommonExchangeType.HTX), p => p is { Symbol: "OHXL-USDT", MinLotFilter: 0.001m });
+    }
+
     private static async Task<ExchangeInfoService> ExchangeInfoAsync(CommonExchangeType exchange)
     {
         var ecc = MarketDataHost.Ecc();

@@ -92,7 +92,7 @@ public sealed class HTXInfoSubService
                 QuoteAsset = asset2,
                 ExchangeType = ExchangeType,
                 MarketType = MarketType.Futures,
-                MinLotFilter = c.PriceTick,
+                MinLotFilter = c.ContractSize,
                 TickSize = c.PriceTick,
                 ContractMultiplier = c.ContractSize
             };
