@@ -288,7 +288,7 @@ public partial class PriceUpdater : IDisposable
             throw new InvalidOperationException("Internal subscription params were not initialized");
 
         using var ss = await ExchangeManager
-            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.OKXClient>()
+            .GetClient<DataAccessLayer.Services.CryptoServices.Exchanges.BingXClient>()
             .SubscribeToTickerUpdatesAsync(currencyPair.PairName,
                 data =>
                 {
