@@ -160,6 +160,33 @@ public class WatchlistManagerTests
         Assert.DoesNotContain(banned, watchlist.DisplayedCurrencyPairs);
     }
 
+    [Theory]
+    [InlineData(WatchlistFilteringMode.Disabled, true)]
+    [InlineData(WatchlistFilteringMode.Combined, true)]
+    [InlineData(WatchlistFilteringMode.Combined, false)]
+    public async Task A_grouped_pair_that_is_also_static_or_filtered_is_shown_once(WatchlistFilteringMode mode, bool isStatic)
+    {
+        var pair = new Pair { Symbol = "GRSUSDT", BaseAsset = "GRS", QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Binance,
+            MarketType = MarketType.Spot, Status = CommonSymbolStatus.Trading };
+        var group = new WatchlistGroupModel { Type = WatchlistGroupType.Group1 };
+        group.Add(pair);
+        var ecc = MarketDataHost.Ecc();
+        var (manager, _, generic) = Manager(ecc, await MarketDataHost.ExchangeInfoAsync(ecc), group);
+        var watchlist = new WatchlistModel(generic, mode, null, CreateCoordinator)
+        {
+            Title = "g", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [], StaticCurrencyPairs = isStatic ? [pair] : []
+        };
+        if (!isStatic)
+            watchlist.FilteredCurrencyPairs.Add(pair);
+        var view = new AddedPairs();
+
+        await manager.BeginUpdatingWatchlistIfNeeded(watchlist, null, view);
+        for (var i = 0; i < 200 && view.Added.Count == 0; i++)
+            await Task.Delay(10);
+
+        Assert.Single(watchlist.DisplayedCurrencyPairs, pair);
+    }
+
     [Fact]
     public async Task Markets_added_to_a_watchlist_fill_its_shown_pairs_and_its_view_hears_of_them()
     {
@@ -191,14 +218,14 @@ public class WatchlistManagerTests
         return (manager, filters, generic, exchangeInfo.GetCurrencyPair(asset + "USDT", CommonExchangeType.Binance, marketType)!);
     }
 
-    /// <summary>The manager as the program builds it, over a filters service of its own and no saved groups.</summary>
+    /// <summary>The manager as the program builds it, over a filters service of its own and the given saved groups.</summary>
     private static (WatchlistManager Manager, WatchlistFiltersService Filters, WatchlistGenericConfiguration Generic) Manager(
-        ECC ecc, ExchangeInfoService exchangeInfo)
+        ECC ecc, ExchangeInfoService exchangeInfo, params WatchlistGroupModel[] groupModels)
     {
         var generic = new WatchlistGenericConfiguration { TimerIntervalSeconds = 0 };
         var configuration = MarketDataHost.Configuration();
         var groups = (WatchlistModelsConfiguration)RuntimeHelpers.GetUninitializedObject(typeof(WatchlistModelsConfiguration));
-        Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>());
+        Set(groups, "_watchlistGroupModels", new EnhancedObservableCollection<WatchlistGroupModel>(groupModels));
         Set(configuration, "_watchlistModelsConfiguration", groups);
         Set(configuration, "_watchlistGenericConfiguration", generic);
         var priceUpdater = new PriceUpdater(exchangeInfo, Inert<IHandlingNotificationManager>.Create(), new WatchlistNotifier(), ecc);

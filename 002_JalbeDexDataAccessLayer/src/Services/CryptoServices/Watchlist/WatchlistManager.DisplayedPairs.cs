@@ -246,16 +246,16 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
         {
             case WatchlistFilteringMode.Disabled:
                 watchlist.FilteredCurrencyPairs.Clear();
-                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.StaticCurrencyPairs);
+                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.StaticCurrencyPairs.Except(watchlist.DisplayedCurrencyPairs));
                 break;
             case WatchlistFilteringMode.Combined:
                 if (snapshot is not null)
                     watchlist.FilteredCurrencyPairs.AddRange(snapshot);
 
-                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.StaticCurrencyPairs);
-                // Filter results are appended after the static pairs, minus those already static,
-                // to avoid showing a pair twice, and minus banned ones.
-                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.FilteredCurrencyPairs.Except(watchlist.StaticCurrencyPairs).Except(watchlist.BannedCurrencyPairs));
+                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.StaticCurrencyPairs.Except(watchlist.DisplayedCurrencyPairs));
+                // Filter results are appended after the static pairs, minus those already shown
+                // (grouped or static), to avoid showing a pair twice, and minus banned ones.
+                watchlist.DisplayedCurrencyPairs.AddRange(watchlist.FilteredCurrencyPairs.Except(watchlist.DisplayedCurrencyPairs).Except(watchlist.BannedCurrencyPairs));
                 break;
             case WatchlistFilteringMode.Active:
                 if (snapshot is not null)
