@@ -112,6 +112,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
 
     public event WatchlistDateTimeChangeHandler WatchlistDateTimeChanged;
 
+    // The reconnect handler of each restored watchlist, kept so removing the watchlist can unsubscribe it.
+    private readonly Dictionary<WatchlistModel, Func<Task>> _connectionRestoredHandlers = new();
 
     public async Task CreateWatchlist(WatchlistModel watchlist)
     {
@@ -136,6 +138,8 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             // Detaching comes before removal and disposal so handlers and joins are released while
             // the watchlist is still usable.
             DetachWatchlist(watchlist);
+            if (_connectionRestoredHandlers.Remove(watchlist, out var connectionRestored))
+                WatchlistRefreshService.ConnectionRestored -= connectionRestored;
             WatchlistModels.Remove(watchlist);
             WatchlistRemoved?.Invoke(watchlist);
             watchlist.Dispose();
@@ -162,7 +166,9 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
                 
                 // After a lost connection returns, each restored watchlist refills its group
                 // through the per-watchlist gate.
-                WatchlistRefreshService.ConnectionRestored += () => TryToFillGroupAsync(watchlistModel);
+                Func<Task> connectionRestored = () => TryToFillGroupAsync(watchlistModel);
+                _connectionRestoredHandlers[watchlistModel] = connectionRestored;
+                WatchlistRefreshService.ConnectionRestored += connectionRestored;
             }
 
             // The state is set only after every watchlist has been restored and wired.
