@@ -160,6 +160,25 @@ public class WatchlistManagerTests
         Assert.DoesNotContain(banned, watchlist.DisplayedCurrencyPairs);
     }
 
+    [Fact]
+    public void An_unbanned_pair_the_filter_matched_is_shown_again_in_combined_mode()
+    {
+        var pair = new Pair { Symbol = "UNBUSDT", BaseAsset = "UNB", QuoteAsset = "USDT", ExchangeType = CommonExchangeType.Binance,
+            MarketType = MarketType.Spot, Status = CommonSymbolStatus.Trading };
+        var watchlist = new WatchlistModel(new WatchlistGenericConfiguration(), WatchlistFilteringMode.Combined, null, CreateCoordinator)
+        {
+            Title = "u", EnabledExchangeAndMarketTypeKeys = [], FilteringExchangeAndMarketTypeKeys = [], BannedCurrencyPairs = [pair]
+        };
+        watchlist.FilteredCurrencyPairs.Add(pair);
+        var args = new object?[] { watchlist, pair, null, null };
+
+        typeof(WatchlistManager).GetMethod("_syncCurrencyPairAfterUnban", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .Invoke(RuntimeHelpers.GetUninitializedObject(typeof(WatchlistManager)), args);
+
+        Assert.Contains(pair, watchlist.DisplayedCurrencyPairs);
+        Assert.True((bool)args[3]!);
+    }
+
     [Theory]
     [InlineData(WatchlistFilteringMode.Disabled, true)]
     [InlineData(WatchlistFilteringMode.Combined, true)]

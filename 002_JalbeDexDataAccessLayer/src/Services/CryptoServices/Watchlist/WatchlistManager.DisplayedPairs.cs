@@ -175,10 +175,12 @@ public partial class WatchlistManager : InitializableService, IPaywallAware, IDi
             staticCurrencyPairsChanged = true;
         }
 
-        // In these modes a pair is shown only when it was just put back into the static list.
+        // In these modes a pair is shown when it was just put back into the static list or, in
+        // combined mode, when the last filter run matched it.
         if (watchlist.WatchlistFilteringMode is WatchlistFilteringMode.Disabled or WatchlistFilteringMode.Combined)
         {
-            if (staticCurrencyPairsChanged && !watchlist.DisplayedCurrencyPairs.Contains(currencyPair))
+            if ((staticCurrencyPairsChanged || watchlist.WatchlistFilteringMode is WatchlistFilteringMode.Combined && watchlist.FilteredCurrencyPairs.Contains(currencyPair))
+                && !watchlist.DisplayedCurrencyPairs.Contains(currencyPair))
             {
                 watchlist.DisplayedCurrencyPairs.Add(currencyPair);
                 displayedCurrencyPairsChanged = true;
