@@ -11,7 +11,9 @@ namespace JalbeDex.Tests.DataAccessLayer;
 
 public class WatchlistNotifierTests
 {
-    private static readonly CurrencyPair Pair = new()
+    private static readonly CurrencyPair Pair = NewPair();
+
+    private static CurrencyPair NewPair() => new()
     {
         Status = CommonSymbolStatus.Trading,
         Symbol = "ETHUSDT",
@@ -40,10 +42,29 @@ public class WatchlistNotifierTests
         Assert.Equal([CollectionEventType.Added, CollectionEventType.Modified, CollectionEventType.Modified], second.Events);
     }
 
+    [Fact]
+    public async Task AnEqualPairInstanceWaitsWhileThePairIsInUse()
+    {
+        var notifier = new WatchlistNotifier();
+        var holder = new RecordingRefresh();
+        var ranAlongside = false;
+        holder.OnModified = () => ranAlongside = Task.Run(() => notifier.Subscribe(NewPair(), new RecordingRefresh())).Wait(200);
+
+        await notifier.Subscribe(Pair, holder);
+        await notifier.Modified(Pair);
+
+        Assert.False(ranAlongside);
+    }
+
     private sealed class RecordingRefresh : IWatchlistRefreshService
     {
         public List<CollectionEventType> Events { get; } = [];
-        public void Refresh(IReadOnlyList<CurrencyPair> currencyPairs, CollectionEventType eventType) => Events.Add(eventType);
+        public Action? OnModified { get; set; }
+        public void Refresh(IReadOnlyList<CurrencyPair> currencyPairs, CollectionEventType eventType)
+        {
+            Events.Add(eventType);
+            if (eventType == CollectionEventType.Modified) OnModified?.Invoke();
+        }
         public void RefreshFiltered(IReadOnlyList<CurrencyPair> currencyPairs) { }
         public void RefreshColumns(IReadOnlyList<WatchlistColumn> watchlistColumns) { }
         public void RefreshSearchFilter(string searchFilter) { }

@@ -17,7 +17,7 @@ public class WatchlistNotifier
     private readonly ConcurrentDictionary<CurrencyPair, IReadOnlyList<IWatchlistRefreshService>> _multi = [];
 
     // Per-pair lock objects - allows independent pair locking
-    private readonly ConcurrentDictionary<CurrencyPair, Lock> _pairLocks = new(ReferenceEqualityComparer.Instance);
+    private readonly ConcurrentDictionary<CurrencyPair, Lock> _pairLocks = [];
 
     private event Action<WatchlistModel>? instanceSelected;
 
