@@ -56,6 +56,34 @@ public class WatchlistNotifierTests
         Assert.False(ranAlongside);
     }
 
+    [Fact]
+    public async Task ACallerThatWaitedOnADroppedLockWaitsForThePairsCurrentOne()
+    {
+        var notifier = new WatchlistNotifier();
+        var holder = new RecordingRefresh();
+        var current = new RecordingRefresh();
+        var inside = new ManualResetEventSlim();
+        Task? waiter = null, currentHolder = null;
+        var ranAlongside = false;
+        holder.OnModified = () =>
+        {
+            holder.OnModified = null;
+            waiter = Task.Run(() => notifier.Subscribe(Pair, new RecordingRefresh()));
+            Thread.Sleep(100);
+            notifier.Unsubscribe(Pair, holder).Wait();
+            notifier.Subscribe(Pair, current).Wait();
+            current.OnModified = () => { inside.Set(); ranAlongside = waiter.Wait(300); };
+            currentHolder = Task.Run(() => notifier.Modified(Pair));
+            inside.Wait();
+        };
+
+        await notifier.Subscribe(Pair, holder);
+        await notifier.Modified(Pair);
+        await currentHolder!;
+
+        Assert.False(ranAlongside);
+    }
+
     private sealed class RecordingRefresh : IWatchlistRefreshService
     {
         public List<CollectionEventType> Events { get; } = [];

@@ -80,7 +80,7 @@ public class WatchlistNotifier
     public async Task Modified(CurrencyPair currencyPair)
     {
         // Lock only this specific pair
-        lock (_pairLocks.GetOrAdd(currencyPair, _ => new Lock()))
+        using (EnterPairLock(currencyPair))
         {
             if (_multi.TryGetValue(currencyPair, out var multi))
             {
@@ -103,7 +103,7 @@ public class WatchlistNotifier
     bool TryAddSubscriber(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
         // Lock only this specific pair instead of entire notifier
-        lock (_pairLocks.GetOrAdd(currencyPair, _ => new Lock()))
+        using (EnterPairLock(currencyPair))
         {
             if (_multi.TryGetValue(currencyPair, out var multi))
             {
@@ -143,7 +143,7 @@ public class WatchlistNotifier
     bool TryRemoveSubscriber(CurrencyPair currencyPair, IWatchlistRefreshService subscriber)
     {
         // Lock only this specific pair instead of entire notifier
-        lock (_pairLocks.GetOrAdd(currencyPair, _ => new Lock()))
+        using (EnterPairLock(currencyPair))
         {
             if (_multi.TryGetValue(currencyPair, out var multi))
             {
@@ -178,6 +178,22 @@ public class WatchlistNotifier
                 _pairLocks.TryRemove(currencyPair, out _);
             }
             return removed;
+        }
+    }
+
+    /// <summary>
+    /// Enters the pair's current lock. A lock dropped by an Unsubscribe while this caller waited on it
+    /// is left for the one now stored, so a waiter and a later caller never run at once.
+    /// </summary>
+    Lock.Scope EnterPairLock(CurrencyPair currencyPair)
+    {
+        while (true)
+        {
+            var pairLock = _pairLocks.GetOrAdd(currencyPair, _ => new Lock());
+            var scope = pairLock.EnterScope();
+            if (_pairLocks.TryGetValue(currencyPair, out var current) && current == pairLock)
+                return scope;
+            scope.Dispose();
         }
     }
 
