@@ -9,8 +9,10 @@ using JalbeDex.ApplicationCore.Primitives.Requests.AggTradeService;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.JalbeDexServices.AggTradeService;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.OrderBook.SubServices;
+using Kraken.Net.Clients;
 using Lorvinor.Aggtrades;
 using Microsoft.Extensions.Logging.Abstractions;
+using System.Reflection;
 using Xunit;
 
 namespace JalbeDex.Tests.MarketData;
@@ -83,9 +85,23 @@ public class TradeTicksTests
         Assert.Equal([10m, 10.1m], history!.Select(t => t.Price).Order());
     }
 
-    private static CurrencyPair Pair(CommonExchangeType exchange) => new()
+    [Theory]
+    [InlineData(MarketType.Futures)]
+    public async Task A_Kraken_history_call_cancelled_before_its_turn_gives_back_no_permit_it_never_took(MarketType marketType)
     {
-        Symbol = "TAPEUSDT", BaseAsset = "TAPE", QuoteAsset = "USDT", ExchangeType = exchange, MarketType = MarketType.Futures,
+        var service = new KrakenTradeTicksSubService(new KrakenRestClient(), new KrakenSocketClient(), NullLogger<ExchangeTradeTicksService>.Instance);
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service.GetAggregatedTradeHistoryAsync(
+            Pair(CommonExchangeType.Kraken, marketType), null, useAggTrades: false, new CancellationToken(true)));
+
+        var permits = (SemaphoreSlim)typeof(KrakenTradeTicksSubService)
+            .GetField("_tradeTicksSemaphore", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(service)!;
+        Assert.Equal(1, permits.CurrentCount);
+    }
+
+    private static CurrencyPair Pair(CommonExchangeType exchange, MarketType marketType = MarketType.Futures) => new()
+    {
+        Symbol = "TAPEUSDT", BaseAsset = "TAPE", QuoteAsset = "USDT", ExchangeType = exchange, MarketType = marketType,
         Status = CommonSymbolStatus.Trading,
     };
 }

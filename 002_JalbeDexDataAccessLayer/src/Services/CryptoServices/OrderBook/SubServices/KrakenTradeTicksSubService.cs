@@ -114,12 +114,11 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
                 if (!futuresTrades.Success || futuresTrades.Data == null)
                     return null;
 
+                // The wait is outside the try, so a cancelled wait, which took no permit, gives
+                // none back in the finally block.
+                await _tradeTicksSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
                 try
                 {
-                    // The wait is inside the try, so a cancelled wait still reaches Release in the
-                    // finally block.
-                    await _tradeTicksSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                     var newFuturesKeys = futuresTrades.Data
                         .Where(t => t.Timestamp.HasValue)
                         .Select(t => t.Timestamp!.Value.Ticks.ToString() + "_" + t.Price.ToString())
