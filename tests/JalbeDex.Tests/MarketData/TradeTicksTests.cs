@@ -87,6 +87,7 @@ public class TradeTicksTests
 
     [Theory]
     [InlineData(MarketType.Futures)]
+    [InlineData(MarketType.Spot)]
     public async Task A_Kraken_history_call_cancelled_before_its_turn_gives_back_no_permit_it_never_took(MarketType marketType)
     {
         var service = new KrakenTradeTicksSubService(new KrakenRestClient(), new KrakenSocketClient(), NullLogger<ExchangeTradeTicksService>.Instance);

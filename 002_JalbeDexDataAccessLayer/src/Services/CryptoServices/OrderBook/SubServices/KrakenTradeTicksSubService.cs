@@ -168,10 +168,9 @@ public class KrakenTradeTicksSubService : ExchangeTradeTicksSubService
                 if (!spotTrades.Success || spotTrades.Data?.Data == null)
                     return null;
 
+                await _tradeTicksSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
                 try
                 {
-                    await _tradeTicksSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                     var newSpotTicks = spotTrades.Data.Data
                         .Select(t => new DateTimeOffset(t.Timestamp).Ticks)
                         .Where(ticks => !_seenTradeTicksSpot.Contains(ticks))
