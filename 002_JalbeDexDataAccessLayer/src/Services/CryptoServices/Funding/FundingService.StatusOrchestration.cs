@@ -4,6 +4,7 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Funding;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using CryptoExchange.Net.Objects.Sockets;
 using Microsoft.Extensions.Logging;
@@ -302,33 +303,55 @@ public sealed partial class FundingService
 
     private async Task UnsubscribeMultiTopicAsync(CommonExchangeType exchangeType)
     {
-        if (_multiTopicSubscriptions.TryRemove(exchangeType, out var sub) && sub != null)
+        // Takes the subscribe's per-exchange semaphore, so a stream still being opened is stored
+        // first and closed here.
+        var gate = _multiTopicLocks.GetOrAdd(exchangeType, _ => new SemaphoreSlim(1));
+        await gate.WaitAsync().ConfigureAwait(false);
+        try
         {
-            try
+            if (_multiTopicSubscriptions.TryRemove(exchangeType, out var sub) && sub != null)
             {
-                await sub.CloseAsync().ConfigureAwait(false);
+                try
+                {
+                    await sub.CloseAsync().ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogWarning(ex, "펀딩 공통 스트림 구독 해제 실패 | {Exchange}", exchangeType);
+                }
             }
-            catch (Exception ex)
-            {
-                _logger.LogWarning(ex, "펀딩 공통 스트림 구독 해제 실패 | {Exchange}", exchangeType);
-            }
+        }
+        finally
+        {
+            gate.Release();
         }
     }
 
     /// <summary>단일 심볼 전용 소켓 해제.</summary>
     private async Task UnsubscribeGenericFundingAsync(CurrencyPair currencyPair)
     {
-        if (_pairSubscriptions.TryRemove(KeyOf(currencyPair), out var sub) && sub != null)
+        // Takes the subscribe's per-pair semaphore, so a socket still being opened is stored first
+        // and closed here.
+        var gate = _pairLocks.GetOrAdd(KeyOf(currencyPair), _ => new SemaphoreSlim(1));
+        await gate.WaitAsync().ConfigureAwait(false);
+        try
         {
-            try
+            if (_pairSubscriptions.TryRemove(KeyOf(currencyPair), out var sub) && sub != null)
             {
-                await sub.CloseAsync().ConfigureAwait(false);
+                try
+                {
+                    await sub.CloseAsync().ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogWarning(ex, "펀딩 개별 스트림 구독 해제 실패 | {Exchange}/{Symbol}",
+                        currencyPair.ExchangeType, currencyPair.Symbol);
+                }
             }
-            catch (Exception ex)
-            {
-                _logger.LogWarning(ex, "펀딩 개별 스트림 구독 해제 실패 | {Exchange}/{Symbol}",
-                    currencyPair.ExchangeType, currencyPair.Symbol);
-            }
+        }
+        finally
+        {
+            gate.Release();
         }
     }
 }
