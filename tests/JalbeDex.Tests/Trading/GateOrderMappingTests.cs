@@ -81,6 +81,26 @@ public class GateOrderMappingTests
     }
 
     [Fact]
+    public async Task A_limit_exit_rests_at_its_price()
+    {
+        var market = StandInExchange.Get("GateIo").Market("PerpetualUSDT");
+        market.AddInstrument(new StandInInstrument { Symbol = "EXT_USDT", BaseAsset = "EXT", QuoteAsset = "USDT" });
+        market.SetLastPrice("EXT_USDT", 20m);
+        var pair = new CurrencyPair
+        {
+            Status = CommonSymbolStatus.Trading, Symbol = "EXT_USDT", BaseAsset = "EXT", QuoteAsset = "USDT",
+            ExchangeType = CommonExchangeType.Gate, MarketType = MarketType.Futures, TickSize = 0.1m
+        };
+        var gate = (GateTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(GateTradeSubService));
+        typeof(GateTradeSubService).GetField("_restClient", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
+
+        await gate.PlaceOrder(pair, TradingUnitType.Lot, TradingOperationType.Sell, 2m, 25m, 20m, true);
+
+        Assert.Equal(25m, Assert.Single(market.OpenOrders("EXT_USDT")).Price);
+    }
+
+    [Fact]
     public void A_spot_trigger_order_takes_its_kind_from_the_trigger_direction_and_its_status_from_the_fired_order()
     {
         var takeProfit = TradeMapper.ToCommon(SpotPair, new GateIoTriggerOrder

@@ -469,8 +469,10 @@ public partial class GateTradeSubService(
                 side = OrderSide.Buy;
             }
 
-            // forceMarketOrder sends a price of 0. Otherwise the price is left null.
-            await PlaceOrderInternal(currencyPair, orderQuantity, side, reduceOnly, forceMarketOrder ? 0 : null);
+            // forceMarketOrder sends a price of 0. Otherwise the order price is sent and the order
+            // rests, as an entry does.
+            await PlaceOrderInternal(currencyPair, orderQuantity, side, reduceOnly, forceMarketOrder ? 0 : orderPrice,
+                forceMarketOrder ? GateTimeInForce.ImmediateOrCancel : GateTimeInForce.GoodTillCancel);
         }
     }
 
