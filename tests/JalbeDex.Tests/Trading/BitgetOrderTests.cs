@@ -6,9 +6,11 @@ using Bitget.Net.Objects.Models.V2;
 using CryptoExchange.Net.Objects.Sockets;
 using CryptoExchange.Net.StandIn;
 using JalbeDex.ApplicationCore.Primitives.Enums.Trade;
+using JalbeDex.ApplicationCore.Primitives.Interfaces.Notifications;
 using JalbeDex.ApplicationCore.Primitives.Models.Chart;
 using JalbeDex.ApplicationCore.Primitives.Models.Trading;
 using JalbeDex.ApplicationCore.Utilities;
+using JalbeDex.DataAccessLayer.Services.CryptoServices.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.ExchangeInfo.Common;
 using JalbeDex.DataAccessLayer.Services.CryptoServices.Provider;
@@ -78,6 +80,34 @@ public class BitgetOrderTests
         await bitget.CancelOrders(FuturesPair("OBGCAUSDT"));
 
         Assert.Single(market.OpenOrders(otherPair.Symbol));
+    }
+
+    [Fact]
+    public async Task A_spot_market_buy_of_whole_lots_is_sent_as_its_quote_amount()
+    {
+        var market = StandInExchange.Get("Bitget").Market("Spot");
+        market.AddInstrument(new StandInInstrument { Symbol = "OBGMBUSDT", BaseAsset = "OBGMB", QuoteAsset = "USDT" });
+        market.SetLastPrice("OBGMBUSDT", 2m);
+        var pair = new CurrencyPair
+        {
+            Status = CommonSymbolStatus.Trading, Symbol = "OBGMBUSDT", BaseAsset = "OBGMB", QuoteAsset = "USDT",
+            ExchangeType = CommonExchangeType.Bitget, MarketType = MarketType.Spot, LotQuantityPrecision = 0, QuoteQuantityPrecision = 2
+        };
+        var ecc = MarketDataHost.Ecc();
+        var bitget = (BitgetTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(BitgetTradeSubService));
+        typeof(BitgetTradeSubService).GetField("_bitgetRestClient", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(bitget, ecc.Bitget(ExchangeClientVariant.ApiKey).Rest);
+        typeof(TradeSubServiceBase).GetField("TradeSubServiceOperationsHelper", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(bitget, new TradeSubServiceOperationsHelper(null!, null!, null!, null!, null!, null!, null!,
+                new TradingInformationContainer(null!, null!, null!, null!, null!),
+                new ExchangeConnectivityService(null!, ecc, Inert<IHandlingNotificationManager>.Create(), NullLogger<ExchangeConnectivityService>.Instance),
+                null!, null!));
+        typeof(TradeSubServiceBase).GetField("NotificationManager", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(bitget, Inert<IHandlingNotificationManager>.Create());
+
+        await bitget.PlaceOrder(pair, TradingUnitType.Lot, TradingOperationType.Buy, 5m, 2m, 2m, null, true);
+
+        Assert.Equal(10m, Assert.Single(market.Orders("OBGMBUSDT")).Quantity);
     }
 
     [Fact]

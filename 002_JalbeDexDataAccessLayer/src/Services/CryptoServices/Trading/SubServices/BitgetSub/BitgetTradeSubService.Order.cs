@@ -331,11 +331,11 @@ public sealed partial class BitgetTradeSubService
 	{
 		if (currencyPair.MarketType == MarketType.Spot)
 		{
-			if (currencyPair.LotQuantityPrecision != 0)
+			if (side == OrderSide.Buy || currencyPair.LotQuantityPrecision != 0)
 			{
 				// Spot market buys are sent as a quote amount: quantity × price floored to quote
 				// precision, e.g. 0.5 × 60000 = 30000. Sells stay in base units floored to lot
-				// precision. With lot precision 0 the quantity is sent unchanged.
+				// precision. A sell with lot precision 0 is sent unchanged.
 				var qty = side == OrderSide.Buy ?
 					(orderQuantity * marketPrice).TryFloorToPrecision(
 						currencyPair.QuoteQuantityPrecision ?? currencyPair.PricePrecision) :
