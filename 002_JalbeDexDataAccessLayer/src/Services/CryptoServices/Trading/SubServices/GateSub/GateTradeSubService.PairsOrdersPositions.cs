@@ -125,9 +125,11 @@ public class GateTradeSubService(ApiCredentials apiCredentials) : TradeSubServic
 		client.SetApiCredentials(apiCredentials.ToCryptoExchangeApiCredentials());
 
 		// Open orders are fetched before closed ones, and the merged list keeps that order. The
-		// four trigger lists come only from open orders.
+		// four trigger lists come only from open orders. A failed request fails the whole call.
 		var ordersOpen = await GetOpenOrdersAsync(client);
 		var ordersClosed = await GetClosedOrdersAsync(client);
+		if (ordersOpen.Orders is null || ordersClosed.Orders is null)
+			return OperationResult<(List<Order> Orders, List<Order> StopLimitOrders, List<Order> StopLossOrders, List<Order> TrailingStopOrders, List<Order> TakeProfitOrders)>.Fail(ExceptionMessage.OrderNotFound);
 		var orders = new List<Order>(ordersOpen.Orders.Count + ordersClosed.Orders.Count);
 		orders.AddRange(ordersOpen.Orders);
 		orders.AddRange(ordersClosed.Orders);
@@ -139,9 +141,11 @@ public class GateTradeSubService(ApiCredentials apiCredentials) : TradeSubServic
 		// Spot open orders are requested once per side and then concatenated.
 		var spotOrders1 = await client.SpotApi.Trading.GetOrdersAsync(order_side: GateIo.Net.Enums.OrderSide.Buy, status: Status.Open, cancellationToken: ct);
 		var spotOrders2 = await client.SpotApi.Trading.GetOrdersAsync(order_side: GateIo.Net.Enums.OrderSide.Sell, status: Status.Open, cancellationToken: ct);
+		if (spotOrders1.Data is null || spotOrders2.Data is null) return default;
 		var spotOrders = spotOrders1.Data.Concat(spotOrders2.Data);
 
 		var spotPriceTriggeredOrders1 = await client.SpotApi.Trading.GetPriceTriggeredOrdersAsync(status: Status.Open, cancellationToken: ct);
+		if (spotPriceTriggeredOrders1.Data is null) return default;
 		var spotPriceTriggeredOrders = spotPriceTriggeredOrders1.Data;
 
 		var currencyPairs = ModernCurrencyPairs.ToList();
@@ -150,9 +154,11 @@ public class GateTradeSubService(ApiCredentials apiCredentials) : TradeSubServic
 
 		// Only USDT-settled futures are queried.
 		var futuresOrders = await client.PerpetualFuturesApi.Trading.GetOrdersAsync(settle: "usdt", status: Status.Open, cancellationToken: ct);
+		if (futuresOrders.Data is null) return default;
 		var futuresOrdersGrouped = ConvertOrders(futuresOrders.Data, currencyPairs).Values;
 
 		var futuresTriggeredOrders = await client.PerpetualFuturesApi.Trading.GetPriceTriggeredOrdersAsync(settle: "usdt", status: Status.Open, cancellationToken: ct);
+		if (futuresTriggeredOrders.Data is null) return default;
 		var futuresTriggeredOrdersGrouped = ConvertOrders(futuresTriggeredOrders.Data, currencyPairs).Values;
 
 		var allOrders = spotOrdersGrouped.Concat(futuresOrdersGrouped).SelectMany(e => e).ToList();
@@ -171,9 +177,11 @@ public class GateTradeSubService(ApiCredentials apiCredentials) : TradeSubServic
 		// This mirrors the open-order query with the Finished status.
 		var spotOrders1 = await client.SpotApi.Trading.GetOrdersAsync(order_side: GateIo.Net.Enums.OrderSide.Buy, status: Status.Finished, cancellationToken: ct);
 		var spotOrders2 = await client.SpotApi.Trading.GetOrdersAsync(order_side: GateIo.Net.Enums.OrderSide.Sell, status: Status.Finished, cancellationToken: ct);
+		if (spotOrders1.Data is null || spotOrders2.Data is null) return default;
 		var spotOrders = spotOrders1.Data.Concat(spotOrders2.Data);
 
 		var spotPriceTriggeredOrders1 = await client.SpotApi.Trading.GetPriceTriggeredOrdersAsync(status: Status.Finished, cancellationToken: ct);
+		if (spotPriceTriggeredOrders1.Data is null) return default;
 		var spotPriceTriggeredOrders = spotPriceTriggeredOrders1.Data;
 
 		var currencyPairs = ModernCurrencyPairs.ToList();
@@ -181,9 +189,11 @@ public class GateTradeSubService(ApiCredentials apiCredentials) : TradeSubServic
 		var spotPriceTriggeredOrdersGrouped = ConvertOrders(spotPriceTriggeredOrders, currencyPairs).Values;
 
 		var futuresOrders = await client.PerpetualFuturesApi.Trading.GetOrdersAsync(settle: "usdt", status: Status.Finished, cancellationToken: ct);
+		if (futuresOrders.Data is null) return default;
 		var futuresOrdersGrouped = ConvertOrders(futuresOrders.Data, currencyPairs).Values;
 
 		var futuresTriggeredOrders = await client.PerpetualFuturesApi.Trading.GetPriceTriggeredOrdersAsync(settle: "usdt", status: Status.Finished, cancellationToken: ct);
+		if (futuresTriggeredOrders.Data is null) return default;
 		var futuresTriggeredOrdersGrouped = ConvertOrders(futuresTriggeredOrders.Data, currencyPairs).Values;
 
 		// Finished trigger orders go only into this method's stop-loss list, and the caller
