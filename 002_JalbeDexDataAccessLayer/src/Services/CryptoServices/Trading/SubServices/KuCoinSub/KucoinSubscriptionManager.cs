@@ -383,7 +383,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                  // collects one fee amount for each fill.
                                  order.Fee +=
                                      TradeSubServiceOperationsHelper.CalculateAbsFee(currencyPair, order.Price,
-                                         currencyPair.Fee.FeeAsset, feeRate);
+                                         currencyPair.Fee.FeeAsset, feeRate * updateData.MatchPrice * updateData.MatchQuantity);
                              },
                              ct
                          );
@@ -449,7 +449,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                                      FeeType.Maker => currencyPair.Fee?.MakerFee ?? 0,
                                                      FeeType.Taker => currencyPair.Fee?.TakerFee ?? 0,
                                                      _ => 0
-                                                 };
+                                                 } * order.Price * updateData.QuantityFilled * currencyPair.ContractMultiplier;
                                              TradeSubServiceOperationsHelper.TryRemoveOrder(order, currencyPair,
                                                 null, null);
                                          }
