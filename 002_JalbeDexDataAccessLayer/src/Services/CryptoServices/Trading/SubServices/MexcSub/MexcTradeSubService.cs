@@ -966,8 +966,8 @@ public class MexcTradeSubService(
                 {
                     await UpdatePositionTpSlAsync(currencyPair, position, new TpSlUpdateRequest
                     {
-                        CancelStopLoss = order.Type == CommonOrderType.StopLossMarket,
-                        CancelTakeProfit = order.Type == CommonOrderType.TakeProfitMarket
+                        CancelStopLoss = order.Type is CommonOrderType.StopLossMarket or CommonOrderType.StopLossLimit,
+                        CancelTakeProfit = order.Type is CommonOrderType.TakeProfitMarket or CommonOrderType.TakeProfitLimit
                     });
                 }
                 break;
