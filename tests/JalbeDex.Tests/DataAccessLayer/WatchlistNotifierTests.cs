@@ -68,11 +68,13 @@ public class WatchlistNotifierTests
         holder.OnModified = () =>
         {
             holder.OnModified = null;
-            waiter = Task.Run(() => notifier.Subscribe(Pair, new RecordingRefresh()));
+            var started = new ManualResetEventSlim();
+            waiter = Task.Factory.StartNew(() => { started.Set(); notifier.Subscribe(Pair, new RecordingRefresh()).Wait(); }, TaskCreationOptions.LongRunning);
+            started.Wait();
             Thread.Sleep(100);
             notifier.Unsubscribe(Pair, holder).Wait();
             notifier.Subscribe(Pair, current).Wait();
-            current.OnModified = () => { inside.Set(); ranAlongside = waiter.Wait(300); };
+            current.OnModified = () => { ranAlongside = !waiter.IsCompleted; inside.Set(); ranAlongside &= waiter.Wait(300); };
             currentHolder = Task.Run(() => notifier.Modified(Pair));
             inside.Wait();
         };
