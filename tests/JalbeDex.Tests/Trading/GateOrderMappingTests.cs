@@ -81,7 +81,7 @@ public class GateOrderMappingTests
     }
 
     [Fact]
-    public async Task A_limit_exit_rests_at_its_price()
+    public async Task A_limit_exit_rests_at_its_price_with_its_quantity_in_lots()
     {
         var market = StandInExchange.Get("GateIo").Market("PerpetualUSDT");
         market.AddInstrument(new StandInInstrument { Symbol = "EXT_USDT", BaseAsset = "EXT", QuoteAsset = "USDT" });
@@ -96,8 +96,10 @@ public class GateOrderMappingTests
             .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
 
         await gate.PlaceOrder(pair, TradingUnitType.Lot, TradingOperationType.Sell, 2m, 25m, 20m, true);
+        await gate.PlaceOrder(pair, TradingUnitType.Usdt, TradingOperationType.Sell, 75m, 25m, 20m, true);
 
-        Assert.Equal(25m, Assert.Single(market.OpenOrders("EXT_USDT")).Price);
+        Assert.All(market.OpenOrders("EXT_USDT"), o => Assert.Equal(25m, o.Price));
+        Assert.Equal([2m, 3m], market.OpenOrders("EXT_USDT").Select(o => o.Quantity));
     }
 
     [Fact]

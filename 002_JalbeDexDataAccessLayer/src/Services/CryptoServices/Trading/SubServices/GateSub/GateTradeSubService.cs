@@ -469,8 +469,10 @@ public partial class GateTradeSubService(
                 side = OrderSide.Buy;
             }
 
-            // forceMarketOrder sends a price of 0. Otherwise the order price is sent and the order
-            // rests, as an entry does.
+            // The quantity is taken in lots as an entry's is. forceMarketOrder sends a price of 0.
+            // Otherwise the order price is sent and the order rests, as an entry does.
+            orderQuantity = ExchangeUtils.GetLotOrderQuantity(currencyPair, operationType, unitType, orderQuantity,
+                orderPrice, marketPrice, forceMarketOrder);
             await PlaceOrderInternal(currencyPair, orderQuantity, side, reduceOnly, forceMarketOrder ? 0 : orderPrice,
                 forceMarketOrder ? GateTimeInForce.ImmediateOrCancel : GateTimeInForce.GoodTillCancel);
         }
