@@ -413,11 +413,11 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                  switch (updateData.Status)
                                  {
                                      case ExtendedOrderStatus.Active:
-                                         order.QuantityFilled = updateData.QuantityFilled;
+                                         order.QuantityFilled = updateData.QuantityFilled * currencyPair.ContractMultiplier;
                                          Orders.UpdateItem(order);
                                          break;
                                      case ExtendedOrderStatus.New:
-                                         order.QuantityFilled = updateData.QuantityFilled;
+                                         order.QuantityFilled = updateData.QuantityFilled * currencyPair.ContractMultiplier;
                                          Orders.UpdateItem(order);
                                          break;
                                      case ExtendedOrderStatus.Done:
@@ -442,7 +442,7 @@ public class KucoinSubscriptionManager : SubscriptionManagerBase
                                              }
 
                                              order.FilledTime = updateData.Timestamp;
-                                             order.QuantityFilled = updateData.QuantityFilled;
+                                             order.QuantityFilled = updateData.QuantityFilled * currencyPair.ContractMultiplier;
                                              order.Fee +=
                                                  updateData.FeeType switch
                                                  {
