@@ -47,11 +47,7 @@ public class GateOrderMappingTests
         var market = StandInExchange.Get("GateIo").Market("PerpetualUSDT");
         market.AddInstrument(new StandInInstrument { Symbol = "BTC_USDT", BaseAsset = "BTC", QuoteAsset = "USDT" });
         market.SetLastPrice("BTC_USDT", 20m);
-        // Its start-up takes this client from ECC and then fills the WPF-bound asset list, which does not load here: only the
-        // client is given.
-        var gate = (GateTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(GateTradeSubService));
-        typeof(GateTradeSubService).GetField("_restClient", BindingFlags.Instance | BindingFlags.NonPublic)!
-            .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
+        var gate = Gate();
 
         await gate.PlaceOrder(FuturesPair, TradingUnitType.Lot, TradingOperationType.Buy, 2m, 19m, 20m);
 
@@ -69,9 +65,7 @@ public class GateOrderMappingTests
             Status = CommonSymbolStatus.Trading, Symbol = "STP_USDT", BaseAsset = "STP", QuoteAsset = "USDT",
             ExchangeType = CommonExchangeType.Gate, MarketType = MarketType.Futures, TickSize = 0.1m
         };
-        var gate = (GateTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(GateTradeSubService));
-        typeof(GateTradeSubService).GetField("_restClient", BindingFlags.Instance | BindingFlags.NonPublic)!
-            .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
+        var gate = Gate();
 
         await gate.PlaceStopOrder(pair, TradingUnitType.Lot, TradingOperationType.Buy, 2m, 110m, 100m, true, 0.01m);
         await gate.PlaceStopOrder(pair, TradingUnitType.Lot, TradingOperationType.Sell, 2m, 90m, 100m, true, 0.01m);
@@ -91,9 +85,7 @@ public class GateOrderMappingTests
             Status = CommonSymbolStatus.Trading, Symbol = "EXT_USDT", BaseAsset = "EXT", QuoteAsset = "USDT",
             ExchangeType = CommonExchangeType.Gate, MarketType = MarketType.Futures, TickSize = 0.1m
         };
-        var gate = (GateTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(GateTradeSubService));
-        typeof(GateTradeSubService).GetField("_restClient", BindingFlags.Instance | BindingFlags.NonPublic)!
-            .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
+        var gate = Gate();
 
         await gate.PlaceOrder(pair, TradingUnitType.Lot, TradingOperationType.Sell, 2m, 25m, 20m, true);
         await gate.PlaceOrder(pair, TradingUnitType.Usdt, TradingOperationType.Sell, 75m, 25m, 20m, true);
@@ -175,5 +167,17 @@ public class GateOrderMappingTests
         Assert.Equal(0.005m, loaded.Quantity);
         Assert.Equal(TradingOperationType.Sell, updated.Side);
         Assert.Equal(0.005m, updated.Quantity);
+    }
+
+    /// <summary>
+    /// The sub-service with its REST client alone: its start-up takes that client from ECC and then fills the WPF-bound asset
+    /// list, which does not load here.
+    /// </summary>
+    private static GateTradeSubService Gate()
+    {
+        var gate = (GateTradeSubService)RuntimeHelpers.GetUninitializedObject(typeof(GateTradeSubService));
+        typeof(GateTradeSubService).GetField("_restClient", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(gate, MarketDataHost.Ecc().Gate(ExchangeClientVariant.ApiKey, null).Rest);
+        return gate;
     }
 }
