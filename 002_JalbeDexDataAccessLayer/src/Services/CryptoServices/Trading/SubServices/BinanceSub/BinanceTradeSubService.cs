@@ -288,8 +288,9 @@ public sealed partial class BinanceTradeSubService : TradeSubServiceBase
             Dictionary<AssetKey, Asset> tradableAssets = new();
             // An asset counts as tradable only if it passes the same withdraw filter on the
             // futures side and also appears among the spot candidates. The spot Asset object is
-            // the one reused.
-            foreach (var futuresAsset in futuresAssetsResult.Data)
+            // the one reused. A failed futures request, as a failed spot one, leaves no asset
+            // tradable.
+            foreach (var futuresAsset in futuresAssetsResult.Data ?? [])
             {
                 if (futuresAsset.MinWithdrawAmount == null &&
                     futuresAsset.WithdrawFee == null &&
