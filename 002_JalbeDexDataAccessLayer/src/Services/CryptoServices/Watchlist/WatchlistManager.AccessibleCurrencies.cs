@@ -424,15 +424,20 @@ namespace JalbeDex.DataAccessLayer.Services.CryptoServices.Watchlist
             try
             {
                 // Clearing always leaves BtcUsdt as the only pair, then tears down the feeds and
-                // all registrations.
+                // the registrations. The chart and market-detail ones are dropped whole, so only
+                // clearing the selected watchlist drops them; another one's deletion keeps the
+                // selected watchlist updating.
                 watchlistModel.CurrencyPairs.Clear();
                 AppendCurrencyToWatchlist(watchlistModel, BtcUsdt);
                 await DeactivateWatchlistAsync(watchlistModel);
                 // Unregisters by a name key, which removes the registrations made under that key.
                 await _tradeService.OrderUpdateController.UnregisterAsync(nameof(UnregisterUserOrderUpdateAsync));
                 await _tradeService.PositionUpdateController.UnregisterAsync(nameof(UnregisterPositionUpdateAsync));
-                await _chartUpdateController.UnregisterAllAsync();
-                await _marketDetailsUpdateController.UnregisterAllAsync();
+                if (watchlistModel == SelectedWatchlistModel)
+                {
+                    await _chartUpdateController.UnregisterAllAsync();
+                    await _marketDetailsUpdateController.UnregisterAllAsync();
+                }
             }
             finally
             {
